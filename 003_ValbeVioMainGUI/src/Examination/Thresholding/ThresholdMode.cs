@@ -1,0 +1,14 @@
+namespace ValbeVio.MainGUI.Examination.Thresholding
+{
+    /// <summary>
+    /// Algorithm family used for thresholding; the Adaptive and Homotopic settings in IThreshold go
+    /// with the modes of the same name.
+    /// </summary>
+    public enum ThresholdMode
+    {
+        Direct,
+        Adaptive,
+        Projection,
+        Homotopic
+    }
+}

@@ -1,0 +1,11 @@
+namespace ValbeVio.MainGUI.Plots
+{
+    /// <summary>
+    /// Whether histogram bins follow the data or stay fixed.
+    /// </summary>
+    public enum BinLayoutMode
+    {
+        Dynamic,
+        Static
+    }
+}

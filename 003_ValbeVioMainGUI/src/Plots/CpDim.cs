@@ -1,0 +1,12 @@
+namespace ValbeVio.MainGUI.Plots
+{
+    /// <summary>
+    /// Plot axis dimension.
+    /// </summary>
+    public enum CpDim
+    {
+        X,
+        Y,
+        Z
+    }
+}

@@ -1,0 +1,11 @@
+namespace ValbeVio.MainGUI.Utility
+{
+    /// <summary>
+    /// ImageJ run mode.
+    /// </summary>
+    public enum ImageJMode
+    {
+        macro,
+        batch
+    }
+}

@@ -1,0 +1,11 @@
+namespace ValbeVio.MainGUI.Utility
+{
+    /// <summary>
+    /// Orientation of a range bar.
+    /// </summary>
+    public enum RangeBarOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+}

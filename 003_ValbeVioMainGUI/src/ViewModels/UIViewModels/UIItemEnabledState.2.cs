@@ -1,0 +1,33 @@
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Command;
+using System.Windows;
+using ValbeVio.MainGUI.Utility;
+using ValbeVio.MainGUI.Controls;
+using ValbeVio.MainGUI.Views.Imaging;
+using ValbeVio.MainGUI.Models.GalleryViewer;
+
+namespace ValbeVio.MainGUI.ViewModels.UIViewModels
+{
+    /// <summary>
+    /// Represents the underlying ability of a tool view model.
+    /// </summary>
+    public enum UIItemEnabledState
+    {
+        /// <summary>
+        /// Flag values that are powers of two, so they can be combined.
+        /// </summary>
+        DXRenderer = 1,
+        VolumeView = 2,
+        GalleryView = 4,
+        MipView = 8,
+        HasZ = 16,
+        HasT = 32,
+        /// <summary>
+        /// Combined masks: NonVolume = 1 + 8 + 4 = 13, NonGallery = 1 + 2 + 8 = 11, AllViewModes =
+        /// 15. HasZ and HasT are not included.
+        /// </summary>
+        NonVolume = DXRenderer + MipView + GalleryView,
+        NonGallery = DXRenderer + VolumeView + MipView,
+        AllViewModes = DXRenderer + VolumeView + GalleryView + MipView
+    }
+}

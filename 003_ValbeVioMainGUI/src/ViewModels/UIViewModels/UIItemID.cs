@@ -1,0 +1,70 @@
+using GalaSoft.MvvmLight.Command;
+
+namespace ValbeVio.MainGUI.ViewModels.UIViewModels
+{
+    /// <summary>
+    /// Identifies toolbars, tools and buttons in the viewer interface; the spellings are part of
+    /// the names and renaming a member changes every use of it.
+    /// </summary>
+    public enum UIItemID
+    {
+        /// <summary>
+        /// Members are grouped, each toolbar entry followed by the tools it holds.
+        /// </summary>
+        ExaminationToolBar,
+        PointerTool,
+        MagnifierTool,
+        ZoomToTool,
+        OverlayMasksOnly,
+        OverlayChannelOnly,
+        Overlay,
+        MaskDisplayOptions,
+        ToggleMetaData,
+        ToggleScale,
+        ToggleThreshold,
+        SaveThresholdButton,
+        RoiTool,
+        CropImageZTButton,
+        ImageAlignmentButton,
+        ModifyFramesButton,
+        MipButton,
+        LineProfilerTool,
+        MaskEditTool,
+        KymographLineTool,
+        TrackingToolBar,
+        TrackEditTool,
+        TrackSettings,
+        AnalysisToolBar,
+        ToggleObjects,
+        ToggleSelectedObjects,
+        Gate,
+        GateByRules,
+        Labeling,
+        BurnDownToPixels,
+        NukeAllMeasurements,
+        MeasurementToolBar,
+        AnnotationsTool,
+        LineAnnotationTool,
+        FreehandAnnotationTool,
+        AngleAnnotationTool,
+        Measure,
+        QuickMeasure,
+        MeasurementAnnotationTool,
+        MeasurementLineAnnotationTool,
+        MeasurementAngleAnnotationTool,
+        MeasurementRegionAnnotationTool,
+        EnhancementToolBar,
+        Enhance,
+        RegionToolBar,
+        FreehandRegionTool,
+        FreehandLineRegionTool,
+        StrightLineTool,
+        ConfocalToolBar,
+        MeasureNeruonFromMaskButtton,
+        SpineEditTool,
+        /// <summary>
+        /// Marks an item nested under another toolbar item rather than a named tool.
+        /// </summary>
+        SubItem,
+    }
+}

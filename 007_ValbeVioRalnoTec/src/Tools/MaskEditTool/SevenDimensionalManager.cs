@@ -1,0 +1,3 @@
+namespace ValbeVio.RalnoTec.Tools.MaskEditTool
+{
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace DravoNia.Modeling.Documentation
+{
+	/// <summary>
+	/// Links code elements to numbered requirements; one element can carry several.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Class
+		| AttributeTargets.Enum
+		| AttributeTargets.Method
+		| AttributeTargets.Property
+		| AttributeTargets.Field, Inherited=false, AllowMultiple=true)]
+	public sealed class SpecAttribute : Attribute
+	{
+		public int ID
+		{
+			get; private set;
+		}
+
+		public SpecAttribute(int specID)
+		{
+			ID = specID;
+		}
+	}
+}

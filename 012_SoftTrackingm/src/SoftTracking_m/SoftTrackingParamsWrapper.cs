@@ -1,0 +1,68 @@
+using System;
+using System.Runtime.Serialization;
+
+using DravoNia.Modeling;
+
+namespace SoftTracking_m
+
+{
+	[Serializable]
+	public partial class SoftTrackingParamsWrapper : ISerializable, ICloneable
+	{
+		protected unsafe SoftTrackingLearnedParams* trackingParams;
+
+		public unsafe nint WrappedData
+		{
+			get
+			{
+				nint result;
+				nint val = (result = new IntPtr(trackingParams));
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Reads and writes the first int of the native parameter block; using it when no block is
+		/// set dereferences a null pointer.
+		/// </summary>
+		public unsafe int XSearchRange
+		{
+			get
+			{
+				int result;
+				int num = (result = *(int*)trackingParams);
+				return result;
+			}
+			set
+			{
+				*(int*)trackingParams = value;
+			}
+		}
+
+		/// <summary>
+		/// Wraps an existing native block without copying it.
+		/// </summary>
+		private unsafe SoftTrackingParamsWrapper(SoftTrackingLearnedParams* @params)
+		{
+			trackingParams = @params;
+		}
+
+		public SoftTrackingParamsWrapper(SerializationInfo info, StreamingContext context)
+		{
+			SetObjectData(info, context);
+		}
+
+		/// <summary>
+		/// Fills the parameter block with learned defaults.
+		/// </summary>
+		public SoftTrackingParamsWrapper()
+		{
+			setDefaultLearnedParameters();
+		}
+
+		public void ReleaseResources()
+		{
+			GC.SuppressFinalize(this);
+		}
+	}
+}

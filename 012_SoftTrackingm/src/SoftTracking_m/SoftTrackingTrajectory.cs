@@ -1,0 +1,694 @@
+using System;
+using System.ComponentModel;
+using DravoNia.Modeling;
+using System.Runtime.InteropServices;
+
+namespace SoftTracking_m
+{
+	[Serializable]
+	public partial class SoftTrackingTrajectory : ModelBase
+	{
+		protected int id;
+		protected int frameCount;
+		protected int startFrame;
+		protected int endFrame;
+		/// <summary>
+		/// Offset of the trajectory's first point in a shared point array; the index range runs
+		/// from this offset for frameCount entries.
+		/// </summary>
+		protected int arrayOffset;
+		protected double sumVx;
+		protected double sumVy;
+		protected double sumVz;
+		protected double sqSumVx;
+		protected double sqSumVy;
+		protected double sqSumVz;
+		protected double linearDistance;
+		protected double avgLinearDistance;
+		protected double curvatureDistance;
+		protected double avgCurvatureDistance;
+		protected double curvatureRate;
+		protected double lcDistanceRatio;
+		/// <summary>
+		/// Flags that cache whether the per-point mean-square displacement and diffusion values are
+		/// already computed.
+		/// </summary>
+		protected bool MSD_OK;
+		protected bool DIFF_COEF_OK;
+		protected double confidence;
+		/// <summary>
+		/// Always twelve entries, allocated in the constructor.
+		/// </summary>
+		protected double[] confMeas;
+		protected SoftTrackPoint firstTrackPoint;
+		protected SoftTrackPoint lastTrackPoint;
+
+		[Category("Component")]
+		public int ID
+		{
+			get
+			{
+				int iD2;
+				int val = (iD2 = id);
+				return iD2;
+			}
+			set
+			{
+				id = value;
+			}
+		}
+
+		[Category("Component")]
+		public int FrameCount
+		{
+			get
+			{
+				int frameCount2;
+				int val = (frameCount2 = frameCount);
+				return frameCount2;
+			}
+			set
+			{
+				frameCount = value;
+			}
+		}
+
+		[Category("Component")]
+		public int StartFrame
+		{
+			get
+			{
+				int startFrame2;
+				int val = (startFrame2 = startFrame);
+				return startFrame2;
+			}
+			set
+			{
+				startFrame = value;
+			}
+		}
+
+		[Category("Component")]
+		public int EndFrame
+		{
+			get
+			{
+				int endFrame2;
+				int val = (endFrame2 = endFrame);
+				return endFrame2;
+			}
+			set
+			{
+				endFrame = value;
+			}
+		}
+
+		[Category("Component")]
+		public int StartIndex
+		{
+			get
+			{
+				int num = arrayOffset;
+				return num;
+			}
+		}
+
+		/// <summary>
+		/// Last index inclusive, for example offset 10 and 5 frames gives 14.
+		/// </summary>
+		[Category("Component")]
+		public int EndIndex
+		{
+			get
+			{
+				int num = arrayOffset + frameCount;
+				int val = num - 1;
+				return val;
+			}
+		}
+
+		[Category("Component")]
+		public int ArrayOffset
+		{
+			get
+			{
+				int arrayOffset2;
+				int num = (arrayOffset2 = arrayOffset);
+				return arrayOffset2;
+			}
+		}
+
+		[Category("Component")]
+		public double SumVx
+		{
+			get
+			{
+				double result;
+				double val = (result = sumVx);
+				return result;
+			}
+			set
+			{
+				sumVx = value;
+			}
+		}
+
+		[Category("Component")]
+		public double SumVy
+		{
+			get
+			{
+				double result;
+				double val = (result = sumVy);
+				return result;
+			}
+			set
+			{
+				sumVy = value;
+			}
+		}
+
+		[Category("Component")]
+		public double SumVz
+		{
+			get
+			{
+				double result;
+				double val = (result = sumVz);
+				return result;
+			}
+			set
+			{
+				sumVz = value;
+			}
+		}
+
+		[Category("Component")]
+		public double SqSumVx
+		{
+			get
+			{
+				double result;
+				double val = (result = sqSumVx);
+				return result;
+			}
+			set
+			{
+				sqSumVx = value;
+			}
+		}
+
+		[Category("Component")]
+		public double SqSumVy
+		{
+			get
+			{
+				double result;
+				double num = (result = sqSumVy);
+				return result;
+			}
+			set
+			{
+				sqSumVy = value;
+			}
+		}
+
+		[Category("Component")]
+		public double SqSumVz
+		{
+			get
+			{
+				double result;
+				double val = (result = sqSumVz);
+				return result;
+			}
+			set
+			{
+				sqSumVz = value;
+			}
+		}
+
+		[Category("Component")]
+		public double LinearDistance
+		{
+			get
+			{
+				double result;
+				double val = (result = linearDistance);
+				return result;
+			}
+			set
+			{
+				linearDistance = value;
+			}
+		}
+
+		[Category("Component")]
+		public double AvgLinearDistance
+		{
+			get
+			{
+				double result;
+				double val = (result = avgLinearDistance);
+				return result;
+			}
+			set
+			{
+				avgLinearDistance = value;
+			}
+		}
+
+		[Category("Component")]
+		public double CurvatureDistance
+		{
+			get
+			{
+				double result;
+				double val = (result = curvatureDistance);
+				return result;
+			}
+			set
+			{
+				curvatureDistance = value;
+			}
+		}
+
+		[Category("Component")]
+		public double AvgCurvatureDistance
+		{
+			get
+			{
+				double result;
+				double val = (result = avgCurvatureDistance);
+				return result;
+			}
+			set
+			{
+				avgCurvatureDistance = value;
+			}
+		}
+
+		[Category("Component")]
+		public double CurvatureRate
+		{
+			get
+			{
+				double result;
+				double val = (result = curvatureRate);
+				return result;
+			}
+			set
+			{
+				curvatureRate = value;
+			}
+		}
+
+		[Category("Component")]
+		public double LCDistanceRatio
+		{
+			get
+			{
+				double result;
+				double val = (result = lcDistanceRatio);
+				return result;
+			}
+			set
+			{
+				lcDistanceRatio = value;
+			}
+		}
+
+		[Category("Component")]
+		public double Confidence
+		{
+			get
+			{
+				double result;
+				double val = (result = confidence);
+				return result;
+			}
+			set
+			{
+				confidence = value;
+			}
+		}
+
+		[Category("Component")]
+		public double[] ConfMeas
+		{
+			get
+			{
+				double[] result;
+				double[] val = (result = confMeas);
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Index is relative to startFrame, so index 0 is the point whose FrameNum equals
+		/// startFrame; returns null when out of range or when no point has that frame.
+		/// </summary>
+		[Category("Component")]
+		public SoftTrackPoint this[int index]
+		{
+			get
+			{
+				SoftTrackPoint softTrackPoint = null;
+				if (firstTrackPoint == null || index < 0 || index >= frameCount)
+				{
+					return null;
+				}
+				int num = index + startFrame;
+				softTrackPoint = firstTrackPoint;
+				// Walks the chain linearly, so each lookup costs O(n).
+				for (; softTrackPoint != null; softTrackPoint = softTrackPoint.NextTrackPoint)
+				{
+					if (softTrackPoint.FrameNum == num)
+					{
+						return softTrackPoint;
+					}
+				}
+				return null;
+			}
+		}
+
+		[Category("Component")]
+		public SoftTrackPoint FirstTrackPoint
+		{
+			get
+			{
+				SoftTrackPoint firstTrackPoint2;
+				SoftTrackPoint val = (firstTrackPoint2 = firstTrackPoint);
+				return firstTrackPoint2;
+			}
+		}
+
+		public SoftTrackPoint LastTrackPoint
+		{
+			get
+			{
+				SoftTrackPoint lastTrackPoint2;
+				SoftTrackPoint val = (lastTrackPoint2 = lastTrackPoint);
+				return lastTrackPoint2;
+			}
+		}
+
+		public SoftTrackingTrajectory()
+		{
+			confMeas = new double[12];
+			MSD_OK = false;
+			DIFF_COEF_OK = false;
+		}
+
+		public void calculateTrajectoryMeasurement()
+		{
+			SoftTrackPoint softTrackPoint = null;
+			// A single-frame trajectory has no steps, so every measure is zeroed and the ratio is
+			// fixed at 100.
+			if (frameCount != 1)
+			{
+				double num5 = default(double);
+				double num4 = default(double);
+				double num7 = (num5 = 0.0);
+				double num6;
+				double num12;
+				double num13;
+				double num2;
+				double num3 = (num2 = (num4 = 0.0));
+				double num8 = (num12 = 0.0);
+				double num9;
+				double num10;
+				double num14 = (num9 = (num10 = 0.0));
+				// Starts at the second point because each step is taken against its predecessor;
+				// firstTrackPoint must not be null here.
+				softTrackPoint = firstTrackPoint.NextTrackPoint;
+				while (softTrackPoint != null)
+				{
+					num10 = softTrackPoint.XLoc - softTrackPoint.PrevTrackPoint.XLoc;
+					num9 = softTrackPoint.YLoc - softTrackPoint.PrevTrackPoint.YLoc;
+					num7 += num10;
+					num5 += num9;
+					num10 *= num10;
+					num9 *= num9;
+					num2 += num10;
+					num4 += num9;
+					double num15;
+					// Avoids taking the square root of zero for a step with no movement.
+					if (num10 + num9 > 0.0)
+					{
+						num15 = Module1.sqrt(num10 + num9);
+					}
+					else
+					{
+						num15 = 0.0;
+					}
+					// Curvature distance is the summed step length, for example steps (3,4) and
+					// (0,5) give 10.
+					num8 += num15;
+					softTrackPoint = softTrackPoint.NextTrackPoint;
+				}
+				sumVx = num7;
+				sumVy = num5;
+				double num11;
+				sqSumVx = (num11 = num2);
+				sqSumVy = (num11 = num4);
+				num13 = 0.0;
+				// Linear distance is the straight line between the end points, for example (0,0)
+				// to (6,8) gives 10.
+				num14 = firstTrackPoint.XLoc - lastTrackPoint.XLoc;
+				num13 += num14 * num14;
+				num14 = firstTrackPoint.YLoc - lastTrackPoint.YLoc;
+				num13 += num14 * num14;
+				double num16;
+				if (num13 == 0.0)
+				{
+					num16 = 0.0;
+				}
+				else
+				{
+					num16 = Module1.sqrt(num13);
+				}
+				num6 = num16;
+				linearDistance = num6;
+				// Averages divide by the inclusive frame span, for example frames 2 to 6 divide by
+				// 5.
+				avgLinearDistance = linearDistance / (double)(endFrame - startFrame + 1);
+				curvatureDistance = num8;
+				avgCurvatureDistance = num8 / (double)(endFrame - startFrame + 1);
+				lcDistanceRatio = 100.0;
+				// Guards the ratio against a zero or near-zero path length; a straight path gives
+				// 100.
+				if (avgCurvatureDistance > 1E-06)
+				{
+					lcDistanceRatio = avgLinearDistance / avgCurvatureDistance * 100.0;
+				}
+			}
+			else
+			{
+				double num11;
+				sumVy = (num11 = 0.0);
+				sumVx = num11;
+				sqSumVy = (num11 = 0.0);
+				sqSumVx = num11;
+				double num16;
+				linearDistance = (num16 = 0.0);
+				avgLinearDistance = (num16 = 0.0);
+				curvatureDistance = (num16 = 0.0);
+				avgCurvatureDistance = 0.0;
+				lcDistanceRatio = 100.0;
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool hasEvent()
+		{
+			SoftTrackPoint softTrackPoint = firstTrackPoint;
+			bool flag = false;
+			while (softTrackPoint != null)
+			{
+				if (softTrackPoint.HasEvent)
+				{
+					flag = true;
+					break;
+				}
+				softTrackPoint = softTrackPoint.NextTrackPoint;
+			}
+			return flag;
+		}
+
+		/// <summary>
+		/// Returns one entry per frame, 1 where the point has an event and 0 otherwise; when the
+		/// chain is shorter than frameCount the rest stay 0; returns null when frameCount is 0.
+		/// </summary>
+		public double[] GetTrackPointEvents()
+		{
+			double[] array = null;
+			double[] result;
+			if (frameCount == 0)
+			{
+				result = null;
+			}
+			else
+			{
+				array = new double[frameCount];
+				SoftTrackPoint softTrackPoint = firstTrackPoint;
+				int num = 0;
+				while (true)
+				{
+					if (num >= frameCount)
+					{
+						result = array;
+						break;
+					}
+					if (softTrackPoint != null)
+					{
+						int num2;
+						if (softTrackPoint.HasEvent)
+						{
+							num2 = 1;
+						}
+						else
+						{
+							num2 = 0;
+						}
+						array[num] = num2;
+						softTrackPoint = softTrackPoint.NextTrackPoint;
+					}
+					num++;
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Computes values for all points once on first use and then serves them from the points;
+		/// returns 0 for an invalid index or a failed computation.
+		/// </summary>
+		public double MeanSquareDisplacement(int index)
+		{
+			SoftTrackPoint softTrackPoint = this[index];
+			if (softTrackPoint == null)
+			{
+				return 0.0;
+			}
+			if (!MSD_OK)
+			{
+				if (ClaculateMeanSquareDisplacement())
+				{
+					MSD_OK = true;
+				}
+				else
+				{
+					return 0.0;
+				}
+			}
+			return softTrackPoint.MeanSqureDisplacement;
+		}
+
+		/// <summary>
+		/// winSize only applies on the first successful call; later calls return the cached values
+		/// regardless of a different winSize.
+		/// </summary>
+		public double DiffusionCoefficient(int index, int winSize)
+		{
+			SoftTrackPoint softTrackPoint = this[index];
+			if (softTrackPoint == null)
+			{
+				return 0.0;
+			}
+			if (!DIFF_COEF_OK)
+			{
+				if (ClaculateDiffusionCoefficient(winSize))
+				{
+					DIFF_COEF_OK = true;
+				}
+				else
+				{
+					return 0.0;
+				}
+			}
+			return softTrackPoint.DiffusionCoefficient;
+		}
+
+		/// <summary>
+		/// Cosine between the displacement from the first point and a reference direction given in
+		/// degrees, so the result is in [-1, 1]; for example displacement (3,4) against 0 degrees
+		/// gives 0.6.
+		/// </summary>
+		public double Directedness(int index, int refDirectionAngle)
+		{
+			double result;
+			// Index 0 and a zero displacement give 0, which also avoids dividing by a zero length.
+			if (index == 0)
+			{
+				result = 0.0;
+			}
+			else
+			{
+				SoftTrackPoint softTrackPoint = this[index];
+				if (softTrackPoint == null)
+				{
+					result = 0.0;
+				}
+				else
+				{
+					SoftTrackPoint softTrackPoint2 = this[0];
+					double num = softTrackPoint.XLoc - softTrackPoint2.XLoc;
+					double num2 = softTrackPoint.YLoc - softTrackPoint2.YLoc;
+					if (num == 0.0 && num2 == 0.0)
+					{
+						result = 0.0;
+					}
+					else
+					{
+						double num3 = Math.PI * (double)refDirectionAngle / 180.0;
+						double num5;
+						double num4 = (num5 = Module1.cos(num3));
+						num5 = Module1.sin(num3);
+						double num6 = num5;
+						result = ((!(num4 == 0.0) || !(num6 == 0.0)) ? ((num * num4 + num2 * num6) / Module1.sqrt(num * num + num2 * num2)) : 0.0);
+					}
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Same as the reference form with the direction fixed at 0 degrees, which gives the x
+		/// component over the length.
+		/// </summary>
+		public double Directedness(int index)
+		{
+			if (index == 0)
+			{
+				return 0.0;
+			}
+			SoftTrackPoint softTrackPoint = this[index];
+			if (softTrackPoint == null)
+			{
+				return 0.0;
+			}
+			SoftTrackPoint softTrackPoint2 = this[0];
+			double num = softTrackPoint.XLoc - softTrackPoint2.XLoc;
+			double num2 = softTrackPoint.YLoc - softTrackPoint2.YLoc;
+			if (num == 0.0 && num2 == 0.0)
+			{
+				return 0.0;
+			}
+			return num / Module1.sqrt(num * num + num2 * num2);
+		}
+
+		protected virtual void allocate(int size)
+		{
+		}
+
+		protected virtual void deallocate()
+		{
+		}
+
+		public void ReleaseResources()
+		{
+			GC.SuppressFinalize(this);
+		}
+	}
+}

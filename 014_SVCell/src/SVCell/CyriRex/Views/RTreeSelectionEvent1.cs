@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Forms;
+using Vectors = System.Windows.Vector;
+
+using DravoNia.Modeling;
+
+namespace SVCell.CyriRex.Views
+{
+    /// <summary>
+    /// Signature for handlers raised when a tree selection changes.
+    /// </summary>
+    public delegate void RTreeSelectionEventHandler1(object sender, RTreeSelectionEventArgs1 e);
+}

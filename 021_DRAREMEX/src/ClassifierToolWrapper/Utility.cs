@@ -1,0 +1,9 @@
+namespace DRAREMEX.ClassifierToolWrapper
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class Utility
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace ValbeVio.Presentation.Enums
+{
+    public enum DisplayOverlayFrames
+    {
+        None,
+        All,
+        First,
+        Last,
+        FirstAndLast,
+    }
+}

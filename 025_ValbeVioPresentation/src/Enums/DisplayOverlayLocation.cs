@@ -1,0 +1,12 @@
+namespace ValbeVio.Presentation.Enums
+{
+    public enum DisplayOverlayLocation
+    {
+        Top,
+        TopLeft,
+        TopRight,
+        Bottom,
+        BottomLeft,
+        BottomRight,
+    };
+}

@@ -1,0 +1,8 @@
+namespace ValbeVio.Presentation.Enums
+{
+    public enum DisplayOverlayPlacement
+    {
+        Inside,
+        Outside
+    }
+}

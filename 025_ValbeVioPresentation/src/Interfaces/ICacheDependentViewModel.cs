@@ -1,0 +1,10 @@
+using System;
+using System.ComponentModel;
+
+namespace ValbeVio.Presentation.Interfaces
+{
+    public interface ICacheDependentViewModel : INotifyPropertyChanged
+    {
+        event EventHandler CacheDependentPropertyChanged;
+    }
+}

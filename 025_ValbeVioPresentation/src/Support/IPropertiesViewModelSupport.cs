@@ -1,0 +1,6 @@
+using ValbeVio.Presentation.Interfaces;
+using DravoNia.Modeling;
+
+namespace ValbeVio.Presentation.Support {
+    public delegate IPropertiesViewModel CreatePropertiesViewModel(IModel model);
+}

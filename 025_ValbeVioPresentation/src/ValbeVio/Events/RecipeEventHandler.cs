@@ -1,0 +1,8 @@
+using DravoNia.Recipe;
+
+namespace ValbeVio.Events
+{
+    public delegate void RecipeEventHandler(object sender, RecipeEventArgs e);
+
+
+}

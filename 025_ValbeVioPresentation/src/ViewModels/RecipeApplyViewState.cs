@@ -1,0 +1,4 @@
+namespace ValbeVio.Presentation.ViewModels
+{
+    public enum RecipeApplyViewState { NotApplied, Applied, InProgress, Modified }
+}

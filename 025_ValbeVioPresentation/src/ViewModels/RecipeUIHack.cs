@@ -1,0 +1,6 @@
+using DravoNia.Recipe;
+
+namespace ValbeVio.Presentation.ViewModels
+{
+    public delegate void RecipeUIHack(IRecipe hacked);
+}

@@ -1,0 +1,262 @@
+namespace FENDEVO {
+    public abstract class WrapperType {
+        [System.ComponentModel.Browsable(false)]
+        public abstract nint Native {
+            get;
+            set;
+        }
+
+        public virtual long Cost {
+            get {
+                return 0L;
+            }
+        }
+        public WrapperType() {
+        }
+    }
+    public class SVPoint : WrapperType {
+        /// <summary>
+        /// Points into native memory owned elsewhere; this wrapper never allocates or frees it, so
+        /// the pointee must outlive the wrapper.
+        /// </summary>
+        protected unsafe Point* point;
+        public override unsafe nint Native {
+            get {
+                nint a = new System.IntPtr((void*)point);
+                return a;
+            }
+            set {
+                // Assigning only rebinds the pointer; the previous native point is neither copied
+                // nor released.
+                point = (Point*)((System.IntPtr)value).ToPointer();
+            }
+        }
+        [System.ComponentModel.Category("Components")]
+        public unsafe float X {
+            get {
+                // Reads the first float at the native address as X; with no null check, a zero
+                // Native makes every access here fault.
+                return *(float*)point;
+            }
+            set {
+                *(float*)point = value;
+            }
+        }
+    }
+    public class SVPoint3D {
+        protected float x;
+        protected float y;
+        protected float z;
+        [System.ComponentModel.Category("Components")]
+        public float X {
+            get {
+                return x;
+            }
+            set {
+                x = value;
+            }
+        }
+        [System.ComponentModel.Category("Components")]
+        public float Y {
+            get {
+                return y;
+            }
+            set {
+                y = value;
+            }
+        }
+        public float Z {
+            get {
+                return z;
+            }
+            set {
+                z = value;
+            }
+        }
+        /// <summary>
+        /// Integer coordinates are widened to float; values above 2^24 in magnitude lose precision.
+        /// </summary>
+        public SVPoint3D(int x, int y, int z) {
+            this.x = (float)x;
+            this.y = (float)y;
+            this.z = (float)z;
+        }
+        public SVPoint3D(float x, float y, float z) {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+        }
+        /// <summary>
+        /// All three components start at -1 so an unset point can be told apart from one at the
+        /// origin.
+        /// </summary>
+        public SVPoint3D() {
+            x = -1f;
+            y = -1f;
+            z = -1f;
+        }
+    }
+    public partial class SVPolygon : WrapperType, System.IDisposable {
+        protected bool isDisposed;
+        protected unsafe IpPolygon* polygon;
+        protected System.Collections.ArrayList points;
+        public override unsafe nint Native {
+            get {
+                // Only the getter checks disposal; the setter still rebinds the pointer on a
+                // disposed instance.
+                if ((bool)isDisposed) {
+                    throw new System.ObjectDisposedException((string)null);
+                }
+                nint a = new System.IntPtr((void*)polygon);
+                return a;
+            }
+            set {
+                polygon = (IpPolygon*)((System.IntPtr)value).ToPointer();
+            }
+        }
+        [System.ComponentModel.Category("Components")]
+        public System.Drawing.PointF[] Points {
+            get {
+                // The list holds boxed PointF values, so ToArray with PointF unboxes them into a
+                // typed array; a null list makes this throw.
+                return points.ToArray(typeof(System.Drawing.PointF)) as System.Drawing.PointF[];
+            }
+            set {
+                if (value == null) {
+                    // A null array is passed on as a null list rather than an empty one.
+                    Set(null);
+                } else {
+                    // Elements are boxed one by one into a fresh list, so later edits to the
+                    // caller's array do not reach this polygon.
+                    System.Collections.ArrayList b = new System.Collections.ArrayList(value.Length);
+                    int i = (int)0;
+                    if (0 < value.Length) {
+                        do {
+                            b.Add((object)value[i]);
+                            ++i;
+                        } while (i < value.Length);
+                    }
+                    Set(b);
+                }
+            }
+        }
+        /// <summary>
+        /// The native polygon is released before its memory is deleted; the isDisposed flag keeps a
+        /// second call from freeing it twice.
+        /// </summary>
+        protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+            if ((bool)isDisposed == false) {
+                IpPolygon* a = polygon;
+                if (a != null) {
+                    Module1.ReleasePolygon(a);
+                    Module1.delete((void*)a);
+                }
+                if (disposing) {
+                    // Suppressing finalization only on the explicit path keeps a finalizer-driven
+                    // call from touching the GC for an object already being collected.
+                    System.GC.SuppressFinalize((object)this);
+                }
+                isDisposed = (bool)true;
+            }
+        }
+        public virtual void Dispose() {
+            Dispose(true);
+        }
+    }
+    public class DendriteWrapper {
+        private SpineWrapper[] spines;
+        private SpineWrapper[] heads;
+        private SVPoint3D[] trace;
+        private float[] traceRadii;
+        private float length;
+        private float volume;
+        public DendriteWrapper() {
+        }
+        public SVPoint3D[] Trace {
+            get {
+                // Shallow clone: callers get a new array but share the SVPoint3D objects, so their
+                // edits still show here. A null trace makes this throw.
+                return (SVPoint3D[])trace.Clone();
+            }
+        }
+        public float[] TraceRadii {
+            get {
+                return (float[])traceRadii.Clone();
+            }
+        }
+        public SpineWrapper[] Spines {
+            get {
+                // Unlike Trace, the spine array is returned as is, so callers can replace its
+                // elements.
+                return spines;
+            }
+        }
+        public float Volume {
+            get {
+                return volume;
+            }
+        }
+        public float Length {
+            get {
+                return length;
+            }
+        }
+    }
+    public class SpineWrapper {
+        public int startingIndex;
+        public float xStartPoint;
+        public float yStartPoint;
+        public int endingIndex;
+        public float xEndPoint;
+        public float yEndPoint;
+        private DendriteWrapper parent;
+        private float wholeVolume;
+        private float headVolume;
+        private SVPoint3D headCentroid;
+        private float spineLength;
+        private SVPoint3D[] trace;
+        private float[] traceRadii;
+        /// <summary>
+        /// Settable so a spine can be linked to its dendrite after construction; nothing keeps it
+        /// in step with that dendrite's Spines.
+        /// </summary>
+        public DendriteWrapper Parent {
+            get {
+                return parent;
+            }
+            set {
+                parent = value;
+            }
+        }
+        public SVPoint3D[] Trace {
+            get {
+                return (SVPoint3D[])trace.Clone();
+            }
+        }
+        public float[] TraceRadii {
+            get {
+                return (float[])traceRadii.Clone();
+            }
+        }
+        public float WholeVolume {
+            get {
+                return wholeVolume;
+            }
+        }
+        public float HeadVolume {
+            get {
+                return headVolume;
+            }
+        }
+        public SVPoint3D HeadCentroid {
+            get {
+                return headCentroid;
+            }
+        }
+        public float SpineLength {
+            get {
+                return spineLength;
+            }
+        }
+    }
+}

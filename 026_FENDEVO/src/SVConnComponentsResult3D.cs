@@ -1,0 +1,81 @@
+using System;
+using System.Reflection;
+using System.Runtime;
+using System.Runtime.InteropServices;
+using DravoNia.Utility;
+
+namespace FENDEVO
+{
+	//! Wrapper for connectivity structure in IP
+	[System.Serializable, DefaultMember("Item")]
+	public class SVConnComponentsResult3D : WrapperType
+	{
+		private unsafe ConnComponentsResult3D* conn;
+
+		unsafe public void display()
+		{
+			// This native call releases the component data, so any arrays previously read from
+			// this result must not be used after display returns.
+			Module1.ReleaseConnComponentsResult3DData(conn);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool allocate(int numCC)
+		{
+			return Module1.AllocateConnComponents3D(conn, numCC);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool allocate(int count, int actualCount)
+		{
+			return Module1.AllocateConnComponents3D(conn, count, actualCount);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool deallocate()
+		{
+			return Module1.DeallocateConnComponents3D(conn);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool getObjectRoi(int label, SVRoi3D roi)
+		{
+			IntPtr pTemp = roi.Native;
+			// Passes the ROI's own native storage to be filled in, so the ROI must already hold an
+			// allocated pointer.
+			return Module1.GetConnComponentObjectRoi3D(conn, label, (Roi3D*)pTemp.ToPointer());
+		}
+
+		//! Native accessors
+		
+		unsafe public override IntPtr Native
+		{
+			get
+			{
+				return (IntPtr)conn;
+			}
+			set
+			{
+				conn = (ConnComponentsResult3D*)value.ToPointer();
+			}
+		}
+
+		//! Number of created connected components
+		unsafe public int numCC
+		{
+			get
+			{
+				// Dereferences without a null check; reading this before Native is set fails.
+				return conn[0].numCC;
+			}
+		}
+		//! Destructor
+
+		public void ReleaseConnComponents3D()
+		{
+			GC.SuppressFinalize(this);
+			typeof(object).GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, null);
+		}
+	}
+
+}
