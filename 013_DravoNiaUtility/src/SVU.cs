@@ -11,8 +11,6 @@ using System.Security.Permissions;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 
-using SCIF.Data;
-using SCIF.Logging;
 
 namespace DravoNia.Utility
 {

@@ -208,6 +208,10 @@ namespace DravoNia.Utility.Job {
             return StartJob(1, string.Empty);
         }
 
+        public IJob StartJob(bool trackProgress) {
+            return StartJob(1, string.Empty);
+        }
+
         public IJob StartJob(string description) {     // For convenience
             return StartJob(1, description);
         }

@@ -1,0 +1,11 @@
+namespace DravoNia.Utility.RefCounting
+{
+	/// <summary>
+	/// A resource that counts the Handles held on it.
+	/// </summary>
+	public interface IRefCounted
+	{
+		void Addref();
+		void Deref();
+	}
+}
