@@ -88,6 +88,21 @@ namespace DravoNia.Utility
 			return false;
 		}
 
+		/// <summary>Removes the item at index and returns it.</summary>
+		public static T ExtractAt<T>(this IList<T> list, int index)
+		{
+			T item = list[index];
+			list.RemoveAt(index);
+			return item;
+		}
+
+		/// <summary>Removes the last item and returns it.</summary>
+		public static T Pop<T>(this IList<T> list)
+		{
+			if (list.Count == 0) throw new InvalidOperationException("The list is empty.");
+			return list.ExtractAt(list.Count - 1);
+		}
+
 		/// <summary>The value stored under key; when there is none, value is stored and returned.</summary>
 		public static T GetOrAdd<T>(IDictionary dictionary, object key, T value)
 		{

@@ -710,7 +710,7 @@ static string GetFileNameCore(string path)
 			// ignore the very first double-sepchars in a UNC path
 			if (parts.Length >= 2 && path.StartsWith("\\\\")) {
 				parts[1] = "\\\\{}\\{}".With(parts[0], parts[1]);
-				parts = parts.Slice(1);
+				parts = parts.Copy(1, null);
 			}
 
 			var partial = "";

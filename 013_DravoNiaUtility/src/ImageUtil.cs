@@ -3413,7 +3413,7 @@ namespace DravoNia.Utility
         #endregion
 
         #region Bit depth and PixelFormat interactions
-        public static int DecodeFormat(Bitmap bmp)
+        public static int DecodeFormat(this Bitmap bmp)
         {
             int channels, precision; bool alpha; 
             return ImageUtil.DecodeFormat(bmp.PixelFormat, GetPaletteType(bmp.Palette), out channels, out precision, out alpha);

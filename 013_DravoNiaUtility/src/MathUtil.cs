@@ -5,6 +5,9 @@ namespace DravoNia.Utility {
 	/// Useful <c>static</c> methods for the <see cref="System.Math"/> class.
 	/// </summary>
 	public static class MathUtil {
+		/// <summary>Bytes in a megabyte (10^6) and in a mebibyte (2^20).</summary>
+		public const long C_mb = 1000 * 1000, C_mib = 1 << 20;
+
 		/// <summary>
 		/// Similar to integer division (x / divisor) with the exception that it truncates upwards. Unchecked for speed.
 		/// </summary>

@@ -50,7 +50,7 @@ namespace DravoNia.Utility
             {
                 // Raising inMethod: false while triggers run. A trigger that sets a target
                 // property re-enters this method, so cascades follow one change to the next.
-                using (PropertyChangedScope(inMethod: false))
+                using (PropertyChangedScope(notifyAlwaysReset: false))
                 {
                     // A reset notification runs every trigger, whatever its sources, and passes
                     // ResetKey as the changed name.

@@ -144,7 +144,7 @@ namespace DravoNia.Utility {
 		/// Returns a new MemoryStream positioned at 0 holding the source's remaining bytes; the
 		/// source is read to its end.
 		/// </summary>
-		public static MemoryStream Copy(Stream source) {
+		public static MemoryStream Copy(this Stream source) {
 			MemoryStream ms;
 			if ((ms = source as MemoryStream) != null && ms.Position == 0) { // if MemoryStream at position 0, just copy its contents
 				return new MemoryStream(ms.ToArray());

@@ -54,7 +54,7 @@ namespace DravoNia.Utility
                 text.IndexOfAny(StringUtil.Whitespace) != -1;
         }
 
-        public static bool ContainsWhitespace(string text, int startIndex)
+        public static bool ContainsWhitespace(this string text, int startIndex)
         {
             return
                 !string.IsNullOrEmpty(text) &&
@@ -96,7 +96,7 @@ namespace DravoNia.Utility
         #endregion
         #region _FindNearest
 
-        public static string FindNearest(string pattern, IEnumerable<string> candidates)
+        public static string FindNearest(this string pattern, IEnumerable<string> candidates)
         {
             StringDistance sd = new StringDistance();
             // Returns the candidate with the smallest edit distance, or null when there are none.
@@ -116,7 +116,7 @@ namespace DravoNia.Utility
         ///     Partial comment-removing functionality.
         /// </summary>
         /// <param name="text">Could be null</param>
-        public static string TrimComment(string text)
+        public static string TrimComment(this string text)
         {
             return TrimAt(text, CommentMarkers);
         }
