@@ -318,12 +318,12 @@ namespace DravoNia.Utility
 			int i;
 			for ( i = 0 ; i < blocks ; i++ )
 			{
-				inStream.Read( TEMP, 0, BLOCK_SIZE );
+				StreamUtil.ReadAll( inStream, TEMP, 0, BLOCK_SIZE );
 				Buffer.BlockCopy( TEMP, 0, output, i * BLOCK_SIZE, BLOCK_SIZE );
 			}
 
 			int remainder = byteLen - blocks * BLOCK_SIZE;
-			inStream.Read( TEMP, 0, remainder );
+			StreamUtil.ReadAll( inStream, TEMP, 0, remainder );
 			Buffer.BlockCopy( TEMP, 0, output, blocks * BLOCK_SIZE, remainder );
 		}
 

@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using DravoNia.Utility;
+using DravoNia.Utility.Job;
+using Xunit;
+
+namespace ValbeVio.Tests.Utility
+{
+	public class JobAndStringTests
+	{
+		[Fact]
+		public void ProgressFollowsAdvancedItemsAndFinishes()
+		{
+			var pc = new ProgressJobController();
+			bool finished = false;
+			pc.ProgressFinished += (s, e) => finished = true;
+			using (var job = pc.StartJob(4, "outer"))
+			{
+				job.Advance();
+				using (var sub = pc.StartNestedJob(2.0))
+				{
+					sub.Advance();
+					Assert.Equal(0.375, pc.TopBarProgress, 6);
+				}
+				Assert.False(finished);
+			}
+			Assert.Equal(1.0, pc.TopBarProgress);
+			Assert.True(finished);
+		}
+
+		[Fact]
+		public void AbortedControllerStopsTheJob()
+		{
+			var pc = new ProgressJobController();
+			var job = pc.StartJob(3, "work");
+			pc.KillAllJobs();
+			Assert.True(((IJobController)pc).IsAbortFlag());
+			Assert.Throws<AbortException>(() => job.Advance());
+		}
+
+		[Fact]
+		public void NaturalOrderSortsNumbersByValue()
+		{
+			var names = new[] { "img10.tif", "img2.tif", "Img1.tif", "img1.tif" };
+			var sorted = names.OrderBy(n => n, new NaturalStringComparer(false)).ToArray();
+			Assert.Equal(new[] { "Img1.tif", "img1.tif", "img2.tif", "img10.tif" }, sorted);
+		}
+
+		[Fact]
+		public void StringDistancesMeasureEditsAndCommonParts()
+		{
+			var sd = new StringDistance();
+			Assert.Equal(3, sd.LevenshteinDistance("kitten", "sitting"));
+			Assert.Equal(4, sd.LongestCommonSubstring("xabcdy", "zabcdw"));
+			Assert.Equal(4, sd.LongestCommonSubsequence("ABCBDAB", "BDCABA"));
+			Assert.Equal("channel", "chanel".FindNearest(new[] { "mask", "channel", "field" }));
+		}
+	}
+}
