@@ -8,7 +8,7 @@ namespace AlgNeuron_m
     /// <summary>
     /// Contains methods that wrap the native neuron algorithms.
     /// </summary>
-    public class AlgNeuronWrapper
+    public partial class AlgNeuronWrapper
     {
         /// <summary>
         /// Detects dendrites in a 3D image stack.

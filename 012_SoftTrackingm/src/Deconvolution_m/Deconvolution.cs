@@ -50,7 +50,7 @@ namespace Deconvolution_m
         }
     }
 
-    public class DeconvolutionWrapper
+    public partial class DeconvolutionWrapper
     {
         /// <summary>
         /// The private constructor blocks creating instances from outside the class.

@@ -148,7 +148,7 @@ namespace GarraNor
         }
     }
 
-    public class DendriteWrapper4AlgNeuron
+    public partial class DendriteWrapper4AlgNeuron
     {
         private SpineWrapper4AlgNeuron[] spines = null;
         private SpineWrapper4AlgNeuron[] heads = null;
@@ -204,7 +204,7 @@ namespace GarraNor
         }
     };
 
-    public class SpineWrapper4AlgNeuron
+    public partial class SpineWrapper4AlgNeuron
     {
         public int startingIndex;
         public float xStartPoint;

@@ -12,7 +12,7 @@ namespace GarraNor
     /// Holds a dendrite's trace points and the spines attached to it; fields are set only outside
     /// the shown code, since no constructor or setter assigns them.
     /// </summary>
-    public class NeuronDendriteWrapper
+    public partial class NeuronDendriteWrapper
     {
         private NeuronSpineWrapper[] spines;
         private SVPoint3D4AlgNeuron[] trace;
@@ -49,7 +49,7 @@ namespace GarraNor
     /// A spine is a root piece plus branches, with its volume and surface measures carried as
     /// read-only values.
     /// </summary>
-    public class NeuronSpineWrapper
+    public partial class NeuronSpineWrapper
     {
         private NeuronPieceWrapper root;
         private NeuronBranchWrapper[] branches;
@@ -121,7 +121,7 @@ namespace GarraNor
     /// <summary>
     /// The root segment of a spine, exposed only as a copied trace.
     /// </summary>
-    public class NeuronPieceWrapper
+    public partial class NeuronPieceWrapper
     {
         private SVPoint3D4AlgNeuron[] trace;
 

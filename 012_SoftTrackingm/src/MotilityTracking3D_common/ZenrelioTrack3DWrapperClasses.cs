@@ -11,7 +11,7 @@ namespace MotilityTracking3D_common
     /// </summary>
     [Serializable]
     [ModelAttribute(Name = "MotilityTracking3D_ParamsWrapper")]
-    public class MotilityTracking3D_ParamsWrapper {
+    public partial class MotilityTracking3D_ParamsWrapper {
         protected unsafe Mt3d_TrackingParameters* @params;
 
         public unsafe IntPtr WrappedData {

@@ -11,7 +11,7 @@ namespace MotilityTracking_m {
     /// </summary>
     [Serializable]
     [DefaultMember("Item")]
-    public class MotilityTracking_TrackPointWrapper
+    public partial class MotilityTracking_TrackPointWrapper
     {
         /// <summary>
         /// A pointer to the native MotilityTracking_TrackPoint pointer.
@@ -66,7 +66,7 @@ namespace MotilityTracking_m {
     /// Wrapper class for MotilityTracking_Trajectory objects in C++.
     /// </summary>
     [Serializable]
-    public class MotilityTracking_TrajectoryWrapper : ModelBase
+    public partial class MotilityTracking_TrajectoryWrapper : ModelBase
     {
         /// <summary>
         /// Wraps a native trajectory and builds one point wrapper per frame from StartFrame onward.
@@ -486,7 +486,7 @@ namespace MotilityTracking_m {
 
     [Serializable]
     [ModelAttribute(Name = "MotilityTracking_Data")]
-    public class MotilityTracking_DataWrapper : ModelBase, ISerializable, IDisposable
+    public partial class MotilityTracking_DataWrapper : ModelBase, ISerializable, IDisposable
     {
         protected bool isDisposed;
 
@@ -539,7 +539,7 @@ namespace MotilityTracking_m {
                 this.isDisposed = true;
             }
         }
-        public override void Dispose()
+        public virtual void Dispose()
         {
             Dispose(true);
         }
@@ -570,7 +570,7 @@ namespace MotilityTracking_m {
         /// Serialization writes nothing and reading restores nothing, so a deserialized instance
         /// holds no native data.
         /// </summary>
-        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
 
         }

@@ -11,7 +11,7 @@ namespace SoftTracking_m
 	/// </summary>
 	[Serializable]
 	[ModelAttribute(Name = "SoftTrackingData")]
-	public class SoftTrackingDataWrapper : ModelBase, ISerializable, IDisposable
+	public partial class SoftTrackingDataWrapper : ModelBase, ISerializable, IDisposable
 	{
 		protected unsafe SoftTrackingData* trackingData;
 
@@ -40,7 +40,7 @@ namespace SoftTracking_m
 			}
 		}
 
-		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 		}
 
@@ -73,7 +73,7 @@ namespace SoftTracking_m
 			}
 		}
 
-		public override void Dispose()
+		public virtual void Dispose()
 		{
 			Dispose(true);
 		}

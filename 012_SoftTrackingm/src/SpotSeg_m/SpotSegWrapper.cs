@@ -67,7 +67,7 @@ namespace SpotSeg_m
         }
     }  // SpotsLearnedDataWrapper
 
-    public class SpotSegWrapper
+    public partial class SpotSegWrapper
     {
         // Default constructor
         public SpotSegWrapper()

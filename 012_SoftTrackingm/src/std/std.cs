@@ -8,7 +8,7 @@ namespace std
     /// and the size must stay 32 for pointer arithmetic to line up.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal struct NativeBlock
+    internal partial struct NativeBlock
     {
         private long data;
 

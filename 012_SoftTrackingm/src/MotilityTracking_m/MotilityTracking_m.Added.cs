@@ -1,0 +1,195 @@
+// The motility wrappers' halves the decompiled files lack, and the types their callers in 005 and
+// 018 use from this namespace: the managed motility trajectory, the tracking parameters, the
+// tracking data and contact trajectories.
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
+using DravoNia.Modeling;
+
+namespace MotilityTracking_m
+{
+    public partial class MotilityTracking_TrackPointWrapper
+    {
+        public unsafe int ObjectSize { get { return trackPt == null ? -1 : trackPt->objectSize; } set { if (trackPt != null) trackPt->objectSize = value; } }
+        public unsafe int State { get { return trackPt == null ? -1 : trackPt->state; } set { if (trackPt != null) trackPt->state = value; } }
+        public unsafe int processCount { get { return trackPt == null ? -1 : trackPt->processCount; } set { if (trackPt != null) trackPt->processCount = value; } }
+        public unsafe int localMaxRadiusCnt { get { return trackPt == null ? -1 : trackPt->localMaxRadiusCnt; } set { if (trackPt != null) trackPt->localMaxRadiusCnt = value; } }
+        public unsafe int localMinRadiusCnt { get { return trackPt == null ? -1 : trackPt->localMinRadiusCnt; } set { if (trackPt != null) trackPt->localMinRadiusCnt = value; } }
+        public unsafe double XLoc { get { return trackPt == null ? -1 : trackPt->xLoc; } set { if (trackPt != null) trackPt->xLoc = value; } }
+        public unsafe double YLoc { get { return trackPt == null ? -1 : trackPt->yLoc; } set { if (trackPt != null) trackPt->yLoc = value; } }
+        public unsafe double ZLoc { get { return trackPt == null ? -1 : trackPt->zLoc; } set { if (trackPt != null) trackPt->zLoc = value; } }
+        public unsafe double RoiX0 { get { return trackPt == null ? -1 : trackPt->roiX0; } set { if (trackPt != null) trackPt->roiX0 = value; } }
+        public unsafe double RoiY0 { get { return trackPt == null ? -1 : trackPt->roiY0; } set { if (trackPt != null) trackPt->roiY0 = value; } }
+        public unsafe double RoiX1 { get { return trackPt == null ? -1 : trackPt->roiX1; } set { if (trackPt != null) trackPt->roiX1 = value; } }
+        public unsafe double RoiY1 { get { return trackPt == null ? -1 : trackPt->roiY1; } set { if (trackPt != null) trackPt->roiY1 = value; } }
+        public unsafe double MeanIntensity { get { return trackPt == null ? -1 : trackPt->meanIntensity; } set { if (trackPt != null) trackPt->meanIntensity = value; } }
+        public unsafe double VelocityMag { get { return trackPt == null ? -1 : trackPt->velocityMag; } set { if (trackPt != null) trackPt->velocityMag = value; } }
+        public unsafe double VelocityAngle { get { return trackPt == null ? -1 : trackPt->velocityAngle; } set { if (trackPt != null) trackPt->velocityAngle = value; } }
+        public unsafe double LinearDistance { get { return trackPt == null ? -1 : trackPt->linearDistance; } set { if (trackPt != null) trackPt->linearDistance = value; } }
+        public unsafe double AvgLinearDistance { get { return trackPt == null ? -1 : trackPt->avgLinearDistance; } set { if (trackPt != null) trackPt->avgLinearDistance = value; } }
+        public unsafe double CurvatureDistance { get { return trackPt == null ? -1 : trackPt->curvatureDistance; } set { if (trackPt != null) trackPt->curvatureDistance = value; } }
+        public unsafe double AvgCurvatureDistance { get { return trackPt == null ? -1 : trackPt->avgCurvatureDistance; } set { if (trackPt != null) trackPt->avgCurvatureDistance = value; } }
+        public unsafe double CurvatureRate { get { return trackPt == null ? -1 : trackPt->curvatureRate; } set { if (trackPt != null) trackPt->curvatureRate = value; } }
+        public unsafe double LCDistanceRatio { get { return trackPt == null ? -1 : trackPt->lcDistanceRatio; } set { if (trackPt != null) trackPt->lcDistanceRatio = value; } }
+        public unsafe double avgIntensity { get { return trackPt == null ? -1 : trackPt->avgIntensity; } set { if (trackPt != null) trackPt->avgIntensity = value; } }
+        public unsafe double compactness { get { return trackPt == null ? -1 : trackPt->compactness; } set { if (trackPt != null) trackPt->compactness = value; } }
+        public unsafe double ellipseFittingAngle { get { return trackPt == null ? -1 : trackPt->ellipseFittingAngle; } set { if (trackPt != null) trackPt->ellipseFittingAngle = value; } }
+        public unsafe double intensityStdDev { get { return trackPt == null ? -1 : trackPt->intensityStdDev; } set { if (trackPt != null) trackPt->intensityStdDev = value; } }
+        public unsafe double major2minorRatio { get { return trackPt == null ? -1 : trackPt->major2minorRatio; } set { if (trackPt != null) trackPt->major2minorRatio = value; } }
+        public unsafe double maxIntensity { get { return trackPt == null ? -1 : trackPt->maxIntensity; } set { if (trackPt != null) trackPt->maxIntensity = value; } }
+        public unsafe double maxIntensityAngle { get { return trackPt == null ? -1 : trackPt->maxIntensityAngle; } set { if (trackPt != null) trackPt->maxIntensityAngle = value; } }
+        public unsafe double maxPolarRadius { get { return trackPt == null ? -1 : trackPt->maxPolarRadius; } set { if (trackPt != null) trackPt->maxPolarRadius = value; } }
+        public unsafe double minIntensity { get { return trackPt == null ? -1 : trackPt->minIntensity; } set { if (trackPt != null) trackPt->minIntensity = value; } }
+        public unsafe double minIntensityAngle { get { return trackPt == null ? -1 : trackPt->minIntensityAngle; } set { if (trackPt != null) trackPt->minIntensityAngle = value; } }
+        public unsafe double minPolarRadius { get { return trackPt == null ? -1 : trackPt->minPolarRadius; } set { if (trackPt != null) trackPt->minPolarRadius = value; } }
+        public unsafe double norMeanRadius { get { return trackPt == null ? -1 : trackPt->norMeanRadius; } set { if (trackPt != null) trackPt->norMeanRadius = value; } }
+        public unsafe double norProcessMeanRadius { get { return trackPt == null ? -1 : trackPt->norProcessMeanRadius; } set { if (trackPt != null) trackPt->norProcessMeanRadius = value; } }
+        public unsafe double relativeProcessAngleMean { get { return trackPt == null ? -1 : trackPt->relativeProcessAngleMean; } set { if (trackPt != null) trackPt->relativeProcessAngleMean = value; } }
+        public unsafe double relativeProcessAngleStd { get { return trackPt == null ? -1 : trackPt->relativeProcessAngleStd; } set { if (trackPt != null) trackPt->relativeProcessAngleStd = value; } }
+    }
+
+    public partial class MotilityTracking_TrajectoryWrapper
+    {
+        public unsafe Int32 ParentID { get { return this.trajectory == null ? -1 : this.trajectory->parentId; } }
+        public unsafe Int32 Child1ID { get { return this.trajectory == null ? -1 : this.trajectory->child1Id; } }
+        public unsafe Int32 Child2ID { get { return this.trajectory == null ? -1 : this.trajectory->child2Id; } }
+    }
+
+    public partial class MotilityTracking_DataWrapper
+    {
+        protected MotilityTracking_TrajectoryWrapper[] trajectories = new MotilityTracking_TrajectoryWrapper[0];
+
+        public unsafe MotilityTracking_DataWrapper()
+        {
+            this.trackingData = (MotilityTracking_Data*)Module1.Allocate((ulong)sizeof(MotilityTracking_Data));
+        }
+
+        /// <summary>One wrapper per native track the engine produced.</summary>
+        public MotilityTracking_TrajectoryWrapper[] Trajectories
+        {
+            get { return trajectories; }
+            set
+            {
+                trajectories = value ?? new MotilityTracking_TrajectoryWrapper[0];
+                unsafe { this.trackingData->count = trajectories.Length; }
+            }
+        }
+    }
+
+    /// <summary>A motility track in managed form: one TrajectoryPoint per frame from StartFrame.</summary>
+    [Serializable]
+    public class MotilityTrajectory : ObjectTracking_m.Trajectory
+    {
+        protected PolarFeaturesWrapper[] polarFeaturesList;
+
+        public MotilityTrajectory() : base() { }
+
+        public MotilityTrajectory(int numFrames) : base(numFrames)
+        {
+            polarFeaturesList = new PolarFeaturesWrapper[Math.Max(numFrames, 0)];
+        }
+
+        /// <summary>Polar process features per point, filled by the polar measurement pass.</summary>
+        public PolarFeaturesWrapper[] PolarFeaturesList
+        {
+            get { return polarFeaturesList; }
+        }
+    }
+
+    /// <summary>Two tracks in contact over a frame span; SumVx/SumVy/SumVz sum the contact centre over the frames.</summary>
+    [Serializable]
+    public class ContactTrajectory : ObjectTracking_m.Trajectory
+    {
+        protected int firstTrajectoryID;
+        protected int secondTrajectoryID;
+        protected int[][] contactPixels;
+
+        public ContactTrajectory(int firstTrajectoryID, int secondTrajectoryID, int numFrames) : base(numFrames)
+        {
+            this.firstTrajectoryID = firstTrajectoryID;
+            this.secondTrajectoryID = secondTrajectoryID;
+            contactPixels = new int[Math.Max(numFrames, 0)][];
+        }
+
+        public int FirstTrajectoryID { get { return firstTrajectoryID; } }
+        public int SecondTrajectoryID { get { return secondTrajectoryID; } }
+
+        /// <summary>The contact pixels of frame index as packed x, y, z triples (empty when none).</summary>
+        public int[] get_ContactPixels(int index)
+        {
+            return contactPixels[index] ?? new int[0];
+        }
+
+        public void set_ContactPixels(int index, int[] pixels)
+        {
+            contactPixels[index] = pixels;
+        }
+    }
+
+    /// <summary>Settings of the motility tracker; the defaults are those of a new sub-recipe.</summary>
+    [Serializable]
+    public class MotilityTrackingParamsWrapper
+    {
+        public enum MergeOption { None, Merge }
+
+        public int minObjectSize = 50;
+        public int maxObjectSize = 3000;
+        public float splitThreshold = 0.5f;
+        public float mergeThreshold = 0.5f;
+        public bool cutUsingCentroids;
+        public bool ignoreSmallMatches;
+        public bool uniqueMutualMatchesOnly = true;
+        public bool objToObjOverlap = true;
+        public MergeOption mergeOption;
+        public bool allowSplit = true;
+        public int sizeConstraintPct = -1;
+        public int minTrajLengthForMerge;
+        public bool removeShortTrackWhenMerging;
+        public bool detect3DContacts;
+        public int minFramesToBecomeClustered = 1;
+        public int maxSearchRange = 1000;
+        public bool trackWithConfidenceImg;
+        public int trackWithConfidenceType;
+        public int bimodalThresholdOffset;
+        public int seedContrastThreshold = 13;
+        public int stabilityFrames = 5;
+        public int minSeedSize = 50;
+        public int smoothingKernelSize = 5;
+        public int confScaleFactor = 1;
+        public int maskShrinkingKernelSize = 1;
+        public bool considerOpticalFlowOnChannelImage = true;
+    }
+
+    /// <summary>The motility tracker's result: its tracks and the contacts between them.</summary>
+    [Serializable]
+    public class MotilityTrackingDataWrapper : IDisposable
+    {
+        protected MotilityTrajectory[] trajectories = new MotilityTrajectory[0];
+        protected ContactTrajectory[] contactTrajectories = new ContactTrajectory[0];
+
+        public MotilityTrajectory[] Trajectories
+        {
+            get { return trajectories; }
+            set { trajectories = value ?? new MotilityTrajectory[0]; }
+        }
+
+        /// <summary>The same tracks, as the managed objects the tracked-object pass walks.</summary>
+        public MotilityTrajectory[] ManagedTrajectories
+        {
+            get { return trajectories; }
+        }
+
+        public ContactTrajectory[] ContactTrajectories
+        {
+            get { return contactTrajectories; }
+            set { contactTrajectories = value ?? new ContactTrajectory[0]; }
+        }
+
+        public void Dispose()
+        {
+            trajectories = new MotilityTrajectory[0];
+            contactTrajectories = new ContactTrajectory[0];
+            GC.SuppressFinalize(this);
+        }
+    }
+}
