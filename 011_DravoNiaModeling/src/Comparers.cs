@@ -14,6 +14,15 @@ namespace DravoNia.Modeling
         Type,
         Source,
         Time,
+        Id,
+        TransientID,
+        Tag,
+        Color,
+        Comment,
+        ImageSize,
+        ObjectType = Type,
+        ModelType = Type,
+        Text = Name,
     }
 
     public enum SessionComparison
@@ -21,6 +30,9 @@ namespace DravoNia.Modeling
         Begin,
         End,
         Agent,
+        Name,
+        Type,
+        ID,
     }
 
     /// <summary>
@@ -40,6 +52,7 @@ namespace DravoNia.Modeling
         Group,
         Inputs,
         Origin,
+        Property,
     }
 
     public enum AgentComparison
@@ -47,6 +60,9 @@ namespace DravoNia.Modeling
         Name,
         Group,
         Role,
+        Type,
+        ID,
+        Text = Name,
     }
 
     #endregion

@@ -57,7 +57,7 @@ namespace DravoNia.Modeling
             bindingType = bindingMethod.DeclaringType.AssemblyQualifiedName;
             this.bindingMethod = bindingMethod.Name;
 
-            object[] classAttrs = bindingMethod.DeclaringType.GetCustomAttributes(typeof(Documentation.GroupAttribute), true);
+            object[] classAttrs = bindingMethod.DeclaringType.GetCustomAttributes(typeof(GroupAttribute), true);
             if (classAttrs.Length == 1)
             {
                 GroupAttribute groupAttr = (GroupAttribute)classAttrs[0];

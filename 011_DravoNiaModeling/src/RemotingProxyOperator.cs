@@ -69,7 +69,7 @@ namespace DravoNia.Modeling
 				{
 					ParameterInfo minfp = ps[pin.Position];
 					Type ptype = minfp.ParameterType;
-					if (pin.Degree == PinDegree.Single)
+					if (pin.Degree == OperatorPinDegree.One)
 					{
 						if (ptype != pin.Type)
 						{
@@ -105,7 +105,7 @@ namespace DravoNia.Modeling
 				{
 					// Position -1 marks the return value; any other position indexes a parameter.
 					Type ptype = pin.Position == -1 ? minf.ReturnType : ps[pin.Position].ParameterType;
-					if (pin.Degree == PinDegree.Single)
+					if (pin.Degree == OperatorPinDegree.One)
 					{
 						if (ptype != pin.Type)
 						{

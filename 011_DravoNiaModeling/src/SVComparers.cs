@@ -6,17 +6,6 @@ using DravoNia.Utility;
 namespace DravoNia.Modeling
 {
     /// <summary>
-    /// Specifies how to compare two objects of the IModel interface.
-    /// </summary>
-    public enum ModelComparison
-    {
-        Name,
-        Type,
-        Source,
-        Time
-    }
-
-    /// <summary>
     /// Compares two objects of the IModel interface on the basis of their Name,
     /// Type, Source, or Time.  IModel.ID is used as a tiebreaker.  The
     /// comparison processes the serial elements of attributes lexicographically,
@@ -208,17 +197,6 @@ namespace DravoNia.Modeling
             // their IDs are equal.
             return x.ID.CompareTo(y.ID);
         }
-    }
-
-    /// <summary>
-    /// Specifies how to compare two objects of the IOperator interface.
-    /// </summary>
-    public enum OpComparison
-    {
-        Group,
-        Name,
-        Origin,
-        Inputs
     }
 
     /// <summary>

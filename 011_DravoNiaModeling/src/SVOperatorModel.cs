@@ -3,15 +3,6 @@ using System;
 namespace DravoNia.Modeling {
     #region Operator Result Support
 
-    [Serializable]
-    public enum ResultType
-    {
-        /// <summary>
-        /// Success is the first member, so a new Result has the Effect Success.
-        /// </summary>
-        Success, Error, Cancel, Retry
-    }
-
     /// <summary>
     /// A Result holds an action, its effect, the pin involved and a value. Every field defaults to
     /// null, or to Success for Effect.

@@ -170,11 +170,11 @@ namespace ValbeVio.MainApplication
             if (SVNetReactorLicenseControl.Active)
                 new SVNetReactorLicenseControl();
             else if (MainGUI.GlobalInfo.ProductConfiguration == MainGUI.ProductConfig.Basic)
-                new ValbeVioQuantLicenseControl();
+                new SVCellQuantLicenseControl();
             else if (MainGUI.GlobalInfo.ProductConfiguration == MainGUI.ProductConfig.Advanced)
                 new SVHaspLicenseControl();
             else
-                new ValbeVioQuantLicenseControl();
+                new SVCellQuantLicenseControl();
             
          
             object[] attr = null;
