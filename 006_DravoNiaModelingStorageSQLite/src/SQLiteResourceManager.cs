@@ -85,6 +85,8 @@ namespace DravoNia.Modeling.Storage.SQLite
 			// New=False means the file must already exist. The constructor creates it through
 			// CreateDb when it is missing.
 			this.cxString = String.Format("Data Source={0};New=False;UTF8Encoding=True;Version=3", path);
+			// Read, Write and Delete use the cache whenever it is enabled, so it is created here.
+			this.CacheEnabled = true;
 			
 			if (!File.Exists(path)) {
 				// Each statement sits on its own line because CreateDb splits the DDL on '\n'.
@@ -752,7 +754,7 @@ namespace DravoNia.Modeling.Storage.SQLite
 			
 			// A cache hit bypasses both the loader and the database. In protected mode the caller
 			// gets a clone, so changing it cannot alter the cached value.
-			if (cacheEnabled && cache.GetValue(blk, ref data)) {
+			if (cacheEnabled && cache.GetValue(blk, out data)) {
 				if (protectedMode && data is ICloneable) {
 					try {
 						data = ((ICloneable)data).Clone();

@@ -1,5 +1,5 @@
 // Stands in for System.Data.SQLite's SQLiteConnection: hands on to Microsoft.Data.Sqlite's SqliteConnection
-// (SQLitePCLRaw bundle_sqlite3, the system's libsqlite3). The connection string is translated: Data Source,
+// (SQLitePCLRaw bundle_sqlite3, the system's libsqlite3). The connection string is translated: Data Source, New=False,
 // Read Only and FailIfMissing are kept, pooling is off (as in System.Data.SQLite), other keys are dropped.
 // No enlisting in System.Transactions: callers that share one connection in a transaction keep working.
 using System.Data.Common;
@@ -28,6 +28,7 @@ namespace System.Data.SQLite
                 SqliteConnectionStringBuilder cs = new SqliteConnectionStringBuilder { Pooling = false };
                 object v;
                 if (given.TryGetValue("Data Source", out v) || given.TryGetValue("DataSource", out v)) cs.DataSource = v.ToString();
+                if (given.TryGetValue("New", out v) && !bool.Parse(v.ToString())) cs.Mode = SqliteOpenMode.ReadWrite;
                 if (given.TryGetValue("FailIfMissing", out v) && bool.Parse(v.ToString())) cs.Mode = SqliteOpenMode.ReadWrite;
                 if (given.TryGetValue("Read Only", out v) && bool.Parse(v.ToString())) cs.Mode = SqliteOpenMode.ReadOnly;
                 Inner.ConnectionString = cs.ToString();
