@@ -5,6 +5,8 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 	using DravoNia.Utility;
+	using Point = FENDEVO.Native.Point;
+	using Line = FENDEVO.Native.Line;
 	namespace FENDEVO
 	{
 
@@ -12,9 +14,9 @@ using System.Runtime.InteropServices;
 		{
 				protected unsafe Line* line;
 
-			public override unsafe nint Native
+			public override unsafe System.IntPtr Native
 			{
-				get { nint ptr = new  nint((void*)line); return ptr; }	
+				get { System.IntPtr ptr = new  System.IntPtr((void*)line); return ptr; }	
 				set { line = (Line*)(value).ToPointer(); }
 			}
 
@@ -24,6 +26,30 @@ using System.Runtime.InteropServices;
 				// A is read as the first float of the native line.
 				get { return *(float*)line; }
 				set { *(float*)line = value; }
+			}
+
+			[Category("Components")]
+			public  unsafe float  B
+			{
+				get { return ((float*)line)[1]; }
+				set { ((float*)line)[1] = value; }
+			}
+
+			[Category("Components")]
+			public  unsafe float  C
+			{
+				get { return ((float*)line)[2]; }
+				set { ((float*)line)[2] = value; }
+			}
+
+			public  unsafe SVLine()
+			{
+				line = (Line*)Module1.@new((ulong)sizeof(Line));
+			}
+
+			public  SVLine(PointF p0, PointF p1) : this()
+			{
+				Fit(p0, p1);
 			}
 
 			[Category("Info")]
@@ -73,13 +99,13 @@ using System.Runtime.InteropServices;
 			public  void  Dispose()
 			{
 				GC.SuppressFinalize(this);
-				Finalize();
+				GetType().GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
 			}
 		};
 	}
 
 	[StructLayout(LayoutKind.Sequential, Size = 32)]
-	public struct IpRect
+	public partial struct IpRect
 	{
 		private int				_dummy;
 

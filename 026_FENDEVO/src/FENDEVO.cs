@@ -1,7 +1,8 @@
+using Point = FENDEVO.Native.Point;
 namespace FENDEVO {
     public abstract class WrapperType {
         [System.ComponentModel.Browsable(false)]
-        public abstract nint Native {
+        public abstract System.IntPtr Native {
             get;
             set;
         }
@@ -20,15 +21,30 @@ namespace FENDEVO {
         /// the pointee must outlive the wrapper.
         /// </summary>
         protected unsafe Point* point;
-        public override unsafe nint Native {
+        public override unsafe System.IntPtr Native {
             get {
-                nint a = new System.IntPtr((void*)point);
+                System.IntPtr a = new System.IntPtr((void*)point);
                 return a;
             }
             set {
                 // Assigning only rebinds the pointer; the previous native point is neither copied
                 // nor released.
                 point = (Point*)((System.IntPtr)value).ToPointer();
+            }
+        }
+        /// <summary>
+        /// Allocates its own native point at (0, 0).
+        /// </summary>
+        public unsafe SVPoint() {
+            point = (Point*)Module1.@new((ulong)sizeof(Point));
+        }
+        [System.ComponentModel.Category("Components")]
+        public unsafe float Y {
+            get {
+                return ((float*)point)[1];
+            }
+            set {
+                ((float*)point)[1] = value;
             }
         }
         [System.ComponentModel.Category("Components")]
@@ -100,14 +116,14 @@ namespace FENDEVO {
         protected bool isDisposed;
         protected unsafe IpPolygon* polygon;
         protected System.Collections.ArrayList points;
-        public override unsafe nint Native {
+        public override unsafe System.IntPtr Native {
             get {
                 // Only the getter checks disposal; the setter still rebinds the pointer on a
                 // disposed instance.
                 if ((bool)isDisposed) {
                     throw new System.ObjectDisposedException((string)null);
                 }
-                nint a = new System.IntPtr((void*)polygon);
+                System.IntPtr a = new System.IntPtr((void*)polygon);
                 return a;
             }
             set {
@@ -162,6 +178,66 @@ namespace FENDEVO {
         public virtual void Dispose() {
             Dispose(true);
         }
+        public unsafe SVPolygon() {
+            polygon = (IpPolygon*)Module1.@new((ulong)sizeof(IpPolygon));
+            points = new System.Collections.ArrayList();
+        }
+        public SVPolygon(System.Drawing.PointF[] points) : this() {
+            Points = points;
+        }
+        public SVPolygon(System.Collections.IList points) : this() {
+            Set(new System.Collections.ArrayList(points));
+        }
+        ~SVPolygon() {
+            Dispose(false);
+        }
+        /// <summary>
+        /// Keeps the list of boxed PointF values and writes the points to the native polygon.
+        /// </summary>
+        protected unsafe void Set(System.Collections.ArrayList list) {
+            points = list;
+            Module1.SetPolygonPoints(polygon, list == null ? null : (System.Drawing.PointF[])list.ToArray(typeof(System.Drawing.PointF)));
+        }
+        [System.ComponentModel.Category("Info")]
+        public unsafe int X0 {
+            get { return polygon->x0; }
+            set { polygon->x0 = value; }
+        }
+        [System.ComponentModel.Category("Info")]
+        public unsafe int Y0 {
+            get { return polygon->y0; }
+            set { polygon->y0 = value; }
+        }
+        [System.ComponentModel.Category("Info")]
+        public unsafe int X1 {
+            get { return polygon->x1; }
+            set { polygon->x1 = value; }
+        }
+        [System.ComponentModel.Category("Info")]
+        public unsafe int Y1 {
+            get { return polygon->y1; }
+            set { polygon->y1 = value; }
+        }
+        [System.ComponentModel.Category("Components")]
+        public unsafe int Label {
+            get { return polygon->label; }
+            set { polygon->label = value; }
+        }
+        [System.ComponentModel.Category("Components")]
+        public unsafe float Weight {
+            get { return polygon->weight; }
+            set { polygon->weight = value; }
+        }
+        [System.ComponentModel.Category("Components")]
+        public unsafe bool IsClosed {
+            get { return polygon->closed != 0; }
+            set { polygon->closed = value ? 1 : 0; }
+        }
+        [System.ComponentModel.Category("Components")]
+        public unsafe bool IsBackground {
+            get { return polygon->background != 0; }
+            set { polygon->background = value ? 1 : 0; }
+        }
     }
     public class DendriteWrapper {
         private SpineWrapper[] spines;
@@ -171,6 +247,16 @@ namespace FENDEVO {
         private float length;
         private float volume;
         public DendriteWrapper() {
+        }
+        internal DendriteWrapper(SVPoint3D[] trace, float[] traceRadii, SpineWrapper[] spines, float length, float volume) {
+            this.trace = trace;
+            this.traceRadii = traceRadii;
+            this.spines = spines;
+            this.length = length;
+            this.volume = volume;
+            foreach (SpineWrapper spine in spines) {
+                spine.Parent = this;
+            }
         }
         public SVPoint3D[] Trace {
             get {
@@ -216,6 +302,15 @@ namespace FENDEVO {
         private float spineLength;
         private SVPoint3D[] trace;
         private float[] traceRadii;
+        /// <summary>
+        /// A spine known by its head: the whole spine is taken as its head.
+        /// </summary>
+        internal SpineWrapper(SVPoint3D headCentroid, float volume) {
+            this.headCentroid = headCentroid;
+            wholeVolume = headVolume = volume;
+            trace = new SVPoint3D[] { headCentroid };
+            traceRadii = new float[] { 1f };
+        }
         /// <summary>
         /// Settable so a spine can be linked to its dendrite after construction; nothing keeps it
         /// in step with that dendrite's Spines.

@@ -425,6 +425,181 @@ public partial class SVImage : WrapperType, IDisposable, ISerializable, IPixelRo
         return (int)Module1.GetImageDataSize(ipImage);
     }
 
+    public SVImage()
+    {
+    }
+
+    /// <summary>
+    /// Wraps native image data; a wrapping instance never frees it.
+    /// </summary>
+    public unsafe SVImage(IntPtr native, [MarshalAs(UnmanagedType.U1)] bool wrapping)
+    {
+        ipImage = (IpImage*)native.ToPointer();
+        isWrapping = wrapping;
+    }
+
+    public SVImage(int width, int height, int precision)
+    {
+        Allocate(width, height, precision);
+    }
+
+    /// <summary>
+    /// Creates an image from pixel bytes; the precision follows from the bytes per pixel.
+    /// </summary>
+    public SVImage(byte[] pixelData, int width, int height)
+    {
+        if (pixelData == null) {
+            throw new ArgumentNullException("pixelData");
+        }
+        Allocate(width, height, width * height == 0 ? 8 : pixelData.Length / (width * height) * 8);
+        SetData(pixelData);
+    }
+
+    protected SVImage(SerializationInfo info, StreamingContext context)
+    {
+        Allocate(info.GetInt32("Width"), info.GetInt32("Height"), info.GetInt32("Precision"));
+        SetData((byte[])info.GetValue("Data", typeof(byte[])));
+    }
+
+    ~SVImage()
+    {
+        Dispose(false);
+    }
+
+    [SecurityPermission(SecurityAction.Demand, SerializationFormatter = true)]
+    public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+    {
+        info.AddValue("Width", Width);
+        info.AddValue("Height", Height);
+        info.AddValue("Precision", Precision);
+        info.AddValue("Data", GetData());
+    }
+
+    /// <summary>
+    /// Gets the height of the image.
+    /// </summary>
+    [Category("Info")]
+    public virtual unsafe int Height
+    {
+        get
+        {
+            if (IsAllocated == false) {
+                return 0;
+            }
+            return Module1.GetImageHeight(ipImage);
+        }
+    }
+
+    /// <summary>
+    /// Gets the number of bits per pixel.
+    /// </summary>
+    [Category("Info")]
+    public virtual unsafe int Precision
+    {
+        get
+        {
+            if (IsAllocated == false) {
+                return 0;
+            }
+            return Module1.GetImagePrecision(ipImage);
+        }
+    }
+
+    /// <summary>
+    /// Gets whether the image holds native pixel data.
+    /// </summary>
+    [Browsable(false)]
+    public unsafe bool IsAllocated
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return ipImage != null && Module1.IsAllocated(ipImage);
+        }
+    }
+
+    public override unsafe long Cost
+    {
+        get
+        {
+            return (IsAllocated == false ? 0 : (long)Module1.GetImageStride(ipImage) * Height);
+        }
+    }
+
+    /// <summary>
+    /// Gets a copy of the pixel data, row after row.
+    /// </summary>
+    public unsafe byte[] GetData()
+    {
+        if (IsAllocated == false) {
+            throw new InvalidOperationException("Image is not allocated.");
+        }
+        byte[] data = new byte[Cost];
+        Marshal.Copy(GetDataPtr(), data, 0, data.Length);
+        return data;
+    }
+
+    public unsafe ushort[] GetDataAsShort()
+    {
+        if (Precision != 16) {
+            throw new InvalidOperationException("Image precision is not 16 bits.");
+        }
+        ushort[] data = new ushort[Width * Height];
+        byte[] bytes = GetData();
+        Buffer.BlockCopy(bytes, 0, data, 0, bytes.Length);
+        return data;
+    }
+
+    /// <summary>
+    /// Gets a copy of one row of pixel data.
+    /// </summary>
+    public unsafe byte[] GetRow(int index)
+    {
+        if (IsAllocated == false) {
+            throw new InvalidOperationException("Image is not allocated.");
+        }
+        if (index < 0 || index >= Height) {
+            throw new ArgumentOutOfRangeException("index");
+        }
+        byte[] row = new byte[Module1.GetImageStride(ipImage)];
+        Marshal.Copy(new IntPtr(Module1.GetRowData(ipImage, index)), row, 0, row.Length);
+        return row;
+    }
+
+    /// <summary>
+    /// Gets a new image holding the given region of this image.
+    /// </summary>
+    public unsafe SVImage GetCrop(int x, int y, int width, int height)
+    {
+        if (IsAllocated == false) {
+            throw new InvalidOperationException("Image is not allocated.");
+        }
+        SVImage crop = new SVImage(width, height, Precision);
+        SVImageProcessor.Default.GetRoi(this, new SVRoi(x, y, x + width - 1, y + height - 1), crop, 0);
+        return crop;
+    }
+
+    /// <summary>
+    /// Writes the given image into this image with its top-left corner at (x, y).
+    /// </summary>
+    public unsafe void SetFromCrop(int x, int y, SVImage image)
+    {
+        if (IsAllocated == false || image.IsAllocated == false) {
+            throw new InvalidOperationException("Image is not allocated.");
+        }
+        SVImageProcessor.Default.CopyRoi(image, this, new SVRoi(x, y, x + image.Width - 1, y + image.Height - 1));
+    }
+
+    /// <summary>
+    /// Sets the image data from a native row-wise image.
+    /// </summary>
+    public unsafe void SetFromRowWise(IntPtr rowWiseImage)
+    {
+        Deallocate();
+        IpImage* buffer = (IpImage*)Module1.@new(168ul);
+        ipImage = Module1.InitImage(buffer, (IpRowWiseImage*)rowWiseImage.ToPointer());
+    }
+
     private unsafe void setData(uint* pixelData)
     {
         if (IsAllocated == false) {
@@ -756,6 +931,156 @@ public partial class SVRowWiseImage : WrapperType, IDisposable, IPixelRowSource
         return true;
     }
 
+    public SVRowWiseImage()
+    {
+    }
+
+    /// <summary>
+    /// Wraps native row-wise image data; a wrapping instance never frees it.
+    /// </summary>
+    public unsafe SVRowWiseImage(IntPtr native, [MarshalAs(UnmanagedType.U1)] bool wrapping)
+    {
+        ipImage = (IpRowWiseImage*)native.ToPointer();
+        isWrapping = wrapping;
+    }
+
+    public SVRowWiseImage(int width, int height, int precision)
+    {
+        Allocate(width, height, precision);
+    }
+
+    /// <summary>
+    /// Creates an image from pixel bytes; the precision follows from the bytes per pixel.
+    /// </summary>
+    public SVRowWiseImage(byte[] pixelData, int width, int height)
+    {
+        if (pixelData == null) {
+            throw new ArgumentNullException("pixelData");
+        }
+        Allocate(width, height, width * height == 0 ? 8 : pixelData.Length / (width * height) * 8);
+        SetData(pixelData);
+    }
+
+    ~SVRowWiseImage()
+    {
+        Dispose(false);
+    }
+
+    [Category("Info")]
+    public virtual unsafe int Height
+    {
+        get
+        {
+            if (IsAllocated == false) {
+                return 0;
+            }
+            return Module1.GetImageHeight(ipImage);
+        }
+    }
+
+    [Category("Info")]
+    public virtual unsafe int Precision
+    {
+        get
+        {
+            if (IsAllocated == false) {
+                return 0;
+            }
+            return Module1.GetImagePrecision(ipImage);
+        }
+    }
+
+    [Browsable(false)]
+    public unsafe bool IsAllocated
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return ipImage != null && Module1.IsAllocated(ipImage);
+        }
+    }
+
+    /// <summary>
+    /// Sets every pixel to the given value.
+    /// </summary>
+    public unsafe void ConstFill(int val)
+    {
+        if (IsAllocated == false) {
+            throw new InvalidOperationException("Image is not allocated.");
+        }
+        Module1.SetRowWiseImageSingleRow(ipImage, (uint)val);
+    }
+
+    /// <summary>
+    /// Gets the native pointer to the pixels of a row.
+    /// </summary>
+    public unsafe IntPtr GetDataPtr(int row)
+    {
+        if (IsAllocated == false) {
+            throw new InvalidOperationException("Image is not allocated.");
+        }
+        if (row < 0 || row >= Height) {
+            throw new ArgumentOutOfRangeException("row");
+        }
+        return new IntPtr((void*)Module1.GetRowData(ipImage, row));
+    }
+
+    /// <summary>
+    /// Gets a copy of one row of pixel data.
+    /// </summary>
+    public unsafe byte[] GetRow(int index)
+    {
+        IntPtr ptr = GetDataPtr(index);
+        byte[] row = new byte[Module1.GetImageStride(ipImage)];
+        Marshal.Copy(ptr, row, 0, row.Length);
+        return row;
+    }
+
+    public ushort[] GetRowAsShort(int index)
+    {
+        byte[] row = GetRow(index);
+        ushort[] values = new ushort[row.Length / 2];
+        Buffer.BlockCopy(row, 0, values, 0, values.Length * 2);
+        return values;
+    }
+
+    public uint[] GetRowAsInt(int index)
+    {
+        byte[] row = GetRow(index);
+        uint[] values = new uint[row.Length / 4];
+        Buffer.BlockCopy(row, 0, values, 0, values.Length * 4);
+        return values;
+    }
+
+    /// <summary>
+    /// Writes one row of pixel data; the row must hold exactly one row of bytes.
+    /// </summary>
+    public unsafe void SetRow(int index, byte[] row)
+    {
+        IntPtr ptr = GetDataPtr(index);
+        if (row == null || row.Length != Module1.GetImageStride(ipImage)) {
+            throw new ArgumentException("Can't write to image. The row does not match image dimensions.");
+        }
+        Marshal.Copy(row, 0, ptr, row.Length);
+    }
+
+    /// <summary>
+    /// Gets a copy of the pixel data, row after row.
+    /// </summary>
+    public byte[] GetData()
+    {
+        int height = Height;
+        if (height == 0) {
+            return new byte[0];
+        }
+        byte[] data = new byte[Cost];
+        int stride = data.Length / height;
+        for (int y = 0; y < height; ++y) {
+            Buffer.BlockCopy(GetRow(y), 0, data, y * stride, stride);
+        }
+        return data;
+    }
+
     private unsafe void setData(uint* pixelData)
     {
         if (IsAllocated == false) {
@@ -818,7 +1143,9 @@ public class SV1DProjection : WrapperType
     public enum SV1DProjectionType : ushort
     {
         Vertical = 1,
-        Horizontal = 0
+        Horizontal = 0,
+        SV_1D_PROJECTION_TYPE_VERTICAL = 1,
+        SV_1D_PROJECTION_TYPE_HORIZONTAL = 0
     }
 
     private unsafe Ip1DProjection* projResult;
@@ -889,6 +1216,48 @@ public partial class SVImageStack : WrapperType, IDisposable
     private bool isDisposed;
 
     private unsafe NativeImageStack* ipStack;
+
+    public unsafe SVImageStack()
+    {
+        ipStack = (NativeImageStack*)Module1.@new((ulong)sizeof(NativeImageStack));
+    }
+
+    public SVImageStack(int numImages) : this()
+    {
+        Allocate(numImages);
+    }
+
+    ~SVImageStack()
+    {
+        Dispose(false);
+    }
+
+    /// <summary>
+    /// Gets the number of images in the stack.
+    /// </summary>
+    [Category("Info")]
+    public unsafe int NumImages
+    {
+        get
+        {
+            return ipStack == null ? 0 : Module1.GetStackCount(ipStack);
+        }
+    }
+
+    protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (isDisposed == false) {
+            if (ipStack != null) {
+                Module1.ClearStack(ipStack);
+                Module1.delete(ipStack);
+                ipStack = null;
+            }
+            if (disposing == true) {
+                GC.SuppressFinalize(this);
+            }
+            isDisposed = true;
+        }
+    }
 
     /// <summary>
     /// Gets and sets the native data. 
@@ -1160,6 +1529,43 @@ public partial class SVRowWiseImageStack : WrapperType, IDisposable
     private bool isDisposed;
 
     private unsafe RawRowWiseImageStack* ipStack;
+
+    public unsafe SVRowWiseImageStack()
+    {
+        ipStack = (RawRowWiseImageStack*)Module1.@new((ulong)sizeof(RawRowWiseImageStack));
+    }
+
+    ~SVRowWiseImageStack()
+    {
+        Dispose(false);
+    }
+
+    /// <summary>
+    /// Gets the number of images in the stack.
+    /// </summary>
+    [Category("Info")]
+    public unsafe int NumImages
+    {
+        get
+        {
+            return ipStack == null ? 0 : Module1.GetStackCount(ipStack);
+        }
+    }
+
+    protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (isDisposed == false) {
+            if (ipStack != null) {
+                Module1.ClearStack(ipStack);
+                Module1.delete(ipStack);
+                ipStack = null;
+            }
+            if (disposing == true) {
+                GC.SuppressFinalize(this);
+            }
+            isDisposed = true;
+        }
+    }
     #pragma warning restore 1591
 
     /// <summary>
@@ -1339,7 +1745,16 @@ public class SV3DProjection
         Median = 2,
         Mean = 3,
         Mask = 4,
-        HSEdf = 5
+        HSEdf = 5,
+        SV3DPROJ_MIN = 0,
+        SV3DPROJ_MAX = 1,
+        SV3DPROJ_MEDIAN = 2,
+        SV3DPROJ_MEAN = 3,
+        MinIP = 0,
+        MaxIP = 1,
+        MaximumIntensity = 1,
+        MedianIP = 2,
+        AverageIP = 3
     }
     #pragma warning restore 3001, 3002, 3010
 

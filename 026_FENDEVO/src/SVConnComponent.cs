@@ -340,6 +340,39 @@ namespace FENDEVO
 
 		unsafe protected ConnComponentsResult* ccResult;//storage for connectivity structure array
 
+		unsafe public SVConnComponentsResult()
+		{
+			ccResult = (ConnComponentsResult*)Module1.@new((ulong)sizeof(ConnComponentsResult));
+		}
+
+		~SVConnComponentsResult()
+		{
+			Dispose(false);
+		}
+
+		//! Number of connected components
+		unsafe public int NumCC
+		{
+			get
+			{
+				return ccResult[0].numCC;
+			}
+		}
+
+		unsafe private T[] Select<T>(Func<ConnComponent, T> field)
+		{
+			T[] values = new T[NumCC];
+			for (int i = 0; i < values.Length; i++)
+				values[i] = field(ccResult[0].items[i]);
+			return values;
+		}
+
+		public UInt16[] CCXMin { get { return Select(c => c.xMin); } }
+		public UInt16[] CCXMax { get { return Select(c => c.xMax); } }
+		public UInt16[] CCYMin { get { return Select(c => c.yMin); } }
+		public UInt16[] CCYMax { get { return Select(c => c.yMax); } }
+		public UInt32[] CCArea { get { return Select(c => c.area); } }
+
 		unsafe public override IntPtr Native
 		{
 			get

@@ -12,6 +12,27 @@ namespace FENDEVO
 	{
 		private unsafe ConnComponentsResult3D* conn;
 
+		unsafe public SVConnComponentsResult3D()
+		{
+			conn = (ConnComponentsResult3D*)Module1.@new((ulong)sizeof(ConnComponentsResult3D));
+		}
+
+		unsafe private int[] Select(Func<ConnComponent3D, int> field)
+		{
+			int[] values = new int[conn[0].numCC];
+			for (int i = 0; i < values.Length; i++)
+				values[i] = field(conn[0].items[i]);
+			return values;
+		}
+
+		public int[] CCXMin { get { return Select(c => c.xMin); } }
+		public int[] CCXMax { get { return Select(c => c.xMax); } }
+		public int[] CCYMin { get { return Select(c => c.yMin); } }
+		public int[] CCYMax { get { return Select(c => c.yMax); } }
+		public int[] CCZMin { get { return Select(c => c.zMin); } }
+		public int[] CCZMax { get { return Select(c => c.zMax); } }
+		public int[] CCVolume { get { return Select(c => c.volume); } }
+
 		unsafe public void display()
 		{
 			// This native call releases the component data, so any arrays previously read from

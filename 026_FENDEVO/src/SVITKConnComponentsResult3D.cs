@@ -14,6 +14,36 @@ namespace FENDEVO
 		/// </summary>
 		unsafe private ItkCCResult3D* m_conn;
 
+		unsafe public SVITKConnComponentsResult3D()
+		{
+			m_conn = (ItkCCResult3D*)Module1.@new((ulong)sizeof(ItkCCResult3D));
+		}
+
+		//! Number of created connected components
+		unsafe public int numCC
+		{
+			get
+			{
+				return m_conn[0].numCC;
+			}
+		}
+
+		unsafe private int[] Select(Func<ConnComponent3D, int> field)
+		{
+			int[] values = new int[m_conn[0].numCC];
+			for (int i = 0; i < values.Length; i++)
+				values[i] = field(m_conn[0].items[i]);
+			return values;
+		}
+
+		public int[] CCXMin { get { return Select(c => c.xMin); } }
+		public int[] CCXMax { get { return Select(c => c.xMax); } }
+		public int[] CCYMin { get { return Select(c => c.yMin); } }
+		public int[] CCYMax { get { return Select(c => c.yMax); } }
+		public int[] CCZMin { get { return Select(c => c.zMin); } }
+		public int[] CCZMax { get { return Select(c => c.zMax); } }
+		public int[] CCVolume { get { return Select(c => c.volume); } }
+
 		/// <summary>
 		/// Native accessors
 		/// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Reflection;
 
 using DravoNia.Utility;
 
@@ -982,12 +983,1004 @@ namespace FENDEVO
             }
         }
 
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Add(SVImage input, int c, [ResultAttribute] SVImage output, ArithmeticScheme scheme)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Add((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer(), (int)scheme))
+                throw new FENDEVOException("Add failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Add(SVImage input1, SVImage input2, [ResultAttribute] SVImage output, ArithmeticScheme scheme)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->Add((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer(), (int)scheme))
+                throw new FENDEVOException("Add failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Add(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->Add((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer(), (int)ArithmeticScheme.Clip))
+                throw new FENDEVOException("Add failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Subtract(SVImage input, int c, [ResultAttribute] SVImage output, ArithmeticScheme scheme)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Subtract((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer(), (int)scheme))
+                throw new FENDEVOException("Subtract failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Subtract(SVImage input1, SVImage input2, [ResultAttribute] SVImage output, ArithmeticScheme scheme)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->Subtract((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer(), (int)scheme))
+                throw new FENDEVOException("Subtract failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Multiply(SVImage input, float c, [ResultAttribute] SVImage output, ArithmeticScheme scheme)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Multiply((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer(), (int)scheme))
+                throw new FENDEVOException("Multiply failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Multiply(SVImage input, int c, [ResultAttribute] SVImage output, ArithmeticScheme scheme)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Multiply((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer(), (int)scheme))
+                throw new FENDEVOException("Multiply failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Multiply(SVImage input1, SVImage input2, [ResultAttribute] SVImage output, ArithmeticScheme scheme)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->Multiply((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer(), (int)scheme))
+                throw new FENDEVOException("Multiply failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Divide(SVImage input, float c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Divide((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Divide failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Divide(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Divide((IpImage*)input.Native.ToPointer(), (float)c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Divide failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Divide(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->Divide((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Divide failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Minimum(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Minimum((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Minimum failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Minimum(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->Minimum((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Minimum failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Maximum(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Maximum((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Maximum failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Maximum(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->Maximum((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Maximum failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void PixelNot(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->PixelNot((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("PixelNot failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void PixelAnd(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->PixelAnd((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("PixelAnd failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void PixelAnd(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->PixelAnd((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("PixelAnd failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void PixelOr(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->PixelOr((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("PixelOr failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void PixelOr(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->PixelOr((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("PixelOr failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void PixelXor(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->PixelXor((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("PixelXor failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void PixelXor(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->PixelXor((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("PixelXor failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void LeftShift(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->LeftShift((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LeftShift failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void RightShift(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->RightShift((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("RightShift failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void LeftRotate(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->LeftRotate((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LeftRotate failed");
+        }
+
+        [GroupAttribute("Bitwise")]
+        public unsafe void RightRotate(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->RightRotate((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("RightRotate failed");
+        }
+
+        [GroupAttribute("Logical")]
+        public unsafe void LogicalNot(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->LogicalNot((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LogicalNot failed");
+        }
+
+        [GroupAttribute("Logical")]
+        public unsafe void LogicalAnd(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->LogicalAnd((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LogicalAnd failed");
+        }
+
+        [GroupAttribute("Logical")]
+        public unsafe void LogicalAnd(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->LogicalAnd((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LogicalAnd failed");
+        }
+
+        [GroupAttribute("Logical")]
+        public unsafe void LogicalOr(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->LogicalOr((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LogicalOr failed");
+        }
+
+        [GroupAttribute("Logical")]
+        public unsafe void LogicalOr(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->LogicalOr((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LogicalOr failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void Equals(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Equals((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Equals failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void Equals(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->Equals((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Equals failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void NotEquals(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->NotEquals((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("NotEquals failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void NotEquals(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->NotEquals((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("NotEquals failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void GreaterThan(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->GreaterThan((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("GreaterThan failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void GreaterThan(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->GreaterThan((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("GreaterThan failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void GreaterThanOrEquals(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->GreaterThanOrEquals((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("GreaterThanOrEquals failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void GreaterThanOrEquals(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->GreaterThanOrEquals((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("GreaterThanOrEquals failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void LessThan(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->LessThan((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LessThan failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void LessThan(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->LessThan((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LessThan failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void LessThanOrEquals(SVImage input, int c, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->LessThanOrEquals((IpImage*)input.Native.ToPointer(), c, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LessThanOrEquals failed");
+        }
+
+        [GroupAttribute("Comparison")]
+        public unsafe void LessThanOrEquals(SVImage input1, SVImage input2, [ResultAttribute] SVImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!NativeProcessor->LessThanOrEquals((IpImage*)input1.Native.ToPointer(), (IpImage*)input2.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LessThanOrEquals failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Dilate(SVImage input, int kernelWidth, int kernelHeight, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Dilate((IpImage*)input.Native.ToPointer(), kernelWidth, kernelHeight, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Dilate failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Erode(SVImage input, int kernelWidth, int kernelHeight, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Erode((IpImage*)input.Native.ToPointer(), kernelWidth, kernelHeight, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Erode failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Open(SVImage input, int kernelWidth, int kernelHeight, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Open((IpImage*)input.Native.ToPointer(), kernelWidth, kernelHeight, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Open failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Close(SVImage input, int kernelWidth, int kernelHeight, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Close((IpImage*)input.Native.ToPointer(), kernelWidth, kernelHeight, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Close failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Dilate(SVImage input, SVKernel kernel, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Dilate((IpImage*)input.Native.ToPointer(), (IplKernel*)kernel.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Dilate failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Erode(SVImage input, SVKernel kernel, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Erode((IpImage*)input.Native.ToPointer(), (IplKernel*)kernel.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Erode failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Open(SVImage input, SVKernel kernel, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Open((IpImage*)input.Native.ToPointer(), (IplKernel*)kernel.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Open failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Close(SVImage input, SVKernel kernel, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Close((IpImage*)input.Native.ToPointer(), (IplKernel*)kernel.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Close failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void DilateDisc(SVImage input, int radius, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->DilateDisc((IpImage*)input.Native.ToPointer(), radius, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("DilateDisc failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void ErodeDisc(SVImage input, int radius, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->ErodeDisc((IpImage*)input.Native.ToPointer(), radius, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("ErodeDisc failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void OpenDisc(SVImage input, int radius, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->OpenDisc((IpImage*)input.Native.ToPointer(), radius, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("OpenDisc failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void CloseDisc(SVImage input, int radius, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->CloseDisc((IpImage*)input.Native.ToPointer(), radius, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("CloseDisc failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Dilate3x3Center(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Dilate3x3Center((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Dilate3x3Center failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Dilate3x3Up(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Dilate3x3Up((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Dilate3x3Up failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Dilate3x3Down(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Dilate3x3Down((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Dilate3x3Down failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Erode3x3Center(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Erode3x3Center((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Erode3x3Center failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Erode3x3Up(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Erode3x3Up((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Erode3x3Up failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void Erode3x3Down(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Erode3x3Down((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Erode3x3Down failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void DilateDiagUp(SVImage input, int length, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->DilateDiagUp((IpImage*)input.Native.ToPointer(), length, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("DilateDiagUp failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void DilateDiagDown(SVImage input, int length, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->DilateDiagDown((IpImage*)input.Native.ToPointer(), length, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("DilateDiagDown failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void ErodeDiagUp(SVImage input, int length, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->ErodeDiagUp((IpImage*)input.Native.ToPointer(), length, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("ErodeDiagUp failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void ErodeDiagDown(SVImage input, int length, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->ErodeDiagDown((IpImage*)input.Native.ToPointer(), length, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("ErodeDiagDown failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void AngularDilate(SVImage input, int length, int width, float angle, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->AngularMorph((IpImage*)input.Native.ToPointer(), length, width, angle, 0, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("AngularDilate failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void AngularErode(SVImage input, int length, int width, float angle, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->AngularMorph((IpImage*)input.Native.ToPointer(), length, width, angle, 1, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("AngularErode failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void AngularOpen(SVImage input, int length, int width, float angle, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->AngularMorph((IpImage*)input.Native.ToPointer(), length, width, angle, 2, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("AngularOpen failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void AngularClose(SVImage input, int length, int width, float angle, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->AngularMorph((IpImage*)input.Native.ToPointer(), length, width, angle, 3, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("AngularClose failed");
+        }
+
+        [GroupAttribute("Morphological")]
+        public unsafe void ArcDilate(SVImage input, SVArc arc, float angleStep, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->ArcDilate((IpImage*)input.Native.ToPointer(), (IpArc*)arc.Native.ToPointer(), angleStep, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("ArcDilate failed");
+        }
+
+        [GroupAttribute("Filtering")]
+        public unsafe void AverageFilter(SVImage input, int kernelWidth, int kernelHeight, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->AverageFilter((IpImage*)input.Native.ToPointer(), kernelWidth, kernelHeight, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("AverageFilter failed");
+        }
+
+        [GroupAttribute("Filtering")]
+        public unsafe void BinomialFilter(SVImage input, int kernelWidth, int kernelHeight, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->BinomialFilter((IpImage*)input.Native.ToPointer(), kernelWidth, kernelHeight, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("BinomialFilter failed");
+        }
+
+        [GroupAttribute("Filtering")]
+        public unsafe void GaussianFilter(SVImage input, int kernelSize, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->GaussianFilter((IpImage*)input.Native.ToPointer(), kernelSize, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("GaussianFilter failed");
+        }
+
+        [GroupAttribute("Filtering")]
+        public unsafe void Convolve2D(SVImage input, SVKernel kernel, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Convolve2D((IpImage*)input.Native.ToPointer(), (IplKernel*)kernel.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Convolve2D failed");
+        }
+
+        [GroupAttribute("Filtering")]
+        public unsafe void LaplacianFilter(SVImage input, SVKernel kernel, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->LaplacianFilter((IpImage*)input.Native.ToPointer(), (IplKernel*)kernel.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("LaplacianFilter failed");
+        }
+
+        [GroupAttribute("Distance Transform")]
+        public unsafe void DistanceXform4(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->DistanceXform((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer(), 4, 0))
+                throw new FENDEVOException("DistanceXform4 failed");
+        }
+
+        [GroupAttribute("Distance Transform")]
+        public unsafe void DistanceXformEuclidian(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->DistanceXform((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer(), 2, 0))
+                throw new FENDEVOException("DistanceXformEuclidian failed");
+        }
+
+        [GroupAttribute("Image")]
+        public unsafe void CopyImage(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->CopyImage((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("CopyImage failed");
+        }
+
+        [GroupAttribute("Image")]
+        public unsafe void CropImage(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->CropImage((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("CropImage failed");
+        }
+
+        [GroupAttribute("Image")]
+        public unsafe void UpSample(SVImage input, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->UpSample((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("UpSample failed");
+        }
+
+        [GroupAttribute("Image")]
+        public unsafe void ShiftImage(SVImage input, [ResultAttribute] SVImage output, int xShift, int yShift, int padValue)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->ShiftImage((IpImage*)input.Native.ToPointer(), (IpImage*)output.Native.ToPointer(), xShift, yShift, padValue))
+                throw new FENDEVOException("ShiftImage failed");
+        }
+
+        [GroupAttribute("Image")]
+        public unsafe void ScrollHorizontal(SVImage input, int shift, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->ScrollHorizontal((IpImage*)input.Native.ToPointer(), shift, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("ScrollHorizontal failed");
+        }
+
+        [GroupAttribute("Geometric")]
+        public unsafe void Rotate(SVImage input, int xCenter, int yCenter, float angleRadians, InterpolationType interpolationType, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->RotateAngle((IpImage*)input.Native.ToPointer(), xCenter, yCenter, angleRadians, (int)interpolationType, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Rotate failed");
+        }
+
+        [GroupAttribute("Geometric")]
+        public unsafe void Scale(SVImage input, float xScale, float yScale, InterpolationType interpolationType, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Scale((IpImage*)input.Native.ToPointer(), xScale, yScale, (int)interpolationType, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Scale failed");
+        }
+
+        [GroupAttribute("Geometric")]
+        public unsafe void Shear(SVImage input, float xShear, float yShear, InterpolationType interpolationType, [ResultAttribute] SVImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!NativeProcessor->Shear((IpImage*)input.Native.ToPointer(), xShear, yShear, (int)interpolationType, (IpImage*)output.Native.ToPointer()))
+                throw new FENDEVOException("Shear failed");
+        }
+
+
+        [GroupAttribute("Geometric")]
+        public unsafe void Rotate(SVImage input, SVRect rect, int xCenter, int yCenter, float angleRadians, InterpolationType interpolationType, [ResultAttribute] SVImage output)
+        {
+            RotateBack2Orthogonal(input, rect, xCenter, yCenter, 0, angleRadians, interpolationType, output);
+        }
+
+        /// <summary>
+        /// Transposes the region of the input inside the ROI.
+        /// </summary>
+        [GroupAttribute("Image")]
+        public void Transpose(SVImage input, SVRoi roi, [ResultAttribute] SVImage output)
+        {
+            using (SVImage region = new SVImage())
+            {
+                GetRoi(input, roi, region, 0);
+                Transpose(region, output);
+            }
+        }
+
+        [GroupAttribute("Labeling")]
+        public void CCLabel(int connectType, SVImage input, [ResultAttribute] SVImage labeling, [ResultAttribute] SVConnComponentsResult result)
+        {
+            CCLabel(connectType, input, labeling, result, -1);
+        }
+
+        [GroupAttribute("Labeling")]
+        public void CCLabel(int connectType, SVImage input, [ResultAttribute] SVImage labeling, [ResultAttribute] SVConnComponentsResult result, int labelBpp)
+        {
+            CCLabel(connectType, input, labeling, result, labelBpp, false, false, -1, -1, -1, -1f, -1f, false, BoundaryObjectsTreatmentType.RETAIN);
+        }
+
+        /// <summary>
+        /// Labels the connected objects of the input; limits of -1 are off, maxObjects applies when
+        /// limitLabelObjects is set.
+        /// </summary>
+        [GroupAttribute("Labeling")]
+        public unsafe void CCLabel(int connectType, SVImage input, [ResultAttribute] SVImage labeling, [ResultAttribute] SVConnComponentsResult result,
+            int labelBpp, bool getMoments, bool getBestFitEllipseFeatures, int maxObjects, int minSize, int maxSize,
+            float minCompactness, float maxCompactness, bool limitLabelObjects, BoundaryObjectsTreatmentType borderTreatment)
+        {
+            CheckInput(input);
+            CheckOutput(labeling);
+            if (result == null)
+                throw new ArgumentNullException("result");
+            if (!NativeProcessor->CCLabel(connectType, (IpImage*)input.Native.ToPointer(), (IpImage*)labeling.Native.ToPointer(),
+                (ConnComponentsResult*)result.Native.ToPointer(), labelBpp, getMoments, getBestFitEllipseFeatures, maxObjects,
+                minSize, maxSize, minCompactness, maxCompactness, limitLabelObjects, (int)borderTreatment))
+                throw new FENDEVOException("CCLabel failed");
+        }
+
+        [GroupAttribute("Labeling")]
+        public unsafe bool Labeling3DItk(SVImageStack input, [ResultAttribute] SVImageStack labeling, [ResultAttribute] SVITKConnComponentsResult3D result, bool throwException)
+        {
+            CheckInput(input);
+            CheckOutput(labeling);
+            if (!X86ImageProcessor.Label3D((NativeImageStack*)input.Native.ToPointer(), (NativeImageStack*)labeling.Native.ToPointer(), 26,
+                (ItkCCResult3D*)result.Native.ToPointer(), -1, -1, -1))
+            {
+                if (throwException)
+                    throw new FENDEVOException("Labeling3DItk failed");
+                return false;
+            }
+            return true;
+        }
+
+        [GroupAttribute("Histogram")]
+        public unsafe void Histogram(SVImage input, [ResultAttribute] SVHistogram result, int minVal, int maxVal, float lower, float upper)
+        {
+            CheckInput(input);
+            if (!NativeProcessor->Histogram((IpImage*)input.Native.ToPointer(), (IpHistogram*)result.Native.ToPointer(), minVal, maxVal, lower, upper))
+                throw new FENDEVOException("Histogram failed");
+        }
+
+        [GroupAttribute("Histogram")]
+        public unsafe void Histogram(SVImage input, SVImage mask, [ResultAttribute] SVHistogram result, int minVal, int maxVal, float lower, float upper, bool weighted)
+        {
+            CheckInputs(input, mask);
+            if (!NativeProcessor->Histogram((IpImage*)input.Native.ToPointer(), (IpImage*)mask.Native.ToPointer(), (IpHistogram*)result.Native.ToPointer(), minVal, maxVal, lower, upper, weighted))
+                throw new FENDEVOException("Histogram failed");
+        }
+
+        /// <summary>
+        /// Otsu threshold of the histogram bins [min, max]; the bright/dark kinds take the upper or
+        /// lower half of the range, and None leaves threshold unchanged.
+        /// </summary>
+        [GroupAttribute("Histogram")]
+        public void ComputeBimodalThreshold(SVBimodality type, int min, int max, uint[] histogram, ref int threshold)
+        {
+            if (histogram == null)
+                throw new ArgumentNullException("histogram");
+            if (type == SVBimodality.SV_BIMODALITY_NONE)
+                return;
+            int lo = min, hi = Math.Min(max, histogram.Length - 1);
+            if (type == SVBimodality.SV_BIMODALITY_BRIGHT)
+                lo = (lo + hi) / 2;
+            else if (type == SVBimodality.SV_BIMODALITY_DARK)
+                hi = (lo + hi) / 2;
+            threshold = X86ImageProcessor.Otsu(histogram, lo, hi);
+        }
+
+        [GroupAttribute("Polygon")]
+        public void DrawPolygons(SVPolygon[] polygons, [ResultAttribute] SVImage output)
+        {
+            foreach (SVPolygon polygon in polygons)
+                DrawPolygon(polygon, output);
+        }
+
+        /// <summary>
+        /// Adds one outline polygon per connected object (8-connected) to the list; each polygon's label
+        /// is the object's label value when the input is a label image.
+        /// </summary>
+        [GroupAttribute("Polygon")]
+        public unsafe void GetObjectsPolygons(SVImage input, ref System.Collections.ArrayList polygons)
+        {
+            CheckInput(input);
+            if (polygons == null)
+                polygons = new System.Collections.ArrayList();
+            foreach (var outline in X86ImageProcessor.Outlines(input.Native.ToPointer()))
+                polygons.Add(new SVPolygon(outline.Value) { Label = outline.Key });
+        }
+
+        /// <summary>
+        /// Decomposes into the vertical and horizontal parts, written to outputs[0] and outputs[1].
+        /// </summary>
+        [GroupAttribute("Post Processing")]
+        public void MultiDirDecompose(SVImage input, int numSegments, int sizeLength, int sizeWidth, [ResultAttribute] SVImage[] outputs)
+        {
+            MultiDirDecompose(input, numSegments, sizeLength, sizeWidth, outputs[0], outputs[1]);
+        }
+
+        /// <summary>
+        /// Plain stand-in of the radial resampling: output row r holds the input sampled along the ray at
+        /// angle startAngle + r * angleStep (radians) from (xCenter, yCenter), one column per radius step from
+        /// minRadius to maxRadius; with normalize set each row is scaled to the row maximum.
+        /// </summary>
+        [GroupAttribute("Geometric")]
+        public void FixedRadialResampleForArc(SVImage input, [ResultAttribute] SVImage output, double angleStep, double startAngle,
+            int xCenter, int yCenter, int minRadius, int maxRadius, float radiusStep, float scale, bool normalize)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            float step = radiusStep > 0 ? radiusStep : 1f;
+            int width = output.IsAllocated ? output.Width : Math.Max(1, (int)((maxRadius - minRadius) / step) + 1);
+            int height = output.IsAllocated ? output.Height : Math.Max(1, (int)Math.Round(2 * Math.PI / Math.Max(angleStep, 1e-3)));
+            if (!output.IsAllocated)
+                output.Allocate(width, height, input.Precision);
+            for (int r = 0; r < height; r++) {
+                double angle = startAngle + r * angleStep;
+                int[] row = new int[width];
+                int rowMax = 0;
+                for (int c = 0; c < width; c++) {
+                    double radius = (minRadius + c * step) * (scale != 0 ? scale : 1f);
+                    int x = (int)Math.Round(xCenter + radius * Math.Cos(angle)), y = (int)Math.Round(yCenter + radius * Math.Sin(angle));
+                    row[c] = x >= 0 && y >= 0 && x < input.Width && y < input.Height ? input.GetPixel(x, y) : 0;
+                    rowMax = Math.Max(rowMax, row[c]);
+                }
+                for (int c = 0; c < width; c++)
+                    output.SetPixel(c, r, normalize && rowMax > 0 ? (int)((long)row[c] * ((1L << Math.Min(output.Precision, 31)) - 1) / rowMax) : row[c]);
+            }
+        }
+
+        /// <summary>
+        /// Plain stand-in for rod measurements: for each label 1..objectCount, the length is the object's
+        /// best-fit ellipse major axis and the width its area divided by that length.
+        /// </summary>
+        [GroupAttribute("Measurement")]
+        public void GetRodLikeMeasurements(SVRowWiseImage mask, int objectCount, out int[] widths, out float[] lengths)
+        {
+            if (mask == null || !mask.IsAllocated)
+                throw new ArgumentException("Missing image data");
+            widths = new int[objectCount];
+            lengths = new float[objectCount];
+            double[] n = new double[objectCount], sx = new double[objectCount], sy = new double[objectCount], sxx = new double[objectCount], syy = new double[objectCount], sxy = new double[objectCount];
+            for (int y = 0; y < mask.Height; y++)
+                for (int x = 0; x < mask.Width; x++) {
+                    int l = mask.GetPixel(x, y) - 1;
+                    if (l < 0 || l >= objectCount) continue;
+                    n[l]++; sx[l] += x; sy[l] += y; sxx[l] += (double)x * x; syy[l] += (double)y * y; sxy[l] += (double)x * y;
+                }
+            for (int l = 0; l < objectCount; l++) {
+                if (n[l] == 0) continue;
+                double cx = sx[l] / n[l], cy = sy[l] / n[l], a = sxx[l] / n[l] - cx * cx, b = syy[l] / n[l] - cy * cy, c = sxy[l] / n[l] - cx * cy;
+                lengths[l] = (float)(4 * Math.Sqrt(Math.Max(0, (a + b + Math.Sqrt((a - b) * (a - b) + 4 * c * c)) / 2)));
+                widths[l] = (int)Math.Round(lengths[l] > 0 ? n[l] / lengths[l] : n[l]);
+            }
+        }
+
+        /// <summary>
+        /// Grey dilation of a 1-D signal with a window of kernelSize samples.
+        /// </summary>
+        public void Dilate1D(float[] input, int kernelSize, ref float[] output)
+        {
+            output = Filter1D(input, kernelSize, true);
+        }
+
+        public void Erode1D(float[] input, int kernelSize, ref float[] output)
+        {
+            output = Filter1D(input, kernelSize, false);
+        }
+
+        public void Dilate1D(ushort[] input, int kernelSize, ref ushort[] output)
+        {
+            float[] result = Filter1D(Array.ConvertAll(input, v => (float)v), kernelSize, true);
+            output = Array.ConvertAll(result, v => (ushort)v);
+        }
+
+        private static float[] Filter1D(float[] input, int kernelSize, bool dilate)
+        {
+            float[] result = new float[input.Length];
+            for (int i = 0; i < input.Length; i++) {
+                float r = input[i];
+                for (int k = i - kernelSize / 2; k < i - kernelSize / 2 + kernelSize; k++)
+                    if (k >= 0 && k < input.Length)
+                        r = dilate ? Math.Max(r, input[k]) : Math.Min(r, input[k]);
+                result[i] = r;
+            }
+            return result;
+        }
+
+        unsafe ~SVImageProcessor()
+        {
+            if (NativeProcessor != null)
+                NativeMethods.delete(NativeProcessor);
+            NativeProcessor = null;
+        }
+
         public void Dispose()
         {
             // Finalization is suppressed first so the finalizer does not run a second time after
             // being called directly.
             GC.SuppressFinalize(this);
-            Finalize();
+            GetType().GetMethod("Finalize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, null);
         }
     }
 }

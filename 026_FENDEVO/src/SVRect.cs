@@ -13,6 +13,11 @@ namespace FENDEVO
 		//! Internal reference
 		unsafe protected IpRect* rect;
 
+		unsafe public SVRect()
+		{
+			rect = (IpRect*)Module1.@new((ulong)sizeof(IpRect));
+		}
+
 		unsafe public override IntPtr Native
 		{
 			get

@@ -47,6 +47,66 @@ namespace FENDEVO
 			}
 		}
 
+		[Category("Components")]
+		unsafe public int Y0
+		{
+			get
+			{
+				return roi[0].y0;
+			}
+			set
+			{
+				roi[0].y0 = value;
+			}
+		}
+
+		[Category("Components")]
+		unsafe public int X1
+		{
+			get
+			{
+				return roi[0].x1;
+			}
+			set
+			{
+				roi[0].x1 = value;
+			}
+		}
+
+		[Category("Components")]
+		unsafe public int Y1
+		{
+			get
+			{
+				return roi[0].y1;
+			}
+			set
+			{
+				roi[0].y1 = value;
+			}
+		}
+
+		unsafe public SVRoi()
+		{
+			roi = (Roi*)Module1.@new((ulong)sizeof(Roi));
+		}
+
+		/// <summary>
+		/// A ROI with inclusive bounds.
+		/// </summary>
+		public SVRoi(int x0, int y0, int x1, int y1) : this()
+		{
+			Set(x0, y0, x1, y1);
+		}
+
+		public void Set(int x0, int y0, int x1, int y1)
+		{
+			X0 = x0;
+			Y0 = y0;
+			X1 = x1;
+			Y1 = y1;
+		}
+
 		[Category("Info")]
 		public int Width
 		{

@@ -16,6 +16,21 @@ namespace FENDEVO
 		/// </summary>
 		unsafe private Roi3D* roi3D;	//internal reference
 
+		public SVRoi3D()
+		{
+		}
+
+		/// <summary>
+		/// Allocates the native ROI (all bounds 0) when none is held.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		unsafe public bool alloc()
+		{
+			if (roi3D == null)
+				roi3D = (Roi3D*)Module1.@new((ulong)sizeof(Roi3D));
+			return roi3D != null;
+		}
+
 		//! Deallocates reference to ROI: only call if object was allocated
 
 		//! within class destructor only.

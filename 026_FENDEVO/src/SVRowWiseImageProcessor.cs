@@ -42,5 +42,377 @@ namespace FENDEVO
         /// engine.
         /// </summary>
         public static SVRowWiseImageProcessor Default = new SVRowWiseImageProcessor();
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Add(SVRowWiseImage input1, SVRowWiseImage input2, [ResultAttribute] SVRowWiseImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!processorHandle->Add((IpRowWiseImage*)input1.Native.ToPointer(), (IpRowWiseImage*)input2.Native.ToPointer(), (IpRowWiseImage*)output.Native.ToPointer(), (int)ArithmeticScheme.Clip))
+                throw new FENDEVOException("Add failed");
+        }
+
+        [GroupAttribute("Arithmetic")]
+        public unsafe void Subtract(SVRowWiseImage input1, SVRowWiseImage input2, [ResultAttribute] SVRowWiseImage output)
+        {
+            CheckInputs(input1, input2);
+            CheckOutput(output);
+            if (!processorHandle->Subtract((IpRowWiseImage*)input1.Native.ToPointer(), (IpRowWiseImage*)input2.Native.ToPointer(), (IpRowWiseImage*)output.Native.ToPointer(), (int)ArithmeticScheme.Clip))
+                throw new FENDEVOException("Subtract failed");
+        }
+
+        [GroupAttribute("Distance Transform")]
+        public unsafe void DistanceXform4(SVRowWiseImage input, [ResultAttribute] SVRowWiseImage output, bool bounded, int outputDepth)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!processorHandle->DistanceXform((IpRowWiseImage*)input.Native.ToPointer(), (IpRowWiseImage*)output.Native.ToPointer(), 4, outputDepth))
+                throw new FENDEVOException("DistanceXform4 failed");
+        }
+
+        [GroupAttribute("Distance Transform")]
+        public unsafe void DistanceXform8(SVRowWiseImage input, [ResultAttribute] SVRowWiseImage output, bool bounded, int outputDepth)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!processorHandle->DistanceXform((IpRowWiseImage*)input.Native.ToPointer(), (IpRowWiseImage*)output.Native.ToPointer(), 8, outputDepth))
+                throw new FENDEVOException("DistanceXform8 failed");
+        }
+
+        [GroupAttribute("Distance Transform")]
+        public unsafe void DistanceXformEuclidian(SVRowWiseImage input, [ResultAttribute] SVRowWiseImage output, bool bounded, int outputDepth)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            if (!processorHandle->DistanceXform((IpRowWiseImage*)input.Native.ToPointer(), (IpRowWiseImage*)output.Native.ToPointer(), 2, outputDepth))
+                throw new FENDEVOException("DistanceXformEuclidian failed");
+        }
+
+
+        [GroupAttribute("Labeling")]
+        public void CCLabel(int connectType, SVRowWiseImage input, [ResultAttribute] SVRowWiseImage labeling, [ResultAttribute] SVConnComponentsResult result)
+        {
+            CCLabel(connectType, input, labeling, result, -1, false, false, -1, -1, -1, -1f, -1f, false, BoundaryObjectsTreatmentType.RETAIN);
+        }
+
+        /// <summary>
+        /// Otsu threshold of the image's values.
+        /// </summary>
+        [GroupAttribute("Histogram")]
+        public void ComputeBimodalThreshold(SVRowWiseImage input, out int threshold)
+        {
+            CheckInput(input);
+            SVHistogram histogram = new SVHistogram();
+            Histogram(input, histogram, 1, 0, 0f, 1f);
+            uint[] counts = histogram.GetCounts();
+            threshold = X86ImageProcessor.Otsu(counts, 0, counts.Length - 1);
+        }
+
+        /// <summary>
+        /// Fills the output with one statistic of the input's pixels (zero pixels left out when ignoreZero is set).
+        /// </summary>
+        [GroupAttribute("Image")]
+        public void FillImage(SVRowWiseImage input, ImageStatistic statistic, bool ignoreZero, [ResultAttribute] SVRowWiseImage output)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            var values = new System.Collections.Generic.List<int>();
+            for (int y = 0; y < input.Height; y++)
+                for (int x = 0; x < input.Width; x++) {
+                    int v = input.GetPixel(x, y);
+                    if (v != 0 || !ignoreZero)
+                        values.Add(v);
+                }
+            values.Sort();
+            long sum = 0;
+            foreach (int v in values)
+                sum += v;
+            int fill = values.Count == 0 ? 0 : statistic == ImageStatistic.Minimum ? values[0] : statistic == ImageStatistic.Maximum ? values[values.Count - 1]
+                : statistic == ImageStatistic.Median ? values[values.Count / 2] : (int)(sum / values.Count);
+            if (!output.IsAllocated || output.Size != input.Size)
+                output.Allocate(input.Width, input.Height, input.Precision);
+            output.ConstFill(fill);
+        }
+
+        [GroupAttribute("Polygon")]
+        public void DrawPolygons(SVPolygon[] polygons, [ResultAttribute] SVRowWiseImage output)
+        {
+            foreach (SVPolygon polygon in polygons)
+                DrawPolygon(polygon, output);
+        }
+
+        [GroupAttribute("Polygon")]
+        public unsafe void GetObjectsPolygons(SVRowWiseImage input, ref System.Collections.ArrayList polygons)
+        {
+            CheckInput(input);
+            if (polygons == null)
+                polygons = new System.Collections.ArrayList();
+            foreach (var outline in X86ImageProcessor.Outlines(input.Native.ToPointer()))
+                polygons.Add(new SVPolygon(outline.Value) { Label = outline.Key });
+        }
+
+        /// <summary>
+        /// Plain stand-in for extended depth of field: the output takes, at each pixel, the value of the slice
+        /// in [startIndex, endIndex] with the highest local contrast (absolute difference to its 3x3 average);
+        /// depthMap receives that slice index per pixel, row after row.
+        /// </summary>
+        [GroupAttribute("3D")]
+        public void GetHSEDFResult(SVImageStack input, int startIndex, int endIndex, [ResultAttribute] SVImage output, ref float[] depthMap)
+        {
+            CheckInput(input);
+            CheckOutput(output);
+            int first = Math.Max(0, startIndex), last = Math.Min(input.NumImages - 1, endIndex < 0 ? input.NumImages - 1 : endIndex);
+            if (!output.IsAllocated || output.Size != input.Size)
+                output.Allocate(input.Width, input.Height, input.Depth);
+            depthMap = new float[input.Width * input.Height];
+            float[] best = new float[depthMap.Length];
+            for (int z = first; z <= last; z++) {
+                SVImage slice = input.GetImage(z);
+                using (SVImage average = new SVImage()) {
+                    AverageFilter(slice, 3, 3, average);
+                    for (int y = 0, i = 0; y < input.Height; y++)
+                        for (int x = 0; x < input.Width; x++, i++) {
+                            float contrast = Math.Abs(slice.GetPixel(x, y) - average.GetPixel(x, y));
+                            if (z == first || contrast > best[i]) {
+                                best[i] = contrast;
+                                depthMap[i] = z;
+                                output.SetPixel(x, y, slice.GetPixel(x, y));
+                            }
+                        }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Plain stand-in for branch analysis: branches are the 8-connected parts of the skeleton without its
+        /// cross points, labelled into outline. Arrays are indexed by branch from 1; start and end are a
+        /// branch's first and last pixel in scan order, length its pixel count, and minimum distance its
+        /// smallest distance to the background of the original mask.
+        /// </summary>
+        [GroupAttribute("Confocal")]
+        public unsafe void AnalyzeBranches(SVImage original, SVImage skeleton, [ResultAttribute] SVImage outline, out int[] startingIndices, out float[] startX,
+            out float[] startY, out int[] endingIndices, out float[] lengths, out float[] minDistances, int angleThreshold)
+        {
+            CheckInput(original);
+            CheckInput(skeleton);
+            CheckOutput(outline);
+            int count;
+            BranchSeparation(original, skeleton, out count, angleThreshold * (float)(Math.PI / 180.0));
+            CopyImage(skeleton, outline);
+            startingIndices = new int[count + 1];
+            endingIndices = new int[count + 1];
+            startX = new float[count + 1];
+            startY = new float[count + 1];
+            lengths = new float[count + 1];
+            minDistances = new float[count + 1];
+            using (SVImage distance = new SVImage()) {
+                DistanceXform8(original, distance);
+                for (int i = 1; i <= count; i++)
+                    minDistances[i] = float.MaxValue;
+                for (int y = 0; y < outline.Height; y++)
+                    for (int x = 0; x < outline.Width; x++) {
+                        int l = outline.GetPixel(x, y);
+                        if (l <= 0 || l > count)
+                            continue;
+                        if (lengths[l] == 0) {
+                            startingIndices[l] = y * outline.Width + x;
+                            startX[l] = x;
+                            startY[l] = y;
+                        }
+                        endingIndices[l] = y * outline.Width + x;
+                        lengths[l]++;
+                        minDistances[l] = Math.Min(minDistances[l], distance.GetPixel(x, y));
+                    }
+            }
+        }
+
+        /// <summary>
+        /// Plain stand-in for branch separation: the skeleton's cross points (three or more neighbours) are
+        /// removed and the remaining 8-connected branches are labelled in place; the angle is unused.
+        /// </summary>
+        [GroupAttribute("Confocal")]
+        public unsafe void BranchSeparation(SVImage mask, [ResultAttribute] SVImage skeleton, out int connections, float angleThreshold)
+        {
+            CheckInput(mask);
+            CheckInput(skeleton);
+            using (SVImage crossPoints = new SVImage())
+            using (SVImage branches = new SVImage()) {
+                if (!NativeProcessor->CrossPoints((IpImage*)skeleton.Native.ToPointer(), (IpImage*)crossPoints.Native.ToPointer()))
+                    throw new FENDEVOException("BranchSeparation failed");
+                GreaterThan(skeleton, 0, branches);
+                Subtract(branches, crossPoints, branches, ArithmeticScheme.Clip);
+                SVConnComponentsResult result = new SVConnComponentsResult();
+                CCLabel(8, branches, skeleton, result, skeleton.Precision);
+                connections = result.NumCC;
+                result.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Plain stand-in: the improved segmentation is the initial segmentation grown (3x3) into the pixels
+        /// whose intensity is above threshold.
+        /// </summary>
+        [GroupAttribute("Confocal")]
+        public void EnhanceSpineSegmentation(SVImage intensity, SVImage segmentation, [ResultAttribute] SVImage output, int threshold)
+        {
+            CheckInputs(intensity, segmentation);
+            CheckOutput(output);
+            using (SVImage grown = new SVImage())
+            using (SVImage bright = new SVImage()) {
+                Dilate3x3Center(segmentation, grown);
+                GreaterThan(intensity, threshold, bright);
+                LogicalAnd(grown, bright, grown);
+                LogicalOr(grown, segmentation, output);
+            }
+        }
+
+        /// <summary>
+        /// Plain stand-in for segment outlines: for branch labels 1..count of the outline image, the traced
+        /// boundary of each branch (rows and columns run on from branch to branch), a tangent polygon from the
+        /// branch's start point to its boundary's farthest point, and per-point info 0.
+        /// </summary>
+        [GroupAttribute("Confocal")]
+        public unsafe void GetSegmentOutlines(SVImage original, SVImage outline, int[] startRows, int[] startColumns, int count, out SVPolygon[] tangents,
+            out int[] outlineRows, out int[] outlineColumns, out int[] outlineInfos, out int[] outlineLengths)
+        {
+            CheckInput(outline);
+            var outlines = X86ImageProcessor.Outlines(outline.Native.ToPointer());
+            var rows = new System.Collections.Generic.List<int>();
+            var columns = new System.Collections.Generic.List<int>();
+            tangents = new SVPolygon[count + 1];
+            outlineLengths = new int[count + 1];
+            for (int i = 1; i <= count; i++) {
+                System.Drawing.PointF[] points;
+                if (!outlines.TryGetValue(i, out points))
+                    points = new System.Drawing.PointF[0];
+                outlineLengths[i] = points.Length;
+                System.Drawing.PointF start = new System.Drawing.PointF(startRows[i], startColumns[i]), far = start;
+                foreach (System.Drawing.PointF p in points) {
+                    rows.Add((int)p.X);
+                    columns.Add((int)p.Y);
+                    if (Math.Abs(p.X - start.X) + Math.Abs(p.Y - start.Y) > Math.Abs(far.X - start.X) + Math.Abs(far.Y - start.Y))
+                        far = p;
+                }
+                tangents[i] = new SVPolygon(new System.Drawing.PointF[] { start, far });
+            }
+            outlineRows = rows.ToArray();
+            outlineColumns = columns.ToArray();
+            outlineInfos = new int[outlineRows.Length];
+        }
+
+        /// <summary>
+        /// Outlines of objects 1..count of the labelled mask, with their rod-like widths and lengths.
+        /// </summary>
+        [GroupAttribute("Confocal")]
+        public unsafe void GetSegmentOutlines(SVImage original, SVImage labels, int count, ref SVPolygon[] outlines, ref int[] widths, ref float[] lengths)
+        {
+            CheckInput(labels);
+            var traced = X86ImageProcessor.Outlines(labels.Native.ToPointer());
+            outlines = new SVPolygon[count + 1];
+            for (int i = 1; i <= count; i++) {
+                System.Drawing.PointF[] points;
+                outlines[i] = new SVPolygon(traced.TryGetValue(i, out points) ? points : new System.Drawing.PointF[0]) { Label = i };
+            }
+            using (SVRowWiseImage mask = new SVRowWiseImage(labels.GetData(), labels.Width, labels.Height)) {
+                int[] w;
+                float[] l;
+                GetRodLikeMeasurements(mask, count, out w, out l);
+                widths = new int[count + 1];
+                lengths = new float[count + 1];
+                Array.Copy(w, 0, widths, 1, count);
+                Array.Copy(l, 0, lengths, 1, count);
+            }
+        }
+
+        /// <summary>
+        /// Plain stand-in for 3-D branch analysis: branches are the 26-connected parts of the skeleton stack;
+        /// start and end are each branch's first and last voxel in scan order (indices are voxel offsets) and
+        /// its voxels are appended, in scan order, as one trace to traceX and traceY.
+        /// </summary>
+        [GroupAttribute("Confocal")]
+        public unsafe void Analyze3DBranches(SVImageStack skeleton, out int[] startingIndices, out float[] startX, out float[] startY,
+            out int[] endingIndices, out float[] endX, out float[] endY, System.Collections.Generic.List<System.Collections.Generic.List<float>> traceX,
+            System.Collections.Generic.List<System.Collections.Generic.List<float>> traceY)
+        {
+            CheckInput(skeleton);
+            using (SVImageStack labels = new SVImageStack()) {
+                if (!X86ImageProcessor.Label3D((NativeImageStack*)skeleton.Native.ToPointer(), (NativeImageStack*)labels.Native.ToPointer(), 26, null, -1, -1, -1))
+                    throw new FENDEVOException("Analyze3DBranches failed");
+                var tx = new System.Collections.Generic.SortedDictionary<int, System.Collections.Generic.List<float>>();
+                var ty = new System.Collections.Generic.SortedDictionary<int, System.Collections.Generic.List<float>>();
+                var first = new System.Collections.Generic.Dictionary<int, int>();
+                var last = new System.Collections.Generic.Dictionary<int, int>();
+                for (int z = 0; z < labels.NumImages; z++)
+                    for (int y = 0; y < labels.Height; y++)
+                        for (int x = 0; x < labels.Width; x++) {
+                            int l = labels.GetPixel(z, x, y);
+                            if (l == 0)
+                                continue;
+                            if (!tx.ContainsKey(l)) {
+                                tx[l] = new System.Collections.Generic.List<float>();
+                                ty[l] = new System.Collections.Generic.List<float>();
+                                first[l] = (z * labels.Height + y) * labels.Width + x;
+                            }
+                            tx[l].Add(x);
+                            ty[l].Add(y);
+                            last[l] = (z * labels.Height + y) * labels.Width + x;
+                        }
+                int n = tx.Count, i = 0;
+                startingIndices = new int[n]; endingIndices = new int[n];
+                startX = new float[n]; startY = new float[n]; endX = new float[n]; endY = new float[n];
+                foreach (int l in tx.Keys) {
+                    startingIndices[i] = first[l]; endingIndices[i] = last[l];
+                    startX[i] = tx[l][0]; startY[i] = ty[l][0];
+                    endX[i] = tx[l][tx[l].Count - 1]; endY[i] = ty[l][ty[l].Count - 1];
+                    if (traceX != null) traceX.Add(tx[l]);
+                    if (traceY != null) traceY.Add(ty[l]);
+                    i++;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Plain stand-in for spine detection: the dendrite trace is the voxels of the skeleton stack (radius 1
+        /// each, length and volume their count); every 26-connected part of the spine mask that does not touch
+        /// the skeleton is one spine, its head centroid that part's centroid.
+        /// </summary>
+        [GroupAttribute("Confocal")]
+        public unsafe DendriteWrapper DetectSpines(SVImageStack skeleton, SVImageStack spineMask, int threshold)
+        {
+            CheckInput(skeleton);
+            CheckInput(spineMask);
+            var trace = new System.Collections.Generic.List<SVPoint3D>();
+            for (int z = 0; z < skeleton.NumImages; z++)
+                for (int y = 0; y < skeleton.Height; y++)
+                    for (int x = 0; x < skeleton.Width; x++)
+                        if (skeleton.GetPixel(z, x, y) != 0)
+                            trace.Add(new SVPoint3D(x, y, z));
+            var spines = new System.Collections.Generic.List<SpineWrapper>();
+            using (SVImageStack labels = new SVImageStack()) {
+                if (!X86ImageProcessor.Label3D((NativeImageStack*)spineMask.Native.ToPointer(), (NativeImageStack*)labels.Native.ToPointer(), 26, null, -1, -1, -1))
+                    throw new FENDEVOException("DetectSpines failed");
+                var sums = new System.Collections.Generic.SortedDictionary<int, float[]>();
+                for (int z = 0; z < labels.NumImages; z++)
+                    for (int y = 0; y < labels.Height; y++)
+                        for (int x = 0; x < labels.Width; x++) {
+                            int l = labels.GetPixel(z, x, y);
+                            if (l == 0)
+                                continue;
+                            float[] s;
+                            if (!sums.TryGetValue(l, out s))
+                                sums[l] = s = new float[5];
+                            s[0] += x; s[1] += y; s[2] += z; s[3]++;
+                            if (z < skeleton.NumImages && skeleton.GetPixel(z, x, y) != 0)
+                                s[4]++;
+                        }
+                foreach (float[] s in sums.Values)
+                    if (s[4] == 0 && s[3] >= threshold)
+                        spines.Add(new SpineWrapper(new SVPoint3D(s[0] / s[3], s[1] / s[3], s[2] / s[3]), s[3]));
+            }
+            float[] radii = new float[trace.Count];
+            for (int i = 0; i < radii.Length; i++)
+                radii[i] = 1f;
+            return new DendriteWrapper(trace.ToArray(), radii, spines.ToArray(), trace.Count, trace.Count);
+        }
     }
 }
