@@ -21,7 +21,7 @@ using System.Runtime.InteropServices;
 			}
 
 			[Category("Components")]
-			public  unsafe float  CoefficientA
+			public  unsafe float  A
 			{
 				// A is read as the first float of the native line.
 				get { return *(float*)line; }
@@ -67,11 +67,11 @@ using System.Runtime.InteropServices;
 				// results become NaN or infinity rather than throwing.
 				float d = (float)Math.Sqrt((((double)p0.X - p1.X) * ((double)p0.X - p1.X)) + (((double)p0.Y - p1.Y) * ((double)p0.Y - p1.Y)));
 
-				CoefficientA = (float)(((double)p1.Y - p0.Y) / d);
+				A = (float)(((double)p1.Y - p0.Y) / d);
 				B = (float)(((double)p0.X - p1.X) / d);
 				// C reads A and B back, so both must be set first. It places p0 on A·x + B·y + C =
 				// 0.
-				C = (float)(-((double)p0.X * CoefficientA + (double)p0.Y * B));
+				C = (float)(-((double)p0.X * A + (double)p0.Y * B));
 			}
 
 			public  unsafe bool  Intersects(SVLine ln)

@@ -443,6 +443,19 @@ public partial class SVImage : WrapperType, IDisposable, ISerializable, IPixelRo
         Allocate(width, height, precision);
     }
 
+    public SVImage(Size size, int precision)
+    {
+        Allocate(size.Width, size.Height, precision);
+    }
+
+    /// <summary>
+    /// Creates a copy of the given image.
+    /// </summary>
+    public SVImage(SVImage image)
+    {
+        SetFrom(image);
+    }
+
     /// <summary>
     /// Creates an image from pixel bytes; the precision follows from the bytes per pixel.
     /// </summary>
@@ -949,6 +962,19 @@ public partial class SVRowWiseImage : WrapperType, IDisposable, IPixelRowSource
         Allocate(width, height, precision);
     }
 
+    public SVRowWiseImage(Size size, int precision)
+    {
+        Allocate(size.Width, size.Height, precision);
+    }
+
+    /// <summary>
+    /// Creates a copy of the given image.
+    /// </summary>
+    public SVRowWiseImage(SVRowWiseImage image)
+    {
+        SetFrom(image);
+    }
+
     /// <summary>
     /// Creates an image from pixel bytes; the precision follows from the bytes per pixel.
     /// </summary>
@@ -1149,6 +1175,11 @@ public class SV1DProjection : WrapperType
     }
 
     private unsafe Ip1DProjection* projResult;
+
+    public unsafe SV1DProjection()
+    {
+        projResult = (Ip1DProjection*)Module1.@new((ulong)sizeof(Ip1DProjection));
+    }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public static unsafe bool computeProjection(SVRowWiseImage img, SV1DProjection.SV1DProjectionType type, SV1DProjection @out)
