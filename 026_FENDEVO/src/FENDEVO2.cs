@@ -425,8 +425,12 @@ public partial class SVImage : WrapperType, IDisposable, ISerializable, IPixelRo
         return (int)Module1.GetImageDataSize(ipImage);
     }
 
-    public SVImage()
+    /// <summary>
+    /// Creates an image with native storage but no pixels yet, so it can receive a result.
+    /// </summary>
+    public unsafe SVImage()
     {
+        ipImage = Module1.CreateImage((IpImage*)Module1.@new(168ul));
     }
 
     /// <summary>
@@ -944,8 +948,12 @@ public partial class SVRowWiseImage : WrapperType, IDisposable, IPixelRowSource
         return true;
     }
 
-    public SVRowWiseImage()
+    /// <summary>
+    /// Creates an image with native storage but no pixels yet, so it can receive a result.
+    /// </summary>
+    public unsafe SVRowWiseImage()
     {
+        ipImage = Module1.CreateRowWiseImage((IpRowWiseImage*)Module1.@new(112ul));
     }
 
     /// <summary>
