@@ -1,0 +1,470 @@
+// Stand-in for DevComponents.DotNetBar: bar items (BaseItem and its kinds). Each item keeps its own state and,
+// when a bar or popup shows it, makes a WinForms ToolStripItem view of itself; clicking the view raises the
+// item's Click and the owning DotNetBarManager's ItemClick, with the item as sender.
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace DevComponents.DotNetBar
+{
+    /// <summary>A control that shows a collection of items (bar, navigation bar, side bar, ButtonX popup).</summary>
+    internal interface IItemHost
+    {
+        BaseItem Root { get; }
+        DotNetBarManager Manager { get; }
+        void ItemsChanged();
+    }
+
+    /// <summary>The invisible parent of the items of a host control.</summary>
+    internal sealed class ItemContainerRoot : BaseItem
+    {
+        public override bool IsContainer { get { return true; } }
+    }
+
+    public class BaseItem : Component
+    {
+        private string name = "";
+        private string text = "";
+        private bool enabled = true;
+        private bool visible = true;
+        private bool beginGroup;
+        private Control containerControl;
+        private readonly SubItemsCollection subItems;
+        private ShortcutsCollection shortcuts;
+        internal DotNetBarManager OwnerManager;
+        internal ToolStripItem View;
+
+        public BaseItem() { subItems = new SubItemsCollection(this); }
+        public BaseItem(string name) : this() { this.name = name ?? ""; }
+        public BaseItem(string name, string text) : this(name) { this.text = text ?? ""; }
+
+        public event EventHandler Click;
+        public event EventHandler ExpandChange;
+
+        public string Name { get { return name; } set { name = value ?? ""; if (View != null) View.Name = name; } }
+        public virtual string Text { get { return text; } set { text = value ?? ""; if (View != null) View.Text = text; } }
+        public virtual bool Enabled { get { return enabled; } set { enabled = value; if (View != null) View.Enabled = value; } }
+        public virtual bool Visible { get { return visible; } set { visible = value; if (View != null) View.Visible = value; } }
+        public bool BeginGroup { get { return beginGroup; } set { beginGroup = value; } }
+        public string Tooltip { get; set; }
+        public string Description { get; set; }
+        public string Category { get; set; }
+        public object Tag { get; set; }
+        public eOrientation Orientation { get; set; }
+        public eItemAlignment ItemAlignment { get; set; }
+        public BaseItem Parent { get; internal set; }
+        public SubItemsCollection SubItems { get { return subItems; } }
+        public virtual bool IsContainer { get { return false; } }
+        public ShortcutsCollection Shortcuts { get { return shortcuts ?? (shortcuts = new ShortcutsCollection()); } }
+
+        /// <summary>The control that shows this item: the bar of the item or of its topmost parent.</summary>
+        public Control ContainerControl
+        {
+            get { return containerControl ?? (Parent != null ? Parent.ContainerControl : null); }
+            set { containerControl = value; }
+        }
+
+        /// <summary>Whether the item's popup is open.</summary>
+        public bool Expanded
+        {
+            get { ToolStripDropDownItem d = View as ToolStripDropDownItem; return d != null && d.DropDown.Visible; }
+            set
+            {
+                ToolStripDropDownItem d = View as ToolStripDropDownItem;
+                if (d == null) return;
+                if (value) d.ShowDropDown(); else d.HideDropDown();
+                if (ExpandChange != null) ExpandChange(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>Bounds of the item's view in its bar; empty while the item is not shown.</summary>
+        public Rectangle DisplayRectangle { get { return View != null ? View.Bounds : Rectangle.Empty; } }
+
+        /// <summary>Raises Click as a mouse click would.</summary>
+        public void RaiseClick() { RaiseClick(eEventSource.Code); }
+
+        public virtual void RaiseClick(eEventSource source)
+        {
+            if (!enabled) return;
+            if (Click != null) Click(this, EventArgs.Empty);
+            DotNetBarManager manager = GetOwnerManager();
+            if (manager != null) manager.OnItemClick(this);
+        }
+
+        internal DotNetBarManager GetOwnerManager()
+        {
+            for (BaseItem item = this; item != null; item = item.Parent)
+            {
+                if (item.OwnerManager != null) return item.OwnerManager;
+                IItemHost host = item.containerControl as IItemHost;
+                if (host != null) return host.Manager;
+            }
+            return null;
+        }
+
+        /// <summary>Whether the item is on screen now.</summary>
+        public bool Displayed { get { return View != null && View.Visible; } }
+
+        /// <summary>Lays the item's view out again after a change of its contents.</summary>
+        public void RecalcSize()
+        {
+            if (View != null && View.Owner != null) View.Owner.PerformLayout();
+        }
+
+        /// <summary>A copy of the item and its sub items (names, texts and states).</summary>
+        public virtual BaseItem Clone()
+        {
+            BaseItem copy = (BaseItem)Activator.CreateInstance(GetType());
+            CopyToItem(copy);
+            return copy;
+        }
+
+        protected virtual void CopyToItem(BaseItem copy)
+        {
+            copy.Name = Name;
+            copy.Text = Text;
+            copy.Enabled = Enabled;
+            copy.Visible = Visible;
+            copy.BeginGroup = BeginGroup;
+            copy.Tooltip = Tooltip;
+            copy.Tag = Tag;
+            foreach (eShortcut s in Shortcuts) copy.Shortcuts.Add(s);
+            foreach (BaseItem sub in SubItems) copy.SubItems.Add(sub.Clone());
+        }
+
+        internal virtual void OnSubItemsChanged()
+        {
+            IItemHost host = containerControl as IItemHost;
+            if (host != null && host.Root == this) { host.ItemsChanged(); return; }
+            ToolStripDropDownItem d = View as ToolStripDropDownItem;
+            if (d != null) FillDropDown(d.DropDownItems, true);
+        }
+
+        /// <summary>Makes the WinForms view that shows this item in a menu (inMenu) or on a tool bar.</summary>
+        internal ToolStripItem CreateView(bool inMenu)
+        {
+            View = MakeView(inMenu);
+            View.Name = name;
+            View.Text = text;
+            View.Enabled = enabled;
+            View.Visible = visible;
+            View.ToolTipText = Tooltip;
+            View.Tag = this;
+            View.Click += delegate { RaiseClick(eEventSource.Mouse); };
+            ToolStripDropDownItem d = View as ToolStripDropDownItem;
+            if (d != null && SubItems.Count > 0)
+            {
+                FillDropDown(d.DropDownItems, true);
+                d.DropDownOpening += delegate
+                {
+                    DotNetBarManager manager = GetOwnerManager();
+                    if (manager != null) manager.OnPopupOpening(this);
+                };
+            }
+            return View;
+        }
+
+        protected virtual ToolStripItem MakeView(bool inMenu)
+        {
+            return inMenu || SubItems.Count > 0 ? (ToolStripItem)new ToolStripMenuItem() : new ToolStripButton();
+        }
+
+        /// <summary>Fills a strip or drop-down with views of the sub items, a separator before each group.</summary>
+        internal void FillDropDown(ToolStripItemCollection target, bool inMenu)
+        {
+            target.Clear();
+            foreach (BaseItem sub in SubItems)
+            {
+                if (sub.BeginGroup && target.Count > 0) target.Add(new ToolStripSeparator());
+                target.Add(sub.CreateView(inMenu));
+            }
+        }
+
+        public override string ToString() { return Name; }
+    }
+
+    /// <summary>An item that opens a popup: a menu of its sub items or a container control.</summary>
+    public class PopupItem : BaseItem
+    {
+        private PopupContainerControl popupContainer;
+
+        public PopupItem() { }
+        public PopupItem(string name) : base(name) { }
+        public PopupItem(string name, string text) : base(name, text) { }
+
+        public event EventHandler PopupContainerLoad;
+        public event EventHandler PopupContainerUnload;
+        public event EventHandler PopupOpen;
+        public event EventHandler PopupClose;
+
+        public ePopupType PopupType { get; set; }
+        public ePopupSide PopupSide { get; set; }
+        public int PopupWidth { get; set; }
+
+        /// <summary>The control a Container popup shows; exists while the popup is open.</summary>
+        public PopupContainerControl PopupContainerControl { get { return popupContainer; } }
+
+        public void Popup(Point screenPoint) { PopupMenu(screenPoint); }
+
+        /// <summary>A click on a container popup item opens its container under the mouse.</summary>
+        public override void RaiseClick(eEventSource source)
+        {
+            if (Enabled && source == eEventSource.Mouse && SubItems.Count == 0
+                && (PopupType == ePopupType.Container || PopupType == ePopupType.ContainerControl))
+                PopupMenu(Control.MousePosition);
+            base.RaiseClick(source);
+        }
+
+        /// <summary>Shows the sub items (or, for a Container popup, the loaded container) at a screen point.</summary>
+        public void PopupMenu(Point screenPoint)
+        {
+            ToolStripDropDown dropDown = PopupType == ePopupType.Container || PopupType == ePopupType.ContainerControl
+                ? MakeContainerDropDown() : MakeMenuDropDown();
+            if (PopupOpen != null) PopupOpen(this, EventArgs.Empty);
+            dropDown.Show(screenPoint);
+        }
+
+        public void PopupMenu(int x, int y) { PopupMenu(new Point(x, y)); }
+
+        private ToolStripDropDown MakeMenuDropDown()
+        {
+            ContextMenuStrip menu = new ContextMenuStrip();
+            DotNetBarManager manager = GetOwnerManager();
+            if (manager != null) manager.OnPopupOpening(this);
+            FillDropDown(menu.Items, true);
+            menu.Closed += delegate { if (PopupClose != null) PopupClose(this, EventArgs.Empty); };
+            return menu;
+        }
+
+        private ToolStripDropDown MakeContainerDropDown()
+        {
+            popupContainer = new PopupContainerControl();
+            popupContainer.ParentItem = this;
+            DotNetBarManager manager = GetOwnerManager();
+            if (PopupContainerLoad != null) PopupContainerLoad(this, EventArgs.Empty);
+            if (manager != null) manager.OnPopupContainerLoad(this);
+            ToolStripDropDown dropDown = new ToolStripDropDown();
+            dropDown.Items.Add(new ToolStripControlHost(popupContainer));
+            dropDown.Closed += delegate
+            {
+                if (PopupContainerUnload != null) PopupContainerUnload(this, EventArgs.Empty);
+                if (manager != null) manager.OnPopupContainerUnload(this);
+                if (PopupClose != null) PopupClose(this, EventArgs.Empty);
+                popupContainer = null;
+            };
+            return dropDown;
+        }
+
+        protected override void CopyToItem(BaseItem copy)
+        {
+            base.CopyToItem(copy);
+            ((PopupItem)copy).PopupType = PopupType;
+            ((PopupItem)copy).PopupSide = PopupSide;
+        }
+    }
+
+    /// <summary>A button or menu entry.</summary>
+    public class ButtonItem : PopupItem
+    {
+        private bool isChecked;
+        private Image image;
+        private Icon icon;
+
+        public ButtonItem() { }
+        public ButtonItem(string name) : base(name) { }
+        public ButtonItem(string name, string text) : base(name, text) { }
+
+        public event EventHandler CheckedChanged;
+
+        public bool Checked
+        {
+            get { return isChecked; }
+            set
+            {
+                if (isChecked == value) return;
+                isChecked = value;
+                SetViewChecked();
+                if (CheckedChanged != null) CheckedChanged(this, EventArgs.Empty);
+            }
+        }
+
+        public Image Image { get { return image; } set { image = value; if (View != null) View.Image = ViewImage(); } }
+        public Icon Icon { get { return icon; } set { icon = value; if (View != null) View.Image = ViewImage(); } }
+        public int ImageIndex { get; set; } = -1;
+        public eButtonStyle ButtonStyle { get; set; }
+        public eImagePosition ImagePosition { get; set; }
+        public bool AutoCheckOnClick { get; set; }
+        public bool AutoCollapseOnClick { get; set; } = true;
+        public Image PressedImage { get; set; }
+        public string OptionGroup { get; set; }
+
+        /// <summary>Shows the item highlighted as when the mouse is over it.</summary>
+        public void InternalMouseEnter() { if (View != null) View.Select(); }
+
+        /// <summary>Removes the mouse-over highlight.</summary>
+        public void InternalMouseLeave() { if (View != null) View.Invalidate(); }
+
+        public override void RaiseClick(eEventSource source)
+        {
+            if (Enabled && AutoCheckOnClick) Checked = !Checked;
+            base.RaiseClick(source);
+        }
+
+        protected override ToolStripItem MakeView(bool inMenu)
+        {
+            ToolStripItem view = base.MakeView(inMenu);
+            view.Image = ViewImage();
+            if (ButtonStyle == eButtonStyle.Default && !inMenu && view.Image != null)
+                view.DisplayStyle = ToolStripItemDisplayStyle.Image;
+            ToolStripMenuItem mi = view as ToolStripMenuItem;
+            if (mi != null) mi.Checked = isChecked;
+            ToolStripButton b = view as ToolStripButton;
+            if (b != null) b.Checked = isChecked;
+            return view;
+        }
+
+        private void SetViewChecked()
+        {
+            ToolStripMenuItem mi = View as ToolStripMenuItem;
+            if (mi != null) mi.Checked = isChecked;
+            ToolStripButton b = View as ToolStripButton;
+            if (b != null) b.Checked = isChecked;
+        }
+
+        private Image ViewImage() { return image ?? (icon != null ? icon.ToBitmap() : null); }
+
+        protected override void CopyToItem(BaseItem copy)
+        {
+            base.CopyToItem(copy);
+            ButtonItem b = (ButtonItem)copy;
+            b.Checked = Checked;
+            b.Image = Image;
+            b.Icon = Icon;
+            b.ImageIndex = ImageIndex;
+            b.ButtonStyle = ButtonStyle;
+        }
+    }
+
+    /// <summary>A text label on a bar or menu.</summary>
+    public class LabelItem : BaseItem
+    {
+        public LabelItem() { }
+        public LabelItem(string name) : base(name) { }
+        public LabelItem(string name, string text) : base(name, text) { }
+
+        public Color BackColor { get; set; }
+        public StringAlignment TextAlignment { get; set; }
+
+        protected override ToolStripItem MakeView(bool inMenu)
+        {
+            ToolStripLabel label = new ToolStripLabel();
+            if (!BackColor.IsEmpty) label.BackColor = BackColor;
+            label.TextAlign = TextAlignment == StringAlignment.Center ? ContentAlignment.MiddleCenter
+                : TextAlignment == StringAlignment.Far ? ContentAlignment.MiddleRight : ContentAlignment.MiddleLeft;
+            return label;
+        }
+    }
+
+    /// <summary>A drop-down list item; its entries are ComboItems, strings or other items.</summary>
+    public class ComboBoxItem : BaseItem
+    {
+        private readonly ArrayList items = new ArrayList();
+        private int selectedIndex = -1;
+
+        public ComboBoxItem() { }
+        public ComboBoxItem(string name) : base(name) { }
+        public ComboBoxItem(string name, string text) : base(name, text) { }
+
+        public event EventHandler SelectedIndexChanged;
+
+        public ArrayList Items { get { return items; } }
+
+        public int SelectedIndex
+        {
+            get { return selectedIndex; }
+            set
+            {
+                if (value < -1 || value >= items.Count) throw new ArgumentOutOfRangeException("value");
+                if (selectedIndex == value) return;
+                selectedIndex = value;
+                ToolStripComboBox c = View as ToolStripComboBox;
+                if (c != null && c.SelectedIndex != value) c.SelectedIndex = value;
+                if (SelectedIndexChanged != null) SelectedIndexChanged(this, EventArgs.Empty);
+            }
+        }
+
+        public object SelectedItem { get { return selectedIndex < 0 ? null : items[selectedIndex]; } }
+
+        protected override ToolStripItem MakeView(bool inMenu)
+        {
+            ToolStripComboBox c = new ToolStripComboBox();
+            c.DropDownStyle = ComboBoxStyle.DropDownList;
+            foreach (object o in items) c.Items.Add(o);
+            if (selectedIndex < c.Items.Count) c.SelectedIndex = selectedIndex;
+            c.SelectedIndexChanged += delegate { SelectedIndex = c.SelectedIndex; RaiseClick(eEventSource.Mouse); };
+            return c;
+        }
+    }
+
+    /// <summary>A text box on a bar.</summary>
+    public class TextBoxItem : BaseItem
+    {
+        public TextBoxItem() { }
+        public TextBoxItem(string name) : base(name) { }
+        public TextBoxItem(string name, string text) : base(name, text) { }
+
+        public event EventHandler InputTextChanged;
+
+        protected override ToolStripItem MakeView(bool inMenu)
+        {
+            ToolStripTextBox t = new ToolStripTextBox();
+            t.TextChanged += delegate { base.Text = t.Text; if (InputTextChanged != null) InputTextChanged(this, EventArgs.Empty); };
+            return t;
+        }
+    }
+
+    /// <summary>An item that hosts any WinForms control on a bar.</summary>
+    public class ControlContainerItem : BaseItem
+    {
+        private Control control;
+
+        public ControlContainerItem() { }
+        public ControlContainerItem(string name) : base(name) { }
+        public ControlContainerItem(string name, string text) : base(name, text) { }
+
+        public Control Control { get { return control; } set { control = value; } }
+
+        protected override ToolStripItem MakeView(bool inMenu)
+        {
+            return control != null ? (ToolStripItem)new ToolStripControlHost(control) : new ToolStripLabel();
+        }
+    }
+
+    /// <summary>One dockable window of a DockContainer bar; its Control is the window's content.</summary>
+    public class DockContainerItem : BaseItem
+    {
+        private Control control;
+
+        public DockContainerItem() { }
+        public DockContainerItem(string name) : base(name) { }
+        public DockContainerItem(string name, string text) : base(name, text) { }
+
+        public Control Control
+        {
+            get { return control; }
+            set
+            {
+                if (control != null && control.Parent != null) control.Parent.Controls.Remove(control);
+                control = value;
+                Bar bar = ContainerControl as Bar;
+                if (bar != null) bar.ShowDockContent(this);
+            }
+        }
+
+        public Image Image { get; set; }
+        public Size MinimumSize { get; set; }
+        public bool CanClose { get; set; }
+    }
+}
