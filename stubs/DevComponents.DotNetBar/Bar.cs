@@ -31,8 +31,6 @@ namespace DevComponents.DotNetBar
         public eLayoutType LayoutType { get { return layoutType; } set { layoutType = value; RebuildStrip(); } }
         public int DockLine { get; set; }
         public int DockOffset { get; set; }
-        public bool CanHide { get; set; }
-        public bool AlwaysDisplayDockTab { get; set; }
         public eGrabHandleStyle GrabHandleStyle { get; set; }
         public eDotNetBarStyle Style { get; set; }
         public bool Stretch { get; set; }

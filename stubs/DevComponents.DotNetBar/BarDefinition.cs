@@ -14,8 +14,7 @@
 //     </ContextMenu>
 //   </DotNetBar>
 //
-// Bar attributes: Name, Text, MenuBar, Layout (Toolbar | DockContainer), Dock (Top | Bottom | Left | Right |
-// Document | None), Visible, DockLine, DockOffset. Item attributes: Type (ButtonItem, LabelItem, ComboBoxItem,
+// Bar attributes: Name, Text, MenuBar, Layout (Toolbar | DockContainer), Dock (Top | Bottom | Left | Right | None), Visible, DockLine, DockOffset. Item attributes: Type (ButtonItem, LabelItem, ComboBoxItem,
 // TextBoxItem, ControlContainerItem, DockContainerItem), Name, Text, Tooltip, BeginGroup, Enabled, Visible,
 // Checked, PopupType (Menu | Container | ContainerControl), Shortcut (eShortcut names, comma separated).
 using System;
@@ -40,19 +39,6 @@ namespace DevComponents.DotNetBar
                     manager.ContextMenus.Add(ReadItem(e));
                 }
             }
-        }
-
-        public static XDocument WriteManager(DotNetBarManager manager)
-        {
-            XElement root = new XElement("DotNetBar");
-            foreach (Bar bar in manager.Bars) root.Add(WriteBar(bar));
-            foreach (BaseItem menu in manager.ContextMenus)
-            {
-                XElement e = WriteItem(menu);
-                e.Name = "ContextMenu";
-                root.Add(e);
-            }
-            return new XDocument(root);
         }
 
         public static void ReadBar(Bar bar, XElement e)

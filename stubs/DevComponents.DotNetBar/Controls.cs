@@ -197,14 +197,10 @@ namespace DevComponents.DotNetBar
         public event ExpandChangeEventHandler ExpandedChanged;
 
         public ItemStyle TitleStyle { get { return title.Style; } }
-        public ItemStyle TitleStyleMouseOver { get { return title.StyleMouseOver; } }
-        public ItemStyle TitleStyleMouseDown { get { return title.StyleMouseDown; } }
         public string TitleText { get { return title.Text; } set { title.Text = value; } }
-        public int TitleHeight { get { return title.Height; } set { title.Height = value; } }
         public bool ExpandButtonVisible { get; set; } = true;
         public Image ButtonImageCollapse { get; set; }
         public Image ButtonImageExpand { get; set; }
-        public eCollapseDirection CollapseDirection { get; set; }
 
         public bool Expanded
         {
@@ -374,8 +370,6 @@ namespace DevComponents.DotNetBar
         public SubItemsCollection SubItems { get { return root.SubItems; } }
         public ColorScheme ColorScheme { get; } = new ColorScheme();
         public eButtonColor ColorTable { get; set; }
-        public ePopupType PopupType { get { return root.PopupType; } set { root.PopupType = value; } }
-        public ePopupSide PopupSide { get; set; }
 
         public string Tooltip
         {

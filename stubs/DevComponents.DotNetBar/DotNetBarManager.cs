@@ -53,7 +53,6 @@ namespace DevComponents.DotNetBar
         public DockSite BottomDockSite { get; set; }
         public DockSite LeftDockSite { get; set; }
         public DockSite RightDockSite { get; set; }
-        public DockSite FillDockSite { get; set; }
 
         /// <summary>The form whose dock sites hold the bars; bars loaded before it is set are docked when it is.</summary>
         public Form ParentForm
@@ -68,12 +67,6 @@ namespace DevComponents.DotNetBar
             XDocument doc = XDocument.Load(fileName);
             BarDefinition.ReadManager(this, doc.Root);
             if (DefinitionLoaded != null) DefinitionLoaded(this, EventArgs.Empty);
-        }
-
-        /// <summary>Writes the bars and context menus to an XML definition file (format: BarDefinition).</summary>
-        public void SaveDefinition(string fileName)
-        {
-            BarDefinition.WriteManager(this).Save(fileName);
         }
 
         /// <summary>Lets a popup item that belongs to no bar raise this manager's events.</summary>
@@ -103,7 +96,6 @@ namespace DevComponents.DotNetBar
                 case eDockSide.Bottom: return BottomDockSite;
                 case eDockSide.Left: return LeftDockSite;
                 case eDockSide.Right: return RightDockSite;
-                case eDockSide.Document: return FillDockSite;
                 default: return null;
             }
         }

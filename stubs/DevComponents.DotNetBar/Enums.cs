@@ -22,7 +22,6 @@ namespace DevComponents.DotNetBar
     public enum eImagePosition { Left, Right, Top, Bottom }
     public enum eItemAlignment { Near, Center, Far }
     public enum eButtonColor { Default, OrangeWithBackground }
-    public enum eCollapseDirection { TopToBottom, BottomToTop, LeftToRight, RightToLeft }
 
     [Flags]
     public enum eBorderSide { None = 0, Left = 1, Right = 2, Top = 4, Bottom = 8, All = 15 }

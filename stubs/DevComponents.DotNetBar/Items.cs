@@ -41,7 +41,6 @@ namespace DevComponents.DotNetBar
         public BaseItem(string name, string text) : this(name) { this.text = text ?? ""; }
 
         public event EventHandler Click;
-        public event EventHandler ExpandChange;
 
         public string Name { get { return name; } set { name = value ?? ""; if (View != null) View.Name = name; } }
         public virtual string Text { get { return text; } set { text = value ?? ""; if (View != null) View.Text = text; } }
@@ -49,8 +48,6 @@ namespace DevComponents.DotNetBar
         public virtual bool Visible { get { return visible; } set { visible = value; if (View != null) View.Visible = value; } }
         public bool BeginGroup { get { return beginGroup; } set { beginGroup = value; } }
         public string Tooltip { get; set; }
-        public string Description { get; set; }
-        public string Category { get; set; }
         public object Tag { get; set; }
         public eOrientation Orientation { get; set; }
         public eItemAlignment ItemAlignment { get; set; }
@@ -75,7 +72,6 @@ namespace DevComponents.DotNetBar
                 ToolStripDropDownItem d = View as ToolStripDropDownItem;
                 if (d == null) return;
                 if (value) d.ShowDropDown(); else d.HideDropDown();
-                if (ExpandChange != null) ExpandChange(this, EventArgs.Empty);
             }
         }
 
@@ -197,11 +193,9 @@ namespace DevComponents.DotNetBar
         public event EventHandler PopupContainerLoad;
         public event EventHandler PopupContainerUnload;
         public event EventHandler PopupOpen;
-        public event EventHandler PopupClose;
 
         public ePopupType PopupType { get; set; }
         public ePopupSide PopupSide { get; set; }
-        public int PopupWidth { get; set; }
 
         /// <summary>The control a Container popup shows; exists while the popup is open.</summary>
         public PopupContainerControl PopupContainerControl { get { return popupContainer; } }
@@ -234,7 +228,6 @@ namespace DevComponents.DotNetBar
             DotNetBarManager manager = GetOwnerManager();
             if (manager != null) manager.OnPopupOpening(this);
             FillDropDown(menu.Items, true);
-            menu.Closed += delegate { if (PopupClose != null) PopupClose(this, EventArgs.Empty); };
             return menu;
         }
 
@@ -251,7 +244,6 @@ namespace DevComponents.DotNetBar
             {
                 if (PopupContainerUnload != null) PopupContainerUnload(this, EventArgs.Empty);
                 if (manager != null) manager.OnPopupContainerUnload(this);
-                if (PopupClose != null) PopupClose(this, EventArgs.Empty);
                 popupContainer = null;
             };
             return dropDown;
@@ -295,7 +287,6 @@ namespace DevComponents.DotNetBar
         public int ImageIndex { get; set; } = -1;
         public eButtonStyle ButtonStyle { get; set; }
         public eImagePosition ImagePosition { get; set; }
-        public bool AutoCheckOnClick { get; set; }
         public bool AutoCollapseOnClick { get; set; } = true;
         public Image PressedImage { get; set; }
         public string OptionGroup { get; set; }
@@ -305,12 +296,6 @@ namespace DevComponents.DotNetBar
 
         /// <summary>Removes the mouse-over highlight.</summary>
         public void InternalMouseLeave() { if (View != null) View.Invalidate(); }
-
-        public override void RaiseClick(eEventSource source)
-        {
-            if (Enabled && AutoCheckOnClick) Checked = !Checked;
-            base.RaiseClick(source);
-        }
 
         protected override ToolStripItem MakeView(bool inMenu)
         {
@@ -367,19 +352,19 @@ namespace DevComponents.DotNetBar
         }
     }
 
-    /// <summary>A drop-down list item; its entries are ComboItems, strings or other items.</summary>
+    /// <summary>A drop-down list item; its entries are items (shown by their Text) or other objects.</summary>
     public class ComboBoxItem : BaseItem
     {
-        private readonly ArrayList items = new ArrayList();
+        private readonly ComboItemsCollection items;
         private int selectedIndex = -1;
 
-        public ComboBoxItem() { }
-        public ComboBoxItem(string name) : base(name) { }
-        public ComboBoxItem(string name, string text) : base(name, text) { }
+        public ComboBoxItem() { items = new ComboItemsCollection(this); }
+        public ComboBoxItem(string name) : base(name) { items = new ComboItemsCollection(this); }
+        public ComboBoxItem(string name, string text) : base(name, text) { items = new ComboItemsCollection(this); }
 
         public event EventHandler SelectedIndexChanged;
 
-        public ArrayList Items { get { return items; } }
+        public ComboItemsCollection Items { get { return items; } }
 
         public int SelectedIndex
         {
@@ -401,11 +386,48 @@ namespace DevComponents.DotNetBar
         {
             ToolStripComboBox c = new ToolStripComboBox();
             c.DropDownStyle = ComboBoxStyle.DropDownList;
-            foreach (object o in items) c.Items.Add(o);
-            if (selectedIndex < c.Items.Count) c.SelectedIndex = selectedIndex;
-            c.SelectedIndexChanged += delegate { SelectedIndex = c.SelectedIndex; RaiseClick(eEventSource.Mouse); };
+            FillCombo(c);
+            c.SelectedIndexChanged += delegate
+            {
+                if (c.SelectedIndex == selectedIndex) return;
+                SelectedIndex = c.SelectedIndex;
+                RaiseClick(eEventSource.Mouse);
+            };
             return c;
         }
+
+        internal void OnEntriesChanged()
+        {
+            if (selectedIndex >= items.Count) selectedIndex = items.Count - 1;
+            ToolStripComboBox c = View as ToolStripComboBox;
+            if (c != null) FillCombo(c);
+        }
+
+        private void FillCombo(ToolStripComboBox c)
+        {
+            c.Items.Clear();
+            foreach (object o in items) c.Items.Add(o is BaseItem ? ((BaseItem)o).Text : o);
+            if (selectedIndex < c.Items.Count) c.SelectedIndex = selectedIndex;
+        }
+    }
+
+    /// <summary>The entries of a ComboBoxItem.</summary>
+    public class ComboItemsCollection : CollectionBase
+    {
+        private readonly ComboBoxItem owner;
+
+        internal ComboItemsCollection(ComboBoxItem owner) { this.owner = owner; }
+
+        public object this[int index] { get { return List[index]; } }
+        public int Add(object entry) { return List.Add(entry); }
+        public void Insert(int index, object entry) { List.Insert(index, entry); }
+        public void Remove(object entry) { List.Remove(entry); }
+        public int IndexOf(object entry) { return List.IndexOf(entry); }
+        public bool Contains(object entry) { return List.Contains(entry); }
+
+        protected override void OnInsertComplete(int index, object value) { owner.OnEntriesChanged(); }
+        protected override void OnRemoveComplete(int index, object value) { owner.OnEntriesChanged(); }
+        protected override void OnClearComplete() { owner.OnEntriesChanged(); }
     }
 
     /// <summary>A text box on a bar.</summary>
@@ -415,12 +437,10 @@ namespace DevComponents.DotNetBar
         public TextBoxItem(string name) : base(name) { }
         public TextBoxItem(string name, string text) : base(name, text) { }
 
-        public event EventHandler InputTextChanged;
-
         protected override ToolStripItem MakeView(bool inMenu)
         {
             ToolStripTextBox t = new ToolStripTextBox();
-            t.TextChanged += delegate { base.Text = t.Text; if (InputTextChanged != null) InputTextChanged(this, EventArgs.Empty); };
+            t.TextChanged += delegate { base.Text = t.Text; };
             return t;
         }
     }
@@ -463,8 +483,5 @@ namespace DevComponents.DotNetBar
             }
         }
 
-        public Image Image { get; set; }
-        public Size MinimumSize { get; set; }
-        public bool CanClose { get; set; }
     }
 }
