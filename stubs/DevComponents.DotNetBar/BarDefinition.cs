@@ -15,7 +15,7 @@
 //   </DotNetBar>
 //
 // Bar attributes: Name, Text, MenuBar, Layout (Toolbar | DockContainer), Dock (Top | Bottom | Left | Right | None), Visible, DockLine, DockOffset. Item attributes: Type (ButtonItem, LabelItem, ComboBoxItem,
-// TextBoxItem, ControlContainerItem, DockContainerItem), Name, Text, Tooltip, BeginGroup, Enabled, Visible,
+// TextBoxItem, ControlContainerItem, DockContainerItem, ColorPickerDropDown), Name, Text, Tooltip, BeginGroup, Enabled, Visible,
 // Checked, PopupType (Menu | Container | ContainerControl), Shortcut (eShortcut names, comma separated).
 using System;
 using System.Xml.Linq;
@@ -88,6 +88,7 @@ namespace DevComponents.DotNetBar
                 case "TextBoxItem": item = new TextBoxItem(); break;
                 case "ControlContainerItem": item = new ControlContainerItem(); break;
                 case "DockContainerItem": item = new DockContainerItem(); break;
+                case "ColorPickerDropDown": item = new ColorPickerDropDown(); break;
                 default: throw new FormatException("Unknown item type '" + type + "' in bar definition.");
             }
             item.Name = Attr(e, "Name", "");

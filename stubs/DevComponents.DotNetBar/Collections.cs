@@ -23,6 +23,7 @@ namespace DevComponents.DotNetBar
         bool IList.IsReadOnly { get { return false; } }
 
         public int Add(BaseItem item) { Insert(list.Count, item); return list.Count - 1; }
+        public void Add(BaseItem item, int index) { Insert(index, item); }
         int IList.Add(object value) { return Add((BaseItem)value); }
         public void AddRange(BaseItem[] items) { foreach (BaseItem item in items) Add(item); }
 
