@@ -1,22 +1,24 @@
-// Stand-in for the DotNetBar bar definition file: own plain XML format, read and written here.
+// Stand-in for the DotNetBar bar definition file: own plain XML format, read (LoadDefinition) and written (Bar.Definition).
 //
 //   <DotNetBar>
-//     <Bar Name="MenuBar" Text="Main Menu" MenuBar="true" Layout="Toolbar" Dock="Top" Visible="true">
+//     <Bar Name="MenuBar" Text="Main Menu" MenuBar="true" Layout="Toolbar" Dock="Top">
 //       <Item Name="FileMenu" Text="&amp;File">                      (Type defaults to ButtonItem)
-//         <Item Name="FileExit#Enable:a#Handle:e{CoreModule}" Text="E&amp;xit" BeginGroup="true" Shortcut="CtrlQ"/>
+//         <Item Name="FileExit#Enable:a#Handle:e{CoreModule}" Text="E&amp;xit" BeginGroup="true"/>
 //       </Item>
 //     </Bar>
 //     <Bar Name="Tools" Layout="DockContainer" Dock="Right">
 //       <Item Type="DockContainerItem" Name="ToolsPanel" Text="Tools"/>
 //     </Bar>
-//     <ContextMenu Name="ImageContextMenu" Text="">
+//     <ContextMenu Name="ImageContextMenu" Text="">                  (an item: Type, Name, Text, sub items)
 //       <Item Name="..." Text="..."/>
 //     </ContextMenu>
 //   </DotNetBar>
 //
-// Bar attributes: Name, Text, MenuBar, Layout (Toolbar | DockContainer), Dock (Top | Bottom | Left | Right | None), Visible, DockLine, DockOffset. Item attributes: Type (ButtonItem, LabelItem, ComboBoxItem,
-// TextBoxItem, ControlContainerItem, DockContainerItem, ColorPickerDropDown), Name, Text, Tooltip, BeginGroup, Enabled, Visible,
-// Checked, PopupType (Menu | Container | ContainerControl), Shortcut (eShortcut names, comma separated).
+// Bar attributes: Name, Text, MenuBar, Layout (Toolbar | DockContainer), Dock (Top | Bottom | Left | Right | None),
+// Visible, DockLine, DockOffset.
+// Item attributes: Type (ButtonItem, LabelItem, ComboBoxItem, TextBoxItem, ControlContainerItem, DockContainerItem,
+// ColorPickerDropDown), Name, Text, Tooltip, BeginGroup, Enabled, Visible, Checked, PopupType (Menu | Container |
+// ContainerControl), Shortcut (eShortcut names, comma separated).
 using System;
 using System.Xml.Linq;
 
