@@ -8,7 +8,7 @@ using System.Xml.Linq;
 
 namespace DevComponents.DotNetBar
 {
-    public class Bar : Panel, IItemHost
+    public class Bar : Panel, IItemHost, System.ComponentModel.ISupportInitialize
     {
         internal readonly BaseItem ItemsContainer = new ItemContainerRoot();
         private ToolStrip strip;
@@ -39,6 +39,8 @@ namespace DevComponents.DotNetBar
         BaseItem IItemHost.Root { get { return ItemsContainer; } }
         DotNetBarManager IItemHost.Manager { get { return Owner; } }
         void IItemHost.ItemsChanged() { RebuildStrip(); }
+        void System.ComponentModel.ISupportInitialize.BeginInit() { }
+        void System.ComponentModel.ISupportInitialize.EndInit() { RebuildStrip(); }
 
         /// <summary>The item of this name anywhere on the bar (depth first), or null.</summary>
         public BaseItem GetItem(string name) { return Find(Items, name); }

@@ -47,10 +47,24 @@ namespace DevComponents.DotNetBar
         public virtual bool Enabled { get { return enabled; } set { enabled = value; if (View != null) View.Enabled = value; } }
         public virtual bool Visible { get { return visible; } set { visible = value; if (View != null) View.Visible = value; } }
         public bool BeginGroup { get { return beginGroup; } set { beginGroup = value; } }
-        public string Tooltip { get; set; }
+        private string tooltip;
+        private eItemAlignment itemAlignment;
+
+        public string Tooltip { get { return tooltip; } set { tooltip = value; if (View != null) View.ToolTipText = value; } }
         public object Tag { get; set; }
         public eOrientation Orientation { get; set; }
-        public eItemAlignment ItemAlignment { get; set; }
+
+        /// <summary>Far puts the item at the right end of its bar.</summary>
+        public eItemAlignment ItemAlignment
+        {
+            get { return itemAlignment; }
+            set { itemAlignment = value; if (View != null) View.Alignment = ViewAlignment(); }
+        }
+
+        private ToolStripItemAlignment ViewAlignment()
+        {
+            return itemAlignment == eItemAlignment.Far ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left;
+        }
         public BaseItem Parent { get; internal set; }
         public SubItemsCollection SubItems { get { return subItems; } }
         public virtual bool IsContainer { get { return false; } }
@@ -146,7 +160,8 @@ namespace DevComponents.DotNetBar
             View.Text = text;
             View.Enabled = enabled;
             View.Visible = visible;
-            View.ToolTipText = Tooltip;
+            View.ToolTipText = tooltip;
+            View.Alignment = ViewAlignment();
             View.Tag = this;
             View.Click += delegate { RaiseClick(eEventSource.Mouse); };
             ToolStripDropDownItem d = View as ToolStripDropDownItem;
@@ -282,8 +297,8 @@ namespace DevComponents.DotNetBar
             }
         }
 
-        public Image Image { get { return image; } set { image = value; if (View != null) View.Image = ViewImage(); } }
-        public Icon Icon { get { return icon; } set { icon = value; if (View != null) View.Image = ViewImage(); } }
+        public Image Image { get { return image; } set { image = value; ApplyImage(); } }
+        public Icon Icon { get { return icon; } set { icon = value; ApplyImage(); } }
         public int ImageIndex { get; set; } = -1;
         public eButtonStyle ButtonStyle { get; set; }
         public eImagePosition ImagePosition { get; set; }
@@ -300,9 +315,7 @@ namespace DevComponents.DotNetBar
         protected override ToolStripItem MakeView(bool inMenu)
         {
             ToolStripItem view = base.MakeView(inMenu);
-            view.Image = ViewImage();
-            if (ButtonStyle == eButtonStyle.Default && !inMenu && view.Image != null)
-                view.DisplayStyle = ToolStripItemDisplayStyle.Image;
+            ApplyImage(view);
             ToolStripMenuItem mi = view as ToolStripMenuItem;
             if (mi != null) mi.Checked = isChecked;
             ToolStripButton b = view as ToolStripButton;
@@ -318,7 +331,15 @@ namespace DevComponents.DotNetBar
             if (b != null) b.Checked = isChecked;
         }
 
-        private Image ViewImage() { return image ?? (icon != null ? icon.ToBitmap() : null); }
+        private void ApplyImage() { if (View != null) ApplyImage(View); }
+
+        /// <summary>Shows the image (or icon); a tool bar button with an image and the default style shows only the image.</summary>
+        private void ApplyImage(ToolStripItem view)
+        {
+            view.Image = image ?? (icon != null ? icon.ToBitmap() : null);
+            if (view is ToolStripButton && ButtonStyle == eButtonStyle.Default)
+                view.DisplayStyle = view.Image != null ? ToolStripItemDisplayStyle.Image : ToolStripItemDisplayStyle.Text;
+        }
 
         protected override void CopyToItem(BaseItem copy)
         {
