@@ -114,7 +114,9 @@ namespace DevComponents.DotNetBar
         public void Remove(Bar bar)
         {
             list.Remove(bar);
+            DockSite site = bar.DockedSite;
             if (bar.Parent != null) bar.Parent.Controls.Remove(bar);
+            if (site != null) site.Arrange();
             bar.Owner = null;
         }
     }
