@@ -208,6 +208,13 @@ namespace DevComponents.DotNetBar
             set { SetExpanded(value, eEventSource.Code); }
         }
 
+        /// <summary>Keeps the title docked first, so content docked to fill stays below it.</summary>
+        protected override void OnControlAdded(ControlEventArgs e)
+        {
+            base.OnControlAdded(e);
+            if (e.Control != title) title.SendToBack();
+        }
+
         private void SetExpanded(bool value, eEventSource source)
         {
             if (expanded == value) return;
@@ -294,7 +301,9 @@ namespace DevComponents.DotNetBar
         internal SubItemsCollection RootItems { get { return root.SubItems; } }
         BaseItem IItemHost.Root { get { return root; } }
         DotNetBarManager IItemHost.Manager { get { return Events; } }
-        void IItemHost.ItemsChanged() { ShowItems(root.SubItems); }
+        void IItemHost.ItemsChanged() { RefreshItems(); }
+
+        internal virtual void RefreshItems() { ShowItems(root.SubItems); }
 
         internal void ShowItems(SubItemsCollection items)
         {
@@ -325,6 +334,12 @@ namespace DevComponents.DotNetBar
     public class SideBarPanelItem : BaseItem
     {
         public ItemStyle BackgroundStyle { get; } = new ItemStyle();
+
+        internal override void OnSubItemsChanged()
+        {
+            SideBar bar = ContainerControl as SideBar;
+            if (bar != null) bar.RefreshItems(); else base.OnSubItemsChanged();
+        }
     }
 
     /// <summary>A side bar that shows the buttons of its expanded panel; a click raises ItemClick.</summary>
@@ -343,7 +358,14 @@ namespace DevComponents.DotNetBar
         public SideBarPanelItem ExpandedPanel
         {
             get { return expandedPanel; }
-            set { expandedPanel = value; if (value != null) ShowItems(value.SubItems); }
+            set { expandedPanel = value; RefreshItems(); }
+        }
+
+        /// <summary>Shows the buttons of the expanded panel (or of the first panel).</summary>
+        internal override void RefreshItems()
+        {
+            BaseItem shown = expandedPanel ?? (Panels.Count > 0 ? Panels[0] : null);
+            if (shown != null) ShowItems(shown.SubItems);
         }
     }
 
