@@ -113,8 +113,8 @@ namespace DevComponents.DotNetBar
         public void AddRange(TabItem[] tabs) { foreach (TabItem t in tabs) Add(t); }
 
         protected override void OnInsertComplete(int index, object value) { ((TabItem)value).Host = host; host.SyncPages(); }
-        protected override void OnRemoveComplete(int index, object value) { ((TabItem)value).Host = null; host.SyncPages(); }
-        protected override void OnClear() { foreach (TabItem t in List) t.Host = null; }
+        protected override void OnRemoveComplete(int index, object value) { host.DropTab((TabItem)value); host.SyncPages(); }
+        protected override void OnClear() { foreach (TabItem t in List) host.DropTab(t); }
         protected override void OnClearComplete() { host.SyncPages(); }
     }
 
@@ -235,6 +235,14 @@ namespace DevComponents.DotNetBar
             finally { syncing = false; }
             TabItem now = base.SelectedTab != null ? ItemOf(base.SelectedTab) : null;
             if (now != selected) ChangeSelection(now, eEventSource.Code);
+        }
+
+        /// <summary>Takes a tab that left the collection off the control.</summary>
+        internal void DropTab(TabItem tab)
+        {
+            RemovePage(tab.Page);
+            tab.Page = null;
+            tab.Host = null;
         }
 
         private void RemovePage(TabPage page)
