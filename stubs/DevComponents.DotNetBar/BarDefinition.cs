@@ -56,10 +56,16 @@ namespace DevComponents.DotNetBar
             bar.DockSide = Enum<eDockSide>(e, "Dock", eDockSide.Top);
             bar.Visible = Flag(e, "Visible", true);
             if (bar.Owner == null) return;
-            foreach (BaseItem item in bar.Items)
+            LoadControls(bar.Owner, bar.Items);
+        }
+
+        /// <summary>Raises ContainerLoadControl for each dock or control container item, at any depth.</summary>
+        private static void LoadControls(DotNetBarManager manager, SubItemsCollection items)
+        {
+            foreach (BaseItem item in items)
             {
-                DockContainerItem dock = item as DockContainerItem;
-                if (dock != null) bar.Owner.OnContainerLoadControl(dock);
+                if (item is DockContainerItem || item is ControlContainerItem) manager.OnContainerLoadControl(item);
+                LoadControls(manager, item.SubItems);
             }
         }
 

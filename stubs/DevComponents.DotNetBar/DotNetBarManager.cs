@@ -121,7 +121,8 @@ namespace DevComponents.DotNetBar
             if (PopupContainerUnload != null) PopupContainerUnload(item, EventArgs.Empty);
         }
 
-        internal void OnContainerLoadControl(DockContainerItem item)
+        /// <summary>Asks the form for the control of a dock or control container item (sender: the item).</summary>
+        internal void OnContainerLoadControl(BaseItem item)
         {
             if (ContainerLoadControl != null) ContainerLoadControl(item, EventArgs.Empty);
         }

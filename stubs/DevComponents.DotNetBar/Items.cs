@@ -33,6 +33,8 @@ namespace DevComponents.DotNetBar
         private Control containerControl;
         private readonly SubItemsCollection subItems;
         private ShortcutsCollection shortcuts;
+        private string tooltip;
+        private eItemAlignment itemAlignment;
         internal DotNetBarManager OwnerManager;
         internal ToolStripItem View;
 
@@ -47,9 +49,6 @@ namespace DevComponents.DotNetBar
         public virtual bool Enabled { get { return enabled; } set { enabled = value; if (View != null) View.Enabled = value; } }
         public virtual bool Visible { get { return visible; } set { visible = value; if (View != null) View.Visible = value; } }
         public bool BeginGroup { get { return beginGroup; } set { beginGroup = value; } }
-        private string tooltip;
-        private eItemAlignment itemAlignment;
-
         public string Tooltip { get { return tooltip; } set { tooltip = value; if (View != null) View.ToolTipText = value; } }
         public object Tag { get; set; }
         public eOrientation Orientation { get; set; }
@@ -65,6 +64,7 @@ namespace DevComponents.DotNetBar
         {
             return itemAlignment == eItemAlignment.Far ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left;
         }
+
         public BaseItem Parent { get; internal set; }
         public SubItemsCollection SubItems { get { return subItems; } }
         public virtual bool IsContainer { get { return false; } }
@@ -207,7 +207,6 @@ namespace DevComponents.DotNetBar
 
         public event EventHandler PopupContainerLoad;
         public event EventHandler PopupContainerUnload;
-        public event EventHandler PopupOpen;
 
         public ePopupType PopupType { get; set; }
         public ePopupSide PopupSide { get; set; }
@@ -231,11 +230,8 @@ namespace DevComponents.DotNetBar
         {
             ToolStripDropDown dropDown = PopupType == ePopupType.Container || PopupType == ePopupType.ContainerControl
                 ? MakeContainerDropDown() : MakeMenuDropDown();
-            if (PopupOpen != null) PopupOpen(this, EventArgs.Empty);
             dropDown.Show(screenPoint);
         }
-
-        public void PopupMenu(int x, int y) { PopupMenu(new Point(x, y)); }
 
         private ToolStripDropDown MakeMenuDropDown()
         {
@@ -307,10 +303,10 @@ namespace DevComponents.DotNetBar
         public string OptionGroup { get; set; }
 
         /// <summary>Shows the item highlighted as when the mouse is over it.</summary>
-        public void InternalMouseEnter() { if (View != null) View.Select(); }
+        public void InternalMouseEnter() { if (View != null) View.BackColor = SystemColors.Highlight; }
 
         /// <summary>Removes the mouse-over highlight.</summary>
-        public void InternalMouseLeave() { if (View != null) View.Invalidate(); }
+        public void InternalMouseLeave() { if (View != null) View.ResetBackColor(); }
 
         protected override ToolStripItem MakeView(bool inMenu)
         {
@@ -475,7 +471,17 @@ namespace DevComponents.DotNetBar
         public ControlContainerItem(string name) : base(name) { }
         public ControlContainerItem(string name, string text) : base(name, text) { }
 
-        public Control Control { get { return control; } set { control = value; } }
+        /// <summary>The hosted control; setting it while the item is shown rebuilds the bar's view.</summary>
+        public Control Control
+        {
+            get { return control; }
+            set
+            {
+                control = value;
+                IItemHost host = ContainerControl as IItemHost;
+                if (View != null && host != null) host.ItemsChanged();
+            }
+        }
 
         protected override ToolStripItem MakeView(bool inMenu)
         {
@@ -503,6 +509,5 @@ namespace DevComponents.DotNetBar
                 if (bar != null) bar.ShowDockContent(this);
             }
         }
-
     }
 }
