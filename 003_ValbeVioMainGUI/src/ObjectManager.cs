@@ -152,7 +152,7 @@ namespace ValbeVio.MainGUI {
 				else
 					ImagingUtility.ND2FallbackSupport = false;
 			} else {
-				if (GlobalInfo.ProductBranding == ProductBrand.CytoCell)
+				if (GlobalInfo.ProductBranding == ProductBranding.CytoCell)
 					ImagingUtility.ND2FallbackSupport = true;
 				else
 					ImagingUtility.ND2FallbackSupport = false;

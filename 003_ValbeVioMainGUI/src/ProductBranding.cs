@@ -20,6 +20,10 @@ namespace ValbeVio.MainGUI
         /// <summary>
         /// Product is geneneric.
         /// </summary>
-        Other
+        Other,
+        Core,
+        CytoCell,
+        Fleet,
+        Melteza
     }
 }

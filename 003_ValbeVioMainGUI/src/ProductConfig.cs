@@ -13,6 +13,27 @@ namespace ValbeVio.MainGUI
         CLQuant,
         CellQuant,
         BioStationCT,
-        HCA
+        HCA,
+        Advanced,
+        Basic,
+        Core,
+        CORE,
+        ArrayScan,
+        BioCellCanopy,
+        CellQuantProGUI,
+        CellVision,
+        EnterpriseMiningSDK,
+        Geno,
+        INDDETECT,
+        MC,
+        Measurement,
+        Partition,
+        ROSA3,
+        SV6100S,
+        SVInspect,
+        SVRecognition,
+        StepTech,
+        Viewer,
+        VisualInspection
     }
 }

@@ -1445,7 +1445,7 @@ namespace ValbeVio.MainApplication
                         // Load the recipe, falling back to the selected one
                         recipe = ObjectManager.Instance.FindOrLoad(args2[0]) as IRecipe;
                         if (recipe == null) {
-                            recipe = MainForm.Instance.ValbeVioObjectExplorer.RecipesTreeView.SelectedObject as IRecipe;
+                            recipe = MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.SelectedObject as IRecipe;
                         }
                         if (recipe == null) {
                             Msg.Error("Failed to load recipe from first argument: {0}", args2[0]);
@@ -1545,8 +1545,8 @@ namespace ValbeVio.MainApplication
                                 // Remove it
                                 ObjectManager.Instance.Remove(f);
 
-                                MainForm.Instance.ValbeVioObjectExplorer.FovsSubsetsTreeView.SelectedObject = resultFov;
-                                MainForm.Instance.ValbeVioObjectExplorer.EnsureLastSelectedVisible();
+                                MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.SelectedObject = resultFov;
+                                MainForm.Instance.SVCellObjectExplorer.EnsureLastSelectedVisible();
                             }
 
                             // fovs must contain only the result FOV
@@ -1595,11 +1595,11 @@ namespace ValbeVio.MainApplication
                 else if( arg.StartsWith( "--select:" ) ) {
                     IModel item = ObjectManager.Instance.Find( arg.Substring("--select:".Length) );
                     if(item is Field) {
-                        MainForm.Instance.ValbeVioObjectExplorer.FovsSubsetsTreeView.SelectedObject = item;
-                        MainForm.Instance.ValbeVioObjectExplorer.EnsureLastSelectedVisible();
+                        MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.SelectedObject = item;
+                        MainForm.Instance.SVCellObjectExplorer.EnsureLastSelectedVisible();
                     } else if( item is IRecipe ) {
-                        MainForm.Instance.ValbeVioObjectExplorer.RecipesTreeView.SelectedObject = item;
-                        MainForm.Instance.ValbeVioObjectExplorer.EnsureLastSelectedVisible();
+                        MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.SelectedObject = item;
+                        MainForm.Instance.SVCellObjectExplorer.EnsureLastSelectedVisible();
                     }
                 }
                 else if( arg.StartsWith( "--release:" ) ) {

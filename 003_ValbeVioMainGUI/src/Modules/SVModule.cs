@@ -32,6 +32,9 @@ namespace ValbeVio.MainGUI.Modules
 {
 	public interface ISVModule
 	{
+		string Name { get; }
+		void AppLoaded();
+		bool Close();
 		bool LoadControl(DockContainerItem container);
 		bool TopLevel { get; }
 		List<string> ToolbarItemsToRemove { get; }
@@ -108,7 +111,7 @@ namespace ValbeVio.MainGUI.Modules
 		protected DockableControlManager dcm;
 		protected ObjectManager om;
 		protected ViewManager vm;
-		protected ValbeVioObjectExplorer oe;
+		protected SVCellObjectExplorer oe;
 		protected DotNetBarDesignForm designForm;
 
 		#region Infrastructure
@@ -129,9 +132,9 @@ namespace ValbeVio.MainGUI.Modules
 			dcm = DockableControlManager.Instance;
 			om = ObjectManager.Instance;
 			vm = ViewManager.Instance;
-			oe = MainForm.Instance.ValbeVioObjectExplorer;
+			oe = MainForm.Instance.SVCellObjectExplorer;
 
-			MainForm.Instance.ValbeVioObjectExplorer.SelectedTypeChanged += new EventHandler(OnSelectedTypeChanged);
+			MainForm.Instance.SVCellObjectExplorer.SelectedTypeChanged += new EventHandler(OnSelectedTypeChanged);
 			MainForm.Instance.KeyDown += new KeyEventHandler(HandleGlobalKeyDown);
 
 			RegisterModule();

@@ -137,7 +137,7 @@ namespace ValbeVio.SVInterface.Stitching
             // active frame, then shown in a RecognitionFrame and selected, then shown, then
             // selected, then any valid field.
             List<Field> matches0 = frame == null || frame.FList == null ? new List<Field>() : validInputs.Intersect(frame.FList.Fields).ToList();
-            List<Field> matches1 = validInputs.Intersect(MainForm.Instance.ValbeVioObjectExplorer.FovsSubsetsTreeView.GetSelected<Field>()).ToList();
+            List<Field> matches1 = validInputs.Intersect(MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.GetSelected<Field>()).ToList();
             Field template = matches0.Intersect(matches1).FirstOrDefault()
                 ?? matches0.FirstOrDefault()
                 ?? rasterInputs.Intersect(matches1).FirstOrDefault()
@@ -164,11 +164,11 @@ namespace ValbeVio.SVInterface.Stitching
         }
         public void InitFromAllFovs()
         {
-            Init(MainForm.Instance.ValbeVioObjectExplorer.FovsSubsetsTreeView.GetObjects<Field>());
+            Init(MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.GetObjects<Field>());
         }
         public IEnumerable<Field> GetAllFovsIter()
         {
-            List<FieldList> flists = MainForm.Instance.ValbeVioObjectExplorer.FovsSubsetsTreeView.GetObjects<FieldList>();
+            List<FieldList> flists = MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.GetObjects<FieldList>();
             foreach (FieldList flist in flists)
                 foreach (Field fov in flist.Fields)
                     yield return fov;

@@ -803,8 +803,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         bool IView.Selected
         {
-            get { return MainForm.Instance.ValbeVioObjectExplorer.FovsSubsetsTreeView.isSelected(this.Model); }
-            set { MainForm.Instance.ValbeVioObjectExplorer.FovsSubsetsTreeView.SetSelected(this.Model , true); }
+            get { return MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.isSelected(this.Model); }
+            set { MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.SetSelected(this.Model , true); }
         }
 
         #endregion PROPERTIES

@@ -215,7 +215,7 @@ namespace ValbeVio.TelmeRen
 
                 // The explorer selection is cleared so that a stale selection is not labelled with
                 // the new label.
-                MainForm.Instance.ValbeVioObjectExplorer.OthersTreeView.SelectedObjects = null;
+                MainForm.Instance.SVCellObjectExplorer.OthersTreeView.SelectedObjects = null;
             }           
         }
 
@@ -609,8 +609,8 @@ namespace ValbeVio.TelmeRen
 
             // The handler is removed before it is added, so loading the page again does not
             // subscribe twice. ValidatePage detaches it.
-            MainForm.Instance.ValbeVioObjectExplorer.SelectionChanged -= ValbeVioObjectExplorer_SelectionChanged;
-            MainForm.Instance.ValbeVioObjectExplorer.SelectionChanged += ValbeVioObjectExplorer_SelectionChanged;
+            MainForm.Instance.SVCellObjectExplorer.SelectionChanged -= ValbeVioObjectExplorer_SelectionChanged;
+            MainForm.Instance.SVCellObjectExplorer.SelectionChanged += ValbeVioObjectExplorer_SelectionChanged;
 
 
             PageMainUpdateOptions.NextPage = PageEnd;
@@ -657,7 +657,7 @@ namespace ValbeVio.TelmeRen
         [Spec(2653)]
         private void PageMainUpdateOptions_ValidatePage(object sender, CancelEventArgs e)
         {
-            MainForm.Instance.ValbeVioObjectExplorer.SelectionChanged -= ValbeVioObjectExplorer_SelectionChanged;
+            MainForm.Instance.SVCellObjectExplorer.SelectionChanged -= ValbeVioObjectExplorer_SelectionChanged;
         }
 
         [Spec(2653)]
@@ -961,7 +961,7 @@ namespace ValbeVio.TelmeRen
                 Model.Recipe.SetFovList(null);
                 ObjectManager.Instance.Remove(Model.Recipe);
 
-                ValbeVio.MainGUI.MainForm.Instance.ValbeVioObjectExplorer.RecipesTreeView.Update(Model.Recipe);
+                ValbeVio.MainGUI.MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.Update(Model.Recipe);
             }
             base.CloseFromValidateFields();
         }
@@ -992,7 +992,7 @@ namespace ValbeVio.TelmeRen
 
                     Model.Recipe.SetFovList(null);
                     ObjectManager.Instance.Remove(Model.Recipe);
-                    MainForm.Instance.ValbeVioObjectExplorer.RecipesTreeView.Update(Model.Recipe);
+                    MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.Update(Model.Recipe);
                 }
                 else if (null != Model.RecipeBackup)
                 {
@@ -1037,7 +1037,7 @@ namespace ValbeVio.TelmeRen
             // The output options are written into the recipe before the frames close and the
             // control is disposed.
             saveButton_Click(null, null);
-            MainForm.Instance.ValbeVioObjectExplorer.SelectedObject = Model.Recipe;
+            MainForm.Instance.SVCellObjectExplorer.SelectedObject = Model.Recipe;
             ClosingOperation();
             OnFinishClick(e);
 
@@ -1646,7 +1646,7 @@ namespace ValbeVio.TelmeRen
                 // The tree is discarded because it was built from the removed image. It is rebuilt
                 // below when samples remain.
                 Model.Recipe.Tree = null;
-                ValbeVio.MainGUI.MainForm.Instance.ValbeVioObjectExplorer.RecipesTreeView.Update(Model.Recipe);
+                ValbeVio.MainGUI.MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.Update(Model.Recipe);
 
                 this.dRecipeFrame.RemoveFOVs(toRemove);
                 buttonRemoveSampleImage.Enabled = this.dRecipeFrame.FList != null && dRecipeFrame.FList.Fields != null && dRecipeFrame.FList.Fields.Count > 1;

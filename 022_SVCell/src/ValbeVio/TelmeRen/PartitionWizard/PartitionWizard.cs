@@ -305,7 +305,7 @@ namespace ValbeVio.TelmeRen.PartitionWizard
                 model.Recipe.UpdateFromScratch = false;
 
             // The finished recipe becomes the selection in the object list.
-            MainForm.Instance.ValbeVioObjectExplorer.SelectedObject = model.Recipe;
+            MainForm.Instance.SVCellObjectExplorer.SelectedObject = model.Recipe;
 
             CloseWizard();
             OnFinishClick(e);
