@@ -896,7 +896,10 @@ namespace ValbeVio.MainGUI
         {
             if (string.IsNullOrEmpty(text))
                 return null;
-            string path = text.Trim().Trim('"').Trim();
+            string path = FileUtil.ExtractPath(text);
+            if (path != null && (File.Exists(path) || Directory.Exists(path)))
+                return path;
+            path = text.Trim().Trim('"').Trim();
             Uri uri;
             if (path.StartsWith("file:", StringComparison.OrdinalIgnoreCase) && Uri.TryCreate(path, UriKind.Absolute, out uri))
                 path = uri.LocalPath;

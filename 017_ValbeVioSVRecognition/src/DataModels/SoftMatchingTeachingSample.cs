@@ -85,7 +85,7 @@ namespace ValbeVio.SVRecognition.DataModels
       // A null image writes no image buffer; on load OnDeserialized then leaves teachingImage
       // null.
       if (teachingImage != null &&
-          !CoreModule.SerializeFov(teachingImage, ref serializedImage))
+          !CoreModule.SerializeFov(teachingImage, out serializedImage))
         throw new Exception("Unable to serialize teaching image");
     }
     [OnSerialized]

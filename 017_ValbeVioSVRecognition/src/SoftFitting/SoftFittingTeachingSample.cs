@@ -176,7 +176,7 @@ namespace ValbeVio.SVRecognition.SoftFitting
         private void OnSerializing(StreamingContext context)
         {
             // Serializing Images
-            bool succeeded = CoreModule.SerializeFov(teachingImage as Field, ref serializedTeachingImage);
+            bool succeeded = CoreModule.SerializeFov(teachingImage as Field, out serializedTeachingImage);
             if (!succeeded)
             {
                 serializedTeachingImage = null;

@@ -1942,7 +1942,7 @@ namespace SVCell.CyriRex
 
 			if( !CoreModule.AskToSave( "Save model to",
 					"DAT", "dat",
-					recipe.Name + "_model", ref modelPath ) )
+					recipe.Name + "_model", out modelPath ) )
 			{
 				return false;
 			}

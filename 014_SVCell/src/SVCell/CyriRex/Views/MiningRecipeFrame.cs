@@ -1766,7 +1766,7 @@ namespace SVCell.CyriRex.Views
           
             // get csv file path
             string filePath = null;
-            if (!CoreModule.AskToSave("Export to", "CSV", "csv", recipe.Name + "_data", ref filePath))
+            if (!CoreModule.AskToSave("Export to", "CSV", "csv", recipe.Name + "_data", out filePath))
                 return false;
 
             // Only the label names are gathered here; the classes dictionary is not written to the
