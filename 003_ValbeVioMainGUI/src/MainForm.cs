@@ -293,6 +293,10 @@ namespace ValbeVio.MainGUI
         /// </summary>
         public void Initialize()
         {
+            // The start-up may switch to SDI after the window was built.
+            if (IsMdiContainer != IsMdiMode)
+                IsMdiContainer = IsMdiMode;
+
             if (!ToolBarAndMenuManager.Instance.Initialize())
                 throw new ApplicationException("Unable to initialize the menus and toolbars.");
             if (!DockableControlManager.Instance.Initialize())
@@ -559,7 +563,7 @@ namespace ValbeVio.MainGUI
         {
             get
             {
-                if (IsMdiContainer)
+                if (IsMdiMode)
                     return base.MdiChildren;
                 return Application.OpenForms.Cast<Form>()
                     .Where(f => f != this && f is IView && !f.IsDisposed).ToArray();
@@ -573,7 +577,7 @@ namespace ValbeVio.MainGUI
         {
             get
             {
-                if (IsMdiContainer)
+                if (IsMdiMode)
                     return base.ActiveMdiChild;
                 if (sdiActiveChild != null && !sdiActiveChild.IsDisposed)
                     return sdiActiveChild;
@@ -583,7 +587,7 @@ namespace ValbeVio.MainGUI
             {
                 if (value == null || lockMdiChild)
                     return;
-                if (IsMdiContainer && value.MdiParent == this)
+                if (IsMdiMode && value.MdiParent == this)
                 {
                     ActivateMdiChild(value);
                     value.Activate();

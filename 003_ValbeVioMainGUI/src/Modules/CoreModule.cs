@@ -540,10 +540,10 @@ namespace ValbeVio.MainGUI.Modules
                 }
                 return true;
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                Msg.DebugWithData("Load failed:", x);
-                MainForm.Error("Unable to load {0}: {1}", path, x.Message);
+                Msg.DebugWithData("Load failed:", ex);
+                MainForm.Error("Unable to load {0}: {1}", path, ex.Message);
                 return false;
             }
         }
@@ -568,10 +568,10 @@ namespace ValbeVio.MainGUI.Modules
                 ImagingUtility.Save(new byte[][] { pixels }, area.Width, area.Height, path);
                 Msg.Info("Saved {0} to {1}", source.Name, path);
             }
-            catch (Exception x2)
+            catch (Exception ex)
             {
-                Msg.DebugWithData("Save failed:", x2);
-                MainForm.Error("Unable to save {0}: {1}", path, x2.Message);
+                Msg.DebugWithData("Save failed:", ex);
+                MainForm.Error("Unable to save {0}: {1}", path, ex.Message);
             }
         }
 
