@@ -5,6 +5,8 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 	using DravoNia.Utility;
+	using Point = FENDEVO.Native.Point;
+	using Line = FENDEVO.Native.Line;
 	namespace FENDEVO
 	{
 
@@ -12,18 +14,42 @@ using System.Runtime.InteropServices;
 		{
 				protected unsafe Line* line;
 
-			public override unsafe nint Native
+			public override unsafe System.IntPtr Native
 			{
-				get { nint ptr = new  nint((void*)line); return ptr; }	
+				get { System.IntPtr ptr = new  System.IntPtr((void*)line); return ptr; }	
 				set { line = (Line*)(value).ToPointer(); }
 			}
 
 			[Category("Components")]
-			public  unsafe float  CoefficientA
+			public  unsafe float  A
 			{
 				// A is read as the first float of the native line.
 				get { return *(float*)line; }
 				set { *(float*)line = value; }
+			}
+
+			[Category("Components")]
+			public  unsafe float  B
+			{
+				get { return ((float*)line)[1]; }
+				set { ((float*)line)[1] = value; }
+			}
+
+			[Category("Components")]
+			public  unsafe float  C
+			{
+				get { return ((float*)line)[2]; }
+				set { ((float*)line)[2] = value; }
+			}
+
+			public  unsafe SVLine()
+			{
+				line = (Line*)Module1.@new((ulong)sizeof(Line));
+			}
+
+			public  SVLine(PointF p0, PointF p1) : this()
+			{
+				Fit(p0, p1);
 			}
 
 			[Category("Info")]
@@ -41,11 +67,11 @@ using System.Runtime.InteropServices;
 				// results become NaN or infinity rather than throwing.
 				float d = (float)Math.Sqrt((((double)p0.X - p1.X) * ((double)p0.X - p1.X)) + (((double)p0.Y - p1.Y) * ((double)p0.Y - p1.Y)));
 
-				CoefficientA = (float)(((double)p1.Y - p0.Y) / d);
+				A = (float)(((double)p1.Y - p0.Y) / d);
 				B = (float)(((double)p0.X - p1.X) / d);
 				// C reads A and B back, so both must be set first. It places p0 on A·x + B·y + C =
 				// 0.
-				C = (float)(-((double)p0.X * CoefficientA + (double)p0.Y * B));
+				C = (float)(-((double)p0.X * A + (double)p0.Y * B));
 			}
 
 			public  unsafe bool  Intersects(SVLine ln)
@@ -73,13 +99,13 @@ using System.Runtime.InteropServices;
 			public  void  Dispose()
 			{
 				GC.SuppressFinalize(this);
-				Finalize();
+				GetType().GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
 			}
 		};
 	}
 
 	[StructLayout(LayoutKind.Sequential, Size = 32)]
-	public struct IpRect
+	public partial struct IpRect
 	{
 		private int				_dummy;
 
