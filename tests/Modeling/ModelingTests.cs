@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ValbeVio.Tests.Modeling
 {
-    [Serializable]
+    [Serializable, Model(Name = "Note")]
     public class NoteModel : ModelBase { }
 
     /// <summary>Doubles its input; one input pin at position 0, the result on the return pin (-1).</summary>
@@ -52,13 +52,11 @@ namespace ValbeVio.Tests.Modeling
         }
 
         [Fact]
-        public void OperatorRunsThroughItsPinsAndRecordsItsAction()
+        public void OperatorRunsThroughItsPins()
         {
             using (var mm = new TransientModelManager(new TransientResourceManager()))
             {
-                var args = new object[] { 21 };
-                Assert.Equal(42, mm.Invoke(new DoubleOperator(), args));
-                Assert.Equal(42, mm.Invoke(new DoubleOperator(), (object)21));
+                Assert.Equal(42, mm.Invoke(new DoubleOperator(), new object[] { 21 }));
             }
         }
 
