@@ -59,6 +59,11 @@ namespace DravoNia.Modeling
         TAliasOnly,
         ZAliasOnly,
         NoAliasing,
+        Allow,
+        Exclude,
+        Immutable,
+        Unsupported,
+        None = NoRestriction,
     }
 
     #endregion

@@ -10,7 +10,14 @@ namespace DravoNia.Modeling
         OneToOne = 0,
         ManyToOne,
         OneToMany,
-        ManyToMany
+        ManyToMany,
+        // Names the recipes give to their sub-recipe arrays: each is one parent to many parts.
+        Child = OneToMany,
+        HasMany = OneToMany,
+        IsPartOf = OneToMany,
+        Ownership = OneToMany,
+        Dependent = OneToMany,
+        CONSTITUENTS = OneToMany,
     }
 
     #endregion

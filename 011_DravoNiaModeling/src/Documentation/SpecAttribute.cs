@@ -21,5 +21,23 @@ namespace DravoNia.Modeling.Documentation
 		{
 			ID = specID;
 		}
+
+		/// <summary>
+		/// Kinds of value a marked setter accepts.
+		/// </summary>
+		public enum SpecType
+		{
+			IntegerOrMore,
+		}
+
+		public SpecType? Type
+		{
+			get; private set;
+		}
+
+		public SpecAttribute(SpecType type)
+		{
+			Type = type;
+		}
 	}
 }
