@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using AlgNeuron_m;
+using AlgSegmentation_m;
+using FENDEVO;
+using MotilityTracking_m;
+using SoftTracking_m;
+using Xunit;
+
+namespace ValbeVio.Tests.SoftTracking
+{
+    public class SoftTrackingTests
+    {
+        // A track built the way SVTracking restores earlier frames: three frames, one object moving (3,4) per frame.
+        [Fact]
+        public void MotilityTrajectoryFollowsItsObjects()
+        {
+            MotilityTrajectory mt = new MotilityTrajectory(3);
+            mt.StartFrame = 4;
+            mt.EndFrame = 6;
+            mt.FrameCount = 3;
+            for (int i = 0; i < 3; i++)
+            {
+                mt[i].XLoc = 10 + 3 * i;
+                mt[i].YLoc = 20 + 4 * i;
+                mt[i].FrameNum = 4 + i;
+            }
+            mt.calculateTrajectoryMeasurement();
+
+            Assert.Equal(new[] { 4, 5, 6 }, Enumerable.Range(0, 3).Select(i => mt[i].FrameNum));
+            Assert.Null(mt[3]);
+            Assert.Equal(10.0, mt.LinearDistance, 6);
+            Assert.Equal(10.0, mt.CurvatureDistance, 6);
+            Assert.Equal(100.0, mt.LCDistanceRatio, 6);
+            Assert.Equal(0.6, mt.Directedness(2), 6);
+        }
+
+        // A T-shaped dendrite mask: a 30-pixel trunk with a 5-pixel branch in the middle.
+        [Fact]
+        public void SpineDetectionTracesTrunkAndBranch()
+        {
+            byte[] pixels = new byte[40 * 20];
+            for (int x = 5; x < 35; x++) pixels[10 * 40 + x] = 255;
+            for (int y = 11; y <= 15; y++) pixels[y * 40 + 20] = 255;
+            using (SVImage mask = new SVImage(pixels, 40, 20))
+            {
+                GarraNor.DendriteWrapper4AlgNeuron dendrite = AlgNeuronWrapper.ApplySpineDetection2D(mask, 100);
+                Assert.Equal(30, dendrite.Trace.Length);
+                Assert.All(dendrite.Trace, p => Assert.Equal(10f, p.Y));
+                Assert.Equal(29f, dendrite.Length, 3);
+                GarraNor.SpineWrapper4AlgNeuron spine = Assert.Single(dendrite.Spines);
+                Assert.Equal(20f, spine.Trace.Last().X);
+                Assert.Equal(15f, spine.Trace.Last().Y);
+                Assert.Equal(20f, dendrite.Trace[spine.startingIndex].X);
+
+                Assert.Empty(AlgNeuronWrapper.ApplySpineDetection2D(mask, 3).Spines);
+            }
+        }
+
+        // Z-correction levels a slice imaged at half brightness to the first slice.
+        [Fact]
+        public void ZCorrectionLevelsSlices()
+        {
+            using (SVImageStack input = Stack(new byte[] { 5, 100, 100, 100 }, new byte[] { 5, 50, 50, 50 }))
+            using (SVImageStack conf = Stack(new byte[4], new byte[4]))
+            using (SVImageStack masks = Stack(new byte[4], new byte[4]))
+            using (SVImageStack corrected = Stack(new byte[4], new byte[4]))
+            using (SVImageStack correctedMasks = Stack(new byte[4], new byte[4]))
+            {
+                Assert.True(AlgSegmentationWrapper.ZCorrection_Preprocessing(input, 1, 1, 10, 1, conf, masks));
+                Assert.Equal(255, masks.GetPixel(1, 0, 0));
+                Assert.Equal(0, masks.GetPixel(1, 1, 0));
+                Assert.True(AlgSegmentationWrapper.ZCorrection(input, conf, masks, corrected, correctedMasks));
+                Assert.Equal(100, corrected.GetPixel(1, 1, 1));
+                Assert.Equal(100, corrected.GetPixel(0, 1, 1));
+            }
+        }
+
+        // Recipes save their learned parameters; a loaded copy keeps the values and Clone does not share the block.
+        [Fact]
+        public void LearnedParametersSurviveSavingAndCloning()
+        {
+            SoftTrackingParamsWrapper p = new SoftTrackingParamsWrapper();
+            Assert.Equal(5, p.TrackPointRadius);
+            p.TrackPointRadius = 7;
+            p.setAppendTrackZoneParameters(false, 2.0, 3.0, 4.0, 1.0);
+
+            SoftTrackingParamsWrapper loaded;
+            using (MemoryStream ms = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(ms, p);
+                ms.Position = 0;
+                loaded = (SoftTrackingParamsWrapper)new BinaryFormatter().Deserialize(ms);
+            }
+            Assert.Equal(7, loaded.TrackPointRadius);
+            Assert.False(loaded.AppendEnabled);
+            Assert.Equal(3.0f, loaded.AppendMajorAxisFactor);
+
+            SoftTrackingParamsWrapper clone = (SoftTrackingParamsWrapper)loaded.Clone();
+            clone.TrackPointRadius = 9;
+            Assert.Equal(7, loaded.TrackPointRadius);
+
+            LineageTracking_m.LineageTrackingParamsWrapper lineage = new LineageTracking_m.LineageTrackingParamsWrapper();
+            using (MemoryStream ms = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(ms, lineage);
+                ms.Position = 0;
+                var back = (LineageTracking_m.LineageTrackingParamsWrapper)new BinaryFormatter().Deserialize(ms);
+                Assert.Equal(Bytes(lineage.WrappedData, 16), Bytes(back.WrappedData, 16));
+            }
+        }
+
+        [Fact]
+        public void ErrorPaths()
+        {
+            Assert.Throws<ArgumentNullException>(() => AlgNeuronWrapper.ApplySpineDetection2D(null, 10));
+            using (SVImageStack two = Stack(new byte[4], new byte[4]))
+            using (SVImageStack one = Stack(new byte[4]))
+            {
+                // Mismatched stacks are reported as a failed correction, not thrown.
+                Assert.False(AlgSegmentationWrapper.ZCorrection_Preprocessing(two, 1, 1, 10, 1, one, two));
+            }
+            SoftTrackingTrajectory empty = new SoftTrackingTrajectory();
+            Assert.Equal(0.0, empty.MeanSquareDisplacement(0));
+        }
+
+        private static SVImageStack Stack(params byte[][] planes)
+        {
+            SVImageStack s = new SVImageStack();
+            s.Allocate(2, 2, 8, planes.Length);
+            for (int i = 0; i < planes.Length; i++)
+            {
+                using (SVImage img = new SVImage(planes[i], 2, 2)) s.SetImage(img, i);
+            }
+            return s;
+        }
+
+        private static byte[] Bytes(IntPtr p, int n)
+        {
+            byte[] b = new byte[n];
+            System.Runtime.InteropServices.Marshal.Copy(p, b, 0, n);
+            return b;
+        }
+    }
+}
