@@ -13,28 +13,58 @@ namespace ValbeVio.Tests.SoftTracking
 {
     public class SoftTrackingTests
     {
-        // A track built the way SVTracking restores earlier frames: three frames, one object moving (3,4) per frame.
+        // Three frames: A moves 3 px right per frame, B stays, C appears in the last frame far from both.
         [Fact]
-        public void MotilityTrajectoryFollowsItsObjects()
+        public void TrackingLinksObjectsOfConsecutiveFrames()
         {
-            MotilityTrajectory mt = new MotilityTrajectory(3);
-            mt.StartFrame = 4;
-            mt.EndFrame = 6;
-            mt.FrameCount = 3;
-            for (int i = 0; i < 3; i++)
+            MotilityTrackingParamsWrapper p = new MotilityTrackingParamsWrapper { minObjectSize = 1, maxSearchRange = 5 };
+            using (MotilityTrackingDataWrapper data = new MotilityTrackingDataWrapper())
             {
-                mt[i].XLoc = 10 + 3 * i;
-                mt[i].YLoc = 20 + 4 * i;
-                mt[i].FrameNum = 4 + i;
-            }
-            mt.calculateTrajectoryMeasurement();
+                for (int t = 0; t < 3; t++)
+                {
+                    byte[] pixels = new byte[20 * 20];
+                    Square(pixels, 2 + 3 * t, 2);
+                    Square(pixels, 12, 12);
+                    if (t == 2) Square(pixels, 2, 16);
+                    using (SVImage mask = new SVImage(pixels, 20, 20)) Assert.True(data.TrackFrame(t, mask, p));
+                }
 
-            Assert.Equal(new[] { 4, 5, 6 }, Enumerable.Range(0, 3).Select(i => mt[i].FrameNum));
-            Assert.Null(mt[3]);
-            Assert.Equal(10.0, mt.LinearDistance, 6);
-            Assert.Equal(10.0, mt.CurvatureDistance, 6);
-            Assert.Equal(100.0, mt.LCDistanceRatio, 6);
-            Assert.Equal(0.6, mt.Directedness(2), 6);
+                MotilityTrajectory[] tracks = data.Trajectories;
+                Assert.Equal(3, tracks.Length);
+                MotilityTrajectory a = tracks[0];
+                Assert.Equal(0, a.StartFrame);
+                Assert.Equal(2, a.EndFrame);
+                Assert.Equal(3, a.FrameCount);
+                Assert.Equal(new[] { 2.5, 5.5, 8.5 }, Enumerable.Range(0, 3).Select(i => a[i].XLoc));
+                a.calculateTrajectoryMeasurement();
+                Assert.Equal(6.0, a.LinearDistance, 6);
+                Assert.Equal(12.5, tracks[1][2].XLoc);
+                Assert.Equal(2, tracks[2].StartFrame);
+                Assert.Equal(1, tracks[2].FrameCount);
+            }
+        }
+
+        // Boutons are the junction pieces; each carries the active zones inside it.
+        [Fact]
+        public void BoutonExtractionGroupsActiveZones()
+        {
+            byte[] junction = new byte[100], zones = new byte[100];
+            for (int y = 1; y <= 3; y++) for (int x = 1; x <= 3; x++) junction[y * 10 + x] = 255;
+            junction[8 * 10 + 8] = 255;
+            zones[2 * 10 + 2] = zones[2 * 10 + 3] = 255;
+            using (SVImageStack zoneStack = Stack(10, zones))
+            using (SVImageStack junctionStack = Stack(10, junction))
+            using (SVImageStack zoneMask = Stack(10, new byte[100]))
+            using (SVImageStack junctionMask = Stack(10, new byte[100]))
+            {
+                float[] edges = null;
+                GarraNor.BoutonWrapper[] boutons = AlgSegmentationWrapper.BoutonExtraction(zoneStack, null, ref edges, junctionStack, zoneMask, junctionMask, 45, null);
+                Assert.Equal(2, boutons.Length);
+                Assert.Equal(9, boutons[0].Volume);
+                Assert.Equal(2f, Assert.Single(boutons[0].ActiveZones).Volume);
+                Assert.Empty(boutons[1].ActiveZones);
+                Assert.Equal(255, zoneMask.GetPixel(0, 3, 2));
+            }
         }
 
         // A T-shaped dendrite mask: a 30-pixel trunk with a 5-pixel branch in the middle.
@@ -126,15 +156,22 @@ namespace ValbeVio.Tests.SoftTracking
             Assert.Equal(0.0, empty.MeanSquareDisplacement(0));
         }
 
-        private static SVImageStack Stack(params byte[][] planes)
+        private static SVImageStack Stack(params byte[][] planes) => Stack(2, planes);
+
+        private static SVImageStack Stack(int size, params byte[][] planes)
         {
             SVImageStack s = new SVImageStack();
-            s.Allocate(2, 2, 8, planes.Length);
+            s.Allocate(size, size, 8, planes.Length);
             for (int i = 0; i < planes.Length; i++)
             {
-                using (SVImage img = new SVImage(planes[i], 2, 2)) s.SetImage(img, i);
+                using (SVImage img = new SVImage(planes[i], size, size)) s.SetImage(img, i);
             }
             return s;
+        }
+
+        private static void Square(byte[] pixels, int x, int y)
+        {
+            for (int v = y; v < y + 2; v++) for (int u = x; u < x + 2; u++) pixels[v * 20 + u] = 255;
         }
 
         private static byte[] Bytes(IntPtr p, int n)

@@ -3,7 +3,7 @@ namespace AlgPartition_m
     /// <summary>
     /// Holds no state or methods; constructing it does nothing.
     /// </summary>
-    public class AlgPartitionWrapper
+    public partial class AlgPartitionWrapper
     {
         public AlgPartitionWrapper()
         {

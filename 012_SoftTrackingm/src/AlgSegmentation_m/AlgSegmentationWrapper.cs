@@ -8,7 +8,7 @@ namespace AlgSegmentation_m
     /// <summary>
     /// Contains methods that wrap the native segmentation algorithms.
     /// </summary>
-    public class AlgSegmentationWrapper
+    public partial class AlgSegmentationWrapper
     {
         /// <summary>
         /// Prepares the confidence image and background masks for z-correction.

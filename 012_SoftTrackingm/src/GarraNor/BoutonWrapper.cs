@@ -9,7 +9,7 @@ using DravoNia.Perception;
 
 namespace GarraNor
 {
-    public class ActiveZoneWrapper
+    public partial class ActiveZoneWrapper
     {
         private int m_id;
         private float m_volume;
@@ -47,7 +47,7 @@ namespace GarraNor
     /// A bouton with an id, a volume, its active zones and its pixel points; the disposal pattern
     /// only drops managed references.
     /// </summary>
-    public class BoutonWrapper
+    public partial class BoutonWrapper
     {
         protected bool isDisposed;
         private int m_id;

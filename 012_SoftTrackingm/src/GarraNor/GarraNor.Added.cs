@@ -91,3 +91,37 @@ namespace GarraNor
         }
     }
 }
+
+namespace GarraNor
+{
+    public partial class ActiveZoneWrapper
+    {
+        private System.Drawing.PointF m_centroid;
+
+        internal ActiveZoneWrapper(int id, System.Collections.Generic.List<int[]> voxels, float surfaceArea)
+        {
+            m_id = id;
+            m_volume = voxels.Count;
+            m_surfaceArea = surfaceArea;
+            m_centroid = new System.Drawing.PointF((float)voxels.Average(v => v[0]), (float)voxels.Average(v => v[1]));
+        }
+
+        /// <summary>The zone's centre in the image plane.</summary>
+        public System.Drawing.PointF Centroid
+        {
+            get { return m_centroid; }
+        }
+    }
+
+    public partial class BoutonWrapper
+    {
+        internal BoutonWrapper(int id, System.Collections.Generic.List<int[]> voxels, ActiveZoneWrapper[] activeZones)
+        {
+            m_id = id;
+            volume = voxels.Count;
+            m_activeZones = activeZones;
+            m_pixels = voxels.Select(v => new SVPoint3D4AlgNeuron(v[0], v[1], v[2])).ToArray();
+            isDisposed = false;
+        }
+    }
+}

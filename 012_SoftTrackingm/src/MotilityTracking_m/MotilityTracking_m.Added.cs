@@ -2,6 +2,7 @@
 // 018 use from this namespace: the managed motility trajectory, the tracking parameters, the
 // tracking data and contact trajectories.
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using DravoNia.Modeling;
@@ -183,6 +184,45 @@ namespace MotilityTracking_m
         {
             get { return contactTrajectories; }
             set { contactTrajectories = value ?? new ContactTrajectory[0]; }
+        }
+
+        /// <summary>
+        /// Tracks the objects of frameNum's label mask: each continues the nearest track that ended
+        /// in the previous frame within parameters.maxSearchRange (engine stand-in, see
+        /// stubs/SoftTracking_m/TrackingEngine.cs) or starts a new one. Trajectories then holds
+        /// every track, in the order they started.
+        /// </summary>
+        public bool TrackFrame(int frameNum, FENDEVO.SVImage labelMask, MotilityTrackingParamsWrapper parameters)
+        {
+            if (labelMask == null) throw new ArgumentNullException("labelMask");
+            if (parameters == null) throw new ArgumentNullException("parameters");
+            var objects = Module1.FindObjects(Module1.Read(labelMask), parameters.minObjectSize, parameters.maxObjectSize);
+            var ends = trajectories.Select(t => t.EndFrame == frameNum - 1 ? new[] { t[t.FrameCount - 1].XLoc, t[t.FrameCount - 1].YLoc } : null).ToList();
+            int[] link = Module1.LinkObjects(objects, ends, parameters.maxSearchRange);
+            var tracks = trajectories.ToList();
+            for (int i = 0; i < objects.Count; i++)
+            {
+                MotilityTrajectory old = link[i] >= 0 ? tracks[link[i]] : null;
+                MotilityTrajectory grown = new MotilityTrajectory(old == null ? 1 : old.FrameCount + 1);
+                grown.ID = old == null ? tracks.Count + 1 : old.ID;
+                grown.StartFrame = old == null ? frameNum : old.StartFrame;
+                grown.EndFrame = frameNum;
+                grown.FrameCount = grown.EndFrame - grown.StartFrame + 1;
+                grown.MaxLength = grown.FrameCount;
+                for (int k = 0; old != null && k < old.FrameCount; k++) grown[k].setFrom(old[k]);
+                ObjectTracking_m.TrajectoryPoint p = grown[grown.FrameCount - 1];
+                p.ID = objects[i].Label;
+                p.XLoc = objects[i].X;
+                p.YLoc = objects[i].Y;
+                p.FrameNum = frameNum;
+                p.TrajPos = grown.FrameCount - 1;
+                p.ObjectSize = objects[i].Size;
+                p.RoiX0 = objects[i].X0; p.RoiY0 = objects[i].Y0; p.RoiX1 = objects[i].X1; p.RoiY1 = objects[i].Y1;
+                p.State = ObjectTracking_m.TrajectoryPoint.ALG_STABLE_STATE_VAL();
+                if (old == null) tracks.Add(grown); else tracks[link[i]] = grown;
+            }
+            trajectories = tracks.ToArray();
+            return true;
         }
 
         public void Dispose()

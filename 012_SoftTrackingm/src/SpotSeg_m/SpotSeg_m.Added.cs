@@ -53,3 +53,34 @@ namespace SpotSeg_m
         }
     }
 }
+
+namespace SpotSeg_m
+{
+    public partial class SpotSegWrapper
+    {
+        /// <summary>
+        /// Stand-in spot enhancement: the corrected source is the input (inverted when asked), and
+        /// the enhanced image is the corrected source less its box mean over 2 WantSizeP1 + 1 pixels.
+        /// </summary>
+        public static void EnhanceImage(FENDEVO.SVRowWiseImage source, SpotsLearnedDataWrapper recipe, FENDEVO.SVRowWiseImage enhanced,
+            FENDEVO.SVRowWiseImage corrected, bool invert)
+        {
+            if (source == null) throw new ArgumentNullException("source");
+            if (recipe == null) throw new ArgumentNullException("recipe");
+            int[,] img = Module1.Read(source);
+            int max = source.Precision >= 32 ? int.MaxValue : (1 << source.Precision) - 1;
+            if (invert)
+            {
+                for (int y = 0; y < img.GetLength(1); y++) for (int x = 0; x < img.GetLength(0); x++) img[x, y] = max - img[x, y];
+            }
+            if (corrected != null)
+            {
+                if (!corrected.IsAllocated) corrected.Allocate(source.Width, source.Height, source.Precision);
+                Module1.Write(corrected, img);
+            }
+            int[,] mean = Module1.BoxMean(img, Math.Max(1, recipe.WantSizeP1));
+            for (int y = 0; y < img.GetLength(1); y++) for (int x = 0; x < img.GetLength(0); x++) img[x, y] = Math.Max(0, img[x, y] - mean[x, y]);
+            Module1.Write(enhanced, img);
+        }
+    }
+}
