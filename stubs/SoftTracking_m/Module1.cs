@@ -214,3 +214,19 @@ internal static unsafe partial class Module1
         p->wantT = 128;
     }
 }
+
+internal static unsafe partial class Module1
+{
+    /// <summary>Element of a fixed native array, with the range check the native accessors make.</summary>
+    internal static float Element(float* values, int count, int index)
+    {
+        if (index < 0 || index >= count) throw new ArgumentOutOfRangeException(nameof(index));
+        return values[index];
+    }
+
+    internal static double Element(double* values, int count, int index)
+    {
+        if (index < 0 || index >= count) throw new ArgumentOutOfRangeException(nameof(index));
+        return values[index];
+    }
+}

@@ -84,7 +84,13 @@ internal struct NueronDendrite { public std.NativeBlock _spines; }
 
 public struct trackLearnedParams { public int threshold0; }
 public struct SpotsLearnedData { public int wantSizeP1, wantT, initialized; }
-public struct PolarProcessFeature_s { }
+/// <summary>Polar process features of one object; fits the 248 bytes PolarFeaturesWrapper allocates.</summary>
+public unsafe struct PolarProcessFeature_s
+{
+    public int processCount, localMaxRadiusCnt, localMinRadiusCnt;
+    public float avgIntensity, compactness, ellipseFittingAngle, intensityStdDev, major2minorRatio, maxIntensity, maxIntensityAngle, maxPolarRadius, minIntensity, minIntensityAngle, minPolarRadius, norMeanRadius, norProcessMeanRadius, relativeProcessAngleMean, relativeProcessAngleStd;
+    public fixed float localMaxRadiuses[10], localMaxRadiusAngles[10], localMinRadiuses[10], localMinRadiusAngles[10];
+}
 public struct Mt3d_TrackingParameters
 {
     public byte enabled, detectContacts, filterByMaximumCellSize, allowLineageSplits;
@@ -95,10 +101,12 @@ public struct Mt3d_TrackingParameters
 public struct Cell3D { public int frame; public float x, y, z; public int volume; }
 public struct CellTrajectory3D { public int state, startFrame, endFrame; }
 public struct ContactPoint3D { public int x, y, z; }
-public struct MotilityTracking_TrackPoint
+public unsafe struct MotilityTracking_TrackPoint
 {
-    public int frameNum, objectSize, state, processCount, localMaxRadiusCnt, localMinRadiusCnt;
-    public double xLoc, yLoc, zLoc, roiX0, roiY0, roiX1, roiY1, meanIntensity, velocityMag, velocityAngle, linearDistance, avgLinearDistance, curvatureDistance, avgCurvatureDistance, curvatureRate, lcDistanceRatio, avgIntensity, compactness, ellipseFittingAngle, intensityStdDev, major2minorRatio, maxIntensity, maxIntensityAngle, maxPolarRadius, minIntensity, minIntensityAngle, minPolarRadius, norMeanRadius, norProcessMeanRadius, relativeProcessAngleMean, relativeProcessAngleStd;
+    public int frameNum, objectSize, state, modeledState;
+    public double xLoc, yLoc, zLoc, roiX0, roiY0, roiX1, roiY1, meanIntensity, avgIntensity, medianIntensity, velocityMag, velocityAngle, linearDistance, avgLinearDistance, curvatureDistance, avgCurvatureDistance, curvatureRate, lcDistanceRatio;
+    public fixed double histPctIntensity[4];
+    public PolarProcessFeature_s polar;
 }
 /// <summary>A track: id first, then its frame span, lineage links and one point per frame.</summary>
 public unsafe struct MotilityTracking_Trajectory { public int trackId, startFrame, length, parentId, child1Id, child2Id; public MotilityTracking_TrackPoint* points; }

@@ -13,9 +13,7 @@ namespace MotilityTracking_m
     {
         public unsafe int ObjectSize { get { return trackPt == null ? -1 : trackPt->objectSize; } set { if (trackPt != null) trackPt->objectSize = value; } }
         public unsafe int State { get { return trackPt == null ? -1 : trackPt->state; } set { if (trackPt != null) trackPt->state = value; } }
-        public unsafe int processCount { get { return trackPt == null ? -1 : trackPt->processCount; } set { if (trackPt != null) trackPt->processCount = value; } }
-        public unsafe int localMaxRadiusCnt { get { return trackPt == null ? -1 : trackPt->localMaxRadiusCnt; } set { if (trackPt != null) trackPt->localMaxRadiusCnt = value; } }
-        public unsafe int localMinRadiusCnt { get { return trackPt == null ? -1 : trackPt->localMinRadiusCnt; } set { if (trackPt != null) trackPt->localMinRadiusCnt = value; } }
+        public unsafe int ModeledState { get { return trackPt == null ? -1 : trackPt->modeledState; } set { if (trackPt != null) trackPt->modeledState = value; } }
         public unsafe double XLoc { get { return trackPt == null ? -1 : trackPt->xLoc; } set { if (trackPt != null) trackPt->xLoc = value; } }
         public unsafe double YLoc { get { return trackPt == null ? -1 : trackPt->yLoc; } set { if (trackPt != null) trackPt->yLoc = value; } }
         public unsafe double ZLoc { get { return trackPt == null ? -1 : trackPt->zLoc; } set { if (trackPt != null) trackPt->zLoc = value; } }
@@ -24,6 +22,8 @@ namespace MotilityTracking_m
         public unsafe double RoiX1 { get { return trackPt == null ? -1 : trackPt->roiX1; } set { if (trackPt != null) trackPt->roiX1 = value; } }
         public unsafe double RoiY1 { get { return trackPt == null ? -1 : trackPt->roiY1; } set { if (trackPt != null) trackPt->roiY1 = value; } }
         public unsafe double MeanIntensity { get { return trackPt == null ? -1 : trackPt->meanIntensity; } set { if (trackPt != null) trackPt->meanIntensity = value; } }
+        public unsafe double AvgIntensity { get { return trackPt == null ? -1 : trackPt->avgIntensity; } set { if (trackPt != null) trackPt->avgIntensity = value; } }
+        public unsafe double MedianIntensity { get { return trackPt == null ? -1 : trackPt->medianIntensity; } set { if (trackPt != null) trackPt->medianIntensity = value; } }
         public unsafe double VelocityMag { get { return trackPt == null ? -1 : trackPt->velocityMag; } set { if (trackPt != null) trackPt->velocityMag = value; } }
         public unsafe double VelocityAngle { get { return trackPt == null ? -1 : trackPt->velocityAngle; } set { if (trackPt != null) trackPt->velocityAngle = value; } }
         public unsafe double LinearDistance { get { return trackPt == null ? -1 : trackPt->linearDistance; } set { if (trackPt != null) trackPt->linearDistance = value; } }
@@ -32,21 +32,55 @@ namespace MotilityTracking_m
         public unsafe double AvgCurvatureDistance { get { return trackPt == null ? -1 : trackPt->avgCurvatureDistance; } set { if (trackPt != null) trackPt->avgCurvatureDistance = value; } }
         public unsafe double CurvatureRate { get { return trackPt == null ? -1 : trackPt->curvatureRate; } set { if (trackPt != null) trackPt->curvatureRate = value; } }
         public unsafe double LCDistanceRatio { get { return trackPt == null ? -1 : trackPt->lcDistanceRatio; } set { if (trackPt != null) trackPt->lcDistanceRatio = value; } }
-        public unsafe double avgIntensity { get { return trackPt == null ? -1 : trackPt->avgIntensity; } set { if (trackPt != null) trackPt->avgIntensity = value; } }
-        public unsafe double compactness { get { return trackPt == null ? -1 : trackPt->compactness; } set { if (trackPt != null) trackPt->compactness = value; } }
-        public unsafe double ellipseFittingAngle { get { return trackPt == null ? -1 : trackPt->ellipseFittingAngle; } set { if (trackPt != null) trackPt->ellipseFittingAngle = value; } }
-        public unsafe double intensityStdDev { get { return trackPt == null ? -1 : trackPt->intensityStdDev; } set { if (trackPt != null) trackPt->intensityStdDev = value; } }
-        public unsafe double major2minorRatio { get { return trackPt == null ? -1 : trackPt->major2minorRatio; } set { if (trackPt != null) trackPt->major2minorRatio = value; } }
-        public unsafe double maxIntensity { get { return trackPt == null ? -1 : trackPt->maxIntensity; } set { if (trackPt != null) trackPt->maxIntensity = value; } }
-        public unsafe double maxIntensityAngle { get { return trackPt == null ? -1 : trackPt->maxIntensityAngle; } set { if (trackPt != null) trackPt->maxIntensityAngle = value; } }
-        public unsafe double maxPolarRadius { get { return trackPt == null ? -1 : trackPt->maxPolarRadius; } set { if (trackPt != null) trackPt->maxPolarRadius = value; } }
-        public unsafe double minIntensity { get { return trackPt == null ? -1 : trackPt->minIntensity; } set { if (trackPt != null) trackPt->minIntensity = value; } }
-        public unsafe double minIntensityAngle { get { return trackPt == null ? -1 : trackPt->minIntensityAngle; } set { if (trackPt != null) trackPt->minIntensityAngle = value; } }
-        public unsafe double minPolarRadius { get { return trackPt == null ? -1 : trackPt->minPolarRadius; } set { if (trackPt != null) trackPt->minPolarRadius = value; } }
-        public unsafe double norMeanRadius { get { return trackPt == null ? -1 : trackPt->norMeanRadius; } set { if (trackPt != null) trackPt->norMeanRadius = value; } }
-        public unsafe double norProcessMeanRadius { get { return trackPt == null ? -1 : trackPt->norProcessMeanRadius; } set { if (trackPt != null) trackPt->norProcessMeanRadius = value; } }
-        public unsafe double relativeProcessAngleMean { get { return trackPt == null ? -1 : trackPt->relativeProcessAngleMean; } set { if (trackPt != null) trackPt->relativeProcessAngleMean = value; } }
-        public unsafe double relativeProcessAngleStd { get { return trackPt == null ? -1 : trackPt->relativeProcessAngleStd; } set { if (trackPt != null) trackPt->relativeProcessAngleStd = value; } }
+        public unsafe double getHistPctIntensity(int index) { return Module1.Element(trackPt->histPctIntensity, 4, index); }
+        public unsafe int processCount { get { return (&trackPt->polar)->processCount; } set { (&trackPt->polar)->processCount = value; } }
+        public unsafe int localMaxRadiusCnt { get { return (&trackPt->polar)->localMaxRadiusCnt; } set { (&trackPt->polar)->localMaxRadiusCnt = value; } }
+        public unsafe int localMinRadiusCnt { get { return (&trackPt->polar)->localMinRadiusCnt; } set { (&trackPt->polar)->localMinRadiusCnt = value; } }
+        public unsafe float avgIntensity { get { return (&trackPt->polar)->avgIntensity; } set { (&trackPt->polar)->avgIntensity = value; } }
+        public unsafe float compactness { get { return (&trackPt->polar)->compactness; } set { (&trackPt->polar)->compactness = value; } }
+        public unsafe float ellipseFittingAngle { get { return (&trackPt->polar)->ellipseFittingAngle; } set { (&trackPt->polar)->ellipseFittingAngle = value; } }
+        public unsafe float intensityStdDev { get { return (&trackPt->polar)->intensityStdDev; } set { (&trackPt->polar)->intensityStdDev = value; } }
+        public unsafe float major2minorRatio { get { return (&trackPt->polar)->major2minorRatio; } set { (&trackPt->polar)->major2minorRatio = value; } }
+        public unsafe float maxIntensity { get { return (&trackPt->polar)->maxIntensity; } set { (&trackPt->polar)->maxIntensity = value; } }
+        public unsafe float maxIntensityAngle { get { return (&trackPt->polar)->maxIntensityAngle; } set { (&trackPt->polar)->maxIntensityAngle = value; } }
+        public unsafe float maxPolarRadius { get { return (&trackPt->polar)->maxPolarRadius; } set { (&trackPt->polar)->maxPolarRadius = value; } }
+        public unsafe float minIntensity { get { return (&trackPt->polar)->minIntensity; } set { (&trackPt->polar)->minIntensity = value; } }
+        public unsafe float minIntensityAngle { get { return (&trackPt->polar)->minIntensityAngle; } set { (&trackPt->polar)->minIntensityAngle = value; } }
+        public unsafe float minPolarRadius { get { return (&trackPt->polar)->minPolarRadius; } set { (&trackPt->polar)->minPolarRadius = value; } }
+        public unsafe float norMeanRadius { get { return (&trackPt->polar)->norMeanRadius; } set { (&trackPt->polar)->norMeanRadius = value; } }
+        public unsafe float norProcessMeanRadius { get { return (&trackPt->polar)->norProcessMeanRadius; } set { (&trackPt->polar)->norProcessMeanRadius = value; } }
+        public unsafe float relativeProcessAngleMean { get { return (&trackPt->polar)->relativeProcessAngleMean; } set { (&trackPt->polar)->relativeProcessAngleMean = value; } }
+        public unsafe float relativeProcessAngleStd { get { return (&trackPt->polar)->relativeProcessAngleStd; } set { (&trackPt->polar)->relativeProcessAngleStd = value; } }
+        public unsafe float getLocalMaxRadiuses(int index) { return Module1.Element((&trackPt->polar)->localMaxRadiuses, 10, index); }
+        public unsafe float getLocalMaxRadiusAngles(int index) { return Module1.Element((&trackPt->polar)->localMaxRadiusAngles, 10, index); }
+        public unsafe float getLocalMinRadiuses(int index) { return Module1.Element((&trackPt->polar)->localMinRadiuses, 10, index); }
+        public unsafe float getLocalMinRadiusAngles(int index) { return Module1.Element((&trackPt->polar)->localMinRadiusAngles, 10, index); }
+    }
+
+    public partial class PolarFeaturesWrapper
+    {
+        public unsafe int processCount { get { return polarFeatures->processCount; } set { polarFeatures->processCount = value; } }
+        public unsafe int localMaxRadiusCnt { get { return polarFeatures->localMaxRadiusCnt; } set { polarFeatures->localMaxRadiusCnt = value; } }
+        public unsafe int localMinRadiusCnt { get { return polarFeatures->localMinRadiusCnt; } set { polarFeatures->localMinRadiusCnt = value; } }
+        public unsafe float avgIntensity { get { return polarFeatures->avgIntensity; } set { polarFeatures->avgIntensity = value; } }
+        public unsafe float compactness { get { return polarFeatures->compactness; } set { polarFeatures->compactness = value; } }
+        public unsafe float ellipseFittingAngle { get { return polarFeatures->ellipseFittingAngle; } set { polarFeatures->ellipseFittingAngle = value; } }
+        public unsafe float intensityStdDev { get { return polarFeatures->intensityStdDev; } set { polarFeatures->intensityStdDev = value; } }
+        public unsafe float major2minorRatio { get { return polarFeatures->major2minorRatio; } set { polarFeatures->major2minorRatio = value; } }
+        public unsafe float maxIntensity { get { return polarFeatures->maxIntensity; } set { polarFeatures->maxIntensity = value; } }
+        public unsafe float maxIntensityAngle { get { return polarFeatures->maxIntensityAngle; } set { polarFeatures->maxIntensityAngle = value; } }
+        public unsafe float maxPolarRadius { get { return polarFeatures->maxPolarRadius; } set { polarFeatures->maxPolarRadius = value; } }
+        public unsafe float minIntensity { get { return polarFeatures->minIntensity; } set { polarFeatures->minIntensity = value; } }
+        public unsafe float minIntensityAngle { get { return polarFeatures->minIntensityAngle; } set { polarFeatures->minIntensityAngle = value; } }
+        public unsafe float minPolarRadius { get { return polarFeatures->minPolarRadius; } set { polarFeatures->minPolarRadius = value; } }
+        public unsafe float norMeanRadius { get { return polarFeatures->norMeanRadius; } set { polarFeatures->norMeanRadius = value; } }
+        public unsafe float norProcessMeanRadius { get { return polarFeatures->norProcessMeanRadius; } set { polarFeatures->norProcessMeanRadius = value; } }
+        public unsafe float relativeProcessAngleMean { get { return polarFeatures->relativeProcessAngleMean; } set { polarFeatures->relativeProcessAngleMean = value; } }
+        public unsafe float relativeProcessAngleStd { get { return polarFeatures->relativeProcessAngleStd; } set { polarFeatures->relativeProcessAngleStd = value; } }
+        public unsafe float getLocalMaxRadiuses(int index) { return Module1.Element(polarFeatures->localMaxRadiuses, 10, index); }
+        public unsafe float getLocalMaxRadiusAngles(int index) { return Module1.Element(polarFeatures->localMaxRadiusAngles, 10, index); }
+        public unsafe float getLocalMinRadiuses(int index) { return Module1.Element(polarFeatures->localMinRadiuses, 10, index); }
+        public unsafe float getLocalMinRadiusAngles(int index) { return Module1.Element(polarFeatures->localMinRadiusAngles, 10, index); }
     }
 
     public partial class MotilityTracking_TrajectoryWrapper
@@ -223,6 +257,19 @@ namespace MotilityTracking_m
             }
             trajectories = tracks.ToArray();
             return true;
+        }
+
+        /// <summary>Writes the tracking and modelled states of frames startFrame..endFrame into trajectory trajIndex.</summary>
+        public void setStates(int trajIndex, int[] states, int[] modeledStates, int startFrame, int endFrame)
+        {
+            MotilityTrajectory t = trajectories[trajIndex];
+            for (int f = startFrame; f <= endFrame; f++)
+            {
+                ObjectTracking_m.TrajectoryPoint p = t[f - t.StartFrame];
+                if (p == null) continue;
+                p.State = states[f - startFrame];
+                p.ModeledState = modeledStates[f - startFrame];
+            }
         }
 
         public void Dispose()

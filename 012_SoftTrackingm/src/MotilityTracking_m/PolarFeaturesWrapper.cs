@@ -7,7 +7,7 @@ namespace MotilityTracking_m
 {
     [Serializable]
 	[ModelAttribute(Name = "PolarFeaturesWrapper")]
-	public class PolarFeaturesWrapper
+	public partial class PolarFeaturesWrapper
 	{
 		public unsafe nint WrappedData
 		{
