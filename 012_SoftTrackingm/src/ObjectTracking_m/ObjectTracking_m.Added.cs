@@ -6,11 +6,6 @@ namespace ObjectTracking_m
 {
     public partial class TrackingParamsWrapper
     {
-        public unsafe TrackingParamsWrapper()
-        {
-            trackingParams = (trackLearnedParams*)Module1.Allocate((ulong)sizeof(trackLearnedParams));
-        }
-
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             unsafe { info.AddValue("LearnedParams", Module1.ReadBlock(trackingParams, sizeof(trackLearnedParams))); }
