@@ -318,7 +318,7 @@ namespace DravoNia.Imaging
             : this(loc, null)
         { }
 
-        public Cluster(FourCoord loc, Outline[] components)
+        public Cluster(FourCoord loc, params Outline[] components)
         {
             Location = loc;
             // A null component list becomes an empty array, so Components is never null after this

@@ -6,6 +6,7 @@ using System.Linq;
 using DravoNia.Imaging.History;
 using DravoNia.Imaging.Interfaces;
 using DravoNia.Imaging.Objects;
+using DravoNia.Imaging.Readers;
 using DravoNia.Modeling;
 using DravoNia.Utility;
 
@@ -19,8 +20,8 @@ namespace DravoNia.Imaging
     [Model(Name = "FOV")]
     public class Field : FourDimensional, ICloneable, IDisposable, IField
     {
-        private IList channels = new ArrayList();
-        private IList masks = new ArrayList();
+        private FieldImageList channels = new FieldImageList();
+        private FieldImageList masks = new FieldImageList();
         private ISet<Feature> objects = new HashSet<Feature>();
         private Dictionary<Guid, List<VolumeObject>> volumeObjects = new Dictionary<Guid, List<VolumeObject>>();
         private List<IAnnotationRegion> annotations = new List<IAnnotationRegion>();
@@ -45,18 +46,22 @@ namespace DravoNia.Imaging
 
         #region Contents
         [ModelRelation(OneToMany = typeof(Image))]
-        public IList Channels
+        public FieldImageList Channels
         {
             get { return channels; }
-            set { if (value != channels) { object old = channels; channels = value ?? new ArrayList(); OnAttributeChanged("Channels", old, value); } }
+            set { if (value != channels) { object old = channels; channels = value ?? new FieldImageList(); OnAttributeChanged("Channels", old, value); } }
         }
 
+        IList IField.Channels { get { return channels; } set { Channels = value as FieldImageList ?? new FieldImageList(value); } }
+
         [ModelRelation(OneToMany = typeof(Image))]
-        public IList Masks
+        public FieldImageList Masks
         {
             get { return masks; }
-            set { if (value != masks) { object old = masks; masks = value ?? new ArrayList(); OnAttributeChanged("Masks", old, value); } }
+            set { if (value != masks) { object old = masks; masks = value ?? new FieldImageList(); OnAttributeChanged("Masks", old, value); } }
         }
+
+        IList IField.Masks { get { return masks; } set { Masks = value as FieldImageList ?? new FieldImageList(value); } }
 
         [ModelRelation(OneToMany = typeof(Feature))]
         public ISet<Feature> Objects
@@ -113,7 +118,7 @@ namespace DravoNia.Imaging
 
         public int FrameCount => BaseSpan;
 
-        public FourRes BaseRes => units;
+        public FourRes BaseRes { get { return units; } set { ApplyRes(value ?? FourRes.Default); } }
 
         /// <summary>Takes the base grid, depth, span and precision from the channels and masks.</summary>
         public void UpdateDims()
@@ -660,6 +665,17 @@ namespace DravoNia.Imaging
             if (includeTracks)
                 foreach (Feature head in objects.Where(o => o.IsTrajectoryHead).ToList())
                     head.CloneTrack(copy, range.IsAllInfinite ? Utility.Range.Infinite : range.T, true);
+        }
+
+        /// <summary>A copy of plane (z, t) only: the channels, the masks when asked, and optionally tags, objects and tracks.</summary>
+        public Field Clone(int z, int t, bool includeTags, bool includeObjs, bool includeTracks, bool includeMasks)
+        {
+            Field copy = Crop(new ZTRange(z, t, z, t, 1, 1), Rectangle.Empty, includeObjs || includeTracks, null);
+            if (!includeTracks) foreach (Feature f in copy.objects.Where(o => o.IsTrajectory).ToList()) copy.objects.Remove(f);
+            if (!includeObjs) foreach (Feature f in copy.objects.Where(o => !o.IsTrajectory).ToList()) copy.objects.Remove(f);
+            if (!includeMasks) copy.DeleteMasks();
+            if (!includeTags) foreach (object k in copy.Tags.Keys.Cast<object>().ToList()) if (!(copy.Tags[k] is List<MaskAssignment>)) copy.Tags.Remove(k);
+            return copy;
         }
 
         /// <summary>A copy of the frames in the range only, with the objects inside it.</summary>

@@ -89,7 +89,7 @@ namespace DravoNia.Imaging
             return frameLen >= Limit * StickyFactor && Limit > 0d && StickyTime > 0;
         }
 
-        internal FrameBuffer GetBuffer(FrameBinding b, bool save, bool remove, bool @lock)
+        internal FrameBuffer GetBuffer(FrameBinding b, bool save = false, bool remove = false, bool @lock = true)
         {
             // A buffer for a sticky frame is only cached when it fits in the space still free,
             // because it could not be evicted quickly to make room.

@@ -30,6 +30,8 @@ namespace DravoNia.Imaging
     /// </remarks>
     public class FrameManager : MTDisposableBase
     {
+        internal readonly LogMessenger Log = new LogMessenger("FrameManager");
+
         #region Setup/admin
 
         /// <summary>

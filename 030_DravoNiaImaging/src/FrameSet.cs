@@ -179,7 +179,7 @@ namespace DravoNia.Imaging
 		/// <param name="t">One-based frame number.</param>
 		public byte[] Read(int z, int t)
 		{
-			FrameManager m;
+			FrameManager m = null;
 			bool lt = false;
 			byte[] data;
 
@@ -210,7 +210,7 @@ namespace DravoNia.Imaging
 		/// <param name="row">Zero-based row number.</param>
 		public byte[] Read(int z, int t, int row)
 		{
-			FrameManager m;
+			FrameManager m = null;
 			bool lt = false;
 			byte[] data;
 
@@ -447,7 +447,7 @@ namespace DravoNia.Imaging
 						}
 
 						// add downstream links
-						FrameBinding[] binds = bind.IsAlias ? new FrameBinding[0] : bind.GetLinks();
+						FrameBinding[] binds = bind.IsAlias ? new FrameBinding[0] : bind.GetLinks().ToArray();
 						FrameBinding[] sinks = bind.Sinks ?? new FrameBinding[0];
 
 						foreach (var cons in binds.Concat(sinks))
@@ -1240,7 +1240,7 @@ namespace DravoNia.Imaging
 		}
 		public bool Restore(ISaveToken token)
 		{
-			FrameManager m;
+			FrameManager m = null;
 			bool lt = false;
 
 			try

@@ -108,6 +108,14 @@ namespace DravoNia.Imaging
             return b;
         }
 
+        /// <summary>One line of a version listing: position in the history, version, dimensions and frames.</summary>
+        internal string ToString(int index, int count, int level)
+        {
+            string text = string.Format("{0}/{1} {2}", index, count, this);
+            if (level > 0) text += " [" + string.Join(",", Map.Select(b => b == null ? "-" : b.AddressString)) + "]";
+            return text;
+        }
+
         public override string ToString()
         {
             return string.Format("#{0} v{1} {2} ({3} of {4} frames)", Info == null ? "?" : Info.IDLabel,

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 
-using SV = DravoNia.Framework;
-using DravoNia.Framework;
-using DravoNia.Framework.Analysis;
-using DravoNia.Framework.Analysis.Data;
 using DravoNia.Utility;
 
 namespace DravoNia.Imaging {

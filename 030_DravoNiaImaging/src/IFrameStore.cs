@@ -6,7 +6,7 @@ namespace DravoNia.Imaging
     /// A store of equally sized frames addressed by number (memory, a scratch file, or an image
     /// reader). Row -1 in Write means the whole frame; null data deletes the frame.
     /// </summary>
-    public interface IFrameStore
+    public interface IFrameStore : System.IDisposable
     {
         string Name { get; }
         int RowLen { get; }

@@ -404,7 +404,7 @@ namespace DravoNia.Imaging
             {
                 int c = -1, z = -1;
                 ImagingUtility.LookupChannelMaskIndices(Field, this, ref c, ref z);
-                ImagingUtility.SetChannelMaskTagObject(this.Field, c, z, ColorByLabelTag, value, oneChannelMax: false);
+                ImagingUtility.SetChannelMaskTagObject(this.Field, c, z, ColorByLabelTag, value, createImage: false);
             }
         }
         public bool IsBrightField
@@ -421,7 +421,7 @@ namespace DravoNia.Imaging
                 ImagingUtility.LookupChannelMaskIndices(Field, this, ref c, ref z);
                 if (value)
                 {
-                    ImagingUtility.SetChannelMaskTagObject(Field, c, z, RevertableColorTag, DisplaySettings.Color, oneChannelMax: false);
+                    ImagingUtility.SetChannelMaskTagObject(Field, c, z, RevertableColorTag, DisplaySettings.Color, createImage: false);
                     this.DisplaySettings.Color = Color.White;
                 }
                 else
@@ -443,7 +443,7 @@ namespace DravoNia.Imaging
             {
                 int c = -1, z = -1;
                 ImagingUtility.LookupChannelMaskIndices(Field, this, ref c, ref z);
-                ImagingUtility.SetChannelMaskTagObject(this.Field, c, -1, IncludeInRGBTag, value, oneChannelMax: false);
+                ImagingUtility.SetChannelMaskTagObject(this.Field, c, -1, IncludeInRGBTag, value, createImage: false);
             }
         }
 

@@ -12,8 +12,8 @@ namespace DravoNia.Imaging
         public bool IsOverlayShowing { get; set; } = true;
         public double LowerThreshold { get; set; } = 0;
         public double UpperThreshold { get; set; } = double.MaxValue;
-        /// <summary>Draw in Color even where the image is coloured by its label table.</summary>
-        public bool OverrideColorByLabelLUT { get; set; }
+        /// <summary>Colours that replace the label colour table when the image is coloured by label; null keeps the table.</summary>
+        public Color[] OverrideColorByLabelLUT { get; set; }
 
         public object Clone() => MemberwiseClone();
     }

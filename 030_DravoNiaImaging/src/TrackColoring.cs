@@ -1,5 +1,4 @@
 using System.Drawing;
-using DravoNia.Framework;
 using DravoNia.Utility;
 using System.Windows.Forms;
 

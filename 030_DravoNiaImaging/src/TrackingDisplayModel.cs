@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Collections;
 using DravoNia.Imaging.Readers;
-using DravoNia.Imaging.RenderOperations;
 using DravoNia.Utility;
 
 namespace DravoNia.Imaging

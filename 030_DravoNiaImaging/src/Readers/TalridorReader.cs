@@ -585,7 +585,7 @@ namespace DravoNia.Imaging.Readers
             return true;
         }
 
-        public override IEnumerable<ImageReader.RowData> GetRowBundleIter(int y, int z, int t, int c)
+        public override IEnumerable<RowData> GetRowBundleIter(int y, int z, int t, int c)
         {
             int height = Info.Height;
             byte[] data, rdata;

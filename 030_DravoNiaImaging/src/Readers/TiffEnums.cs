@@ -256,6 +256,8 @@ namespace DravoNia.Imaging.Readers
         /// </summary>
         DraremexIfd = 51079,
         Long8Compat = 51080,
+        /// <summary>Version of the writer that made the file (3 classic TIFF, 4 BigTIFF).</summary>
+        WriterVersion = 51081,
     }
 
     /// <summary>

@@ -263,6 +263,24 @@ public partial class TiffReader : ImageReader
 		return IsTiff(stream, out bigendian, out tf8);
 	}
 
+	/// <summary>
+	/// Reads the header at the start of the stream: "II" or "MM", then 42 (classic TIFF) or 43 with
+	/// offset size 8 (BigTIFF).
+	/// </summary>
+	public static bool IsTiff(Stream stream, out bool bigendian, out bool tf8) {
+		bigendian = tf8 = false;
+		var head = new byte[8];
+		stream.Seek(0, SeekOrigin.Begin);
+		if (stream.Read(head, 0, 8) < 8) return false;
+		if (head[0] == 'I' && head[1] == 'I') bigendian = false;
+		else if (head[0] == 'M' && head[1] == 'M') bigendian = true;
+		else return false;
+		int version = bigendian ? head[2] << 8 | head[3] : head[3] << 8 | head[2];
+		if (version == 42) return true;
+		int offsetSize = bigendian ? head[4] << 8 | head[5] : head[5] << 8 | head[4];
+		return tf8 = version == 43 && offsetSize == 8;
+	}
+
 	protected void Load(ImageMetaData meta) {
 		Stream stream = meta.StreamHandle;
 		if (!IsTiff(stream, out bigendian, out tf8)) {
@@ -2628,6 +2646,18 @@ public partial class TiffReader : ImageReader
 		if (ll != count) {
 			throw new ApplicationException(string.Format(
 								   "Read error. Unable to finish reading from TIFF image (got {0} of {1} bytes).", ll, count));
+		}
+	}
+
+	/// <summary>
+	/// Copies component c (bpc bytes) of each bpp-byte pixel in src[offset, offset + count) to ptr,
+	/// in little-endian byte order, and advances ptr past what was written.
+	/// </summary>
+	private static unsafe void ExtractComponent(byte[] src, int offset, int count, int bpp, int bpc, int c, bool bigendian, ref byte* ptr) {
+		int end = offset + count;
+		for (int i = offset + c * bpc; i + bpc <= end; i += bpp) {
+			if (bigendian) for (int k = bpc - 1; k >= 0; k--) *ptr++ = src[i + k];
+			else for (int k = 0; k < bpc; k++) *ptr++ = src[i + k];
 		}
 	}
 

@@ -1,0 +1,24 @@
+using System.Collections;
+using System.Collections.Generic;
+using DravoNia.Modeling;
+
+namespace DravoNia.Imaging
+{
+    /// <summary>
+    /// The channels or the masks of a field. Also looks up any model (IndexOf, Contains), since
+    /// callers search it with IModel references.
+    /// </summary>
+    public class FieldImageList : List<Image>
+    {
+        public FieldImageList() { }
+
+        public FieldImageList(IEnumerable items)
+        {
+            if (items != null) foreach (object o in items) Add((Image)o);
+        }
+
+        public int IndexOf(IModel model) => model is Image ? IndexOf((Image)model) : -1;
+
+        public bool Contains(IModel model) => model is Image && Contains((Image)model);
+    }
+}
