@@ -15,6 +15,7 @@ namespace DravoNia.Utility
 		public double X { get; set; }
 		public double Y { get; set; }
 		public bool IsEmpty { get { return X == 0 && Y == 0; } }
+		public bool IsNumeric { get { return MathUtil.IsNumeric(X) && MathUtil.IsNumeric(Y); } }
 
 		public bool Equals(PointD other) { return X == other.X && Y == other.Y; }
 		public override bool Equals(object obj) { return obj is PointD && Equals((PointD)obj); }

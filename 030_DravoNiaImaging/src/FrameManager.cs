@@ -476,7 +476,7 @@ namespace DravoNia.Imaging
             catch (Exception e)
             {
                 Msg.NoteWithData("Unable to defrag storage file.",
-                    e, info, store.FormatState());
+                    e, info, PrettyPrinter.FormatState(store));
             }
             return 0L;
         }

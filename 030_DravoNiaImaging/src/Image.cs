@@ -11,7 +11,6 @@ using DravoNia.Imaging.Readers;
 using DravoNia.Modeling;
 using DravoNia.Utility;
 
-using Normal = DravoNia.Utility.IntensityConversions.Normal;
 using Point = System.Drawing.Point;
 using Color = System.Drawing.Color;
 
@@ -1182,20 +1181,20 @@ namespace DravoNia.Imaging
                             int row = 0;
                             IEnumerator<byte[]> rows = GetPixelRows(srcZ, srcT, true).GetEnumerator();
                             if (srcSize != dstSize)
-                                rows = rows.ResampleIter(this.Bpp, srcSize, dstSize, strict: false);
+                                rows = ImageUtil.ResampleIter(rows, this.Bpp, srcSize, dstSize, false);
 
                             // In streaming mode, rows are written at srcZ and srcT, not dstZ and
                             // dstT.
                             if (this.Bpp == byteDepth)
                                 while (rows.MoveNext()) dst.Write(rows.Current, srcZ, srcT, row++);
                             else
-                                while (rows.MoveNext()) dst.Write(rows.Current.Convert(this.Bpp * 8, byteDepth * 8, null, true), srcZ, srcT, row++);
+                                while (rows.MoveNext()) dst.Write(ImageUtil.Convert(rows.Current, this.Bpp * 8, byteDepth * 8, null, true), srcZ, srcT, row++);
                         }
                         else
                         {
                             byte[] pixels = this.fs.Read(srcZ, srcT);
-                            pixels = pixels.Resample(srcSize, dstSize, strict: false);
-                            pixels = pixels.Convert(this.Bpp * 8, byteDepth * 8, null, false);
+                            pixels = ImageUtil.Resample(pixels, srcSize, dstSize, false);
+                            pixels = ImageUtil.Convert(pixels, this.Bpp * 8, byteDepth * 8, null, false);
                             dst.Write(pixels, dstZ, dstT);
                         }
                     }
@@ -1285,7 +1284,7 @@ namespace DravoNia.Imaging
             if (this.IsFixedT) t = 0;
         }
 
-        public byte[] GetPixels(int z, int t, bool blankIfNull)
+        public byte[] GetPixels(int z, int t, bool blankIfNull = false)
         {
             {
                 Adjust(ref z, ref t);
@@ -1316,7 +1315,7 @@ namespace DravoNia.Imaging
                 yield return this.GetPixels(y, z, t, blankIfNull);
         }
 
-        public byte[] GetPixels(Rectangle area, int z, int t, bool blankIfNull)
+        public byte[] GetPixels(Rectangle area, int z, int t, bool blankIfNull = false)
         {
             {
                 Rectangle imageArea = new Rectangle(0, 0, this.Width, this.Height);
@@ -1411,7 +1410,7 @@ namespace DravoNia.Imaging
         }
 
 
-        public void SetPixels(int z, int t, IPixelRowSource pixels, bool reinitIfNewDims = true)
+        public void SetPixels(int z, int t, FENDEVO.IPixelRowSource pixels, bool reinitIfNewDims = true)
         {
             if (pixels == null) return;
             if (pixels.Precision != this.bpp || pixels.Width != this.Width || pixels.Height != this.Height)

@@ -1717,7 +1717,7 @@ namespace DravoNia.Imaging {
 							}
 							PrettyPrinter.FormatMinDistinct(
 								assignment.Assigned, matchedChannelAssignments[matchedChanMaskIx].Assigned,
-								ref d1, ref d2);
+								out d1, out d2);
 							if (assignment.Assigned > matchedChannelAssignments[matchedChanMaskIx].Assigned) {
 								log.Add(
 									string.Format(
@@ -3488,7 +3488,7 @@ namespace DravoNia.Imaging {
 
 					int channels = 1;
 					int precision = 8;
-					ImageUtil.DecodeFormat(bitmap, ref channels, ref precision);
+					ImageUtil.DecodeFormat(bitmap, out channels, out precision);
 					info.SetDims(bitmap.Width, bitmap.Height, 1, 1, channels);
 					info.Precision = precision;
 					return new RawImageReader(data, info);

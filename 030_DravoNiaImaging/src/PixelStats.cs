@@ -573,7 +573,7 @@ namespace DravoNia.Imaging
 
         public bool Deserialize(BinaryReader reader)
         {
-            BinarySerializationUtil.ReadVersion32(reader, ref SavedMajorVersion, ref SavedMinorVersion);
+            BinarySerializationUtil.ReadVersion32(reader, out SavedMajorVersion, out SavedMinorVersion);
             // Only the major version must match; minor version differences are accepted.
             if (SavedMajorVersion != CurrentMajorVersion)
             {

@@ -56,8 +56,8 @@ namespace DravoNia.Imaging {
             // Direction needs a previous position. A track's first feature gets Color.Empty.
             if (obj == null || obj.Predecessor == null || ColorsByDirection.Length < 2) return Color.Empty;
 
-            PointF v0 = new PointF(obj.Predecessor.Location.X, obj.Predecessor.Location.Y);
-            PointF v1 = new PointF(obj.Location.X, obj.Location.Y);
+            PointF v0 = new PointF((float)obj.Predecessor.Location.X, (float)obj.Predecessor.Location.Y);
+            PointF v1 = new PointF((float)obj.Location.X, (float)obj.Location.Y);
             return DrawUtil.GetVectorColor(v0, v1, ColorsByDirection);
         }
 
@@ -71,7 +71,7 @@ namespace DravoNia.Imaging {
             }
 
             // A null feature uses label 0.
-            return DrawUtil.GetContrastColor(obj == null ? 0 : obj.Label);
+            return DrawUtil.GetContrastColor(obj == null ? 0 : obj.Label, true);
         }
 
         public static Color GetColorByTrackNumber(Feature fieldFeature) {

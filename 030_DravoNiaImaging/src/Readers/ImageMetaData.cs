@@ -250,7 +250,7 @@ namespace DravoNia.Imaging.Readers
             {
                 // A null or empty array is replaced by a one-element array; otherwise only slot 0
                 // is overwritten and any later FOV sheets are kept.
-                if (FovTagSheets.IsNullOrEmpty()) FovTagSheets = new[] { value };
+                if (ArrayUtil.IsNullOrEmpty(FovTagSheets)) FovTagSheets = new[] { value };
                 else FovTagSheets[0] = value;
             }
         }
@@ -344,7 +344,7 @@ namespace DravoNia.Imaging.Readers
         {
             // A location with a protocol is kept exactly as given; only other paths have their
             // directory separators normalized.
-            Location = location.HasProtocol() ? location : location.NormalizeDirSeps();
+            Location = FileUtil.HasProtocol(location) ? location : FileUtil.NormalizeDirSeps(location);
             StreamHandle = stream;
         }
 

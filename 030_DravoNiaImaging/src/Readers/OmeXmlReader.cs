@@ -111,8 +111,8 @@ namespace DravoNia.Imaging.Readers
       double pz = double.NaN;
       double pt = double.NaN;
 
-      string value;
-      if (XmlUtil.TryGet(image,"Name",out value) && value.ToUpper().EndsWith("MASKS]"))
+      string value = null;
+      if (XmlUtil.TryGet(image,"Name",ref value) && value.ToUpper().EndsWith("MASKS]"))
       {
         // Considering limit images from Nd2 files sharing the OmeXml with "Name" attribute in a format like "[Name of Nd2 File] - [Name of Image] (Masks)"
         // layer type of masks
@@ -120,14 +120,14 @@ namespace DravoNia.Imaging.Readers
       }
 
       string defaultPixels;
-      defaultPixels = (XmlUtil.TryGet(image,"DefaultPixels",out value)) ? value : null;
+      defaultPixels = (XmlUtil.TryGet(image,"DefaultPixels",ref value)) ? value : null;
       XmlNode pixelsNode = null;
       XmlNode grayChannel = null;
       foreach (XmlNode node in image.ChildNodes)
       {
         if (node.Name == "Pixels")
         {
-          if(pixelsNode==null || defaultPixels!=null && XmlUtil.TryGet(node,"ID",out value) && value==defaultPixels)
+          if(pixelsNode==null || defaultPixels!=null && XmlUtil.TryGet(node,"ID",ref value) && value==defaultPixels)
           {
             pixelsNode = node;
           }
@@ -135,9 +135,9 @@ namespace DravoNia.Imaging.Readers
         else if (node.Name == "ChannelInfo")
         {
           string name = null;
-          if (XmlUtil.TryGet(node, "Name", out name) ||
-            XmlUtil.TryGet(node, "Fluor", out name) ||
-            XmlUtil.TryGet(node, "EmWave", out name))
+          if (XmlUtil.TryGet(node, "Name", ref name) ||
+            XmlUtil.TryGet(node, "Fluor", ref name) ||
+            XmlUtil.TryGet(node, "EmWave", ref name))
           {
             name = name.Trim();
           }
@@ -148,7 +148,7 @@ namespace DravoNia.Imaging.Readers
 
           ColorDomain domain = ColorDomain.Unknown;
           string colorModel = "";
-          XmlUtil.TryGet(node, "PhotometricInterpretation", out colorModel);
+          XmlUtil.TryGet(node, "PhotometricInterpretation", ref colorModel);
           if (colorModel != "")
           {
             domain = ImageUtil.ParseColorDomain(colorModel);
@@ -172,18 +172,18 @@ namespace DravoNia.Imaging.Readers
           {
             if (component.Name == "ChannelComponent")
             {
-              refID = XmlUtil.TryGet(component, "Pixels", out value) ? value : (defaultPixels ?? "NULL");
+              refID = XmlUtil.TryGet(component, "Pixels", ref value) ? value : (defaultPixels ?? "NULL");
               refIDs.Add(refID);
               if (!channelNames.ContainsKey(refID))
               {
                 channelNames[refID] = new Dictionary<int, string>();
               }
 
-              XmlUtil.TryParse(component, "Index", out refIndex);
+              XmlUtil.TryParse(component, "Index", ref refIndex);
               refIndices.Add(refIndex);
               refIndex++;
 
-              if (XmlUtil.TryGet(component, "ColorDomain", out value) && value != "")
+              if (XmlUtil.TryGet(component, "ColorDomain", ref value) && value != "")
               {
                 if (channelColorDomains == null)
                 {
@@ -265,9 +265,9 @@ namespace DravoNia.Imaging.Readers
             grayChannel = node["GreyChannel"];
             if (grayChannel != null)
             {
-              XmlUtil.TryParse(grayChannel, "BlackLevel", out channelBlack);
-              XmlUtil.TryParse(grayChannel, "WhiteLevel", out channelWhite);
-              XmlUtil.TryParse(grayChannel, "isOn", out channelOn);
+              XmlUtil.TryParse(grayChannel, "BlackLevel", ref channelBlack);
+              XmlUtil.TryParse(grayChannel, "WhiteLevel", ref channelWhite);
+              XmlUtil.TryParse(grayChannel, "isOn", ref channelOn);
             }
           }
         }
@@ -280,23 +280,23 @@ namespace DravoNia.Imaging.Readers
 
       if (defaultPixels == null)
       {
-        defaultPixels = (XmlUtil.TryGet(pixelsNode, "ID", out value)) ? value : "NULL";
+        defaultPixels = (XmlUtil.TryGet(pixelsNode, "ID", ref value)) ? value : "NULL";
       }
       bpp = GetBitsPerPixel(pixelsNode);
-      XmlUtil.TryParse(pixelsNode, "SizeX", out width);
-      XmlUtil.TryParse(pixelsNode, "SizeY", out height);
-      XmlUtil.TryParse(pixelsNode, "SizeZ", out depth);
-      XmlUtil.TryParse(pixelsNode, "SizeT", out time);
-      XmlUtil.TryParse(pixelsNode, "SizeC", out channelCount);
+      XmlUtil.TryParse(pixelsNode, "SizeX", ref width);
+      XmlUtil.TryParse(pixelsNode, "SizeY", ref height);
+      XmlUtil.TryParse(pixelsNode, "SizeZ", ref depth);
+      XmlUtil.TryParse(pixelsNode, "SizeT", ref time);
+      XmlUtil.TryParse(pixelsNode, "SizeC", ref channelCount);
       // attribute might be absent (file should not be considered a good OME-XML in that case)
       if (pixelsNode.Attributes["DimensionOrder"] != null)
       {
         dimOrder = pixelsNode.Attributes["DimensionOrder"].Value;
       }
-      XmlUtil.TryParse(pixelsNode, "PhysicalSizeX", out px);
-      XmlUtil.TryParse(pixelsNode, "PhysicalSizeY", out py);
-      XmlUtil.TryParse(pixelsNode, "PhysicalSizeZ", out pz);
-      XmlUtil.TryParse(pixelsNode, "TimeIncrement", out pt);
+      XmlUtil.TryParse(pixelsNode, "PhysicalSizeX", ref px);
+      XmlUtil.TryParse(pixelsNode, "PhysicalSizeY", ref py);
+      XmlUtil.TryParse(pixelsNode, "PhysicalSizeZ", ref pz);
+      XmlUtil.TryParse(pixelsNode, "TimeIncrement", ref pt);
 
       // Create channel (sub-image) placeholders
       for (int channel = 0;channel < channelCount;channel++)
@@ -334,14 +334,14 @@ namespace DravoNia.Imaging.Readers
         int ifd = 0;
         len = depth*time*channelCount;
 
-        XmlUtil.TryParse(tiffData,"FirstZ",out z0);
-        XmlUtil.TryParse(tiffData,"FirstT",out t0);
-        XmlUtil.TryParse(tiffData,"FirstC",out c0);
-        if(XmlUtil.TryParse(tiffData,"IFD",out ifd))
+        XmlUtil.TryParse(tiffData,"FirstZ",ref z0);
+        XmlUtil.TryParse(tiffData,"FirstT",ref t0);
+        XmlUtil.TryParse(tiffData,"FirstC",ref c0);
+        if(XmlUtil.TryParse(tiffData,"IFD",ref ifd))
         {
           len = 1;
         }
-        XmlUtil.TryParse(tiffData,"NumPlanes",out len);
+        XmlUtil.TryParse(tiffData,"NumPlanes",ref len);
 
         if(len==1)
         {
@@ -527,8 +527,8 @@ namespace DravoNia.Imaging.Readers
       {
         node = node["GreyChannel"];
       }
-      XmlUtil.TryParse(node,"BlackLevel",out black);
-      XmlUtil.TryParse(node,"WhiteLevel",out white);
+      XmlUtil.TryParse(node,"BlackLevel",ref black);
+      XmlUtil.TryParse(node,"WhiteLevel",ref white);
 
       ome = ome["Pixels"];
       if (ome==null)
@@ -605,11 +605,11 @@ namespace DravoNia.Imaging.Readers
         }
 
         bpp = OmeXmlReader.GetBitsPerPixel(ome);
-        XmlUtil.TryParse(ome,"SizeX",out width);
-        XmlUtil.TryParse(ome,"SizeY",out height);
-        XmlUtil.TryParse(ome,"SizeZ",out depth);
-        XmlUtil.TryParse(ome,"SizeT",out time);
-        XmlUtil.TryParse(ome,"SizeC",out channels);
+        XmlUtil.TryParse(ome,"SizeX",ref width);
+        XmlUtil.TryParse(ome,"SizeY",ref height);
+        XmlUtil.TryParse(ome,"SizeZ",ref depth);
+        XmlUtil.TryParse(ome,"SizeT",ref time);
+        XmlUtil.TryParse(ome,"SizeC",ref channels);
 
         try
         {
@@ -786,7 +786,7 @@ namespace DravoNia.Imaging.Readers
               // order is important, indices really aren't.
               // but we don't really know what "index" is. assume the same as channel number
               int componentIndex = -1;
-              XmlUtil.TryParse(reader,"Index",out componentIndex);
+              XmlUtil.TryParse(reader,"Index",ref componentIndex);
               writer.WriteNode(reader,false);
 
               if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "ChannelInfo" && componentIndex != -1 &&
@@ -806,11 +806,11 @@ namespace DravoNia.Imaging.Readers
           int time = 1;
           int channelCount = 1;
 
-          XmlUtil.TryParse(reader,"SizeX",out width);
-          XmlUtil.TryParse(reader,"SizeY",out height);
-          XmlUtil.TryParse(reader,"SizeZ",out depth);
-          XmlUtil.TryParse(reader,"SizeT",out time);
-          XmlUtil.TryParse(reader,"SizeC",out channelCount);
+          XmlUtil.TryParse(reader,"SizeX",ref width);
+          XmlUtil.TryParse(reader,"SizeY",ref height);
+          XmlUtil.TryParse(reader,"SizeZ",ref depth);
+          XmlUtil.TryParse(reader,"SizeT",ref time);
+          XmlUtil.TryParse(reader,"SizeC",ref channelCount);
           int bytesPerPixel = GetBytesPerPixel(reader);
 
           writer.WriteStartElement("Pixels");

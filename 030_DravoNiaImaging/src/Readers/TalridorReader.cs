@@ -342,7 +342,7 @@ namespace DravoNia.Imaging.Readers
                     using (MemoryStream ms = new MemoryStream(cdsbuf))
                     {
                         tags = TypeUtil.Deserialize(ms, ErrorPolicy.Null) as string[];
-                        meta.FovTagSheets = tags.Slice(FileFovCount);
+                        meta.FovTagSheets = ArrayUtil.Slice(tags, FileFovCount);
                         meta.LayerTags = new List<IDictionary>();
                         for (int i = FileFovCount; i < tags.Length; i++) meta.LayerTags.Add(StringUtil.Parse(tags[i]));
                     }
