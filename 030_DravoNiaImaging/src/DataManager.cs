@@ -133,6 +133,8 @@ namespace DravoNia.Imaging
 
         public Feature GetObject(int id) => GetOwner<Feature>(id);
 
+        public T GetObject<T>(int id) where T : class => GetOwner<T>(id);
+
         public Feature GetFeatureObject(int id) => GetOwner<Feature>(id);
 
         public Feature[] GetObjects(IEnumerable<int> ids) => ids.Select(GetObject).Where(f => f != null).ToArray();
@@ -185,7 +187,7 @@ namespace DravoNia.Imaging
         /// Stores values over a Z/T range. With replace the stored series is replaced; otherwise the
         /// new values are merged into it over the union of both ranges.
         /// </summary>
-        public Measure AddSeries(string name, int id, ZTRange range, double[] values, bool replace)
+        public Measure AddSeries(string name, int id, ZTRange range, double[] values, bool replace = true)
         {
             if (range == null) range = GetFrameRange(0, values.Length);
             lock (sync)
@@ -207,26 +209,50 @@ namespace DravoNia.Imaging
             }
         }
 
+        public Measure AddSeries(string name, int id, ZTRange range, double[] values, bool replace, DegreeCombo degree)
+        {
+            Measure m = AddSeries(name, id, range, values, replace);
+            m.Degree = degree;
+            return m;
+        }
+
+        public Measure AddSeries(string name, object owner, ZTRange range, double[] values, bool replace = true)
+            => AddSeries(name, AcquireSampleID(owner), range, values, replace);
+
         /// <summary>One value at time frame t.</summary>
         public Measure AddSeries(string name, int id, int t, double value, bool replace)
         {
             return AddSeries(name, id, GetSingleFrameRange(t), new[] { value }, replace);
         }
 
-        /// <summary>values[measure][sample] holds the series of that measure for that sample over ranges[sample] (or ranges[0]).</summary>
-        public void AddSeries(string[] names, int[] ids, ZTRange[] ranges, double[][][] values, bool replace)
+        /// <summary>
+        /// values[sample, frame, measure]: the series of each measure for each sample, over
+        /// ranges[sample] (or the last range given for the rest).
+        /// </summary>
+        public void AddSeries(string[] names, int[] ids, ZTRange[] ranges, double[,,] values, bool replace)
         {
-            for (int n = 0; n < names.Length; n++)
-                for (int s = 0; s < ids.Length; s++)
-                    AddSeries(names[n], ids[s], ranges[Math.Min(s, ranges.Length - 1)], values[n][s], replace);
+            for (int s = 0; s < ids.Length; s++)
+            {
+                ZTRange range = ranges[Math.Min(s, ranges.Length - 1)];
+                int frames = Math.Min(values.GetLength(1), range == null ? values.GetLength(1) : range.Count);
+                for (int n = 0; n < names.Length; n++)
+                {
+                    var series = new double[frames];
+                    for (int f = 0; f < frames; f++) series[f] = values[s, f, n];
+                    AddSeries(names[n], ids[s], range, series, replace);
+                }
+            }
         }
 
-        /// <summary>values[sample, measure] are single-range values of each measure for each sample.</summary>
-        public void AddSeries(string[] names, int[] ids, ZTRange[] ranges, double[,] values, bool replace)
+        /// <summary>values[frame, measure]: the series of each measure for one sample over the range.</summary>
+        public void AddSeries(IList<string> names, int id, ZTRange range, double[,] values, bool replace = true)
         {
-            for (int n = 0; n < names.Length; n++)
-                for (int s = 0; s < ids.Length; s++)
-                    AddSeries(names[n], ids[s], ranges[Math.Min(s, ranges.Length - 1)], new[] { values[s, n] }, replace);
+            for (int n = 0; n < names.Count; n++)
+            {
+                var series = new double[values.GetLength(0)];
+                for (int f = 0; f < series.Length; f++) series[f] = values[f, n];
+                AddSeries(names[n], id, range, series, replace);
+            }
         }
 
         /// <summary>Joins the columns of two sample-by-measure tables (and their names).</summary>
@@ -292,15 +318,13 @@ namespace DravoNia.Imaging
             }
         }
 
-        /// <summary>As GetSeries, resampled onto the wanted range when one is given (gaps are NaN).</summary>
-        public double[] GetSeries(string name, int id, out ZTRange range, ZTRange wanted)
+        /// <summary>As GetSeries, returning missing (the same array) when there is no such series.</summary>
+        public double[] GetSeries(string name, int id, out ZTRange range, double[] missing)
         {
-            double[] values = GetSeries(name, id, out range);
-            if (values == null || wanted == null) return values;
-            values = ZTRange.Resample(values, range, wanted, double.NaN);
-            range = wanted;
-            return values;
+            return GetSeries(name, id, out range) ?? missing;
         }
+
+        public double[] GetSeries(string name, object owner) => GetSeries(name, GetSampleID(owner));
 
         public double[] GetSeries(string name, object owner, out ZTRange range) => GetSeries(name, GetSampleID(owner), out range);
 
@@ -546,6 +570,14 @@ namespace DravoNia.Imaging
 
         public void AddTimeStamps(object owner, double[] stamps) => AddTimeStamps(AcquireSampleID(owner), stamps);
 
+        /// <summary>Clock times become seconds after the first one.</summary>
+        public void AddTimeStamps(int id, DateTime[] stamps)
+        {
+            AddTimeStamps(id, stamps.Select(s => (s - stamps[0]).TotalSeconds).ToArray());
+        }
+
+        public void AddTimeStamps(object owner, DateTime[] stamps) => AddTimeStamps(AcquireSampleID(owner), stamps);
+
         public double[] GetTimeStamps(int id)
         {
             lock (sync)
@@ -730,10 +762,12 @@ namespace DravoNia.Imaging
             return m == null ? null : m.GetLabel(f);
         }
 
-        public ObjectLabel GetObjectLabel(int id, out ObjectLabelManager manager)
+        /// <summary>The object's label, and the label template of the manager that gave it (null without one).</summary>
+        public ObjectLabel GetObjectLabel(int id, out LabelTemplate template)
         {
             Feature f = GetObject(id);
-            manager = ManagerOf(f);
+            var manager = ManagerOf(f);
+            template = manager == null ? null : manager.LabelTmpl;
             return manager == null ? null : manager.GetLabel(f);
         }
 

@@ -140,7 +140,7 @@ namespace DravoNia.Imaging
         /// </summary>
         /// <param name="image">The Image used to create/fill the SVImage.</param>
         /// <returns></returns>
-        public static SVImage ConvertToSVImage(Image image, int z, int t)
+        public static SVImage ConvertToSVImage(this Image image, int z = 0, int t = 0)
         {
             if (image == null)
                 Msg.Debug("Passing a null image to ConvertToSVImage..");
@@ -410,7 +410,7 @@ namespace DravoNia.Imaging
             return new SVRowWiseImage(region.Width, region.Height, image.Precision);
         }
 
-        public static SVImageStack ConvertToSVImageStack(Image stackedImage, int t)
+        public static SVImageStack ConvertToSVImageStack(this Image stackedImage, int t = 0)
         {
             SVImageStack svStack = new SVImageStack();
             svStack.Allocate(stackedImage.Width, stackedImage.Height, stackedImage.Precision, stackedImage.Depth);

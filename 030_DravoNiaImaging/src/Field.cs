@@ -114,7 +114,8 @@ namespace DravoNia.Imaging
 
         public int BaseSpan => Images.Any() ? Images.Max(i => i.Span) : baseSpan;
 
-        public int BasePrecision => channels.Count > 0 ? channels.Cast<Image>().Max(i => i.Precision) : basePrecision;
+        /// <summary>Bits per sample: the largest channel precision, or the value set while there are no channels.</summary>
+        public int BasePrecision { get { return channels.Count > 0 ? channels.Max(i => i.Precision) : basePrecision; } set { basePrecision = value; } }
 
         public int FrameCount => BaseSpan;
 
@@ -181,7 +182,13 @@ namespace DravoNia.Imaging
         #region Channels and masks
         public Image GetChannel(int channelIndex) => ImagingUtility.GetChannel(this, channelIndex);
 
+        /// <summary>The channel, made (like channel 0) with any missing ones before it when create is set.</summary>
+        public Image GetChannel(int channelIndex, bool create) => ImagingUtility.GetChannel(this, channelIndex, create);
+
         public Image GetMask(int channelIndex, int maskIndex) => ImagingUtility.GetMask(this, channelIndex, maskIndex);
+
+        /// <summary>The channel's mask, made when missing and create is set (maskIndex is then moved to it).</summary>
+        public Image GetMask(int channelIndex, ref int maskIndex, bool create) => ImagingUtility.GetMask(this, channelIndex, ref maskIndex, create);
 
         /// <summary>The mask at a field-wide index.</summary>
         public Image GetMask(int fovMaskIndex) => fovMaskIndex >= 0 && fovMaskIndex < masks.Count ? masks[fovMaskIndex] as Image : null;
@@ -405,8 +412,9 @@ namespace DravoNia.Imaging
 
         private static bool IsPrimary(Feature f) => f.Site == null && (!f.IsTrajectory || f.IsTrajectoryHead);
 
-        private static bool OfType(Feature f, FeatureType type)
+        private static bool OfType(Feature f, FeatureType? type)
         {
+            if (type == null) return true;
             if (type == FeatureType.Trajectory) return f.IsTrajectory;
             if (type == FeatureType.Object) return !f.IsTrajectory;
             return f.Type == type;
@@ -418,7 +426,7 @@ namespace DravoNia.Imaging
         public HashSet<Feature> GetPrimaryObjects(FeatureType type) => new HashSet<Feature>(objects.Where(f => IsPrimary(f) && OfType(f, type)));
 
         /// <summary>Primary objects present in the plane; a trajectory counts when one of its points is there.</summary>
-        public HashSet<Feature> GetPrimaryObjects(int z, int t, bool includeTracks, FeatureType type)
+        public HashSet<Feature> GetPrimaryObjects(int z, int t, bool includeTracks, FeatureType? type = null)
         {
             var set = new HashSet<Feature>();
             foreach (Feature f in objects)
@@ -431,12 +439,12 @@ namespace DravoNia.Imaging
         }
 
         /// <summary>Primary objects with any part inside the Z/T range.</summary>
-        public HashSet<Feature> GetPrimaryObjects(ZTRange range, bool includeTracks)
+        public HashSet<Feature> GetPrimaryObjects(ZTRange range, bool includeTracks, FeatureType? type = null)
         {
             var set = new HashSet<Feature>();
             foreach (Feature f in objects)
             {
-                if (f.Site != null || (f.IsTrajectory && !includeTracks)) continue;
+                if (f.Site != null || (f.IsTrajectory && !includeTracks) || !OfType(f, type)) continue;
                 if (range == null || range.IsAllInfinite || !range.GetIntersection(f).IsEmpty)
                     set.Add(f.IsTrajectory ? f.TrajectoryHead : f);
             }
@@ -604,6 +612,8 @@ namespace DravoNia.Imaging
 
         public Field Clone() => Clone(true, true, true);
 
+        public Field Clone(bool includeTags, bool includeObjs) => Clone(includeTags, includeObjs, includeObjs);
+
         /// <summary>A full copy: pixels of every channel and mask, mask assignments, and optionally tags, objects and tracks.</summary>
         public Field Clone(bool includeTags, bool includeObjs, bool includeTracks)
         {
@@ -669,8 +679,12 @@ namespace DravoNia.Imaging
 
         /// <summary>A copy of plane (z, t) only: the channels, the masks when asked, and optionally tags, objects and tracks.</summary>
         public Field Clone(int z, int t, bool includeTags, bool includeObjs, bool includeTracks, bool includeMasks)
+            => Clone(new ZTRange(z, t, z, t, 1, 1), includeTags, includeObjs, includeTracks, includeMasks);
+
+        /// <summary>A copy of the frames in the range: the channels, the masks when asked, and optionally tags, objects and tracks.</summary>
+        public Field Clone(ZTRange range, bool includeTags, bool includeObjs, bool includeTracks, bool includeMasks = true)
         {
-            Field copy = Crop(new ZTRange(z, t, z, t, 1, 1), Rectangle.Empty, includeObjs || includeTracks, null);
+            Field copy = Crop(range, Rectangle.Empty, includeObjs || includeTracks, null);
             if (!includeTracks) foreach (Feature f in copy.objects.Where(o => o.IsTrajectory).ToList()) copy.objects.Remove(f);
             if (!includeObjs) foreach (Feature f in copy.objects.Where(o => !o.IsTrajectory).ToList()) copy.objects.Remove(f);
             if (!includeMasks) copy.DeleteMasks();

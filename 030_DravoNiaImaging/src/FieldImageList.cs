@@ -17,6 +17,9 @@ namespace DravoNia.Imaging
             if (items != null) foreach (object o in items) Add((Image)o);
         }
 
+        /// <summary>Lists built as plain ArrayLists by loaders become image lists.</summary>
+        public static implicit operator FieldImageList(ArrayList list) => new FieldImageList(list);
+
         public int IndexOf(IModel model) => model is Image ? IndexOf((Image)model) : -1;
 
         public bool Contains(IModel model) => model is Image && Contains((Image)model);

@@ -1,0 +1,165 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using DravoNia.Imaging;
+using DravoNia.Imaging.Readers;
+using Xunit;
+
+namespace ValbeVio.Tests.Imaging
+{
+	/// <summary>The image readers and writers, on files the tests write.</summary>
+	public class ReaderTests : IDisposable
+	{
+		readonly string dir = Path.Combine(Path.GetTempPath(), "imgtests-" + Guid.NewGuid().ToString("N"));
+
+		public ReaderTests() { Directory.CreateDirectory(dir); }
+		public void Dispose() { try { Directory.Delete(dir, true); } catch { } }
+
+		static byte[] Noise(int n, int seed)
+		{
+			var r = new Random(seed);
+			var b = new byte[n];
+			r.NextBytes(b);
+			for (int i = 0; i < n / 3; i++) b[i] = (byte)(i / 64);   // some runs, some noise
+			return b;
+		}
+
+		string WriteTiff(string name, byte[][] pages, int w, int h, TiffCompression compression)
+		{
+			string path = Path.Combine(dir, name);
+			using (var writer = new TiffWriter(path) { DefaultCompression = compression })
+			{
+				writer.WriteFileHeader();
+				foreach (var p in pages) writer.WritePage(p, null, w, h, 1, 16, null);
+			}
+			return path;
+		}
+
+		[Fact]
+		public void Tiff16BitLzwPagesReadBackUnchanged()
+		{
+			int w = 64, h = 48;
+			var pages = new[] { Noise(w * h * 2, 1), Noise(w * h * 2, 2), Noise(w * h * 2, 3) };
+			string path = WriteTiff("lzw.tif", pages, w, h, TiffCompression.Lzw);
+
+			using (ImageReader reader = ImagingUtility.Load(path))
+			{
+				Assert.IsType<TiffReader>(reader);
+				Assert.Equal(w, reader.Info.Width);
+				Assert.Equal(h, reader.Info.Height);
+				Assert.Equal(16, reader.Info.Precision);
+				Assert.Equal(3, reader.Info.Depth * reader.Info.Span);
+				for (int i = 0; i < 3; i++)
+					Assert.Equal(pages[i], reader.GetFrame(reader.Info.Depth > 1 ? i : 0, reader.Info.Depth > 1 ? 0 : i, 0));
+			}
+		}
+
+		[Fact]
+		public void IcsIdsRoundTrip()
+		{
+			var meta = new ImageMetaData(5, 4, 2, 1, 1, 16);
+			var planes = new byte[][][] { new[] { Noise(40, 4), Noise(40, 5) } };
+			string ics = Path.Combine(dir, "stack.ics"), ids = Path.Combine(dir, "stack.ids");
+			using (var icsStream = File.Create(ics))
+			using (var idsStream = File.Create(ids))
+				IcsWriter.WriteIcsIds(icsStream, idsStream, ics, new RawImageReader(planes, meta));
+
+			using (ImageReader reader = ImagingUtility.Load(ics))
+			{
+				Assert.IsType<IcsReader>(reader);
+				Assert.Equal(new[] { 5, 4, 2, 1, 16 }, new[] { reader.Info.Width, reader.Info.Height, reader.Info.Depth, reader.Info.Span, reader.Info.Precision });
+				Assert.Equal(planes[0][0], reader.GetFrame(0, 0, 0));
+				Assert.Equal(planes[0][1], reader.GetFrame(1, 0, 0));
+			}
+		}
+
+		[Fact]
+		public void BioRadPicIsRead()
+		{
+			int w = 6, h = 5, depth = 2;
+			var header = new byte[76];
+			BitConverter.GetBytes((short)w).CopyTo(header, 0);
+			BitConverter.GetBytes((short)h).CopyTo(header, 2);
+			BitConverter.GetBytes((short)depth).CopyTo(header, 4);
+			BitConverter.GetBytes((short)1).CopyTo(header, 14);       // byte format: 8 bit
+			BitConverter.GetBytes((short)12345).CopyTo(header, 54);   // file id
+			var data = Noise(w * h * depth, 6);
+			string path = Path.Combine(dir, "cells.pic");
+			using (var f = File.Create(path)) { f.Write(header, 0, 76); f.Write(data, 0, data.Length); }
+
+			using (ImageReader reader = ImagingUtility.Load(path))
+			{
+				Assert.IsType<BioRadReader>(reader);
+				Assert.Equal(new[] { w, h, depth, 8 }, new[] { reader.Info.Width, reader.Info.Height, reader.Info.Depth, reader.Info.Precision });
+				Assert.Equal(data.AsSpanCopy(w * h, w * h), reader.GetFrame(1, 0, 0));
+			}
+		}
+
+		[Fact]
+		public void RawFileIsReadBySize()
+		{
+			var data = Noise(256 * 256, 7);
+			string path = Path.Combine(dir, "plane.raw");
+			File.WriteAllBytes(path, data);
+			using (ImageReader reader = ImagingUtility.Load(path))
+			{
+				Assert.Equal(256, reader.Info.Width);
+				Assert.Equal(256, reader.Info.Height);
+				Assert.Equal(data, reader.GetFrame(0, 0, 0));
+			}
+		}
+
+		[Fact]
+		public void PngIsReadThroughImagingUtility()
+		{
+			string path = Path.Combine(dir, "grey.png");
+			using (var bmp = new Bitmap(4, 3, PixelFormat.Format24bppRgb))
+			{
+				for (int y = 0; y < 3; y++) for (int x = 0; x < 4; x++) { int g = 20 * (y * 4 + x); bmp.SetPixel(x, y, Color.FromArgb(g, g, g)); }
+				bmp.Save(path, ImageFormat.Png);
+			}
+			using (ImageReader reader = ImagingUtility.Load(path))
+			{
+				Assert.Equal(4, reader.Info.Width);
+				Assert.Equal(3, reader.Info.Height);
+				byte[] plane = reader.GetFrame(0, 0, 0);
+				for (int i = 0; i < 12; i++) Assert.Equal(20 * i, plane[i]);
+			}
+		}
+
+		[Fact]
+		public void TruncatedTiffFailsToRead()
+		{
+			int w = 32, h = 32;
+			string path = WriteTiff("cut.tif", new[] { Noise(w * h * 2, 8) }, w, h, TiffCompression.None);
+			var bytes = File.ReadAllBytes(path);
+			File.WriteAllBytes(path, new ArraySegment<byte>(bytes, 0, 100).ToArray());
+			Assert.ThrowsAny<Exception>(() =>
+			{
+				using (ImageReader reader = ImagingUtility.Load(path)) reader.GetFrame(0, 0, 0);
+			});
+		}
+
+		[Fact]
+		public void UnsupportedTiffCompressionIsRefused()
+		{
+			int w = 16, h = 16;
+			string path = WriteTiff("lz4.tif", new[] { Noise(w * h * 2, 9) }, w, h, TiffCompression.None);
+			var b = File.ReadAllBytes(path);
+			// little-endian classic TIFF: set the Compression entry (tag 259) of the first directory to LZ4
+			int ifd = BitConverter.ToInt32(b, 4), n = BitConverter.ToUInt16(b, ifd);
+			for (int i = 0; i < n; i++)
+				if (BitConverter.ToUInt16(b, ifd + 2 + 12 * i) == 259)
+					BitConverter.GetBytes((ushort)TiffCompression.LZ4).CopyTo(b, ifd + 2 + 12 * i + 8);
+			File.WriteAllBytes(path, b);
+			using (ImageReader reader = ImagingUtility.Load(path))
+				Assert.Throws<ApplicationException>(() => reader.GetFrame(0, 0, 0));
+		}
+	}
+
+	static class ArrayExt
+	{
+		public static byte[] AsSpanCopy(this byte[] a, int start, int count) { var r = new byte[count]; Buffer.BlockCopy(a, start, r, 0, count); return r; }
+	}
+}
