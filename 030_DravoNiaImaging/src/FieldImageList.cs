@@ -20,8 +20,8 @@ namespace DravoNia.Imaging
         /// <summary>Lists built as plain ArrayLists by loaders become image lists.</summary>
         public static implicit operator FieldImageList(ArrayList list) => new FieldImageList(list);
 
-        public int IndexOf(IModel model) => model is Image ? IndexOf((Image)model) : -1;
+        public int IndexOf(IModel model) => model is Image ? base.IndexOf((Image)model) : -1;
 
-        public bool Contains(IModel model) => model is Image && Contains((Image)model);
+        public bool Contains(IModel model) => model is Image && base.Contains((Image)model);
     }
 }

@@ -134,7 +134,7 @@ namespace ValbeVio.Tests.Imaging
 			int w = 32, h = 32;
 			string path = WriteTiff("cut.tif", new[] { Noise(w * h * 2, 8) }, w, h, TiffCompression.None);
 			var bytes = File.ReadAllBytes(path);
-			File.WriteAllBytes(path, new ArraySegment<byte>(bytes, 0, 100).ToArray());
+			File.WriteAllBytes(path, bytes.AsSpanCopy(0, 100));
 			Assert.ThrowsAny<Exception>(() =>
 			{
 				using (ImageReader reader = ImagingUtility.Load(path)) reader.GetFrame(0, 0, 0);
