@@ -8,13 +8,21 @@ namespace DravoNia.Imaging
     /// <summary>Length units; Default means uncalibrated pixels.</summary>
     public enum DistanceUnit
     {
-        Default = 0, None = Default, Pixel = Default,
-        Nanometers = 1, Micrometers = 2, Micron = Micrometers, Millimeters = 3, Centimeters = 4, Meters = 5,
-        Kilometers = 6, AstronomicalUnits = 7, LightYears = 8, Parsecs = 9, Inches = 10
+        Default = 0, None = Default, Pixel = Default, Undefined = Default, Unknown = Default, Uncalibrated = Default, none = Default,
+        Nanometers = 1, Nanometer = Nanometers, NanoMeter = Nanometers, Micrometers = 2, Micrometer = Micrometers, Micron = Micrometers,
+        Millimeters = 3, Millimeter = Millimeters, MilliMeter = Millimeters, Centimeters = 4, Centimeter = Centimeters,
+        Meters = 5, Meter = Meters, M = Meters, Kilometers = 6, AstronomicalUnits = 7, LightYears = 8, Parsecs = 9,
+        Inches = 10, Inch = Inches,
+        // Not distances: no conversion factors (FourRes.Convert refuses them).
+        Mil = 11, Scan = 12, Tile = 13, Time = 14
     }
 
     /// <summary>Time units; Default means uncalibrated frames.</summary>
-    public enum TimeUnit { Default = 0, None = Default, Microseconds = 1, Milliseconds = 2, Seconds = 3, Minutes = 4, Hours = 5 }
+    public enum TimeUnit
+    {
+        Default = 0, None = Default, none = Default, Undefined = Default, Frames = Default, Framecount = Default, Tick = Default, Pixel = Default,
+        Microseconds = 1, Milliseconds = 2, Millisecond = Milliseconds, Seconds = 3, Second = Seconds, Minutes = 4, Hours = 5
+    }
 
     /// <summary>Angle units.</summary>
     public enum RotationUnit { Default = 0, Radians = 1, Degrees = 2 }
@@ -37,7 +45,12 @@ namespace DravoNia.Imaging
     }
 
     /// <summary>Structures of a neuron traced in a confocal stack.</summary>
-    public enum ConfocalType { None = 0, Neuron, Soma, Dendrite, DENDRITE = Dendrite, Spine, Head, Bouton, Synapse, Line, Dots }
+    public enum ConfocalType
+    {
+        None = 0, Neuron, Soma, Dendrite, DENDRITE = Dendrite, Spine, Head, Bouton, Synapse, Line, Dots, FormerOutFocus,
+        // acquisition kinds
+        Normal, Nipkow, LineScanningLSM780, OneFrame
+    }
 
     /// <summary>How a contact between tracks was found.</summary>
     public enum ContactType { Undefined = 0, SingleChannel, Channel, Self, ByBlob, Auto }

@@ -15,10 +15,10 @@ namespace DravoNia.Imaging
     public enum SeekContext { Normal = 0, None = Normal, User, Step, StepBack, Playback, Selected, Axis, Time, InPage, FULL }
 
     /// <summary>Order in which synced views follow a frame cursor (Max first).</summary>
-    public enum SyncPriority { Min = 0, Low, Normal, High, Max }
+    public enum SyncPriority { Min = 0, Low, Normal, Chart, Gui, UI, UserInitiated, High, BEFORE_MOST, FIRST, Max }
 
     /// <summary>How playback advances.</summary>
-    public enum FrameAdvanceDirection { Forward = 0, Backward, BackAndForth, ForwardSkip, ReverseSkip }
+    public enum FrameAdvanceDirection { Forward = 0, Backward, BackAndForth, Bounce = BackAndForth, ForwardSkip, ReverseSkip }
 
     /// <summary>A view that follows a frame cursor.</summary>
     public interface IFrameSynced

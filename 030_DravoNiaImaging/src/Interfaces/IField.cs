@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace DravoNia.Imaging.Interfaces
 {
     /// <summary>A field of view as seen by code that must not depend on Field itself.</summary>
-    public interface IField
+    public interface IField : System.ICloneable
     {
         string Name { get; set; }
         ISet<Feature> Objects { get; set; }
