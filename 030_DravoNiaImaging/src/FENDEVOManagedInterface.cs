@@ -150,7 +150,7 @@ namespace DravoNia.Imaging
             return svImage;
         }
 
-        public static SVRowWiseImage ConvertToSVRowWiseImage(Image image, int z, int t)
+        public static SVRowWiseImage ConvertToSVRowWiseImage(this Image image, int z, int t)
         {
             if (image == null)
                 return null;
@@ -258,7 +258,7 @@ namespace DravoNia.Imaging
         /// </summary>
         /// <param name="image"></param>
         /// <returns></returns>
-        public static SVImage GetSVImage(Image image, int z, int t)
+        public static SVImage GetSVImage(this Image image, int z, int t)
         {
             IPixelRowSource nativeImage = Cache.Get(image, z, t);
             // A row-wise entry in this slot is written back to the image and dropped before the
@@ -279,7 +279,7 @@ namespace DravoNia.Imaging
             return nativeImage as SVImage;
         }
 
-        public static SVRowWiseImage GetSVRowWiseImage(Image image, int z, int t)
+        public static SVRowWiseImage GetSVRowWiseImage(this Image image, int z = 0, int t = 0)
         {
             IPixelRowSource nativeImage = Cache.Get(image, z, t);
             // The reverse of GetSVImage: a flat cached image is written back and replaced by a
@@ -342,7 +342,7 @@ namespace DravoNia.Imaging
             }
         }
 
-        public static void ClearCachedSVImage(Image image, int z, int t, bool writeBack)
+        public static void ClearCachedSVImage(this Image image, int z, int t, bool writeBack)
         {
             IPixelRowSource nativeImage = Cache.Get(image, z, t);
             if (nativeImage == null) return;
@@ -358,7 +358,7 @@ namespace DravoNia.Imaging
             Cache.Remove(image, z, t);
         }
 
-        public static void ClearCachedSVImage(Image output, bool writeBack)
+        public static void ClearCachedSVImage(this Image output, bool writeBack)
         {
            
             // Clears every z and t in the extent, one slot at a time.
@@ -431,6 +431,10 @@ namespace DravoNia.Imaging
                 FillSVImage(stackedImage, i, t, svStack.GetImage(i));
             return svStack;
         }
+
+        /// <summary>Extension form: fills the destination image's frames at time t from the stack.</summary>
+        public static void ConvertFromSVImageStack(this Image destination, SVImageStack stackImage, int t = 0)
+            => ConvertFromSVImageStack(stackImage, destination, t);
 
         public static void ConvertFromSVImageStack(SVImageStack stackImage, Image destination, int t)
         {
@@ -568,7 +572,7 @@ namespace DravoNia.Imaging
             image.SetPixels(z, t, imgDataUpscaled);
         }
 
-        public static void PrepOutput(Image template, ref Image output)
+        public static void PrepOutput(this Image template, ref Image output)
         {
             if (template == null || template == output)
                 return;

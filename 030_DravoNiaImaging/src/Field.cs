@@ -32,6 +32,7 @@ namespace DravoNia.Imaging
         private int baseDepth = 1, baseSpan = 1, basePrecision = 8;
         private float lowestVelocity, highestVelocity;
         private bool velocitiesKnown;
+        private int velocityObjectCount = -1;
 
         public Field() { }
 
@@ -41,6 +42,7 @@ namespace DravoNia.Imaging
             {
                 this.units = channel.Units;
                 AddChannel(channel);
+                UpdateDims();
             }
         }
 
@@ -311,33 +313,11 @@ namespace DravoNia.Imaging
         public void SetCombinedChannelMemberStatus(int channelIndex, bool isMember)
             => ImagingUtility.SetCombinedChannelMemberStatus(this, channelIndex, isMember);
 
-        /// <summary>Whether the channel (or the mask of it) has any pixel set in the plane.</summary>
         public bool ContainsPosition(int z, int t, int channelIndex, int maskIndex)
-        {
-            Image img = ImagingUtility.GetImage(this, channelIndex, maskIndex);
-            if (img == null || img.IsEmptyBlock(z, t)) return false;
-            byte[] pixels = img.GetPixels(z, t, false);
-            return pixels != null && pixels.Any(b => b != 0);
-        }
+            => ImagingUtility.ContainsPosition(this, z, t, channelIndex, maskIndex);
 
-        /// <summary>A new field holding one plane of one channel and, if given, one of its masks.</summary>
-        public Field CopySingleChannelAndMask(int z, int t, int channelIndex, int maskIndex, bool includeObjects = true)
-        {
-            Image chan = GetChannel(channelIndex);
-            if (chan == null) return null;
-            Field copy = new Field(chan.Clone(z, t, true)) { Name = this.Name, Owner = this.Owner, units = this.units };
-            copy.ID = Guid.NewGuid();
-            Image mask = maskIndex >= 0 ? GetMask(channelIndex, maskIndex) : null;
-            if (mask != null) copy.AddMask(mask.Clone(z, t, true), 0);
-            if (includeObjects)
-                foreach (Feature f in GetObjects(z, t, false))
-                {
-                    Feature c = f.Clone(new ZTRange(z, t, z, t, 1, 1), true);
-                    c.Z = 0; c.T = 0; c.Field = copy;
-                    copy.objects.Add(c);
-                }
-            return copy;
-        }
+        public Field CopySingleChannelAndMask(int z, int t, int channelIndex, int maskIndex, bool requireMask = false)
+            => ImagingUtility.CopySingleChannelAndMask(this, z, t, channelIndex, maskIndex, requireMask);
         #endregion
 
         #region Objects
@@ -506,7 +486,9 @@ namespace DravoNia.Imaging
 
         private void ComputeVelocities()
         {
-            if (velocitiesKnown) return;
+            // Objects may also be added straight to the set, so a changed count recomputes too.
+            if (velocitiesKnown && velocityObjectCount == objects.Count) return;
+            velocityObjectCount = objects.Count;
             float lo = float.MaxValue, hi = float.MinValue;
             foreach (Feature f in objects)
             {
@@ -591,20 +573,6 @@ namespace DravoNia.Imaging
             actionHistory[key] = record;
         }
 
-        /// <summary>A copy of the tags ready to be written; the mask assignments are kept as indices.</summary>
-        public Hashtable PrepTagsForEncoding(bool includeMaskAssignments)
-        {
-            var tags = new Hashtable();
-            foreach (DictionaryEntry e in this.Tags)
-            {
-                if (e.Value is List<MaskAssignment> list)
-                {
-                    if (includeMaskAssignments) tags[e.Key] = string.Join(";", list.Select(a => a.Index));
-                }
-                else if (!(e.Value is IModel)) tags[e.Key] = e.Value;
-            }
-            return tags;
-        }
         #endregion
 
         #region Copies and frame edits
