@@ -480,7 +480,7 @@ namespace DravoNia.Imaging
                 owners.Remove(id);
             }
             var f = Key(owner) as Feature;
-            if (f != null && f.Field != null) RemoveTrackByLabel(f.Field.ID, f.Label);
+            if (f != null && f.IsTrajectory && f.Field != null && GetTrackByLabel(f.Field.ID, f.Label) == f) RemoveTrackByLabel(f.Field.ID, f.Label);
         }
 
         public void Clear()
