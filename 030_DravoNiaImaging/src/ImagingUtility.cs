@@ -1150,7 +1150,7 @@ namespace DravoNia.Imaging {
 			}
 			return null;
 		}
-		public static bool IsCombinedChannelMember(Image channelImage) {
+		public static bool IsCombinedChannelMember(this Image channelImage) {
 			return (channelImage != null && channelImage.Field != null && IsCombinedChannelMember(channelImage.Field, channelImage.Field.Channels.IndexOf(channelImage)));
 		}
 		/// <summary>
@@ -1717,7 +1717,7 @@ namespace DravoNia.Imaging {
 							}
 							PrettyPrinter.FormatMinDistinct(
 								assignment.Assigned, matchedChannelAssignments[matchedChanMaskIx].Assigned,
-								ref d1, ref d2);
+								out d1, out d2);
 							if (assignment.Assigned > matchedChannelAssignments[matchedChanMaskIx].Assigned) {
 								log.Add(
 									string.Format(
@@ -2609,7 +2609,7 @@ namespace DravoNia.Imaging {
 			return true;
 		}
 
-		public static Hashtable PrepImageTagsForEncoding(Image model, bool includeVer = true) {
+		public static Hashtable PrepImageTagsForEncoding(this Image model, bool includeVer = true) {
 			Hashtable tags = PrepTagsForEncoding(model, includeVer);
 			tags.Remove("Uri");
 			tags["ID"] = model.ID;
@@ -2621,7 +2621,7 @@ namespace DravoNia.Imaging {
 		/// <summary>
 		/// Encodes a copy of the tags, so the model's own table is left unchanged.
 		/// </summary>
-		public static Hashtable PrepTagsForEncoding(IModel model, bool includeVer = true) {
+		public static Hashtable PrepTagsForEncoding(this IModel model, bool includeVer = true) {
 			return PrepTagsForEncoding(model, new Hashtable(model.Tags), includeVer);
 		}
 
@@ -3488,7 +3488,7 @@ namespace DravoNia.Imaging {
 
 					int channels = 1;
 					int precision = 8;
-					ImageUtil.DecodeFormat(bitmap, ref channels, ref precision);
+					ImageUtil.DecodeFormat(bitmap, out channels, out precision);
 					info.SetDims(bitmap.Width, bitmap.Height, 1, 1, channels);
 					info.Precision = precision;
 					return new RawImageReader(data, info);
