@@ -121,7 +121,6 @@ internal static unsafe partial class Module1
     // ---- logging ----
     internal static int verbosity;
     internal static void setVerbosity(int level) => verbosity = level;
-    internal static void setVerbosity<T>(T level) where T : struct, IConvertible => verbosity = level.ToInt32(null);
 
     // ---- parameter blocks ----
     internal static byte[] ReadBlock(void* block, int size)
