@@ -1,0 +1,517 @@
+// Stands in for Syncfusion.XlsIO: the spreadsheet calls the program makes, handed on to EPPlus 4.5.3.3.
+// Workbooks are always written in the .xlsx format (EPPlus writes no .xls), and only .xlsx files open.
+// Written from the program's callers; not the vendor's code.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using OfficeOpenXml;
+
+namespace Syncfusion.XlsIO
+{
+    public enum ExcelVersion { Excel97to2003, Excel2007, Excel2010, Excel2013 }
+    public enum ExcelHAlign { HAlignGeneral, HAlignLeft, HAlignCenter, HAlignRight, HAlignFill, HAlignJustify }
+
+    /// <summary>Entry point: holds the application object.</summary>
+    public class ExcelEngine : IDisposable
+    {
+        public ExcelEngine() { Excel = new XlsApplication(); }
+
+        public IApplication Excel { get; private set; }
+
+        public void Dispose() { ((XlsApplication)Excel).Close(); }
+    }
+
+    public interface IApplication
+    {
+        bool UseNativeStorage { get; set; }
+        ExcelVersion DefaultVersion { get; set; }
+        int SheetsInNewWorkbook { get; set; }
+        IWorkbooks Workbooks { get; }
+        /// <summary>The worksheets of the active (last added or opened) workbook.</summary>
+        IWorksheets Worksheets { get; }
+    }
+
+    public interface IWorkbooks : IEnumerable<IWorkbook>
+    {
+        int Count { get; }
+        IWorkbook this[int index] { get; }
+        IWorkbook Add();
+        IWorkbook Add(ExcelVersion version);
+        IWorkbook Open(Stream stream);
+        IWorkbook Open(string fileName);
+    }
+
+    public interface IWorkbook
+    {
+        IWorksheets Worksheets { get; }
+        IStyles Styles { get; }
+        IApplication Application { get; }
+        void SaveAs(string fileName);
+        void SaveAs(Stream stream);
+        void Close();
+    }
+
+    public interface IWorksheets : IEnumerable<IWorksheet>
+    {
+        int Count { get; }
+        IWorksheet this[int index] { get; }
+        IWorksheet this[string name] { get; }
+        IWorksheet Create();
+        IWorksheet Create(string name);
+        void Remove(int index);
+        void Remove(string name);
+    }
+
+    public interface ITabSheet
+    {
+        string Name { get; set; }
+        int Index { get; }
+        IWorkbook Workbook { get; }
+        IApplication Application { get; }
+        void Remove();
+    }
+
+    public interface IWorksheet : ITabSheet
+    {
+        IRange this[int row, int column] { get; }
+        IRange Range { get; }
+        void SetColumnWidth(int column, double width);
+        void SetRowHeight(int row, double height);
+        string GetText(int row, int column);
+        double GetNumber(int row, int column);
+        void SetText(int row, int column, string text);
+        void SetNumber(int row, int column, double number);
+        void SetValue(int row, int column, string value);
+        int ImportArray(object[,] array, int firstRow, int firstColumn);
+        int ImportArray(string[,] array, int firstRow, int firstColumn);
+        void ClearData();
+    }
+
+    /// <summary>A cell, or a block of cells when taken with four indices.</summary>
+    public interface IRange
+    {
+        IRange this[int row, int column] { get; }
+        IRange this[int row, int column, int lastRow, int lastColumn] { get; }
+        IRange this[string address] { get; }
+        int Row { get; }
+        int Column { get; }
+        string Text { get; set; }
+        string Value { get; set; }
+        object Value2 { get; set; }
+        double Number { get; set; }
+        string NumberFormat { get; set; }
+        string CellStyleName { get; set; }
+        IStyle CellStyle { get; }
+        void AutofitColumns();
+    }
+
+    public interface IFont
+    {
+        bool Bold { get; set; }
+        bool Italic { get; set; }
+        string FontName { get; set; }
+        double Size { get; set; }
+    }
+
+    public interface IStyle
+    {
+        string Name { get; }
+        IFont Font { get; }
+        ExcelHAlign HorizontalAlignment { get; set; }
+        string NumberFormat { get; set; }
+        Color Color { get; set; }
+    }
+
+    public interface IStyles
+    {
+        IStyle Add(string name);
+        IStyle this[string name] { get; }
+    }
+
+    internal class XlsApplication : IApplication
+    {
+        private readonly XlsWorkbooks workbooks;
+
+        public XlsApplication()
+        {
+            workbooks = new XlsWorkbooks(this);
+            SheetsInNewWorkbook = 3;
+            DefaultVersion = ExcelVersion.Excel2007;
+        }
+
+        public bool UseNativeStorage { get; set; }
+        public ExcelVersion DefaultVersion { get; set; }
+        public int SheetsInNewWorkbook { get; set; }
+        public IWorkbooks Workbooks { get { return workbooks; } }
+        internal XlsWorkbook Active { get; set; }
+
+        public IWorksheets Worksheets
+        {
+            get
+            {
+                if (Active == null) throw new InvalidOperationException("No workbook is open.");
+                return Active.Worksheets;
+            }
+        }
+
+        internal void Close() { foreach (var wb in workbooks.ToList()) wb.Close(); }
+    }
+
+    internal class XlsWorkbooks : IWorkbooks
+    {
+        private readonly XlsApplication app;
+        private readonly List<IWorkbook> list = new List<IWorkbook>();
+
+        public XlsWorkbooks(XlsApplication app) { this.app = app; }
+
+        public int Count { get { return list.Count; } }
+        public IWorkbook this[int index] { get { return list[index]; } }
+
+        public IWorkbook Add() { return Add(app.DefaultVersion); }
+
+        public IWorkbook Add(ExcelVersion version)
+        {
+            var wb = new XlsWorkbook(app, new ExcelPackage());
+            for (int i = 1; i <= Math.Max(1, app.SheetsInNewWorkbook); i++) wb.Worksheets.Create("Sheet" + i);
+            return Register(wb);
+        }
+
+        public IWorkbook Open(Stream stream) { return Register(new XlsWorkbook(app, new ExcelPackage(stream))); }
+
+        public IWorkbook Open(string fileName) { return Register(new XlsWorkbook(app, new ExcelPackage(new FileInfo(fileName)))); }
+
+        private IWorkbook Register(XlsWorkbook wb)
+        {
+            list.Add(wb);
+            app.Active = wb;
+            return wb;
+        }
+
+        internal void Remove(XlsWorkbook wb)
+        {
+            list.Remove(wb);
+            if (app.Active == wb) app.Active = list.LastOrDefault() as XlsWorkbook;
+        }
+
+        public IEnumerator<IWorkbook> GetEnumerator() { return list.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    internal class XlsWorkbook : IWorkbook
+    {
+        private readonly XlsApplication app;
+        internal readonly ExcelPackage Package;
+        private readonly XlsWorksheets sheets;
+        private readonly XlsStyles styles;
+
+        public XlsWorkbook(XlsApplication app, ExcelPackage package)
+        {
+            this.app = app;
+            Package = package;
+            sheets = new XlsWorksheets(this);
+            styles = new XlsStyles(this);
+        }
+
+        public IWorksheets Worksheets { get { return sheets; } }
+        public IStyles Styles { get { return styles; } }
+        public IApplication Application { get { return app; } }
+
+        public void SaveAs(string fileName)
+        {
+            var fi = new FileInfo(fileName);
+            if (fi.Exists) fi.Delete();
+            Package.SaveAs(fi);
+        }
+
+        public void SaveAs(Stream stream) { Package.SaveAs(stream); }
+
+        public void Close()
+        {
+            ((XlsWorkbooks)app.Workbooks).Remove(this);
+            Package.Dispose();
+        }
+    }
+
+    internal class XlsWorksheets : IWorksheets
+    {
+        private readonly XlsWorkbook book;
+
+        public XlsWorksheets(XlsWorkbook book) { this.book = book; }
+
+        private ExcelWorksheets Sheets { get { return book.Package.Workbook.Worksheets; } }
+
+        public int Count { get { return Sheets.Count; } }
+
+        /// <summary>Zero-based, as in the replaced library (EPPlus counts from 1).</summary>
+        public IWorksheet this[int index]
+        {
+            get
+            {
+                if (index < 0 || index >= Count) throw new ArgumentOutOfRangeException("index");
+                return new XlsWorksheet(book, Sheets[index + 1]);
+            }
+        }
+
+        public IWorksheet this[string name]
+        {
+            get { var ws = Sheets[name]; return ws == null ? null : new XlsWorksheet(book, ws); }
+        }
+
+        public IWorksheet Create()
+        {
+            int n = Count + 1;
+            while (Sheets[("Sheet" + n)] != null) n++;
+            return Create("Sheet" + n);
+        }
+
+        public IWorksheet Create(string name) { return new XlsWorksheet(book, Sheets.Add(name)); }
+
+        public void Remove(int index) { Sheets.Delete(index + 1); }
+
+        public void Remove(string name) { Sheets.Delete(name); }
+
+        public IEnumerator<IWorksheet> GetEnumerator()
+        {
+            return Sheets.Select(ws => (IWorksheet)new XlsWorksheet(book, ws)).ToList().GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    internal class XlsWorksheet : IWorksheet
+    {
+        private readonly XlsWorkbook book;
+        internal readonly ExcelWorksheet Sheet;
+
+        public XlsWorksheet(XlsWorkbook book, ExcelWorksheet sheet)
+        {
+            this.book = book;
+            Sheet = sheet;
+        }
+
+        public string Name
+        {
+            get { return Sheet.Name; }
+            set { Sheet.Name = value; }
+        }
+
+        public int Index { get { return Sheet.Index - 1; } }
+        public IWorkbook Workbook { get { return book; } }
+        public IApplication Application { get { return book.Application; } }
+        public IRange this[int row, int column] { get { return new XlsRange(this, row, column, row, column); } }
+
+        /// <summary>The whole sheet; index it with a row and column (1-based) for a cell.</summary>
+        public IRange Range { get { return new XlsRange(this, 1, 1, ExcelPackage.MaxRows, ExcelPackage.MaxColumns); } }
+
+        public void Remove() { book.Package.Workbook.Worksheets.Delete(Sheet); }
+
+        public void SetColumnWidth(int column, double width) { Sheet.Column(column).Width = width; }
+        public void SetRowHeight(int row, double height) { Sheet.Row(row).Height = height; }
+
+        public string GetText(int row, int column)
+        {
+            object v = Sheet.Cells[row, column].Value;
+            return v == null ? null : Convert.ToString(v, CultureInfo.CurrentCulture);
+        }
+
+        public double GetNumber(int row, int column)
+        {
+            object v = Sheet.Cells[row, column].Value;
+            if (v == null) return double.NaN;
+            if (v is string)
+            {
+                double d;
+                return double.TryParse((string)v, NumberStyles.Float, CultureInfo.CurrentCulture, out d) ? d : double.NaN;
+            }
+            try { return Convert.ToDouble(v, CultureInfo.InvariantCulture); }
+            catch (Exception) { return double.NaN; }
+        }
+
+        public void SetText(int row, int column, string text) { Sheet.Cells[row, column].Value = text; }
+        public void SetNumber(int row, int column, double number) { Sheet.Cells[row, column].Value = number; }
+        public void SetValue(int row, int column, string value) { this[row, column].Value = value; }
+
+        public int ImportArray(object[,] array, int firstRow, int firstColumn)
+        {
+            for (int r = 0; r < array.GetLength(0); r++)
+                for (int c = 0; c < array.GetLength(1); c++)
+                    Sheet.Cells[firstRow + r, firstColumn + c].Value = array[r, c];
+            return array.GetLength(0);
+        }
+
+        public int ImportArray(string[,] array, int firstRow, int firstColumn)
+        {
+            for (int r = 0; r < array.GetLength(0); r++)
+                for (int c = 0; c < array.GetLength(1); c++)
+                    Sheet.Cells[firstRow + r, firstColumn + c].Value = array[r, c];
+            return array.GetLength(0);
+        }
+
+        public void ClearData()
+        {
+            if (Sheet.Dimension != null) Sheet.Cells[Sheet.Dimension.Address].Clear();
+        }
+    }
+
+    internal class XlsRange : IRange
+    {
+        private readonly XlsWorksheet sheet;
+        private readonly int top, left, bottom, right;
+
+        public XlsRange(XlsWorksheet sheet, int top, int left, int bottom, int right)
+        {
+            this.sheet = sheet;
+            this.top = top; this.left = left; this.bottom = bottom; this.right = right;
+        }
+
+        private ExcelRange Cells { get { return sheet.Sheet.Cells[top, left, bottom, right]; } }
+
+        public IRange this[int row, int column] { get { return new XlsRange(sheet, row, column, row, column); } }
+        public IRange this[int row, int column, int lastRow, int lastColumn] { get { return new XlsRange(sheet, row, column, lastRow, lastColumn); } }
+
+        public IRange this[string address]
+        {
+            get { var a = new ExcelAddress(address); return new XlsRange(sheet, a.Start.Row, a.Start.Column, a.End.Row, a.End.Column); }
+        }
+
+        public int Row { get { return top; } }
+        public int Column { get { return left; } }
+
+        public string Text
+        {
+            get { return sheet.Sheet.Cells[top, left].Text; }
+            set { Cells.Value = value; }
+        }
+
+        /// <summary>Setting a text that reads as a number or date stores that number or date.</summary>
+        public string Value
+        {
+            get { return sheet.GetText(top, left); }
+            set
+            {
+                double d;
+                DateTime t;
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out d)) Cells.Value = d;
+                else if (!string.IsNullOrEmpty(value) && DateTime.TryParse(value, CultureInfo.CurrentCulture, DateTimeStyles.None, out t)) Cells.Value = t;
+                else Cells.Value = value;
+            }
+        }
+
+        public object Value2
+        {
+            get { return sheet.Sheet.Cells[top, left].Value; }
+            set { Cells.Value = value; }
+        }
+
+        public double Number
+        {
+            get { return sheet.GetNumber(top, left); }
+            set { Cells.Value = value; }
+        }
+
+        public string NumberFormat
+        {
+            get { return Cells.Style.Numberformat.Format; }
+            set { Cells.Style.Numberformat.Format = value; }
+        }
+
+        public string CellStyleName
+        {
+            get { return Cells.StyleName; }
+            set { Cells.StyleName = value; }
+        }
+
+        public IStyle CellStyle { get { return new XlsStyle(null, Cells.Style); } }
+
+        public void AutofitColumns() { Cells.AutoFitColumns(); }
+    }
+
+    internal class XlsFont : IFont
+    {
+        private readonly OfficeOpenXml.Style.ExcelFont font;
+        public XlsFont(OfficeOpenXml.Style.ExcelFont font) { this.font = font; }
+        public bool Bold { get { return font.Bold; } set { font.Bold = value; } }
+        public bool Italic { get { return font.Italic; } set { font.Italic = value; } }
+        public string FontName { get { return font.Name; } set { font.Name = value; } }
+        public double Size { get { return font.Size; } set { font.Size = (float)value; } }
+    }
+
+    internal class XlsStyle : IStyle
+    {
+        private readonly OfficeOpenXml.Style.ExcelStyle style;
+
+        public XlsStyle(string name, OfficeOpenXml.Style.ExcelStyle style)
+        {
+            Name = name;
+            this.style = style;
+        }
+
+        public string Name { get; private set; }
+        public IFont Font { get { return new XlsFont(style.Font); } }
+
+        public ExcelHAlign HorizontalAlignment
+        {
+            get
+            {
+                switch (style.HorizontalAlignment)
+                {
+                    case OfficeOpenXml.Style.ExcelHorizontalAlignment.Left: return ExcelHAlign.HAlignLeft;
+                    case OfficeOpenXml.Style.ExcelHorizontalAlignment.Center: return ExcelHAlign.HAlignCenter;
+                    case OfficeOpenXml.Style.ExcelHorizontalAlignment.Right: return ExcelHAlign.HAlignRight;
+                    case OfficeOpenXml.Style.ExcelHorizontalAlignment.Fill: return ExcelHAlign.HAlignFill;
+                    case OfficeOpenXml.Style.ExcelHorizontalAlignment.Justify: return ExcelHAlign.HAlignJustify;
+                    default: return ExcelHAlign.HAlignGeneral;
+                }
+            }
+            set
+            {
+                var map = new[]
+                {
+                    OfficeOpenXml.Style.ExcelHorizontalAlignment.General, OfficeOpenXml.Style.ExcelHorizontalAlignment.Left,
+                    OfficeOpenXml.Style.ExcelHorizontalAlignment.Center, OfficeOpenXml.Style.ExcelHorizontalAlignment.Right,
+                    OfficeOpenXml.Style.ExcelHorizontalAlignment.Fill, OfficeOpenXml.Style.ExcelHorizontalAlignment.Justify,
+                };
+                style.HorizontalAlignment = map[(int)value];
+            }
+        }
+
+        public string NumberFormat
+        {
+            get { return style.Numberformat.Format; }
+            set { style.Numberformat.Format = value; }
+        }
+
+        public Color Color
+        {
+            get { var rgb = style.Fill.BackgroundColor.Rgb; return string.IsNullOrEmpty(rgb) ? Color.Empty : Color.FromArgb(int.Parse(rgb, NumberStyles.HexNumber)); }
+            set { style.Fill.PatternType = OfficeOpenXml.Style.ExcelFillStyle.Solid; style.Fill.BackgroundColor.SetColor(value); }
+        }
+    }
+
+    /// <summary>Named styles of a workbook, which cells take by CellStyleName.</summary>
+    internal class XlsStyles : IStyles
+    {
+        private readonly XlsWorkbook book;
+
+        public XlsStyles(XlsWorkbook book) { this.book = book; }
+
+        public IStyle Add(string name)
+        {
+            var named = book.Package.Workbook.Styles.CreateNamedStyle(name);
+            return new XlsStyle(name, named.Style);
+        }
+
+        public IStyle this[string name]
+        {
+            get
+            {
+                var named = book.Package.Workbook.Styles.NamedStyles.FirstOrDefault(s => s.Name == name);
+                return named == null ? null : new XlsStyle(name, named.Style);
+            }
+        }
+    }
+}
