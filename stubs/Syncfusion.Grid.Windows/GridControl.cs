@@ -317,6 +317,11 @@ namespace Syncfusion.Windows.Forms.Grid
 
         public void SelectRange(GridRangeInfo range, bool select) { grid.SelectRange(range, select); }
 
+        /// <summary>The columns that hold a selected cell, as column ranges.</summary>
+        public GridRangeInfoList GetSelectedCols(bool bRangeColsOnly, bool considerCurrentCell) { return grid.GetSelectedColumnRanges(); }
+
+        public GridRangeInfoList GetSelectedCols() { return grid.GetSelectedColumnRanges(); }
+
         /// <summary>The rows that hold a selected cell, as row ranges.</summary>
         public GridRangeInfoList GetSelectedRows(bool bRangeRowsOnly, bool considerCurrentCell)
         {
@@ -462,6 +467,58 @@ namespace Syncfusion.Windows.Forms.Grid
         }
     }
 
+    /// <summary>The current cell; it follows the DataGridView's current cell.</summary>
+    public class GridCurrentCell
+    {
+        private readonly GridControl grid;
+
+        internal GridCurrentCell(GridControl grid) { this.grid = grid; }
+
+        public int RowIndex { get { var c = ((DataGridView)grid).CurrentCell; return c == null ? -1 : c.RowIndex + 1; } }
+        public int ColIndex { get { var c = ((DataGridView)grid).CurrentCell; return c == null ? -1 : c.ColumnIndex + 1; } }
+        public bool IsEditing { get { return grid.IsCurrentCellInEditMode; } }
+
+        /// <summary>Ends editing (discarding the edit when asked) and leaves no current cell.</summary>
+        public bool Deactivate(bool discardChanges)
+        {
+            if (grid.IsCurrentCellInEditMode) { if (discardChanges) grid.CancelEdit(); else grid.EndEdit(); }
+            try { ((DataGridView)grid).CurrentCell = null; } catch (InvalidOperationException) { return false; }
+            return true;
+        }
+
+        public bool MoveTo(int rowIndex, int colIndex) { return MoveTo(GridRangeInfo.Cell(rowIndex, colIndex), GridSetCurrentCellOptions.None); }
+
+        public bool MoveTo(GridRangeInfo cell, GridSetCurrentCellOptions options)
+        {
+            int r = cell.Top - 1, c = cell.Left - 1;
+            if (r < 0 || c < 0 || r >= ((DataGridView)grid).RowCount || c >= grid.ColumnCount) return false;
+            var keep = (options & GridSetCurrentCellOptions.KeepSelection) != 0 ? grid.SelectedCells.Cast<DataGridViewCell>().ToList() : null;
+            ((DataGridView)grid).CurrentCell = ((DataGridView)grid).Rows[r].Cells[c];
+            if (keep != null) foreach (var k in keep) k.Selected = true;
+            if ((options & GridSetCurrentCellOptions.ScrollInView) != 0) grid.ScrollCellInView(cell.Top, cell.Left);
+            return true;
+        }
+    }
+
+    /// <summary>What part of the grid is on screen.</summary>
+    public class GridViewLayout
+    {
+        private readonly GridControl grid;
+
+        internal GridViewLayout(GridControl grid) { this.grid = grid; }
+
+        public GridRangeInfo VisibleCellsRange
+        {
+            get
+            {
+                int top = grid.TopRowIndex, left = grid.LeftColIndex;
+                int bottom = top + Math.Max(0, ((DataGridView)grid).DisplayedRowCount(true) - 1);
+                int right = left + Math.Max(0, grid.DisplayedColumnCount(true) - 1);
+                return GridRangeInfo.Cells(top, left, bottom, right);
+            }
+        }
+    }
+
     /// <summary>The state of a scroll bar of the grid.</summary>
     public class GridScrollBar
     {
@@ -474,6 +531,9 @@ namespace Syncfusion.Windows.Forms.Grid
         public bool Locked { get { return grid.UpdateDepth > 0; } }
 
         public int Minimum { get { return 0; } }
+
+        /// <summary>Recomputes the scroll bar from the grid's current size and contents.</summary>
+        public void InitScrollBar() { grid.PerformLayout(); }
 
         public int Maximum
         {

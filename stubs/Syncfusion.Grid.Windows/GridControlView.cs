@@ -165,7 +165,6 @@ namespace Syncfusion.Windows.Forms.Grid
         public bool HorizontalThumbTrack { get; set; }
         public bool VerticalThumbTrack { get; set; }
         public bool FillSplitterPane { get; set; }
-        public bool NotifyCancelMode { get; set; }
         public GridSerializeCellsBehavior SerializeCellsBehavior { get; set; }
         public GridDirectionType EnterKeyBehavior { get; set; }
 
@@ -326,6 +325,16 @@ namespace Syncfusion.Windows.Forms.Grid
             ModelChanged();
         }
 
+        /// <summary>Ends the mouse action or edit in progress.</summary>
+        public void NotifyCancelMode()
+        {
+            if (IsCurrentCellInEditMode) CancelEdit();
+            Capture = false;
+        }
+
+        public new GridCurrentCell CurrentCell { get { return new GridCurrentCell(this); } }
+        public GridViewLayout ViewLayout { get { return new GridViewLayout(this); } }
+
         public void SetRowHidden(int from, int to, bool hide) { HideRows.SetRange(from, to, hide); }
         public void SetColHidden(int from, int to, bool hide) { HideCols.SetRange(from, to, hide); }
 
@@ -484,6 +493,7 @@ namespace Syncfusion.Windows.Forms.Grid
                 var moving = new GridCurrentCellMovingEventArgs(row, col);
                 if (!activating.Cancel && CurrentCellMoving != null) CurrentCellMoving(this, moving);
                 if (activating.Cancel || moving.Cancel) return;
+                col = activating.ColIndex;
             }
             var clicked = row == 0 && col == 0 ? GridRangeInfo.Table() : row == 0 ? GridRangeInfo.Col(col)
                 : col == 0 || SelectionMode == DataGridViewSelectionMode.FullRowSelect ? GridRangeInfo.Row(row) : GridRangeInfo.Cell(row, col);
@@ -491,6 +501,7 @@ namespace Syncfusion.Windows.Forms.Grid
             if (SelectionChanging != null) SelectionChanging(this, changing);
             if (changing.Cancel) return;
             base.OnCellMouseDown(e);
+            if (col == 0 && row > 0 && e.ColumnIndex >= 0) SelectRange(GridRangeInfo.Row(row), true);
         }
 
         protected override void OnCellMouseUp(DataGridViewCellMouseEventArgs e)
@@ -567,7 +578,8 @@ namespace Syncfusion.Windows.Forms.Grid
         {
             base.OnSelectionChanged(e);
             if (!syncing && SelectionChanged != null)
-                SelectionChanged(this, new GridSelectionChangedEventArgs(GridRangeInfo.Empty, GridSelectionReason.Other));
+                SelectionChanged(this, new GridSelectionChangedEventArgs(GridRangeInfo.Empty,
+                    SelectedCells.Count == 0 ? GridSelectionReason.SelectionClear : GridSelectionReason.Other));
         }
 
         protected override void OnScroll(ScrollEventArgs e)
@@ -584,7 +596,9 @@ namespace Syncfusion.Windows.Forms.Grid
                 int top = TopRowIndex;
                 if (top != lastTopRow)
                 {
-                    if (TopRowChanging != null) TopRowChanging(this, new GridRowColIndexChangedEventArgs(lastTopRow));
+                    var changing = new GridRowColIndexChangingEventArgs(top);
+                    if (TopRowChanging != null) TopRowChanging(this, changing);
+                    if (changing.Cancel) { TopRowIndex = lastTopRow; return; }
                     if (TopRowChanged != null) TopRowChanged(this, new GridRowColIndexChangedEventArgs(lastTopRow));
                 }
                 lastTopRow = top;
@@ -653,6 +667,17 @@ namespace Syncfusion.Windows.Forms.Grid
                 for (int c = 0; c < cols; c++)
                     if (range.ContainsCol(c + 1)) base.Rows[r].Cells[c].Selected = select;
             }
+        }
+
+        internal GridRangeInfoList GetSelectedColumnRanges()
+        {
+            var list = new GridRangeInfoList();
+            foreach (int c in new SortedSet<int>(SelectedCells.Cast<DataGridViewCell>().Select(x => x.ColumnIndex + 1)))
+            {
+                if (list.Count > 0 && list[list.Count - 1].Right == c - 1) list[list.Count - 1] = GridRangeInfo.Cols(list[list.Count - 1].Left, c);
+                else list.Add(GridRangeInfo.Col(c));
+            }
+            return list;
         }
 
         /// <summary>Selected rows as row ranges (merged when consecutive), or else the selected cells.</summary>

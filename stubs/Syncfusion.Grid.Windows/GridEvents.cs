@@ -16,7 +16,8 @@ namespace Syncfusion.Windows.Forms.Grid
     public enum GridSerializeCellsBehavior { SerializeAsRangeStylesIntoCode, SerializeIntoCode, SerializeIntoResource }
     [Flags] public enum GridResizeCellsBehavior { None = 0, ResizeAll = 1, ResizeSingle = 2, InsideGrid = 4, OutlineHeaders = 8, OutlineBounds = 16, ResizeByColumnHeader = 32 }
     public enum GridResizeCellsReason { MouseMove, MouseUp, ResizeToFit, CancelMode }
-    public enum GridSelectionReason { SetCurrentCell, MouseDown, MouseMove, MouseUp, SelectRange, ClearSelection, KeyPressed, Other }
+    public enum GridSelectionReason { SetCurrentCell, MouseDown, MouseMove, MouseUp, SelectRange, SelectionClear, KeyPressed, Other }
+    [Flags] public enum GridSetCurrentCellOptions { None = 0, SetFocus = 1, ScrollInView = 2, KeepSelection = 4 }
     public enum GridScrollbarMode { Automatic, Enabled, Disabled, Shared }
     public enum GridDirectionType { None, Left, Right, Top, Bottom }
     public enum GridShowCurrentCellBorder { AlwaysVisible, HideAlways, WhenGridActive, GrayWhenLostFocus }
@@ -32,7 +33,7 @@ namespace Syncfusion.Windows.Forms.Grid
     {
         public GridCellCancelEventArgs(int rowIndex, int colIndex) { RowIndex = rowIndex; ColIndex = colIndex; }
         public int RowIndex { get; private set; }
-        public int ColIndex { get; private set; }
+        public int ColIndex { get; protected set; }
     }
 
     public class GridQueryCellInfoEventArgs : GridCellEventArgsBase
@@ -65,11 +66,10 @@ namespace Syncfusion.Windows.Forms.Grid
     }
     public delegate void GridCellMouseEventHandler(object sender, GridCellMouseEventArgs e);
 
-    public class GridCellCursorEventArgs : GridCellEventArgsBase
+    public class GridCellCursorEventArgs : GridCellCancelEventArgs
     {
         public GridCellCursorEventArgs(int rowIndex, int colIndex, Cursor cursor) : base(rowIndex, colIndex) { Cursor = cursor; }
         public Cursor Cursor { get; set; }
-        public bool Handled { get; set; }
     }
     public delegate void GridCellCursorEventHandler(object sender, GridCellCursorEventArgs e);
 
@@ -91,6 +91,8 @@ namespace Syncfusion.Windows.Forms.Grid
     public class GridCurrentCellActivatingEventArgs : GridCellCancelEventArgs
     {
         public GridCurrentCellActivatingEventArgs(int rowIndex, int colIndex) : base(rowIndex, colIndex) { }
+        /// <summary>A handler may move the activation to another column (0: the row header, whole row).</summary>
+        public new int ColIndex { get { return base.ColIndex; } set { base.ColIndex = value; } }
     }
     public delegate void GridCurrentCellActivatingEventHandler(object sender, GridCurrentCellActivatingEventArgs e);
 
@@ -163,5 +165,10 @@ namespace Syncfusion.Windows.Forms.Grid
     }
     public delegate void GridRowColIndexChangedEventHandler(object sender, GridRowColIndexChangedEventArgs e);
 
-    public delegate void GridRowColIndexChangingEventHandler(object sender, GridRowColIndexChangedEventArgs e);
+    public class GridRowColIndexChangingEventArgs : CancelEventArgs
+    {
+        public GridRowColIndexChangingEventArgs(int index) { Index = index; }
+        public int Index { get; private set; }
+    }
+    public delegate void GridRowColIndexChangingEventHandler(object sender, GridRowColIndexChangingEventArgs e);
 }

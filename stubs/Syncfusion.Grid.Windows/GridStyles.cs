@@ -334,6 +334,13 @@ namespace Syncfusion.Windows.Forms.Grid
         public static GridRangeInfo Cols(int left, int right) { return new GridRangeInfo(GridRangeInfoType.Cols, 0, left, 0, right); }
         public static GridRangeInfo Table() { return new GridRangeInfo(GridRangeInfoType.Table, 0, 0, 0, 0); }
 
+        /// <summary>The top-left cell of the range.</summary>
+        public void GetFirstCell(ref int row, ref int col)
+        {
+            row = RangeType == GridRangeInfoType.Cols || RangeType == GridRangeInfoType.Table ? 1 : Top;
+            col = RangeType == GridRangeInfoType.Rows || RangeType == GridRangeInfoType.Table ? 1 : Left;
+        }
+
         public bool ContainsRow(int row)
         {
             return RangeType == GridRangeInfoType.Table || RangeType == GridRangeInfoType.Cols || (!IsEmpty && row >= Top && row <= Bottom);
@@ -377,6 +384,15 @@ namespace Syncfusion.Windows.Forms.Grid
                 default: return "Empty";
             }
         }
+    }
+
+    /// <summary>A range together with a style for it.</summary>
+    public class GridRangeStyle
+    {
+        public GridRangeStyle() { Range = GridRangeInfo.Empty; StyleInfo = new GridStyleInfo(); }
+        public GridRangeStyle(GridRangeInfo range, GridStyleInfo style) { Range = range; StyleInfo = style; }
+        public GridRangeInfo Range { get; set; }
+        public GridStyleInfo StyleInfo { get; set; }
     }
 
     public class GridRangeInfoList : List<GridRangeInfo>

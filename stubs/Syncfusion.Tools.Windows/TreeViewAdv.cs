@@ -47,16 +47,16 @@ namespace Syncfusion.Windows.Forms.Tools
 
     public class TreeNodeAdvEventArgs : EventArgs
     {
-        public TreeNodeAdvEventArgs(TreeNode node, TreeViewAdvAction action) { Node = node; Action = action; }
-        public TreeNode Node { get; private set; }
+        public TreeNodeAdvEventArgs(TreeNode node, TreeViewAdvAction action) { Node = node as TreeNodeAdv; Action = action; }
+        public TreeNodeAdv Node { get; private set; }
         public TreeViewAdvAction Action { get; private set; }
     }
     public delegate void TreeNodeAdvEventHandler(object sender, TreeNodeAdvEventArgs e);
 
     public class TreeViewAdvCancelableNodeEventArgs : CancelEventArgs
     {
-        public TreeViewAdvCancelableNodeEventArgs(TreeNode node) { Node = node; }
-        public TreeNode Node { get; private set; }
+        public TreeViewAdvCancelableNodeEventArgs(TreeNode node) { Node = node as TreeNodeAdv; }
+        public TreeNodeAdv Node { get; private set; }
     }
 
     public class TreeNodeAdvBeforeCheckEventArgs : TreeViewAdvCancelableNodeEventArgs
@@ -80,8 +80,8 @@ namespace Syncfusion.Windows.Forms.Tools
 
     public class TreeNodeAdvEditEventArgs : EventArgs
     {
-        public TreeNodeAdvEditEventArgs(TreeNode node) { Node = node; }
-        public TreeNode Node { get; private set; }
+        public TreeNodeAdvEditEventArgs(TreeNode node) { Node = node as TreeNodeAdv; }
+        public TreeNodeAdv Node { get; private set; }
     }
     public delegate void TreeNodeAdvEditEventHandler(object sender, TreeNodeAdvEditEventArgs e);
 
@@ -113,6 +113,12 @@ namespace Syncfusion.Windows.Forms.Tools
         public StyleNamePairCollection BaseStylePairs { get; private set; }
         public Label HelpTextControl { get { return helpText; } }
         public ToolTip ToolTipControl { get { return toolTip; } }
+
+        public new TreeNodeAdv SelectedNode
+        {
+            get { return base.SelectedNode as TreeNodeAdv; }
+            set { base.SelectedNode = value; }
+        }
 
         /// <summary>The node last pressed with the right mouse button.</summary>
         public TreeNodeAdv RMouseDownNode { get; private set; }

@@ -48,6 +48,9 @@ namespace Syncfusion.XlsIO
     public interface IWorkbook
     {
         IWorksheets Worksheets { get; }
+        /// <summary>The palette colours; ExcelKnownColors index it.</summary>
+        Color[] Palette { get; }
+        void SetPaletteColor(int index, Color color);
         IStyles Styles { get; }
         IApplication Application { get; }
         void SaveAs(string fileName);
@@ -77,6 +80,10 @@ namespace Syncfusion.XlsIO
 
     public interface IWorksheet : ITabSheet
     {
+        IChartShapes Charts { get; }
+        /// <summary>The used rows (0-based here), each as a range.</summary>
+        IRange[] Rows { get; }
+        IRange[] Columns { get; }
         IRange this[int row, int column] { get; }
         IRange Range { get; }
         void SetColumnWidth(int column, double width);
@@ -120,6 +127,8 @@ namespace Syncfusion.XlsIO
     public interface IStyle
     {
         string Name { get; }
+        /// <summary>Background fill taken from the workbook palette.</summary>
+        ExcelKnownColors ColorIndex { get; set; }
         IFont Font { get; }
         ExcelHAlign HorizontalAlignment { get; set; }
         string NumberFormat { get; set; }
@@ -128,6 +137,7 @@ namespace Syncfusion.XlsIO
 
     public interface IStyles
     {
+        bool Contains(string name);
         IStyle Add(string name);
         IStyle this[string name] { get; }
     }
@@ -218,16 +228,47 @@ namespace Syncfusion.XlsIO
 
         public IWorksheets Worksheets { get { return sheets; } }
         public IStyles Styles { get { return styles; } }
+        public Color[] Palette { get { return palette; } }
+
+        private readonly Color[] palette = DefaultPalette();
+
+        /// <summary>56 entries after the 8 fixed ones: a grey ramp the program overwrites with its own colours.</summary>
+        private static Color[] DefaultPalette()
+        {
+            var p = new Color[64];
+            for (int i = 0; i < p.Length; i++) { int g = 255 - i * 4; p[i] = Color.FromArgb(g, g, g); }
+            p[(int)ExcelKnownColors.Black] = Color.Black;
+            p[(int)ExcelKnownColors.White] = Color.White;
+            p[(int)ExcelKnownColors.Red] = Color.Red;
+            p[(int)ExcelKnownColors.Bright_green] = Color.Lime;
+            p[(int)ExcelKnownColors.Blue] = Color.Blue;
+            p[(int)ExcelKnownColors.Yellow] = Color.Yellow;
+            p[(int)ExcelKnownColors.Grey_25_percent] = Color.FromArgb(192, 192, 192);
+            p[(int)ExcelKnownColors.Grey_50_percent] = Color.FromArgb(128, 128, 128);
+            return p;
+        }
+
+        public void SetPaletteColor(int index, Color color) { palette[index] = color; }
+
+        private void DrawCharts()
+        {
+            foreach (XlsWorksheet ws in sheets) ws.DrawCharts();
+        }
         public IApplication Application { get { return app; } }
 
         public void SaveAs(string fileName)
         {
             var fi = new FileInfo(fileName);
             if (fi.Exists) fi.Delete();
+            DrawCharts();
             Package.SaveAs(fi);
         }
 
-        public void SaveAs(Stream stream) { Package.SaveAs(stream); }
+        public void SaveAs(Stream stream)
+        {
+            DrawCharts();
+            Package.SaveAs(stream);
+        }
 
         public void Close()
         {
@@ -284,8 +325,32 @@ namespace Syncfusion.XlsIO
 
     internal class XlsWorksheet : IWorksheet
     {
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ExcelWorksheet, XlsChartShapes> charts =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<ExcelWorksheet, XlsChartShapes>();
         private readonly XlsWorkbook book;
         internal readonly ExcelWorksheet Sheet;
+
+        public IChartShapes Charts { get { return charts.GetOrCreateValue(Sheet); } }
+
+        internal void DrawCharts() { charts.GetOrCreateValue(Sheet).Draw(Sheet); }
+
+        public IRange[] Rows
+        {
+            get
+            {
+                int n = Sheet.Dimension == null ? 0 : Sheet.Dimension.End.Row, w = Math.Max(1, Sheet.Dimension == null ? 1 : Sheet.Dimension.End.Column);
+                return Enumerable.Range(1, n).Select(r => (IRange)new XlsRange(this, r, 1, r, w)).ToArray();
+            }
+        }
+
+        public IRange[] Columns
+        {
+            get
+            {
+                int n = Sheet.Dimension == null ? 0 : Sheet.Dimension.End.Column, h = Math.Max(1, Sheet.Dimension == null ? 1 : Sheet.Dimension.End.Row);
+                return Enumerable.Range(1, n).Select(c => (IRange)new XlsRange(this, 1, c, h, c)).ToArray();
+            }
+        }
 
         public XlsWorksheet(XlsWorkbook book, ExcelWorksheet sheet)
         {
@@ -425,7 +490,7 @@ namespace Syncfusion.XlsIO
             set { Cells.StyleName = value; }
         }
 
-        public IStyle CellStyle { get { return new XlsStyle(null, Cells.Style); } }
+        public IStyle CellStyle { get { return new XlsStyle(null, Cells.Style, (XlsWorkbook)sheet.Workbook); } }
 
         public void AutofitColumns() { Cells.AutoFitColumns(); }
     }
@@ -444,10 +509,20 @@ namespace Syncfusion.XlsIO
     {
         private readonly OfficeOpenXml.Style.ExcelStyle style;
 
-        public XlsStyle(string name, OfficeOpenXml.Style.ExcelStyle style)
+        private readonly XlsWorkbook book;
+        private ExcelKnownColors colorIndex = ExcelKnownColors.White;
+
+        public XlsStyle(string name, OfficeOpenXml.Style.ExcelStyle style, XlsWorkbook book)
         {
             Name = name;
             this.style = style;
+            this.book = book;
+        }
+
+        public ExcelKnownColors ColorIndex
+        {
+            get { return colorIndex; }
+            set { colorIndex = value; Color = book.Palette[(int)value]; }
         }
 
         public string Name { get; private set; }
@@ -502,15 +577,17 @@ namespace Syncfusion.XlsIO
         public IStyle Add(string name)
         {
             var named = book.Package.Workbook.Styles.CreateNamedStyle(name);
-            return new XlsStyle(name, named.Style);
+            return new XlsStyle(name, named.Style, book);
         }
+
+        public bool Contains(string name) { return book.Package.Workbook.Styles.NamedStyles.Any(s => s.Name == name); }
 
         public IStyle this[string name]
         {
             get
             {
                 var named = book.Package.Workbook.Styles.NamedStyles.FirstOrDefault(s => s.Name == name);
-                return named == null ? null : new XlsStyle(name, named.Style);
+                return named == null ? null : new XlsStyle(name, named.Style, book);
             }
         }
     }
