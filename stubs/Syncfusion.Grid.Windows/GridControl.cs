@@ -322,6 +322,15 @@ namespace Syncfusion.Windows.Forms.Grid
 
         public GridRangeInfoList GetSelectedCols() { return grid.GetSelectedColumnRanges(); }
 
+        /// <summary>The selected ranges; false when nothing is selected.</summary>
+        public bool GetSelectedRanges(out GridRangeInfoList ranges, bool considerCurrentCell)
+        {
+            ranges = grid.GetSelectedRanges(false);
+            if (ranges.Count == 0 && considerCurrentCell && grid.CurrentCell.RowIndex > 0)
+                ranges.Add(GridRangeInfo.Cell(grid.CurrentCell.RowIndex, grid.CurrentCell.ColIndex));
+            return ranges.Count > 0;
+        }
+
         /// <summary>The rows that hold a selected cell, as row ranges.</summary>
         public GridRangeInfoList GetSelectedRows(bool bRangeRowsOnly, bool considerCurrentCell)
         {

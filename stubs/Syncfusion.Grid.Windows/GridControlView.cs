@@ -38,6 +38,7 @@ namespace Syncfusion.Windows.Forms.Grid
             ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
             RowHeadersWidthSizeMode = DataGridViewRowHeadersWidthSizeMode.DisableResizing;
             ShowCellToolTips = true;
+            WantTabKey = WantEnterKey = true;
             SyncView();
         }
 
@@ -222,6 +223,8 @@ namespace Syncfusion.Windows.Forms.Grid
         public new event GridCellMouseEventHandler CellMouseDown;
         public new event GridCellMouseEventHandler CellMouseUp;
         public event GridCellMouseEventHandler CellMouseHoverEnter;
+        public event GridCellMouseEventHandler CellMouseHoverLeave;
+        public event GridCellMouseEventHandler CellMouseHover;
         public event GridCellCursorEventHandler CellCursor;
         public event GridCellHitTestEventHandler CellHitTest;
         public event CancelMouseEventHandler GridControlMouseMove;
@@ -530,6 +533,42 @@ namespace Syncfusion.Windows.Forms.Grid
             base.OnCellMouseEnter(e);
             if (CellMouseHoverEnter != null)
                 CellMouseHoverEnter(this, new GridCellMouseEventArgs(e.RowIndex + 1, e.ColumnIndex + 1, new MouseEventArgs(MouseButtons, 0, 0, 0, 0)));
+        }
+
+        protected override void OnCellMouseLeave(DataGridViewCellEventArgs e)
+        {
+            base.OnCellMouseLeave(e);
+            if (CellMouseHoverLeave != null)
+                CellMouseHoverLeave(this, new GridCellMouseEventArgs(e.RowIndex + 1, e.ColumnIndex + 1, new MouseEventArgs(MouseButtons, 0, 0, 0, 0)));
+        }
+
+        protected override void OnCellMouseMove(DataGridViewCellMouseEventArgs e)
+        {
+            base.OnCellMouseMove(e);
+            if (CellMouseHover != null)
+                CellMouseHover(this, new GridCellMouseEventArgs(e.RowIndex + 1, e.ColumnIndex + 1, new MouseEventArgs(e.Button, e.Clicks, e.X, e.Y, e.Delta)));
+        }
+
+        /// <summary>With false the Tab (Enter) key leaves the grid instead of moving between cells.</summary>
+        public bool WantTabKey { get; set; }
+        public bool WantEnterKey { get; set; }
+
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            Keys key = keyData & Keys.KeyCode;
+            if ((key == Keys.Tab && !WantTabKey) || (key == Keys.Enter && !WantEnterKey))
+                return FindForm() != null && key == Keys.Tab ? FindForm().SelectNextControl(this, (keyData & Keys.Shift) == 0, true, true, true) : false;
+            return base.ProcessDialogKey(keyData);
+        }
+
+        /// <summary>The client area that holds the cells actually shown (headers included).</summary>
+        public Rectangle GetVisibleBounds()
+        {
+            int w = RowHeadersVisible ? RowHeadersWidth : 0, h = ColumnHeadersVisible ? ColumnHeadersHeight : 0;
+            for (int c = 0; c < ColumnCount; c++) if (Columns[c].Displayed) w += Columns[c].Width;
+            for (int r = 0; r < ((DataGridView)this).RowCount; r++)
+                if (((DataGridView)this).Rows.GetRowState(r).HasFlag(DataGridViewElementStates.Displayed)) h += ((DataGridView)this).Rows.SharedRow(r).Height;
+            return new Rectangle(0, 0, Math.Min(w, ClientSize.Width), Math.Min(h, ClientSize.Height));
         }
 
         protected override void OnMouseMove(MouseEventArgs e)

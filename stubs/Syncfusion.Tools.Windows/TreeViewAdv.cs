@@ -15,6 +15,21 @@ namespace Syncfusion.Windows.Forms.Tools
         public TreeNodeAdv() { }
         public TreeNodeAdv(string text) : base(text) { }
 
+        private bool indeterminate;
+
+        public new TreeNodeAdv Parent { get { return base.Parent as TreeNodeAdv; } }
+
+        /// <summary>Checked, unchecked, or indeterminate (set by the program for partly checked parents).</summary>
+        public CheckState CheckState
+        {
+            get { return indeterminate ? CheckState.Indeterminate : Checked ? CheckState.Checked : CheckState.Unchecked; }
+            set
+            {
+                indeterminate = value == CheckState.Indeterminate;
+                Checked = value == CheckState.Checked;
+            }
+        }
+
         public bool ShowCheckBox { get; set; }
         public bool InteractiveCheckBox { get; set; }
 
