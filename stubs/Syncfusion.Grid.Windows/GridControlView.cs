@@ -719,26 +719,29 @@ namespace Syncfusion.Windows.Forms.Grid
             return list;
         }
 
-        /// <summary>Selected rows as row ranges (merged when consecutive), or else the selected cells.</summary>
+        /// <summary>
+        /// Selected rows as row ranges (merged when consecutive; a row counts when all its visible cells are
+        /// selected, or with rowsOnly when any is), and the other selected cells as cell ranges.
+        /// </summary>
         internal GridRangeInfoList GetSelectedRanges(bool rowsOnly)
         {
             var list = new GridRangeInfoList();
-            var rowSet = new SortedSet<int>();
+            var cells = SelectedCells.Cast<DataGridViewCell>().ToList();
+            int visibleCols = Columns.Cast<DataGridViewColumn>().Count(c => c.Visible);
+            var byRow = cells.GroupBy(c => c.RowIndex).ToDictionary(g => g.Key, g => g.Count(c => c.Visible));
+            var rowSet = new SortedSet<int>(byRow.Where(kv => rowsOnly || kv.Value >= visibleCols).Select(kv => kv.Key + 1));
             foreach (DataGridViewRow r in SelectedRows) rowSet.Add(r.Index + 1);
-            if (rowsOnly || rowSet.Count > 0)
+            int start = -1, prev = -1;
+            foreach (int r in rowSet)
             {
-                if (rowsOnly) foreach (DataGridViewCell c in SelectedCells) rowSet.Add(c.RowIndex + 1);
-                int start = -1, prev = -1;
-                foreach (int r in rowSet)
-                {
-                    if (start < 0) start = r;
-                    else if (r != prev + 1) { list.Add(GridRangeInfo.Rows(start, prev)); start = r; }
-                    prev = r;
-                }
-                if (start >= 0) list.Add(GridRangeInfo.Rows(start, prev));
-                return list;
+                if (start < 0) start = r;
+                else if (r != prev + 1) { list.Add(GridRangeInfo.Rows(start, prev)); start = r; }
+                prev = r;
             }
-            foreach (DataGridViewCell c in SelectedCells) list.Add(GridRangeInfo.Cell(c.RowIndex + 1, c.ColumnIndex + 1));
+            if (start >= 0) list.Add(GridRangeInfo.Rows(start, prev));
+            if (!rowsOnly)
+                foreach (var c in cells.Where(c => !rowSet.Contains(c.RowIndex + 1)).OrderBy(c => c.RowIndex).ThenBy(c => c.ColumnIndex))
+                    list.Add(GridRangeInfo.Cell(c.RowIndex + 1, c.ColumnIndex + 1));
             return list;
         }
         #endregion
