@@ -42,7 +42,6 @@ namespace Syncfusion.XlsIO
         IWorkbook Add();
         IWorkbook Add(ExcelVersion version);
         IWorkbook Open(Stream stream);
-        IWorkbook Open(string fileName);
     }
 
     public interface IWorkbook
@@ -62,18 +61,14 @@ namespace Syncfusion.XlsIO
     {
         int Count { get; }
         IWorksheet this[int index] { get; }
-        IWorksheet this[string name] { get; }
         IWorksheet Create();
         IWorksheet Create(string name);
         void Remove(int index);
-        void Remove(string name);
     }
 
     public interface ITabSheet
     {
         string Name { get; set; }
-        int Index { get; }
-        IWorkbook Workbook { get; }
         IApplication Application { get; }
         void Remove();
     }
@@ -87,33 +82,22 @@ namespace Syncfusion.XlsIO
         IRange this[int row, int column] { get; }
         IRange Range { get; }
         void SetColumnWidth(int column, double width);
-        void SetRowHeight(int row, double height);
         string GetText(int row, int column);
         double GetNumber(int row, int column);
-        void SetText(int row, int column, string text);
-        void SetNumber(int row, int column, double number);
-        void SetValue(int row, int column, string value);
         int ImportArray(object[,] array, int firstRow, int firstColumn);
         int ImportArray(string[,] array, int firstRow, int firstColumn);
         void ClearData();
     }
 
-    /// <summary>A cell, or a block of cells when taken with four indices.</summary>
+    /// <summary>A cell (or the whole sheet, indexed by row and column).</summary>
     public interface IRange
     {
         IRange this[int row, int column] { get; }
-        IRange this[int row, int column, int lastRow, int lastColumn] { get; }
-        IRange this[string address] { get; }
-        int Row { get; }
-        int Column { get; }
         string Text { get; set; }
         string Value { get; set; }
         object Value2 { get; set; }
-        double Number { get; set; }
-        string NumberFormat { get; set; }
         string CellStyleName { get; set; }
         IStyle CellStyle { get; }
-        void AutofitColumns();
     }
 
     public interface IFont
@@ -121,7 +105,6 @@ namespace Syncfusion.XlsIO
         bool Bold { get; set; }
         bool Italic { get; set; }
         string FontName { get; set; }
-        double Size { get; set; }
     }
 
     public interface IStyle
@@ -131,15 +114,12 @@ namespace Syncfusion.XlsIO
         ExcelKnownColors ColorIndex { get; set; }
         IFont Font { get; }
         ExcelHAlign HorizontalAlignment { get; set; }
-        string NumberFormat { get; set; }
-        Color Color { get; set; }
     }
 
     public interface IStyles
     {
         bool Contains(string name);
         IStyle Add(string name);
-        IStyle this[string name] { get; }
     }
 
     internal class XlsApplication : IApplication
@@ -192,7 +172,6 @@ namespace Syncfusion.XlsIO
 
         public IWorkbook Open(Stream stream) { return Register(new XlsWorkbook(app, new ExcelPackage(stream))); }
 
-        public IWorkbook Open(string fileName) { return Register(new XlsWorkbook(app, new ExcelPackage(new FileInfo(fileName)))); }
 
         private IWorkbook Register(XlsWorkbook wb)
         {
@@ -297,11 +276,6 @@ namespace Syncfusion.XlsIO
             }
         }
 
-        public IWorksheet this[string name]
-        {
-            get { var ws = Sheets[name]; return ws == null ? null : new XlsWorksheet(book, ws); }
-        }
-
         public IWorksheet Create()
         {
             int n = Count + 1;
@@ -313,7 +287,6 @@ namespace Syncfusion.XlsIO
 
         public void Remove(int index) { Sheets.Delete(index + 1); }
 
-        public void Remove(string name) { Sheets.Delete(name); }
 
         public IEnumerator<IWorksheet> GetEnumerator()
         {
@@ -365,7 +338,7 @@ namespace Syncfusion.XlsIO
         }
 
         public int Index { get { return Sheet.Index - 1; } }
-        public IWorkbook Workbook { get { return book; } }
+        internal IWorkbook Workbook { get { return book; } }
         public IApplication Application { get { return book.Application; } }
         public IRange this[int row, int column] { get { return new XlsRange(this, row, column, row, column); } }
 
@@ -375,7 +348,6 @@ namespace Syncfusion.XlsIO
         public void Remove() { book.Package.Workbook.Worksheets.Delete(Sheet); }
 
         public void SetColumnWidth(int column, double width) { Sheet.Column(column).Width = width; }
-        public void SetRowHeight(int row, double height) { Sheet.Row(row).Height = height; }
 
         public string GetText(int row, int column)
         {
@@ -396,9 +368,6 @@ namespace Syncfusion.XlsIO
             catch (Exception) { return double.NaN; }
         }
 
-        public void SetText(int row, int column, string text) { Sheet.Cells[row, column].Value = text; }
-        public void SetNumber(int row, int column, double number) { Sheet.Cells[row, column].Value = number; }
-        public void SetValue(int row, int column, string value) { this[row, column].Value = value; }
 
         public int ImportArray(object[,] array, int firstRow, int firstColumn)
         {
@@ -436,12 +405,6 @@ namespace Syncfusion.XlsIO
         private ExcelRange Cells { get { return sheet.Sheet.Cells[top, left, bottom, right]; } }
 
         public IRange this[int row, int column] { get { return new XlsRange(sheet, row, column, row, column); } }
-        public IRange this[int row, int column, int lastRow, int lastColumn] { get { return new XlsRange(sheet, row, column, lastRow, lastColumn); } }
-
-        public IRange this[string address]
-        {
-            get { var a = new ExcelAddress(address); return new XlsRange(sheet, a.Start.Row, a.Start.Column, a.End.Row, a.End.Column); }
-        }
 
         public int Row { get { return top; } }
         public int Column { get { return left; } }
@@ -472,18 +435,6 @@ namespace Syncfusion.XlsIO
             set { Cells.Value = value; }
         }
 
-        public double Number
-        {
-            get { return sheet.GetNumber(top, left); }
-            set { Cells.Value = value; }
-        }
-
-        public string NumberFormat
-        {
-            get { return Cells.Style.Numberformat.Format; }
-            set { Cells.Style.Numberformat.Format = value; }
-        }
-
         public string CellStyleName
         {
             get { return Cells.StyleName; }
@@ -492,7 +443,6 @@ namespace Syncfusion.XlsIO
 
         public IStyle CellStyle { get { return new XlsStyle(null, Cells.Style, (XlsWorkbook)sheet.Workbook); } }
 
-        public void AutofitColumns() { Cells.AutoFitColumns(); }
     }
 
     internal class XlsFont : IFont
@@ -502,7 +452,6 @@ namespace Syncfusion.XlsIO
         public bool Bold { get { return font.Bold; } set { font.Bold = value; } }
         public bool Italic { get { return font.Italic; } set { font.Italic = value; } }
         public string FontName { get { return font.Name; } set { font.Name = value; } }
-        public double Size { get { return font.Size; } set { font.Size = (float)value; } }
     }
 
     internal class XlsStyle : IStyle
@@ -522,7 +471,7 @@ namespace Syncfusion.XlsIO
         public ExcelKnownColors ColorIndex
         {
             get { return colorIndex; }
-            set { colorIndex = value; Color = book.Palette[(int)value]; }
+            set { colorIndex = value; SetFill(book.Palette[(int)value]); }
         }
 
         public string Name { get; private set; }
@@ -554,16 +503,10 @@ namespace Syncfusion.XlsIO
             }
         }
 
-        public string NumberFormat
+        private void SetFill(Color color)
         {
-            get { return style.Numberformat.Format; }
-            set { style.Numberformat.Format = value; }
-        }
-
-        public Color Color
-        {
-            get { var rgb = style.Fill.BackgroundColor.Rgb; return string.IsNullOrEmpty(rgb) ? Color.Empty : Color.FromArgb(int.Parse(rgb, NumberStyles.HexNumber)); }
-            set { style.Fill.PatternType = OfficeOpenXml.Style.ExcelFillStyle.Solid; style.Fill.BackgroundColor.SetColor(value); }
+            style.Fill.PatternType = OfficeOpenXml.Style.ExcelFillStyle.Solid;
+            style.Fill.BackgroundColor.SetColor(color);
         }
     }
 
@@ -581,14 +524,5 @@ namespace Syncfusion.XlsIO
         }
 
         public bool Contains(string name) { return book.Package.Workbook.Styles.NamedStyles.Any(s => s.Name == name); }
-
-        public IStyle this[string name]
-        {
-            get
-            {
-                var named = book.Package.Workbook.Styles.NamedStyles.FirstOrDefault(s => s.Name == name);
-                return named == null ? null : new XlsStyle(name, named.Style, book);
-            }
-        }
     }
 }
