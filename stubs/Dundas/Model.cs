@@ -56,7 +56,6 @@ namespace Dundas.Charting.WinControl
 		public string LegendText { get; set; }
 		public Font Font { get; set; }
 		public Color FontColor { get; set; }
-		public bool ShowLabelAsValue { get; set; }
 		public object Tag { get; set; }
 
 		internal DataPointAttributes()
@@ -74,7 +73,6 @@ namespace Dundas.Charting.WinControl
 		public string GetAttribute(string name) { string v; return attributes.TryGetValue(name, out v) ? v : string.Empty; }
 		public void SetAttribute(string name, string value) { attributes[name] = value; }
 		public bool IsAttributeSet(string name) { return attributes.ContainsKey(name); }
-		public void DeleteAttribute(string name) { attributes.Remove(name); }
 
 		public string CustomAttributes
 		{
@@ -200,10 +198,8 @@ namespace Dundas.Charting.WinControl
 		public bool XValueIndexed { get; set; }
 		public string LegendToolTip { get; set; }
 		public ChartValueTypes XValueType { get; set; }
-		public ChartValueTypes YValueType { get; set; }
 		public AxisType XAxisType { get; set; }
 		public AxisType YAxisType { get; set; }
-		public int YValuesPerPoint { get; set; }
 
 		/// <summary>The chart type by name, e.g. "Line", "Point", "Spline".</summary>
 		public string ChartType
@@ -254,7 +250,6 @@ namespace Dundas.Charting.WinControl
 		public bool Auto { get; set; }
 		public float Right { get { return X + Width; } }
 		public float Bottom { get { return Y + Height; } }
-		public RectangleF ToRectangleF() { return new RectangleF(X, Y, Width, Height); }
 		public void FromRectangleF(RectangleF r) { X = r.X; Y = r.Y; Width = r.Width; Height = r.Height; Auto = false; }
 	}
 

@@ -154,7 +154,6 @@ namespace HelixToolkit.Wpf
         public int ThetaDiv { get { return thetaDiv; } set { thetaDiv = Math.Max(3, value); Rebuild(); } }
         public int PhiDiv { get { return phiDiv; } set { phiDiv = Math.Max(2, value); Rebuild(); } }
         public Material Material { get { return model.Material; } set { model.Material = value; } }
-        public Material BackMaterial { get { return model.BackMaterial; } set { model.BackMaterial = value; } }
 
         private void Rebuild()
         {

@@ -53,11 +53,6 @@ namespace Microsoft.Practices.Prism.UnityExtensions
 
     public static class UnityContainerHelper
     {
-        public static bool IsTypeRegistered(this IUnityContainer container, Type type)
-        {
-            return container.IsRegistered(type, null);
-        }
-
         /// <summary>Resolves T, or gives null when it cannot be built.</summary>
         public static T TryResolve<T>(this IUnityContainer container) where T : class
         {

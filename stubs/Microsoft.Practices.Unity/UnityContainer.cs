@@ -13,10 +13,7 @@ namespace Microsoft.Practices.Unity
         public ResolutionFailedException(Type type, string message, Exception inner)
             : base("Resolution of the dependency failed, type = \"" + type + "\": " + message, inner)
         {
-            TypeRequested = type;
         }
-
-        public Type TypeRequested { get; private set; }
     }
 
     /// <summary>How long a resolved object lives: a new one each time, or one per container.</summary>
@@ -42,8 +39,6 @@ namespace Microsoft.Practices.Unity
         IUnityContainer RegisterInstance(Type t, string name, object instance, LifetimeManager lifetime);
         object Resolve(Type t, string name);
         bool IsRegistered(Type t, string name);
-        IUnityContainer Parent { get; }
-        IUnityContainer CreateChildContainer();
     }
 
     public class UnityContainer : IUnityContainer
@@ -55,19 +50,10 @@ namespace Microsoft.Practices.Unity
         }
 
         private readonly Dictionary<Tuple<Type, string>, Registration> registrations = new Dictionary<Tuple<Type, string>, Registration>();
-        private readonly UnityContainer parent;
-
-        public UnityContainer() : this(null) { }
-
-        private UnityContainer(UnityContainer parent)
+        public UnityContainer()
         {
-            this.parent = parent;
             RegisterInstance(typeof(IUnityContainer), null, this, new ContainerControlledLifetimeManager());
         }
-
-        public IUnityContainer Parent { get { return parent; } }
-
-        public IUnityContainer CreateChildContainer() { return new UnityContainer(this); }
 
         public IUnityContainer RegisterType(Type from, Type to, string name, LifetimeManager lifetimeManager)
         {
@@ -91,8 +77,7 @@ namespace Microsoft.Practices.Unity
         private Registration Find(Type t, string name)
         {
             Registration r;
-            if (registrations.TryGetValue(Tuple.Create(t, name), out r)) return r;
-            return parent == null ? null : parent.Find(t, name);
+            return registrations.TryGetValue(Tuple.Create(t, name), out r) ? r : null;
         }
 
         public object Resolve(Type t, string name)
@@ -158,11 +143,6 @@ namespace Microsoft.Practices.Unity
         public static IUnityContainer RegisterInstance<T>(this IUnityContainer container, T instance)
         {
             return container.RegisterInstance(typeof(T), null, instance, null);
-        }
-
-        public static IUnityContainer RegisterInstance(this IUnityContainer container, Type t, object instance)
-        {
-            return container.RegisterInstance(t, null, instance, null);
         }
 
         public static T Resolve<T>(this IUnityContainer container)

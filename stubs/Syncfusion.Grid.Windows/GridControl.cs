@@ -97,7 +97,6 @@ namespace Syncfusion.Windows.Forms.Grid
         public bool PrintVertLines { get; set; }
         public bool PrintHorzLines { get; set; }
         public bool PrintColHeader { get; set; }
-        public bool PrintRowHeader { get; set; }
         public bool PrintFrame { get; set; }
     }
 

@@ -54,7 +54,6 @@ namespace Syncfusion.Windows.Forms.Grid
         public GridModelRowColOperations Cols { get { return model.Cols; } }
         public GridRowColStyles RowStyles { get { return model.RowStyles; } }
         public GridRowColStyles ColStyles { get { return model.ColStyles; } }
-        public GridStyleInfo TableStyle { get { return model.TableStyle; } }
         public GridModelSelections Selections { get { return selections; } }
         public GridCoveredRangesCollection CoveredRanges { get { return model.CoveredRanges; } }
         public GridScrollBar HScrollBar { get { return new GridScrollBar(this, true); } }
@@ -106,7 +105,6 @@ namespace Syncfusion.Windows.Forms.Grid
         }
 
         public int GetColWidth(int colIndex) { return ColWidths[colIndex]; }
-        public int GetRowHeight(int rowIndex) { return RowHeights[rowIndex]; }
 
         public GridSelectionFlags AllowSelection
         {
@@ -339,7 +337,6 @@ namespace Syncfusion.Windows.Forms.Grid
         public GridViewLayout ViewLayout { get { return new GridViewLayout(this); } }
 
         public void SetRowHidden(int from, int to, bool hide) { HideRows.SetRange(from, to, hide); }
-        public void SetColHidden(int from, int to, bool hide) { HideCols.SetRange(from, to, hide); }
 
         internal void SetLines(bool horz, bool vert)
         {

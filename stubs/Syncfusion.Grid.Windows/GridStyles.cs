@@ -20,7 +20,6 @@ namespace Syncfusion.Windows.Forms.Grid
     public enum GridHorizontalAlignment { Left, Center, Right }
     public enum GridVerticalAlignment { Top, Middle, Bottom }
     public enum GridBorderStyle { None, Solid, Dotted, Dashed }
-    public enum GridBorderWeight { Thin, Medium, Thick }
 
     public class GridBorder
     {
@@ -231,11 +230,10 @@ namespace Syncfusion.Windows.Forms.Grid
         public float Size { get; set; }
         public bool Bold { get; set; }
         public bool Italic { get; set; }
-        public bool Underline { get; set; }
 
         internal Font ToFont(Font fallback)
         {
-            var style = (Bold ? FontStyle.Bold : 0) | (Italic ? FontStyle.Italic : 0) | (Underline ? FontStyle.Underline : 0);
+            var style = (Bold ? FontStyle.Bold : 0) | (Italic ? FontStyle.Italic : 0) | 0;
             return new Font(Facename ?? fallback.FontFamily.Name, Size > 0 ? Size : fallback.Size, style);
         }
     }
@@ -402,6 +400,5 @@ namespace Syncfusion.Windows.Forms.Grid
 
         public bool AnyRangeIntersects(GridRangeInfo range) { return this.Any(r => r.IntersectsWith(range)); }
 
-        public bool AnyRangeContains(GridRangeInfo range) { return AnyRangeIntersects(range); }
     }
 }
