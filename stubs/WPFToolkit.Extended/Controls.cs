@@ -202,19 +202,9 @@ namespace Microsoft.Windows.Controls
             return System.Windows.MessageBox.Show(messageText);
         }
 
-        public static MessageBoxResult Show(string messageText, string caption)
-        {
-            return System.Windows.MessageBox.Show(messageText, caption);
-        }
-
         public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button)
         {
             return System.Windows.MessageBox.Show(messageText, caption, button);
-        }
-
-        public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button, MessageBoxImage icon)
-        {
-            return System.Windows.MessageBox.Show(messageText, caption, button, icon);
         }
     }
 }
