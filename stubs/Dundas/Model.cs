@@ -503,6 +503,9 @@ namespace Dundas.Charting.WinControl
 			if (hi <= lo) { hi = lo + 1; lo -= 1; }
 			double step = NiceStep((hi - lo) / 5);
 			double min = Math.Floor(lo / step) * step, max = Math.Ceiling(hi / step) * step;
+			// Values on the top (or a negative bottom) edge get one more interval, so their markers show whole.
+			if (IsY && max == hi && hi != 0) max += step;
+			if (IsY && min == lo && lo < 0) min -= step;
 			if (!IsY && (Margin || bars)) { min = Math.Min(min, lo - step / 2); max = Math.Max(max, hi + step / 2); }
 			return Tuple.Create(double.IsNaN(minimum) ? min : minimum, double.IsNaN(maximum) ? max : maximum);
 		}
