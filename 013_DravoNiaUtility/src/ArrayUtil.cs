@@ -57,7 +57,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Checks if the array is null or empty.
         /// </summary>
-        public static bool IsNullOrEmpty(Array array)
+        public static bool IsNullOrEmpty(this Array array)
         {
             return array == null || array.Length == 0;
         }
@@ -81,7 +81,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Returns the number of elements in the array (aka. the length of the array), or 0 if the array is null.
         /// </summary>
-        public static int CountElements(Array array)
+        public static int CountElements(this Array array)
         {
             return array == null ? 0 : array.Length;
         }
@@ -374,7 +374,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Given an array of arrays, returns the the sum of the lengths of each component array.
         /// </summary>
-        public static int GetFlatLength<T>(T[][] array)
+        public static int GetFlatLength<T>(this T[][] array)
         {
             if (array == null)
             {
@@ -453,7 +453,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Returns <paramref name="a"/> with <paramref name="item"/> appended.
         /// </summary>
-        public static T[] Extend<T>(T[] a, T item)
+        public static T[] Extend<T>(this T[] a, T item)
         {
             if (a == null || a.Length == 0)
             {
@@ -1180,7 +1180,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Replicates Python-style slicing ([:stop]) for <paramref name="array"/>.
         /// </summary>
-        public static T[] Slice<T>(T[] array, int? stop)
+        public static T[] Slice<T>(this T[] array, int? stop)
         {
             return Slice(array, 0, stop);
         }

@@ -843,7 +843,7 @@ static string GetFileNameCore(string path)
 	/// 	the path is returned unchanged.
 	/// </remarks>
 	public static string AddSuffix(
-		string path,
+		this string path,
 		string suffix)
 	{
 		if ( string.IsNullOrEmpty(suffix) || string.IsNullOrEmpty(path) )
@@ -870,7 +870,7 @@ static string GetFileNameCore(string path)
 	/// </param>
 	/// <returns> path. with the new extension. </returns>
 	public static string ChangeExtension(
-		string path,
+		this string path,
 		string newExt)
 	{
 		// The last extension alone is replaced. "a.tar.gz" with "zip" gives "a.tar.zip", and with
@@ -1371,7 +1371,7 @@ static string GetFileNameCore(string path)
 	/// </summary>
 	/// <returns> A normalized path string. </returns>
 	public static string NormalizeDirSeps(
-		string path)
+		this string path)
 	{
 		if (path == null)
 			return null;

@@ -145,7 +145,7 @@ namespace DravoNia.Utility
 
         #region JsonTextReader Helpers
 
-        public static int[] ReadIntegers(JsonTextReader reader, bool gotStartArray)
+        public static int[] ReadIntegers(this JsonTextReader reader, bool gotStartArray)
         {
             if (!gotStartArray)
             {
@@ -179,7 +179,7 @@ namespace DravoNia.Utility
         }
 
 
-        public static double[][] ReadDoubles2D(JsonTextReader reader, bool gotStartArray)
+        public static double[][] ReadDoubles2D(this JsonTextReader reader, bool gotStartArray)
         {
             if (!gotStartArray)
             {
@@ -241,7 +241,7 @@ namespace DravoNia.Utility
             throw new FormatException("Unexpected end of document");
         }
 
-        public static DateTimeOffset[] ReadTimes(JsonTextReader reader, bool gotStartArray)
+        public static DateTimeOffset[] ReadTimes(this JsonTextReader reader, bool gotStartArray)
         {
             if (!gotStartArray)
             {

@@ -1494,7 +1494,7 @@ namespace DravoNia.Utility
         #endregion
         #region _ParseTime
 
-        public static DateTimeOffset ParseTime(object val)
+        public static DateTimeOffset ParseTime(this object val)
         {
             // Converts DateTime and DateTimeOffset directly; everything else is parsed from its
             // ToString text.
@@ -1874,7 +1874,7 @@ namespace DravoNia.Utility
             return string.Format("{0:X2}{1:X2}{2:X2}", c.R, c.G, c.B);
         }
 
-        public static Color DecodeHexColor(string s)
+        public static Color DecodeHexColor(this string s)
         {
             // Length 8 without a prefix and length 9 with a prefix both mean ARGB.
             if (s == null || s.Length < 6 || s.Length > 9)
@@ -2221,7 +2221,7 @@ namespace DravoNia.Utility
         #region SkipGroups
 
         public static int SkipGroup(
-            string text, int pos = 0, int end = int.MaxValue,
+            this string text, int pos = 0, int end = int.MaxValue,
             string scopeChars = "()[]{}", string quoteChars = "'\"")
         {
             return new CharGroupNavigator(

@@ -891,7 +891,7 @@ namespace DravoNia.Utility
         /// <param name="value">The value to set.</param>
         /// <remarks>This is a no-throw implementation; it returns false if the field isn't valid or access fails for any reason.</remarks>
         /// <returns>true on success, false on any field name or access error.</returns>
-        public static bool SetFieldValue( object objOrType, string field, object value )
+        public static bool SetFieldValue( this object objOrType, string field, object value )
         {
             if( objOrType == null )
                 return false;
@@ -1112,7 +1112,7 @@ namespace DravoNia.Utility
         /// <param name="objOrType">The object instance or Type</param>
         /// <param name="flags">A System.Reflection.BindingFlags argument - see comments for valid flags for FieldInfo.</param>
         /// <returns>A copy of the member values at the time of the call; no use will update this collection or the object - fixed snapshot.</returns>
-        public static Dictionary<string, object> GetFieldValues( object objOrType, BindingFlags flags )
+        public static Dictionary<string, object> GetFieldValues( this object objOrType, BindingFlags flags )
         {
             Dictionary<string, object> results = new Dictionary<string, object>();
             if( objOrType == null )

@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Security.Permissions;
 using System.Text;
 
-using BioCt;
+using static DravoNia.Imaging.Codecs.BioCt;
 using Newtonsoft.Json;
 using DravoNia.Utility;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using DravoNia.Modeling;
 using DravoNia.Utility;
-using Feature = DravoNia.Modeling.Feature;
+using Feature = DravoNia.Imaging.Feature;
 
 namespace DravoNia.Imaging.Codecs.Embedded
 {

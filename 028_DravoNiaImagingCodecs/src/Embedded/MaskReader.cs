@@ -1,6 +1,6 @@
 namespace DravoNia.Imaging.Codecs.Embedded {
     using Imaging.Readers;
-    using Modeling.Layers.Storage;
+    //XX using Modeling.Layers.Storage;
     using System;
     using System.Collections.Generic;
     using System.Drawing;
