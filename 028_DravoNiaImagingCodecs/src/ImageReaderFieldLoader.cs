@@ -17,6 +17,7 @@ namespace DravoNia.Imaging.Codecs {
   using DravoNia.Imaging.Codecs.Embedded;
 
   using CreationType = DravoNia.Imaging.Objects.CreationType;
+  using Image = DravoNia.Imaging.Image;
 
   public class ImageReaderFieldLoader : ILoadInfo {
     internal static LogMessenger Msg = new LogMessenger("ImageReaderFieldLoader");

@@ -2609,7 +2609,7 @@ namespace DravoNia.Imaging {
 			return true;
 		}
 
-		public static Hashtable PrepImageTagsForEncoding(Image model, bool includeVer = true) {
+		public static Hashtable PrepImageTagsForEncoding(this Image model, bool includeVer = true) {
 			Hashtable tags = PrepTagsForEncoding(model, includeVer);
 			tags.Remove("Uri");
 			tags["ID"] = model.ID;
@@ -2621,7 +2621,7 @@ namespace DravoNia.Imaging {
 		/// <summary>
 		/// Encodes a copy of the tags, so the model's own table is left unchanged.
 		/// </summary>
-		public static Hashtable PrepTagsForEncoding(IModel model, bool includeVer = true) {
+		public static Hashtable PrepTagsForEncoding(this IModel model, bool includeVer = true) {
 			return PrepTagsForEncoding(model, new Hashtable(model.Tags), includeVer);
 		}
 
@@ -2884,7 +2884,7 @@ namespace DravoNia.Imaging {
 			fov.Tags.Remove("BaseRes");
 		}
 
-		public static string EncodeTags(IDictionary tags) {
+		public static string EncodeTags(this IDictionary tags) {
 			return XmlUtil.SerializeDictionary(tags, "tags", "lookup", "entry", false);
 		}
 

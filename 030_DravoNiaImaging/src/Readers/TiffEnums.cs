@@ -199,6 +199,12 @@ namespace DravoNia.Imaging.Readers
         DravoNiaVolumeObjectSet = 38985,
         DravoNiaAnnotationSet = 38986,
         DravoNiaMeasurementAnnotationSet = 38987,
+        // Names the TIFF codec (028) writes these tags under.
+        SOFTWARE = Software, IMAGEDESCRIPTION = ImageDescription, DOCUMENTNAME = DocumentName,
+        FOVID = DravoNiaId, TAGS = DravoNiaTags, TIFFTAGS = DravoNiaLayerTags, OBJECTS = DravoNiaObjectSet,
+        MEASUREMENTS = DravoNiaDataSet, SUBSETS = DravoNiaCategorySet, VOLUMEOBJECTS = DravoNiaVolumeObjectSet,
+        ANNOTATIONS = DravoNiaAnnotationSet, MEASUREANNOTATIONS = DravoNiaMeasurementAnnotationSet,
+        LIMITSAMPLEVALUE = DraremexIfd,
         InteroperabilityIfd = 40965,
         NIHImageHeader = 43314,
         DngVersion = 50706,
