@@ -355,7 +355,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Flattens an array of arrays into one list of <typeparamref name="T"/>.
         /// </summary>
-        public static T[] Flatten<T>(T[][] array)
+        public static T[] Flatten<T>(this T[][] array)
         {
             if (array == null)
             {

@@ -322,7 +322,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Change input object of this wrapper with given name and new stream reference.
         /// </summary>
-        public void ChangeStream(string streamName, Fun<Stream> streamGenerator)
+        public void ChangeStream(string streamName, Fun<Stream> streamGenerator = null)
         {
             CheckInvalid();
             bool wasOpen = (stream != null);

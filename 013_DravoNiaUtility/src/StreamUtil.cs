@@ -225,7 +225,7 @@ namespace DravoNia.Utility {
 		/// Any means Gzip. The wrapper keeps disposal of the returned encoder from closing the
 		/// caller's stream.
 		/// </summary>
-		public static Stream GetEncoder(Stream stream, CompressionType compression = CompressionType.Any) {
+		public static Stream GetEncoder(this Stream stream, CompressionType compression = CompressionType.Any) {
 			stream = new NonClosingStreamWrapper(stream);
 			if (compression == CompressionType.Any) compression = CompressionType.Gzip;
 			switch (compression) {
@@ -436,7 +436,7 @@ namespace DravoNia.Utility {
 		/// Writes the 13-byte header that GetLzmaDecoder reads: 5 property bytes, then the
 		/// uncompressed length as 8 little-endian bytes. The input must support Length.
 		/// </summary>
-		public static void EncodeLzma(Stream input, Stream output) {
+		public static void EncodeLzma(this Stream input, Stream output) {
 			if (input == null) throw new ArgumentNullException("input");
 			if (output == null) throw new ArgumentNullException("output");
 

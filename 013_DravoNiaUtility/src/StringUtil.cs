@@ -522,7 +522,7 @@ namespace DravoNia.Utility
             return FormatList(src, ", ", member);
         }
 
-        public static string FormatList(IEnumerable src, string sep)
+        public static string FormatList(this IEnumerable src, string sep)
         {
             if (src == null) throw new ArgumentNullException("src");
             if (sep == null) throw new ArgumentNullException("sep");

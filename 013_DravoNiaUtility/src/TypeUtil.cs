@@ -1490,7 +1490,7 @@ namespace DravoNia.Utility
         ///
         /// This uses the SerializationMethod.Any by default. Any uses CanSeek on the stream and if that's false, reverts to XML serialization on every occurrance (since that's a one-way stream); use <see cref="Serialize(object,Stream,SerializationMethod)"/> instead to force serialization when streams are unseekable.
         /// </remarks>
-        public static void Serialize( object obj, Stream stream )
+        public static void Serialize( this object obj, Stream stream )
         {
             Serialize( obj, stream, SerializationMethod.Any, ErrorPolicy.Throw );
         }

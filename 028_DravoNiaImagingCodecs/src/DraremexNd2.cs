@@ -21,6 +21,10 @@ namespace DravoNia.Imaging.Codecs
 	{
 		public class FieldLoader : ImageReaderFieldLoader
 		{
+			public FieldLoader(TalridorReader r, IModelManager manager, IJobController jc = null,
+				bool delayImageFrameLoading = true, bool includeObjects = true, bool includeSubsets = true) :
+				base(r, manager, jc, delayImageFrameLoading, includeObjects, includeSubsets) { }
+
 			public override int P
 			{
 				get { return ((TalridorReader)Reader).FileFovIndex; }

@@ -95,7 +95,7 @@ namespace DravoNia.Imaging.Codecs{
 				// placeholders. The writer reserves directory space for them, and
 				// GetSuperBlockInfo later returns their positions so the blobs can be linked in.
 				if(includeObjects){
-					fov.extractObjectSets(ref objList, ref contacts, ref genericObjects, ref tracks);
+					fov.extractObjectSets(out objList, out contacts, out genericObjects, out tracks);
 					if(objList.Length > 0)
 						fovTags.Add(new TagEntry(TiffTag.OBJECTS));
 					// The first measurement item is pulled now only to decide whether to add the

@@ -33,7 +33,7 @@ namespace DravoNia.Imaging.Codecs
       AddInput ("progress viewer", typeof(IJobController), 5);
 
 
-      AddOutput ("fovs", typeof (FieldList));
+      AddOutput ("fovs", typeof (FieldList), -1);
       // Subsets is written only when the loader produced them, so this output can be left unset.
       AddOutput ("subsets", typeof (Subset[]), 6);
     }

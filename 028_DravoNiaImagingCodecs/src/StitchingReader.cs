@@ -256,10 +256,10 @@ namespace DravoNia.Imaging.Codecs {
             // If a shot was missing, report it
             if (stats.Missing > 0 && !SeenMissing) {
                 SeenMissing = true;
-                Msg.NoteWithData(With("Missing {} shots out of {} in {} shot row{}{}",
+                Msg.NoteWithData(StringUtil.With("Missing {} shots out of {} in {} shot row{}{}",
                     stats.Missing, stats.Attempted,
                     stats.Rows, stats.Rows == 1 ? "" : "s",
-                    stats.Error == null ? "" : With(": {}", stats.Error.Message)), stats.Error);
+                    stats.Error == null ? "" : StringUtil.With(": {}", stats.Error.Message)), stats.Error);
             }
 
             for (int r = 0; r < rows; r++) {
@@ -381,7 +381,7 @@ namespace DravoNia.Imaging.Codecs {
                     } else {
                         using (var reader = ImagingUtility.Load(path)) {
                             if (reader.Info.DimsXY.ByteDepth != byteDepth) {
-                                throw new DravoNiaException(With("Shot image bpc ({}) does not match stitching bpc ({}).  '{}'", reader.Info.DimsXY.ByteDepth * 8, byteDepth * 8, Path.GetFileName(path)));
+                                throw new DravoNiaException(StringUtil.With("Shot image bpc ({}) does not match stitching bpc ({}).  '{}'", reader.Info.DimsXY.ByteDepth * 8, byteDepth * 8, Path.GetFileName(path)));
                             }
                             CopyShot(reader, currBuf, offset.Y - y, offset.X, totalWidth, byteDepth, shotH);
                             CopyShot(reader, nextBuf, offset.Y - iy, offset.X, totalWidth, byteDepth, shotH);
@@ -561,12 +561,12 @@ namespace DravoNia.Imaging.Codecs {
                                     // A missing file raises an error so that it goes through the
                                     // same single log note as decode errors; the area stays
                                     // background.
-                                    throw new DravoNiaException(With("Missing shot image at row, col: {},{}", shotY, shotX));
+                                    throw new DravoNiaException(StringUtil.With("Missing shot image at row, col: {},{}", shotY, shotX));
                                 }
                                 using (var reader = ImagingUtility.Load(shotpath)) {
                                     var shotTotal = reader.Info.DimsXY;
                                     if (shotTotal.ByteDepth != total.ByteDepth) {
-                                        throw new DravoNiaException(With("Shot image bpc ({}) does not match stitching bpc ({}).  '{}'", shotTotal.ByteDepth * 8, total.ByteDepth * 8, Path.GetFileName(shotpath)));
+                                        throw new DravoNiaException(StringUtil.With("Shot image bpc ({}) does not match stitching bpc ({}).  '{}'", shotTotal.ByteDepth * 8, total.ByteDepth * 8, Path.GetFileName(shotpath)));
                                     }
                                     ImageUtil.Copy(reader.GetFrame(0, 0, 0), shotTotal.Width, shotTotal.Height, DrawUtil.Subtract(shotInterRoi, shotRoi.Location), rowBufCrop, roi.Width, roi.Height, shotInterRoi.X - roi.X, shotInterRoi.Y - roi.Y);
                                 }

@@ -13,7 +13,7 @@ namespace DravoNia.Imaging
   [Serializable]
   [Immutable]
   [ModelValue(Name = "Extent")]
-  public sealed class FourSpace : IEquatable<FourSpace>, IComparable
+  public sealed class FourSpace : IEquatable<FourSpace>, IComparable, DravoNia.Utility.Interfaces.IFourSpace
   {
     /// <summary>
     /// Volume is 0, so IsEmpty is true.

@@ -83,7 +83,7 @@ namespace DravoNia.Imaging.Codecs.Embedded
 			PixelStats ps = default(PixelStats);
 			for (int i = 0; i < num; ++i) {
 				stream.Position = seek[i];
-				if (BinarySerializationUtil.TryRead(reader, ref ps))
+				if (BinarySerializationUtil.TryRead(reader, out ps))
 					stats.Add(ps);
 				else
 					++nerr;

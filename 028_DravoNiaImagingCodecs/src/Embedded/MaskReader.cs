@@ -37,7 +37,7 @@ namespace DravoNia.Imaging.Codecs.Embedded {
         /// <summary>
         /// Constructor for creating a reader on a single image layer and its associated mask layers.
         /// </summary>
-        public MaskReader(string location, Stream stream, MaskLayer[] masks, int index) {
+        public MaskReader(string location, Stream stream, MaskLayer[] masks, int index = -1) {
             Masks = masks;
             Index = index;
             // Index -1 marks a reader over an image collection; it is clamped only for picking the

@@ -219,7 +219,7 @@ namespace DravoNia.Imaging.Codecs.Embedded
       {
         stream.Position = bitmapPos [i];
         var bmp = new MaskLayer ();
-        if (BinarySerializationUtil.TryRead<MaskLayer>(reader, ref bmp) &&
+        if (BinarySerializationUtil.TryRead<MaskLayer>(reader, out bmp) &&
           bmp.IsValid)
             layers.Add (bmp);
         else
