@@ -798,7 +798,7 @@ namespace DravoNia.Imaging.Codecs {
         return channelMask;
       int channel = -1;
       int maskidx = -1;
-      if (ImagingUtility.LookupChannelMaskIndices(fov, mask, out channel, out maskidx)) {
+      if (ImagingUtility.LookupChannelMaskIndices(fov, mask, ref channel, ref maskidx)) {
         channelMask = new ChannelMaskPair(channel, maskidx);
         cache[mask] = channelMask;
       }

@@ -124,6 +124,8 @@ namespace DravoNia.Imaging
             this.t = 0;
         }
 
+        public FourCoord(double x, double y) : this(x, y, 0, 0) { }
+
         public FourCoord(double x, double y, double z, double t)
         {
             this.x = x;

@@ -69,6 +69,8 @@ namespace DravoNia.Imaging
         /// </summary>
         public FourRes() { }
 
+        public FourRes(double xRes, double yRes) : this(xRes, yRes, 1, 1) { }
+
         /// <summary>
         /// Initializes a new instance of the <see cref="DravoNia.Imaging.FourRes"/> class.
         /// </summary>

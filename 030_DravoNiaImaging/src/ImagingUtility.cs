@@ -2362,7 +2362,7 @@ namespace DravoNia.Imaging {
 			                                     image.Tags["MaskColor"] ?? image.Tags["Color"]);
 		}
 
-		public static OverlayImageDrawingSettings GetChannelMaskOverlaySettings(Field fov, int channelIndex, int maskIndex) {
+		public static OverlayImageDrawingSettings GetChannelMaskOverlaySettings(Field fov, int channelIndex, int maskIndex = -1) {
 			Image image = GetChannelOrMask(fov, channelIndex, maskIndex);
 			return GetChannelMaskOverlaySettings(image);
 		}

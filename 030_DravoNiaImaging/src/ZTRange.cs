@@ -175,6 +175,8 @@ namespace DravoNia.Imaging
             tr = new Range(tMin, tMax, tStep, true);
         }
 
+        public ZTRange(int zMin, int tMin, int zMax, int tMax) : this(zMin, tMin, zMax, tMax, 1, 1) { }
+
         /// <summary>
         /// Initializes a new instance of <see cref="ZTRange"/>.
         /// </summary>
