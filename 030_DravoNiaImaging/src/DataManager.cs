@@ -220,7 +220,7 @@ namespace DravoNia.Imaging
             => AddSeries(name, AcquireSampleID(owner), range, values, replace);
 
         /// <summary>One value at time frame t.</summary>
-        public Measure AddSeries(string name, int id, int t, double value, bool replace)
+        public Measure AddSeries(string name, int id, int t, double value, bool replace = true)
         {
             return AddSeries(name, id, GetSingleFrameRange(t), new[] { value }, replace);
         }

@@ -41,7 +41,7 @@ namespace DravoNia.Imaging
     public enum FeatureType
     {
         None = 0, Object, Trajectory, TrajectoryHead, Contact, ContactTrajectory, Cell, Marker, Point, Path, Ellipse,
-        Annotation, Observation, Primitive, ConfocalFeature, ConfocalObject, Neuron, LineageTree, Module, Track, MANUAL
+        Annotation, Observation, Primitive, ConfocalFeature, ConfocalObject, Neuron, LineageTree, Module, MANUAL, Track = Trajectory
     }
 
     /// <summary>Structures of a neuron traced in a confocal stack.</summary>
