@@ -84,6 +84,27 @@ namespace ValbeVio.Tests.Codecs
 			AssertExperiment(list.Fields[0]);
 		}
 
+		[Fact]
+		public void MissingFrameFileStopsTheImport()
+		{
+			string exp = Path.Combine(dir, "exp2");
+			Directory.CreateDirectory(exp);
+			File.WriteAllBytes(Path.Combine(exp, "a.tif"), Tiff(DraremexTiffTests.Ramp(W * H, 2)));
+			File.WriteAllText(Path.Combine(exp, "micro.csv"), MicroCsv(""));
+
+			var ex = Assert.Throws<DravoNiaException>(() => BioCt.LoadCsv(Path.Combine(exp, "micro.csv"), StitchAlignment.User, false, false, true, null, null, null, new DummyJobController()));
+			Assert.Contains("1 out of 2", ex.Message);
+		}
+
+		[Fact]
+		public void BadJsonIsRefused()
+		{
+			string path = Path.Combine(dir, "experiment.json");
+			File.WriteAllText(path, "{\"ExpName\": \"x\" \"Index\": 0}");
+			var ex = Assert.Throws<DravoNiaException>(() => BioCt.LoadJson(path, false));
+			Assert.IsAssignableFrom<Newtonsoft.Json.JsonException>(ex.InnerException);
+		}
+
 		class BytesSource : IStaticDataSource
 		{
 			readonly byte[] bytes;

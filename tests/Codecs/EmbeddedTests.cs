@@ -1,0 +1,36 @@
+using System;
+using System.Drawing;
+using System.IO;
+using DravoNia.Imaging;
+using DravoNia.Imaging.Codecs.Embedded;
+using FENDEVO;
+using Xunit;
+
+namespace ValbeVio.Tests.Codecs
+{
+	/// <summary>Blob codecs of the TIFF container that the field round trip does not reach.</summary>
+	public class EmbeddedTests
+	{
+		[Fact]
+		public void VolumeObjectsRoundTrip()
+		{
+			var stack = new SVImageStack(2);
+			var voxels = new byte[5 * 3];
+			voxels[0] = voxels[7] = 200;
+			stack.SetImage(new SVImage(voxels, 5, 3), 0);
+			stack.SetImage(new SVImage(new byte[5 * 3], 5, 3), 1);
+			var vol = new VolumeObject(stack, Color.FromArgb(128, 10, 20, 30)) { ID = Guid.NewGuid(), X = 4, Y = 6, Z = 1, MaskID = Guid.NewGuid() };
+
+			var ms = new MemoryStream();
+			Volumes.Encode(ms, new[] { vol });
+			ms.Position = 0;
+			var back = Volumes.Decode(ms)[0];
+
+			Assert.Equal(new object[] { vol.ID, 4, 6, 1, vol.MaskID, vol.Color }, new object[] { back.ID, back.X, back.Y, back.Z, back.MaskID, back.Color });
+			Assert.Equal(2, back.Stack.NumImages);
+			var data = new byte[15];
+			System.Runtime.InteropServices.Marshal.Copy(back.Stack.GetImage(0).GetDataPtr(), data, 0, 15);
+			Assert.Equal(new byte[] { 255, 0, 0, 0, 0, 0, 0, 255, 0, 0, 0, 0, 0, 0, 0 }, data);
+		}
+	}
+}
