@@ -60,6 +60,7 @@ namespace ValbeVio.Tests.Codecs
 			using (var writer = new TiffWriter(path))
 				DraremexTiff.Write(f, writer, false, 0, false, true, true, true, true, new DummyModelManager(), new DummyJobController());
 
+			DataManager.Instance.Clear();
 			var back = DraremexTiff.Load(path, new DummyModelManager(), new DummyJobController(), false).Fov;
 			Assert.Equal(2, back.Channels.Count);
 			Assert.Equal(((Image)f.Channels[1]).GetPixels(0, 0, false), ((Image)back.Channels[1]).GetPixels(0, 0, false));
