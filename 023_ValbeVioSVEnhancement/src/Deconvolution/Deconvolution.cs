@@ -19,7 +19,7 @@ namespace ValbeVio.SVEnhancement.Deconvolution
         public static Image GeneratePSF(Deconvolution_m.PsfGenerationParams generationParams)
         {
             // The PSF image has a single time frame, which is why frame 0 is converted.
-            Image outputImage	= new Image(null, generationParams.nx, generationParams.ny, generationParams.nz, 1, generationParams.bitsPerPixel);
+            Image outputImage	= new Image(null, generationParams.ImageWidth, generationParams.ImageHeight, generationParams.ImageDepth, 1, generationParams.bitsPerPixel);
             SVRowWiseImageStack outputStack	= FENDEVOManagedInterface.ConvertToSVRowWiseImageStack( outputImage, 0 );
 
             Deconvolution_m.DeconvolutionWrapper.GeneratePSFImage( generationParams, outputStack);

@@ -23,9 +23,9 @@ namespace ValbeVio.SVEnhancement.Deconvolution
     [Model(Name = "Deconvolution Procedure")]
     public class DeconvolutionRecipe : RecipeBase, ISerializable
     {
-        public Deconvolution.Deconvolution_m.PsfGenerationParams PSFParams;
+        public global::Deconvolution_m.PsfGenerationParams PSFParams;
         public Field PSFField;
-        public Deconvolution.Deconvolution_m.DeconvolutionAlgorithm Algorithm;
+        public global::Deconvolution_m.DeconvolutionAlgorithm Algorithm;
 
    
         /// <summary>
@@ -37,7 +37,7 @@ namespace ValbeVio.SVEnhancement.Deconvolution
 
         public DeconvolutionRecipe()
         {            
-            this.PSFParams = new Deconvolution.Deconvolution_m.PsfGenerationParams();
+            this.PSFParams = new global::Deconvolution_m.PsfGenerationParams();
             this.PSFParams.FillDefaults();
         }
 
@@ -66,7 +66,7 @@ namespace ValbeVio.SVEnhancement.Deconvolution
             
             if (null != other.PSFParams)
             {
-                this.PSFParams = new Deconvolution.Deconvolution_m.PsfGenerationParams(other.PSFParams);
+                this.PSFParams = new global::Deconvolution_m.PsfGenerationParams(other.PSFParams);
             }            
         }
 
@@ -173,10 +173,10 @@ namespace ValbeVio.SVEnhancement.Deconvolution
                         this.Name = (string)enumerator.Value;
                         break;
                     case "psfParams":
-                        this.PSFParams = (Deconvolution.Deconvolution_m.PsfGenerationParams)enumerator.Value;
+                        this.PSFParams = (global::Deconvolution_m.PsfGenerationParams)enumerator.Value;
                         break;
                     case "Algorithm":
-                        this.Algorithm = (Deconvolution.Deconvolution_m.DeconvolutionAlgorithm)enumerator.Value;
+                        this.Algorithm = (global::Deconvolution_m.DeconvolutionAlgorithm)enumerator.Value;
                         break;
 
                     case "Iterations":

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using ValbeVio.SVEnhancement.Deconvolution_m;
+using Deconvolution_m;
 
 namespace ValbeVio.SVEnhancement.Deconvolution
 {
@@ -94,9 +94,9 @@ namespace ValbeVio.SVEnhancement.Deconvolution
         protected void setParams(PsfGenerationParams psfParams)
         {
             // set other parameters
-            xResolutionInput.Value = psfParams.nx;
-            yResolutionInput.Value = psfParams.ny;
-            zResolutionInput.Value = psfParams.nz;
+            xResolutionInput.Value = psfParams.ImageWidth;
+            yResolutionInput.Value = psfParams.ImageHeight;
+            zResolutionInput.Value = psfParams.ImageDepth;
             // Any bitsPerPixel other than 8 selects the 16-bit entry, so saving back with
             // getParams writes 16 for it.
             imageDepthInput.SelectedIndex = psfParams.bitsPerPixel == 8 ? 0 : 1;
@@ -110,9 +110,9 @@ namespace ValbeVio.SVEnhancement.Deconvolution
             // example, a lambda below 200 or a numericAperture above 3 from a recipe makes this
             // method throw partway through.
             apertureInput.Value = (decimal)psfParams.numericAperture;
-            substanceRIInput.Value = (decimal)psfParams.ni;
-            sampleRIInput.Value = (decimal)psfParams.ns;
-            workingDistanceInput.Value = (decimal)psfParams.ti;
+            substanceRIInput.Value = (decimal)psfParams.RefractiveIndexImmersion;
+            sampleRIInput.Value = (decimal)psfParams.RefractiveIndexSample;
+            workingDistanceInput.Value = (decimal)psfParams.CoverslipThickness;
             wavelengthInput.Value = (decimal)psfParams.lambda;
             pixelSizeInput.Value = (decimal)psfParams.pixelSize;
             particleZPosInput.Value = (decimal)psfParams.particleAxialPosition;
@@ -121,18 +121,18 @@ namespace ValbeVio.SVEnhancement.Deconvolution
 
         protected void getParams(PsfGenerationParams psfParams)
         {
-            psfParams.nx = (int)xResolutionInput.Value;
-            psfParams.ny = (int)yResolutionInput.Value;
-            psfParams.nz = (int)zResolutionInput.Value;
+            psfParams.ImageWidth = (int)xResolutionInput.Value;
+            psfParams.ImageHeight = (int)yResolutionInput.Value;
+            psfParams.ImageDepth = (int)zResolutionInput.Value;
             // Index 0 is the "8-bit" item. An unselected combo (-1) falls through to 16.
             psfParams.bitsPerPixel = imageDepthInput.SelectedIndex == 0 ? 8 : 16;
             // An index of -1 (nothing selected) saves as HIGH, not LOW.
             psfParams.accuracy = accuracyLevelInput.SelectedIndex == 0 ? PsfAccuracy.LOW :
                 accuracyLevelInput.SelectedIndex == 1 ? PsfAccuracy.MEDIUM : PsfAccuracy.HIGH;
             psfParams.numericAperture = (double)apertureInput.Value;
-            psfParams.ni = (double)substanceRIInput.Value;
-            psfParams.ns = (double)sampleRIInput.Value;
-            psfParams.ti = (double)workingDistanceInput.Value;
+            psfParams.RefractiveIndexImmersion = (double)substanceRIInput.Value;
+            psfParams.RefractiveIndexSample = (double)sampleRIInput.Value;
+            psfParams.CoverslipThickness = (double)workingDistanceInput.Value;
             psfParams.lambda = (double)wavelengthInput.Value;
             psfParams.pixelSize = (double)pixelSizeInput.Value;
             psfParams.particleAxialPosition = (double)particleZPosInput.Value;
