@@ -43,7 +43,9 @@ namespace ValbeVio.SVEnhancement.Controls
 		public enum View
 		{
 			Create = 0,
-			Update, 
+			Update,
+			DeveloperMode = Create,
+			NonDeveloperMode = Update,
 		}
 
 		private EnhancementRecipe editingRecipe;
