@@ -6,7 +6,7 @@ namespace ValbeVio.Presentation
     /// <summary>
     /// 스타일들을 합친다.
     /// </summary>
-    public class TemplateStyles : ResourceDictionary
+    public partial class TemplateStyles : ResourceDictionary
     {
         /// <summary>
         /// Any dictionaries or styles it merges must be added by callers or markup, since the

@@ -93,7 +93,7 @@ namespace ValbeVio.Presentation.ViewModels
                 // The brush is updated even when the colour is unchanged, so that re-setting the
                 // same colour after bright-field mode restores the brush from white.
                 if (Synchronizer != null && Synchronizer.InvokeRequired)
-                    Synchronizer.Invoke(new Action(() => this.FillColorBrush.SetValue(SolidColorBrush.ColorProperty, this.channelColor)));
+                    Synchronizer.Invoke(new System.Action(() => this.FillColorBrush.SetValue(SolidColorBrush.ColorProperty, this.channelColor)));
                 else
                     this.FillColorBrush.SetValue(SolidColorBrush.ColorProperty, this.channelColor);
 
@@ -372,7 +372,7 @@ namespace ValbeVio.Presentation.ViewModels
         {
             if (Synchronizer != null && Synchronizer.InvokeRequired)
             {
-                Synchronizer.Invoke(new Action(() => refreshMasks()));
+                Synchronizer.Invoke(new System.Action(() => refreshMasks()));
                 return;
             }
 
@@ -394,7 +394,7 @@ namespace ValbeVio.Presentation.ViewModels
                 this.masks.Remove(item);
 
             int alreadyHad = 0;
-            for (int i = 0; i < fieldMasks.Count; i++)
+            for (int i = 0; i < fieldMasks.Length; i++)
             {
 
                 Image toCheck = fieldMasks[i];

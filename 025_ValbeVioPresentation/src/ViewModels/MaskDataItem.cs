@@ -162,7 +162,7 @@ namespace ValbeVio.Presentation.ViewModels
             get
             {
                 return MaskImage.Field.GetMasks(Parent.Index).Contains(MaskImage) ?
-                    MaskImage.Field.GetMasks(Parent.Index).IndexOf(MaskImage) : this.lastIndex;
+                    Array.IndexOf(MaskImage.Field.GetMasks(Parent.Index), MaskImage) : this.lastIndex;
             }
         }
         public String Bitness
