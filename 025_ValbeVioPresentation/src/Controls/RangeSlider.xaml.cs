@@ -65,6 +65,9 @@ namespace ValbeVio.Presentation.Controls
             }
         }
 
+        /// <summary>Set by XAML that asks for outline dragging; the slider reads nothing from it.</summary>
+        public bool OutlineDragging { get; set; }
+
         #region Properties
 
         //These are separated from the dependency properties to make outside calls cleaner.
