@@ -27,6 +27,12 @@ namespace DRAREMEX.ClassifierToolWrapper
                 else
                     return MachineLearningWrapper.ClassifierTypes.RandomForest;
             }
+            set
+            {
+                if (wrappedData == null)
+                    throw new InvalidOperationException("Native structure is null");
+                ClassifierToolCLI.Utility.Classifier_ClassifierType_set(wrappedData, ClassifierToolCLI.Utility.ConvertManagedToNativeType(value));
+            }
         }
         public int TotalFeatures
         {

@@ -8,7 +8,7 @@ using DRAREMEX.ClassifierToolCLI;
 using DRAREMEX.MachineLearningWrapper;
 namespace DRAREMEX.ClassifierToolWrapper
 {
-    unsafe public class Parameters : IDisposable
+    unsafe public partial class Parameters : IDisposable
     {
         #region Data Members
         private bool isDisposed = false;

@@ -12,7 +12,7 @@ namespace DRAREMEX.PixelClassifierWrapper
     /// <summary>
     /// Not every setter has a getter; MinimumSigma is the only one that can be read back.
     /// </summary>
-    unsafe public class Parameters : IDisposable
+    unsafe public partial class Parameters : IDisposable
     {
         #region Data Members
         private bool isDisposed = false;

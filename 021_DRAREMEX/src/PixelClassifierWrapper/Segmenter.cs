@@ -26,6 +26,13 @@ namespace DRAREMEX.PixelClassifierWrapper
                 else
                     return false;
             }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if (wrappedData == null)
+                    throw new InvalidOperationException("Native structure is null");
+                DRAREMEX.PixelClassifierToolCLI.Utility.Segmenter_lowMemoryMode_set(wrappedData, value);
+            }
         }
 
         public bool Trained
@@ -52,6 +59,12 @@ namespace DRAREMEX.PixelClassifierWrapper
                     return DRAREMEX.ClassifierToolCLI.Utility.ConvertNativeToManagedType(DRAREMEX.PixelClassifierToolCLI.Utility.Segmenter_ClassifierType_get(wrappedData));
                 else
                     return DRAREMEX.MachineLearningWrapper.ClassifierTypes.RandomForest;
+            }
+            set
+            {
+                if (wrappedData == null)
+                    throw new InvalidOperationException("Native structure is null");
+                DRAREMEX.PixelClassifierToolCLI.Utility.Segmenter_ClassifierType_set(wrappedData, DRAREMEX.ClassifierToolCLI.Utility.ConvertManagedToNativeType(value));
             }
         }
 
