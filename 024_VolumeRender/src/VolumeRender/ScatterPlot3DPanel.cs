@@ -22,23 +22,27 @@ namespace VolumeRender
 			FinalizePanel();
 		}
 
-		public string XMeasurement
+		public unsafe string XMeasurement
 		{
 			get { return xMeasurement; }
+			set { xMeasurement = value; Module1.SetScatterLabel(plotObj, 0, value); }
 		}
 
-		public string YMeasurement
+		public unsafe string YMeasurement
 		{
 			get { return yMeasurement; }
+			set { yMeasurement = value; Module1.SetScatterLabel(plotObj, 1, value); }
 		}
 
-		public string ZMeasurement
+		public unsafe string ZMeasurement
 		{
 			get { return zMeasurement; }
+			set { zMeasurement = value; Module1.SetScatterLabel(plotObj, 2, value); }
 		}
 
 		public unsafe bool EllipseControlsEnabled
 		{
+			get { return Module1.IsGatingEnabled(plotObj); }
 			set
 			{
 				Module1.SetGatingEnabled(plotObj, value);
