@@ -10,6 +10,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using DravoNia.Imaging;
+using Image = DravoNia.Imaging.Image;
 
 /// <summary>Managed state of a native object that the renderer can draw.</summary>
 internal abstract class NativeLayer
