@@ -258,7 +258,7 @@ namespace DravoNia.Imaging
         /// </summary>
         /// <param name="image"></param>
         /// <returns></returns>
-        public static SVImage GetSVImage(this Image image, int z, int t)
+        public static SVImage GetSVImage(this Image image, int z = 0, int t = 0)
         {
             IPixelRowSource nativeImage = Cache.Get(image, z, t);
             // A row-wise entry in this slot is written back to the image and dropped before the
@@ -342,7 +342,7 @@ namespace DravoNia.Imaging
             }
         }
 
-        public static void ClearCachedSVImage(this Image image, int z, int t, bool writeBack)
+        public static void ClearCachedSVImage(this Image image, int z, int t, bool writeBack = true)
         {
             IPixelRowSource nativeImage = Cache.Get(image, z, t);
             if (nativeImage == null) return;
@@ -358,7 +358,7 @@ namespace DravoNia.Imaging
             Cache.Remove(image, z, t);
         }
 
-        public static void ClearCachedSVImage(this Image output, bool writeBack)
+        public static void ClearCachedSVImage(this Image output, bool writeBack = true)
         {
            
             // Clears every z and t in the extent, one slot at a time.

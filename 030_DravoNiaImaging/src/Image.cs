@@ -21,7 +21,7 @@ namespace DravoNia.Imaging
     /// in fs. An alias shares its source's frame sets and sees only a Z/T subrange.
     /// </summary>
     [Model]
-    public sealed class Image : FourDimensional, ICloneable, Interfaces.IImage
+    public sealed partial class Image : FourDimensional, ICloneable, Interfaces.IImage
     {
         public bool Protected;
         public const string CREATION_TYPE_TAG = "CreationType";

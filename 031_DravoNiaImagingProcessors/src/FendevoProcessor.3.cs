@@ -2,8 +2,6 @@ namespace DravoNia.Imaging.Processors
 {
 	using System;
 	using System.Collections;
-	using DravoNia.Framework;
-	using DravoNia.Framework2;
 
 	using DravoNia.Modeling;
 	using DravoNia.Modeling.Documentation;
@@ -57,7 +55,7 @@ namespace DravoNia.Imaging.Processors
 			Image m3 = null;
 			// m3 holds what remains once the acceptable objects are removed. Only this remainder
 			// is passed to the large-seed partition.
-			Subtract(m1, m2, ref m3);
+			Subtract(m1, m2, ref m3, FENDEVO.ArithmeticScheme.Clip);
 
 			Image m4 = null;
 			// m4 is shaped like m3 and receives the partition result plane by plane.
@@ -91,7 +89,7 @@ namespace DravoNia.Imaging.Processors
             GreaterThan(labeling4Out, 0, ref m4_repeat_areaFiltered);
 			// The pieces from the large-seed pass that are still outside sizeRange go on to the
 			// small-seed pass.
-			Subtract(m4, m4_repeat_areaFiltered, ref m5);
+			Subtract(m4, m4_repeat_areaFiltered, ref m5, FENDEVO.ArithmeticScheme.Clip);
 
 			Image m7 = null;
 			FENDEVOManagedInterface.PrepOutput(m5, ref m7);
@@ -117,7 +115,7 @@ namespace DravoNia.Imaging.Processors
             GreaterThan(labeling4Out, 0, ref m7_repeat_areaFiltered);
 			// Whatever is still outside sizeRange after the small-seed pass goes to the
 			// adaptive-seed pass.
-			Subtract(m7, m7_repeat_areaFiltered, ref m8);
+			Subtract(m7, m7_repeat_areaFiltered, ref m8, FENDEVO.ArithmeticScheme.Clip);
 
 			Image m9 = null;
 			FENDEVOManagedInterface.PrepOutput(m8, ref m9);

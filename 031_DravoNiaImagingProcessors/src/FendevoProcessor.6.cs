@@ -3,7 +3,6 @@ using System;
 using DravoNia.Imaging;
 using FENDEVO;
 using DravoNia.Modeling;
-using DravoNia.Modeling.Drawing;
 using DravoNia.Modeling.Documentation;
 
 namespace DravoNia.Imaging.Processors

@@ -4,10 +4,8 @@ using System.Linq;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Modeling.Documentation;
-using DravoNia.Modeling.Serialization;
 using DravoNia.Utility;
 using System.ComponentModel;
-using DravoNia.Imaging.Measurements;
 
 using FENDEVO;
 

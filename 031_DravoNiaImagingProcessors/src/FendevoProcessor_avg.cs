@@ -3,6 +3,7 @@ using Microsoft.Win32.SafeHandles;
 
 using DravoNia.Imaging;
 using DravoNia.Modeling;
+using Documentation = DravoNia.Modeling.Documentation;
 using FENDEVO;
 
 
@@ -17,14 +18,14 @@ namespace DravoNia.Imaging.Processors
 		/// </summary>
 		public void BinomialFilter(Image input, int kernelSize, ref Image output, int t, int tLen, int z, int zLen)
 		{
-			base.CheckImage(input, t, tLen, z, zLen);
+			CheckImage(input, t, tLen, z, zLen);
 			// PrepOutput runs before the output offsets are read, since it may create or resize
 			// output and so change where the range is stored.
-			base.PrepOutput(input, ref output, t, tLen, z, zLen);
+			PrepOutput(input, ref output, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
 			int t3, z3;
-			base.GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
+			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
 			// One native buffer per image is created before the loops and reused for every slice,
 			// so all slices of an image must share its width, height and precision.
 			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
@@ -61,9 +62,9 @@ namespace DravoNia.Imaging.Processors
 
 		public void Histogram(Image input, SVRoi roi, ref SVHistogram result, int minVal, int maxVal, float lower, float upper, int t, int tLen, int z, int zLen)
 		{
-			base.CheckImage(input, t, tLen, z, zLen);
+			CheckImage(input, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
 			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				for (int i = 0; i < zLen; i++)
@@ -89,9 +90,9 @@ namespace DravoNia.Imaging.Processors
 
 		public void Histogram(Image input, ref SVHistogram result, int minVal, int maxVal, float lower, float upper, int t, int tLen, int z, int zLen)
 		{
-			base.CheckImage(input, t, tLen, z, zLen);
+			CheckImage(input, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
 			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				for (int i = 0; i < zLen; i++)
@@ -116,13 +117,13 @@ namespace DravoNia.Imaging.Processors
 		{
 			// CheckImages covers both input and mask over the same range, so the mask must have at
 			// least as many planes and time points as are read from the input.
-			base.CheckImages(input, mask, t, tLen, z, zLen);
+			CheckImages(input, mask, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
 			int t3, z3;
 			// The mask gets its own offsets because it is read slice by slice alongside the input
 			// and may store the range at other positions.
-			base.GetOffsets(mask, t, tLen, z, zLen, out t3, out z3);
+			GetOffsets(mask, t, tLen, z, zLen, out t3, out z3);
 			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				using (SVImage sVImage2 = new SVImage(mask.Width, mask.Height, mask.Precision))
@@ -151,11 +152,11 @@ namespace DravoNia.Imaging.Processors
 
 		public void Histogram(Image input, Image mask, ref SVHistogram result, int minVal, int maxVal, float lower, float upper, bool weighted, int t, int tLen, int z, int zLen)
 		{
-			base.CheckImages(input, mask, t, tLen, z, zLen);
+			CheckImages(input, mask, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
 			int t3, z3;
-			base.GetOffsets(mask, t, tLen, z, zLen, out t3, out z3);
+			GetOffsets(mask, t, tLen, z, zLen, out t3, out z3);
 			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				using (SVImage sVImage2 = new SVImage(mask.Width, mask.Height, mask.Precision))
@@ -186,12 +187,12 @@ namespace DravoNia.Imaging.Processors
 		/// </summary>
 		public void HistogramEqualize(Image input, ref Image output, int t, int tLen, int z, int zLen)
 		{
-			base.CheckImage(input, t, tLen, z, zLen);
-			base.PrepOutput(input, ref output, t, tLen, z, zLen);
+			CheckImage(input, t, tLen, z, zLen);
+			PrepOutput(input, ref output, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
 			int t3, z3;
-			base.GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
+			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
 			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
@@ -218,12 +219,12 @@ namespace DravoNia.Imaging.Processors
 
 		public void HistogramEqualize(Image input, int numDataPoints, ref Image output, int t, int tLen, int z, int zLen)
 		{
-			base.CheckImage(input, t, tLen, z, zLen);
-			base.PrepOutput(input, ref output, t, tLen, z, zLen);
+			CheckImage(input, t, tLen, z, zLen);
+			PrepOutput(input, ref output, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
 			int t3, z3;
-			base.GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
+			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
 			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
@@ -250,12 +251,12 @@ namespace DravoNia.Imaging.Processors
 
 		public void HistogramNormalization2nd(Image input, ref Image output, int t, int tLen, int z, int zLen)
 		{
-			base.CheckImage(input, t, tLen, z, zLen);
-			base.PrepOutput(input, ref output, t, tLen, z, zLen);
+			CheckImage(input, t, tLen, z, zLen);
+			PrepOutput(input, ref output, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
 			int t3, z3;
-			base.GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
+			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
 			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
@@ -287,12 +288,12 @@ namespace DravoNia.Imaging.Processors
 		/// </summary>
 		public void AddGaussianNoise(Image input, int mean, int stddev, ref Image output, int t, int tLen, int z, int zLen)
 		{
-			base.CheckImage(input, t, tLen, z, zLen);
-			base.PrepOutput(input, ref output, t, tLen, z, zLen);
+			CheckImage(input, t, tLen, z, zLen);
+			PrepOutput(input, ref output, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
 			int t3, z3;
-			base.GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
+			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
 			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
@@ -316,18 +317,18 @@ namespace DravoNia.Imaging.Processors
 		/// </summary>
 		public void Subtract(Image input1, Image input2, ref Image output, FENDEVO.ArithmeticScheme scheme, int t, int tLen, int tFreq, int z, int zLen, int zFreq)
 		{
-			base.CheckImages(input1, input2, t, tLen, z, zLen);
-			base.PrepOutput(input1, ref output, t, tLen, z, zLen);
+			CheckImages(input1, input2, t, tLen, z, zLen);
+			PrepOutput(input1, ref output, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input1, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input1, t, tLen, z, zLen, out t2, out z2);
 			int t3, z3;
 			// Offsets are taken separately for each image because input1, input2 and output may
 			// each map the same t and z range to different stored positions.
-			base.GetOffsets(input2, t, tLen, z, zLen, out t3, out z3);
+			GetOffsets(input2, t, tLen, z, zLen, out t3, out z3);
 			int t4, z4;
 			// The output offsets come from output itself, after PrepOutput, since PrepOutput may
 			// have sized output to the requested range only.
-			base.GetOffsets(output, t, tLen, z, zLen, out t4, out z4);
+			GetOffsets(output, t, tLen, z, zLen, out t4, out z4);
 			using (SVImage sVImage = new SVImage(input1.Width, input1.Height, input1.Precision))
 			{
 				using (SVImage sVImage2 = new SVImage(input2.Width, input2.Height, input2.Precision))
@@ -372,12 +373,12 @@ namespace DravoNia.Imaging.Processors
 		/// </summary>
 		public void PixelAnd(Image input1, int c, ref Image output, int t, int tLen, int tFreq, int z, int zLen, int zFreq)
 		{
-			base.CheckImage(input1, t, tLen, z, zLen);
-			base.PrepOutput(input1, ref output, t, tLen, z, zLen);
+			CheckImage(input1, t, tLen, z, zLen);
+			PrepOutput(input1, ref output, t, tLen, z, zLen);
 			int t2, z2;
-			base.GetOffsets(input1, t, tLen, z, zLen, out t2, out z2);
+			GetOffsets(input1, t, tLen, z, zLen, out t2, out z2);
 			int t3, z3;
-			base.GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
+			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
 			using (SVImage sVImage = new SVImage(input1.Width, input1.Height, input1.Precision))
 			{
 				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))

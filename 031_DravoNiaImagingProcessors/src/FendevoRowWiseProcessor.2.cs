@@ -1,5 +1,6 @@
 using System;
 using DravoNia.Modeling;
+using Documentation = DravoNia.Modeling.Documentation;
 using FENDEVO;
 using System.ComponentModel;
 

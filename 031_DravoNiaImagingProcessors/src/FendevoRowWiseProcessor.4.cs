@@ -5,7 +5,6 @@ using DravoNia.Modeling.Documentation;
 using DravoNia.Imaging;
 using FENDEVO;
 
-using Operator = DravoNia.Modeling.OperatorAttribute;
 using Param = DravoNia.Modeling.InputAttribute;
 using Workspace = DravoNia.Modeling.InputAttribute;
 

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using FENDEVO;
 using DravoNia.Modeling;
 using DravoNia.Imaging;
-using DravoNia.Imaging.Compositing;
 using DravoNia.Modeling.Documentation;
 using DravoNia.Utility;
 
@@ -610,7 +609,7 @@ namespace DravoNia.Imaging.Processors
             // GetDeviceMax is called on input before the null check on the next line is reached.
             // If the device maximum is not available, the image precision is used as the bit
             // depth.
-            if (!input.GetDeviceMax(out depth))
+            if (!ImagingUtility.GetDeviceMax(input, ref depth))
             {
                 depth = input != null ? input.Precision : 0;
             }
@@ -727,7 +726,7 @@ namespace DravoNia.Imaging.Processors
             {
                 // Default masks are appended until the index exists. If maskIndex is already
                 // within range, nothing is added.
-                while (input.GetMasks(channelIndex).Count <= maskIndex)
+                while (input.GetMasks(channelIndex).Length <= maskIndex)
                     input.AddMask(input.CreateDefaultMask(channelIndex), channelIndex);
             }
         }
@@ -757,7 +756,7 @@ namespace DravoNia.Imaging.Processors
             }
             if (maskIndex >= 0)
             {
-                while (input.GetMasks(channelIndex).Count < maskIndex)
+                while (input.GetMasks(channelIndex).Length < maskIndex)
                     input.AddMask(input.CreateDefaultMask(channelIndex), channelIndex);
                 // The padding above lets maskIndex equal the count, which makes the insert an
                 // append. A negative maskIndex makes this a channel insert, even when channelIndex

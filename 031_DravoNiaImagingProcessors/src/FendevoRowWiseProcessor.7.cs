@@ -5,13 +5,6 @@ using DravoNia.Utility;
 using DravoNia.Modeling;
 using DravoNia.Utility.Values;
 using SVRowWiseImageProcessor = FENDEVO.SVRowWiseImageProcessor;
-using SVIkonaArray = GarraNor.SVIkonaArray;
-using SVIkonaImage = GarraNor.SVIkonaImage;
-using SVPointF = GarraNor.SVPointF;
-using SVPoint = GarraNor.SVPoint;
-using SVRegion = GarraNor.SVRegion;
-using SVRectangle = GarraNor.SVRectangle;
-using SVRange = GarraNor.SVRange;
 
 namespace DravoNia.Imaging.Processors
 {
@@ -286,15 +279,15 @@ namespace DravoNia.Imaging.Processors
                 // The three checks run in order from strongest to weakest. A full computation wins
                 // first, then formatting without evaluation. Syntax validity is only a last gate,
                 // and when it passes, the value is kept exactly as entered.
-                case UserVariable.UserVariableType.Number:
+                case UserVariable.UserVariableType.Expression:
                     // Compute the value if it is parsable; overwrite old value if this is the case.
                     // Otherwise, at least ensure that the entry's syntax is valid; or else return error.
-                    if (FormulaUtil.TryParseAndCompute(value, ref formatNoMath_, null))
+                    if (FormulaUtil.TryParseAndCompute(value, out formatNoMath_, null))
                     {
                         // Successful calculation; overwrite.
                         value = formatNoMath_;
                     }
-                    else if (FormulaUtil.TryFormatNoMath(value, ref formatNoMath_))
+                    else if (FormulaUtil.TryFormatNoMath(value, out formatNoMath_))
                     {
                         // Formatted successfully; overwrite.
                         value = formatNoMath_;
@@ -314,13 +307,13 @@ namespace DravoNia.Imaging.Processors
                     break;
                 // Any tuple input is discarded and replaced by "0", so no tuple value entered here
                 // ever survives validation.
-                case UserVariable.UserVariableType.Tuple:
+                case UserVariable.UserVariableType.FieldMeasure:
                     value = "0"; // Must be default for tuple for now.
                     break;
                 // A bool check is attempted first so that "True" and "False" are accepted as they
                 // are. The float parse runs only afterwards, which means text such as "1" or "0.0"
                 // is treated as numeric truthiness.
-                case UserVariable.UserVariableType.Bool:
+                case UserVariable.UserVariableType.Boolean:
                     // Allow bool or float; integer range; bool integer value stored
                     // even if parsed from float.
                     if (bool.TryParse(value, out boolValueBool_))

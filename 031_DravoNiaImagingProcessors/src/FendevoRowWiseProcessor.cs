@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-using DravoNia.Imaging.ImageTools;
 using DravoNia.Modeling;
 using DravoNia.Modeling.Documentation;
 using DravoNia.Utility;
@@ -397,12 +396,12 @@ namespace DravoNia.Imaging.Processors
              Ignore = false)]
         [Help(HelpLocationImageOps)]
         public void ConvertRgbToHsi(
-            DravoNia.Modeling.Image R,
-            DravoNia.Modeling.Image G,
-            DravoNia.Modeling.Image B,
-            ref DravoNia.Modeling.Image H,
-            ref DravoNia.Modeling.Image S,
-            ref DravoNia.Modeling.Image I
+            DravoNia.Imaging.Image R,
+            DravoNia.Imaging.Image G,
+            DravoNia.Imaging.Image B,
+            ref DravoNia.Imaging.Image H,
+            ref DravoNia.Imaging.Image S,
+            ref DravoNia.Imaging.Image I
             )
         {
             FENDEVO.SVRowWiseImage Rimage = FENDEVOManagedInterface.GetSVRowWiseImage(R, 0, 0);
