@@ -1,0 +1,76 @@
+using System;
+using DravoNia.Imaging;
+using DravoNia.Imaging.Processors;
+using DravoNia.Modeling;
+using FENDEVO;
+using Xunit;
+
+namespace ValbeVio.Tests.Processors
+{
+    /// <summary>Operators run as the program runs them: extracted by ID and invoked through a model manager.</summary>
+    public class OperatorTests
+    {
+        static Image Plane(int w, params byte[] pixels)
+        {
+            var img = new Image(null, w, pixels.Length / w, 1, 1, 8);
+            img.SetPixels(0, 0, pixels);
+            return img;
+        }
+
+        /// <summary>Invokes the operator with the given arguments; the output (a ref Image) comes back at outputIndex.</summary>
+        static Image Run(Type bindings, string id, int outputIndex, params object[] args)
+        {
+            IOperator op = RemotingProxyOperator.ExtractOp(new Guid(id), bindings);
+            using (var mm = new TransientModelManager(new TransientResourceManager()))
+                mm.Invoke(op, args);
+            var output = (Image)args[outputIndex];
+            output.ClearCachedSVImage();
+            return output;
+        }
+
+        static byte[] Pixels(Image img) => img.GetPixels(0, 0);
+
+        [Fact]
+        public void SubtractClipsAtZero()
+        {
+            Image a = Plane(3, 10, 200, 50), b = Plane(3, 20, 100, 50);
+            Image output = Run(typeof(FendevoRowWiseProcessor), "b0d0fc00-43b1-11db-b803-001111211d25", 2, a, b, Plane(3, 0, 0, 0), ArithmeticScheme.Clip);
+            Assert.Equal(new byte[] { 0, 100, 0 }, Pixels(output));
+        }
+
+        [Fact]
+        public void BetweenThresholdsMarksTheBand()
+        {
+            Image output = Run(typeof(FendevoRowWiseProcessor), "afa489f0-43b1-11db-a308-001111211d25", 3, Plane(4, 5, 10, 20, 30), 10, 20, Plane(4, 0, 0, 0, 0));
+            Assert.Equal(new byte[] { 0, 255, 255, 0 }, Pixels(output));
+        }
+
+        [Fact]
+        public void Dilate3x3GrowsAPixel()
+        {
+            Image input = Plane(3, 0, 0, 0, 0, 255, 0, 0, 0, 0);
+            Image output = Run(typeof(FendevoRowWiseProcessor), "b8c767f0-43b1-11db-840d-001111211d25", 1, input, Plane(3, new byte[9]));
+            Assert.All(Pixels(output), p => Assert.Equal(255, p));
+        }
+
+        [Fact]
+        public void Labeling4NumbersSeparateObjects()
+        {
+            Image mask = Plane(4, 255, 0, 0, 255, 255, 0, 0, 255);
+            Image output = Run(typeof(FendevoRowWiseProcessor), "a91acd5e-43b1-11db-aa09-001111211d25", 1, mask, Plane(4, new byte[8]), false);
+            byte[] p = Pixels(output);
+            Assert.Equal(p[0], p[4]);
+            Assert.Equal(p[3], p[7]);
+            Assert.NotEqual(p[0], p[3]);
+            Assert.Equal(0, p[1]);
+        }
+
+        [Fact]
+        public void MeanFilterAveragesTheNeighbourhood()
+        {
+            Image input = Plane(3, 0, 0, 0, 0, 90, 0, 0, 0, 0);
+            Image output = Run(typeof(FendevoRowWiseProcessor), "7f9b805c-8281-4e6a-8295-6a5068f5d59c", 3, input, 1, 1, Plane(3, new byte[9]));
+            Assert.Equal(10, Pixels(output)[4]);
+        }
+    }
+}
