@@ -22,11 +22,11 @@ namespace ValbeVio.Tests.Fendevo
         }
 
         [Fact]
-        public void LowerThresholdKeepsPixelsAtOrAboveTheThreshold()
+        public void LowerThresholdKeepsPixelsBelowTheThreshold()
         {
             SVImage output = new SVImage(3, 1, 8);
             SVImageProcessor.Default.LowerThreshold(Image(3, 5, 10, 20), 10, output);
-            Assert.Equal(new byte[] { 0, 255, 255 }, output.GetData());
+            Assert.Equal(new byte[] { 255, 0, 0 }, output.GetData());
         }
 
         [Fact]
