@@ -200,7 +200,16 @@ namespace DravoNia.Recipe
         // existing recipes in the workflow system that need to be overwritten
         UserUpdated,
         // user created
-        UserCreated
+        UserCreated,
+        None,
+        Cad,
+        Region,
+        FactoryRecipe,
+        UpdateRecipe,
+        Rencent,
+        Super,
+        MANUAL,
+        FROM_WIZARD
     }
 
     public interface IUpdatableRecipe : IRecipe, IModel, ICloneable
