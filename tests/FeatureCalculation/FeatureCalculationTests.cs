@@ -1,0 +1,43 @@
+using Xunit;
+using DravoNia.Measurement.FeatureCalculation;
+
+namespace ValbeVio.Tests.FeatureCalculation
+{
+    public class FeatureCalculationTests
+    {
+        static readonly float[] Profile = { 0, 0, 9, 0, 0, 5, 5, 5, 0, 0 };
+
+        [Fact]
+        public void AverageFilterShrinksItsWindowAtTheBorders()
+        {
+            float[] avg = SV1DImageProcessor.AverageFilter1D(new float[] { 3, 6, 9, 12, 15 }, 3);
+            Assert.Equal(new float[] { 4.5f, 6, 9, 12, 13.5f }, avg);
+        }
+
+        [Fact]
+        public void ErodeTakesTheWindowMinimumAndCloseRemovesANarrowPeak()
+        {
+            Assert.Equal(new float[] { 0, 0, 0, 0, 0, 0, 5, 0, 0, 0 }, SV1DImageProcessor.Morph_Erode1D(Profile, 3));
+            // erosion then dilation: the one-sample peak goes, the three-sample plateau stays
+            Assert.Equal(new float[] { 0, 0, 0, 0, 0, 5, 5, 5, 0, 0 }, SV1DImageProcessor.Morph_Close1D(Profile, 3));
+        }
+
+        [Fact]
+        public void FiltersRefuseAKernelLongerThanTheInput()
+        {
+            Assert.Null(SV1DImageProcessor.AverageFilter1D(new float[] { 1, 2 }, 3));
+            Assert.Null(SV1DImageProcessor.Morph_Open1D(new float[] { 1, 2 }, 3));
+        }
+
+        [Fact]
+        public void TimeSeriesBasicFeaturesOfAKnownProfile()
+        {
+            double[] series = { 100, 2, 4, 6, 8, 100 };
+            SVCellFeatureMgr.CalculateTimeSeriesBasicFeautures(series, 1, 4, out double max, out double min, out double mean, out double contrast);
+            Assert.Equal(8, max);
+            Assert.Equal(2, min);
+            Assert.Equal(5, mean);
+            Assert.Equal(6, contrast);
+        }
+    }
+}
