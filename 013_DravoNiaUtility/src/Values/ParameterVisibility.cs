@@ -1,19 +1,20 @@
 namespace DravoNia.Utility.Values
 {
-    /// <summary>
-    /// Who may see a recipe or parameter, ordered from hidden to everything. -1 (Hide) hides the
-    /// recipe itself; REPORT_HIDDEN is 0, and anything above it counts as advanced for a parameter.
-    /// </summary>
-    public enum ParameterVisibility
-    {
-        Hide = -1,
-        None = 0,
-        REPORT_HIDDEN = 0,
-        Primary = 1,
-        Default = 2,
-        Advanced = 3,
-        ALWAYS_VISIBLE = 3,
-        FullByPriority = 4,
-        All = 5,
-    }
+	/// <summary>
+	/// Who sees a recipe parameter. Levels above None are shown when they are at most the current
+	/// view level, so lower levels are more basic: All and ALWAYS_VISIBLE show everywhere,
+	/// Advanced only in the advanced view. Hide and REPORT_HIDDEN are never shown.
+	/// </summary>
+	public enum ParameterVisibility
+	{
+		Hide = -2,
+		REPORT_HIDDEN = -1,
+		None = 0,
+		ALWAYS_VISIBLE = 1,
+		All = 2,
+		Primary = 3,
+		Default = 4,
+		FullByPriority = 5,
+		Advanced = 6,
+	}
 }
