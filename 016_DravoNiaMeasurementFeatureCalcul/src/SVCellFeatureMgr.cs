@@ -417,8 +417,8 @@ namespace DravoNia.Measurement.FeatureCalculation
             double tmpValue1, tmpValue2;
 
             v = 0;
-            tmpValue1 = basicFeatures[objIdx, setup.maskType1FeatIdx, setup.maskType1FeatIdx];
-            tmpValue2 = basicFeatures[objIdx, setup.maskType2FeatIdx, setup.maskType2FeatIdx];
+            tmpValue1 = basicFeatures[objIdx, setup.maskType1Idx, setup.maskType1FeatIdx];
+            tmpValue2 = basicFeatures[objIdx, setup.maskType2Idx, setup.maskType2FeatIdx];
             switch (setup.operationType)
             {
                 case OperationType_e.ADD:

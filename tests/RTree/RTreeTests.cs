@@ -45,21 +45,21 @@ namespace ValbeVio.Tests.RTree
         }
 
         [Fact]
-        public void PruningASplitMergesItsLeavesAndRecoverRestoresThem()
+        public void PruningASplitMakesItALeafAndRecoverRestoresIt()
         {
             RTree tree = Build();
-            int leaves = tree.getNumTerminalNodes();
             int split = -1;
             for (int i = 0; i < tree.NumNodesInTree && split < 0; i++)
                 if (!tree[i].IsTerminalNode && tree[i].LeftChild.IsTerminalNode && tree[i].RightChild.IsTerminalNode)
                     split = i;
 
             Assert.True(tree.PruneRTreeNode(split, true));
-            Assert.Equal(leaves - 1, tree.getNumTerminalNodes());
+            Assert.True(tree[split].IsTerminalNode);
+            Assert.Equal(2, tree.NumPrunedNodes);
             Assert.True(tree.CurrentErrorRate > 0);
 
             Assert.True(tree.RecoverAllNodes());
-            Assert.Equal(leaves, tree.getNumTerminalNodes());
+            Assert.False(tree[split].IsTerminalNode);
             Assert.Equal(0.0, tree.CurrentErrorRate);
         }
 
