@@ -1,44 +1,22 @@
-using System.IO;
+using System.Linq;
 using Xunit;
 using DravoNia.Recipe;
-using DravoNia.Utility;
 
 namespace ValbeVio.Tests.Recipe
 {
     public class RecipeTests
     {
         [Fact]
-        public void RecipeListSavedAsRecipeFileLoadsHeaderThenPayload()
+        public void RecipeListRevertsToItsSnapshotOnce()
         {
             var list = new RecipeList("Outer");
-            list.ApplicationName = "Counting";
-            list.Add(new RecipeList("Inner"));
-            var recipe = new SuperRecipe(list);
-            recipe.memoText = "memo";
-            recipe.recipeGeneratedType = RecipeGeneratedType.UserCreated;
-            string path = Path.GetTempFileName();
-            try
-            {
-                recipe.Save(path, CompressionType.None);
+            list.Add(new RecipeList("A"));
+            Assert.True(list.TakeSnapshot(null));
+            list.Add(new RecipeList("B"));
 
-                SuperRecipe loaded = SuperRecipe.Load(path, true);
-                // header only so far
-                Assert.False(loaded.Loaded);
-                Assert.Equal("Outer", loaded.Name);
-                Assert.Equal("Counting", loaded.ApplicationName);
-                Assert.Equal("memo", loaded.memoText);
-                Assert.Equal(RecipeGeneratedType.UserCreated, loaded.recipeGeneratedType);
-
-                // the payload is read on first use
-                IRecipe[] subs = loaded.SubRecipes;
-                Assert.True(loaded.Loaded);
-                Assert.Single(subs);
-                Assert.Equal("Inner", subs[0].Name);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+            Assert.True(list.RestoreSnapshot());
+            Assert.Equal(new[] { "A" }, list.SubRecipes.Select(r => r.Name));
+            Assert.False(list.RestoreSnapshot());
         }
 
         [Fact]
