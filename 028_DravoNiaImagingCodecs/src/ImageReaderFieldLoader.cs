@@ -17,6 +17,7 @@ namespace DravoNia.Imaging.Codecs {
   using DravoNia.Imaging.Codecs.Embedded;
 
   using CreationType = DravoNia.Imaging.Objects.CreationType;
+  using Image = DravoNia.Imaging.Image;
 
   public class ImageReaderFieldLoader : ILoadInfo {
     internal static LogMessenger Msg = new LogMessenger("ImageReaderFieldLoader");
@@ -797,7 +798,7 @@ namespace DravoNia.Imaging.Codecs {
         return channelMask;
       int channel = -1;
       int maskidx = -1;
-      if (ImagingUtility.LookupChannelMaskIndices(fov, mask, out channel, out maskidx)) {
+      if (ImagingUtility.LookupChannelMaskIndices(fov, mask, ref channel, ref maskidx)) {
         channelMask = new ChannelMaskPair(channel, maskidx);
         cache[mask] = channelMask;
       }

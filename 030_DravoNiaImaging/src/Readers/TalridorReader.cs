@@ -342,7 +342,7 @@ namespace DravoNia.Imaging.Readers
                     using (MemoryStream ms = new MemoryStream(cdsbuf))
                     {
                         tags = TypeUtil.Deserialize(ms, ErrorPolicy.Null) as string[];
-                        meta.FovTagSheets = tags.Slice(FileFovCount);
+                        meta.FovTagSheets = ArrayUtil.Slice(tags, FileFovCount);
                         meta.LayerTags = new List<IDictionary>();
                         for (int i = FileFovCount; i < tags.Length; i++) meta.LayerTags.Add(StringUtil.Parse(tags[i]));
                     }
@@ -585,7 +585,7 @@ namespace DravoNia.Imaging.Readers
             return true;
         }
 
-        public override IEnumerable<ImageReader.RowData> GetRowBundleIter(int y, int z, int t, int c)
+        public override IEnumerable<RowData> GetRowBundleIter(int y, int z, int t, int c)
         {
             int height = Info.Height;
             byte[] data, rdata;
