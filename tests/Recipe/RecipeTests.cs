@@ -1,0 +1,36 @@
+using System.Linq;
+using Xunit;
+using DravoNia.Recipe;
+
+namespace ValbeVio.Tests.Recipe
+{
+    public class RecipeTests
+    {
+        [Fact]
+        public void RecipeListRevertsToItsSnapshotOnce()
+        {
+            var list = new RecipeList("Outer");
+            list.Add(new RecipeList("A"));
+            Assert.True(list.TakeSnapshot(null));
+            list.Add(new RecipeList("B"));
+
+            Assert.True(list.RestoreSnapshot());
+            Assert.Equal(new[] { "A" }, list.SubRecipes.Select(r => r.Name));
+            Assert.False(list.RestoreSnapshot());
+        }
+
+        [Fact]
+        public void VariableStoreResolvesByNameAndTimeAndZ()
+        {
+            var store = new RecipeVariableStore();
+            store.AssignVariable("count", 3);
+            store.AssignVariable("count", 7, 1, 0);
+
+            Assert.Equal(3, store.GetVariable("count"));
+            Assert.Equal(7, store.GetVariable("count", 1));
+            Assert.False(store.HasVariable("count", 2));
+            Assert.Null(store.GetVariable("missing"));
+            Assert.Equal(new[] { "count" }, store.GetVariableNames());
+        }
+    }
+}
