@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight.Command;
 using ValbeVio.SVEnhancement.ViewModels.ParameterViewModels;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using ValbeVio.SVEnhancement.Commands;
 using ValbeVio.MainGUI.RecipeCreator;
 using DravoNia.Imaging;
 using DravoNia.Modeling;

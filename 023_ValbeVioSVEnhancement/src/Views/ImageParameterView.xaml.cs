@@ -11,6 +11,7 @@ namespace ValbeVio.SVEnhancement.Views
     using Microsoft.Windows.Controls;
     using ValbeVio.SVEnhancement.ViewModels;
     using ValbeVio.SVEnhancement.ViewModels.ParameterViewModels;
+    using ValbeVio.SVEnhancement.Utility;
     using DravoNia.Imaging;
     using ValbeVio.Presentation.Support;
     using DravoNia.Modeling;
