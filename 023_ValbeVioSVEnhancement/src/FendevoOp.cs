@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 using DravoNia.Utility;
+using Values = DravoNia.Utility.Values;
 using DravoNia.Modeling;
 using DravoNia.Imaging;
 using ValbeVio.SVEnhancement.DataModels;

@@ -39,5 +39,22 @@ namespace DravoNia.Modeling.Documentation
 		{
 			Type = type;
 		}
+
+		/// <summary>
+		/// A requirement named by its place in a requirements document: module, page, document
+		/// version and section (e.g. "3.4.4.6").
+		/// </summary>
+		public string Module { get; private set; }
+		public string Page { get; private set; }
+		public string Version { get; private set; }
+		public string Section { get; private set; }
+
+		public SpecAttribute(string module, string page, string version, string section)
+		{
+			Module = module;
+			Page = page;
+			Version = version;
+			Section = section;
+		}
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using FENDEVO.SV3DProjection;
+using static FENDEVO.SV3DProjection;
 
 namespace ValbeVio.SVEnhancement.Controls
 {

@@ -7,7 +7,6 @@ namespace ValbeVio.SVEnhancement.Deconvolution
     using ValbeVio.MainGUI.Modules;
     using DravoNia.Imaging;
     using DravoNia.Modeling;
-    using DravoNia.Modeling.Annotations;
     using DravoNia.Modeling.Documentation;
     using DravoNia.Recipe;
     using DravoNia.Utility;

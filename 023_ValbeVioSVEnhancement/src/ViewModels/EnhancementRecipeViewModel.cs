@@ -21,7 +21,6 @@ using System.Collections;
 using System.Linq;
 using System.Windows.Controls;
 using ValbeVio.MainGUI.SVCellConfigures;
-using ValbeVio.Presentation.IO.FolderOperations.RecipeIO;
 using DravoNia.Recipe.Interface;
 using DravoNia.Recipe.Models;
 

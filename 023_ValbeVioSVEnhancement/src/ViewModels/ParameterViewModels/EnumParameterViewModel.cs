@@ -7,11 +7,9 @@ using ValbeVio.Presentation.ViewModels;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Utility;
-using DravoNia.Utility.PropertyFormats;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using PixelIntensity = DravoNia.Utility.Intensity;
 using DravoNia.Modeling.Documentation;
 using ValbeVio.SVEnhancement.ViewModels;
 

@@ -297,6 +297,16 @@ namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
             // StoredValue must be a FendevoImageOperand; any other type throws InvalidCastException
             // here.
             this.operandModel = (FendevoImageOperand)this.StoredValue;
+            // The operand is edited in place, so a copy keeps the value Revert goes back to.
+            this.originalOperand = (FendevoImageOperand)this.operandModel.Clone();
+        }
+
+        private readonly FendevoImageOperand originalOperand;
+
+        public override void Revert()
+        {
+            this.ChannelIndex = this.originalOperand.ChannelIndex;
+            this.MaskIndex = this.originalOperand.MaskIndex;
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System;
 using ValbeVio.SVEnhancement.DataModels;
 using ValbeVio.SVEnhancement.ViewModels;
 using DravoNia.Utility;
+using Values = DravoNia.Utility.Values;
 
 namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
 {

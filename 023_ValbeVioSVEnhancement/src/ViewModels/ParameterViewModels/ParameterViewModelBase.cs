@@ -1,9 +1,7 @@
 namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
 {
     using ValbeVio.Presentation.Interfaces;
-    using ValbeVio.Presentation.MetaData;
     using ValbeVio.Presentation.ViewModels;
-    using ValbeVio.Presentation.Operators;
     using DravoNia.Modeling;
     using DravoNia.Recipe.Models;
     using DravoNia.Utility;

@@ -8,7 +8,6 @@ using ValbeVio.Presentation.ViewModels;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Utility;
-using DravoNia.Utility.PropertyFormats;
 using System;
 using System.Windows;
 using System.Windows.Controls;
