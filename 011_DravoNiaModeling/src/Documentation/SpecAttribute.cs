@@ -23,6 +23,23 @@ namespace DravoNia.Modeling.Documentation
 		}
 
 		/// <summary>
+		/// A requirement named by its place in a requirements document: module, page, document
+		/// version and section (e.g. "3.4.4.6").
+		/// </summary>
+		public SpecAttribute(string module, string page, string version, string section)
+		{
+			Module = module;
+			Page = page;
+			Version = version;
+			Section = section;
+		}
+
+		public string Module { get; private set; }
+		public string Page { get; private set; }
+		public string Version { get; private set; }
+		public string Section { get; private set; }
+
+		/// <summary>
 		/// Kinds of value a marked setter accepts.
 		/// </summary>
 		public enum SpecType
@@ -38,23 +55,6 @@ namespace DravoNia.Modeling.Documentation
 		public SpecAttribute(SpecType type)
 		{
 			Type = type;
-		}
-
-		/// <summary>
-		/// A requirement named by its place in a requirements document: module, page, document
-		/// version and section (e.g. "3.4.4.6").
-		/// </summary>
-		public string Module { get; private set; }
-		public string Page { get; private set; }
-		public string Version { get; private set; }
-		public string Section { get; private set; }
-
-		public SpecAttribute(string module, string page, string version, string section)
-		{
-			Module = module;
-			Page = page;
-			Version = version;
-			Section = section;
 		}
 	}
 }
