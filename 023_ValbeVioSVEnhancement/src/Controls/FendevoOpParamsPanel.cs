@@ -2598,6 +2598,9 @@ namespace ValbeVio.SVEnhancement.Controls
             Insert = 3,
             Parameterize = 4,
             Wizard = 5,
+            Modeling = 6,
+            Debug = 7,
+            AutoPreview = 8,
         }
     }
 }
