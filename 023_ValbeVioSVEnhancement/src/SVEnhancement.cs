@@ -15,6 +15,7 @@ using DravoNia.Utility;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Modules;
+using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.Presentation.Interfaces;
 using ValbeVio.Presentation.Support;
@@ -524,7 +525,10 @@ namespace ValbeVio.SVEnhancement
             if (frame == null) throw new ArgumentNullException("frame");
             EnhancementOpsPanel panel = new EnhancementOpsPanel(hideFolder);
             frame.ConfigTabControl = panel;
-            Instance.HookUpHandlers(frame);
+            if (Instance != null)
+            {
+                Instance.HookUpHandlers(frame);
+            }
             return panel;
         }
 
