@@ -1501,12 +1501,12 @@ namespace ValbeVio.SVEnhancement.Controls
 
 			// While recording is off, these event types do not add list rows and do not mark the
 			// recipe as changed. Other types are still recorded.
-			if (! this.RecordCMOps && (convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.ChangeCMThreshold ||
-									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.ChangeMaskVisibility ||
-									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.DeleteMask ||
-									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.ChangeChannelVisibility ||
-									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.ChangeContrast ||
-									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.DisplayStyleChanged))
+			if (! this.RecordCMOps && (convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.ShowMaskLabels ||
+									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.ToggleMaskOn ||
+									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.ToggleMaskOff ||
+									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.IncludeChannelRGB ||
+									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.ExcludeChannelRGB ||
+									convertedArgs.Type == ChannelMaskEventArgs.ChannelMaskEventType.HideMaskLabels))
 			{
 				return;
 			}
@@ -1517,7 +1517,7 @@ namespace ValbeVio.SVEnhancement.Controls
 			{
 				switch (convertedArgs.Type)
 				{
-					case ChannelMaskEventArgs.ChannelMaskEventType.DeleteMask: //attempt to indirectly parameterize the operation if possible
+					case ChannelMaskEventArgs.ChannelMaskEventType.ToggleMaskOff: //attempt to indirectly parameterize the operation if possible
                         if (this.opsList.Items.Count > 0)
                         {
 							// Deleting the mask that a trailing subtract op made on the same
@@ -1534,7 +1534,7 @@ namespace ValbeVio.SVEnhancement.Controls
                         }
                         AddPrimaryOperation(imageOperation);
                         break;
-					case ChannelMaskEventArgs.ChannelMaskEventType.ChangeCMName:
+					case ChannelMaskEventArgs.ChannelMaskEventType.Rename:
 						//special format for the ChannelMaskRenameEventArgs to keep our old names in memory if they change to the same thing. 
 						ChannelMaskRenameEventArgs channelMaskRenameOperation = imageOperation as ChannelMaskRenameEventArgs;
 						// A rename to the same name adds nothing.
@@ -1543,8 +1543,8 @@ namespace ValbeVio.SVEnhancement.Controls
 							AddPrimaryOperation(channelMaskRenameOperation);
 						}
 						break;
-					case ChannelMaskEventArgs.ChannelMaskEventType.ChangeCMColor:
-					case ChannelMaskEventArgs.ChannelMaskEventType.ActiveCMChanged:
+					case ChannelMaskEventArgs.ChannelMaskEventType.SetColor:
+					case ChannelMaskEventArgs.ChannelMaskEventType.SetActiveChannel:
 						break;
 					default:
 						// In automatic batch change mode, events that fall to the default case are

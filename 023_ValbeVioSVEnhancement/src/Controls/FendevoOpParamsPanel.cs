@@ -570,7 +570,7 @@ namespace ValbeVio.SVEnhancement.Controls
                 FendevoOpInputOutput fendevoOpInOutControl;
                 // Pins with a dedicated input/output control skip the generic type-based editors
                 // below.
-                if ((fendevoOpInOutControl = FendevoOpInputOutput.GetInputOutputControl(input, this)) != null) {
+                if ((fendevoOpInOutControl = FendevoOpInputOutput.GetInputOutputControl(input, this, new FendevoOpInputOutput.VisibilitySettings() { viewMode = this.opViewMode })) != null) {
                     panel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
                     panel.Controls.Add(fendevoOpInOutControl, 1, panel.RowStyles.Count - 1);
                     fendevoOpInOutControl.Dock = DockStyle.Fill;
@@ -1658,9 +1658,9 @@ namespace ValbeVio.SVEnhancement.Controls
 					// Images tagged as preview templates are clones, so the live preview from the
 					// previews table is drawn instead.
 					if (pinToImage.TryGetValue(key, out image) && !image.Tags.Contains("OpPreviewTemplate~")) {
-						imageBox.Image = ImageVis.ToBitmap(image, Z, T, imageBox.Size, GlobalOperations.GetChannelMapping(image), OnMissing.ReplaceWithChecker);
+						imageBox.Image = ImageVis.ToBitmap(image, Z, T, imageBox.Size, GlobalOperations.GetChannelMapping(image, false), OnMissing.DrawSpecial);
 					} else if (previews.TryGetValue(key, out image)) {
-						imageBox.Image = ImageVis.ToBitmap(image, Z, T, imageBox.Size, GlobalOperations.GetChannelMapping(image), OnMissing.ReplaceWithChecker);
+						imageBox.Image = ImageVis.ToBitmap(image, Z, T, imageBox.Size, GlobalOperations.GetChannelMapping(image, false), OnMissing.DrawSpecial);
 					}
 				}
 			}
@@ -1708,7 +1708,7 @@ namespace ValbeVio.SVEnhancement.Controls
 				}
 				previews[pin] = previewImage;
 
-				pbox.Image = ImageVis.ToBitmap(outputImage, z, t, pbox.Size, GlobalOperations.GetChannelMapping(outputImage), OnMissing.ReplaceWithChecker);
+				pbox.Image = ImageVis.ToBitmap(outputImage, z, t, pbox.Size, GlobalOperations.GetChannelMapping(outputImage, false), OnMissing.DrawSpecial);
 			}
 
 			return outputImage;
@@ -2208,7 +2208,7 @@ namespace ValbeVio.SVEnhancement.Controls
 
 			if (sourceImage != null) {
 				pinToImage[input] = sourceImage;
-				imageBox.Image = ImageVis.ToBitmap(sourceImage, Z, T, imageBox.Size, GlobalOperations.GetChannelMapping(sourceImage), OnMissing.ReplaceWithChecker);
+				imageBox.Image = ImageVis.ToBitmap(sourceImage, Z, T, imageBox.Size, GlobalOperations.GetChannelMapping(sourceImage, false), OnMissing.DrawSpecial);
 			} else {
 				imageBox.Image = null;
 			}
@@ -2293,7 +2293,7 @@ namespace ValbeVio.SVEnhancement.Controls
 			} else if (strip == viewer.MaskTabs) {
 				channelIndex = viewer.ActiveChannelIndex;
 
-				Image image = viewer.AddMask(channelIndex, ref maskIndex, false);
+				Image image = viewer.AddMask(channelIndex, out maskIndex, false);
 				image.CreationType = DravoNia.Imaging.Objects.CreationType.User;
 
 				viewer.UpdateTabs();

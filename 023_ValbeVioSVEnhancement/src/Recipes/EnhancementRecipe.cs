@@ -11,9 +11,6 @@ namespace ValbeVio.SVEnhancement.Recipes
     using System.Windows;
 
     using MainGUI.Modules;
-    using MainGUI.Wizard;
-    using MainGUI.Wizard.Forms;
-    using MainGUI.Views.EZ;
 
     using DravoNia.Imaging;
     using DravoNia.Modeling;
@@ -22,7 +19,6 @@ namespace ValbeVio.SVEnhancement.Recipes
     using DravoNia.Recipe.Models;
     using DravoNia.Utility;
     using ValbeVio.MainGUI.Views.Imaging;
-    using ValbeVio.MainGUI.Data;
 
     /// <summary>
     /// This recipe can be used to enhance images. The FendevoOps are based off of OpenCV operations. The FendevoOps are
@@ -464,6 +460,14 @@ namespace ValbeVio.SVEnhancement.Recipes
         }
 
         /// <summary>
+        /// Removes one operation from the list (its alternatives stay).
+        /// </summary>
+        public void RemoveOp(FendevoOp op)
+        {
+            operations.Remove(op);
+        }
+
+        /// <summary>
         /// Removes all operations and alternative operations.
         /// </summary>
         public void Clear()
@@ -803,7 +807,7 @@ namespace ValbeVio.SVEnhancement.Recipes
 
                 switch (evt.EventType)
                 {
-                    case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.Pick:
+                    case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.ColorByLUT:
                         iop =
                             SVEnhancement.Instance
                                 .GetOp(new Guid("{0123BFAD-58A0-476B-AE13-D24868820AA3}"));
@@ -812,7 +816,7 @@ namespace ValbeVio.SVEnhancement.Recipes
                         op.SetParameter(iop.GetInput(1), operand); // in image operand
                         break;
 
-                    case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.Change:
+                    case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.CustomColor:
                         iop = SVEnhancement.Instance
                                 .GetOp(new Guid("{21776BBC-3934-4603-950C-6343B1A05E48}"));
                         op = new FendevoOp(iop);
@@ -824,7 +828,7 @@ namespace ValbeVio.SVEnhancement.Recipes
                         op.SetParameter(iop.GetInput(3), (int)evt.PickedColor.G);
                         op.SetParameter(iop.GetInput(4), (int)evt.PickedColor.B);
                         break;
-                    case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.Opacity:
+                    case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.OpacityChanged:
                         iop = SVEnhancement.Instance
                                 .GetOp(new Guid("{616C2EB8-0D07-4B49-BB56-B0B7B414CCC8}"));
                         op = new FendevoOp(iop);
@@ -855,13 +859,13 @@ namespace ValbeVio.SVEnhancement.Recipes
                         op.SetParameter(iop.GetInput(2), evt.MaskIndex);
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.Remove:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.Delete:
                         iop = SVEnhancement.Instance.GetOp(new Guid("{8C29A5F3-CE67-4BE7-9207-CA6C4566D5B1}"));
                         op = new FendevoOp(iop);
                         op.SetParameter(iop.GetInput(1), operand);
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.SwapBrush:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.ShowMaskLabels:
                         iop = SVEnhancement.Instance.GetOp(new Guid("{BDB4809F-BFCD-42E8-8E2D-9C32B943FA03}"));
                         op = new FendevoOp(iop);
                         op.SetParameter(iop.GetInput(1), evt.ChannelIndex);
@@ -869,7 +873,7 @@ namespace ValbeVio.SVEnhancement.Recipes
 
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.StrokeSizeChange:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.HideMaskLabels:
                         iop = SVEnhancement.Instance.GetOp(new Guid("{28A7F998-41C8-4636-81F1-EA32847C2E1C}"));
                         op = new FendevoOp(iop);
                         op.SetParameter(iop.GetInput(1), evt.ChannelIndex);
@@ -877,7 +881,7 @@ namespace ValbeVio.SVEnhancement.Recipes
 
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.StrokeShapeChange:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.MoveMaskToTopDrawOrder:
                         iop = SVEnhancement.Instance.GetOp(new Guid("{F860C1CB-FDAD-4358-8E12-F64F0936564C}"));
                         op = new FendevoOp(iop);
                         op.SetParameter(iop.GetInput(1), evt.ChannelIndex);
@@ -885,21 +889,21 @@ namespace ValbeVio.SVEnhancement.Recipes
 
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.MaskSelect:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.ToggleMaskOn:
                         iop = SVEnhancement.Instance.GetOp(new Guid("{5E6694D9-6815-421C-BCD1-4DDE8374CE0A}"));
                         op = new FendevoOp(iop);
                         op.SetParameter(iop.GetInput(1), evt.ChannelIndex);
                         op.SetParameter(iop.GetInput(2), evt.MaskIndex);
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.Show:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.ToggleMaskOff:
                         iop = SVEnhancement.Instance.GetOp(new Guid("{36BCEF59-78DC-4843-816B-D9037752D94D}"));
                         op = new FendevoOp(iop);
                         op.SetParameter(iop.GetInput(1), evt.ChannelIndex);
                         op.SetParameter(iop.GetInput(2), evt.MaskIndex);
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.RemoveAll:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.ExcludeChannelRGB:
                         // RemoveAll, SelectNextMask and SelectPrevMask take only the channel
                         // index.
                         iop = SVEnhancement.Instance.GetOp(new Guid("{4A5D1E54-625E-4CE0-ACCC-2BC2698A2A95}"));
@@ -907,19 +911,19 @@ namespace ValbeVio.SVEnhancement.Recipes
                         op.SetParameter(iop.GetInput(1), evt.ChannelIndex);
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.SelectNextMask:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.IncludeChannelRGB:
                         iop = SVEnhancement.Instance.GetOp(new Guid("{766EF726-C828-46BC-93BF-28ED9EF6952D}"));
                         op = new FendevoOp(iop);
                         op.SetParameter(iop.GetInput(1), evt.ChannelIndex);
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.SelectPrevMask:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.SetActiveChannel:
                         iop = SVEnhancement.Instance.GetOp(new Guid("{D25A4D44-CFAA-422E-A157-753120C899DB}"));
                         op = new FendevoOp(iop);
                         op.SetParameter(iop.GetInput(1), evt.ChannelIndex);
                         break;
 
-                    case ChannelMaskEventArgs.ChannelMaskEventType.Toggle:
+                    case ChannelMaskEventArgs.ChannelMaskEventType.Insert:
                         iop = SVEnhancement.Instance.GetOp(new Guid("{BB0650D7-4D41-45B1-8085-C0F3068A96F7}"));
                         op = new FendevoOp(iop);
                         op.SetParameter(iop.GetInput(1), evt.ChannelIndex);
@@ -1007,7 +1011,7 @@ namespace ValbeVio.SVEnhancement.Recipes
                 // Going through the LearningSet property ensures learningSet is non-null before
                 // Fields[0] is read on the next line.
                 if (LearningSet.Fields.Count > 0)
-                    CoreModule.SerializeFov(learningSet.Fields[0], ref data);
+                    CoreModule.SerializeFov(learningSet.Fields[0], out data);
             }
             else
             {

@@ -6,10 +6,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Commands;
-using ValbeVio.MainGUI.Core;
-using ValbeVio.MainGUI.Controls.Panels;
-using ValbeVio.MainGUI.Controls.Forms;
 using ValbeVio.MainGUI.Utility.WPF;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Views.Imaging;
@@ -962,32 +958,32 @@ namespace ValbeVio.SVEnhancement.Recipes
             else if (fendevoOp.ID == new Guid("{766EF726-C828-46BC-93BF-28ED9EF6952D}"))
             {
                 if (cdi != null) { cdi.IncludeInRGB = true; }
-                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.ChannelRGB);
+                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.ChannelRGBIncludes);
             }
             else if (fendevoOp.ID == new Guid("{4A5D1E54-625E-4CE0-ACCC-2BC2698A2A95}"))
             {
                 if (cdi != null) { cdi.IncludeInRGB = false; }
-                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.ChannelRGB);
+                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.ChannelRGBIncludes);
             }
             else if (fendevoOp.ID == new Guid("{5E6694D9-6815-421C-BCD1-4DDE8374CE0A}"))
             {
                 if (mdi != null) { mdi.IsShowing = true; }
-                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskDisplayed);
+                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskVisibilities);
             }
             else if (fendevoOp.ID == new Guid("{36BCEF59-78DC-4843-816B-D9037752D94D}"))
             {
                 if (mdi != null) { mdi.IsShowing = false; }
-                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskDisplayed);
+                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskVisibilities);
             }
             else if (fendevoOp.ID == new Guid("{BDB4809F-BFCD-42E8-8E2D-9C32B943FA03}"))
             {
                 if (mdi != null) { mdi.ColorByLabel = true; }
-                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskColor);
+                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskColorByLabels);
             }
             else if (fendevoOp.ID == new Guid("{28A7F998-41C8-4636-81F1-EA32847C2E1C}"))
             {
                 if (mdi != null) { mdi.ColorByLabel = false; }
-                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskColor);
+                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskColorByLabels);
             }
             else if (fendevoOp.ID == new Guid("{F860C1CB-FDAD-4358-8E12-F64F0936564C}"))
             {
@@ -997,7 +993,7 @@ namespace ValbeVio.SVEnhancement.Recipes
                     mdi.IsShowing = true;
                 }
                 if (frame != null) { frame.Gallery.TopMask = new ChannelMaskPair(ci, mi); }
-                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskZOrder);
+                ApplicationStateModel.RecipeDisplayModifications.Add(ApplicationStateModel.RecipeDisplayModification.MaskDrawOrder);
             }
         }
 
@@ -1200,10 +1196,10 @@ namespace ValbeVio.SVEnhancement.Recipes
 
             switch (colorChangeOp.EventType)
             {
-                case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.SetColorByLut:
+                case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.ColorByLUT:
                     ImagingUtility.SetChannelMaskTagObject(colorEdited, colorChangeOp.ChannelIndex, colorChangeOp.MaskIndex, "ColorByLUT", true, false);
                     break;
-                case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.ColorChange:
+                case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.CustomColor:
                     OverlayImageDrawingSettings settings = ImageVis.GetChannelMaskOverlaySettings(colorEdited, colorChangeOp.ChannelIndex, colorChangeOp.MaskIndex);
                     // A picked colour clears the colour-by-LUT tag so that the fixed colour shows.
                     ImagingUtility.SetChannelMaskTagObject(colorEdited, colorChangeOp.ChannelIndex, colorChangeOp.MaskIndex, "ColorByLUT", null, false);
@@ -1212,7 +1208,7 @@ namespace ValbeVio.SVEnhancement.Recipes
                         settings.Color = colorChangeOp.PickedColor;
                     }
                     break;
-                case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.OpacityChange:
+                case ChannelMaskColorChangeEventArgs.ChannelMaskColorEventType.OpacityChanged:
                     settings = ImageVis.GetChannelMaskOverlaySettings(colorEdited, colorChangeOp.ChannelIndex, colorChangeOp.MaskIndex);
                     if (settings != null)
                     {
@@ -1234,7 +1230,7 @@ namespace ValbeVio.SVEnhancement.Recipes
             bool changed = false;
 
 
-            if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.DumpChannel)
+            if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.Add)
             {
                 Image newMask = null;
                 // Dump reuses the target mask or adds one when it is missing. For a channel
@@ -1259,7 +1255,7 @@ namespace ValbeVio.SVEnhancement.Recipes
                 changed = true;
             }
 
-            else if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.InsertChannel)
+            else if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.Insert)
             {
                 Image newMask = null;
                 if (op.MaskIndex >= 0)
@@ -1291,7 +1287,7 @@ namespace ValbeVio.SVEnhancement.Recipes
                 changed = true;
             }
 
-            else if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.DeleteChannel)
+            else if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.Delete)
             {
                 Image chan = null;
                 if (op.MaskIndex >= 0)
@@ -1357,12 +1353,12 @@ namespace ValbeVio.SVEnhancement.Recipes
                 changed = true;
             }
 
-            else if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.SaveChannel)
+            else if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.Save)
             {
                 CoreModule.SaveChannelMaskToFile(op.OptString, field, op.ChannelIndex, op.MaskIndex);
             }
 
-            else if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.LoadChannel)
+            else if (op.Type == ChannelMaskEventArgs.ChannelMaskEventType.Load)
             {
                 CoreModule.LoadChannelMaskFromFile(op.OptString, field, op.ChannelIndex, op.MaskIndex);
             }

@@ -210,7 +210,7 @@ namespace ValbeVio.SVEnhancement.ViewModels
 
             // In editable mode every input pin gets a view model; in readonly mode only pins
             // flagged true in parametizedOperands do.
-            foreach (var parameterPin in operation.op.Inputs)
+            foreach (OperatorPin parameterPin in operation.op.Inputs)
             {
                 if (!isReadonly)
                 {

@@ -38,7 +38,7 @@ namespace ValbeVio.SVEnhancement.Views
             {
                 return new List<CornerControl>
                        {
-                           CornerControl.RecipeFinalImage
+                           CornerControl.EnhancementTool
                        };
             }
         }

@@ -22,6 +22,11 @@ namespace ValbeVio.SVEnhancement.ExternalFunctions.Operators
     public class UserMeasurementOperator : UserFunctionOperator
     {
         /// <summary>
+        /// Number of measurement values per object: the plug-in fills the one "output" array.
+        /// </summary>
+        private const int OutputNumber = 1;
+
+        /// <summary>
         /// Initializes an instance of the <see cref="UserMeasurementOperator"/> class.
         /// </summary>
         /// <param name="fn">The fn param is the instance of External User Function.</param>

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Windows.Interop;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.RecipeCreator.ViewModels;
 using ValbeVio.SVEnhancement.Views;
 using ValbeVio.Presentation.Interfaces;
 using ValbeVio.Presentation.ViewModels;
