@@ -72,9 +72,6 @@ namespace ValbeVio.MainGUI
         private DockSite barBottomDockSite;
         private DockSite barLeftDockSite;
         private DockSite barRightDockSite;
-        private Bar menuBar;
-        private Bar frameMenuBar;
-        private Bar statusBar;
         private LabelItem leftStatusPanel;
         private LabelItem middleStatusPanel;
         private LabelItem rightStatusPanel;
@@ -188,46 +185,18 @@ namespace ValbeVio.MainGUI
             barManager.ParentForm = this;
             barManager.ShowCustomizeContextMenu = false;
 
-            menuBar = new Bar();
-            menuBar.Name = "MenuBar";
-            menuBar.Text = "Main Menu";
-            menuBar.MenuBar = true;
-            ButtonItem fileMenu = new ButtonItem("FileMenu", "&File");
-            fileMenu.SubItems.Add(new ButtonItem("FileImportMenu", "&Import"));
-            fileMenu.SubItems.Add(new ButtonItem("FileExportMenu", "&Export"));
-            fileMenu.SubItems.Add(new ButtonItem("Exit#Enable:a#Handle:e{CoreModule}", "E&xit"));
-            ButtonItem editMenu = new ButtonItem("EditMenu", "&Edit");
-            editMenu.SubItems.Add(new ButtonItem("EditUndo#Enable:a#Handle:e{CoreModule}", "&Undo"));
-            editMenu.SubItems.Add(new ButtonItem("EditRedo#Enable:a#Handle:e{CoreModule}", "&Redo"));
-            menuBar.Items.Add(fileMenu);
-            menuBar.Items.Add(editMenu);
-            menuBar.Items.Add(new ButtonItem("DataMenu", "&Data"));
-            menuBar.Items.Add(new ButtonItem("ToolsMenu", "&Tools"));
-            barManager.Bars.Add(menuBar);
-            menuBar.DockSide = eDockSide.Top;
-
-            frameMenuBar = new Bar();
-            frameMenuBar.Name = "FrameMenuBar";
-            frameMenuBar.Text = "Frame Menu";
-            frameMenuBar.MenuBar = true;
-            barManager.Bars.Add(frameMenuBar);
-            frameMenuBar.DockSide = eDockSide.Top;
-            frameMenuBar.Visible = false;
-
-            statusBar = new Bar();
-            statusBar.Name = "StatusBar";
-            statusBar.Text = "Status";
-            leftStatusPanel = new LabelItem();
-            leftStatusPanel.Name = "leftStatusPanel";
-            middleStatusPanel = new LabelItem();
-            middleStatusPanel.Name = "middleStatusPanel";
-            rightStatusPanel = new LabelItem();
-            rightStatusPanel.Name = "rightStatusPanel";
-            statusBar.Items.Add(leftStatusPanel);
-            statusBar.Items.Add(middleStatusPanel);
-            statusBar.Items.Add(rightStatusPanel);
-            barManager.Bars.Add(statusBar);
-            statusBar.DockSide = eDockSide.Bottom;
+            // The bars come from the definition file beside MainGUI.dll; dock container items
+            // load their controls through the dockable control manager.
+            barManager.DefinitionName = "DesignForm.barManager.xml";
+            barManager.ContainerLoadControl += HandleContainerLoadControl;
+            LoadDefinition();
+            Bar statusBar = barManager.Bars.Contains("StatusBar") ? barManager.Bars["StatusBar"] : null;
+            if (statusBar != null)
+            {
+                leftStatusPanel = statusBar.Items["leftStatusPanel"] as LabelItem;
+                middleStatusPanel = statusBar.Items["middleStatusPanel"] as LabelItem;
+                rightStatusPanel = statusBar.Items["rightStatusPanel"] as LabelItem;
+            }
 
             // Object explorer on the left, behind an expandable splitter
             svCellObjectExplorer = new SVCellObjectExplorer();
@@ -268,6 +237,13 @@ namespace ValbeVio.MainGUI
 
             ResumeLayout(false);
             PerformLayout();
+        }
+
+        private void HandleContainerLoadControl(object sender, EventArgs e)
+        {
+            DockContainerItem container = sender as DockContainerItem;
+            if (container != null && DockableControlManager.Instance != null)
+                DockableControlManager.Instance.ContainerLoadControl(container);
         }
 
         private ImageList CreateIconList()
@@ -476,7 +452,7 @@ namespace ValbeVio.MainGUI
                 showMainToolBar = value;
                 foreach (Bar bar in Bars)
                 {
-                    if (bar != menuBar && bar != frameMenuBar && bar != statusBar && bar.LayoutType == eLayoutType.Toolbar)
+                    if (bar != MainMenuBar && bar != FrameMenuBar && bar.Name != "StatusBar" && bar.LayoutType == eLayoutType.Toolbar)
                         bar.Visible = value;
                 }
             }

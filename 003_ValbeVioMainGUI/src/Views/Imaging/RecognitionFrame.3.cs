@@ -45,7 +45,6 @@ using ValbeVio.MainGUI.Views.Imaging.Views3D;
 using ValbeVio.MainGUI.Views.Imaging.HistogramView;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Utility.Conversion;
-using ValbeVio.MainGUI.Utility.EventArgs;
 using ValbeVio.MainGUI.Utility.SaveAndOpen;
 using ValbeVio.MainGUI.Utility.ViewObjects;
 
