@@ -5,6 +5,7 @@ using System.Reflection;
 
 using DravoNia.Imaging;
 using DravoNia.Utility;
+using Image = System.Drawing.Image;
 
 namespace ValbeVio.MainGUI
 {

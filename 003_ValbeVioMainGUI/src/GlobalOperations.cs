@@ -18,6 +18,7 @@ using DravoNia.Utility.Job;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Plots;
 using ValbeVio.MainGUI.Views.Imaging;
+using Action = System.Action;
 
 using Image = DravoNia.Imaging.Image;
 using Range = DravoNia.Range;

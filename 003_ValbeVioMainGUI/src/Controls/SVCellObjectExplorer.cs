@@ -17,6 +17,7 @@ namespace ValbeVio.MainGUI.Controls
     using DravoNia.Modeling;
     using DravoNia.Recipe;
     using DravoNia.Utility;
+    using Image = System.Drawing.Image;
 
     public class SVCellObjectExplorer : UserControl
     {

@@ -9,7 +9,7 @@ using DravoNia.Imaging;
 
 using ValbeVio.MainGUI.Controls;
 using ValbeVio.MainGUI.Utility;
-using ValbeVio.MainGUI.Settings;
+using static ValbeVio.MainGUI.Settings;
 
 #endregion
 

@@ -14,6 +14,7 @@ using DravoNia.Utility;
 
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
+using Axis = Dundas.Charting.WinControl.Axis;
 using SVVision = DravoNia.Imaging;
 
 namespace ValbeVio.MainGUI.Plots

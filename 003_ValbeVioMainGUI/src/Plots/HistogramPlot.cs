@@ -12,6 +12,7 @@ using ValbeVio.MainGUI.Views.Imaging;
 using DravoNia.Imaging;
 using DravoNia.Utility;
 using DravoNia.Modeling.Documentation;
+using Axis = Dundas.Charting.WinControl.Axis;
 
 namespace ValbeVio.MainGUI.Plots
 {

@@ -7,7 +7,7 @@ using DravoNia.Utility;
 using DravoNia.Imaging;
 using System.Windows;
 using System.Linq.Expressions;
-using ValbeVio.MainGUI.Settings;
+using static ValbeVio.MainGUI.Settings;
 using DravoNia.Utility.Serialization;
 
 namespace ValbeVio.MainGUI.ViewModels

@@ -4,7 +4,7 @@ using System.Linq;
 using DravoNia.Utility.Job;
 using DravoNia.Imaging.Processors;
 using DravoNia.Imaging;
-using FENDEVO.SV3DProjection;
+using static FENDEVO.SV3DProjection;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using ValbeVio.MainGUI.Utility.WPF;

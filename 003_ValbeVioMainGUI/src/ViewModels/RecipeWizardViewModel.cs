@@ -26,6 +26,7 @@ using DravoNia.Recipe;
 using DravoNia.Recipe.Models;
 using DravoNia.Recipe.Steps;
 using DravoNia.Utility;
+using Action = System.Action;
 
 #endregion
 

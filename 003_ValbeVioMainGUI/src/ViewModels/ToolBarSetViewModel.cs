@@ -8,7 +8,7 @@ using ValbeVio.MainGUI.ViewModels.UIViewModels;
 using ValbeVio.Presentation.Interfaces;
 using ValbeVio.Presentation.Resources;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.MainGUI.ViewModels.UIViewModels.GlobalToggleState;
+using static ValbeVio.MainGUI.ViewModels.UIViewModels.GlobalToggleState;
 using ValbeVio.MainGUI.ViewModels.Imaging.Interfaces;
 using DravoNia.Utility;
 

@@ -173,9 +173,9 @@ namespace ValbeVio.MainGUI.Views
             RangeView.ViewModel.Range = exportRange;
         }
 
-        [Spec(cell:124)]
-        [Spec(cell:125)]
-        [Spec(cell:126)]
+        [Spec(124)]
+        [Spec(125)]
+        [Spec(126)]
         private void OpenCommandHandler(object sender, ExecutedRoutedEventArgs e)
         {
             if (!CommonFileDialog.OpenFiles())
@@ -184,7 +184,7 @@ namespace ValbeVio.MainGUI.Views
             Main.LoadPaths(null, CommonFileDialog.OpenFileNames);
         }
 
-        [Spec(cell: 127)]
+        [Spec(127)]
         private void ReloadCommandHandler(object sender, ExecutedRoutedEventArgs e)
         {
             RecognitionFrame frame = ViewModel.ActiveChild as RecognitionFrame;
@@ -227,33 +227,33 @@ namespace ValbeVio.MainGUI.Views
             e.CanExecute = frame != null && !ArrayUtil.IsNullOrEmpty(frame.FList.LoadPaths);
         }
 
-        [Spec(cell: 128)]
-        [Spec(cell: 129)]
-        [Spec(cell: 130)]
+        [Spec(128)]
+        [Spec(129)]
+        [Spec(130)]
         private void SaveCommandHandler(object sender, ExecutedRoutedEventArgs e)
         {
             Core.Save_Click();
         }
 
-        [Spec(cell: 145)]
+        [Spec(145)]
         private void HandleSaveDisplayedCommand(object sender, ExecutedRoutedEventArgs e)
         {
             CoreModule.SaveDisplayedImage_Click();
         }
 
-        [Spec(cell: 145)]
+        [Spec(145)]
         private void HandleSaveSnapshotCommand(object sender, ExecutedRoutedEventArgs e)
         {
             CoreModule.SaveSnapshot_Click();
         }
 
-        [Spec(cell: 145)]
+        [Spec(145)]
         private void HandleSaveMovieCommand(object sender, ExecutedRoutedEventArgs e)
         {
             CoreModule.SaveMovie_Click(Frame);
         }
 
-        [Spec(cell: 131)]
+        [Spec(131)]
         private void HandlePrintCommand(object sender, ExecutedRoutedEventArgs e)
         {
             Core.Print_Click();
@@ -329,7 +329,7 @@ namespace ValbeVio.MainGUI.Views
             CoreModule.ImportXLSMeasures(MeasurementImportUtil.ImportTrackMeasurements);
         }
 
-        [Spec(cell: 141)]
+        [Spec(141)]
         private void HandleOptionsCommand(object sender, ExecutedRoutedEventArgs e)
         {
             // The editor is disposed once its modal dialog closes.
@@ -357,7 +357,7 @@ namespace ValbeVio.MainGUI.Views
 
         private SVActionController UndoRedoController { get { return ApplicationStateModel.ActionController; } }
 
-        [Spec(cell: 146)]
+        [Spec(146)]
         private void HandleUndoCommand(object sender, ExecutedRoutedEventArgs e)
         {
             UndoRedoController.UndoLastAction();
@@ -395,7 +395,7 @@ namespace ValbeVio.MainGUI.Views
             CreateFunction();
         }
 
-        [Spec(cell: 150)]
+        [Spec(150)]
         private void HandleViewHistoryCommand(object sender, ExecutedRoutedEventArgs e)
         {
             // The history viewer opens only when the frame has an active field of view.
@@ -435,7 +435,7 @@ namespace ValbeVio.MainGUI.Views
         }
 
 
-        [Spec(cell: 152)]
+        [Spec(152)]
         private void HandleCascadeCommand(object sender, ExecutedRoutedEventArgs e)
         {
             // The images are expanded after the MDI layout so they fill the newly sized windows.
@@ -443,14 +443,14 @@ namespace ValbeVio.MainGUI.Views
             Main.ExpandImages();
         }
 
-        [Spec(cell: 152)]
+        [Spec(152)]
         private void HandleTileHorizontallyCommand(object sender, ExecutedRoutedEventArgs e)
         {
             Main.LayoutMdi(Forms.MdiLayout.TileHorizontal);
             Main.ExpandImages();
         }
 
-        [Spec(cell: 152)]
+        [Spec(152)]
         private void HandleTileVerticallyCommand(object sender, ExecutedRoutedEventArgs e)
         {
             Main.LayoutMdi(Forms.MdiLayout.TileVertical);
@@ -495,9 +495,9 @@ namespace ValbeVio.MainGUI.Views
 
         private void HandleShowCommand(object sender, ExecutedRoutedEventArgs e) { }
 
-        [Spec(cell: 153)]
-        [Spec(cell: 154)]
-        [Spec(cell: 155)]
+        [Spec(153)]
+        [Spec(154)]
+        [Spec(155)]
         private void HandleContentsCommand(object sender, ExecutedRoutedEventArgs e)
         {
             HelpManager.ShowHelp(MainForm.Instance.AppForm, GlobalInfo.HelpFilePath);
@@ -508,7 +508,7 @@ namespace ValbeVio.MainGUI.Views
             CoreModule.ClickHelpRecord();
         }
 
-        [Spec(cell: 156)]
+        [Spec(156)]
         private void HandleAboutCommand(object sender, ExecutedRoutedEventArgs e)
         {
             MainForm.ShowSplash();
@@ -614,7 +614,7 @@ namespace ValbeVio.MainGUI.Views
             return null;
         }
 
-        [Spec(cell: 139)]
+        [Spec(139)]
         private void ExportFov_Click(object sender, RoutedEventArgs e)
         {
             // true exports the field of view itself and false exports its measurements. Both use

@@ -13,6 +13,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 	using ValbeVio.MainGUI.Views.Imaging;
 	using FENDEVO;
 	using AlgInterface_m;
+	using Image = DravoNia.Imaging.Image;
 
 	public static partial class Thresholding
 	{

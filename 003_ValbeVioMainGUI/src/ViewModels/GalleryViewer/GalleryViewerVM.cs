@@ -9,6 +9,7 @@ using System.Linq;
 using System.Collections.Generic;
 using SVImage = DravoNia.Imaging.Image;
 using System.ComponentModel;
+using ViewModelBase = GalaSoft.MvvmLight.ViewModelBase;
 
 namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
 {

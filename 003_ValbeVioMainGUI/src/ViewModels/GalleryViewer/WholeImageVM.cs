@@ -9,6 +9,7 @@ using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using DravoNia.Utility;
 using System.Windows;
+using ViewModelBase = GalaSoft.MvvmLight.ViewModelBase;
 
 
 namespace ValbeVio.MainGUI.ViewModels.GalleryViewer

@@ -9,6 +9,7 @@ using DravoNia.Imaging;
 using DravoNia.Mining;
 using DravoNia.Modeling;
 using DravoNia.Utility;
+using Image = DravoNia.Imaging.Image;
 
 namespace ValbeVio.MainGUI.Views.Imaging
 {

@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using DravoNia.Imaging;
 using DravoNia.Utility;
 using FENDEVO;
+using Image = DravoNia.Imaging.Image;
 
 namespace ValbeVio.MainGUI.Views.Imaging
 {

@@ -11,7 +11,7 @@ using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.ViewModels.UIViewModels;
-using ValbeVio.MainGUI.ViewModels.UIViewModels.GlobalToggleState;
+using static ValbeVio.MainGUI.ViewModels.UIViewModels.GlobalToggleState;
 using GalaSoft.MvvmLight.Messaging;
 using System.Collections;
 using DravoNia.Modeling;
