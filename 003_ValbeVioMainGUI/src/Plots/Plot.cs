@@ -1741,26 +1741,6 @@ The text box will contain the current value of the bound being edited.  At any p
 		void ICustomRefresher.Update() { Update(); }
 	}
 	#region ChartMouseEventArgs + Delegate
-	public class ChartMouseEventArgs {
-		public readonly MouseButtons Button;
-		public readonly Point Location;
-		public readonly int Clicks;
-		public readonly int Delta;
-		public readonly HitTestResult HTR;
-		public readonly Plot Chart;
-
-		public ChartMouseEventArgs(Plot chart) {
-			Chart = chart;
-		}
-
-		public ChartMouseEventArgs(Plot chart, MouseEventArgs e) {
-			Chart = chart;
-			Button = e.Button; Location = e.Location; Clicks = e.Clicks; Delta = e.Delta;
-			// The hit test is done once, when the mouse event arrives, so handlers all see the
-			// element that was under the mouse at that moment.
-			HTR = chart.Chart.HitTest(Location.X, Location.Y);
-		}
-	}
 	public delegate void ChartMouseEventHandler(object sender, ChartMouseEventArgs e);
 	#endregion ChartMouseEventArgs + Delegate
 }

@@ -11,8 +11,6 @@ using ValbeVio.MainGUI.ViewModels;
 
 namespace ValbeVio.MainGUI.ViewModels
 {
-    public delegate  IAnnotationViewModel CreateAnnotationViewModel (IAnnotationRegion region);
-
     public class AnnotationViewModelFactory
     {
         /// <summary>

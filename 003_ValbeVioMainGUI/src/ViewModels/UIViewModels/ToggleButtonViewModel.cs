@@ -67,7 +67,7 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
             base(id, enabledFlags, isSupport)
         { }
 
-        public ToggleButtonViewModel(UIItemID id, System.Drawing.Bitmap icon, Kernel.UIItemEnabledState enabledFlags = UIItemEnabledState.AllViewModes, Boolean isSupport = false)
+        public ToggleButtonViewModel(UIItemID id, System.Drawing.Bitmap icon, UIItemEnabledState enabledFlags = UIItemEnabledState.AllViewModes, Boolean isSupport = false)
             : this(id, enabledFlags, isSupport)
         {
             this.Icon = WPFUtil.CreateBitmapSource(icon);

@@ -150,10 +150,6 @@ namespace ValbeVio.MainGUI.Views.Imaging
         protected TabStripEx chanTabStrip;
         protected TabStripEx maskTabStrip;
 
-        private GalleryViewerVM _galleryViewerVm;
-
-        private System.Windows.Forms.Integration.ElementHost _galleryViewerHost;
-
         private System.Windows.Forms.TabControl topRightTabStrip;
 
         protected TalridorEqControl eqControl = null;
