@@ -39,5 +39,12 @@ namespace DravoNia.Modeling.Documentation
 		{
 			Type = type;
 		}
+
+		/// <summary>
+		/// Links the element to the requirements of a type (003's ViewManager marks its display method so).
+		/// </summary>
+		public SpecAttribute(System.Type type)
+		{
+		}
 	}
 }
