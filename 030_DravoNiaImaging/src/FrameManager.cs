@@ -30,6 +30,8 @@ namespace DravoNia.Imaging
     /// </remarks>
     public class FrameManager : MTDisposableBase
     {
+        internal readonly LogMessenger Log = new LogMessenger("FrameManager");
+
         #region Setup/admin
 
         /// <summary>
@@ -474,7 +476,7 @@ namespace DravoNia.Imaging
             catch (Exception e)
             {
                 Msg.NoteWithData("Unable to defrag storage file.",
-                    e, info, store.FormatState());
+                    e, info, PrettyPrinter.FormatState(store));
             }
             return 0L;
         }

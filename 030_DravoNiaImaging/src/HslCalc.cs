@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 
-using SV = DravoNia.Framework;
-using DravoNia.Framework;
-using DravoNia.Framework.Analysis;
-using DravoNia.Framework.Analysis.Data;
 using DravoNia.Utility;
 
 namespace DravoNia.Imaging {
@@ -45,7 +41,7 @@ namespace DravoNia.Imaging {
             // Saturations stay complete and sorted.
             if (hues.Length > 4) {
                 Array.Sort(saturations, hues);
-                hues = ArrayUtil.Copy(hues, hues.Length - hues.Length / 4);
+                hues = ArrayUtil.Copy(hues, 0, hues.Length - hues.Length / 4);
             }
             
             dH = GetDominant(hues);
