@@ -21,7 +21,7 @@ using ValbeVio.MainGUI.Views.Imaging;
 using Action = System.Action;
 
 using Image = DravoNia.Imaging.Image;
-using Range = DravoNia.Range;
+using Range = DravoNia.Utility.Range;
 
 namespace ValbeVio.MainGUI
 {

@@ -230,3 +230,4 @@ namespace ValbeVio.Presentation.ViewModels.MiHi { }
 namespace ValbeVio.Presentation.ViewModels.RecipeViewModels { }
 namespace ValbeVio.Presentation.Views.Controls { }
 namespace ValbeVio.Presentation.Views.Recognitions { }
+namespace ValbeVio.MainGUI.Database { }

@@ -25,7 +25,6 @@ using ValbeVio.MainGUI.Controls.RecipeManager;
 using DravoNia.Utility.Security;
 using Size = System.Windows.Size;
 using MessageBox=System.Windows.MessageBox;
-using ImageConverter=ValbeVio.MainGUI.Views.ImageConverter;
 using System.Windows.Markup;
 
 namespace ValbeVio.MainGUI.Controls

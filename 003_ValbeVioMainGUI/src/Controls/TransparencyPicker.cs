@@ -6,7 +6,6 @@ using ValbeVio.MainGUI.Utility;
 using System.Windows.Forms;
 
 using ValbeVio.MainGUI.DotNetBar;
-using C = ValbeVio.MainGUI.Properties.Settings;
 
 namespace ValbeVio.MainGUI.Controls
 {

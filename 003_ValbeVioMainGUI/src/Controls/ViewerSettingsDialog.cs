@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using ValbeVio.MainGUI.Controls.RenderingTreeControls;
 using ValbeVio.MainGUI.DotNetBar;
 using System.Diagnostics;
-using Point = DravoNia.Mining.Point;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using DravoNia.Recipe;

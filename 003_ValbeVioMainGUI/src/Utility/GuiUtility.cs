@@ -19,7 +19,6 @@ using Control = System.Windows.Forms.Control;
 using Rectangle = System.Drawing.Rectangle;
 using Point = System.Drawing.Point;
 using Matrix = System.Drawing.Drawing2D.Matrix;
-using Image = System.Windows.Media.Image;
 using System.Windows.Media;
 
 

@@ -3,7 +3,6 @@ using ValbeVio.MainGUI.Examination.Magnifier;
 using ValbeVio.MainGUI.Utility;
 using System.Windows.Media;
 using GalaSoft.MvvmLight.Command;
-using DravoNiaColor = DravoNia.Imaging.Color;
 using System.Windows;
 using DravoNia.Imaging;
 using System.Drawing;

@@ -20,7 +20,6 @@ using Range = DravoNia.Utility.Range;
 using WFCont = System.Windows.Forms.Control;
 using WinPoint = System.Drawing.Point;
 using Point3D = System.Windows.Media.Media3D.Point3D;
-using Color3D = System.Windows.Media.Media3D.Color;
 using Vector = System.Windows.Vector;
 
 namespace ValbeVio.MainGUI.Views.Imaging

@@ -12,7 +12,6 @@ using DravoNia.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Utility;
 using SVCell.Recipe;
-using gs = ValbeVio.MainGUI.GUISettings;
 using ValbeVio.MainGUI.Dialogs;
 using Image = DravoNia.Imaging.Image;
 using ValbeVio.MainGUI.ViewModels;

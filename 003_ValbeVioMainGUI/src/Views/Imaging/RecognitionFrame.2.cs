@@ -25,7 +25,6 @@ using ValbeVio.MainGUI.Plots;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Dialogs;
 
-using SVStandardExtensions = DravoNia.Imaging.SVStandardExtensions;
 using gMessageBox = System.Windows.MessageBox;
 using ListViewItem = System.Windows.Forms.ListViewItem;
 using Image = DravoNia.Imaging.Image;

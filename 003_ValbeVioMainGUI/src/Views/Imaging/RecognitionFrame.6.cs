@@ -36,7 +36,7 @@ using DravoNia.Imaging.Codecs;
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Commands;
 using ValbeVio.MainGUI.Controls.ChartsHelpers;
-using System.Runtime.InteropServices.APIs;
+
 using System.Windows.Controls;
 using ValbeVio.MainGUI.Controls.EventArguments;
 using Control = System.Windows.Controls.Control;

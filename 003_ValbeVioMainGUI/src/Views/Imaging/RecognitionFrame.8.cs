@@ -26,7 +26,6 @@ using DravoNia.Modeling;
 using DravoNia.Modeling.Documentation;
 using DravoNia.Utility;
 using DravoNia.Utility.Gui;
-using MessageBox=ValbeVio.MainGUI.MessageBox;
 using Panel=System.Windows.Forms.Panel;
 using Settings=ValbeVio.MainGUI.Settings;
 using Size=System.Drawing.Size;
