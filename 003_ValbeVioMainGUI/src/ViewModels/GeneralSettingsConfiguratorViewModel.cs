@@ -12,7 +12,7 @@ namespace ValbeVio.MainGUI.ViewModels
     public class GeneralSettingsConfiguratorViewModel : ViewModelBase
     {
         //fields
-        private GeneralSettingsConfigurator model;
+        private ValbeVio.MainGUI.Settings.GeneralConfigurator model;
         private ObservableCollection<ConfiguratorSettingViewModel> settings;
 
         //properties
@@ -29,7 +29,7 @@ namespace ValbeVio.MainGUI.ViewModels
             }
         }
 
-        public GeneralSettingsConfiguratorViewModel(GeneralSettingsConfigurator dataModel)
+        public GeneralSettingsConfiguratorViewModel(ValbeVio.MainGUI.Settings.GeneralConfigurator dataModel)
         {
             model = dataModel;
             Settings = this.initSettings(model);
@@ -38,7 +38,7 @@ namespace ValbeVio.MainGUI.ViewModels
         /// <summary>
         /// An empty key set gives an empty collection, not null.
         /// </summary>
-        private ObservableCollection<ConfiguratorSettingViewModel> initSettings(GeneralSettingsConfigurator source)
+        private ObservableCollection<ConfiguratorSettingViewModel> initSettings(ValbeVio.MainGUI.Settings.GeneralConfigurator source)
         {
             ObservableCollection<ConfiguratorSettingViewModel> vm;
             vm = new ObservableCollection<ConfiguratorSettingViewModel>();
