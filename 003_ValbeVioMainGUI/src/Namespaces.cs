@@ -231,3 +231,4 @@ namespace ValbeVio.Presentation.ViewModels.RecipeViewModels { }
 namespace ValbeVio.Presentation.Views.Controls { }
 namespace ValbeVio.Presentation.Views.Recognitions { }
 namespace ValbeVio.MainGUI.Database { }
+namespace us.pineapplebits { }

@@ -12,6 +12,7 @@ using DravoNia.Utility;
 using Microsoft.Win32;
 using System.Xml.Serialization;
 using DravoNia.Modeling.Documentation;
+using DravoNia.Imaging;
 
 namespace ValbeVio.MainGUI.Plots
 {

@@ -74,6 +74,16 @@ namespace ValbeVio.MainGUI.ViewModels
             OnPropertyChanged(new string[]{"RecipeName", "LoadActionString", "IsModifiedAndLoaded", "FullyLoaded","IsLoadedNotModifiedAndNotFactory", "LoadedString", "IsModified", "BackgroundColor", "GeneratedType", "LoadActionToolTip"});
             base.RefreshProperties();
         }
+
+        public override void SaveState()
+        {
+            recipe.TakeSnapshot(null);
+        }
+
+        public override void RevertState()
+        {
+            recipe.RestoreSnapshot();
+        }
         public bool IsEditable
         {
             get

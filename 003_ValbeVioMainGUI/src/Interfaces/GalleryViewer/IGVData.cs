@@ -9,6 +9,7 @@ using ValbeVio.MainGUI.ViewModels;
 using DravoNia.Imaging.Measurements;
 using DravoNia.Mathematics.Transforms;
 using DravoNia.Utility;
+using DravoNia.Imaging.Interfaces;
 using Color = System.Drawing.Color;
 
 namespace ValbeVio.MainGUI.Interfaces.GalleryViewer

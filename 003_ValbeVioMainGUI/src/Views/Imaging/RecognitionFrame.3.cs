@@ -54,6 +54,7 @@ using Syncfusion.Grid;
 using VolumeRender;
 using VolumeRender.Surfaces;
 using VolumeRender.VolumeRenderFrame;
+using DravoNia.Modeling.Documentation;
 
 #endregion
 
