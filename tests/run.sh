@@ -13,7 +13,7 @@ if [ -z "$DISPLAY" ]; then
   sleep 1
 fi
 set +e
-mono "$runner" out/tests/ValbeVio.Tests.dll -noshadow -parallel none -xml out/tests/results.xml "$@" | tee out/tests/console.log
+mono "$runner" out/tests/ValbeVio.Tests.dll -noshadow -appdomains denied -parallel none -xml out/tests/results.xml "$@" | tee out/tests/console.log
 rc=${PIPESTATUS[0]}
 set -e
 python3 - <<'PY'
