@@ -232,3 +232,4 @@ namespace ValbeVio.Presentation.Views.Controls { }
 namespace ValbeVio.Presentation.Views.Recognitions { }
 namespace ValbeVio.MainGUI.Database { }
 namespace us.pineapplebits { }
+namespace VolumeRender.Surfaces { }

@@ -53,7 +53,7 @@ using DevComponents.DotNetBar.Ribbon;
 using Syncfusion.Grid;
 using VolumeRender;
 using VolumeRender.Surfaces;
-using VolumeRender.VolumeRenderFrame;
+using static VolumeRender.VolumeRenderFrame;
 using DravoNia.Modeling.Documentation;
 
 #endregion
