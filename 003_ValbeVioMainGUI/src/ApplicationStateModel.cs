@@ -7,7 +7,6 @@ namespace ValbeVio.MainGUI
     using System.Windows;
     using ValbeVio.MainGUI.Controls;
     using ValbeVio.MainGUI.Controls.RecipeManager;
-    using ValbeVio.MainGUI.Models;
     using ValbeVio.MainGUI.ViewModels;
     using DravoNia.Imaging;
     using DravoNia.Imaging.Controls;

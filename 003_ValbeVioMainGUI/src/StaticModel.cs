@@ -7,7 +7,6 @@ using DravoNia.Imaging;
 using DravoNia.Recipe;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Modules;
-using ValbeVio.MainGUI.Models;
 using System.Windows.Forms;
 
 namespace ValbeVio.MainGUI

@@ -15,7 +15,6 @@ using ValbeVio.MainGUI.DisplayItem;
 using DravoNia.Recipe;
 using DravoNia.Imaging;
 using DevComponents.DotNetBar;
-using ValbeVio.MainGUI.Display;
 using ValbeVio.MainGUI.Display.Masking;
 using DravoNia.Utility;
 using PageSetupDialog = DevComponents.DotNetBar.PageSetupDialog;

@@ -8,7 +8,6 @@ using DravoNia.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.MainGUI.Views.Imaging.Subcontrols;
 using ValbeVio.MainGUI.Tools;
-using ValbeVio.MainGUI.Windows;
 using DravoNia.Mining;
 using ValbeVio.Presentation.ViewModels;
 using ValbeVio.MainGUI.Tools.Localization;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DravoNia.Imaging;
-using ValbeVio.MainGUI.Models;
 
 namespace ValbeVio.MainGUI.Interfaces
 {

@@ -17,7 +17,6 @@ using DravoNia.Recipe.Interface;
 
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Views;
-using ValbeVio.MainGUI.Data;
 using ValbeVio.MainGUI.Controls;
 using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.ViewModels;

@@ -3,9 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-using ValbeVio.MainGUI.Commands;
 using ValbeVio.MainGUI.Plots;
-using ValbeVio.MainGUI.Source;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 

@@ -7,7 +7,6 @@ using DravoNia.Utility;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using ValbeVio.MainGUI.Utility;
-using ValbeVio.MainGUI.Models;
 using ValbeVio.MainGUI.Utility.Synchronization.ViewModels;
 using ValbeVio.MainGUI.ViewModels.UIViewModels;
 using System.Windows.Controls;

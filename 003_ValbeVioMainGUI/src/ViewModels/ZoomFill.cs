@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using ValbeVio.MainGUI.Models;
 using DravoNia.Recipe;
 using System.Windows.Input;
 using DravoNia.Utility;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms.Integration;
 using ValbeVio.MainGUI.Enums.GalleryViewer;
-using ValbeVio.MainGUI.Models;
 using ValbeVio.MainGUI.Models.GalleryViewer;
 using ValbeVio.MainGUI.Views.Imaging;
 using DravoNia.Imaging;

@@ -1,5 +1,4 @@
 using System;
-using ValbeVio.MainGUI.Models;
 using ValbeVio.MainGUI.Models.GalleryViewer;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.ViewModels.UIViewModels;

@@ -1,5 +1,4 @@
 using System.Collections.Specialized;
-using ValbeVio.MainGUI.Data;
 using ValbeVio.MainGUI.ImageService;
 using ValbeVio.MainGUI.Interfaces.GalleryViewer;
 using ValbeVio.MainGUI.Utility;

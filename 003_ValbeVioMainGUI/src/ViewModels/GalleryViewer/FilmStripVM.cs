@@ -13,7 +13,6 @@ using ValbeVio.MainGUI.Views.GalleryViewer;
 using ValbeVio.MainGUI.Model.GalleryViewer;
 using ValbeVio.MainGUI.Enums.GalleryViewer;
 using DravoNia.Utility;
-using ValbeVio.MainGUI.Helper;
 using ValbeVio.MainGUI.Enums;
 using ValbeVio.MainGUI.Helper.GalleryViewer;
 

@@ -8,7 +8,6 @@ using DravoNia.Imaging;
 using System.Drawing;
 using ValbeVio.MainGUI.ViewModels.UIViewModels;
 using ValbeVio.Presentation.Controls;
-using ValbeVio.MainGUI.Models;
 using ValbeVio.MainGUI.Utility.Synchronization.ViewModels;
 using DravoNia.Utility;
 using DravoNia.UI.WPF.Controls;

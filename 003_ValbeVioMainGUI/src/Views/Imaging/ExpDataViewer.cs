@@ -16,7 +16,6 @@ using DravoNia.Imaging.Processors;
 
 using ValbeVio.MainGUI.Interfaces.GalleryViewer;
 using ValbeVio.MainGUI.Utility;
-using ValbeVio.MainGUI.ViewModel;
 using ValbeVio.MainGUI.ViewModel.GalleryViewer;
 using ValbeVio.MainGUI.ViewModel.ExperimentViewer;
 using SVCell.Recipe;

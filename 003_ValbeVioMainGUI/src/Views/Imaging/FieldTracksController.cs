@@ -3,7 +3,6 @@ using System;
 
 using DravoNia.Imaging;
 using DravoNia.Modeling.Config;
-using ValbeVio.MainGUI.Imaging;
 using DravoNia.Modeling.Documentation;
 
 namespace ValbeVio.MainGUI.Views.Imaging

@@ -15,7 +15,6 @@ using DravoNia.Modeling.Documentation;
 using DravoNia.Recipe;
 using DravoNia.Utility;
 using ValbeVio.MainGUI.DotNetBar;
-using ValbeVio.MainGUI.Recipe;
 using ValbeVio.MainGUI.Recognition.Graphics;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Utility.WPF;

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views;
-using ValbeVio.MainGUI.Drawing;
 using DravoNia.Imaging;
 using SVCell.Recipe.Miners;
 using ValbeVio.MainGUI.Storage;

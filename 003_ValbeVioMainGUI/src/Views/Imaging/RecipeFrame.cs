@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using DevComponents.DotNetBar;
 using SM=DravoNia.Modeling;
-using SVIS=ValbeVio.MainGUI.Imaging;
 
 namespace ValbeVio.MainGUI.Views.Imaging
 {

@@ -11,7 +11,7 @@ using DravoNia.Modeling;
 using DravoNia.Modeling.Documentation;
 using DravoNia.Imaging;
 using DravoNia.Mining;
-using SVLicenseControl;
+using ValbeVio.LicenseControl;
 using System.Linq;
 using ValbeVio.MainGUI.Views.ToolBars;
 using ValbeVio.MainGUI.ViewModels;

@@ -33,8 +33,6 @@ using DravoNia.Utility;
 
 using ValbeVio.MainGUI.Controllers.WorkflowControllers;
 using ValbeVio.MainGUI.DotNetBar;
-using ValbeVio.MainGUI.Forms;
-using ValbeVio.MainGUI.Layout;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.ViewModels.ViewModelImp;
 using ValbeVio.MainGUI.ViewModels.MeltezaToolBar;

@@ -16,7 +16,6 @@ using DevComponents.DotNetBar.Charting.Styles;
 using DevComponents.DotNetBar.Charting.Types;
 using DevComponents.DotNetBar.Charting.Interactive;
 using ValbeVio.MainGUI.Controllers;
-using ValbeVio.MainGUI.Text;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.GalleryViewer;
 using ValbeVio.MainGUI.Views.ImageProcesssing;
@@ -34,7 +33,6 @@ using ConfigurationManager = DravoNia.Utility.ConfigurationManager;
 using System.Windows.Media;
 using DravoNia.Imaging.Codecs;
 using ValbeVio.MainGUI.Views;
-using ValbeVio.MainGUI.Commands;
 using ValbeVio.MainGUI.Controls.ChartsHelpers;
 
 using System.Windows.Controls;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Linq;
 using DevComponents.DotNetBar;
 using DevComponents.DotNetBar.Tabstrip;
-using ValbeVio.MainGUI.Collections;
 using ValbeVio.MainGUI.Controls;
 using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Interfaces;
