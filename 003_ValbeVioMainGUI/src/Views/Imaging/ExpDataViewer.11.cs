@@ -132,20 +132,20 @@ namespace ValbeVio.MainGUI.Views.Imaging {
         }
 
         void OnFocusSelectionChanged() {
-            if (GVModeBroadcastingEnabled && qv != null) {
-                qv(this, new DataLinkEventArgs());
+            if (GVModeBroadcastingEnabled && GVSelectionChanged != null) {
+                GVSelectionChanged(this, new DataLinkEventArgs());
             }
         }
 
         void OnDataSelectionChanged(IList<int> added, IList<int> old) {
-            if (dataLinkBroadcastingEnabled && qs != null) {
-                qs(this, new DataLinkEventArgs2(added, old));
+            if (dataLinkBroadcastingEnabled && DataSelectionChanged != null) {
+                DataSelectionChanged(this, new DataLinkEventArgs2(added, old));
             }
         }
 
         void OnDataRemoved(int[] ids) {
-            if (dataLinkBroadcastingEnabled && qu != null && ids != null && ids.Length > 0) {
-                qu(this, new DataLinkEventArgs(ids));
+            if (dataLinkBroadcastingEnabled && DataRemoved != null && ids != null && ids.Length > 0) {
+                DataRemoved(this, new DataLinkEventArgs(ids));
             }
         }
 

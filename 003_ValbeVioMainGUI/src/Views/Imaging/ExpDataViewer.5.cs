@@ -635,13 +635,16 @@ namespace ValbeVio.MainGUI.Views.Imaging
         /// </summary>
         public bool IsInGVMode { get; private set; }
 
+        private EventHandler activeMeasureChanged;
+        private EventHandler<EventArg<String>> toggleSorted;
+
         /// <summary>
         /// Event that is raised when <see cref="ActiveMeasure"/> is changed.
         /// </summary>
         public event EventHandler ActiveMeasureChanged
         {
-            add { qn += value; }
-            remove { qn -= value; }
+            add { activeMeasureChanged += value; }
+            remove { activeMeasureChanged -= value; }
         }
 
         /// <summary>
@@ -649,8 +652,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         /// </summary>
         public event EventHandler<EventArg<String>> ToggleSorted
         {
-            add { qo += value; }
-            remove { qo -= value; }
+            add { toggleSorted += value; }
+            remove { toggleSorted -= value; }
         }
 
         /// <summary>
@@ -818,7 +821,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 {
                     activeMeas = value;
                     UpdateStatsPreview();
-                    EventHandler handler = qn;
+                    EventHandler handler = activeMeasureChanged;
                     if (handler != null)
                     {
                         handler(this, EventArgs.Empty);

@@ -244,11 +244,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 updatingSelection = false;
             }
 
-            if (qo != null)
+            if (toggleSorted != null)
             {
                 // Falls back to "Object_ID" when the column has no header text.
                 string meas = source.GetCellText(1, col) ?? "Object_ID";
-                qo(this, new EventArg<string>(meas));
+                toggleSorted(this, new EventArg<string>(meas));
             }
         }
 

@@ -26,6 +26,15 @@ namespace ValbeVio.MainGUI.Views.Imaging
 {
     public partial class RecognitionFrame : Form, IView, IBarContainer, IViewerForm, IFrameSynced, IDataLinkListener
     {
+        /// <summary>A channel or mask was saved to a file (OptString: the path).</summary>
+        public event EventHandler<ChannelMaskEventArgs> ChannelMaskSaved;
+
+        /// <summary>A channel or mask was loaded from a file (OptString: the path).</summary>
+        public event EventHandler<ChannelMaskEventArgs> ChannelMaskLoaded;
+
+        /// <summary>The colour or opacity of a channel or mask was changed through the frame.</summary>
+        public event ChannelMaskColorChangedHandler ChannelMaskColorChanged;
+
         #region Channel and Mask tab menu handling
         internal void HandleCombinedMemberItemClick(object sender, EventArgs e)
         {
@@ -320,7 +329,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             }
             // Listeners are told about the save only after the file has been written successfully;
             // any exception skips the notification.
-            if (null != ol)
+            if (null != ChannelMaskSaved)
             {
                 ChannelMaskEventArgs cmea =
                     new ChannelMaskEventArgs();
@@ -329,7 +338,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 cmea.MaskIndex = m;
                 cmea.OptString = path;
 
-                ol(this, cmea);
+                ChannelMaskSaved(this, cmea);
             }
             return path;
         }
@@ -423,7 +432,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
             viewer.RefreshPixels();
 
-            if (null != oo)
+            if (null != ChannelMaskLoaded)
             {
                 ChannelMaskEventArgs cmea =
                     new ChannelMaskEventArgs();
@@ -432,7 +441,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 cmea.MaskIndex = midx;
                 cmea.OptString = path;
 
-                oo(this, cmea);
+                ChannelMaskLoaded(this, cmea);
             }
             return true;
         }
@@ -581,9 +590,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 // example a value of 30 sends 1.0 - 0.3 = 0.7. An unchanged value sends nothing.
                 if (oldTr != tp.Value)
                 {
-                    if (null != oq)
+                    if (null != ChannelMaskColorChanged)
                     {
-                        oq(sender,
+                        ChannelMaskColorChanged(sender,
                            new ChannelMaskColorChangeEventArgs(
                                ch, mk, 1.0f - (tp.Value / 100.0f)
                                ));
@@ -624,9 +633,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 else
                     cmcc = new ChannelMaskColorChangeEventArgs(viewer.ActiveChannelIndex,
                                                                viewer.ActiveMaskIndex);
-                if (null != oq)
+                if (null != ChannelMaskColorChanged)
                 {
-                    oq(sender, cmcc);
+                    ChannelMaskColorChanged(sender, cmcc);
                 }
 
                 gallery.Refresh();
@@ -676,9 +685,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 viewer.RefreshPixels();
                 viewer.UpdateChannelTabStrip();
 
-                if (null != oq)
+                if (null != ChannelMaskColorChanged)
                 {
-                    oq(targetTab,
+                    ChannelMaskColorChanged(targetTab,
                         new ChannelMaskColorChangeEventArgs(
                             ch, -1, cp.SelectedColor));
                 }
@@ -707,9 +716,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
                         }
                     }
 
-                    if (null != oq)
+                    if (null != ChannelMaskColorChanged)
                     {
-                        oq(targetTab,
+                        ChannelMaskColorChanged(targetTab,
                             new ChannelMaskColorChangeEventArgs(
                                 viewer.ActiveChannelIndex, mk,
                                 cp.SelectedColor));

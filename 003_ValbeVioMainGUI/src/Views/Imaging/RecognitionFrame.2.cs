@@ -489,8 +489,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         protected virtual void OnModelChanging(EventArgs e)
         {
-            if (og != null)
-                og(this, e as DataEventArgs);
+            if (ModelChanging != null)
+                ModelChanging(this, e as DataEventArgs);
         }
 
         protected bool galleryContainsChannelMaskAtGivenIndexes(int channelToCheck, int maskToCheck)
@@ -505,8 +505,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         protected virtual void OnModelChanged(EventArgs e)
         {
-            if (oh != null)
-                oh(this, e as DataEventArgs);
+            if (ModelChanged != null)
+                ModelChanged(this, e as DataEventArgs);
 
             ApplicationStateModel.ApplyRecipeToAll = true;
 

@@ -366,8 +366,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (barManager.Bars != null && barManager.Bars.Count > 0)
             {
                 OnBarsLoaded();
-                if (ok != null)
-                    ok(this, e);
+                if (BarsLoaded != null)
+                    BarsLoaded(this, e);
             }
         }
 
