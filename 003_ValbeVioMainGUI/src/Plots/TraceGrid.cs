@@ -529,14 +529,14 @@ namespace ValbeVio.MainGUI.Plots
                 gridChart.Focus();
 
             // always keep rows and columns nums reset
-            if (Mode == GridMode.SingleColumn)
+            if (Mode == GridMode.SingleCol)
                 colsBox.Value = (cols = 1);
             else if (this.Mode == GridMode.SingleRow)
                 rowsBox.Value = (rows = 1);
 
             // The single dimension is at least the number of groups, keeps any larger grid size,
             // and is at most 20.
-            if (Mode == GridMode.SingleColumn)
+            if (Mode == GridMode.SingleCol)
                 rowsBox.Value = (rows = MathUtil.Clamp(GridSize, NumSampleGroups, (int)rowsBox.Maximum));
             else if (Mode == GridMode.SingleRow)
                 colsBox.Value = (cols = MathUtil.Clamp(GridSize, NumSampleGroups, (int)colsBox.Maximum));

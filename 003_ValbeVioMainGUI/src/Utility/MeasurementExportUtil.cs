@@ -516,7 +516,7 @@ namespace ValbeVio.MainGUI.Utility
         /// statistics sheet, and a lineage sheet. Each later sheet depends on the data present.
         /// </summary>
         public static void ExportSpreadsheetFrameless(Field fov, string path) {
-            ExcelWrapper Wbk = new ExcelWrapper(Excel2003Compat ? ExcelWrapper.ExcelFormat.XLS : ExcelWrapper.ExcelFormat.XLSX, path);
+            ExcelWrapper Wbk = new ExcelWrapper(Excel2003Compat ? ExcelWrapper.ExcelFormat.xls : ExcelWrapper.ExcelFormat.xlsx, path);
 
             // Separate children from tracks
             List<Feature> objects = fov.Objects.Where(f => f.Type == FeatureType.Point).ToList();

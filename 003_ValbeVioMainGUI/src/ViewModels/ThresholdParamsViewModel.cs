@@ -74,7 +74,7 @@ namespace ValbeVio.MainGUI.ViewModels
             get
             {
                 return new ThresholdType[]{
-                    ThresholdType.Absolute,
+                    ThresholdType.Range,
                     ThresholdType.BimodalOffset,
                     ThresholdType.BrightBimodalOffset,
                     ThresholdType.DarkBimodalOffset
@@ -100,7 +100,7 @@ namespace ValbeVio.MainGUI.ViewModels
 
         public virtual ThresholdMode[] ThresholdModes
         {
-            get { return new ThresholdMode[] { ThresholdMode.Global, ThresholdMode.Adaptive }; }
+            get { return new ThresholdMode[] { ThresholdMode.Direct, ThresholdMode.Adaptive }; }
         }
         #endregion
         #region Threshold Scale
@@ -122,7 +122,7 @@ namespace ValbeVio.MainGUI.ViewModels
 
         public ThresholdScale[] ThresholdScales
         {
-            get { return new ThresholdScale[] { ThresholdScale.Raw, ThresholdScale.Percentile }; }
+            get { return new ThresholdScale[] { ThresholdScale.Absolute, ThresholdScale.Percentile }; }
         }
         #endregion
         #region Image bounds

@@ -682,7 +682,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 			int maxValue = this.range - 1;
             // Absolute type means no offset. The bar holds plain levels or percent, so it never
             // goes below zero.
-            if (this.ThresholdType == ThresholdType.Absolute)
+            if (this.ThresholdType == ThresholdType.Range)
 			{
 				switch(this.ThresholdScale)
 				{

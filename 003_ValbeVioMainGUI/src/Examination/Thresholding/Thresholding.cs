@@ -227,7 +227,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 			// A caching op is used when several ROIs share the same frame, or when a row-based
 			// source needs a non-global method. Non-global methods process the whole image at
 			// once, so caching every row avoids recomputing it for each row.
-			if (rois.Count > 1 || (src.RowBased && threshold.ThresholdMode != ThresholdMode.Global))
+			if (rois.Count > 1 || (src.RowBased && threshold.ThresholdMode != ThresholdMode.Direct))
 				op = new GalleryThresholdOp(new ThrMaskKey(0, -1, z, t, 0, ThrKey.From(threshold)));
 			else
 				op = new SimpleOp(z, t, threshold);
@@ -739,7 +739,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 			if (op.GetResult(row, out rle))
 				return rle;
 
-			if (op.Params.ThresholdMode != ThresholdMode.Global)
+			if (op.Params.ThresholdMode != ThresholdMode.Direct)
 				return ThresholdAdv(image, op, row);
 
 			byte[] buffer = row == -1 ? image.GetPixels(op.Z, op.T, false) : image.GetPixels(row, op.Z, op.T, false);
