@@ -176,7 +176,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Returns the first element of regions that is not null; null if none are found.
         /// </summary>
-        public static object FirstNotNull(IList regions)
+        public static object FirstNotNull(this IList regions)
         {
             // regions must not be null, because foreach on it throws.
             foreach (object region in regions)
@@ -1476,7 +1476,7 @@ namespace DravoNia.Utility
         /// Finds the position <paramref name="val"/> would have in the sorted array <paramref name="array"/>.
         /// If clamp is true, val will take the closest value within the array bounds if it does not already exist within them. (Otherwise returns -1 if value out-of-bounds.)
         /// </summary>
-        public static double FindOffset(double[] array, double val, bool clamp)
+        public static double FindOffset(this double[] array, double val, bool clamp)
         {
             if (clamp)
             {
@@ -1501,7 +1501,7 @@ namespace DravoNia.Utility
         /// Finds the position <paramref name="val"/> would have in the sorted array <paramref name="array"/>.
         /// Returns -1 if value out-of-bounds or the array is empty.
         /// </summary>
-        public static double FindOffset(double[] array, double val)
+        public static double FindOffset(this double[] array, double val)
         {
             if (array == null)
             {

@@ -72,7 +72,7 @@ static string GetFileNameCore(string path)
 	/// 	For null, returns null.
 	/// </returns>
 	public static string GetBaseName(
-		string path)
+		this string path)
 	{
 		if (string.IsNullOrEmpty(path))
 			return path;

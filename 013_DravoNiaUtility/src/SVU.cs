@@ -406,7 +406,7 @@ namespace DravoNia.Utility
             return null;
         }
 
-        public static ImageFileFormat GetFileFormat(System.Drawing.Imaging.ImageFormat format) {
+        public static ImageFileFormat GetFileFormat(this System.Drawing.Imaging.ImageFormat format) {
             // no switch with Windows types
 
             if (System.Drawing.Imaging.ImageFormat.Bmp.Equals(format))

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ValbeVio.MainGUI.Utility
 {
@@ -33,6 +34,16 @@ namespace ValbeVio.MainGUI.Utility
         {
             AddedDataIDs = addedDataIDs;
             RemovedDataIDs = removedDataIDs;
+        }
+
+        public int[] GetAddedIdArray()
+        {
+            return AddedDataIDs == null ? new int[0] : AddedDataIDs.ToArray();
+        }
+
+        public int[] GetRemovedIdArray()
+        {
+            return RemovedDataIDs == null ? new int[0] : RemovedDataIDs.ToArray();
         }
     }
 }

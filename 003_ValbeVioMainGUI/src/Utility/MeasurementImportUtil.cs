@@ -31,7 +31,7 @@ namespace ValbeVio.MainGUI.Utility {
                 if (distanceUnitList == "") {
                     StringBuilder sb = new StringBuilder();
                     foreach (DistanceUnit unit in Enum.GetValues(typeof(DistanceUnit))) {
-                        string unitString = unit.Abbreviate();
+                        string unitString = FourRes.Abbreviate(unit);
                         if (unitString != "") {
                             sb.Append(unitString);
                             sb.Append("|");
@@ -52,7 +52,7 @@ namespace ValbeVio.MainGUI.Utility {
                 if (timeUnitList == "") {
                     StringBuilder sb = new StringBuilder();
                     foreach (TimeUnit unit in Enum.GetValues(typeof(TimeUnit))) {
-                        string unitString = unit.Abbreviate();
+                        string unitString = FourRes.Abbreviate(unit);
                         if (unitString != "") {
                             sb.Append(unitString);
                             sb.Append("|");
@@ -178,7 +178,7 @@ namespace ValbeVio.MainGUI.Utility {
             if (numerator.Length > 1) {
                 int lenStr = 0;
                 foreach (DistanceUnit durguDistanceUnit in Enum.GetValues(typeof(DistanceUnit))) {
-                    string str = durguDistanceUnit.Abbreviate();
+                    string str = FourRes.Abbreviate(durguDistanceUnit);
                     // Keeps the longest abbreviation found, so a unit wins over any shorter
                     // abbreviation contained in it.
                     if (numerator.Contains(str) && str.Length > lenStr) {
@@ -191,7 +191,7 @@ namespace ValbeVio.MainGUI.Utility {
             if (timeSlashDistance.Length > 1) {
                 int lenStr = 0;
                 foreach (TimeUnit durguTimeUnit in Enum.GetValues(typeof(TimeUnit))) {
-                    string str = durguTimeUnit.Abbreviate();
+                    string str = FourRes.Abbreviate(durguTimeUnit);
                     if (timeSlashDistance.Contains(str) && str.Length > lenStr) {
                         timeUnit = durguTimeUnit;
                         lenStr = str.Length;
@@ -475,7 +475,7 @@ namespace ValbeVio.MainGUI.Utility {
         public static char[] DegreeChars = new char[] { '²', '2', '³', '3', '4' };
         public static Degree[] DegreeCharVals = new Degree[] { Degree.squared, Degree.squared, Degree.cubed, Degree.cubed, Degree.quad };
         private static DegreeCombo DecodeDegree(Degree numeratorSlashDistance, Degree denominatorSlashTime) {
-            return DegreeCombo.FromExponent(numeratorSlashDistance.ExponentOfDegree(), -denominatorSlashTime.ExponentOfDegree());
+            return DegreeCombo.FromExponent(DegreeInfo.ExponentOfDegree(numeratorSlashDistance), -DegreeInfo.ExponentOfDegree(denominatorSlashTime));
         }
 
     }

@@ -10,7 +10,7 @@ namespace ValbeVio.MainGUI.Utility
     /// [RangeMinimum, RangeMaximum]. Dragging a mark moves it in steps of StepSize and raises
     /// RangeChanging; tick marks divide the bar into TickMarkIntervals parts.
     /// </summary>
-    public class RangeBar : Control
+    public class RangeBar : UserControl
     {
         private double totalMinimum = 0, totalMaximum = 10, rangeMinimum = 0, rangeMaximum = 10, stepSize = 1;
         private ActiveMarkType dragging = ActiveMarkType.None;

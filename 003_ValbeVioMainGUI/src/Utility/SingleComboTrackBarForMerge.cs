@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Syncfusion.Windows.Forms.Tools;
+using TrackBarEx = Syncfusion.Windows.Forms.Tools.TrackBarEx;
 
 namespace ValbeVio.MainGUI.Utility
 {

@@ -47,8 +47,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (WindowState != lastState)
             {
                 lastState = WindowState;
-                if (this.oj != null)
-                    this.oj(this, EventArgs.Empty);
+                if (this.WindowStateChanged != null)
+                    this.WindowStateChanged(this, EventArgs.Empty);
             }
             base.OnClientSizeChanged(e);
         }

@@ -173,7 +173,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 xDistanceUnitLabel = FourRes.Abbreviate(xyUn);
                 // The handler is copied to a local first, so an unsubscribe between the null check
                 // and the call cannot leave a null delegate.
-                var h = this.oi;
+                var h = this.XYTUnitChanged;
                 // X and Y share one scale, and the Z unit is always Pixel.
                 var resEvent = new FourRes(xyScale, xyScale, zScale, timeScale, xyUnit, DistanceUnit.Pixel, timeUnit);
                 if (h != null)
