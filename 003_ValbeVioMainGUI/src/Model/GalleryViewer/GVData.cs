@@ -287,7 +287,7 @@ namespace ValbeVio.MainGUI.Model.GalleryViewer
         {
             get
             {
-                TrackRange tr = this._feature.GetTrackRange();
+                ZTRange tr = this._feature.GetTrackRange();
                 return tr.T.Min;
             }
         }
@@ -296,7 +296,7 @@ namespace ValbeVio.MainGUI.Model.GalleryViewer
         {
             get
             {
-                TrackRange tr = this._feature.GetTrackRange();
+                ZTRange tr = this._feature.GetTrackRange();
                 return tr.T.Max;
             }
         }

@@ -49,7 +49,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         FourRes res = fov.BaseRes;
         string timeUnit = "";
-        if (fov.BaseRes.TUnit != ResUnit.None)
+        if (fov.BaseRes.TUnit != TimeUnit.None)
         {
             timeUnit = " (" + FourRes.Abbreviate(fov.BaseRes.TUnit) + ")";
         }
