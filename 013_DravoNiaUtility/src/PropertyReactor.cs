@@ -23,7 +23,7 @@ namespace DravoNia.Utility
         /// </summary>
         private readonly Dictionary<string, object> Store = new Dictionary<string, object>();
 
-        protected internal T GetValue<T>(string name)
+        protected internal T GetValue<T>([System.Runtime.CompilerServices.CallerMemberName] string name = null)
         {
             object value;
             // The cast throws InvalidCastException if a different type was stored under the same
@@ -31,7 +31,7 @@ namespace DravoNia.Utility
             return Store.TryGetValue(name, out value) ? (T)value : default;
         }
 
-        protected internal void SetValue<T>(T val, string name)
+        protected internal void SetValue<T>(T val, [System.Runtime.CompilerServices.CallerMemberName] string name = null)
         {
             var oldval = GetValue<T>(name);
             // Equal values are not stored and raise no change, which stops triggers that write

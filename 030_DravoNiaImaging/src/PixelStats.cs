@@ -431,7 +431,7 @@ namespace DravoNia.Imaging
         }
 
         public void FindPercentiles(int z, int t, int minVal, int maxVal, double lowerPct, double upperPct,
-            out int lower, out int upper)
+            ref int lower, ref int upper)
         {
             uint[] hist = GetHistogram(z, t);
 
