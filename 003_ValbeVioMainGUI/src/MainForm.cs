@@ -26,6 +26,7 @@ using ValbeVio.MainGUI.Views.BioCT;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.Presentation.Interfaces;
 using ValbeVio.Presentation.Views;
+using Action = System.Action;
 
 namespace ValbeVio.MainGUI
 {

@@ -28,6 +28,7 @@ using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Modules;
+using Action = System.Action;
 
 using Color = System.Drawing.Color;
 #endregion

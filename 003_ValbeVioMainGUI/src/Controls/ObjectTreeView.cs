@@ -29,6 +29,7 @@ using SVCell.Wizard;
 using SVCell.Wizard.Interfaces;
 using DravoNia.Modeling;
 using DravoNia.Modeling.Documentation;
+using Action = System.Action;
 using Image = System.Drawing.Image;
 
 namespace ValbeVio.MainGUI.Controls

@@ -12,6 +12,7 @@ using DravoNia.Imaging;
 using DravoNia.Utility;
 
 using ValbeVio.MainGUI.Utility;
+using Axis = Dundas.Charting.WinControl.Axis;
 
 namespace ValbeVio.MainGUI.Plots
 {

@@ -12,6 +12,7 @@ namespace ValbeVio.MainGUI.Plots
     using DravoNia.Modeling;
     using DravoNia.Modeling.Documentation;
     using DravoNia.Utility;
+    using Axis = Dundas.Charting.WinControl.Axis;
 
     /// <summary>
     /// Represents a ScatterPlot.

@@ -22,6 +22,7 @@ using System.Drawing.Imaging;
 using ValbeVio.Presentation.Extensions;
 using System.Drawing;
 using DravoNia.Mining;
+using Action = System.Action;
 using Image = DravoNia.Imaging.Image;
 
 namespace ValbeVio.MainGUI.Utility.WPF

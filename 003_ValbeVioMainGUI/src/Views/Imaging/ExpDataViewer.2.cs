@@ -20,6 +20,7 @@ using Syncfusion.XlsIO;
 using ValbeVio.MainGUI.Interfaces.GalleryViewer;
 using ValbeVio.MainGUI.Plots;
 using ValbeVio.MainGUI.Utility;
+using Axis = Dundas.Charting.WinControl.Axis;
 
 namespace ValbeVio.MainGUI.Views.Imaging
 {

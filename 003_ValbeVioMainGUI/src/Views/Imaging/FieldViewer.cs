@@ -26,6 +26,7 @@ using VolumeRender;
 using Range = DravoNia.Utility.Range;
 using Image = DravoNia.Imaging.Image;
 using ValbeVio.MainGUI.Views.Imaging;
+using Axis = DravoNia.Imaging.Axis;
 
 namespace ValbeVio.MainGUI.Views.Imaging {
     [Spec(30)]

@@ -17,6 +17,7 @@ using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.Views.Imaging;
+using Action = System.Action;
 using Timer = System.Windows.Forms.Timer;
 
 namespace ValbeVio.MainGUI.Views.Imaging
