@@ -8,6 +8,7 @@ using DravoNia.Mining.RTree.Algorithms;
 using DravoNia.Mining.RTree.Objects;
 using DravoNia.Recipe;
 using DravoNia.Utility;
+using DravoNia.Modeling;
 
 namespace ValbeVio.MainGUI.Controls
 {
@@ -101,6 +102,43 @@ namespace ValbeVio.MainGUI.Controls
         #endregion
 
         #region Fov
+
+        /// <summary>
+        /// Shows the properties of the model (field, field list, recipe, subset or tree) in the
+        /// tree list, replacing what it showed; false for a model of another kind. Hooks the label
+        /// edit and double click handlers of the tree list once.
+        /// </summary>
+        public static bool ShowModelProperties(TreeListView treeListView, IModel model)
+        {
+            treeListView.BeginUpdate();
+            try
+            {
+                treeListView.Items.Clear();
+                if (!(treeListView.Tag is Dictionary<string, object>))
+                    treeListView.Tag = new Dictionary<string, object>();
+                treeListView.AfterLabelEdit -= treeListView_AfterLabelEdit;
+                treeListView.AfterLabelEdit += treeListView_AfterLabelEdit;
+                treeListView.DoubleClick -= treeListView_DoubleClick;
+                treeListView.DoubleClick += treeListView_DoubleClick;
+
+                if (model is Field)
+                    return ShowFOVProperties(treeListView, (Field)model, 0);
+                if (model is FieldList)
+                    return ShowFOVListProperties(treeListView, (FieldList)model, 0);
+                if (model is IRecipe)
+                    return ShowRecipeProperties(treeListView, (IRecipe)model, 0);
+                if (model is Subset)
+                    return ShowSubsetProperties(treeListView, (Subset)model, 0);
+                if (model is RTree)
+                    return ShowRTreeProperties(treeListView, (RTree)model, 0);
+                return false;
+            }
+            finally
+            {
+                treeListView.EndUpdate();
+            }
+        }
+
         private static bool ShowFOVProperties(TreeListView treeListView, Field fov, int depth)
         {
             if (treeListView == null || fov == null) return false;
