@@ -19,6 +19,7 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
     public const string PopUpKey = "PopUp";
     public const string ToolTipKey = "ToolTip";
     public const string NameKey = "Name";
+    public const string IsActiveKey = "IsActive";
     #endregion
 
     #region Fields

@@ -144,7 +144,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     model.Gallery.RefreshPixels();
                     break;
                 case "IncludeInRGB":
-                    newE.Type = chanData.IncludeInRGB ? ChannelMaskEventArgs.ChannelMaskEventType.CHANNEL_INCLUDE : ChannelMaskEventArgs.ChannelMaskEventType.CHANNEL_EXCLUDE;
+                    newE.Type = chanData.IncludeInRGB ? ChannelMaskEventArgs.ChannelMaskEventType.IncludeChannelRGB : ChannelMaskEventArgs.ChannelMaskEventType.ExcludeChannelRGB;
                     newE.ChannelIndex = chanData.Index;
                     this.synchChannels(chanData.Index, (chan) => chan.IncludeInRGB = chanData.IncludeInRGB);
                     model.Gallery.RefreshPixels();
@@ -188,7 +188,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     this.synchMasks(maskData.Parent.Index, maskData.Index, (mask) => mask.Name = maskData.Name);
                     break;
                 case "IsShowing":
-                    newE.Type = maskData.IsShowing ? ChannelMaskEventArgs.ChannelMaskEventType.MASK_SHOW : ChannelMaskEventArgs.ChannelMaskEventType.MASK_HIDE;
+                    newE.Type = maskData.IsShowing ? ChannelMaskEventArgs.ChannelMaskEventType.ToggleMaskOn : ChannelMaskEventArgs.ChannelMaskEventType.ToggleMaskOff;
                     newE.ChannelIndex = maskData.Parent.Index; newE.MaskIndex = maskData.Index;
                     this.synchMasks(maskData.Parent.Index, maskData.Index, (mask) => mask.IsShowing = maskData.IsShowing, true /*apply everywhere*/);
                     model.Gallery.MaskController.SetMaskOn(maskData.Field, maskData.Parent.Index, maskData.Index, maskData.IsShowing);
