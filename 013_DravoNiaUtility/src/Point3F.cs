@@ -22,6 +22,8 @@ namespace DravoNia.Utility
 		public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() << 7) ^ (Z.GetHashCode() << 14); }
 		public static bool operator ==(Point3F a, Point3F b) { return a.Equals(b); }
 		public static bool operator !=(Point3F a, Point3F b) { return !a.Equals(b); }
+		public static Point3F operator +(Point3F a, Point3F b) { return new Point3F(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
+		public static Point3F operator -(Point3F a, Point3F b) { return new Point3F(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
 		public override string ToString() { return string.Format("{{X={0}, Y={1}, Z={2}}}", X, Y, Z); }
 	}
 }
