@@ -137,7 +137,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Returns the first element of the array that is not null; default(T) (or null if T is a reference type) if none are found or array is empty/null.
         /// </summary>
-        public static T FirstNotNull<T>(T[] array) where T : class
+        public static T FirstNotNull<T>(this T[] array) where T : class
         {
             if (ArrayUtil.IsNullOrEmpty(array))
             {
@@ -176,7 +176,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Returns the first element of regions that is not null; null if none are found.
         /// </summary>
-        public static object FirstNotNull(this IList regions)
+        public static object FirstNotNull(IList regions)
         {
             // regions must not be null, because foreach on it throws.
             foreach (object region in regions)

@@ -522,7 +522,7 @@ namespace ValbeVio.MainGUI.Utility
             List<Feature> objects = fov.Objects.Where(f => f.Type == FeatureType.Point).ToList();
             List<Feature> tracks = fov.Objects.Where(f => f.Type == FeatureType.Path && f.IsTrajectoryHead).ToList();
 
-            string tTextHeader = (fov.BaseRes.TUnit != DistanceUnit.None) ? string.Format("T ({0})", FourRes.Abbreviate(fov.BaseRes.TUnit)) : "T";
+            string tTextHeader = (fov.BaseRes.TUnit != TimeUnit.None) ? string.Format("T ({0})", FourRes.Abbreviate(fov.BaseRes.TUnit)) : "T";
 
             int currentSheet = 0;
             Wbk.SetSheetName(currentSheet, "Summary");
@@ -576,7 +576,7 @@ namespace ValbeVio.MainGUI.Utility
                 if (fovZTRange == null) {
                     // Scaling is applied only when the field has a calibrated spatial or time
                     // unit. Otherwise the raw value is written.
-                    if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != DistanceUnit.None) {
+                    if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != TimeUnit.None) {
                         Wbk.SetCell(currentSheet, 1, i + 4, ScaleConverter.Scale(fovCountSeries[0], fov.BaseRes.XRes, fov.BaseRes.TRes, outputDegree, false));
                     }
                     else {
@@ -586,7 +586,7 @@ namespace ValbeVio.MainGUI.Utility
                 else if (fovCountSeries.Length == (fovZTRange.T.Max - fovZTRange.T.Min) / fovZTRange.T.Interval + 1) {
                     for (int t = 0; t < fovCountSeries.Length; t++) {
                         double val = fovCountSeries[t];
-                        if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != DistanceUnit.None)
+                        if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != TimeUnit.None)
                             val = ScaleConverter.Scale(val, fov.BaseRes.XRes, fov.BaseRes.TRes, outputDegree, false);
                         int t2 = fovZTRange.T.Min + t * fovZTRange.T.Interval;
                         Wbk.SetCell(currentSheet, t2 + 1, i + 4, val);
@@ -638,7 +638,7 @@ namespace ValbeVio.MainGUI.Utility
                                     double val = DataManager.Instance.GetValueAt(measureList[i], DataManager.Instance.AcquireSampleID(track), 0, t);
                                     DegreeCombo outputDegree = DataManager.GetDegreeHint(measureList[i]);
                                     if (!Double.IsNaN(val)) {
-                                        if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != DistanceUnit.None)
+                                        if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != TimeUnit.None)
                                             val = ScaleConverter.Scale(val, fov.BaseRes.XRes, fov.BaseRes.TRes, outputDegree, false);
                                         Wbk.SetCell(currentSheet, row, i + 3, val);
                                     }
@@ -668,7 +668,7 @@ namespace ValbeVio.MainGUI.Utility
                                         double val = DataManager.Instance.GetValue(measureList[i], obj);
                                         DegreeCombo outputDegree = DataManager.GetDegreeHint(measureList[i]);
                                         if (!Double.IsNaN(val)) {
-                                            if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != DistanceUnit.None)
+                                            if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != TimeUnit.None)
                                                 val = ScaleConverter.Scale(val, fov.BaseRes.XRes, fov.BaseRes.TRes, outputDegree, false);
                                             Wbk.SetCell(currentSheet, row, i + 3, val);
                                         }
@@ -702,7 +702,7 @@ namespace ValbeVio.MainGUI.Utility
                             if (isNumericMeasure) {
                                 double val = DataManager.Instance.GetValue(measures[i], tracks[j]);
                                 if (!Double.IsNaN(val)) {
-                                    if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != DistanceUnit.None)
+                                    if (fov.BaseRes.XYUnit != DistanceUnit.None || fov.BaseRes.TUnit != TimeUnit.None)
                                         val = ScaleConverter.Scale(val, fov.BaseRes.XRes, fov.BaseRes.TRes, outputDegree, false);
                                     Wbk.SetCell(currentSheet, j + 1, i + 1, val);
                                 }
