@@ -455,7 +455,7 @@ namespace ValbeVio.MainGUI.Controls
         /// </summary>
         [Browsable(false)] public virtual int[] Samples {
             get {
-                IModel[] mdls = ObjectManager.Instance.GetObjects(typeof(Feature));
+                IModel[] mdls = (IModel[])ObjectManager.Instance.GetObjects(typeof(Feature));
                 Feature[] feats = new Feature[mdls.Length];
                 System.Array.Copy(mdls, feats, mdls.Length);
                 return DataManager.Instance.GetSampleIDs(feats);
