@@ -11,7 +11,7 @@ using DravoNia.Modeling;
 using DravoNia.Modeling.Documentation;
 using DravoNia.Imaging;
 using DravoNia.Mining;
-using SVLicenseControl;
+using ValbeVio.LicenseControl;
 using System.Linq;
 using ValbeVio.MainGUI.Views.ToolBars;
 using ValbeVio.MainGUI.ViewModels;
@@ -25,7 +25,6 @@ using ValbeVio.MainGUI.Plots;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Dialogs;
 
-using SVStandardExtensions = DravoNia.Imaging.SVStandardExtensions;
 using gMessageBox = System.Windows.MessageBox;
 using ListViewItem = System.Windows.Forms.ListViewItem;
 using Image = DravoNia.Imaging.Image;
@@ -48,8 +47,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (WindowState != lastState)
             {
                 lastState = WindowState;
-                if (this.oj != null)
-                    this.oj(this, EventArgs.Empty);
+                if (this.WindowStateChanged != null)
+                    this.WindowStateChanged(this, EventArgs.Empty);
             }
             base.OnClientSizeChanged(e);
         }
@@ -490,8 +489,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         protected virtual void OnModelChanging(EventArgs e)
         {
-            if (og != null)
-                og(this, e as DataEventArgs);
+            if (ModelChanging != null)
+                ModelChanging(this, e as DataEventArgs);
         }
 
         protected bool galleryContainsChannelMaskAtGivenIndexes(int channelToCheck, int maskToCheck)
@@ -506,8 +505,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         protected virtual void OnModelChanged(EventArgs e)
         {
-            if (oh != null)
-                oh(this, e as DataEventArgs);
+            if (ModelChanged != null)
+                ModelChanged(this, e as DataEventArgs);
 
             ApplicationStateModel.ApplyRecipeToAll = true;
 

@@ -11,7 +11,7 @@ using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.ViewModels.UIViewModels;
-using ValbeVio.MainGUI.ViewModels.UIViewModels.GlobalToggleState;
+using static ValbeVio.MainGUI.ViewModels.UIViewModels.GlobalToggleState;
 using GalaSoft.MvvmLight.Messaging;
 using System.Collections;
 using DravoNia.Modeling;
@@ -366,8 +366,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (barManager.Bars != null && barManager.Bars.Count > 0)
             {
                 OnBarsLoaded();
-                if (ok != null)
-                    ok(this, e);
+                if (BarsLoaded != null)
+                    BarsLoaded(this, e);
             }
         }
 
