@@ -26,6 +26,9 @@ using DravoNia.Utility.Job;
 
 namespace SVBioStationCT
 {
+	// 020 also declares a top-level namespace SVInterface; the class is meant.
+	using SVInterface = ValbeVio.SVInterface.SVInterface;
+
 	/// <summary>
 	/// Module that polls monthly trigger files and drives each frame through load, recipe and save.
 	/// State lives in bioCTState and advances one step per timer tick.
@@ -556,8 +559,8 @@ namespace SVBioStationCT
 			savedStitchingMode = CoreModule.StitchingMode;
 
 			// Force stitching mode from the beginning -- we absolutely need it and don't even give the user an option to change it anymore.
-			if (savedStitchingMode == StitchAlignment.None)
-				CoreModule.StitchingMode = StitchAlignment.Offset;
+			if (savedStitchingMode == StitchAlignment.Default)
+				CoreModule.StitchingMode = StitchAlignment.Fixed;
 			SVInterface.OverrideStitchingPrompt = true;
 
 			// This is only needed in case there's a mixup with the Analysis trigger file.
