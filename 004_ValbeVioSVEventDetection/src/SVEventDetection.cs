@@ -586,7 +586,7 @@ namespace ValbeVio.SVEventDetection
             double[] series = null;
             ZTRange seriesZT = null;
 
-            series = DataManager.Instance.GetSeries(recipe.SelectedMeasure, field, ref seriesZT);
+            series = DataManager.Instance.GetSeries(recipe.SelectedMeasure, field, out seriesZT);
 
             if (series == null)
             {
@@ -757,7 +757,7 @@ namespace ValbeVio.SVEventDetection
 
             // In Mask mode with extraction turned on, objects is left null, and the AddRange below
             // would then dereference null.
-            if (recipe.FilterType == SubregionProcessingRecipe.FilterType_e.Mask && recipe.ExtractObjectsFromMask)
+            if (recipe.FilterType == SubregionProcessingRecipe.FilterType_e.None && recipe.ExtractObjectsFromMask)
             {
                 if (mask == null || mask.IsEmptyBlock(z, t))
                 {
@@ -785,7 +785,7 @@ namespace ValbeVio.SVEventDetection
                 }
             }
 
-            if (recipe.FilterType == SubregionProcessingRecipe.FilterType_e.Mask)
+            if (recipe.FilterType == SubregionProcessingRecipe.FilterType_e.None)
             {
                 matchedObjects.AddRange(objects.OfType<Feature>());
             }
@@ -885,7 +885,7 @@ namespace ValbeVio.SVEventDetection
                     bboxOriginalResolution = DrawUtil.Scale(bboxOriginalResolution, scale);
                 }
 
-                Rectangle targetBBox = DrawUtil.Round(bboxOriginalResolution);
+                Rectangle targetBBox = DrawUtil.Round(bboxOriginalResolution, Rounding.Default);
 
                 // ZT range is current point, bounding box is relative to original image.
 
@@ -1053,7 +1053,7 @@ namespace ValbeVio.SVEventDetection
 
             for (int si = 0; si < meaSeriesNames.Length; ++si)
             {
-                series = DataManager.Instance.GetSeries(meaSeriesNames[si], featureSID, ref currentZTRange);
+                series = DataManager.Instance.GetSeries(meaSeriesNames[si], featureSID, out currentZTRange);
                 DataManager.Instance.AddSeries(meaSeriesNames[si], fovSID, destZTRange, series, true);
             }
 

@@ -9,7 +9,6 @@ using ValbeVio.MainGUI.Plots;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.SVEventDetection.Recipes;
 using ValbeVio.SVRecognition;
-using ValbeVio.SVRecognition.FeatureLearning;
 using ValbeVio.SVRecognition.SoftMatching;
 using DravoNia.Imaging;
 using DravoNia.Utility;
@@ -97,7 +96,7 @@ namespace ValbeVio.SVEventDetection.EventSoftMatching
                     {
                         var measureName = recipe.LearnedMeasures[i];
                         zTRange = null;
-                        var measData = DataManager.Instance.GetSeries(measureName, sampleId, ref zTRange);
+                        var measData = DataManager.Instance.GetSeries(measureName, sampleId, out zTRange);
                         if (measData == null || measData.Length == 0)
                         {
                             Msg.Error("The FOV {0} does not contain the required measurement {1}.",
@@ -473,7 +472,7 @@ namespace ValbeVio.SVEventDetection.EventSoftMatching
             ZTRange zTRange = null;
             foreach (var measure in frame.TChart.YMeasures)
             {
-                var data = DataManager.Instance.GetSeries(measure.Name, sampleId, ref zTRange);
+                var data = DataManager.Instance.GetSeries(measure.Name, sampleId, out zTRange);
                 if (data != null)
                 {
                     validYMeasures.Add(measure);
@@ -748,7 +747,7 @@ namespace ValbeVio.SVEventDetection.EventSoftMatching
 
             if (enabled)
             {
-                frame.TChart.CursorEffect = CursorEffects.SpacedRegion;
+                frame.TChart.CursorEffect = CursorEffects.SelectX;
                 frame.TChart.Chart.PrePaint += Chart_PrePaint;
                 frame.TChart.MouseClick += Chart_MouseClick;
                 frame.TChart.Chart.SelectionRangeChanged += Chart_SelectionRangeChanged;

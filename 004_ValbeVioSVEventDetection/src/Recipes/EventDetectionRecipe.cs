@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 
-using Recipe = DravoNia.Recipe.RecipeFactory;
 using DravoNia.Recipe;
-using DravoNia.Recipe.Controls;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using System.Xml.Serialization;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Runtime.Serialization;
 
-using Recipe = DravoNia.Recipe.RecipeFactory;
 using DravoNia.Recipe;
-using DravoNia.Recipe.Controls;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using ValbeVio.SVEventDetection.EventSoftMatching;

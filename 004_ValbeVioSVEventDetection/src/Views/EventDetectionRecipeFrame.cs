@@ -88,9 +88,9 @@ namespace ValbeVio.SVEventDetection.Views
         {
             get
             {
-                Field field = this.ActiveFov;
-                if (field == null) return 0;
-                if (ImagingUtility.IsRGB(field)) return -1;
+                Field @field = this.ActiveFov;
+                if (@field == null) return 0;
+                if (ImagingUtility.IsRGB(@field)) return -1;
                 return 0;
             }
         }
@@ -138,7 +138,7 @@ namespace ValbeVio.SVEventDetection.Views
 			// Windows Form Designer 支持所必需的
 			InitializeComponent();
 
-            this.viewer.CombinedChannelMode = FieldViewer.CombinedChannelMode_e.Gray;
+            this.viewer.CombinedChannelMode = FieldViewer.CombinedChannelMode_e.Disabled;
             this.mainTabControl.Size = new System.Drawing.Size(531, 300);
 
             this.viewer.TabStop = false;
@@ -149,7 +149,7 @@ namespace ValbeVio.SVEventDetection.Views
             this.ConfigTabControl = this.paramsPanel;
             // The params panel must be assigned before the tab is selected so the selected tab
             // shows it.
-            this.VisibleMainTab = MainTab.RegionFilter;
+            this.VisibleMainTab = MainTab.Config;
 
             this.chartPanelSplitter.Visible = false;
             this.vertSplitter.Expanded = false;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 using DevComponents.DotNetBar;
@@ -12,9 +13,6 @@ using DravoNia.Recipe;
 using DravoNia.Utility;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.DotNetBar;
-using ValbeVio.MainGUI.Objects;
-using ValbeVio.MainGUI.Recipes;
-using ValbeVio.MainGUI.Recipes.Controls;
 using ValbeVio.MainGUI.Views.Imaging;
 
 using ValbeVio.SVEventDetection.Recipes;
@@ -91,8 +89,8 @@ namespace ValbeVio.SVEventDetection.Views
 
                 // The viewer gets an empty field, because this frame edits a procedure rather than
                 // showing image data.
-                Field field = new Field();
-                base.Model = field;
+                Field @field = new Field();
+                base.Model = @field;
 
                 // Always true here, since the type check above rejects null.
                 if (this.recipe != null)
@@ -170,7 +168,7 @@ namespace ValbeVio.SVEventDetection.Views
         {
             this.InitializeComponent();
 
-            this.viewer.CombinedChannelMode = FieldViewer.CombinedChannelMode_e.MonoMergeRGB;
+            this.viewer.CombinedChannelMode = FieldViewer.CombinedChannelMode_e.Enabled;
             this.mainTabControl.Size = new System.Drawing.Size(531, 300);
 
             this.viewer.TabStop = false;
