@@ -25,10 +25,8 @@ using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Controls;
 using ValbeVio.MainGUI.Examination;
 using ValbeVio.MainGUI.Examination.Thresholding;
-using ValbeVio.MainGUI.Inspector;
 using ValbeVio.SVRecognition.PreProcessing;
 using ValbeVio.SVRecognition.PostProcessing;
-using ValbeVio.RalnoTec.MaskDataGenerator;
 using ValbeVio.SVEnhancement.Controls;
 
 using SVCell.SytaLor.Views;
@@ -526,7 +524,8 @@ namespace SVCell.SytaLor
                                             table[0] = maxSpatialLevel;
                                             table[1] = maxTemporalLevel;
                                             dst.Tags[SpatialTemporalTag] = table;
-                                            subRecipe.ConfidenceImageChannel = field.Channels.Add(dst);
+                                            field.Channels.Add(dst);
+                                            subRecipe.ConfidenceImageChannel = field.Channels.Count - 1;
                                         }
                                         finally
                                         {

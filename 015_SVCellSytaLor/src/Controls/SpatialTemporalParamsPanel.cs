@@ -14,6 +14,9 @@ using Image = DravoNia.Imaging.Image;
 
 namespace SVCell.SytaLor.Controls
 {
+   // 003 also declares a top-level namespace MainGUI; the main window's namespace is meant.
+   using MainGUI = ValbeVio.MainGUI;
+
    /// <summary>
    /// Panel for picking one decomposed channel image, previewing it, setting threshold limits and
    /// starting generation.
@@ -97,9 +100,9 @@ namespace SVCell.SytaLor.Controls
          // is 255.
          Thresholding.ThresholdParams initialParams = (initialThreshold == -1) ? null :
              new Thresholding.ThresholdParams(
-                 Thresholding.ThresholdMode.Static,
-                 Thresholding.ThresholdType.Nonnegative,
-                 Thresholding.ThresholdScale.ChannelThreshold,
+                 Thresholding.ThresholdMode.Direct,
+                 Thresholding.ThresholdType.Range,
+                 Thresholding.ThresholdScale.Absolute,
                  initialThreshold, 255, true);
           Init(channelImage, initialParams);
  	   }
@@ -269,7 +272,7 @@ namespace SVCell.SytaLor.Controls
          MainGUI.MainForm.Instance.SVCellObjectExplorer.SetControlsPanelLock(CPLS, false);
          // If the control tab cannot be reset or shown, the panel is disabled and not previewed.
          if (!MainGUI.MainForm.Instance.SVCellObjectExplorer.ForceResetControlTab() ||
-             !MainGUI.MainForm.Instance.SVCellObjectExplorer.DisplayControl(this, controlPanel, "ST-Decomp Thresholding", RalnoTec.RalnoTec.ThresholdIcon))
+             !MainGUI.MainForm.Instance.SVCellObjectExplorer.DisplayControl(this, controlPanel, "ST-Decomp Thresholding", RalnoTec.ThresholdIcon))
          {
             this.Disable();
             this.ResumeLayout();

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 
 using DevComponents.DotNetBar;
 using ValbeVio.MainGUI;
+using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.SVRecognition.Views;
@@ -33,9 +34,9 @@ namespace SVCell.SytaLor.Views
 		{
 			get
 			{
-				Field field = ActiveFov;
-				if (field == null) return 0;
-				return (field.IsRGB() ? FieldViewer.COMBINED_CHANNEL_INDEX : 0);
+				Field @field = ActiveFov;
+				if (@field == null) return 0;
+				return (@field.IsRGB() ? FieldViewer.COMBINED_CHANNEL_INDEX : 0);
 			}
 		}
 		#endregion
@@ -77,6 +78,13 @@ namespace SVCell.SytaLor.Views
 			}
 		}
 		#endregion
+
+		protected virtual void HandleObjectUpdated(object sender, EventArgs e)
+		{
+			// Updates from another thread are dropped; a UI-thread change re-initializes the frame.
+			if (this.InvokeRequired) return;
+			this.Init();
+		}
 
         #region viewerPanel_ChannelMixChanged
         void viewerPanel_ChannelMixChanged(object sender, EventArgs e)
@@ -148,7 +156,7 @@ namespace SVCell.SytaLor.Views
             this.VisibleMainTab = MainTab.Config;
             #endregion
             //Set up the viewer
-			viewer.CombinedChannelMode = FieldViewer.CombinedChannelMode_e.RGB;
+			viewer.CombinedChannelMode = FieldViewer.CombinedChannelMode_e.Enabled;
 			viewer.GetSubstituteChannelTabItems = new Fun<List<IModel>>(getChannelTabItems);
 			viewer.GetSubstituteMaskTabItems = new Fun<List<IModel>>(getMaskTabItems);
 			viewer.ChannelMixChanged += new EventHandler(viewerPanel_ChannelMixChanged);

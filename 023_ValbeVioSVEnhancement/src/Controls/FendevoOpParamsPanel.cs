@@ -2601,6 +2601,7 @@ namespace ValbeVio.SVEnhancement.Controls
             Modeling = 6,
             Debug = 7,
             AutoPreview = 8,
+            Modal = 9,
         }
     }
 }

@@ -4036,6 +4036,9 @@ namespace ValbeVio.MainGUI.Views.Imaging {
             this.Update();
         }
 
+        /// <summary>Channel index of the combined (RGB) view; negative indices mean the combined view.</summary>
+        public const int COMBINED_CHANNEL_INDEX = -1;
+
         public enum CombinedChannelMode_e {
             Auto,
             Enabled,
