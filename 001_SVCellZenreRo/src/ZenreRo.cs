@@ -227,7 +227,7 @@ namespace SVCell.ZenreRo
                     if (frame2 != null)
                     {
                         frame2.SetEnabled(true);
-                        frame2.UpdateView();
+                        ((IView)frame2).UpdateView();
                     }
                 }
             }
@@ -400,7 +400,7 @@ namespace SVCell.ZenreRo
                     if (frame2 != null)
                     {
                         frame2.SetEnabled(true);
-                        frame2.UpdateView();
+                        ((IView)frame2).UpdateView();
                     }
                 }
             }
@@ -432,7 +432,7 @@ namespace SVCell.ZenreRo
             // changes the detection made to the stack visible in the caller's image.
             DendriteWrapper wrapper = ip.DetectSpines(svSpineMask, svStubbyMask, 80);
             Dendrite dendrite = new Dendrite(wrapper);
-            FENDEVOManagedInterface.ConvertFromSVImageStack(svSpineMask, spineMask);
+            FENDEVOManagedInterface.ConvertFromSVImageStack(svSpineMask, spineMask, 0);
             return dendrite;
         }
 

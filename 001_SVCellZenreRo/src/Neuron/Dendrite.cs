@@ -13,7 +13,6 @@ using System.Xml.Serialization;
 using System.Runtime.Serialization.Formatters.Soap;
 using SVCell.ZenreRo.Views;
 
-using SVCell.ZenreRo.Utility;
 using FENDEVO;
  
 namespace SVCell.ZenreRo.Neuron

@@ -93,7 +93,7 @@ namespace SVCell.ZenreRo.Neuron {
 		public void AddToFov (Field objectHolder, DravoNia.Imaging.Image mask) {
 			// Every registered piece becomes a feature of the field, tagged with the mask. Its
 			// piece ID and measurements are recorded as series under its sample ID.
-			DummyJobController controller = new DummyJobController();
+			IJobController controller = new DummyJobController();
 			using (IJob jobment = controller.StartNestedJob(0.8, "Adding items")) {
 
 				for (int i = 0; i < pieces.Count; i++) {

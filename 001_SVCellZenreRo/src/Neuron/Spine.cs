@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using DravoNia.Imaging;
-using DravoNia.Imaging.Extension;
 using DravoNia.Utility;
 using DravoNia.Utility.Extension;
 using DravoNia.Modeling;

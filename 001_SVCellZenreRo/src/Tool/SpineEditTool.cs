@@ -156,7 +156,7 @@ namespace SVCell.ZenreRo.Tool
             Field currentField = gallery.GetFieldView(locale).Fov;
 
             var boundingBox = new RectangleF(new PointF(0, 0), gallery.GetActiveSize(currentField));
-            return point.Within(boundingBox);
+            return DrawUtil.Within(point, boundingBox);
         }
 
         /// <summary>

@@ -13,41 +13,28 @@ using System.Windows.Forms.Design;
 using System.Drawing.Imaging;
 
 using DravoNia.Imaging;
-using DravoNia.Imaging.DataMeasures;
-using DravoNia.Imaging.DataMeasures.Statistics;
-using DravoNia.Log;
 using DravoNia.Modeling;
-using DravoNia.Modeling.Interactions;
 using DravoNia.Modeling.Config;
 using DravoNia.Modeling.Documentation;
-using DravoNia.Modeling.Commands;
-using DravoNia.Modeling.ChainAlgorithms;
-using DravoNia.Modeling.Properties;
-using DravoNia.Modeling.Analysis;
 using DravoNia.Utility;
 using ValbeVio;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.MainGUI.Utility;
-using ValbeVio.MainGUI.Forms;
-using ValbeVio.ZenreRo;
-using ValbeVio.ZenreRo.Views;
-using ValbeVio.ZenreRo.Mitochondria;
-using ValbeVio.ZenreRo.Neuron;
+using SVCell.ZenreRo.Views;
+using SVCell.ZenreRo.Mitochondria;
+using SVCell.ZenreRo.Neuron;
 using FENDEVO;
 using SVImage = FENDEVO.SVImage; // Disambiguates with DravoNia.Imaging.SVImage.
 using Image = DravoNia.Imaging.Image; // Disambiguates with System.Drawing.Image.
 using AlgInterface_m;
-using AlgOperator_m;
-using AlgProjection_m;
 using AlgNeuron_m;
 using AlgSegmentation_m;
 using GarraNor;
-using ValbeVio.ZenreRo.Neuron.Commands;
 using System.Linq;
 
-namespace ValbeVio.ZenreRo
+namespace SVCell.ZenreRo
 {
 	public class ZenreRoOps : OperatorBound
 	{
@@ -294,7 +281,7 @@ namespace ValbeVio.ZenreRo
 				if(dendriteFrame != null)
 				{
 					dendriteFrame.SetEnabled(true);
-					dendriteFrame.UpdateView();
+					((IView)dendriteFrame).UpdateView();
 				}
 			}
 			
@@ -426,10 +413,10 @@ namespace ValbeVio.ZenreRo
 			
 			
 			FENDEVO.SVImage distMap = new FENDEVO.SVImage(activeZoneImg.Width, activeZoneImg.Height, 8);
-			float[] edge5Point;
+			float[] edge5Point = null;
 			// The distance map and the edge points are computed from the 8-bit active-zone stack.
 			// The same edge5Point array is then passed on by reference to BoutonExtraction.
-			FENDEVO.SVRowWiseImageProcessor.Default.GetHSEDFResult(file1_inOneByte, 5, 11, distMap, out edge5Point);
+			FENDEVO.SVRowWiseImageProcessor.Default.GetHSEDFResult(file1_inOneByte, 5, 11, distMap, ref edge5Point);
 			
 			BoutonWrapper[] ss = AlgSegmentationWrapper.BoutonExtraction(file1_inOneByte, distMap, ref edge5Point, file2_inOneByte, file4_maskIn, file5_maskIn, clusteringDensity, resolution);
 			
@@ -628,7 +615,7 @@ namespace ValbeVio.ZenreRo
 					if (rf != null)
 					{
 						rf.SetEnabled(true);
-						rf.UpdateView();
+						((IView)rf).UpdateView();
 					}
 				}
 			}
@@ -669,7 +656,7 @@ namespace ValbeVio.ZenreRo
 					if (rf != null)
 					{
 						rf.SetEnabled(true);
-						rf.UpdateView();
+						((IView)rf).UpdateView();
 					}
 				}
 			}
@@ -711,7 +698,7 @@ namespace ValbeVio.ZenreRo
 					if (rf != null)
 					{
 						rf.SetEnabled(true);
-						rf.UpdateView();
+						((IView)rf).UpdateView();
 					}
 				}
 			}
@@ -956,7 +943,7 @@ namespace ValbeVio.ZenreRo
 				}
 				
 				structFillUserMask[tp_I] = structFillUserFitRes;
-				ellipseMask.ConvertFromSVImage(ellipseMaskAccessor, 0, tp_I);				
+				FENDEVOManagedInterface.ConvertFromSVImage(ellipseMaskAccessor, ellipseMask, 0, tp_I);				
 
 
 				// The fit returns semi-axes, so they are doubled to give diameters. The area

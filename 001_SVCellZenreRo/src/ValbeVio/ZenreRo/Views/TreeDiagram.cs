@@ -3,17 +3,14 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using ValbeVio.Logging;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Utility;
 
-using ValbeVio.ZenreRo.Controllers;
 
 using DravoNia.Imaging;
 using DravoNia.Modeling;
-using DravoNia.Modeling.Skeletons;
 
-namespace ValbeVio.ZenreRo.Views
+namespace SVCell.ZenreRo.Views
 {
     /// <summary>
     /// Diagram of a feature tree that draws itself through a pan and zoom transform, keeps a fixed
