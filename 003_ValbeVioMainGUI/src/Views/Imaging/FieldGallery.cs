@@ -58,7 +58,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public bool MetaOverlayOn = false;
         public bool ScaleOverlayOn = false;
         public bool PaintEnabled = true;
-        public bool DXRender = false;
+        public VolumeRender.DXRender DXRender;
         public bool IsHandlingWheelEvent { get; protected set; }
 
         public FieldViewerViewModel ViewModel { get; set; }
@@ -562,6 +562,12 @@ namespace ValbeVio.MainGUI.Views.Imaging
             return MapToFov(new PointF(p.X, p.Y), view);
         }
 
+        /// <summary>Maps a control point to pixel coordinates of the field under it.</summary>
+        public PointF MapToFov(Point p)
+        {
+            return MapToFov(new PointF(p.X, p.Y), GetView(p.X, p.Y, true, false));
+        }
+
         /// <summary>As MapToFov, clamped to the field's pixel bounds.</summary>
         public PointF MapToFovClamp(PointF p, int view)
         {
@@ -712,17 +718,27 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (index < 0 || index >= items.Count)
                 return null;
             Size size = GetActiveSize(items[index]);
-            int w = Math.Max(1, (int)Math.Ceiling(size.Width * targetScale));
-            int h = Math.Max(1, (int)Math.Ceiling(size.Height * targetScale));
-            Bitmap bmp = new Bitmap(w, h);
-            using (Graphics g = Graphics.FromImage(bmp))
-            {
-                PointF offset = GetOffset(index);
-                g.TranslateTransform(-offset.X * targetScale, -offset.Y * targetScale);
-                RectangleF clip = new RectangleF(offset.X * targetScale, offset.Y * targetScale, w, h);
-                Draw(index, g, clip, z, t, targetScale, layers, fallback);
-            }
+            Bitmap bmp = new Bitmap(Math.Max(1, (int)Math.Ceiling(size.Width * targetScale)), Math.Max(1, (int)Math.Ceiling(size.Height * targetScale)));
+            Draw(index, new RectangleF(0, 0, size.Width, size.Height), z, t, targetScale, layers, fallback, bmp);
             return bmp;
+        }
+
+        /// <summary>
+        /// Draws the given layers of a region (pixels of the field) of one gallery position into
+        /// a bitmap, the region's corner at the bitmap's origin.
+        /// </summary>
+        public bool Draw(int index, RectangleF region, int z, int t, float targetScale, RenderLayers layers, OnMissing fallback, Bitmap target)
+        {
+            if (index < 0 || index >= items.Count || target == null)
+                return false;
+            PointF offset = GetOffset(index);
+            RectangleF clip = new RectangleF(offset.X + region.X, offset.Y + region.Y, region.Width, region.Height);
+            using (Graphics g = Graphics.FromImage(target))
+            {
+                g.InterpolationMode = Interpolation;
+                g.TranslateTransform(-clip.X * targetScale, -clip.Y * targetScale);
+                return Draw(index, g, clip, z, t, targetScale, layers, fallback);
+            }
         }
 
         /// <summary>Draws the field's metadata text at the top left of the visible area.</summary>
