@@ -224,8 +224,20 @@ namespace ValbeVio.MainGUI.ViewModels
             set { SetViewMode(value); }
         }
 
+        private readonly HashSet<ViewMode> disabledModes = new HashSet<ViewMode>();
+
+        /// <summary>Makes a view mode unavailable; the viewer leaves it when it is shown.</summary>
+        public void DisableViewMode(ViewMode mode)
+        {
+            disabledModes.Add(mode);
+            if (viewMode == mode)
+                SetViewMode(ViewMode.Default);
+        }
+
         public void SetViewMode(ViewMode mode)
         {
+            if (disabledModes.Contains(mode))
+                return;
             displayModel.ViewMode = mode;
             if (viewMode == mode)
                 return;

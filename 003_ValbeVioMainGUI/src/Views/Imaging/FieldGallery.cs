@@ -22,7 +22,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
     /// state (active field, z/t cursor, masks, substitution) is kept in the display model.
     /// Written from its callers.
     /// </summary>
-    public class FieldGallery : AGallery<Field, ImageKey>, IFrameSynced, IScaleableControl, IThreshold
+    public class FieldGallery : AGallery<Field, ImageKey>, IFrameSynced, IScaleableControl, IThreshold, IMiniMapContext
     {
         protected readonly IToolBarAndMenuManager tbamm;
         protected readonly IGlobalInfo globalInfo;
@@ -47,11 +47,14 @@ namespace ValbeVio.MainGUI.Views.Imaging
         private readonly ThresholdLayer threshold;
 
         private bool minimapOn;
+        private readonly GalleryMinimap minimap;
         private ChannelMaskPair topMask;
 
         public event EventHandler<IndexChangedEventArgs> ActiveFovChanged;
         public event EventHandler<IndexSelectionEventArgs> SelectedFovsChanged;
         public event EventHandler MinimapStateChanged;
+        public event EventHandler<IndexChangedEventArgs> MousedFovChanged;
+        public event EventHandler ViewStateChanged;
         public event EventHandler<MouseEventArgs> HandleMousePreview;
 
         public bool MinimapEnabled = true;
@@ -60,6 +63,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public bool PaintEnabled = true;
         public VolumeRender.DXRender DXRender;
         public bool IsHandlingWheelEvent { get; protected set; }
+        public bool ScrollToSelected = true;
+        public bool MaskDrawEnabled = true;
 
         public FieldViewerViewModel ViewModel { get; set; }
 
@@ -73,6 +78,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             objectsController = new FieldObjectsController(this);
             tracksController = new FieldTracksController(model.TrackModel, this);
             threshold = new ThresholdLayer(this);
+            minimap = new GalleryMinimap(this);
             threshold.state.ThresholdParamsChanged += delegate { threshold.ClearCache(); Invalidate(); };
             model.FieldsChanged += delegate { ReInit(model.Fields); };
         }
@@ -204,6 +210,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
             selected.UnionWith(next);
             if (added.Count > 0 || removed.Count > 0)
             {
+                // The active field follows the selection when it leaves it.
+                if (selected.Count > 0 && !selected.Contains(activeFovIndex))
+                    ActiveFovIndex = selected.Min();
+                if (ScrollToSelected && added.Count > 0)
+                    ScrollTo(added.Min());
                 SelectedFovsChanged?.Invoke(this, new IndexSelectionEventArgs(added, removed));
                 Invalidate();
             }
@@ -270,6 +281,23 @@ namespace ValbeVio.MainGUI.Views.Imaging
             }
         }
 
+        public GalleryMinimap Minimap { get { return minimap; } }
+
+        /// <summary>The minimap shows when it is on and the gallery does not fit the window.</summary>
+        public bool MinimapDisplayed { get { return minimapOn && MinimapEnabled && ScrollVisible; } }
+
+        Size IMiniMapContext.ContextExtent { get { return TotalGallerySize; } }
+        Point IMiniMapContext.CameraTopLeft { get { return ScrollLoc; } set { ScrollTo(value.X, value.Y); } }
+        Size IMiniMapContext.CameraViewExtent { get { return ClipArea.Size; } }
+        void IMiniMapContext.Invalidate() { Invalidate(); }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (MinimapDisplayed)
+                minimap.Draw(e.Graphics, new Rectangle(Point.Empty, ClipArea.Size));
+        }
+
         /// <summary>Extent of the active field.</summary>
         public FourSpace Extent
         {
@@ -330,6 +358,27 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             add { threshold.state.ThresholdParamsChanged += value; }
             remove { threshold.state.ThresholdParamsChanged -= value; }
+        }
+
+        /// <summary>
+        /// Writes the threshold of the active field's shown channel into a mask image, inside the
+        /// given rectangles (whole image when null), for one plane or, with t or z below 0, for
+        /// every time point or depth.
+        /// </summary>
+        public void SaveActiveThreshold(Image mask, IList<Rectangle> rois, int t, int z)
+        {
+            Field fov = ActiveFov;
+            if (fov == null || mask == null)
+                return;
+            bool blank;
+            Image src = GetEffectiveChannel(fov, channel, out blank);
+            if (src == null)
+                return;
+            int t0 = t < 0 ? 0 : t, t1 = t < 0 ? fov.Span - 1 : t;
+            int z0 = z < 0 ? 0 : z, z1 = z < 0 ? fov.Depth - 1 : z;
+            for (int ti = t0; ti <= t1; ti++)
+                for (int zi = z0; zi <= z1; zi++)
+                    Thresholding.Render(this, src, zi, ti, rois, mask, false);
         }
 
         #endregion
@@ -419,6 +468,30 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             maskController.Init();
             RefreshPixels();
+        }
+
+        public void ReInitMasks()
+        {
+            maskController.Init();
+            RefreshPixels();
+        }
+
+        /// <summary>Shows the object outlines when on (the fields have objects) and hides them when off.</summary>
+        public void ToggleObjectBoundaryHack(bool on)
+        {
+            ShowFeatures = on;
+            Refresh();
+        }
+
+        public ImageController.ViewMode ViewState
+        {
+            get { return imageController.ViewState; }
+            set
+            {
+                imageController.ViewState = value;
+                ViewStateChanged?.Invoke(this, EventArgs.Empty);
+                RefreshPixels(true);
+            }
         }
 
         public void UpdateMetadata()
@@ -599,6 +672,22 @@ namespace ValbeVio.MainGUI.Views.Imaging
             }
         }
 
+        public int GetViewIndex(Field fov)
+        {
+            return IndexOf(fov);
+        }
+
+        /// <summary>Gallery position of the field with the given ID, -1 when none.</summary>
+        public int GetViewIndex(Guid fieldID)
+        {
+            return items.FindIndex(f => f.ID == fieldID);
+        }
+
+        public void ZoomBestFit()
+        {
+            ZoomToAll(true);
+        }
+
         public void ZoomFitToWindow()
         {
             ZoomTo(activeFovIndex >= 0 ? activeFovIndex : 0, true);
@@ -695,7 +784,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             bool drawn = false;
             if ((layers & RenderLayers.Intensities) != 0)
                 drawn |= imageController.Draw(index, g, clip, z, t, channel, targetScale, fallback);
-            if ((layers & RenderLayers.Masks) != 0)
+            if ((layers & RenderLayers.Masks) != 0 && MaskDrawEnabled)
                 drawn |= maskController.Draw(index, g, clip, z, t, targetScale, MaskLayersOn ? MaskLayers : MaskOverrides, topMask);
             if ((layers & RenderLayers.Thresholding) != 0 && ThresholdOn)
                 drawn |= threshold.Draw(index, items[index], g, clip, z, t, targetScale);
@@ -769,16 +858,34 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            int view = GetView(e.X, e.Y, false, false);
-            mousedView = view;
+            SetMousedView(GetView(e.X, e.Y, false, false));
             HandleMousePreview?.Invoke(this, e);
             base.OnMouseMove(e);
         }
 
         protected override void OnMouseLeave(EventArgs e)
         {
-            mousedView = -1;
+            SetMousedView(-1);
             base.OnMouseLeave(e);
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            if (MinimapDisplayed && minimap.ContainsPoint(e.Location))
+            {
+                minimap.MoveCamera(e.Location);
+                return;
+            }
+            base.OnMouseDown(e);
+        }
+
+        private void SetMousedView(int view)
+        {
+            if (view == mousedView)
+                return;
+            int old = mousedView;
+            mousedView = view;
+            MousedFovChanged?.Invoke(this, new IndexChangedEventArgs(old, view));
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)
