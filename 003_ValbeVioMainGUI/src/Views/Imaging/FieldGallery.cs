@@ -190,7 +190,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public Field[] SelectedFovs
         {
             get { return selected.Where(i => i >= 0 && i < items.Count).OrderBy(i => i).Select(i => items[i]).ToArray(); }
-            set { SelectFovs(value == null ? new int[0] : value.Select(IndexOf), true); }
+            // A null or empty value selects every field.
+            set { SelectFovs(value == null || value.Length == 0 ? Enumerable.Range(0, items.Count) : value.Select(IndexOf), true); }
         }
 
         public int[] SelectedFovIndexes
@@ -395,6 +396,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
             activeFovIndex = -1;
             InitControllers();
             ActiveFovIndex = active != null && IndexOf(active) >= 0 ? IndexOf(active) : (items.Count > 0 ? 0 : -1);
+            // The selection follows the view model's.
+            if (ViewModel != null)
+                SelectFovs(ViewModel.SelectedFields.Select(f => IndexOf(f.Field)), true);
             EndUpdate(false);
             RefreshPixels(true);
         }
