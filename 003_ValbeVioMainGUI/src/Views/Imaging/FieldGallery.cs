@@ -100,19 +100,27 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public IFrameCursor Guide
         {
             get { return guide; }
-            set { guide = value; }
+            set
+            {
+                guide = value;
+                if (guide != null)
+                {
+                    z = Math.Max(0, guide.Z);
+                    t = Math.Max(0, guide.T);
+                }
+            }
         }
 
         public int Z
         {
             get { return z; }
-            set { if (z != value) { z = value; Invalidate(); } }
+            set { if (z != value) { z = value; if (guide != null) guide.Set(FrameDims.Z, value, this); Invalidate(); } }
         }
 
         public int T
         {
             get { return t; }
-            set { if (t != value) { t = value; Invalidate(); } }
+            set { if (t != value) { t = value; if (guide != null) guide.Set(FrameDims.T, value, this); Invalidate(); } }
         }
 
         /// <summary>Takes the z/t plane, channel and field from the guide.</summary>
@@ -123,7 +131,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             z = Math.Max(0, guide.Z);
             t = Math.Max(0, guide.T);
             if ((dims & FrameDims.Field) == FrameDims.Field && guide.M >= 0 && guide.M < items.Count)
-                ActiveFovIndex = guide.M;
+                SetActiveFov(guide.M, false);
             if ((dims & FrameDims.Pixels) == FrameDims.Pixels)
                 RefreshPixels();
             else
@@ -138,17 +146,22 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public int ActiveFovIndex
         {
             get { return activeFovIndex; }
-            set
-            {
-                if (value < -1 || value >= items.Count)
-                    value = -1;
-                if (value == activeFovIndex)
-                    return;
-                int old = activeFovIndex;
-                activeFovIndex = value;
-                ActiveFovChanged?.Invoke(this, new IndexChangedEventArgs(old, value));
-                Invalidate();
-            }
+            set { SetActiveFov(value, true); }
+        }
+
+        private void SetActiveFov(int value, bool toGuide)
+        {
+            if (value < -1 || value >= items.Count)
+                value = -1;
+            if (value == activeFovIndex)
+                return;
+            int old = activeFovIndex;
+            activeFovIndex = value;
+            // The guide's M is the field position that the display model's ActiveFov reads.
+            if (toGuide && guide != null && value >= 0)
+                guide.Set(guide.Z, guide.T, guide.C, value, this);
+            ActiveFovChanged?.Invoke(this, new IndexChangedEventArgs(old, value));
+            Invalidate();
         }
 
         public Field ActiveFov
@@ -177,6 +190,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (c == channel)
                 return;
             channel = c;
+            if (guide != null)
+                guide.Set(guide.Z, guide.T, c, guide.M, this);
             RefreshPixels();
         }
 
@@ -622,7 +637,15 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             if (fov == null || IndexOf(fov) < 0)
                 return Size.Empty;
-            return channel >= 0 && channel < fov.Channels.Count ? imageController.GetSize(fov, channel) : imageController.GetSize(fov);
+            try
+            {
+                return channel >= 0 && channel < fov.Channels.Count ? imageController.GetSize(fov, channel) : imageController.GetSize(fov);
+            }
+            catch (KeyNotFoundException)
+            {
+                // The field has no image view yet (controllers not initialised, or not shown in this view state).
+                return new Size((int)fov.Extent.Width, (int)fov.Extent.Height);
+            }
         }
 
         /// <summary>Maps a control point to pixel coordinates of the field at a gallery position.</summary>
@@ -786,15 +809,15 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (!PaintEnabled || index < 0 || index >= items.Count)
                 return false;
             bool drawn = false;
-            if ((layers & RenderLayers.Intensities) != 0)
+            if ((layers & RenderLayers.Intensities) != 0 && imageController.CheckVisible(index))
                 drawn |= imageController.Draw(index, g, clip, z, t, channel, targetScale, fallback);
-            if ((layers & RenderLayers.Masks) != 0 && MaskDrawEnabled)
+            if ((layers & RenderLayers.Masks) != 0 && MaskDrawEnabled && maskController.CheckVisible(index))
                 drawn |= maskController.Draw(index, g, clip, z, t, targetScale, MaskLayersOn ? MaskLayers : MaskOverrides, topMask);
             if ((layers & RenderLayers.Thresholding) != 0 && ThresholdOn)
                 drawn |= threshold.Draw(index, items[index], g, clip, z, t, targetScale);
-            if ((layers & RenderLayers.Objects) != 0 && ShowFeatures)
+            if ((layers & RenderLayers.Objects) != 0 && ShowFeatures && objectsController.CheckVisible(index))
                 drawn |= objectsController.Draw(index, g, clip, z, t, targetScale);
-            if ((layers & RenderLayers.Tracks) != 0 && ShowFeatures)
+            if ((layers & RenderLayers.Tracks) != 0 && ShowFeatures && tracksController.CheckVisible(index))
                 drawn |= tracksController.Draw(index, g, clip, z, t, targetScale);
             if ((layers & RenderLayers.Overlays) != 0 && activeOverlay != null)
                 drawn |= activeOverlay.Draw(g, clip, z, t, targetScale);
