@@ -32,7 +32,7 @@ namespace ValbeVio.MainGUI.ViewModels
         private bool selectionPending;
 
         private ViewMode viewMode;
-        private bool isLutOn, isChartTabOpen, isPreviewing;
+        private bool isChartTabOpen, isPreviewing;
         private FieldViewer.CombinedChannelMode_e combinedChannelMode;
         private string locationText = "", statusText = "", hoveredImage = "";
         private VolumeRendererViewModel volumeViewModel;
@@ -48,6 +48,7 @@ namespace ValbeVio.MainGUI.ViewModels
             this.clearMappings = clearMappings;
             this.gallery = gallery;
             this.viewMode = displayModel.ViewMode;
+            displayModel.EqEnabledChanged += DisplayModel_EqEnabledChanged;
             fieldSource = new FieldListSource();
             fieldSource.PropertyChanged += FieldSource_PropertyChanged;
             toolBar = new ToolBarSetViewModel();
@@ -62,9 +63,15 @@ namespace ValbeVio.MainGUI.ViewModels
         public void Dispose()
         {
             fieldSource.PropertyChanged -= FieldSource_PropertyChanged;
+            displayModel.EqEnabledChanged -= DisplayModel_EqEnabledChanged;
             if (gallery != null)
                 gallery.ScaleFactorChanged -= Gallery_ScaleFactorChanged;
             toolBar.Dispose();
+        }
+
+        private void DisplayModel_EqEnabledChanged(object sender, EventArgs e)
+        {
+            OnPropertyChanged(nameof(IsLutOn));
         }
 
         private void Gallery_ScaleFactorChanged(object sender, EventArgs e)
@@ -245,18 +252,11 @@ namespace ValbeVio.MainGUI.ViewModels
             OnPropertyChanged(nameof(ViewMode));
         }
 
+        /// <summary>Whether the intensity mappings (LUT) are applied: the display model's EqEnabled.</summary>
         public bool IsLutOn
         {
-            get { return isLutOn; }
-            set
-            {
-                if (isLutOn == value)
-                    return;
-                isLutOn = value;
-                if (!value && clearMappings != null)
-                    clearMappings();
-                OnPropertyChanged(nameof(IsLutOn));
-            }
+            get { return displayModel.EqEnabled; }
+            set { displayModel.EqEnabled = value; }
         }
 
         public bool IsChartTabOpen
