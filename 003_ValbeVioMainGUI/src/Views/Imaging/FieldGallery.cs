@@ -364,7 +364,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public bool HomotopicInverted { get { return threshold.state.HomotopicInverted; } set { threshold.state.HomotopicInverted = value; } }
         public bool ExcludeZero { get { return threshold.state.ExcludeZero; } set { threshold.state.ExcludeZero = value; } }
         public bool ThresholdOn { get { return threshold.state.ThresholdOn; } set { threshold.state.ThresholdOn = value; } }
-        public bool AllowThreshold { get { return threshold.state.AllowThreshold && ActiveFov != null; } }
+        public bool AllowThreshold { get { return threshold.state.AllowThreshold; } }
         public double LowerThresholdLimit { get { return threshold.state.LowerThresholdLimit; } set { threshold.state.LowerThresholdLimit = value; } }
         public double UpperThresholdLimit { get { return threshold.state.UpperThresholdLimit; } set { threshold.state.UpperThresholdLimit = value; } }
         public bool ProtectLower { get { return threshold.state.ProtectLower; } set { threshold.state.ProtectLower = value; } }
