@@ -9,7 +9,7 @@ namespace DravoNia.Imaging
     public enum DistanceUnit
     {
         Default = 0, None = Default, Pixel = Default, Undefined = Default, Unknown = Default, Uncalibrated = Default, none = Default,
-        Nanometers = 1, Nanometer = Nanometers, NanoMeter = Nanometers, Micrometers = 2, Micrometer = Micrometers, Micron = Micrometers,
+        Nanometers = 1, Nanometer = Nanometers, NanoMeter = Nanometers, Micrometers = 2, Micrometer = Micrometers, Micron = Micrometers, μm = Micrometers,
         Millimeters = 3, Millimeter = Millimeters, MilliMeter = Millimeters, Centimeters = 4, Centimeter = Centimeters,
         Meters = 5, Meter = Meters, M = Meters, Kilometers = 6, AstronomicalUnits = 7, LightYears = 8, Parsecs = 9,
         Inches = 10, Inch = Inches,
@@ -28,7 +28,7 @@ namespace DravoNia.Imaging
     public enum RotationUnit { Default = 0, Radians = 1, Degrees = 2 }
 
     /// <summary>The four axes of the imaging space.</summary>
-    public enum Axis { X = 0, Y = 1, Z = 2, T = 3 }
+    public enum Axis { X = 0, Y = 1, Z = 2, T = 3, Right = X, Down = Y, Up = Z, Time = T }
 
     /// <summary>Dimensions of image data; a set of them combines as flags.</summary>
     [Flags]

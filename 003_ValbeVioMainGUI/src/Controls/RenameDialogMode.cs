@@ -25,6 +25,10 @@ namespace ValbeVio.MainGUI.Controls
         /// <summary>
         /// Batch mode.
         /// </summary>
-        BatchAdvanced
+        BatchAdvanced,
+
+        None = Simple,
+
+        Multiple = BatchAdvanced
     }
 }

@@ -86,7 +86,7 @@ namespace ValbeVio.MainGUI.Utility
             set { trackBarEx1.LargeChange = value; }
         }
 
-        public TrackBarEx TrackBar
+        public Syncfusion.Windows.Forms.Tools.TrackBarEx TrackBar
         {
             get { return trackBarEx1; }
         }
@@ -108,7 +108,7 @@ namespace ValbeVio.MainGUI.Utility
         NumericUpDownEx valueUpDown;
 
         bool updating;
-        private TrackBarEx trackBarEx1;
+        private Syncfusion.Windows.Forms.Tools.TrackBarEx trackBarEx1;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
 
         public SingleComboTrackBarForMerge()

@@ -6,6 +6,7 @@ namespace ValbeVio.Presentation.Support {
         Undefined, Pixels,
         Nanometers, Micrometers, Millimeters, Centimeters, Meters, Kilometers,
         AstronomicalUnits, LightYears, Parsecs,
-        Inches
+        Inches,
+        Calibration
     }
 }

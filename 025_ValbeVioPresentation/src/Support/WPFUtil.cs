@@ -170,7 +170,7 @@ namespace ValbeVio.Presentation.Support
         /// <summary>
         /// A null owner leaves the window unowned, so CenterOwner has nothing to centre on.
         /// </summary>
-        public static void SetOwner (Window ownedWindow, System.Windows.Forms.Form owner)
+        public static void SetOwner (this Window ownedWindow, System.Windows.Forms.Form owner)
         {
             if (owner != null)
             {
@@ -181,12 +181,12 @@ namespace ValbeVio.Presentation.Support
             }
         }
 
-        public static System.Drawing.Color ColorTranslate (System.Windows.Media.Color color)
+        public static System.Drawing.Color ColorTranslate (this System.Windows.Media.Color color)
         {
             return System.Drawing.Color.FromArgb (color.A, color.R, color.G, color.B);
         }
 
-        public static System.Windows.Media.Color ColorTranslate (System.Drawing.Color color)
+        public static System.Windows.Media.Color ColorTranslate (this System.Drawing.Color color)
         {
             return System.Windows.Media.Color.FromArgb (color.A, color.R, color.G, color.B);
         }

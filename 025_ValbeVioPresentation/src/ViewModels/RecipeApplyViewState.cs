@@ -1,4 +1,4 @@
 namespace ValbeVio.Presentation.ViewModels
 {
-    public enum RecipeApplyViewState { NotApplied, Applied, InProgress, Modified }
+    public enum RecipeApplyViewState { NotApplied, Applied, InProgress, Modified, None = NotApplied, Dirty = Modified }
 }

@@ -17,7 +17,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             Add, Delete, Other, Insert, Load, Save, Rename, SetColor,
             SetActiveChannel, IncludeChannelRGB, ExcludeChannelRGB, ToggleMaskOn, ToggleMaskOff,
-            ShowMaskLabels, HideMaskLabels, MoveMaskToTopDrawOrder
+            ShowMaskLabels, HideMaskLabels, MoveMaskToTopDrawOrder,
+            MASK_COLORBYLABEL, MASK_NOTCOLORBYLABEL
         };
 
         public ChannelMaskEventType Type = ChannelMaskEventType.Other;

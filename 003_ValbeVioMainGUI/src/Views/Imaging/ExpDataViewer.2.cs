@@ -116,8 +116,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
                     #region Add data sheets for each grid.
 
-                    string xAxisUnit = frame.FList.Fields[0].BaseRes.AbbreviatedUnit(Axis.X);
-                    string tAxisUnit = frame.FList.Fields[0].BaseRes.AbbreviatedUnit(Axis.Time);
+                    string xAxisUnit = frame.FList.Fields[0].BaseRes.AbbreviatedUnit(DravoNia.Imaging.Axis.X);
+                    string tAxisUnit = frame.FList.Fields[0].BaseRes.AbbreviatedUnit(DravoNia.Imaging.Axis.Time);
 
                     // Rows already written per displayed sheet; a negative entry means the sheet
                     // is full and is skipped.

@@ -912,7 +912,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         public enum MainTab
         {
-            None, List, Data, Config
+            None, List, Data, Config,
+            Images = List, Graph = Data
         }
 
         public delegate void ChannelMaskColorChangedHandler( object sender, ChannelMaskColorChangeEventArgs args );
