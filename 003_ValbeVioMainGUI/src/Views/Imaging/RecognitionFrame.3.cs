@@ -544,7 +544,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
 				InitZoomDropList();
 
 				LoadToolBars(toolBarConfig);
-				LoadMenuBars();
+				LoadMenuBars(toolBarConfig);
 				if (barTopDockSite != null && barTopDockSite.Controls != null && barTopDockSite.Controls[0] != null) {
 					if (!ThemeColor.IsEmpty) {
 						savedThemeColor = barTopDockSite.Controls[0].BackColor;
