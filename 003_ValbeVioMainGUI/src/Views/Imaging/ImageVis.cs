@@ -758,9 +758,9 @@ private static bool Render(Image[] channels, int z, int t, int x, int y,
             byte[] b0 = rgb[2], b1 = rgb[1], b2 = rgb[0];
             // Each plane gets its own window topped at its own maximum, so the brightest pixel of
             // every color reaches 255 independently.
-            int[] w0 = new int[4]{0, 0, h[0].Maximum, 0xFF};
-            int[] w1 = new int[4]{0, 0, h[1].Maximum, 0xFF};
-            int[] w2 = new int[4]{0, 0, h[2].Maximum, 0xFF};
+            int[] w0 = new int[4]{0, 0, (int)h[0].Maximum, 0xFF};
+            int[] w1 = new int[4]{0, 0, (int)h[1].Maximum, 0xFF};
+            int[] w2 = new int[4]{0, 0, (int)h[2].Maximum, 0xFF};
             ImageUtil.Scale(ImageUtil.MakeBitmap(baseWid, baseHgt, b0, b1, b2, w0, w1, w2), roi, dst);
             return true;
         }
@@ -783,7 +783,7 @@ private static bool Render(Image[] channels, int z, int t, int x, int y,
             uint total = (uint)(baseWid * baseHgt * bitmaps.Count) / 20, s = 0;
             // Scanning starts at the highest value present in any plane. If every plane is zero
             // there is nothing to scale, so the output is cleared.
-            int index = Math.Max(h[0].Maximum, Math.Max(h[1].Maximum, h[2].Maximum));
+            int index = (int)Math.Max(h[0].Maximum, Math.Max(h[1].Maximum, h[2].Maximum));
             if(index == 0){
                 ImageUtil.ClearBitmap(dst);
                 return true;
@@ -882,7 +882,7 @@ private static void GetRgbLuts(Image[] channels, int z, int t, IntensityMap[] eq
         }else{
             // rLut, gLut and bLut are passed by reference and carried over between iterations.
             // They are assigned to each slot right after the call.
-            ImageUtil.GetColorizingLuts(colors[i], lut, maxIndex, ref rLut, ref gLut, ref bLut);
+            ImageUtil.GetColorizingLuts(colors[i], lut, maxIndex, out rLut, out gLut, out bLut);
             rLuts[i] = rLut;
             gLuts[i] = gLut;
             bLuts[i] = bLut;
