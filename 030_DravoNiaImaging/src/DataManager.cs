@@ -328,6 +328,9 @@ namespace DravoNia.Imaging
 
         public double[] GetSeries(string name, object owner, out ZTRange range) => GetSeries(name, GetSampleID(owner), out range);
 
+        /// <summary>The feature's series; range is replaced by the series' range.</summary>
+        public double[] GetSeries(string name, Feature owner, ref ZTRange range) => GetSeries(name, GetSampleID(owner), out range);
+
         public double GetValue(string name, int id, double missing)
         {
             lock (sync)

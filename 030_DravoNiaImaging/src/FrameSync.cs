@@ -32,10 +32,10 @@ namespace DravoNia.Imaging
     {
         object Owner { get; }
         int ZHome { get; set; }
-        int Z { get; }
-        int T { get; }
-        int C { get; }
-        int M { get; }
+        int Z { get; set; }
+        int T { get; set; }
+        int C { get; set; }
+        int M { get; set; }
         FrameDims ScanDim { get; }
         bool ScanRepeat { get; set; }
         FrameAdvanceDirection ScanDirection { get; set; }

@@ -795,7 +795,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 					var stats = new PixelStats(image);
 					var hist = new SVHistogram();
 					SVRowWiseImageProcessor.Default.Histogram(cSrc, hist, 0, -1, 0f, 1f);
-					stats.Assign(op.Z, op.T, hist.GetCounts(), hist.Minimum, hist.Maximum, false);
+					stats.Assign(op.Z, op.T, hist.GetCounts(), (int)hist.Minimum, (int)hist.Maximum, false);
 					FindBounds(stats, op.Z, op.T, thr, out L, out U);
 				}
 				else

@@ -602,7 +602,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                         recogWindow.InitObjects();
                     }
                     finally {
-                        recogWindow.EndUpdate(updateStateBar:true);
+                        recogWindow.EndUpdate(true);
                     }
 
                 }
@@ -642,7 +642,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                 Refill();
             }
             finally {
-                recogWindow.EndUpdate(updateStateBar : true);
+                recogWindow.EndUpdate(true);
             }
         }
 

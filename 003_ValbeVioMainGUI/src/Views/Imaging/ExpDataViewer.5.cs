@@ -134,7 +134,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 {
                     if (trajArr[i] != null)
                     {
-                        ZTRange zt = new ZTRange();
+                        ZTRange zt = ZTRange.FirstIndex;
                         // The same ZTRange is passed by ref to all three series calls, so the
                         // calls may narrow or update it in turn.
                         double[] volume = DataManager.Instance.GetSeries(volStr, trajArr[i], ref zt);

@@ -201,7 +201,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 synced[i].Sync(dims, context);
             for (int i = 0; i < syncedLo.Count; i++)
                 syncedLo[i].Sync(dims, context);
-            if (batch != null) batch.EndUpdate(true);
+            if (batch != null) batch.EndUpdate();
         }
 
         /// <inheritdoc />

@@ -802,7 +802,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			if (DataLinker.Instance != null)
 				DataLinker.Instance.AddListenerBroadcaster(rdc, typeof (Feature));
 
-			guide.Add(rdc);
+			guide.Add(rdc, SyncPriority.Normal);
 		}
 
 		private void UnhookRDC()

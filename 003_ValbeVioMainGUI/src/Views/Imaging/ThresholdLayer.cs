@@ -374,7 +374,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
             // The stored key is reused when the row matches, so no new key is allocated. The other
             // rows are keyed by the same field, Z, T, C and params.
-            return this.cache.GetValue(row == this.key.Row ? this.key : ThrMaskKey.From(row, this.key), ref rle);
+            return this.cache.GetValue(row == this.key.Row ? this.key : ThrMaskKey.From(row, this.key), out rle);
         }
 
         public void SetResult(int row, byte[] rle)
