@@ -18,7 +18,7 @@ namespace DravoNia.Imaging
     /// the objects found in it, annotations and action history.
     /// </summary>
     [Model(Name = "FOV")]
-    public class Field : FourDimensional, ICloneable, IDisposable, IField
+    public class Field : FourDimensional, ICloneable, IDisposable, IField, IObjectAnnotationManager
     {
         private FieldImageList channels = new FieldImageList();
         private FieldImageList masks = new FieldImageList();

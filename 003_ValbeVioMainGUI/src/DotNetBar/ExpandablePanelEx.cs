@@ -87,8 +87,8 @@ namespace ValbeVio.MainGUI.DotNetBar {
             // Fixed visual style shared by the styled constructors; TabIndex is always 1 and
             // Height 100 for every panel that calls it.
             this.AntiAlias = true;
-            this.ButtonImageCollapse = global::ValbeVio.MainGUI.Resource.minus_sign;
-            this.ButtonImageExpand = global::ValbeVio.MainGUI.Resource.plus_sign;
+            this.ButtonImageCollapse = global::ValbeVio.MainGUI.DotNetBar.Resource.minus_sign;
+            this.ButtonImageExpand = global::ValbeVio.MainGUI.DotNetBar.Resource.plus_sign;
             this.CanvasColor = System.Drawing.SystemColors.Control;
             this.Height = 100;
             this.Style.Alignment = System.Drawing.StringAlignment.Center;

@@ -15,6 +15,7 @@ using DravoNia.Imaging;
 
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.MainGUI.ViewModels;
+using UIViewModels = ValbeVio.MainGUI.ViewModels.UIViewModels;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Controls;
 

@@ -452,7 +452,7 @@ namespace ValbeVio.MainGUI.Utility
             scrolltoIndex = -1;
             tiles.MaxTotalCost = 100000;
             tiles.TargetTotalCost = 60000;
-            tiles.DefaultCostPolicy = CostPolicy.ByBlock;
+            tiles.DefaultCostPolicy = Cache<K, TileEntry>.DefaultCosts.Fixed; tiles.DefaultCost = 1;
             tiles.DisposeRemoved = true;
             hs.Scroll += delegate(object sender, ScrollEventArgs e)
             {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using DravoNia.Utility.Extensions;
 using DravoNia.Utility;
+using ValbeVio.MainGUI.Utility;
 
 
 namespace ValbeVio.MainGUI.Examination.Magnifier

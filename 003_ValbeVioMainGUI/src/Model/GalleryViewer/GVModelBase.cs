@@ -174,7 +174,7 @@ namespace ValbeVio.MainGUI.Model.GalleryViewer
                     return DisplayObjectTimeType.Last_Frame;
                 // Middle is checked last, so when first, last and middle coincide the first or
                 // last label wins.
-                if (TFrame.Equals(Utility.GetMiddleFrame(SrcObject.FirstFrame, SrcObject.LastFrame)))
+                if (TFrame.Equals(ViewModels.GalleryViewer.Utility.GetMiddleFrame(SrcObject.FirstFrame, SrcObject.LastFrame)))
                     return DisplayObjectTimeType.Middle_Frame;
 
                 // Any frame that matches none of the above falls back to Current_Frame.

@@ -23,7 +23,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             string timeUnit = "";
             // The unit suffix stays empty when the time unit is unknown, so the headers read just
             // "Time", "Start Time" and "Period".
-            if (fov.BaseRes.TUnit != DravoNia.Imaging.ScalarUnit.Unknown)
+            if (fov.BaseRes.TUnit != DravoNia.Imaging.TimeUnit.Undefined)
             {
                 timeUnit = " (" + DravoNia.Imaging.FourRes.Abbreviate(fov.BaseRes.TUnit) + ")";
             }
