@@ -165,14 +165,14 @@ namespace ValbeVio.MainGUI
         }
 
 
-        public static bool OpenFile(string title, string label, string[] exts, bool multi)
+        public static bool OpenFile(string title, string label, string[] exts, bool multi = false)
         {
             MultiOpen = multi;
             OpenFileTitle = title;
             return ShowDialog(OpenDialog, BuildFilterString(label, exts, false, null), "");
         }
 
-        public static bool OpenFile(string title, string[] labels, string[] exts, bool multi)
+        public static bool OpenFile(string title, string[] labels, string[] exts, bool multi = false)
         {
             MultiOpen = multi;
             OpenFileTitle = title;
@@ -258,7 +258,7 @@ namespace ValbeVio.MainGUI
             return SaveFile("Save As", label, exts);
         }
 
-        public static bool SaveFile(string title, string label, string[] exts)
+        public static bool SaveFile(string title, string label, params string[] exts)
         {
             return SaveFile(title, label, exts, "");
         }

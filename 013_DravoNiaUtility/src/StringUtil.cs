@@ -543,7 +543,7 @@ namespace DravoNia.Utility
             return TrimEnd(sb, sep).ToString();
         }
         
-        public static string FormatList(IEnumerable src, string sep, MemberInfo member)
+        public static string FormatList(this IEnumerable src, string sep, MemberInfo member)
         {
             if (src == null) throw new ArgumentNullException("src");
             if (sep == null) throw new ArgumentNullException("sep");
@@ -598,7 +598,7 @@ namespace DravoNia.Utility
             return TrimEnd(sb, sep).ToString();
         }
 
-        public static string FormatList(IEnumerable src, string sep, string fmt)
+        public static string FormatList(this IEnumerable src, string sep, string fmt)
         {
             if (src == null) throw new ArgumentNullException("src");
             if (sep == null) throw new ArgumentNullException("sep");

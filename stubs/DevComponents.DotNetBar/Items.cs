@@ -131,6 +131,12 @@ namespace DevComponents.DotNetBar
             return copy;
         }
 
+        /// <summary>The same copy as Clone.</summary>
+        public BaseItem Copy()
+        {
+            return Clone();
+        }
+
         protected virtual void CopyToItem(BaseItem copy)
         {
             copy.Name = Name;
@@ -358,11 +364,16 @@ namespace DevComponents.DotNetBar
 
         public Color BackColor { get; set; }
         public StringAlignment TextAlignment { get; set; }
+        public Font Font { get; set; }
+        public int PaddingTop { get; set; }
+        public int PaddingBottom { get; set; }
 
         protected override ToolStripItem MakeView(bool inMenu)
         {
             ToolStripLabel label = new ToolStripLabel();
             if (!BackColor.IsEmpty) label.BackColor = BackColor;
+            if (Font != null) label.Font = Font;
+            label.Padding = new Padding(0, PaddingTop, 0, PaddingBottom);
             label.TextAlign = TextAlignment == StringAlignment.Center ? ContentAlignment.MiddleCenter
                 : TextAlignment == StringAlignment.Far ? ContentAlignment.MiddleRight : ContentAlignment.MiddleLeft;
             return label;

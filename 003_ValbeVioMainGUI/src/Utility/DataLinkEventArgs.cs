@@ -20,6 +20,11 @@ namespace ValbeVio.MainGUI.Utility
         {
             DataIDs = dataIDs;
         }
+
+        public int[] GetIdArray()
+        {
+            return DataIDs == null ? new int[0] : DataIDs.ToArray();
+        }
     }
 
     /// <summary>

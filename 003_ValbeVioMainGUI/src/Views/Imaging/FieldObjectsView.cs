@@ -277,7 +277,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             EnsureInit();
             if (ShowSelectedOnly)
             {
-                IController c = controller;
+                Utility.IController c = controller;
                 FeatureOverlay2 fo;
                 bool retVal = false;
 
