@@ -89,7 +89,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Returns a count of the number of elements which are not null.
         /// </summary>
-        public static int CountNotNull<T>(T[] array) where T : class
+        public static int CountNotNull<T>(this T[] array) where T : class
         {
             if (ArrayUtil.IsNullOrEmpty(array))
             {
@@ -192,7 +192,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Returns the second element of the array.
         /// </summary>
-        public static T Second<T>(T[] array)
+        public static T Second<T>(this T[] array)
         {
             return array != null && array.Length >= 2 ? array[1] : default(T);
         }
@@ -582,7 +582,7 @@ namespace DravoNia.Utility
         /// <summary>
         /// Removes the element of <paramref name="a"/> at <paramref name="index"/>.
         /// </summary>
-        public static T[] Remove<T>(T[] a, int index, bool nullIfEmpty = false)
+        public static T[] Remove<T>(this T[] a, int index, bool nullIfEmpty = false)
         {
             if (a == null || index < 0 || index >= a.Length)
             {

@@ -52,7 +52,7 @@ namespace DravoNia.Utility
 		}
 
 		/// <summary>The position of the first item that matches, or -1.</summary>
-		public static int FindIndex<T>(IEnumerable<T> collection, Predicate<T> match)
+		public static int FindIndex<T>(this IEnumerable<T> collection, Predicate<T> match)
 		{
 			int i = 0;
 			foreach (T item in collection)
@@ -68,7 +68,7 @@ namespace DravoNia.Utility
 			foreach (T item in src) dst.Add(item);
 		}
 
-		public static bool In<T>(T item, IEnumerable<T> collection)
+		public static bool In<T>(this T item, IEnumerable<T> collection)
 		{
 			return collection != null && collection.Contains(item);
 		}

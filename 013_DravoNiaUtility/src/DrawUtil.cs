@@ -2747,6 +2747,11 @@ namespace DravoNia.Utility {
 			return 1;
 		}
 
+		/// <summary>Constrain with a minimum only (no maximum).</summary>
+		public static float Constrain(float w, float min) {
+			return Constrain(w, min, float.NaN);
+		}
+
 		public static float Constrain(float w, float min, float max) {
 			// Zero and NaN pass through unchanged, so "no value" is never forced to the minimum. A
 			// NaN limit is ignored.

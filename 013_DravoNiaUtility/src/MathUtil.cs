@@ -5,6 +5,11 @@ namespace DravoNia.Utility {
 	/// Useful <c>static</c> methods for the <see cref="System.Math"/> class.
 	/// </summary>
 	public static class MathUtil {
+		/// <summary>double.IsNaN as an extension.</summary>
+		public static bool IsNaN(this double value) {
+			return double.IsNaN(value);
+		}
+
 		/// <summary>Bytes in a megabyte (10^6) and in a mebibyte (2^20).</summary>
 		public const long C_mb = 1000 * 1000, C_mib = 1 << 20;
 

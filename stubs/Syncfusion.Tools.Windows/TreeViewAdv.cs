@@ -103,7 +103,7 @@ namespace Syncfusion.Windows.Forms.Tools
     public class TreeViewAdv : TreeView
     {
         private readonly Label helpText = new Label { Visible = false };
-        private readonly ToolTip toolTip = new ToolTip();
+        private readonly Label toolTip = new Label { Visible = false };
 
         public TreeViewAdv()
         {
@@ -127,7 +127,8 @@ namespace Syncfusion.Windows.Forms.Tools
         public AccelerateScrollingBehavior AccelerateScrolling { get; set; }
         public StyleNamePairCollection BaseStylePairs { get; private set; }
         public Label HelpTextControl { get { return helpText; } }
-        public ToolTip ToolTipControl { get { return toolTip; } }
+        /// <summary>The label that shows node tool tips.</summary>
+        public Label ToolTipControl { get { return toolTip; } }
 
         public new TreeNodeAdv SelectedNode
         {
@@ -139,6 +140,7 @@ namespace Syncfusion.Windows.Forms.Tools
         public TreeNodeAdv RMouseDownNode { get; private set; }
 
         public new event TreeNodeAdvEventHandler AfterCheck;
+        public new event EventHandler AfterSelect;
         public new event TreeViewAdvBeforeCheckEventHandler BeforeCheck;
         public event TreeViewAdvBeforeEditEventHandler BeforeEdit;
         public event TreeNodeAdvCancelableEditEventHandler NodeEditorValidating;
@@ -164,6 +166,13 @@ namespace Syncfusion.Windows.Forms.Tools
             var args = new TreeNodeAdvBeforeCheckEventArgs(e.Node);
             BeforeCheck(this, args);
             e.Cancel = args.Cancel;
+        }
+
+        protected override void OnAfterSelect(TreeViewEventArgs e)
+        {
+            base.OnAfterSelect(e);
+            if (AfterSelect != null)
+                AfterSelect(this, EventArgs.Empty);
         }
 
         protected override void OnAfterCheck(TreeViewEventArgs e)

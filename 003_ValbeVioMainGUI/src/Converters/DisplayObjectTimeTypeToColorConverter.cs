@@ -16,7 +16,7 @@ namespace ValbeVio.MainGUI.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            DisplayObjectTimeType displayTimeEnum;
+            DisplayObjectTimeType displayTimeEnum = default(DisplayObjectTimeType);
             // The value is matched by its string form, so either an enum value or its name works.
             // Null and unknown text fall back to the regular colour.
             var result = value != null && Enum.TryParse(value.ToString(), out displayTimeEnum);

@@ -1692,7 +1692,7 @@ namespace ValbeVio.MainGUI.Plots
             {
                 labels = template.Labels;
             }
-            else if (!sharedLabels.IsNullOrEmpty())
+            else if (!CollUtil.IsNullOrEmpty(sharedLabels))
             {
                 labels = (sharedLabels as SortedDictionary<string, ObjectLabel>).Values;
             }

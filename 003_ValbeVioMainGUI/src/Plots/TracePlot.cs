@@ -186,7 +186,7 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
         if (coloring == value) { return; }
         coloringAssigned = true;
         coloring = value;
-        ((ContextMenuStrip)contextMenu).SetChecked(value, true);//check its radio button, and uncheck the rest
+        RadioToolStripMenuItem.SetChecked((ContextMenuStrip)contextMenu, value, true);//check its radio button, and uncheck the rest
         Repopulate();
       }
     }
@@ -202,7 +202,7 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
       {
         if (timePolicy == value) { return; }
         timePolicy = value;
-        ((ContextMenuStrip)contextMenu).SetChecked(value, true);//check its radio button, and uncheck the rest
+        RadioToolStripMenuItem.SetChecked((ContextMenuStrip)contextMenu, value, true);//check its radio button, and uncheck the rest
         Repopulate();
       }
     }
@@ -302,7 +302,7 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
       {
         if (value == y2Style) { return; }
         y2Style = value;
-        ((ContextMenuStrip)contextMenu).SetChecked(value, true);//check its radio button, and uncheck the rest
+        RadioToolStripMenuItem.SetChecked((ContextMenuStrip)contextMenu, value, true);//check its radio button, and uncheck the rest
         Repopulate();
       }
     }

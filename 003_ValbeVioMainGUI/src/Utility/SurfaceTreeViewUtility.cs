@@ -375,7 +375,7 @@ namespace ValbeVio.MainGUI.Utility
                 VolumeSurfaceRenderingSettingsPanel sourcePanel = ((VolumeSurfaceRenderingSettingsPanel)((SettingsNode)selectedNode).Panel);
                 // With c equal to -1 there is no single channel, so the panel's own channel index
                 // picks the GUID.
-                Guid channelGUID = (c==-1) ? ImagingUtility.GetChannelGuid(rgFrame.ActiveFov,sourcePanel.ChannelIndex):
+                string channelGUID = (c==-1) ? ImagingUtility.GetChannelGuid(rgFrame.ActiveFov,sourcePanel.ChannelIndex):
                                               ImagingUtility.GetChannelGuid(rgFrame.ActiveFov,c);
                 sourcePanel.UpdateVolumeSurface(channelGUID, t);
             }

@@ -81,10 +81,17 @@ namespace VolumeRender
 			RefreshManagedRenderables();
 		}
 
-		public void TurnOnSurfaceRendering(bool on)
+		/// <summary>Most objects a field may have for surface rendering.</summary>
+		public const int MaxSurfaceObjects = 65536;
+
+		/// <summary>Turns surfaces on or off; refuses (false) to turn them on for a field with more than MaxSurfaceObjects objects.</summary>
+		public bool TurnOnSurfaceRendering(bool on)
 		{
+			if (on && field != null && field.Objects.Count > MaxSurfaceObjects)
+				return false;
 			surfaceRendering = on;
 			RefreshManagedRenderables();
+			return true;
 		}
 
 		// ---- intensity mappings ----

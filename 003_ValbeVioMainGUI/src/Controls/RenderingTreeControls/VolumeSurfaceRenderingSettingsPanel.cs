@@ -21,7 +21,7 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
         public int ChannelIndex { get; private set; }
 
         /// <summary>Moves to frame t and rebuilds the surfaces of the active frame's volume renderer.</summary>
-        public void UpdateVolumeSurface(Guid channelGuid, int t)
+        public void UpdateVolumeSurface(string channelGuid, int t)
         {
             tFrame = t;
             var frame = MainForm.Instance.ActiveRecognitionFrame;

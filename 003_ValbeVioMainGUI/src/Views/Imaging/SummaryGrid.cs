@@ -172,7 +172,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
             Grid.HideRows.ResetRange(1, Rows.Count - 1);
             // With one field, the all-fields total and its subset rows repeat that field's rows,
             // so they are hidden.
-            if (Viewer.fovs.Count == 1) Grid.HideRows.SetRange(2, 2 + Viewer.xsets.CountNotNull(), true);
+            if (Viewer.fovs.Count == 1) Grid.HideRows.SetRange(2, 2 + Viewer.xsets.ToArray().CountNotNull(), true);
             // Freezes the FOV column, and the Subset column too when it is shown.
             Grid.Cols.FrozenCount = Grid.HideCols[SubsetCol] ? 1 : 2;
             Grid.Rows.FrozenCount = 1;
@@ -299,7 +299,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                 // matching rows gives NaN, which is cached and shown as empty.
                 val = vals.Count > 0 ?
                           (measure.Contains("Mean of") ?
-                              vals.CalcMean() : vals.CalcSum()) // average the means, sum the total sums
+                              Statistics.CalcMean(vals) : Statistics.CalcSum(vals)) // average the means, sum the total sums
                           : Double.NaN;
                 ColStats[col] = val;
             }
