@@ -20,10 +20,12 @@ namespace DravoNia.Utility
 			double min = double.PositiveInfinity, max = double.NegativeInfinity, sum = 0;
 			bool nan = false;
 			int n = 0;
+			var used = new List<double>();
 			if (values != null)
 				foreach (double v in values)
 				{
 					if (double.IsNaN(v)) { if (skipNaN) continue; nan = true; }
+					used.Add(v);
 					n++;
 					sum += v;
 					if (v < min) min = v;
@@ -34,6 +36,44 @@ namespace DravoNia.Utility
 			Min = n == 0 || nan ? double.NaN : min;
 			Max = n == 0 || nan ? double.NaN : max;
 			Mean = n == 0 ? double.NaN : sum / n;
+			this.values = used.ToArray();
+		}
+
+		private readonly double[] values;
+
+		/// <summary>
+		/// The statistic of the values: StdDev is the sample deviation, StdDevPop the population
+		/// one; Skewness and Kurtosis are the population moments (kurtosis not in excess).
+		/// </summary>
+		public double this[Stat stat]
+		{
+			get
+			{
+				switch (stat)
+				{
+					case Stat.Count: return Count;
+					case Stat.Sum: return Sum;
+					case Stat.Min: return Min;
+					case Stat.Max: return Max;
+					case Stat.Mean: return Mean;
+				}
+				int n = values.Length;
+				if (n == 0) return double.NaN;
+				double m2 = 0, m3 = 0, m4 = 0;
+				foreach (double v in values)
+				{
+					double d = v - Mean;
+					m2 += d * d; m3 += d * d * d; m4 += d * d * d * d;
+				}
+				switch (stat)
+				{
+					case Stat.StdDev: return n < 2 ? double.NaN : Math.Sqrt(m2 / (n - 1));
+					case Stat.StdDevPop: return Math.Sqrt(m2 / n);
+					case Stat.Skewness: return m2 == 0 ? double.NaN : (m3 / n) / Math.Pow(m2 / n, 1.5);
+					case Stat.Kurtosis: return m2 == 0 ? double.NaN : (m4 / n) / Math.Pow(m2 / n, 2);
+				}
+				throw new ArgumentOutOfRangeException("stat");
+			}
 		}
 
 		public int Count { get; private set; }

@@ -61,6 +61,7 @@ namespace Syncfusion.XlsIO
     {
         int Count { get; }
         IWorksheet this[int index] { get; }
+        IWorksheet this[string name] { get; }
         IWorksheet Create();
         IWorksheet Create(string name);
         void Remove(int index);
@@ -273,6 +274,16 @@ namespace Syncfusion.XlsIO
             {
                 if (index < 0 || index >= Count) throw new ArgumentOutOfRangeException("index");
                 return new XlsWorksheet(book, Sheets[index + 1]);
+            }
+        }
+
+        /// <summary>The sheet of that name, null when there is none.</summary>
+        public IWorksheet this[string name]
+        {
+            get
+            {
+                ExcelWorksheet ws = Sheets[name];
+                return ws == null ? null : new XlsWorksheet(book, ws);
             }
         }
 

@@ -309,7 +309,7 @@ namespace ValbeVio.MainGUI.ViewModels
             ModuleManager.Instance.RegisterToolBarItems(defaultToolBar);
 
             // Disable all, then enable only pointer.
-            defaultToolBar.SetState(isEnabled:false, fromModuleLock:false);
+            defaultToolBar.SetEnabled(false);
 
             // Only visibility is set here; items keep the disabled state set just above.
             defaultToolBar.OnAll(item => { item.IsVisible=true; }, RecognitionFrame.GetExaminationItemIDs());

@@ -210,7 +210,7 @@ namespace ValbeVio.MainGUI.ViewModels
             items.Add(bar.ID, bar);
             // Subscribes before copying the current items, so later changes to the bar are
             // tracked; a bar item whose ID is already taken makes addUIItem throw.
-            bar.Items.CollectionChanged += barItemsCollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)bar.Items).CollectionChanged += barItemsCollectionChanged;
             foreach (UIItemViewModel item in bar.Items)
                 addUIItem(item);
         }
@@ -261,7 +261,7 @@ namespace ValbeVio.MainGUI.ViewModels
         private void removeBar(ToolBarViewModel bar) {
             toolBars.Remove(bar);
             items.Remove(bar.ID);
-            bar.Items.CollectionChanged -= barItemsCollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)bar.Items).CollectionChanged -= barItemsCollectionChanged;
             foreach (UIItemViewModel item in bar.Items)
                 removeUIItem(item);
         }

@@ -483,9 +483,9 @@ namespace ValbeVio.MainGUI.Utility.WPF
 																					   && this.channels.Count > 2
 																					   && channel.Index >= 0);
 			this.InsertChannelCommand = new RelayCommand<ChannelDataItem>((insertBefore) => this.InsertChannel(insertBefore),
-																		   isNotRGB);
-			this.LoadChannelCommand = new RelayCommand<ChannelDataItem>((loadOver) => this.LoadChannel(loadOver), isNotRGB);
-			this.SaveChannelCommand = new RelayCommand<ChannelDataItem>((toSave) => this.SaveChannel(toSave), isNotRGB);
+																		   isNotRGB.Invoke);
+			this.LoadChannelCommand = new RelayCommand<ChannelDataItem>((loadOver) => this.LoadChannel(loadOver), isNotRGB.Invoke);
+			this.SaveChannelCommand = new RelayCommand<ChannelDataItem>((toSave) => this.SaveChannel(toSave), isNotRGB.Invoke);
 			this.AddChannelCommand = new RelayCommand(() => this.AddChannel());
 
 			this.DeleteMaskCommand = new RelayCommand<MaskDataItem>((mask) => this.DeleteMask(mask));
@@ -537,7 +537,7 @@ namespace ValbeVio.MainGUI.Utility.WPF
 				{
 					added.PropertyChanged += this.channel_PropertyChanged;
 
-					added.Masks.CollectionChanged += this.ChannelMasks_collectionChanged;
+					((System.Collections.Specialized.INotifyCollectionChanged)added.Masks).CollectionChanged += this.ChannelMasks_collectionChanged;
 
 					if (added.Masks.Count > 0)
 					{
@@ -567,7 +567,7 @@ namespace ValbeVio.MainGUI.Utility.WPF
 				{
 					removed.PropertyChanged -= this.channel_PropertyChanged;
 
-					removed.Masks.CollectionChanged -= this.ChannelMasks_collectionChanged;
+					((System.Collections.Specialized.INotifyCollectionChanged)removed.Masks).CollectionChanged -= this.ChannelMasks_collectionChanged;
 
 					if (removed.Masks.Count > 0)
 					{

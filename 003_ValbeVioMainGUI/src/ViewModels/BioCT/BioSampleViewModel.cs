@@ -167,7 +167,7 @@ namespace ValbeVio.MainGUI.ViewModels.BioCT
                                 // The list is rebuilt only if it holds any field other than the
                                 // displayed one, so a list already showing just this field is
                                 // kept.
-                                if (this.FieldView.FieldSource.List.Fields.Any(field => !ReferenceEquals(field, this.DisplayedField.Model)))
+                                if (this.FieldView.FieldSource.List.Fields.Any(f => !ReferenceEquals(f, this.DisplayedField.Model)))
                                 {
                                     this.FieldView.FieldSource.List = new FieldList(this.DisplayedField.Model);
                                 }

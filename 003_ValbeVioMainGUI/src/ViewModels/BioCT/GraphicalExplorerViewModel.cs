@@ -76,13 +76,13 @@ namespace ValbeVio.MainGUI.ViewModels.BioCT
                 if(fieldSource != value)
                 {
                     if (fieldSource != null)
-                        fieldSource.CollectionChanged -= fieldSourceCollectionChanged;
+                        ((System.Collections.Specialized.INotifyCollectionChanged)fieldSource).CollectionChanged -= fieldSourceCollectionChanged;
 
                     fieldSource = value;
                     replaceFields(value, fields);
 
                     if (fieldSource != null)
-                        fieldSource.CollectionChanged += fieldSourceCollectionChanged;
+                        ((System.Collections.Specialized.INotifyCollectionChanged)fieldSource).CollectionChanged += fieldSourceCollectionChanged;
 
                     OnPropertyChanged(FieldSourceKey);
                 }
