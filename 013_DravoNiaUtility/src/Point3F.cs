@@ -24,6 +24,7 @@ namespace DravoNia.Utility
 		public static bool operator !=(Point3F a, Point3F b) { return !a.Equals(b); }
 		public static Point3F operator +(Point3F a, Point3F b) { return new Point3F(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
 		public static Point3F operator -(Point3F a, Point3F b) { return new Point3F(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
+		public static Point3F operator /(Point3F a, float d) { return new Point3F(a.X / d, a.Y / d, a.Z / d); }
 		public override string ToString() { return string.Format("{{X={0}, Y={1}, Z={2}}}", X, Y, Z); }
 	}
 }

@@ -94,7 +94,7 @@ namespace ValbeVio.MainGUI.Views
 
             var galleryVM = new GalleryViewerViewModel(Viewer.Gallery);
             var talridorView = new WinHostView(new TalridorEqControl(Viewer));
-            var galleryView = new GalleryViewer(galleryVM);
+            var galleryView = new ValbeVio.Presentation.Views.GalleryViewer(galleryVM);
             var rdcView = new WinHostView(new ExpDataViewer(fovList));
 
             List<Delegate> channelBehavior;

@@ -2693,7 +2693,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                 foreach (var mask in e.NewMasks) {
                     var args = new ChannelMaskEventArgs();
                     var field = mask.Parent.Field;
-                    args.Type = mask.Index < field.GetMasks(mask.Parent.Index).Count - 1 ? ChannelMaskEventArgs.ChannelMaskEventType.Insert : ChannelMaskEventArgs.ChannelMaskEventType.Add;
+                    args.Type = mask.Index < field.GetMasks(mask.Parent.Index).Length - 1 ? ChannelMaskEventArgs.ChannelMaskEventType.Insert : ChannelMaskEventArgs.ChannelMaskEventType.Add;
                     args.ChannelIndex = mask.Parent.Index;
                     args.MaskIndex = mask.Index;
                     ChannelMaskAdded(this, args);

@@ -96,7 +96,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     Add(new MaskView(fov, model));
                     for (int c = 0; c < fov.Channels.Count; ++c)
                     {
-                        for (int m = 0; m < fov.GetMasks(c).Count; ++m)
+                        for (int m = 0; m < fov.GetMasks(c).Length; ++m)
                         {
                             // Builds the union of overlays showing on any field, with each
                             // channel/mask pair listed once.

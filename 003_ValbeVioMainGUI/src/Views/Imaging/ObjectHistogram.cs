@@ -1238,7 +1238,7 @@ Misc =
             {
             // The distance transform runs on the 8-bit 0/255 component mask. The mask is then
             // deleted, because only the transform is kept.
-            FendevoProcessor.Default.DistanceXform4(featureComponentMask, out results);
+            FendevoProcessor.Default.DistanceXform4(featureComponentMask, ref results);
             featureComponentMask.Delete();
             }
 

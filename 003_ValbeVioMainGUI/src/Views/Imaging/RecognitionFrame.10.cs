@@ -913,7 +913,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                         // AddMask sets j to the index of the new mask, and the colour and settings
                         // are then keyed by that index.
                         int j = 0;
-                        ImagingUtility.AddMask(ActiveFov, mm, c, ref j);
+                        ImagingUtility.AddMask(ActiveFov, mm, c, out j);
                         // Each mask gets a contrast colour picked from its own index, so masks
                         // added together stay distinguishable.
                         Color maskColor = DrawUtil.GetContrastColor(j, true);

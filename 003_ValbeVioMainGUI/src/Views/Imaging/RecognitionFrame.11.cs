@@ -68,7 +68,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                             // The stored value is used as an index into the template's labels, so
                             // 2.0 picks Labels[2]; the value must be a whole number inside the
                             // label range or the lookup throws and the catch below only logs it.
-                            WriteOverlayStatus( string.Format( "{0} = {1:F}", labelTemplateEx.MeasureName, labelTemplateEx.Labels[( int )val].Name ), head.Name );
+                            WriteOverlayStatus( string.Format( "{0} = {1:F}", labelTemplateEx.MeasureName, ((ObjectLabel)labelTemplateEx.Labels[( int )val]).Name ), head.Name );
                             return;
                         }
                     }

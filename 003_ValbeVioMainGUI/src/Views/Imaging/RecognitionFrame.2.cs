@@ -282,7 +282,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (_galleryViewerHost != null)
                 _galleryViewerHost.Dispose();
             if (_galleryViewerVm != null)
-                _galleryViewerVm.Dispose();
+                _galleryViewerVm.Cleanup();
 
             // Bars and items are cleared before the bar manager is disposed, and the field is set
             // to null, which HandleObjectSelectionChanged checks for before touching bars.

@@ -167,7 +167,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
 			try {
 
 				//Unscaled formating box size
-				Size itemSize = gallery.ItemSize.ScaleBack(gallery.ScaleFactor);
+				Size itemSize = gallery.ItemSize.ScaleBack(gallery.ScaleFactor, Rounding.Default);
 				// ScaleBack undoes the current zoom so the ratios below are computed against the
 				// unscaled item size; an empty result falls back to imageMin.
 				if (itemSize.IsEmpty) {
@@ -204,7 +204,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
 
 				// ArrayUtil has a handy "fuzzy search" function. If the array of zoom percentages includes
 				//  a position that slightly overlaps the calculated offset, use that value instead.
-				double offset = Settings.ZoomPcts.FindOffset(desiredZoom * 100d, extrapolate: false);
+				double offset = Settings.ZoomPcts.FindOffset(desiredZoom * 100d);
 				// Snap only when the fractional position in ZoomPcts is within 0.15 of a whole
 				// index; an exact hit (outset 0) needs no change and larger gaps keep the computed
 				// zoom. For example an offset of 4.9 snaps to entry 5, while 4.7 is left alone.

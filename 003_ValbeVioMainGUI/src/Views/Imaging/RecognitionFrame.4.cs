@@ -688,7 +688,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                         DisplayVolumeSettings();
                         return;
                     case "XYViewButton":
-                        ((VolumeRender.Render3DFrame)viewer.VolumeRenderer).ResetCamera(Axis.Z);
+                        ((VolumeRender.Render3DFrame)viewer.VolumeRenderer).ResetCamera(VolumeRender.Axis.Z);
                         return;
                     default:
                         break;

@@ -761,7 +761,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			try
 			{
 				rdc.Populate(FList.Fields);
-				object[] selected = ArrayUtil.Extend(
+				object[] selected = ArrayUtil.Extend<object>(
 					MainForm.Instance.SVCellObjectExplorer.GetSelected<Field>().ToArray(),
 					MainForm.Instance.SVCellObjectExplorer.GetSelected<Subset>().ToArray()
 					);

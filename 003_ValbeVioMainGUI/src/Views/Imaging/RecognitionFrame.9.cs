@@ -369,7 +369,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         int channelIndex = -1;
         int maskIndex = -1;
         // Find location of Image in channel/masks list
-        ImagingUtility.LookupChannelMaskIndices(ActiveFov, tabItem.Tag as Image, out channelIndex, out maskIndex);
+        ImagingUtility.LookupChannelMaskIndices(ActiveFov, tabItem.Tag as Image, ref channelIndex, ref maskIndex);
         if (tabStrip == chanTabStrip) {
           if (channelIndex >= 0) {
             viewer.RemoveChannel(channelIndex);

@@ -878,11 +878,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         protected ObjectColoringControl colorByFOVControl = null;
         protected ObjectColoringControl colorBySubsetControl = null;
-        protected ObjectColoringMode objectColoringMode = null;
+        protected ObjectColoringMode objectColoringMode;
         protected bool enableObjectColoring = false;
 
         protected MiningLabelMgr labelMgrControl = null;
-        protected FeatureColoringMode featureColoring = null;
+        protected FeatureColoringMode featureColoring;
         protected bool enableLabeling = false;
         protected DravoNia.Imaging.LabelingType labelingType;
 

@@ -43,7 +43,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             // The box is the measured text plus the margin on both sides, e.g. 40x12 text with a
             // margin of 5 gives 50x22.
             Size size = DrawUtil.Add(OverlayLayer.MeasureText(g, Font, Text), margin.Width * 2, margin.Height * 2);
-            Point pos = OverlayLayer.Align(DrawUtil.Scale(PositionUnscaled, zoom), StayVisible, Alignment, viewPort, size);
+            Point pos = OverlayLayer.Align(Point.Round(DrawUtil.Scale(PositionUnscaled, zoom)), StayVisible, Alignment, viewPort, size);
             var res = new Rectangle(pos, size);
             // Labels bigger than the viewport are dropped, leaving textPos unset.
             if (skipExtremeSizes && !OverlayLayer.IsSizeOk(viewPort, res))

@@ -717,7 +717,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 else if ( t > reqTrange.Max )
                    t = reqTrange.Max;
 
-                RectangleF boundingRect = obj.GetTrajectoryPointAt(t).GetOutline();
+                RectangleF boundingRect = obj.GetTrajectoryPointAt(t).GetBoundingBox();
                 boundingBox = new Polygon(boundingRect) { Color = Color.Red, Closed = true };
                 boundingBox.Draw(g, clip, z, t, scale);                
             }

@@ -88,7 +88,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 					// reference in the handler and never added to PossibleTransitionStates.
 					var allLabel = new TrackingStateLabel() { Name = "All" };
 					labelsToUse.Add(allLabel);
-					foreach (var label in this.Template.Labels) {
+					foreach (ObjectLabel label in this.Template.Labels) {
 						if (label.Name != "None") {
 							labelsToUse.Add(label);
 						}
