@@ -147,7 +147,7 @@ namespace ValbeVio.MainGUI.Plots
             {
                 ss[s] = this.chart.Series[s];
             }
-            base.Populate(z, t, samples, groups, ss, this.Measures);
+            base.Populate(Z, T, samples, groups, ss, this.Measures);
 
         }
 

@@ -217,7 +217,7 @@ namespace ValbeVio.MainGUI.Plots {
                 return;
             }
 
-            tmin = root.Location.T;
+            tmin = (float)root.Location.T;
             tmax = 0;
             // Walks the tree once to gather the leaf features into ends and raise tmax to one past
             // the latest leaf frame, so tmax is exclusive. Example: leaves ending at frames 7 and
@@ -473,7 +473,7 @@ namespace ValbeVio.MainGUI.Plots {
                             y1 = tracks[nodes[i]];
                             y2 = tracks[nodes[i + 1]];
                             float yjoin = (y1 + y2) / 2;
-                            x1 = nodes[i].Location.T;
+                            x1 = (float)nodes[i].Location.T;
 
                             // segmentPen is set but never read later in OnPaint.
                             segmentPen = gridPen;
@@ -511,7 +511,7 @@ namespace ValbeVio.MainGUI.Plots {
 
                             if (i < nodes.Count) {
                                 y1 = tracks[nodes[i]];
-                                x1 = nodes[i].Location.T;
+                                x1 = (float)nodes[i].Location.T;
                                 gridPen.Width = ScaleY(2);
 
                                 //Draw the continuous color
@@ -815,7 +815,7 @@ namespace ValbeVio.MainGUI.Plots {
         }
 
         private void DrawNode(Graphics g, SolidBrush brush, Feature track, float x, float y, RectangleF bnds) {
-            brush.Color = GetSegmentColor(track, (track).Location.T);
+            brush.Color = GetSegmentColor(track, (int)(track).Location.T);
             bnds.Offset(x, y);
             g.FillEllipse(brush, bnds);
         }
@@ -832,7 +832,7 @@ namespace ValbeVio.MainGUI.Plots {
                 terms.Add(f);
 
                 // track the last frame (NOT snapshot) as time scale
-                maxT = Math.Max(maxT, f.TrajectoryTailWithXY.Location.T + 1);
+                maxT = Math.Max(maxT, (float)f.TrajectoryTailWithXY.Location.T + 1);
             }
         }
 

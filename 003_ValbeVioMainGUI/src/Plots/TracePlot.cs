@@ -660,7 +660,7 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
 
     public override void Repopulate(Measure[] measures)
     {
-      Populate(Z, T, ids, groups, null, measures);
+      Populate(Z, T, ids, groups, (Series[])null, measures);
     }
 
     public override void Repopulate(Measure[][] measures)
@@ -1051,7 +1051,7 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
       // measure is used.
       var initIx = YMeasure == null ? 0 : Math.Max(0, availableMeasures.FindIndex(m => m.Name.Equals(YMeasure.Name)));
       YMeasure = availableMeasures[initIx];
-      yMeasSelector = new CustomSelectLabel(MakeMeasureMenu(yMeasures, (i, name) => y2Measures[i] ? SVU.StringUtil.With("({})", name) : name, HandleYMeasSelection, checkCurrentValue: true));
+      yMeasSelector = new CustomSelectLabel(MakeMeasureMenu(yMeasures, (i, name) => y2Measures[i] ? SVU.StringUtil.With("({})", name) : name, HandleYMeasSelection, closeAfterClick: true, checkMeasurements: true));
       yMeasSelector.Parent = this;
       yMeasSelector.SendToBack();
       yMeasSelector.ContextMenuStrip.Name += "[AY1]";
@@ -1059,7 +1059,7 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
       {
         // On the secondary selector, measures that belong to the primary axis are shown in
         // parentheses.
-        y2MeasSelector = new CustomSelectLabel(MakeMeasureMenu(yMeasures, (i, name) => y2Measures[i] ? name : SVU.StringUtil.With("({})", name), HandleYMeasSelection, checkCurrentValue: true));
+        y2MeasSelector = new CustomSelectLabel(MakeMeasureMenu(yMeasures, (i, name) => y2Measures[i] ? name : SVU.StringUtil.With("({})", name), HandleYMeasSelection, closeAfterClick: true, checkMeasurements: true));
         y2MeasSelector.Parent = this;
         y2MeasSelector.SendToBack();
         y2MeasSelector.ContextMenuStrip.Name += "[AY2]";
@@ -2050,7 +2050,7 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
       {
         objectID = -1;
         GroupIndex = index;
-        SeriesNameBase = host.groups[GroupIndex].GetName(string.Format("Group {0}", GroupIndex + 1));
+        SeriesNameBase = (host.groups[GroupIndex] as DravoNia.Modeling.IModel)?.Name ?? string.Format("Group {0}", GroupIndex + 1);
         ID = host.groupIds[GroupIndex];
         return this;
       }

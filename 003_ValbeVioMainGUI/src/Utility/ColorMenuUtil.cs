@@ -91,8 +91,8 @@ namespace ValbeVio.MainGUI.Utility
             {
                 // Scales with Complexity above 5 go at the top level; simpler ones go under the
                 // Basic submenu, which is checked when it holds the match.
-                AddClickItem(colorMap.Complexity > 5 ? parent : super, ref breakMenu, "known" + (index++), colorMap.MenuName, colorMap.ToIcon(), true, colorMap == matchScale, onSelect, asTag(colorMap));
-                if (colorMap == matchScale && colorMap.Complexity <= 5)
+                AddClickItem((int)colorMap.Complexity > 5 ? parent : super, ref breakMenu, "known" + (index++), colorMap.MenuName, colorMap.ToIcon(), true, colorMap == matchScale, onSelect, asTag(colorMap));
+                if (colorMap == matchScale && (int)colorMap.Complexity <= 5)
                     TypeUtil.SetPropertyValue(super, "Checked", true);
             }
             // Returns true when some menu item is checked for the current scale.

@@ -642,7 +642,7 @@ namespace ValbeVio.MainGUI.Utility
             // to a name that does not yet exist in the folder.
             var i = rnd.Next(1073741823);
             int max = 0;
-            StringUtil.AutoRename(ref s, ref i, "{1}", s2 => !File.Exists(Path.Combine(TransferFolder, s2)), ref max);
+            StringUtil.AutoRename(ref s, ref i, "{1}", s2 => !File.Exists(Path.Combine(TransferFolder, s2)), max);
             // The returned path is not created here, so two calls with no file written in between
             // may return the same path.
             return Path.Combine(TransferFolder, i.ToString());

@@ -325,6 +325,16 @@ namespace ValbeVio.MainGUI.Utility
             Steps[nextRecipe].AppliedState = RecipeApplyViewState.Applied;
         }
 
+        /// <summary>Gives the step (each leaf of a collection) the variable store; null takes it back.</summary>
+        static void addVariableTable(RecipeVariableStore variables, IRecipe step)
+        {
+            var collection = step as IRecipeCollection;
+            if (collection != null)
+                collection.PropagateVariableStore(variables);
+            else if (step is RecipeBase)
+                ((RecipeBase)step).TransientVariableStore = variables;
+        }
+
 
 
         void ProgressChanged(object sender, ProgressChangedEventArgs e)

@@ -125,7 +125,7 @@ namespace ValbeVio.MainGUI.Utility
 
             foreach (Field field in fields)
             {
-                field.AddActionHistory(new ActionHistoryRecord(HistorySource.Recipe, "Recipe Applied.", serialized, time, GlobalInfo.ProductVersionText, field.Name, range));
+                field.AddActionHistory(new ActionHistoryRecord(HistorySource.Recipe, "Recipe Applied.", serialized, time, GlobalInfo.ProductVersionText, field.Name, range, -1, -1));
             }
         }
 

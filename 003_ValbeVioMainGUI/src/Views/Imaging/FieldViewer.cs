@@ -3445,7 +3445,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                         Statistics s;
                         foreach (var fov in FList.Fields) {
                             t = DataManager.Instance.GetTimeStamps(fov, null);
-                            if (!t.IsNullOrEmpty()) {
+                            if (!ArrayUtil.IsNullOrEmpty(t)) {
                                 s = new Statistics(t, true);
                                 if (double.IsNaN(min) || s.Min < min) {
                                     min = s.Min;

@@ -7,13 +7,21 @@ namespace ValbeVio.MainGUI.Views.Imaging
     /// <summary>
     /// The LUT (intensity equaliser) chart shown in a viewer's corner tabs, for one field viewer.
     /// </summary>
-    public class TalridorEqControl : Plot
+    public class TalridorEqControl : Plot, IFrameSynced
     {
         private readonly FieldViewer viewer;
 
         public TalridorEqControl(FieldViewer viewer) : base()
         {
             this.viewer = viewer;
+            UpdateChartTitles();
+        }
+
+        public IFrameCursor Guide { get; set; }
+
+        /// <summary>A frame change can change the active channel: the titles follow it.</summary>
+        public void Sync(FrameDims dims, SeekContext context)
+        {
             UpdateChartTitles();
         }
 
