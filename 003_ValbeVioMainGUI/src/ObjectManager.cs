@@ -1597,7 +1597,7 @@ namespace ValbeVio.MainGUI {
 					}
 
 					Hashtable ins = new Hashtable();
-					ins[dec.Inputs[indexOfp]] = dec.Inputs[indexOfp].Type == typeof(ExternalFile) ? (object)ext_file : path;
+					ins[dec.Inputs[indexOfp]] = ((OperatorPin)dec.Inputs[indexOfp]).Type == typeof(ExternalFile) ? (object)ext_file : path;
 					foreach (OperatorPin pin in dec.Inputs) {
 						if (pin.Type == typeof(bool)) {
 							switch (pin.Name) {

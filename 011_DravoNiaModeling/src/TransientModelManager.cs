@@ -659,7 +659,7 @@ namespace DravoNia.Modeling
 			return operands[p];
 		}
 
-		public object Invoke(IOperator op, object[] args)
+		public object Invoke(IOperator op, params object[] args)
 		{
 			Hashtable operands = new Hashtable();
 			foreach (OperatorPin pin in op.Inputs)

@@ -660,6 +660,68 @@ namespace DravoNia.Imaging
             return copy;
         }
 
+        /// <summary>
+        /// A copy of the Z/T range and the XY area (empty: whole plane) with the parts the flags
+        /// choose. idmap maps the ids of the field, its channels, masks, objects and track heads to
+        /// their copies' ids, objmap the copies' ids to the copies. keepIds gives the copies the
+        /// originals' ids. The copy is made in one step; jobController is not advanced.
+        /// </summary>
+        public Field Clone(ZTRange range, bool keepIds, Rectangle area, bool includeTags, bool includeObjs, bool includeTracks,
+            bool includeMasks, bool includeChannels, bool includeHistory,
+            out Dictionary<Guid, Guid> idmap, out Dictionary<Guid, IModel> objmap, IJobController jobController)
+        {
+            range = range ?? ZTRange.Infinite;
+            ZTRange r = range.IsAllInfinite ? ZTRange.GetRange(this) : range.GetIntersection(this);
+            Field copy = Crop(range, area, false, null);
+            idmap = new Dictionary<Guid, Guid>();
+            objmap = new Dictionary<Guid, IModel>();
+            if (keepIds) copy.ID = ID;
+            idmap[ID] = copy.ID; objmap[copy.ID] = copy;
+            for (int i = 0; i < channels.Count && i < copy.channels.Count; i++)
+            {
+                Image c = (Image)copy.channels[i];
+                if (keepIds) c.ID = ((Image)channels[i]).ID;
+                idmap[((Image)channels[i]).ID] = c.ID; objmap[c.ID] = c;
+            }
+            for (int i = 0; i < masks.Count && i < copy.masks.Count; i++)
+            {
+                Image m = (Image)copy.masks[i];
+                if (keepIds) m.ID = ((Image)masks[i]).ID;
+                idmap[((Image)masks[i]).ID] = m.ID; objmap[m.ID] = m;
+            }
+
+            var originals = objects.ToList();
+            foreach (Feature f in originals)
+            {
+                Feature c = null;
+                if (!f.IsTrajectory && includeObjs)
+                {
+                    if (!range.IsAllInfinite && range.GetIntersection(f).IsEmpty) continue;
+                    c = range.IsAllInfinite ? f.Clone() : f.Clone(range, true);
+                    c.Field = copy;
+                    copy.objects.Add(c);
+                }
+                else if (f.IsTrajectoryHead && includeTracks)
+                    c = f.CloneTrack(copy, range.IsAllInfinite ? Utility.Range.Infinite : range.T, true);
+                if (c == null) continue;
+                if (keepIds) c.ID = f.ID;
+                idmap[f.ID] = c.ID; objmap[c.ID] = c;
+            }
+            if (!area.IsEmpty || !range.IsAllInfinite)
+                foreach (Feature f in copy.objects)
+                {
+                    if (!area.IsEmpty) f.XY = new System.Drawing.Point(f.X - area.X, f.Y - area.Y);
+                    if (!range.IsAllInfinite) { f.Z = Math.Max(0, f.Z - Math.Max(0, r.Z.Min)); f.T = Math.Max(0, f.T - Math.Max(0, r.T.Min)); }
+                }
+
+            if (!includeMasks) copy.DeleteMasks();
+            if (!includeChannels) foreach (Image c in copy.channels.Cast<Image>().ToList()) copy.channels.Remove(c);
+            if (!includeTags) foreach (object k in copy.Tags.Keys.Cast<object>().ToList()) if (!(copy.Tags[k] is List<MaskAssignment>)) copy.Tags.Remove(k);
+            if (includeHistory) foreach (var kv in actionHistory) copy.actionHistory[kv.Key] = kv.Value;
+            copy.UpdateDims();
+            return copy;
+        }
+
         /// <summary>A copy of the frames in the range only, with the objects inside it.</summary>
         public Field CloneFrames(ZTRange range) => Crop(range, true);
 
