@@ -294,20 +294,20 @@ namespace ValbeVio.MainGUI.ViewModels
 
         #region Zoom
 
-        public double Zoom
+        public float Zoom
         {
-            get { return gallery == null ? 1.0 : gallery.ScaleFactor; }
-            set { if (gallery != null) gallery.ScaleFactor = (float)value; }
+            get { return gallery == null ? 1f : gallery.ScaleFactor; }
+            set { if (gallery != null) gallery.ScaleFactor = value; }
         }
 
         public void ZoomIn()
         {
-            Zoom = Zoom * 1.25;
+            Zoom = Zoom * 1.25f;
         }
 
         public void ZoomOut()
         {
-            Zoom = Zoom / 1.25;
+            Zoom = Zoom / 1.25f;
         }
 
         /// <summary>Fits every field of the gallery in the window.</summary>

@@ -517,7 +517,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             RectangleF portBounds = GetViewportBounds(vp);
             Point portDisplacement = GetViewportDisplacement(vp);
             Size portFovSize =  GetViewportFovSize(vp);
-            DrawUtil.Scale(portFovSize, viewModel.Zoom);
+            DrawUtil.Scale(portFovSize, (double)viewModel.Zoom);
             return new RectangleF(
                 new PointF(portBounds.Left - portDisplacement.X * viewModel.Zoom, portBounds.Top - portDisplacement.Y * viewModel.Zoom),
                 portFovSize);
@@ -1136,7 +1136,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
             Size3 chansize = model.GetEffectiveChannelSize();
             Size size = new Size(chansize.Width,chansize.Height);
-            Size dim = DrawUtil.Scale(size, viewModel.Zoom);
+            Size dim = DrawUtil.Scale(size, (double)viewModel.Zoom);
             // The layout places the depth axis beside and below XY, so width and height each gain
             // the scaled depth plus two paddings, one per side of the splitter gap.
             dim.Width += (int)(chansize.Depth * viewModel.Zoom + padding * 2);
