@@ -663,8 +663,8 @@ namespace DravoNia.Imaging
         /// <summary>
         /// A copy of the Z/T range and the XY area (empty: whole plane) with the parts the flags
         /// choose. idmap maps the ids of the field, its channels, masks, objects and track heads to
-        /// their copies' ids, objmap the copies' ids to the copies. keepIds gives the copies the
-        /// originals' ids. The copy is made in one step; jobController is not advanced.
+        /// their copies' ids, objmap the copies' ids to the copies. The copies get new ids, or with
+        /// keepIds the originals' ids. The copy is made in one step; jobController is not advanced.
         /// </summary>
         public Field Clone(ZTRange range, bool keepIds, Rectangle area, bool includeTags, bool includeObjs, bool includeTracks,
             bool includeMasks, bool includeChannels, bool includeHistory,
@@ -675,18 +675,18 @@ namespace DravoNia.Imaging
             Field copy = Crop(range, area, false, null);
             idmap = new Dictionary<Guid, Guid>();
             objmap = new Dictionary<Guid, IModel>();
-            if (keepIds) copy.ID = ID;
+            copy.ID = keepIds ? ID : Guid.NewGuid();
             idmap[ID] = copy.ID; objmap[copy.ID] = copy;
             for (int i = 0; i < channels.Count && i < copy.channels.Count; i++)
             {
                 Image c = (Image)copy.channels[i];
-                if (keepIds) c.ID = ((Image)channels[i]).ID;
+                c.ID = keepIds ? ((Image)channels[i]).ID : Guid.NewGuid();
                 idmap[((Image)channels[i]).ID] = c.ID; objmap[c.ID] = c;
             }
             for (int i = 0; i < masks.Count && i < copy.masks.Count; i++)
             {
                 Image m = (Image)copy.masks[i];
-                if (keepIds) m.ID = ((Image)masks[i]).ID;
+                m.ID = keepIds ? ((Image)masks[i]).ID : Guid.NewGuid();
                 idmap[((Image)masks[i]).ID] = m.ID; objmap[m.ID] = m;
             }
 
@@ -704,7 +704,7 @@ namespace DravoNia.Imaging
                 else if (f.IsTrajectoryHead && includeTracks)
                     c = f.CloneTrack(copy, range.IsAllInfinite ? Utility.Range.Infinite : range.T, true);
                 if (c == null) continue;
-                if (keepIds) c.ID = f.ID;
+                c.ID = keepIds ? f.ID : Guid.NewGuid();
                 idmap[f.ID] = c.ID; objmap[c.ID] = c;
             }
             if (!area.IsEmpty || !range.IsAllInfinite)

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using Point = System.Drawing.Point;
+using Rectangle = System.Drawing.Rectangle;
+using DravoNia.Imaging;
+using DravoNia.Modeling;
+using Xunit;
+
+namespace ValbeVio.Tests.Imaging
+{
+	/// <summary>Copying a field for "copy fields": the id maps that carry measurements over to the copy.</summary>
+	public class FieldCopyTests
+	{
+		[Fact]
+		public void CopyMapsFieldChannelAndObjectsToTheirCopies()
+		{
+			var field = new Field { Name = "fov", BasePrecision = 8, ID = Guid.NewGuid() };
+			var chan = new Image(field, 4, 3, 1, 1, 8) { ID = Guid.NewGuid() };
+			chan.SetPixels(0, 0, new byte[12]);
+			field.AddChannel(chan);
+			var obj = new Feature { Field = field, XY = new Point(1, 1), ID = Guid.NewGuid() };
+			field.Objects.Add(obj);
+
+			Dictionary<Guid, Guid> idmap;
+			Dictionary<Guid, IModel> objmap;
+			Field copy = field.Clone(ZTRange.Infinite, false, new Rectangle(0, 0, 4, 3), true, true, true, true, true, true, out idmap, out objmap, null);
+
+			Assert.Same(copy, objmap[idmap[field.ID]]);
+			Assert.Same(copy.GetChannel(0), objmap[idmap[chan.ID]]);
+			var objCopy = (Feature)objmap[idmap[obj.ID]];
+			Assert.Same(copy, objCopy.Field);
+			Assert.Contains(objCopy, copy.Objects);
+		}
+	}
+}
