@@ -761,7 +761,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			try
 			{
 				rdc.Populate(FList.Fields);
-				object[] selected = ArrayUtil.Extend(
+				object[] selected = ArrayUtil.Extend<object>(
 					MainForm.Instance.SVCellObjectExplorer.GetSelected<Field>().ToArray(),
 					MainForm.Instance.SVCellObjectExplorer.GetSelected<Subset>().ToArray()
 					);
@@ -802,7 +802,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			if (DataLinker.Instance != null)
 				DataLinker.Instance.AddListenerBroadcaster(rdc, typeof (Feature));
 
-			guide.Add(rdc);
+			guide.Add(rdc, SyncPriority.Normal);
 		}
 
 		private void UnhookRDC()
