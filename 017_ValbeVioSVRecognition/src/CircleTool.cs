@@ -8,7 +8,6 @@ using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using DravoNia.Imaging;
 using DravoNia.Utility;
-using DravoNia.Utility.Storage;
 
 namespace ValbeVio.SVRecognition
 {

@@ -1,16 +1,10 @@
-using DRVML_m;
-using ml_m;
-using RecognitionCell_m;
 using ValbeVio.MainGUI.Modeling;
 using ValbeVio.MainGUI.Schema;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.ViewModel;
 using ValbeVio.SVRecognition.Recipes;
-using ValbeVio.SVRecognition.ViewModel;
-using SVCell.VSchema;
 using DravoNia.Modeling;
 using DravoNia.Modeling.Documentation;
-using DravoNia.Modeling.Utility;
 using DravoNia.Recipe;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;

@@ -6,7 +6,6 @@ using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.WPFControls;
 using ValbeVio.MainGUI.Controls;
 using ValbeVio.MainGUI.Recipes;
-using SVCell.MainWindow;
 using ValbeVio.SVRecognition.SoftFitting;
 
 using ValbeVio.SVEnhancement.Commands.SoftFitting;
@@ -14,10 +13,8 @@ using ValbeVio.SVRecognition.Partition;
 using ValbeVio.SVRecognition.SoftMatching;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Interfaces;
-using DravoNia.Imaging.Processors.Enhancement.SingleChannel;
 using ValbeVio.MainGUI.Utility.PatternGroup;
 using DravoNia.Utility;
-using DravoNia.Workspace;
 
 
 namespace ValbeVio.SVRecognition.Commands

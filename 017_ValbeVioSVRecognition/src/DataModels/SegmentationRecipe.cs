@@ -1,4 +1,3 @@
-using DravoNia.Imaging.Processors.OutlierDetection;
 using System;
 using ValbeVio.MainGUI.Examination.Thresholding;
 using System.Collections;

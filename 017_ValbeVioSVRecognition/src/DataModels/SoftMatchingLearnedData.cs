@@ -1,4 +1,3 @@
-using RecognitionCell_m;
 using System.Runtime.Serialization;
 
 namespace ValbeVio.SVRecognition.DataModels

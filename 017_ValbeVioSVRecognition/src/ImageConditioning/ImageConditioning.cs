@@ -18,7 +18,6 @@ using ValbeVio.SVRecognition.Recipes;
 using ValbeVio.SVRecognition.SoftMatching;
 using FENDEVO;
 using DravoNia.Imaging;
-using DravoNia.Imaging.Utility;
 using DravoNia.Modeling;
 using DravoNia.Utility;
 using SoftMatching_m;

@@ -12,11 +12,8 @@ using ValbeVio.SVRecognition.Recipes;
 using ValbeVio.SVRecognition.SoftFitting;
 
 using DravoNia.Imaging;
-using DravoNia.Imaging.Inspect;
-using DravoNia.Imaging.Inspect.Results;
 using DravoNia.Modeling;
 using DravoNia.Modeling.Documentation;
-using DravoNia.Modeling.TypeConversion;
 using DravoNia.Recipe;
 using DravoNia.Utility;
 using DravoNia.Utility.Values;

@@ -20,7 +20,6 @@ using ValbeVio.MainGUI.ViewModels.UIViewModels;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.MainGUI.Views.Imaging.WPF;
 using ValbeVio.SVRecognition.Commands;
-using ValbeVio.SVRecognition.Localization;
 using ValbeVio.SVRecognition.SoftFitting;
 using ValbeVio.SVRecognition.SoftMatching;
 

@@ -13,7 +13,6 @@ using ValbeVio.MainGUI.Properties;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.SVEnhancement.Controls;
-using ValbeVio.SVRecognition.AlgInterface_m;
 using ValbeVio.SVRecognition.Recipes;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Processors;

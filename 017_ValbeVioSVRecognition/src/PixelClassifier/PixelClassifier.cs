@@ -1,10 +1,8 @@
 using DRAREMEX;
 using ValbeVio.MainGUI;
 using DravoNia.Imaging;
-using DravoNia.Imaging.Collections;
 using DravoNia.Imaging.Objects;
 using DravoNia.Imaging.Processors;
-using DravoNia.Imaging.Utilities;
 using DravoNia.Modeling;
 using DravoNia.Utility;
 using ValbeVio.SVRecognition.Wizards;
@@ -12,8 +10,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ValbeVio.SVRecognition.Util;
-using ValbeVio.SVRecognition.Gating;
 using FENDEVO;
 
 namespace ValbeVio.SVRecognition.PixelClassifier

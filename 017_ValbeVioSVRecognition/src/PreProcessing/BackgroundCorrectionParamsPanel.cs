@@ -13,7 +13,6 @@ using ValbeVio.SVEnhancement.Controls;
 using ValbeVio.SVEnhancement.Operators;
 using FENDEVO;
 using Drawing = System.Drawing;
-using SVCell.SoftMatching_m;
 using DevComponents.DotNetBar;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Processors;

@@ -1,21 +1,15 @@
 using System.Collections;
 using DravoNia.Recipe;
-using DravoNia.Processing;
 using DravoNia.Imaging.Processors;
 using ValbeVio.SVRecognition.PreProcessing;
 
 using DravoNia.Modeling;
 using DravoNia.Imaging;
-using DravoNia.Imaging.Trainer;
-using DravoNia.SharedMemory.BufferMapping;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI;
-using SVCell.LicenseGrabber;
-using SVCell.ImageBufferUtility;
 using ValbeVio.MainGUI.Wizards.Teaching.RoiSelect;
 using ValbeVio.MainGUI.Models.Regions;
 using ValbeVio.SVRecognition;
-using ValbeVio.SVRecognition.Manager;
 using ValbeVio.SVRecognition.SoftMatching;
 
 

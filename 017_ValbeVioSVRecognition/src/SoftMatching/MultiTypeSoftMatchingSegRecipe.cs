@@ -15,7 +15,6 @@ using DravoNia.Recipe.Interface;
 
 using FENDEVO;
 
-using SoftMatching_m = DravoNia.Imaging.Processors.SoftMatching.SoftMatching_m;
 
 namespace ValbeVio.SVRecognition.SoftMatching
 {
@@ -24,7 +23,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
     /// that are passed to the base wrapper and persisted.
     /// </summary>
     [Serializable]
-    public class MultiTypeSoftMatchingSegRecipe : DravoNia.Imaging.Processors.SoftMatching.SoftMatching_m.MultiTypeLearnedDataWrapper, ValbeVio.SVRecognition.Recipes.ISegmentationRecipe, ISoftMatchingSegRecipe
+    public class MultiTypeSoftMatchingSegRecipe : SoftMatching_m.MultiTypeLearnedDataWrapper, ValbeVio.SVRecognition.Recipes.ISegmentationRecipe, ISoftMatchingSegRecipe
     {
         [NonSerialized]
         protected RecognitionChannelSubRecipe parentRecipe = null;

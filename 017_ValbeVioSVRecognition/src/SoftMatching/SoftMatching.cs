@@ -22,8 +22,6 @@ using ValbeVio.SVRecognition.DataModels;
 using ValbeVio.SVRecognition.PreProcessing;
 using ValbeVio.SVRecognition.Recipes;
 using ValbeVio.SVRecognition.Spots;
-using ValbeVio.SVRecognition.Undecided;
-using SVCell.SVROI;
 
 using FENDEVO;
 

@@ -15,7 +15,6 @@ using DravoNia.Recipe.Interface;
 
 using FENDEVO;
 
-using SoftMatching_m = DravoNia.Imaging.Processors.SoftMatching.SoftMatching_m;
 
 namespace ValbeVio.SVRecognition.SoftMatching
 {

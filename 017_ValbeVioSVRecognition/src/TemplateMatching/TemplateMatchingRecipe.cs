@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
-using LogUtility;
-using DrawingRoutine;
 using DravoNia.Modeling;
 using DravoNia.Recipe;
 using DravoNia.Imaging;

@@ -9,7 +9,6 @@ using DravoNia.Modeling;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Processors;
 using ValbeVio.SVRecognition.ViewModels;
-using ValbeVio.SVRecognition.TemplateMatching.Operators;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.ViewModels.UIViewModels;

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 
 using DravoNia.Recipe;
 using DravoNia.Modeling;
-using DravoNia.Modeling.Messaging;
 
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.ViewModels;

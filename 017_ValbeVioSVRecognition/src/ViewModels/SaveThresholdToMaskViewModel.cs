@@ -6,14 +6,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 
 using DravoNia.Imaging;
-using DravoNia.Imaging.ImageProcessingNS;
-using DravoNia.Imaging.ImageProcessingNS.Thresholding;
 
-using SVCell.Engine;
-using SVCell.Engine.ViewModel;
-using SVCell.Engine.ViewModel.ImgProc;
-using SVCell.Engine.View;
-using SVCell.Engine.View.ImgProc;
 using ValbeVio.MainGUI.ViewModels;
 
 namespace ValbeVio.SVRecognition.ViewModels

@@ -4,10 +4,8 @@ using DravoNia.Recipe;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI;
 using ValbeVio.Presentation.Interfaces;
-using ValbeVio.SVRecognition.ManualSegmentation;
 
 using DravoNia.Modeling;
-using ValbeVio.SVRecognition.ThresholdingSegmentation;
 using DravoNia.Modeling.Documentation;
 namespace ValbeVio.SVRecognition.Views
 {

@@ -1,5 +1,4 @@
 using DravoNia.Imaging;
-using DravoNia.Processing;
 using DravoNia.Recipe;
 using DravoNia.Utility;
 

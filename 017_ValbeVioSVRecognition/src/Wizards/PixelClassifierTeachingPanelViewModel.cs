@@ -1,7 +1,6 @@
 using DevComponents.DotNetBar.SuperGrid;
 using DRAREMEX;
 using DravoNia.Imaging;
-using DravoNia.Imaging.ImageProcessingNS;
 using DravoNia.Imaging.Objects;
 using DravoNia.Utility;
 using System;
@@ -12,7 +11,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using DravoNia.Imaging.Metrics;
 using System.Windows.Forms;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;

@@ -1,0 +1,6 @@
+namespace PatternMatching_m
+{
+    public class BasicPatternMatchWrapper
+    {
+    }
+}
