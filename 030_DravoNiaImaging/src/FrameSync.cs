@@ -12,10 +12,10 @@ namespace DravoNia.Imaging
     }
 
     /// <summary>Why a frame cursor moved.</summary>
-    public enum SeekContext { Normal = 0, None = Normal, User, Step, StepBack, Playback, Selected, Axis, Time, InPage, FULL }
+    public enum SeekContext { Normal = 0, None = Normal, User, Step, StepBack, Playback, Selected, Axis, Time, InPage, FULL, ZT }
 
     /// <summary>Order in which synced views follow a frame cursor (Max first).</summary>
-    public enum SyncPriority { Min = 0, Low, Normal, Chart, Gui, UI, UserInitiated, High, BEFORE_MOST, FIRST, Max }
+    public enum SyncPriority { Min = 0, Low, Normal, Status, Chart, Gui, UI, UserInitiated, High, BEFORE_MOST, FIRST, Max }
 
     /// <summary>How playback advances.</summary>
     public enum FrameAdvanceDirection { Forward = 0, Backward, BackAndForth, Bounce = BackAndForth, ForwardSkip, ReverseSkip }

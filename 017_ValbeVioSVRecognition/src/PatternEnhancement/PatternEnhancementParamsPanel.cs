@@ -7,7 +7,6 @@ using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Examination.Magnifier;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
-using FENDEVO = DravoNia.Imaging;
 
 // ReSharper disable once CheckNamespace
 namespace ValbeVio.SVRecognition.PatternEnhancement {
@@ -29,19 +28,19 @@ namespace ValbeVio.SVRecognition.PatternEnhancement {
         protected FieldViewer viewer;
         protected RecognitionFrame frame;
 
-        protected FENDEVO.Image source;
-        protected FENDEVO.Image output;
+        protected DravoNia.Imaging.Image source;
+        protected DravoNia.Imaging.Image output;
         protected PictureBox inputPanel;
         protected PictureBox outputPanel;
         protected FloatComboTrackBar filterSizeTrackBar;
         protected bool initialized;
         public event EventHandler FilterSizeValueChanged;
 
-        public FENDEVO.Image InputImage {
+        public DravoNia.Imaging.Image InputImage {
             get { return source; }
         }
 
-        public FENDEVO.Image OutputImage {
+        public DravoNia.Imaging.Image OutputImage {
             get { return output; }
         }
 
@@ -106,11 +105,11 @@ namespace ValbeVio.SVRecognition.PatternEnhancement {
             base.InitializeComponent();
         }
 
-        public void Init(FENDEVO.Image source, FENDEVO.Image dest) {
+        public void Init(DravoNia.Imaging.Image source, DravoNia.Imaging.Image dest) {
             Init(source, dest, null);
         }
 
-        public void Init(FENDEVO.Image source, FENDEVO.Image dest, FieldViewer viewer) {
+        public void Init(DravoNia.Imaging.Image source, DravoNia.Imaging.Image dest, FieldViewer viewer) {
             this.source = source;
             this.output = dest;
 
@@ -133,7 +132,7 @@ namespace ValbeVio.SVRecognition.PatternEnhancement {
             }
 
             this.viewer.ImageSubstitutionTag = null;
-            this.viewer.Guide.Add(this, FENDEVO.SyncPriority.Status);
+            this.viewer.Guide.Add(this, DravoNia.Imaging.SyncPriority.Status);
 
 
             initialized = true;
@@ -251,11 +250,11 @@ namespace ValbeVio.SVRecognition.PatternEnhancement {
 
         }
 
-        protected override void OnFrameSync(FENDEVO.FrameDims dims, FENDEVO.SeekContext context) {
+        protected override void OnFrameSync(DravoNia.Imaging.FrameDims dims, DravoNia.Imaging.SeekContext context) {
             base.OnFrameSync(dims, context);
 
             // only sync on spatial updates
-            if (context != FENDEVO.SeekContext.ZT || inputPanel == null || outputPanel == null) {
+            if (context != DravoNia.Imaging.SeekContext.ZT || inputPanel == null || outputPanel == null) {
                 return;
             }
 
@@ -305,7 +304,7 @@ namespace ValbeVio.SVRecognition.PatternEnhancement {
         }
         
         // add a PictureBox containing the given image
-        private PictureBox AddImage(FENDEVO.Image image, string text) {
+        private PictureBox AddImage(DravoNia.Imaging.Image image, string text) {
             // add image
             PictureBox debugImage = new PictureBox();
             debugImage.SizeMode = PictureBoxSizeMode.Zoom;
