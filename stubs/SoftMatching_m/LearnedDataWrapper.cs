@@ -22,6 +22,12 @@ namespace SoftMatching_m
 
         public bool Initialized => SoftMatchModel.FromBytes(buffer).Initialized;
 
+        /// <summary>Forgets everything learned (single-type data has one algorithm, so the type is not kept).</summary>
+        public void ResetLearnedData(int algType)
+        {
+            buffer = new SoftMatchModel().ToBytes();
+        }
+
         /// <summary>Copies another wrapper's learned block (see WrappedData) into this one.</summary>
         public void CopyWrappedData(byte[] data)
         {

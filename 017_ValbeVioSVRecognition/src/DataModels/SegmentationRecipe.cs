@@ -217,6 +217,15 @@ namespace ValbeVio.SVRecognition.DataModels
             set { isUpdateable = value; }
         }
 
+        /// <summary>
+        /// The teaching images of the samples; assignments are ignored.
+        /// </summary>
+        public FieldList LearningSet
+        {
+            get { return new FieldList(Samples.Select(s => s.TeachingImage).ToList()); }
+            set { }
+        }
+
         public string SerializedUri
         {
             get { return serializedUri; }

@@ -766,6 +766,72 @@ namespace ValbeVio.SVRecognition.Recipes
 				arr.Add(ThresholdRecipe);
 				return arr;
 			}
+			set { }
+		}
+
+		public override bool IsParameterized
+		{
+			get { return true; }
+		}
+
+		public override bool CreatesObjects
+		{
+			get { return false; }
+		}
+
+		public override bool FloatUpParams
+		{
+			get { return true; }
+			set { }
+		}
+
+		[OptionalField] private string annotation = string.Empty;
+
+		[OptionalField] private string applicationName = string.Empty;
+
+		public override string CustomAnnotation
+		{
+			get { return annotation ?? string.Empty; }
+			set { annotation = value ?? string.Empty; }
+		}
+
+		public override string ApplicationName
+		{
+			get { return applicationName ?? string.Empty; }
+			set { applicationName = value ?? string.Empty; }
+		}
+		#endregion
+
+		#region IUpdatableRecipe Members
+		[OptionalField] private bool isUpdateable;
+
+		[OptionalField] private bool wizardCreatedRecipe;
+
+		public bool IsUpdateable
+		{
+			get { return isUpdateable; }
+			set { isUpdateable = value; }
+		}
+
+		public bool WizardCreatedRecipe
+		{
+			get { return wizardCreatedRecipe; }
+			set { wizardCreatedRecipe = value; }
+		}
+
+		/// <summary>
+		/// Built on each read from the segmentation recipe's learned images; assignments are ignored.
+		/// </summary>
+		public FieldList LearningSet
+		{
+			get { return cloneMainLearningSet(); }
+			set { }
+		}
+
+		public string SerializedUri
+		{
+			get { return tags[URI_TAG_KEY] as string; }
+			set { tags[URI_TAG_KEY] = value; }
 		}
 
 		public IDictionary UserParametizedValues()

@@ -23,7 +23,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
     /// that are passed to the base wrapper and persisted.
     /// </summary>
     [Serializable]
-    public class MultiTypeSoftMatchingSegRecipe : SoftMatching_m.MultiTypeLearnedDataWrapper, ValbeVio.SVRecognition.Recipes.ISegmentationRecipe, ISoftMatchingSegRecipe
+    public class MultiTypeSoftMatchingSegRecipe : SoftMatching_m.MultiTypeLearnedDataWrapper, ValbeVio.SVRecognition.Recipes.ISegmentationRecipe, ISoftMatchingSegRecipe, IRecipe, ICloneable
     {
         [NonSerialized]
         protected RecognitionChannelSubRecipe parentRecipe = null;

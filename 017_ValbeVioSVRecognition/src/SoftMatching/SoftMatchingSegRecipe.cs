@@ -24,7 +24,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
     /// always change both together.
     /// </summary>
     [Serializable]
-    public class SoftMatchingSegRecipe : SoftMatching_m.LearnedDataWrapper, ISegmentationRecipe, ISoftMatchingSegRecipe
+    public class SoftMatchingSegRecipe : SoftMatching_m.LearnedDataWrapper, ISegmentationRecipe, ISoftMatchingSegRecipe, IRecipe, ICloneable
     {
         [NonSerialized]
         protected RecognitionChannelSubRecipe parentRecipe = null;

@@ -26,6 +26,7 @@ using Image = System.Drawing.Image;
 using MessageBox = Microsoft.Windows.Controls.MessageBox;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using Point = System.Drawing.Point;
+using SoftMatchingRegionType = ValbeVio.SVRecognition.DataModels.SoftMatchingRegionType;
 using ValbeVio.MainGUI.Views.Controls;
 
 

@@ -12,6 +12,7 @@ using DravoNia.Imaging;
 using DravoNia.Utility;
 using DravoNia.Recipe;
 using DravoNia.Modeling.Documentation;
+using Image = DravoNia.Imaging.Image;
 
 
 namespace ValbeVio.SVRecognition.Wizards

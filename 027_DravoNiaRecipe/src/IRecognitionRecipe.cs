@@ -1,0 +1,9 @@
+namespace DravoNia.Recipe
+{
+    /// <summary>
+    /// Marks a recognition (segmentation) recipe.
+    /// </summary>
+    public interface IRecognitionRecipe
+    {
+    }
+}
