@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using DRAREMEX;
+using PixelClassifierWrapper = DRAREMEX.PixelClassifierWrapper;
 
 namespace ValbeVio.SVRecognition.Wizards
 {
