@@ -23,6 +23,14 @@ namespace DravoNia.Imaging
         }
 
         /// <summary>
+        /// Resolves with no current position (0), as the callers that pass one give it.
+        /// </summary>
+        public double Map(double first, double last)
+        {
+            return Map(first, last, 0);
+        }
+
+        /// <summary>
         /// Resolves relative to the current position with a scale of 1.
         /// </summary>
         public double Map(double first, double last, double current)

@@ -216,8 +216,8 @@ namespace ValbeVio.SVRecognition.Commands
                 originalSrcImage, regionSeedMask, mediumSeedMask, adaptiveSeedMask, sizeRange, false, ref dstFillMask);
 
             // Cached images are cleared after the partition so later reads see the new mask data.
-            ImagingUtility.ClearCachedSVImage(dstFillMask, 0, 0);
-            ImagingUtility.ClearCachedSVImages(0,0,originalSrcMask,
+            FENDEVOManagedInterface.ClearCachedSVImage(dstFillMask, 0, 0);
+            FENDEVOManagedInterface.ClearCachedSVImages(0, 0, false, originalSrcMask,
                 originalSrcImage, regionSeedMask, mediumSeedMask, adaptiveSeedMask);
 
             dstFillMask.Name = "Output";

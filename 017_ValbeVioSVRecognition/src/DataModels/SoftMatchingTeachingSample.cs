@@ -38,7 +38,7 @@ namespace ValbeVio.SVRecognition.DataModels
       set
       {
         // The whole assignment is rejected if any set repeats, leaving the current sets unchanged.
-        if (value.ContainsDuplicates())
+        if (CollUtil.ContainsDuplicates(value))
           throw new Exception("Duplicate training data is not allowed");
         sets = new List<SoftMatchingRegionSet>(value);
       }

@@ -123,7 +123,7 @@ namespace ValbeVio.SVRecognition.ImageConditioning
                     // A NaN rectangle means the overlay has no valid extent yet, so it is ignored.
                     if (!DrawUtil.IsNaRect(bounds))
                     {
-                        roiSelection = DrawUtil.Round(bounds);
+                        roiSelection = DrawUtil.Round(bounds, Rounding.Default);
                     }
                 }
 
@@ -487,7 +487,7 @@ namespace ValbeVio.SVRecognition.ImageConditioning
                     RectangleF bounds = profiler.Overlay.GetBounds();
                     if (!DrawUtil.IsNaRect(bounds))
                     {
-                        roiSelection = DrawUtil.Round(bounds);
+                        roiSelection = DrawUtil.Round(bounds, Rounding.Default);
                     }
 
                     if (!roiSelection.IsEmpty)

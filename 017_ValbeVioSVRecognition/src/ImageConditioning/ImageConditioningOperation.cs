@@ -10,5 +10,6 @@ namespace ValbeVio.SVRecognition.ImageConditioning
 		FlattenBackground,
 		RemoveSpots,
 		NormalizeBackground,
+		Median,
 	}
 }

@@ -514,7 +514,7 @@ SoftFittingRecipe recipe, List<SoftFittingTeachingSample> learnSamples, double m
             // PrepOutput sizes the outputs to match the input before per-frame aliases are taken.
             // The 16-bit confidence image is created even when the caller passes null.
             inputImage.PrepOutput(ref confImage);
-            inputImage.PrepOutput16(ref confImage16);
+            FENDEVOManagedInterface.PrepOutput16(inputImage, ref confImage16);
             inputMask.PrepOutput(ref outputMask);
 
             // By default all z and t are covered. A finite range is clipped to the image bounds
@@ -621,7 +621,7 @@ SoftFittingRecipe recipe, List<SoftFittingTeachingSample> learnSamples, double m
             int frameTIndex = 0;
 
             inputImage.PrepOutput(ref confImage8);
-            inputImage.PrepOutput16(ref confImage16);
+            FENDEVOManagedInterface.PrepOutput16(inputImage, ref confImage16);
 
 
             using (SVRowWiseImage inputSVImg
@@ -731,7 +731,7 @@ SoftFittingRecipe recipe, List<SoftFittingTeachingSample> learnSamples, double m
             // A morphological open with size 3 removes specks smaller than the structuring element
             // before the mask is used as seeds. The result replaces largeSeedMask through the out
             // parameter.
-            FendevoRowWiseProcessor.Default.Open(largeSeedMask, 3, out largeSeedMask);
+            FendevoRowWiseProcessor.Default.Open(largeSeedMask, 3, ref largeSeedMask);
             // Drops the cached native copy so later readers see the opened mask rather than stale
             // pixels.
             largeSeedMask.ClearCachedSVImage(frameZIndex, frameTIndex, true);
@@ -766,7 +766,7 @@ SoftFittingRecipe recipe, List<SoftFittingTeachingSample> learnSamples, double m
                     null, mediumSeedMask);
 
 
-            FendevoRowWiseProcessor.Default.Open(mediumSeedMask, 3, out mediumSeedMask);
+            FendevoRowWiseProcessor.Default.Open(mediumSeedMask, 3, ref mediumSeedMask);
             mediumSeedMask.ClearCachedSVImage(frameZIndex, frameTIndex, true);
 
 
@@ -790,7 +790,7 @@ SoftFittingRecipe recipe, List<SoftFittingTeachingSample> learnSamples, double m
             Thresholding.Render(thresParam, confImage, frameZIndex, frameTIndex,
                     null, smallSeedMask);
 
-            FendevoRowWiseProcessor.Default.Open(smallSeedMask, 3, out smallSeedMask);
+            FendevoRowWiseProcessor.Default.Open(smallSeedMask, 3, ref smallSeedMask);
             smallSeedMask.ClearCachedSVImage(frameZIndex, frameTIndex, true);
 
             
@@ -813,9 +813,9 @@ SoftFittingRecipe recipe, List<SoftFittingTeachingSample> learnSamples, double m
             int frameTIndex = 0;
 
             FendevoRowWiseProcessor.Default.MultiGuidedPartitionUsingGZOI(inputMask, confImage,
-                    largeSeedMask, mediumSeedMask, smallSeedMask, sizeRange, false, out outputMask);
+                    largeSeedMask, mediumSeedMask, smallSeedMask, sizeRange, false, ref outputMask);
 
-            FendevoRowWiseProcessor.Default.Labeling8(outputMask, out outputMask, false);
+            FendevoRowWiseProcessor.Default.Labeling8(outputMask, ref outputMask, false);
 
 
             // Cached native images for every input are released after use. The output's cache is
