@@ -920,7 +920,7 @@ namespace ValbeVio.SVRecognition
                     // press-to-cursor distance.
                     PointF[] newPt = composed.Shape.Points;
 
-                    ScaleCircle(newPt, p1, (float)p1.GetDist(p2)); // Scale the default shape.
+                    ScaleCircle(newPt, p1, (float)DrawUtil.GetDist(p1, p2)); // Scale the default shape.
                     
                     composed.Shape.Points = newPt;
                     break;

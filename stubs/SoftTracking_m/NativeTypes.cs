@@ -83,7 +83,7 @@ internal struct Dendrite { public std.NativeBlock _spines; public float length, 
 internal struct NueronDendrite { public std.NativeBlock _spines; }
 
 public struct trackLearnedParams { public int threshold0; }
-public struct SpotsLearnedData { public int wantSizeP1, wantT, initialized; }
+public struct SpotsLearnedData { public int wantSizeP1, wantT, initialized, wantSizeP2; }
 /// <summary>Polar process features of one object; fits the 248 bytes PolarFeaturesWrapper allocates.</summary>
 public unsafe struct PolarProcessFeature_s
 {

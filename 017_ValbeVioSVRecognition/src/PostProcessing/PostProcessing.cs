@@ -351,7 +351,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                             // row-wise image is both the source and the destination, so the call
                             // works in place before being copied back.
                             InteractiveSegWrapper.AutoRefineSegmentation(dual, sizeThreshold, sizeThreshold, dual);
-                            dual.ConvertFromSVRowWiseImage(outputMask, z, t);
+                            FENDEVOManagedInterface.ConvertFromSVRowWiseImage(dual, outputMask, z, t);
                         }
                     }
                 }
@@ -565,7 +565,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                     if (!res)
                         Msg.Error("Error performing overlap separation.");
 
-                    dstImg.ConvertFromSVImage(maskImage, z, t);
+                    FENDEVOManagedInterface.ConvertFromSVImage(dstImg, maskImage, z, t);
 
                     // Both images are disposed by hand, so an exception in the calls above leaks
                     // them.
@@ -742,7 +742,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                                         Msg.Error("Error performing guided partition on field {0} at frame {1},{2}.", field.Name, z, t);
                                         return false;
                                     }
-                                    dstImg.ConvertFromSVRowWiseImage(segMask, z, t);
+                                    FENDEVOManagedInterface.ConvertFromSVRowWiseImage(dstImg, segMask, z, t);
                                 }
                             }
                             watch.Stop();

@@ -804,9 +804,9 @@ namespace ValbeVio.SVRecognition.SoftMatching {
             viewer.AcquireMask( ref mask, true, true );
 
             // Restore the changed ROI if any
-            if( !regionsToBeTransfered._IsNullOrEmpty() )
+            if( !regionsToBeTransfered.IsNullOrEmpty() )
                 ImagingUtility.GetRegions( viewer.ActiveFov, channel, mask, viewer.Z, viewer.T, true, true ).AddRange( regionsToBeTransfered );
-            if( !volumeRegionsToBeTransfered._IsNullOrEmpty() )
+            if( !volumeRegionsToBeTransfered.IsNullOrEmpty() )
                 ImagingUtility.GetVolumeRegions( viewer.ActiveFov, channel, mask, viewer.T, true, true ).AddRange( volumeRegionsToBeTransfered );
 
             RegionTool regionTool = viewer.ActiveTool as RegionTool;
