@@ -912,7 +912,7 @@ namespace ValbeVio.SVRecognition
                     composed.Shape.Points = new PointF[] { p1, p2 };
                     break;
                 case RegionType.Rectangle:
-                    composed.Shape.Points = p1.Frame(p2).GetPath();
+                    composed.Shape.Points = DrawUtil.GetPath(DrawUtil.Frame(p1, p2));
                     break;
                 case RegionType.Circle:
                     // Scaling is always done from the cached unit circle rather than from the
