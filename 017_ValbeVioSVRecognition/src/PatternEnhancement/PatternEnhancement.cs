@@ -13,6 +13,7 @@ using ValbeVio.MainGUI.Properties;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.SVEnhancement.Controls;
+using AlgInterface_m;
 using ValbeVio.SVRecognition.Recipes;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Processors;

@@ -13,6 +13,7 @@ using ValbeVio.SVEnhancement.Controls;
 using ValbeVio.SVEnhancement.Operators;
 using FENDEVO;
 using Drawing = System.Drawing;
+using SoftMatching_m;
 using DevComponents.DotNetBar;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Processors;
