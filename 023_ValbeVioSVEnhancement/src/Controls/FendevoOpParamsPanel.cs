@@ -2601,6 +2601,10 @@ namespace ValbeVio.SVEnhancement.Controls
             Modeling = 6,
             Debug = 7,
             AutoPreview = 8,
+            IconSelect = 9,
+            PINNED = 10,
+            Bit = 11,
+            Analysis = 12,
         }
     }
 }
