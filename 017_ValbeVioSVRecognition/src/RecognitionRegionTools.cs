@@ -1,5 +1,4 @@
 using ValbeVio.MainGUI.Modeling;
-using ValbeVio.MainGUI.Schema;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.ViewModel;
 using ValbeVio.SVRecognition.Recipes;

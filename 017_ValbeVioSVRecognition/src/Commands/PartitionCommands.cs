@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ValbeVio.MainGUI.Utility;
-using ValbeVio.MainGUI.WPFControls;
 using ValbeVio.MainGUI.Controls;
-using ValbeVio.MainGUI.Recipes;
 using ValbeVio.SVRecognition.SoftFitting;
 
-using ValbeVio.SVEnhancement.Commands.SoftFitting;
 using ValbeVio.SVRecognition.Partition;
 using ValbeVio.SVRecognition.SoftMatching;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Interfaces;
-using ValbeVio.MainGUI.Utility.PatternGroup;
 using DravoNia.Utility;
 
 

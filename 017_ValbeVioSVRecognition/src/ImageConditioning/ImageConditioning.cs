@@ -8,7 +8,6 @@ using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.MainGUI.Views.Results;
 
 using ValbeVio.RalnoTec;
 using ValbeVio.RalnoTec.IntensityProfiling;

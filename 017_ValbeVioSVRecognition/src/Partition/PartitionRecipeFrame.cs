@@ -18,7 +18,6 @@ using ValbeVio.MainGUI.Utility.WPF;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.ViewModels.UIViewModels;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.MainGUI.Views.Imaging.WPF;
 using ValbeVio.SVRecognition.Commands;
 using ValbeVio.SVRecognition.SoftFitting;
 using ValbeVio.SVRecognition.SoftMatching;

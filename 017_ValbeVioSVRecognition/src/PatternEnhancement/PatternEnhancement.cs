@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using DevComponents.DotNetBar;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Forms;
-using ValbeVio.MainGUI.Menus;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Properties;
 using ValbeVio.MainGUI.Utility;

@@ -9,7 +9,7 @@ using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.MainGUI.ApplicationStateModel;
+using static ValbeVio.MainGUI.ApplicationStateModel;
 using ValbeVio.LicenseControl;
 using ValbeVio.RalnoTec;
 

@@ -7,8 +7,6 @@ using DravoNia.Modeling;
 using DravoNia.Imaging;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Wizards.Teaching.RoiSelect;
-using ValbeVio.MainGUI.Models.Regions;
 using ValbeVio.SVRecognition;
 using ValbeVio.SVRecognition.SoftMatching;
 

@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using DevComponents.DotNetBar;
 
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.DataModels;
 using ValbeVio.MainGUI.Examination.Thresholding;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Utility;

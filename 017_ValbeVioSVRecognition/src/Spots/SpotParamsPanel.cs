@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.SVVision;
 
 namespace ValbeVio.SVRecognition.Spots
 {

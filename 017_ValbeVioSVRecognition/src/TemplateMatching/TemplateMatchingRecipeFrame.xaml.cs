@@ -12,7 +12,6 @@ using ValbeVio.SVRecognition.ViewModels;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.ViewModels.UIViewModels;
-using ValbeVio.MainGUI.Menus;
 using System.Drawing;
 
 

@@ -9,7 +9,6 @@ using DravoNia.Modeling;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.Examination.Thresholding;
-using ValbeVio.MainGUI.ViewModels.Wizard;
 
 using ValbeVio.Presentation;
 using ValbeVio.Presentation.Interfaces;

@@ -14,12 +14,10 @@ using System.Windows.Media;
 using System.Windows.Forms;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.MainGUI.Views.Imaging.FieldGalleryStyles.FieldGalleryStylesHelpers;
 using Message = Microsoft.Windows.Controls.MessageBox;
 using ValbeVio.SVRecognition.PixelClassifier;
 using ValbeVio.SVRecognition.Wizards.PixelClassifier;
 using Microsoft.Windows.Controls;
-using ValbeVio.MainGUI.Views.PixelClassifier;
 
 namespace ValbeVio.SVRecognition.Wizards
 {

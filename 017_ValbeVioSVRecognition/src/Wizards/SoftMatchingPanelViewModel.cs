@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Forms;
 using Microsoft.Windows.Controls;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Cells;
 using ValbeVio.MainGUI.Dialogs;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Utility;
@@ -27,7 +26,6 @@ using MessageBox = Microsoft.Windows.Controls.MessageBox;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using Point = System.Drawing.Point;
 using SoftMatchingRegionType = ValbeVio.SVRecognition.DataModels.SoftMatchingRegionType;
-using ValbeVio.MainGUI.Views.Controls;
 
 
 namespace ValbeVio.SVRecognition.Wizards

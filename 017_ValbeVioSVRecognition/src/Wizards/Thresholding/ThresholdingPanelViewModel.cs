@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ValbeVio.MainGUI.Examination.Thresholding;
-using ValbeVio.MainGUI.Presentation.Wrappers;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.Presentation.Interfaces;
