@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using ValbeVio.MainGUI;
 using ValbeVio.SVEnhancement.Controls;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;

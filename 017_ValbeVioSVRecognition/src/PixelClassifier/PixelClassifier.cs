@@ -1,4 +1,6 @@
 using DRAREMEX;
+using PixelClassifierWrapper = DRAREMEX.PixelClassifierWrapper;
+using MachineLearningWrapper = DRAREMEX.MachineLearningWrapper;
 using ValbeVio.MainGUI;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Objects;

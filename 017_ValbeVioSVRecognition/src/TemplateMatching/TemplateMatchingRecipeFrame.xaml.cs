@@ -8,6 +8,7 @@ using System.Windows.Media.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Processors;
+using DravoNia.Recipe;
 using ValbeVio.SVRecognition.ViewModels;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Modules;

@@ -1,5 +1,6 @@
 using DevComponents.DotNetBar.SuperGrid;
 using DRAREMEX;
+using PixelClassifierWrapper = DRAREMEX.PixelClassifierWrapper;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Objects;
 using DravoNia.Utility;
