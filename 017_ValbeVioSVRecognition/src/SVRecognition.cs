@@ -711,7 +711,7 @@ namespace ValbeVio.SVRecognition
 			{
 				if (create)
 				{
-					viewer.AcquireMask(ref activeSubRecipeIndex, true, false);
+					viewer.AcquireMask(out activeSubRecipeIndex, true, false);
 				}
 			}
 			if (activeSubRecipeIndex < 0)
@@ -1361,7 +1361,7 @@ namespace ValbeVio.SVRecognition
 			DravoNia.Imaging.Image roiMask;
 			if(mask < 0)
 			{
-				roiMask = viewer.AcquireMask(ref mask, true, true);
+				roiMask = viewer.AcquireMask(out mask, true, true);
 			}
 			else
 			{

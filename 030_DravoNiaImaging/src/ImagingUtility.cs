@@ -3099,6 +3099,13 @@ namespace DravoNia.Imaging {
 		}
 
 		/// <summary>
+		/// The volume regions of time point t, created (empty) when there are none yet.
+		/// </summary>
+		public static ArrayList GetVolumeRegions(Field fov, int chan, int mask, int t) {
+			return GetVolumeRegions(fov, chan, mask, t, true, false);
+		}
+
+		/// <summary>
 		/// Volume regions are stored per time point under tags[chan][mask]. With
 		/// createNewSharedInstance, an existing slice is copied and the copy stored.
 		/// </summary>

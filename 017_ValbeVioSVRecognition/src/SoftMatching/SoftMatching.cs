@@ -800,7 +800,7 @@ namespace ValbeVio.SVRecognition.SoftMatching {
             ImagingUtility.ClearVolumeRegions( viewer.ActiveFov, channel, mask );
 
             // Create new mask
-            viewer.AcquireMask( ref mask, true, true );
+            viewer.AcquireMask( out mask, true, true );
 
             // Restore the changed ROI if any
             if( !regionsToBeTransfered.IsNullOrEmpty() )
