@@ -721,12 +721,12 @@ SoftFittingRecipe recipe, List<SoftFittingTeachingSample> learnSamples, double m
 
             ThresholdParams thresParam;
             thresParam = new ThresholdParams(ThresholdMode.Global, ThresholdType.Upper,
-                                            ThresholdScale.Percentage, largeSeedThreshold, 255);
+                                            ThresholdScale.Percentage, largeSeedThreshold, 255, true);
 
             confImage.PrepOutput(ref largeSeedMask);
 
             Thresholding.Render(thresParam, confImage, frameZIndex, frameTIndex,
-                    null, largeSeedMask);
+                    null, largeSeedMask, false);
 
             // A morphological open with size 3 removes specks smaller than the structuring element
             // before the mask is used as seeds. The result replaces largeSeedMask through the out
@@ -759,11 +759,11 @@ SoftFittingRecipe recipe, List<SoftFittingTeachingSample> learnSamples, double m
             double secondThreshold = largeSeedThreshold + confidenceStep;
 
             thresParam = new ThresholdParams(ThresholdMode.Global, ThresholdType.Upper,
-                              ThresholdScale.Percentage, secondThreshold, 255);
+                              ThresholdScale.Percentage, secondThreshold, 255, true);
             confImage.PrepOutput(ref mediumSeedMask);
 
             Thresholding.Render(thresParam, confImage, frameZIndex, frameTIndex,
-                    null, mediumSeedMask);
+                    null, mediumSeedMask, false);
 
 
             FendevoRowWiseProcessor.Default.Open(mediumSeedMask, 3, ref mediumSeedMask);
@@ -781,14 +781,14 @@ SoftFittingRecipe recipe, List<SoftFittingTeachingSample> learnSamples, double m
 
             // Unlike the two global Upper passes above, this pass is adaptive and Lower, so it
             // selects a different set of pixels.
-            thresParam = new ThresholdParams(ThresholdMode.Adaptive, ThresholdType.Lower,ThresholdScale.Percentage, bigCellThres, 255);
+            thresParam = new ThresholdParams(ThresholdMode.Adaptive, ThresholdType.Lower,ThresholdScale.Percentage, bigCellThres, 255, true);
    
             thresParam.AdaptiveKernelSize = smallCellThres;
 
             confImage.PrepOutput(ref smallSeedMask);
 
             Thresholding.Render(thresParam, confImage, frameZIndex, frameTIndex,
-                    null, smallSeedMask);
+                    null, smallSeedMask, false);
 
             FendevoRowWiseProcessor.Default.Open(smallSeedMask, 3, ref smallSeedMask);
             smallSeedMask.ClearCachedSVImage(frameZIndex, frameTIndex, true);

@@ -619,7 +619,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
             {
                 // Renders with recentParams, the snapshot taken in previewOp, not the live Params.
                 // When called from the worker this runs off the UI thread.
-                Thresholding.Render(recentParams, source, viewer.Z, viewer.T, null, output);
+                Thresholding.Render(recentParams, source, viewer.Z, viewer.T, null, output, false);
 
                 if (UpdateOutputPanel)
                     outputPanel.Image = ImageVis.ToBitmap(output, viewer.Z, viewer.T, OnMissing.DefaultColor);
