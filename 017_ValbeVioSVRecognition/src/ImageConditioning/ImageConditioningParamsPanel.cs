@@ -144,7 +144,7 @@ namespace ValbeVio.SVRecognition.ImageConditioning
             box.Anchor = AnchorStyles.None;
             panel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             panel.Controls.Add(box, 0, panel.RowStyles.Count - 1);
-            box.Image = ImageVis.ToBitmap(image, viewer.Z, viewer.T, box.Size);
+            box.Image = ImageVis.ToBitmap(image, viewer.Z, viewer.T, box.Size, null, OnMissing.ReturnNull);
             return box;
         }
     }

@@ -259,8 +259,8 @@ namespace ValbeVio.SVRecognition.PatternEnhancement {
             }
 
             // display source image 
-            inputPanel.Image = ImageVis.ToBitmap(source, Guide.Z, Guide.T);
-            outputPanel.Image = ImageVis.ToBitmap(output, Guide.Z, Guide.T);
+            inputPanel.Image = ImageVis.ToBitmap(source, Guide.Z, Guide.T, OnMissing.ReturnNull);
+            outputPanel.Image = ImageVis.ToBitmap(output, Guide.Z, Guide.T, OnMissing.ReturnNull);
         }
 
         // deactivate panel if field viewer changes
@@ -320,7 +320,7 @@ namespace ValbeVio.SVRecognition.PatternEnhancement {
             panel.Controls.Add(debugImage, 0, panel.RowStyles.Count - 1);
 
             // Uses the viewer field, so Init must set the viewer before any image is added.
-            debugImage.Image = ImageVis.ToBitmap(image, viewer.Z, viewer.T, debugImage.Size);
+            debugImage.Image = ImageVis.ToBitmap(image, viewer.Z, viewer.T, debugImage.Size, null, OnMissing.ReturnNull);
             Magnifier.AddMagnifiedControl(debugImage);
 
             // add label

@@ -170,6 +170,7 @@ namespace ValbeVio.SVRecognition.Views
         }
 
         protected Hashtable channelFovs = new Hashtable();
+        protected LayoutViewer layoutViewer1 = new LayoutViewer();
 
         #region De/Serialization
 
@@ -344,6 +345,13 @@ namespace ValbeVio.SVRecognition.Views
 
 
         #region Event Handlers
+
+        protected virtual void HandleObjectUpdated(object sender, EventArgs e)
+        {
+            // Updates raised on another thread are dropped, as in the other recipe frames.
+            if (this.InvokeRequired) return;
+            this.Init();
+        }
 
         private void HandleSelectedChanTabChanged(object sender, TabStripTabChangedEventArgs e)
         {
