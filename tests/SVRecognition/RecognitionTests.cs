@@ -11,6 +11,8 @@ using ValbeVio.SVRecognition.DataModels;
 using ValbeVio.SVRecognition.SoftMatching;
 using ValbeVio.SVRecognition.TemplateMatching;
 using Xunit;
+using Image = DravoNia.Imaging.Image;
+using SoftMatchingRegionType = ValbeVio.SVRecognition.DataModels.SoftMatchingRegionType;
 
 namespace ValbeVio.Tests.SVRecognition
 {
