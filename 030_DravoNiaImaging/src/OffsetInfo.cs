@@ -23,7 +23,7 @@ namespace DravoNia.Imaging
         }
 
         /// <summary>
-        /// Resolves with no current position (0), as the callers that pass one give it.
+        /// Resolves with current position 0 (as the single-frame callers pass) and a scale of 1.
         /// </summary>
         public double Map(double first, double last)
         {

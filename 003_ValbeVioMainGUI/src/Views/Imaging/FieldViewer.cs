@@ -2693,7 +2693,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                 foreach (var mask in e.NewMasks) {
                     var args = new ChannelMaskEventArgs();
                     var field = mask.Parent.Field;
-                    args.Type = mask.Index < field.GetMasks(mask.Parent.Index).Count - 1 ? ChannelMaskEventArgs.ChannelMaskEventType.Insert : ChannelMaskEventArgs.ChannelMaskEventType.Add;
+                    args.Type = mask.Index < field.GetMasks(mask.Parent.Index).Length - 1 ? ChannelMaskEventArgs.ChannelMaskEventType.Insert : ChannelMaskEventArgs.ChannelMaskEventType.Add;
                     args.ChannelIndex = mask.Parent.Index;
                     args.MaskIndex = mask.Index;
                     ChannelMaskAdded(this, args);
@@ -3445,7 +3445,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                         Statistics s;
                         foreach (var fov in FList.Fields) {
                             t = DataManager.Instance.GetTimeStamps(fov, null);
-                            if (!t.IsNullOrEmpty()) {
+                            if (!ArrayUtil.IsNullOrEmpty(t)) {
                                 s = new Statistics(t, true);
                                 if (double.IsNaN(min) || s.Min < min) {
                                     min = s.Min;
