@@ -1,6 +1,4 @@
-using ValbeVio.MainGUI.Modeling;
 using ValbeVio.MainGUI.Utility;
-using ValbeVio.MainGUI.ViewModel;
 using ValbeVio.SVRecognition.Recipes;
 using DravoNia.Modeling;
 using DravoNia.Modeling.Documentation;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.MainGUI.Tools;
 using System.Drawing;
 
 namespace ValbeVio.SVRecognition.Partition

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Serialization;
-using ValbeVio.MainGUI.Common;
 using ValbeVio.MainGUI.Examination;
 using ValbeVio.MainGUI.Examination.Thresholding;
 using ValbeVio.MainGUI.Modules;

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Dialogs;
 using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Forms;
 using Microsoft.Windows.Controls;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Dialogs;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
