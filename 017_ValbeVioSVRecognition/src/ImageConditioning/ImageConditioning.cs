@@ -8,7 +8,6 @@ using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.MainGUI.Views.Results;
 
 using ValbeVio.RalnoTec;
 using ValbeVio.RalnoTec.IntensityProfiling;
@@ -18,7 +17,6 @@ using ValbeVio.SVRecognition.Recipes;
 using ValbeVio.SVRecognition.SoftMatching;
 using FENDEVO;
 using DravoNia.Imaging;
-using DravoNia.Imaging.Utility;
 using DravoNia.Modeling;
 using DravoNia.Utility;
 using SoftMatching_m;
@@ -124,7 +122,7 @@ namespace ValbeVio.SVRecognition.ImageConditioning
                     // A NaN rectangle means the overlay has no valid extent yet, so it is ignored.
                     if (!DrawUtil.IsNaRect(bounds))
                     {
-                        roiSelection = DrawUtil.Round(bounds);
+                        roiSelection = DrawUtil.Round(bounds, Rounding.Default);
                     }
                 }
 
@@ -488,7 +486,7 @@ namespace ValbeVio.SVRecognition.ImageConditioning
                     RectangleF bounds = profiler.Overlay.GetBounds();
                     if (!DrawUtil.IsNaRect(bounds))
                     {
-                        roiSelection = DrawUtil.Round(bounds);
+                        roiSelection = DrawUtil.Round(bounds, Rounding.Default);
                     }
 
                     if (!roiSelection.IsEmpty)

@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using DevComponents.DotNetBar;
 
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.DataModels;
 using ValbeVio.MainGUI.Examination.Thresholding;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Utility;
@@ -22,8 +21,6 @@ using ValbeVio.SVRecognition.DataModels;
 using ValbeVio.SVRecognition.PreProcessing;
 using ValbeVio.SVRecognition.Recipes;
 using ValbeVio.SVRecognition.Spots;
-using ValbeVio.SVRecognition.Undecided;
-using SVCell.SVROI;
 
 using FENDEVO;
 
@@ -803,12 +800,12 @@ namespace ValbeVio.SVRecognition.SoftMatching {
             ImagingUtility.ClearVolumeRegions( viewer.ActiveFov, channel, mask );
 
             // Create new mask
-            viewer.AcquireMask( ref mask, true, true );
+            viewer.AcquireMask( out mask, true, true );
 
             // Restore the changed ROI if any
-            if( !regionsToBeTransfered._IsNullOrEmpty() )
+            if( !regionsToBeTransfered.IsNullOrEmpty() )
                 ImagingUtility.GetRegions( viewer.ActiveFov, channel, mask, viewer.Z, viewer.T, true, true ).AddRange( regionsToBeTransfered );
-            if( !volumeRegionsToBeTransfered._IsNullOrEmpty() )
+            if( !volumeRegionsToBeTransfered.IsNullOrEmpty() )
                 ImagingUtility.GetVolumeRegions( viewer.ActiveFov, channel, mask, viewer.T, true, true ).AddRange( volumeRegionsToBeTransfered );
 
             RegionTool regionTool = viewer.ActiveTool as RegionTool;
