@@ -912,7 +912,7 @@ namespace ValbeVio.SVRecognition
                     composed.Shape.Points = new PointF[] { p1, p2 };
                     break;
                 case RegionType.Rectangle:
-                    composed.Shape.Points = p1.Frame(p2).GetPath();
+                    composed.Shape.Points = DrawUtil.GetPath(DrawUtil.Frame(p1, p2));
                     break;
                 case RegionType.Circle:
                     // Scaling is always done from the cached unit circle rather than from the
@@ -920,7 +920,7 @@ namespace ValbeVio.SVRecognition
                     // press-to-cursor distance.
                     PointF[] newPt = composed.Shape.Points;
 
-                    ScaleCircle(newPt, p1, (float)p1.GetDist(p2)); // Scale the default shape.
+                    ScaleCircle(newPt, p1, (float)DrawUtil.GetDist(p1, p2)); // Scale the default shape.
                     
                     composed.Shape.Points = newPt;
                     break;

@@ -351,7 +351,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                             // row-wise image is both the source and the destination, so the call
                             // works in place before being copied back.
                             InteractiveSegWrapper.AutoRefineSegmentation(dual, sizeThreshold, sizeThreshold, dual);
-                            dual.ConvertFromSVRowWiseImage(outputMask, z, t);
+                            FENDEVOManagedInterface.ConvertFromSVRowWiseImage(dual, outputMask, z, t);
                         }
                     }
                 }
@@ -546,7 +546,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                     }
                     else
                     {
-                        using (Bitmap bmp = field.ToBitmap(z, t, OnMissing.ReturnEmpty))
+                        using (Bitmap bmp = ImageVis.ToBitmap(field, z, t, OnMissing.ReturnEmpty))
                         {
                             if (bmp == null)
                                 continue;
@@ -565,7 +565,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                     if (!res)
                         Msg.Error("Error performing overlap separation.");
 
-                    dstImg.ConvertFromSVImage(maskImage, z, t);
+                    FENDEVOManagedInterface.ConvertFromSVImage(dstImg, maskImage, z, t);
 
                     // Both images are disposed by hand, so an exception in the calls above leaks
                     // them.
@@ -742,7 +742,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                                         Msg.Error("Error performing guided partition on field {0} at frame {1},{2}.", field.Name, z, t);
                                         return false;
                                     }
-                                    dstImg.ConvertFromSVRowWiseImage(segMask, z, t);
+                                    FENDEVOManagedInterface.ConvertFromSVRowWiseImage(dstImg, segMask, z, t);
                                 }
                             }
                             watch.Stop();
@@ -757,9 +757,9 @@ namespace ValbeVio.SVRecognition.PostProcessing
                             // overwrite the same two files on each failure.
                             if (Directory.Exists(@"C:/imagesTmp"))
                             {
-                                using (var bitmap = segMask.ToBitmap(z, t, OnMissing.ReturnEmpty))
+                                using (var bitmap = ImageVis.ToBitmap(segMask, z, t, OnMissing.ReturnEmpty))
                                 {
-                                    using (var bitmap2 = refMask.ToBitmap(z, t, OnMissing.ReturnEmpty))
+                                    using (var bitmap2 = ImageVis.ToBitmap(refMask, z, t, OnMissing.ReturnEmpty))
                                     {
                                         bitmap.Save(@"C:/imagesTmp/debug_segMask.bmp");
                                         bitmap2.Save(@"C:/imagesTmp/debug_refMask.bmp");

@@ -8,12 +8,11 @@ using System.Windows.Media.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Processors;
+using DravoNia.Recipe;
 using ValbeVio.SVRecognition.ViewModels;
-using ValbeVio.SVRecognition.TemplateMatching.Operators;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.ViewModels.UIViewModels;
-using ValbeVio.MainGUI.Menus;
 using System.Drawing;
 
 

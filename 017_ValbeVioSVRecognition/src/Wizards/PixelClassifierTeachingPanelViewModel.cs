@@ -1,7 +1,7 @@
 using DevComponents.DotNetBar.SuperGrid;
 using DRAREMEX;
+using PixelClassifierWrapper = DRAREMEX.PixelClassifierWrapper;
 using DravoNia.Imaging;
-using DravoNia.Imaging.ImageProcessingNS;
 using DravoNia.Imaging.Objects;
 using DravoNia.Utility;
 using System;
@@ -12,16 +12,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using DravoNia.Imaging.Metrics;
 using System.Windows.Forms;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.MainGUI.Views.Imaging.FieldGalleryStyles.FieldGalleryStylesHelpers;
 using Message = Microsoft.Windows.Controls.MessageBox;
 using ValbeVio.SVRecognition.PixelClassifier;
 using ValbeVio.SVRecognition.Wizards.PixelClassifier;
 using Microsoft.Windows.Controls;
-using ValbeVio.MainGUI.Views.PixelClassifier;
 
 namespace ValbeVio.SVRecognition.Wizards
 {

@@ -2601,7 +2601,11 @@ namespace ValbeVio.SVEnhancement.Controls
             Modeling = 6,
             Debug = 7,
             AutoPreview = 8,
-            Modal = 9,
+            IconSelect = 9,
+            PINNED = 10,
+            Bit = 11,
+            Analysis = 12,
+            Modal = 13,
         }
     }
 }
