@@ -143,9 +143,11 @@ namespace ValbeVio.MainGUI
 
             wizardFactory = new WizardFactory();
 
-            new ModuleManager();
+            // SVModule's view registration names WPF types, and the object manager hooks the object
+            // explorer (WPF panels): where WPF cannot load the window goes on without them.
+            TryCreate("module manager", () => new ModuleManager());
             new OpsManager();
-            new ObjectManager(new Settings(), new WinFormsInvoker(this), ModuleManager.Instance);
+            TryCreate("object manager", () => new ObjectManager(new Settings(), new WinFormsInvoker(this), ModuleManager.Instance));
             new ViewManager();
             new ToolBarAndMenuManager();
             new DockableControlManager();
@@ -200,13 +202,11 @@ namespace ValbeVio.MainGUI
             }
 
             // Object explorer on the left, behind an expandable splitter
-            svCellObjectExplorer = new SVCellObjectExplorer();
-            svCellObjectExplorer.Dock = DockStyle.Fill;
             dataExplorerPanel = new Panel();
             dataExplorerPanel.Name = "dataExplorerPanel";
             dataExplorerPanel.Dock = DockStyle.Left;
             dataExplorerPanel.Width = 300;
-            dataExplorerPanel.Controls.Add(svCellObjectExplorer);
+            TryCreate("object explorer", CreateObjectExplorer);
             dataExplorerPanelSplitter = new ExpandableSplitter();
             dataExplorerPanelSplitter.Name = "dataExplorerPanelSplitter";
             dataExplorerPanelSplitter.Dock = DockStyle.Left;
@@ -238,6 +238,27 @@ namespace ValbeVio.MainGUI
 
             ResumeLayout(false);
             PerformLayout();
+        }
+
+        private static void TryCreate(string what, Action create)
+        {
+            try
+            {
+                create();
+            }
+            catch (Exception x)
+            {
+                Msg.Error("The {0} is not available: {1}", what, x.Message);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CreateObjectExplorer()
+        {
+            SVCellObjectExplorer explorer = new SVCellObjectExplorer();
+            explorer.Dock = DockStyle.Fill;
+            dataExplorerPanel.Controls.Add(explorer);
+            svCellObjectExplorer = explorer;
         }
 
         private void HandleContainerLoadControl(object sender, EventArgs e)
