@@ -312,6 +312,9 @@ namespace DravoNia.Imaging
             lock (sync)
             {
                 Series s = name == null ? null : FindSeries(name, id);
+                Dictionary<int, double> d; double v;
+                // A statistic reads as one value without a range (callers take [0] when the range is null).
+                if (s == null && name != null && stats.TryGetValue(name, out d) && d.TryGetValue(id, out v)) { range = null; return new[] { v }; }
                 if (s == null) { range = ZTRange.Empty; return MissingArrayValue; }
                 range = s.Range;
                 return s.Values.Select(v => Lookup(name, v)).ToArray();

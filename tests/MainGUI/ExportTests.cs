@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DravoNia.Imaging;
+using OfficeOpenXml;
+using ValbeVio.MainGUI.Utility;
+using Xunit;
+
+namespace ValbeVio.Tests.MainGUI
+{
+	/// <summary>Print/export to Excel: the workbook EPPlus reads back holds what was exported.</summary>
+	public class ExportTests
+	{
+		[Fact]
+		public void ExcelWorkbookHoldsTheExportedTabs()
+		{
+			MainWindow.Get();
+			string path = Path.Combine(MainWindow.Dir, "book.xlsx");
+			var entries = new List<string[,]> { new string[,] { { "Name", "Area" }, { "a", "12.5" } }, new string[,] { { "x" } } };
+			Assert.True(ExportUtility.ExportExcelWorkbook(path, entries, new List<string> { "Objects", "Other" }, true, true));
+
+			using (var pack = new ExcelPackage(new FileInfo(path)))
+			{
+				ExcelWorksheet ws = pack.Workbook.Worksheets["Objects"];
+				Assert.Equal("Area", ws.Cells[1, 2].Text);
+				Assert.Equal("12.5", ws.Cells[2, 2].Text);
+				Assert.Equal("x", pack.Workbook.Worksheets["Other"].Cells[1, 1].Text);
+			}
+
+			// Tabs that do not match the entries: nothing is written.
+			string bad = Path.Combine(MainWindow.Dir, "bad.xlsx");
+			Assert.False(ExportUtility.ExportExcelWorkbook(bad, entries, new List<string> { "Same", "Same" }, true, true));
+			Assert.False(File.Exists(bad));
+		}
+
+		[Fact]
+		public void FieldMeasurementsGoToTheSummarySheet()
+		{
+			MainWindow.Get();
+			var field = new Field { Name = "fov", BasePrecision = 8 };
+			int id = DataManager.Instance.AcquireSampleID(field);
+			DataManager.Instance.AddStat("Intensity", id, 42.0);
+			string path = Path.Combine(MainWindow.Dir, "fov.xlsx");
+
+			MeasurementExportUtil.ExportSpreadsheetFrameless(field, path);
+
+			using (var pack = new ExcelPackage(new FileInfo(path)))
+			{
+				ExcelWorksheet ws = pack.Workbook.Worksheets["Summary"];
+				Assert.Equal("fov", ws.Cells[2, 3].Text);
+				int col = Enumerable.Range(5, 10).First(c => ws.Cells[1, c].Text.StartsWith("Intensity"));
+				Assert.Equal(42.0, ws.Cells[2, col].GetValue<double>());
+			}
+		}
+	}
+}

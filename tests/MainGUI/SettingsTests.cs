@@ -1,0 +1,39 @@
+using System.Reflection;
+using System.Windows.Forms;
+using ValbeVio.MainGUI;
+using ValbeVio.MainGUI.Configuration;
+using Xunit;
+
+namespace ValbeVio.Tests.MainGUI
+{
+	/// <summary>The settings dialog: a page's change accepted is saved and comes back on the next start.</summary>
+	public class SettingsTests
+	{
+		private static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+		}
+
+		[Fact]
+		public void AcceptedSettingIsSavedAndReloaded()
+		{
+			MainWindow.Get();
+			var page = new AdvancedSettingsPanel();
+			ConfigurationEditor.AddPanel(page);
+			bool before = Settings.ForceNameAsFile;
+			using (var editor = new ConfigurationEditor())
+			{
+				editor.Show(); // shown, the pages are refreshed from the stored settings
+				Field<CheckBox>(page, "forceNameAsFileCheckBox").Checked = !before;
+				Field<Button>(editor, "acceptButton").PerformClick();
+			}
+			Assert.Equal(!before, Settings.ForceNameAsFile);
+
+			// Next start: the settings file is read again and the configurator takes its values.
+			Settings.ForceNameAsFile = before;
+			new DravoNia.Utility.ConfigurationManager(System.IO.Path.Combine(GlobalInfo.ConfigPath, "settings.xml"));
+			new Settings.GeneralConfigurator();
+			Assert.Equal(!before, Settings.ForceNameAsFile);
+		}
+	}
+}
