@@ -52,5 +52,23 @@ namespace ValbeVio.Tests.MainGUI
 				Assert.Equal(42.0, ws.Cells[2, col].GetValue<double>());
 			}
 		}
+
+		[Fact]
+		public void TrackMeasurementsGoToCsvOneRowPerTrack()
+		{
+			MainWindow.Get();
+			var field = new Field { Name = "fov", BasePrecision = 8 };
+			foreach (var t in new[] { new { Name = "Track 2", Speed = 2.5 }, new { Name = "Track 1", Speed = 1.25 } })
+			{
+				var head = new Feature { Field = field, Name = t.Name, Type = FeatureType.Trajectory };
+				field.Objects.Add(head);
+				DataManager.Instance.AddStat("Speed", DataManager.Instance.AcquireSampleID(head), t.Speed);
+			}
+			string path = Path.Combine(MainWindow.Dir, "tracks.csv");
+
+			ExportUtility.ExportTrackMeasurementsCsv(field, path);
+
+			Assert.Equal(new[] { "Name, Speed", "Track 1, 1.25000", "Track 2, 2.50000" }, File.ReadAllLines(path));
+		}
 	}
 }
