@@ -4,7 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using ValbeVio.MainGUI.Examination;
 using ValbeVio.MainGUI.Examination.Magnifier;
-using ValbeVio.MainGUI.Examination.Magnifier.MagnifierControlPanel;
+using static ValbeVio.MainGUI.Examination.Magnifier.MagnifierControlPanel;
 using ValbeVio.MainGUI.Interfaces;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;

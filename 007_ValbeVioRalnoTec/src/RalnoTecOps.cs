@@ -5,14 +5,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 
-using ArrayTuple = DravoNia.Imaging.ArrayTuple;
 using Image = DravoNia.Imaging.Image;
 using Field = DravoNia.Imaging.Field;
 using ImagingUtility = DravoNia.Imaging.ImagingUtility;
-using ResampleType = DravoNia.Imaging.ResampleType;
-using FilterMask = DravoNia.Imaging.FilterMask;
-using GlobalStatement = DravoNia.Modeling.GlobalStatement;
-using SVImage = DravoNia.Imaging.SVImage;
 
 using DravoNia.Modeling;
 using DravoNia.Imaging;
@@ -124,9 +119,9 @@ namespace ValbeVio.RalnoTec
 			float percentWidth,
 			[Input( MinValue = 0.5, MaxValue = 100, DefaultValue = 50 )]
 			float percentHeight,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool saveOriginal,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool applyToAll )
         {
 			if (input == null)
@@ -248,9 +243,9 @@ namespace ValbeVio.RalnoTec
 			newWidth,
 			[Input( MinValue = 1, MaxValue = 0, DefaultValue = 2, Description="#MaxValue=+0:H#DefaultValue=/0:H" )] int
 			newHeight,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool saveOriginal,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool applyToAll )
         {
 			if (input == null)
@@ -387,7 +382,7 @@ namespace ValbeVio.RalnoTec
 		public void Upsample(
 			[Input(AliasRestriction=AliasRestriction.Immutable)]
             Image input,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool applyToAll
             )
         {

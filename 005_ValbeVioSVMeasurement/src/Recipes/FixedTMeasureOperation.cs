@@ -14,6 +14,7 @@ using DravoNia.Utility;
 using FENDEVO;
 using AlgInterface_m;
 using ValbeVio.MainGUI;
+using Image = DravoNia.Imaging.Image;
 using System.Reflection;
 
 namespace ValbeVio.SVMeasurement.Recipes

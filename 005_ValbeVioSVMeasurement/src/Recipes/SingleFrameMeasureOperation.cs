@@ -5,8 +5,6 @@ using FENDEVO;
 using DravoNia.Imaging;
 using System.Collections.Generic;
 using DravoNia.Utility;
-using SVName = global::SVCell.Name;
-using SVSpec = global::SVCell.Spec;
 using DravoNia.Measurement.FeatureCalculation;
 using System.Linq;
 using ValbeVio.MainGUI;

@@ -9,7 +9,6 @@ using ValbeVio.SVMeasurement.ViewModels;
 using System.Drawing;
 using ValbeVio.MainGUI;
 using DravoNia.Modeling;
-using SVName = global::SVCell.Name;
 
 namespace ValbeVio.SVMeasurement.Tools
 {

@@ -12,7 +12,6 @@ using Point = System.Drawing.Point;
 using Pen = System.Drawing.Pen;
 using Color = System.Drawing.Color;
 using Region = System.Drawing.Region;
-using FovDefinition = ValbeVio.SVMeasurement.Objects.FovDefinition;
 using DravoNia.Measurement.FeatureCalculation;
 using ValbeVio.SVMeasurement.MeasurementOperations;
 

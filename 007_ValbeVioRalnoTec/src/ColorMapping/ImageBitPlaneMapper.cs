@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.Windows;
 
 using PresentationCore = System.Windows.Media.Imaging;
-using ArrayTuple = DravoNia.Imaging.ArrayTuple;
 using Image = DravoNia.Imaging.Image;
 using DravoNia.Imaging;
 

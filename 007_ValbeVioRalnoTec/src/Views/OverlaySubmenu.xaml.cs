@@ -25,7 +25,7 @@ namespace ValbeVio.RalnoTec.Views
             var gallery = host.Viewer.Gallery;
             // Only Pixels maps to the scale overlay; every other overlay type is gated by the
             // metadata overlay.
-            this.BurnButton.IsEnabled = this.overlayType == HudElements.Pixels ? gallery.ScaleOverlayOn : gallery.MetaOverlayOn;
+            this.BurnButton.IsEnabled = this.overlayType == HudElements.Scale ? gallery.ScaleOverlayOn : gallery.MetaOverlayOn;
             this.BurnButtonLabel.Content = string.Format("Burn {0}...", this.overlayType);
         }
 

@@ -25,12 +25,12 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
 
     using Image = DravoNia.Imaging.Image;
 
-    [Hotkey(ConsoleKey.C, ConsoleModifiers.None, "Switch to closed shape tool (Default)", "MaskEditTool")]
-    [Hotkey(ConsoleKey.P, ConsoleModifiers.None, "Switch to Polygon tool", "MaskEditTool")]
-    [Hotkey(ConsoleKey.I, ConsoleModifiers.None, "Switch to Line tool.", "MaskEditTool")]
-    [Hotkey(ConsoleKey.F, ConsoleModifiers.None, "Switch to Free Form Line tool.", "MaskEditTool")]
-    [Hotkey(ConsoleKey.S, ConsoleModifiers.None, "Copy selected to next Timeframe..", "MaskEditTool")]
-    [Hotkey(ConsoleKey.A, ConsoleModifiers.None, "Copy all to next Timeframe.", "MaskEditTool")]
+    [Hotkey(ConsoleKey.C, 0, "Switch to closed shape tool (Default)", "MaskEditTool")]
+    [Hotkey(ConsoleKey.P, 0, "Switch to Polygon tool", "MaskEditTool")]
+    [Hotkey(ConsoleKey.I, 0, "Switch to Line tool.", "MaskEditTool")]
+    [Hotkey(ConsoleKey.F, 0, "Switch to Free Form Line tool.", "MaskEditTool")]
+    [Hotkey(ConsoleKey.S, 0, "Copy selected to next Timeframe..", "MaskEditTool")]
+    [Hotkey(ConsoleKey.A, 0, "Copy all to next Timeframe.", "MaskEditTool")]
     [Spec(DevelopmentSpec.SPEC_468)]
     [Spec(DevelopmentSpec.SPEC_459)]
     [Spec(DevelopmentSpec.SPEC_461)]

@@ -7,7 +7,7 @@ using System.Xml;
 using System.IO;
 using DravoNia.Modeling;
 
-namespace ValbeVio.PrisaRia.Recipes
+namespace ValbeVio.SVMeasurement.Recipes
 {
     /// <summary>
     /// Summary description for TrackingMeasurementsTemplate.

@@ -6,11 +6,11 @@ using DravoNia.Modeling.Documentation;
 using DravoNia.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.MainGUI.Controllers;
-using ValbeVio.PrisaRia.ViewModels;
+using ValbeVio.SVMeasurement.ViewModels;
 using DevComponents.DotNetBar;
 using ValbeVio.MainGUI.Utility.WPF;
 
-namespace ValbeVio.PrisaRia.Tools
+namespace ValbeVio.SVMeasurement.Tools
 {
     /// <summary>
     /// Caliper tool: the first left click fixes the start, the end follows the mouse, and releasing

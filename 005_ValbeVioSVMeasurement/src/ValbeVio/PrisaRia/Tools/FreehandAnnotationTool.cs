@@ -5,11 +5,11 @@ using DravoNia.Imaging;
 using DravoNia.Modeling.Documentation;
 using DravoNia.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.PrisaRia.ViewModels;
+using ValbeVio.SVMeasurement.ViewModels;
 using ValbeVio.MainGUI.Controllers;
 using ValbeVio.MainGUI.Utility.WPF;
 
-namespace ValbeVio.PrisaRia.Tools
+namespace ValbeVio.SVMeasurement.Tools
 {
     /// <summary>
     /// Freehand region tool: left clicks and drags add points to one region in a single view, and a

@@ -1,12 +1,12 @@
 using System.Windows.Controls;
 using System.Windows;
 using DravoNia.Measurement.Tools;
-using ValbeVio.PrisaRia.ViewModels;
+using ValbeVio.SVMeasurement.ViewModels;
 using ValbeVio.Presentation.Support;
 using System.Collections.Generic;
-using ValbeVio.PrisaRia.Views;
+using ValbeVio.SVMeasurement.Views;
 
-namespace ValbeVio.PrisaRia.Views
+namespace ValbeVio.SVMeasurement.Views
 {
 
   /// <summary>

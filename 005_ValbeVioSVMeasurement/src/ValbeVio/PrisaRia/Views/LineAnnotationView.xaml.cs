@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace ValbeVio.PrisaRia.Views {
+namespace ValbeVio.SVMeasurement.Views {
   /// <summary>
   /// Interaction logic for LineAnnotationView.xaml
   /// </summary>

@@ -17,7 +17,7 @@ using DravoNia.Imaging;
 using DravoNia.Imaging.Layers;
 using DravoNia.Imaging.Processors;
 
-namespace ValbeVio.PrisaRia.Views
+namespace ValbeVio.SVMeasurement.Views
 {
     /// <summary>
     /// Panel listing the variation of each measured feature, with an optional histogram hosted by
@@ -290,7 +290,7 @@ namespace ValbeVio.PrisaRia.Views
     /// </summary>
     private void InitializeComponent()
     {
-        this.measCVTreeListView = new ValbeVio.PrisaRia.Views.MeasCVTreeListView();
+        this.measCVTreeListView = new ValbeVio.SVMeasurement.Views.MeasCVTreeListView();
         this.SuspendLayout();
         // 
         // measCVTreeListView

@@ -8,13 +8,13 @@ using ValbeVio.Sequence;
 using DravoNia.ApplicationServices.Layers;
 using DravoNia.Common.Painting.Drawing;
 
-using ValbeVio.PrisaRia.Recipes;
+using ValbeVio.SVMeasurement.Recipes;
 
 using DravoNia.Shared.Logs;
 using DravoNia.Imaging;
 using DravoNia.Measurement.FeatureCalculation;
 
-namespace ValbeVio.PrisaRia.Views
+namespace ValbeVio.SVMeasurement.Views
 {
     /// <summary>
     /// Shows one measurement category as a checkbox tree: group nodes hold list nodes, which hold
