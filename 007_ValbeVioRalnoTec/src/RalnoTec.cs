@@ -1,0 +1,117 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using DravoNia.Imaging;
+using DravoNia.Modeling;
+using ValbeVio.MainGUI;
+using ValbeVio.MainGUI.Modules;
+using ValbeVio.MainGUI.ViewModels;
+using ValbeVio.MainGUI.ViewModels.UIViewModels;
+using ValbeVio.MainGUI.Views.Imaging;
+using ValbeVio.RalnoTec.IntensityProfiling;
+using ValbeVio.RalnoTec.Tools.MaskEditTool;
+using Image = DravoNia.Imaging.Image;
+
+namespace ValbeVio.RalnoTec
+{
+    /// <summary>
+    /// Module of the examination tools: magnifier, zoom-to, regions of interest, mask editing and
+    /// line profiles on the examination toolbar, the image operators of RalnoTecOps, and burning a
+    /// display overlay (scale bar or image information) into the image.
+    /// </summary>
+    [ModuleAttribute("RalnoTec")]
+    public class RalnoTec : SVModule
+    {
+        private static RalnoTec instance;
+
+        /// <summary>The most recently created module.</summary>
+        public static RalnoTec Instance
+        {
+            get { return instance; }
+        }
+
+        /// <summary>Icon of the thresholding panels other modules show in the object explorer.</summary>
+        public static Icon ThresholdIcon
+        {
+            get { return Properties.Resources.HighlightRange; }
+        }
+
+        public RalnoTec()
+        {
+            instance = this;
+        }
+
+        public override void RegisterToolBars(ToolBarSetViewModel viewer)
+        {
+            base.RegisterToolBars(viewer);
+            ToolBarViewModel bar = viewer.GetBar(UIItemID.ExaminationToolBar);
+            bar.Add(new ToolViewModel(new MagnifierTool(), UIItemID.MagnifierTool, Properties.Resources.MagnifierToolIcon) { Name = "Magnifier" });
+            bar.Add(new ToolViewModel(new ZoomToTool(), UIItemID.ZoomToTool, Properties.Resources.ZoomToSmall) { Name = "Zoom To" });
+            bar.Add(new ToolViewModel(new RoiTool(), UIItemID.RoiTool, Properties.Resources.ROI) { Name = "Region of Interest" });
+            bar.Add(new ToolViewModel(new MaskEditTool(), UIItemID.MaskEditTool, Properties.Resources.MaskEdit) { Name = "Mask Edit" });
+            bar.Add(new ToolViewModel(new LineProfileTool(), UIItemID.LineProfilerTool, Properties.Resources.LineProfiler) { Name = "Line Profiler" });
+        }
+
+        public override IList GetPlugins(Type pluginType)
+        {
+            if (pluginType != typeof(IGalleryTool))
+                return new object[] { };
+            return new IGalleryTool[] { new MagnifierTool(), new ZoomToTool(), new RoiTool(), new MaskEditTool(), new LineProfileTool() };
+        }
+
+        public override List<IOperator> ExtractOps()
+        {
+            List<IOperator> ops = new List<IOperator>();
+            ops.AddRange(RemotingProxyOperator.ExtractOps(typeof(RalnoTecOps)));
+            return ops;
+        }
+
+        /// <summary>
+        /// The regions of interest drawn with the ROI tool on the frame's active field; none when
+        /// the frame has no ROI tool or no field.
+        /// </summary>
+        public static Rectangle[] GetRois(RecognitionFrame frame)
+        {
+            RoiTool tool = frame == null ? null : frame.Gallery.GetTool<RoiTool>();
+            Field fov = frame == null ? null : frame.Gallery.ActiveFov;
+            if (tool == null || fov == null)
+                return new Rectangle[0];
+            return tool.GetRois(fov);
+        }
+
+        /// <summary>
+        /// Draws the overlay (Scale: the scale bar, otherwise the image information text) of the
+        /// active frame at full resolution and writes every pixel it covers into the active channel
+        /// at the shown z and t, at the channel's maximum value. False when there is no active
+        /// field or channel, or the user does not confirm.
+        /// </summary>
+        public bool BurnOverlay(HudElements overlay)
+        {
+            RecognitionFrame frame = MainForm.Instance.ActiveRecognitionFrame;
+            if (frame == null || frame.Gallery.ActiveFov == null || frame.Gallery.ActiveChannel == null)
+                return false;
+            FieldGallery gallery = frame.Gallery;
+            Image channel = gallery.ActiveChannel;
+            if (MessageBox.Show(MainForm.Instance, string.Format("Burn the {0} overlay into {1}? This changes its pixels.", overlay, channel.Name),
+                    "Burn Overlay", MessageBoxButtons.OKCancel) != DialogResult.OK)
+                return false;
+
+            RenderLayers layer = overlay == HudElements.Scale ? RenderLayers.Scale : RenderLayers.UserTextOverlay;
+            Rectangle bounds = new Rectangle(0, 0, channel.Width, channel.Height);
+            int z = gallery.Z, t = gallery.T;
+            int value = (int)channel.MaxPixelValue;
+            using (Bitmap bmp = new Bitmap(bounds.Width, bounds.Height))
+            {
+                gallery.Draw(gallery.GetView(gallery.Width / 2, gallery.Height / 2, false, false), bounds, z, t, 1, layer, OnMissing.Original, bmp);
+                for (int y = 0; y < bmp.Height; y++)
+                    for (int x = 0; x < bmp.Width; x++)
+                        if (bmp.GetPixel(x, y).A != 0)
+                            channel.SetPixel(z, t, x, y, value);
+            }
+            gallery.Refresh();
+            return true;
+        }
+    }
+}
