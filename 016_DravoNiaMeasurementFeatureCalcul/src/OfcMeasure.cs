@@ -148,5 +148,42 @@ namespace DravoNia.Measurement.FeatureCalculation
         /// 算术计算求YBAR标准偏差
         /// </summary>
         ByStdDev, // Array
+
+        /// <summary>
+        /// Measures the measurement module (005) names that the feature manager does not calculate.
+        /// </summary>
+        Undef,
+        GOR,
+        Length,
+        CellArea,
+        HalfHeightArea,
+        SectionArea,
+        ExpandBy50,
+        SecOrient,
+        SectionLength,
+        SectionSpacing,
+        CellSpacing,
+        OFC_ROW_RANGE,
+        OFC_COL_RANGE,
+        OFC_DCELL_MEAN,
+        OFC_DT_MAX,
+        OFC_SD_SKEWNESS,
+
+        /// <summary>
+        /// Other names 005 uses: the "no such feature" markers it compares GetFeatureType with are None;
+        /// the OFC_ names of its wizard lists are the measures above.
+        /// </summary>
+        FT_NONE = None,
+        NA = None,
+        NotSupported = None,
+        OFC_UNSUPPORTED = None,
+        Blank = None,
+        OFC_CAREA = Area,
+        OFC_PERIMETER = Perimeter,
+        OFC_MAJOR_AXIS = MajorAxis,
+        OFC_MINOR_AXIS = MinorAxis,
+        OFC_HEIGHT = Height,
+        OFC_WIDTH = Width,
+        OFC_WP_ORIENTATION = AxisAngle,
     }
 }

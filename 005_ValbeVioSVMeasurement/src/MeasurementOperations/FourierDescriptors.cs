@@ -86,7 +86,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         {
             if (!this.hasMeaured)
             {
-                ValbeVio.SVMeasurement.MeasurementOperations.AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierDescriptors(mask, objectCount, 20, out this.descriptorMeasurements);
+                AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierDescriptors(mask, objectCount, 20, out this.descriptorMeasurements);
                 this.hasMeaured = true;
             }
         }
@@ -98,7 +98,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         public static float[] GetFourierDescriptorMagnitudes(double[] measurements, int numDescriptors, out int maxBin)
         {
             float[] numArray;
-            ValbeVio.SVMeasurement.MeasurementOperations.AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierMagnitudes(measurements, numDescriptors, out numArray);
+            AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierMagnitudes(measurements, numDescriptors, out numArray);
             maxBin = 1;
             for (int i = 2; i < numArray.Length; i++)
             {
@@ -135,7 +135,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         /// </summary>
         public static void GetFourierDescriptorsComplex(double[] measurements, int numDescriptors, out float[] real, out float[] imaginary, out int maxBin)
         {
-            ValbeVio.SVMeasurement.MeasurementOperations.AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierComplex(measurements, numDescriptors, out real, out imaginary);
+            AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierComplex(measurements, numDescriptors, out real, out imaginary);
             maxBin = 1;
             double num = Math.Sqrt(Math.Pow((double) real[1], 2.0) + Math.Pow((double) imaginary[1], 2.0));
             for (int i = 2; i < numDescriptors; i++)

@@ -106,7 +106,7 @@ namespace ValbeVio.SVMeasurement.Views
 				foreach( SingleMeasurement feature in list.Features )
 				{
 					// Only show features with non-zero filter flags.
-					if( ValbeVioFeatureMgr.GetFeatureType(feature.Feature1) == OfcMeasure.FT_NONE )
+					if( SVCellFeatureMgr.GetFeatureType(feature.Feature1) == OfcMeasure.FT_NONE )
 						continue;
 
 					featureCount++;				// Number of valid features
