@@ -158,7 +158,7 @@ namespace ValbeVio.RalnoTec
         /// <summary>
         /// Type parameter of the MagnifierTool.
         /// </summary>
-        MagnifyingCursorType magShape = MagnifyingCursorType.RoundGlass;
+        MagnifyingCursorType magShape = MagnifyingCursorType.Circle;
         public MagnifyingCursorType MagType
         {
             set { if (value != magShape) { magShape = value; UpdateGlass(); } }
@@ -482,7 +482,7 @@ namespace ValbeVio.RalnoTec
                 gallery.T,
                 zm,
                 RenderLayers.All,
-                OnMissing.TryAlternate,
+                OnMissing.DrawSpecial,
                 bmp
                 );
             return true;
@@ -494,7 +494,7 @@ namespace ValbeVio.RalnoTec
 
             switch (MagType)
             {
-                case MagnifyingCursorType.RoundGlass:
+                case MagnifyingCursorType.Circle:
                     path.AddEllipse(0, 0, sz, sz);
                     break;
                 default:

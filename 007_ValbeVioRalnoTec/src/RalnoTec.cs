@@ -82,8 +82,8 @@ namespace ValbeVio.RalnoTec
         }
 
         /// <summary>
-        /// Draws the overlay (Scale: the scale bar, otherwise the image information text) of the
-        /// active frame at full resolution and writes every pixel it covers into the active channel
+        /// Draws the overlays of the active frame (the scale bar or image information the toggle shows)
+        /// at full resolution and writes every pixel they cover into the active channel
         /// at the shown z and t, at the channel's maximum value. False when there is no active
         /// field or channel, or the user does not confirm.
         /// </summary>
@@ -98,13 +98,12 @@ namespace ValbeVio.RalnoTec
                     "Burn Overlay", MessageBoxButtons.OKCancel) != DialogResult.OK)
                 return false;
 
-            RenderLayers layer = overlay == HudElements.Scale ? RenderLayers.Scale : RenderLayers.UserTextOverlay;
             Rectangle bounds = new Rectangle(0, 0, channel.Width, channel.Height);
             int z = gallery.Z, t = gallery.T;
             int value = (int)channel.MaxPixelValue;
             using (Bitmap bmp = new Bitmap(bounds.Width, bounds.Height))
             {
-                gallery.Draw(gallery.GetView(gallery.Width / 2, gallery.Height / 2, false, false), bounds, z, t, 1, layer, OnMissing.Original, bmp);
+                gallery.Draw(gallery.GetView(gallery.Width / 2, gallery.Height / 2, false, false), bounds, z, t, 1, RenderLayers.Overlays, OnMissing.DrawSpecial, bmp);
                 for (int y = 0; y < bmp.Height; y++)
                     for (int x = 0; x < bmp.Width; x++)
                         if (bmp.GetPixel(x, y).A != 0)

@@ -100,7 +100,7 @@ namespace ValbeVio.RalnoTec {
 			else if (poly.IsDisposed) poly.Resurrect();
 
 			if (!roi.IsEmpty) {
-				poly.Points = DrawUtil.GetPath(roi);
+				poly.Points = DrawUtil.GetPath((RectangleF)roi);
 			}
 		}
 

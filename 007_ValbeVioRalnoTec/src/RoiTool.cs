@@ -109,7 +109,7 @@ Properties are brought up through the right click context menu.  From here you c
     public sealed class RoiTool : GalleryToolEditDrawing
     {
         // Every layer except the tool's own, so the ROI outlines do not appear in copied images.
-        public static readonly RenderLayers ALL_RENDER_LAYERS_EXCEPT_TOOL = RenderLayers.Image | RenderLayers.StaticOverlay | RenderLayers.DynamicOverlay | RenderLayers.UserTextOverlay | RenderLayers.Borders | RenderLayers.Scale;
+        public static readonly RenderLayers ALL_RENDER_LAYERS_EXCEPT_TOOL = RenderLayers.All & ~RenderLayers.Tools;
 
         // Static, so a copied ROI is shared by every RoiTool instance and can be pasted into
         // another viewer.
@@ -615,14 +615,14 @@ Properties are brought up through the right click context menu.  From here you c
                     // The snapshot is sized at the view's zoom. A 100×50 ROI at scale 2 gives a
                     // 200×100 bitmap, with fractional sizes truncated by the cast.
                     bmp = new Bitmap((int)(r.Width * gallery.ScaleFactor), (int)(downRoi.ROI.Height * gallery.ScaleFactor));
-                    gallery.Draw(locale, downRoi.ROI, gallery.Z, gallery.T, gallery.ScaleFactor, ALL_RENDER_LAYERS_EXCEPT_TOOL, OnMissing.Original, bmp);
+                    gallery.Draw(locale, downRoi.ROI, gallery.Z, gallery.T, gallery.ScaleFactor, ALL_RENDER_LAYERS_EXCEPT_TOOL, OnMissing.DrawSpecial, bmp);
                 }
                 else
                 {
                     Rectangle r = downRoi.ROI;
                     // At scale 1 the bitmap matches the ROI in image pixels.
                     bmp = new Bitmap(r.Width, downRoi.ROI.Height);
-                    gallery.Draw(locale, downRoi.ROI, gallery.Z, gallery.T, 1, ALL_RENDER_LAYERS_EXCEPT_TOOL, OnMissing.Original, bmp);
+                    gallery.Draw(locale, downRoi.ROI, gallery.Z, gallery.T, 1, ALL_RENDER_LAYERS_EXCEPT_TOOL, OnMissing.DrawSpecial, bmp);
                 }
                 Clipboard.SetDataObject(bmp, true);
             }

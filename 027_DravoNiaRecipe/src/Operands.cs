@@ -32,6 +32,39 @@ namespace DravoNia.Recipe
         Product,
         RatioA,
         RatioB,
+
+        // Functions the measurement module (005) names that have no member above.
+        Identity,
+        Sqr,
+        Exp,
+        Pow,
+        Gt,
+        Ge,
+        Lt,
+        Le,
+        And,
+        Or,
+        Nand,
+
+        // Other names 005 uses for the functions above.
+        Null = None,
+        Pass = Identity,
+        OnePass = Identity,
+        Add = Sum,
+        Multiply = Product,
+        Divide = RatioA,
+        RevDivide = RatioB,
+        ReverseDivide = RatioB,
+        InverseDivide = RatioB,
+        Subtract = DifferenceA,
+        RevSubtract = DifferenceB,
+        ReverseSubtract = DifferenceB,
+        AbsSubtract = AbsDifference,
+        SelectMax = Max,
+        SelectMin = Min,
+        AverageOfTwo = Mean,
+        Ln = LogE,
+        Log = LogE,
     }
 
     public enum RecipeApplyStatus

@@ -112,7 +112,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 			}
 
 			string primaryMaskName = null;
-			Image primaryMsk = GetPrimarMask(measureRecipe, fov, masks, out primaryMaskName);
+			Image primaryMsk = GetPrimarMask(measureRecipe, fov, masks, ref primaryMaskName);
 			if (primaryMsk == null)
 			{
 				throw new Exception("No primary mask available for measurement calculation.");
@@ -342,7 +342,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 			SVRowWiseImage primaryLblMask = null;
 			// Objects are labeled only at the given z and t; the caller passes 0, 0, so the first
 			// frame defines the object set for all frames.
-			MaskConversion.LabelObjectMask(primaryMsk, z, t, out cc, out primaryLblMask);
+			MaskConversion.LabelObjectMask(primaryMsk, z, t, ref cc, ref primaryLblMask);
 
 			labeledMasks[primaryMaskName] = primaryLblMask;
 			labeledMaskNames[primaryMaskName] = primaryMsk.Name;
@@ -401,7 +401,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 			foreach (MeasurementCategory cat in measureRecipe.Template.Config.Categories)
 			{
 				ArrayList interFeatures = new ArrayList();
-				MeasureOperation.GetAllInterMaskFeaturesOfACategory(cat, out interFeatures);
+				MeasureOperation.GetAllInterMaskFeaturesOfACategory(cat, ref interFeatures);
 				if (interFeatures.Count > 0 && masks.ContainsKey(cat.Mask1Name) && masks.ContainsKey(cat.Mask2Name))
 				{
 					ArrayList ch1Pts = measureRecipe.ChannelMapping[cat.Mask1Name] as ArrayList;
@@ -511,7 +511,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 			foreach (MeasurementCategory cat in measureRecipe.Template.Config.Categories)
 			{
 				ArrayList derivedFeatures = new ArrayList();
-				MeasureOperation.GetAllDerivedFeaturesOfACategory(cat, out derivedFeatures);
+				MeasureOperation.GetAllDerivedFeaturesOfACategory(cat, ref derivedFeatures);
 				if (derivedFeatures.Count > 0 && masks.ContainsKey(cat.Mask1Name))
 				{
 					ArrayList ch1Pts = measureRecipe.ChannelMapping[cat.Mask1Name] as ArrayList;

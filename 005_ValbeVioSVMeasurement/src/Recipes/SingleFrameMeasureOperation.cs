@@ -339,7 +339,7 @@ namespace ValbeVio.SVMeasurement.Recipes
             
             SVConnComponentsResult primaryCCRst = null;
             SVRowWiseImage primaryCCLblMsk = null;
-            MaskConversion.LabelObjectMask(primaryMsk, z, t, out primaryCCRst, out primaryCCLblMsk);
+            MaskConversion.LabelObjectMask(primaryMsk, z, t, ref primaryCCRst, ref primaryCCLblMsk);
             labeledMasks[primaryMaskName] = primaryCCLblMsk;
             labeledMaskNames[primaryMaskName] = primaryMsk.Name;
 

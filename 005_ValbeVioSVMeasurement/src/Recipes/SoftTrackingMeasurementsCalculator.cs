@@ -1272,7 +1272,7 @@ namespace ValbeVio.SVMeasurement.Recipes
                 }
                 else if (featureNames[i] == "Diffusion Coefficient")
                 {
-                    result[i] = traj.DiffusionCoefficient();
+                    result[i] = traj.DiffusionCoefficient(traj.FrameCount - 1, traj.FrameCount);
                 }
                 else if (featureNames[i] == "Directedness")
                 {

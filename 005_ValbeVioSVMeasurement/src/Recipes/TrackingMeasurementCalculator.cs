@@ -185,7 +185,7 @@ namespace ValbeVio.SVMeasurement.Recipes
             // matching AllObjectFeatureNames.
             if (MainGUI.Settings.IsSupportLicensed)
             {   // Needed so that the polar radii are recognized in the Field Plot
-                lengthKeys = ArrayUtil.Extend(lengthKeys, POLAR_MIN, POLAR_MAX);
+                lengthKeys = ArrayUtil.Extend(lengthKeys, new[] { POLAR_MIN, POLAR_MAX });
             }
             Array.ForEach<string>(lengthKeys, delegate (string key) { DataManager.SetDegreeHint(key, DegreeCombo.Length); });
 
@@ -1549,7 +1549,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 					return false;
 				}
 			}
-			DravoNia.Imaging.Image mask = ImagingUtility.GetMask(field, channelIndex, ref maskIndex);
+			DravoNia.Imaging.Image mask = ImagingUtility.GetMask(field, channelIndex, maskIndex);
 			if(mask == null)
 			{
 				mask = ImagingUtility.GetFeatureMask(inputFeatureTracks.First());

@@ -75,7 +75,7 @@ namespace ValbeVio.SVMeasurement.ViewModels
                 // changed along with the shape.
                 OnPropertyChanged(MeasurementValueTypesPropertyName);
 
-                if (MeasurementTypes.IsNullOrEmpty())
+                if (DravoNia.Utility.ArrayUtil.IsNullOrEmpty(MeasurementTypes))
                 {
                     return;
                 }

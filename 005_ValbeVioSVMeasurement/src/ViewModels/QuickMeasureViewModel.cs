@@ -650,7 +650,7 @@ namespace ValbeVio.SVMeasurement.ViewModels
 
                 System.Windows.Point descriptorMin = new System.Windows.Point(), descriptorMax = new System.Windows.Point();
                 Dundas.Charting.WinControl.Series descriptorSeries = DundasUtil.GetQuickSeries(xValues, yValues,
-                    "Fourier Approximation", ref descriptorMin, ref descriptorMax);
+                    "Fourier Approximation", out descriptorMin, out descriptorMax);
 
                 descriptorSeries.Type = Dundas.Charting.WinControl.SeriesChartType.Line;
                 descriptorSeries.Color = System.Drawing.Color.Blue;
@@ -702,7 +702,7 @@ namespace ValbeVio.SVMeasurement.ViewModels
 
                 System.Windows.Point descriptorMin = new System.Windows.Point(), descriptorMax = new System.Windows.Point();
                 Dundas.Charting.WinControl.Series descriptorSeries = DundasUtil.GetQuickSeries(xValues, yValues,
-                    "Fourier Approximation", ref descriptorMin, ref descriptorMax);
+                    "Fourier Approximation", out descriptorMin, out descriptorMax);
 
                 descriptorSeries.Type = Dundas.Charting.WinControl.SeriesChartType.Line;
                 descriptorSeries.Color = System.Drawing.Color.Blue;

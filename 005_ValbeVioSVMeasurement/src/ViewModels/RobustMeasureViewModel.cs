@@ -584,7 +584,7 @@ namespace ValbeVio.SVMeasurement.ViewModels
             {
                 Field fov = mask.Field;
                 // Both values stay -1 unless the lookup sets them.
-                ImagingUtility.LookupChannelMaskIndices(fov, mask, out chan, out maskIndex);
+                ImagingUtility.LookupChannelMaskIndices(fov, mask, ref chan, ref maskIndex);
             }
             return new Tuple<int, int>(chan, maskIndex);
         }

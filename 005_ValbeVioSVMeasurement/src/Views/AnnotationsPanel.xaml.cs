@@ -66,8 +66,8 @@ namespace ValbeVio.SVMeasurement.Views
             set {
                 if (ViewModel != null)
                 {
-                    foreach (var field in ViewModel.Fields) {
-                        var vm = (FieldViewModel)field;
+                    foreach (var @field in ViewModel.Fields) {
+                        var vm = (FieldViewModel)@field;
                         vm.PropertyChanged -= field_PropertyChanged;
                     }
                 }
@@ -76,15 +76,15 @@ namespace ValbeVio.SVMeasurement.Views
 
                 if (ViewModel != null)
                 {
-                    foreach (var field in ViewModel.Fields) {
-                        var vm = (FieldViewModel)field;
+                    foreach (var @field in ViewModel.Fields) {
+                        var vm = (FieldViewModel)@field;
                         vm.PropertyChanged += field_PropertyChanged;
                     }
 
                     // On assignment only the XY unit is checked, while a later PixelResolution
                     // change also requires a defined time unit, so the two paths can disagree for
-                    // a field with XY calibration but no time unit.
-                    IsCalibrated = ViewModel.Fields.Any(field => field.PixelResolution.XYUnit != DravoNia.Imaging.DistanceUnit.Undefined);
+                    // a @field with XY calibration but no time unit.
+                    IsCalibrated = ViewModel.Fields.Any(@field => @field.PixelResolution.XYUnit != DravoNia.Imaging.DistanceUnit.Undefined);
                 }
             }
         }
@@ -102,7 +102,7 @@ namespace ValbeVio.SVMeasurement.Views
                         if (!IsCalibrated) {
                             // This raises SelectionChanged, which pushes Pixel to every field and
                             // refreshes the gallery.
-                            cbbDisplayUnit.SelectedValue = DistanceDisplayUnit.Pixel;
+                            cbbDisplayUnit.SelectedValue = DistanceDisplayUnit.Pixels;
                         }
                     }
                     break;

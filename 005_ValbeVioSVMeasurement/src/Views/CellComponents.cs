@@ -10,6 +10,7 @@ namespace ValbeVio.SVMeasurement.Views
     public enum CellComponents
     {
         Background = 0,
+        Empty = Background,
         Nucleus = 1,
         Bodies = 2,
         Cytoplasm = 4,

@@ -527,7 +527,7 @@ namespace ValbeVio.SVMeasurement.Views
 				int widthDelta = (int)Math.Floor((configPictureBox.Width - (scaleFactor * maskSize.Width)) / 2);
 
 				boxCoord.X -= widthDelta;
-				imageLoc = DrawUtil.ScaleBack(boxCoord, scaleFactor);
+				imageLoc = DrawUtil.ScaleBack(boxCoord, scaleFactor, DravoNia.Utility.Rounding.Default);
 
 				// maskDest is recomputed on every sense so the paint handler draws the overlay
 				// exactly where the hit test maps the mouse.
@@ -536,7 +536,7 @@ namespace ValbeVio.SVMeasurement.Views
 			else
 			{
 				boxCoord.Y -= heightDelta;
-				imageLoc = DrawUtil.ScaleBack(boxCoord, scaleFactor);
+				imageLoc = DrawUtil.ScaleBack(boxCoord, scaleFactor, DravoNia.Utility.Rounding.Default);
 
 				maskDest = new Rectangle(new Point(0, heightDelta), DrawUtil.Scale(mask.Size, scaleFactor));
 			}

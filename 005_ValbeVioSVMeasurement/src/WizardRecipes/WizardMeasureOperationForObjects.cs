@@ -112,7 +112,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
             //Obtain the primary mask, i.e., the output of the primary segmentation.
             Image primaryMsk = null;
             string primaryMaskChannelName = null;
-            primaryMsk = GetPrimarMask(measureRecipe, fov, out primaryMaskChannelName);
+            primaryMsk = GetPrimarMask(measureRecipe, fov, ref primaryMaskChannelName);
             if (primaryMsk == null)
             {
                 throw new Exception("No primary mask available for measurement calculation.") ;
@@ -140,7 +140,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
             // as its row index.
             Feature[] primaryObjSet = GetPrimaryObjects(fov, primaryMaskChannelName, primaryMsk, labledPrimaryMask, objectCount, measureRecipe.RoiSettings,true,
                 z,t);
-            if (primaryObjSet == null || primaryObjSet.FirstNotNull() == null)
+            if (primaryObjSet == null || primaryObjSet.FirstOrDefault(o => o != null) == null)
             {
                 throw new Exception("Unable to obtain the primary object set.");
             }
@@ -641,7 +641,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
                     // The dominant HSL values are not produced by the feature manager (Undef).
                     // Their column positions are remembered so the values can be written into
                     // results afterwards.
-                    if (info.Name.In("Dominant Hue", "Dominant Saturation", "Dominant Lightness"))
+                    if (new[] { "Dominant Hue", "Dominant Saturation", "Dominant Lightness" }.Contains(info.Name))
                     {
                         if (dominantFeatureIndexes == null) dominantFeatureIndexes = new Dictionary<string, int>();
                         dominantFeatureIndexes[info.Name] = i;
@@ -669,7 +669,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
                     for (int j = 0; j < primaryObjSet.Length; j++)
                     {
                         int label = primaryObjSet[j].Label;
-                        HslCalc.ComputeDominant(primaryObjSet[j], maskIndex, ref dominantHue, ref dominantSat, ref dominantLight);
+                        HslCalc.ComputeDominant(primaryObjSet[j], maskIndex, out dominantHue, out dominantSat, out dominantLight);
                         // Each dominant value goes only into the columns that were actually
                         // selected, indexed by the object's label.
                         if (dominantFeatureIndexes.ContainsKey("Dominant Hue")) results[label, 0, dominantFeatureIndexes["Dominant Hue"]] = dominantHue;
@@ -836,11 +836,11 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
             // buffer.
             if (MainGUI.Settings.IsXLVersion) // In case of XL version image don't have that much contiguous memory
             {
-                MaskConversion.LabelObjectMaskXL(primaryMsk, z, t, out components, out labeledMask);
+                MaskConversion.LabelObjectMaskXL(primaryMsk, z, t, ref components, ref labeledMask);
             }
             else
             {
-                MaskConversion.LabelObjectMask(primaryMsk, z, t, out components, out labeledMask);
+                MaskConversion.LabelObjectMask(primaryMsk, z, t, ref components, ref labeledMask);
             }
 
 

@@ -8,6 +8,7 @@ using DravoNia.Imaging.Undo;
 using System.Windows.Forms;
 using ValbeVio.MainGUI.ViewModels;
 using System.Linq;
+using Image = DravoNia.Imaging.Image;
 using ValbeVio.MainGUI.Utility;
 using SVCell.MeasurementGUI;
 using DravoNia.Imaging.GPU;
@@ -522,7 +523,7 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
     {
         public ISaveToken maskSaveBefore = null;
         public ISaveToken maskSaveAfter = null;
-        public HistoryRecordInfo info = null;
+        public HistoryRecordInfo info;
 
         /// <summary>
         /// Both lists start empty and are never null by default, so handlers read Count on them

@@ -168,7 +168,7 @@ namespace ValbeVio.SVMeasurement.Recipes
             return temp;
         }
 
-        public Set<string> GetSelectedFullNames(string groupName, string[] lists)
+        public Set<string> GetSelectedFullNames(string groupName, params string[] lists)
         {
             Set<string> temp = new Set<string>();
 
