@@ -1109,7 +1109,7 @@ namespace ValbeVio.SVMeasurement.Recipes
         {
             var dict = new Dictionary<string, double[]>();
             var keys = new List<string>();
-            var primaryObjects = fov.GetPrimaryObjects(true, true);
+            var primaryObjects = fov.GetPrimaryObjects();
             if (primaryObjects.Count == 0)
             {
                 return true;

@@ -959,7 +959,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
         double[] values = null;
         if (measureValues.TryGetValue(name, out values))
         {
-          MeasureInfo info = DataManager.Instance.AddSeries(name, fieldID, range, values, true);
+          Measure info = DataManager.Instance.AddSeries(name, fieldID, range, values, true);
           info.ForFovs = true; // This is a Field measure
         }
       }
