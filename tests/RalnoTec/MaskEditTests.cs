@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using DravoNia.Imaging;
+using ValbeVio.RalnoTec.Tools.MaskEditTool;
+using Xunit;
+
+namespace ValbeVio.Tests.RalnoTec
+{
+    /// <summary>Shapes drawn with the mask edit tool written into the field's mask (add, then remove).</summary>
+    public class MaskEditTests
+    {
+        static MaskEditOverlay Square(Guid maskID, float from, float to)
+        {
+            var overlay = new MaskEditOverlay { Shape = new MaskEditShape { MaskID = maskID } };
+            overlay.Shape.Poly.Points = new[] { new PointF(from, from), new PointF(to, from), new PointF(to, to), new PointF(from, to) };
+            overlay.Shape.Poly.Closed = true;
+            return overlay;
+        }
+
+        [Fact]
+        public void DrawnShapeIsAddedToThenCutFromTheMask()
+        {
+            var field = new Field();
+            var channel = new Image(field, 8, 8, 1, 1, 8) { Name = "C0", ID = Guid.NewGuid() };
+            field.AddChannel(channel);
+            var mask = new Image(field, 8, 8, 1, 1, 8) { Name = "M0", ID = Guid.NewGuid() };
+            field.AddMask(mask, 0);
+
+            MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(mask.ID, 1, 5) }, field, channel, true);
+            Assert.Equal(255, mask.GetPixel(2, 2, 0, 0));
+            Assert.Equal(0, mask.GetPixel(6, 6, 0, 0));
+
+            MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(mask.ID, 1, 3) }, field, channel, false);
+            Assert.Equal(0, mask.GetPixel(2, 2, 0, 0));
+            Assert.Equal(255, mask.GetPixel(4, 4, 0, 0));
+        }
+
+        [Fact]
+        public void ShapeOfAnUnknownMaskChangesNothing()
+        {
+            var field = new Field();
+            var mask = new Image(field, 4, 4, 1, 1, 8) { Name = "M0", ID = Guid.NewGuid() };
+            field.AddChannel(new Image(field, 4, 4, 1, 1, 8) { Name = "C0", ID = Guid.NewGuid() });
+            field.AddMask(mask, 0);
+
+            MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(Guid.NewGuid(), 0, 3) }, field, null, true);
+            Assert.Equal(0, mask.GetPixel(1, 1, 0, 0));
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using DravoNia.Imaging;
+using FENDEVO;
+using ValbeVio.SVMeasurement.MeasurementOperations;
+using ValbeVio.SVMeasurement.WizardRecipes;
+using Xunit;
+
+namespace ValbeVio.Tests.SVMeasurement
+{
+    /// <summary>
+    /// The measurement operators a wizard measurement recipe offers, and one of them applied to the
+    /// labelled objects of a frame as the recipe's object measurement applies it.
+    /// </summary>
+    public class MeasureOpTests
+    {
+        [Fact]
+        public void ConfocalOperatorsAreInternalOthersExternalIgnoredLeftOut()
+        {
+            List<MeasureOp> internalOps = MeasureOpManager.GetMeasurementList();
+            List<MeasureOp> externalOps = MeasureOpManager.GetExternalMeasurementList();
+
+            Assert.All(internalOps, op => Assert.Equal("Confocal", op.BaseOp.Category));
+            Assert.Contains(internalOps, op => op.Name == "Shape Factor");
+            Assert.DoesNotContain(internalOps, op => op.Name == "Polar Local Max Radii");
+            Assert.Contains(externalOps, op => op.Name == "Fourier Descriptors");
+            Assert.DoesNotContain(externalOps, op => op.BaseOp.Category == "Confocal");
+        }
+
+        [Fact]
+        public void SelectedOperatorIsAddedAsSeriesOfEachObject()
+        {
+            var field = new Field();
+            var channel = new Image(field, 6, 3, 1, 1, 8) { Name = "C0", ID = Guid.NewGuid() };
+            channel.SetPixels(0, 0, new byte[18]);
+            field.AddChannel(channel);
+            var labels = new SVRowWiseImage(6, 3, 16);
+            for (int x = 0; x < 5; x++)
+                labels.SetPixel(x, 1, 1);
+            var cell = new Feature { Label = 1 };
+
+            var group = new MeasureOpGroup(MeasureOpManager.GetMeasurementList());
+            group.MeasurementList.Single(op => op.Name == "LineLength").Selected = true;
+            MeasureOpManager.ApplyMeasureOps(group, field, channel, labels, labels, "Mask", "C0", 1, new[] { cell }, 0, 0,
+                new List<WizardDerivedMeasurement>(), new Hashtable());
+
+            int id = DataManager.Instance.GetSampleID(cell);
+            Assert.Equal(4.0, DataManager.Instance.GetValueAt("C0-Mask_LineLength", id, 0, 0), 3);
+            Assert.True(double.IsNaN(DataManager.Instance.GetValueAt("C0-Mask_Shape Factor", id, 0, 0)));
+        }
+    }
+}
