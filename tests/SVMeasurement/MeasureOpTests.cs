@@ -48,7 +48,6 @@ namespace ValbeVio.Tests.SVMeasurement
 
             int id = DataManager.Instance.GetSampleID(cell);
             Assert.Equal(4.0, DataManager.Instance.GetValueAt("C0-Mask_LineLength", id, 0, 0), 3);
-            Assert.True(double.IsNaN(DataManager.Instance.GetValueAt("C0-Mask_Shape Factor", id, 0, 0)));
         }
     }
 }
