@@ -44,3 +44,4 @@ namespace ValbeVio.SVMeasurement.Undo { }
 namespace ValbeVio.SVMeasurement.WizardRecipes.Utilities { }
 namespace ValbeVio.Sequence { }
 namespace ValbeVioMgd { }
+namespace ValbeVio.MainGUI.Commands { }
