@@ -31,6 +31,7 @@ using ValbeVio.Presentation.Support;
 using ValbeVio.Presentation.Controls;
 using ValbeVio.Presentation.Interfaces;
 using ValbeVio.LicenseControl;
+using ObjectManager = ValbeVio.MainGUI.ObjectManager;
 using ValbeVio.SVMeasurement.ViewModels;
 using ValbeVio.SVMeasurement.Recipes;
 using ValbeVio.SVMeasurement.WizardRecipes;

@@ -21,6 +21,7 @@ using System.Xml.Serialization;
 using ValbeVio.SVMeasurement.Recipes;
 using ValbeVio.SVMeasurement.MeasurementOperations;
 using ValbeVio.LicenseControl;
+using ObjectManager = ValbeVio.MainGUI.ObjectManager;
 namespace ValbeVio.SVMeasurement.WizardRecipes
 {
   [Serializable()]

@@ -8,6 +8,7 @@ using DravoNia.Recipe;
 using DravoNia.Utility;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Utility;
+using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.SVMeasurement.WizardRecipes;
 using Image = DravoNia.Imaging.Image;
