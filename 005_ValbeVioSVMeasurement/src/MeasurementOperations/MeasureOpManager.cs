@@ -132,7 +132,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
                     data[obj.Label, 0, j] = columns[j][obj.Label];
 
             DataManager.Instance.AddSeries(names.ToArray(), DataManager.Instance.AcquireSampleIDs(primaryObjSet),
-                new ZTRange[] { DataManager.GetSingleFrameRange(z, t) }, data, true);
+                new ZTRange[] { DataManager.GetSingleFrameRange(z, t) }, data, false);
 
             WizardMeasurementCategory category = group.Parent as WizardMeasurementCategory;
             if (derivedMeas == null || category == null)

@@ -73,7 +73,7 @@ namespace ValbeVio.SVMeasurement.Recipes
                         for (int k = 0; k < values.Length; k++)
                             data[0, 0, k] = values[k];
                         DataManager.Instance.AddSeries(names, new[] { fieldID },
-                            new[] { DataManager.GetSingleFrameRange(z, t) }, data, true);
+                            new[] { DataManager.GetSingleFrameRange(z, t) }, data, false);
                     }
             }
         }
