@@ -90,10 +90,10 @@ namespace ValbeVio.RalnoTec
         public bool BurnOverlay(HudElements overlay)
         {
             RecognitionFrame frame = MainForm.Instance.ActiveRecognitionFrame;
-            if (frame == null || frame.Gallery.ActiveFov == null || frame.Gallery.ActiveChannel == null)
+            FieldGallery gallery = frame == null ? null : frame.Gallery;
+            Image channel = gallery == null || gallery.ActiveFov == null ? null : ImagingUtility.GetChannel(gallery.ActiveFov, gallery.ActiveChannel);
+            if (channel == null)
                 return false;
-            FieldGallery gallery = frame.Gallery;
-            Image channel = gallery.ActiveChannel;
             if (MessageBox.Show(MainForm.Instance, string.Format("Burn the {0} overlay into {1}? This changes its pixels.", overlay, channel.Name),
                     "Burn Overlay", MessageBoxButtons.OKCancel) != DialogResult.OK)
                 return false;

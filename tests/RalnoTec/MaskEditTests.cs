@@ -27,11 +27,11 @@ namespace ValbeVio.Tests.RalnoTec
             var mask = new Image(field, 8, 8, 1, 1, 8) { Name = "M0", ID = Guid.NewGuid() };
             field.AddMask(mask, 0);
 
-            MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(mask.ID, 1, 5) }, field, channel, true);
+            MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(mask.ID, 1, 5) }, field, 0, true);
             Assert.Equal(255, mask.GetPixel(2, 2, 0, 0));
             Assert.Equal(0, mask.GetPixel(6, 6, 0, 0));
 
-            MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(mask.ID, 1, 3) }, field, channel, false);
+            MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(mask.ID, 1, 3) }, field, 0, false);
             Assert.Equal(0, mask.GetPixel(2, 2, 0, 0));
             Assert.Equal(255, mask.GetPixel(4, 4, 0, 0));
         }
@@ -44,7 +44,7 @@ namespace ValbeVio.Tests.RalnoTec
             field.AddChannel(new Image(field, 4, 4, 1, 1, 8) { Name = "C0", ID = Guid.NewGuid() });
             field.AddMask(mask, 0);
 
-            MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(Guid.NewGuid(), 0, 3) }, field, null, true);
+            MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(Guid.NewGuid(), 0, 3) }, field, 0, true);
             Assert.Equal(0, mask.GetPixel(1, 1, 0, 0));
         }
     }

@@ -55,7 +55,8 @@ namespace ValbeVio.SVMeasurement.Recipes
         Cell,
         Neuron,
         Spine,
-        Tissue
+        Tissue,
+        Custom
     }
 
     public enum MeasurementOperationType

@@ -86,6 +86,15 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
         }
         #endregion
 
+        /// <summary>
+        /// Shows the recipe again when it changes; updates raised on another thread are dropped.
+        /// </summary>
+        protected virtual void HandleObjectUpdated(object sender, EventArgs e)
+        {
+            if (InvokeRequired) return;
+            Init();
+        }
+
         #region Ctor
         public WizardMeasurementRecipeForm() : this(null, null as Field) { }
 

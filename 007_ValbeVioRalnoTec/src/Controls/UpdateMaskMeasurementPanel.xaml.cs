@@ -73,7 +73,7 @@ namespace ValbeVio.RalnoTec.Controls
 		}
 		protected override void updateNowButton_Click( object sender, EventArgs e )
 		{
-			RalnoTec.Tools.MaskEditTool.MaskEditTool rdTool = myFrame.Gallery.GetTool<RalnoTec.Tools.MaskEditTool.MaskEditTool>();
+			Tools.MaskEditTool.MaskEditTool rdTool = myFrame.Gallery.GetTool<Tools.MaskEditTool.MaskEditTool>();
 			// Without a mask edit tool in the gallery, the click does nothing.
 			if (rdTool == null)
             {
@@ -81,7 +81,7 @@ namespace ValbeVio.RalnoTec.Controls
             }
 
 			// The current procedure Guid is passed even when it is Guid.Empty.
-			RalnoTec.Tools.MaskEditTool.MaskEditUtil.RemeasureFrames( rdTool, this.procedureGuid );
+			Tools.MaskEditTool.MaskEditUtil.RemeasureFrames( rdTool, this.procedureGuid );
 		}
 	}
 }

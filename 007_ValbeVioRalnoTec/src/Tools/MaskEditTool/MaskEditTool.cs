@@ -546,7 +546,7 @@ The right side panel's behavior is to synchronize selection between the image vi
                 // true -> show all masks for the channels
                 // true -> show this mask now
                 int maskIndex = 0;
-                CachedRF.Viewer.AcquireMask(ref maskIndex, true, true);
+                CachedRF.Viewer.AcquireMask(out maskIndex, true, true);
             }
 
             return false;

@@ -24,12 +24,13 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
     {
         internal static readonly LogMessenger Msg = new LogMessenger("MaskEditUtil");
 
-        /// <summary>The field's mask whose ID is maskID, or null.</summary>
-        public static Image GetMaskImageByGUID(Field field, Image channel, Guid maskID)
+        /// <summary>The field's mask whose ID is maskID (looked for among the channel's masks first), or null.</summary>
+        public static Image GetMaskImageByGUID(Field field, int channelIndex, Guid maskID)
         {
             if (field == null || field.Masks == null)
                 return null;
-            return field.Masks.FirstOrDefault(m => m != null && m.ID == maskID);
+            return field.GetMasks(channelIndex).FirstOrDefault(m => m != null && m.ID == maskID)
+                ?? field.Masks.FirstOrDefault(m => m != null && m.ID == maskID);
         }
 
         /// <summary>
@@ -38,12 +39,12 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
         /// label, or the mask's maximum value) or cleared. Image-processing shapes grow (add) or shrink
         /// (remove) the whole mask plane by Shape.Width pixels.
         /// </summary>
-        public static void CreateMaskFromOverlays(List<MaskEditOverlay> overlays, Field field, Image channel, bool addToMask)
+        public static void CreateMaskFromOverlays(List<MaskEditOverlay> overlays, Field field, int channelIndex, bool addToMask)
         {
             foreach (MaskEditOverlay overlay in overlays)
             {
                 MaskEditShape shape = overlay.Shape;
-                Image mask = shape == null ? null : GetMaskImageByGUID(field, channel, shape.MaskID);
+                Image mask = shape == null ? null : GetMaskImageByGUID(field, channelIndex, shape.MaskID);
                 if (mask == null)
                     continue;
                 int value = addToMask ? (shape.Label > 0 ? shape.Label : (int)mask.MaxPixelValue) : 0;
