@@ -72,7 +72,10 @@ namespace DravoNia.Recipe
         Ok,
         Error,
         NotApplied,
-        Cancelled
+        Cancelled,
+
+        // The name 005, 010 and 020 use for Ok.
+        Success = Ok
     }
 
     //---------------------------------------------------

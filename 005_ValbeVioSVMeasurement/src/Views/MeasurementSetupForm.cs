@@ -37,6 +37,11 @@ namespace ValbeVio.SVMeasurement.Views
             Icon = Properties.Resources.MeasurementRecipe;
         }
 
+        public NewMeasurementRecipe Recipe
+        {
+            get { return recipe; }
+        }
+
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public override DravoNia.Modeling.IModel Model

@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using System.Windows.Controls;
+using ValbeVio.SVMeasurement.ViewModels;
 
 namespace ValbeVio.SVMeasurement.Views
 {
@@ -10,6 +12,14 @@ namespace ValbeVio.SVMeasurement.Views
         public QuickMeasureView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>When its window closes, the view model stops following the frame's events.</summary>
+        public void HandleClosing(object sender, CancelEventArgs e)
+        {
+            QuickMeasureViewModel viewModel = DataContext as QuickMeasureViewModel;
+            if (viewModel != null && viewModel.RobustViewModel != null)
+                viewModel.RobustViewModel.UnhookEvents();
         }
     }
 }

@@ -13,7 +13,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
     /// the masks and channels of the active field (UpdateMaskReference), chosen in the wizard's panel,
     /// and a Measure button that applies them to the frame shown.
     /// </summary>
-    public class WizardMeasurementFloating : UserControl
+    public class WizardMeasurementFloating : UserControl, ValbeVio.MainGUI.Views.IFloatingEditor
     {
         private readonly WizardMeasurementConfigPanel configPanel = new WizardMeasurementConfigPanel { Dock = DockStyle.Fill };
         private readonly Button measureButton = new Button { Text = "Measure", Dock = DockStyle.Bottom };
@@ -27,10 +27,18 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
             measureButton.Click += HandleMeasureClick;
         }
 
-        /// <summary>Builds the recipe again for the masks and channels of the active frame's field.</summary>
+        /// <summary>The frame measured; the active frame when none is set.</summary>
+        public RecognitionFrame DataModel { get; set; }
+
+        private RecognitionFrame Frame
+        {
+            get { return DataModel ?? MainForm.Instance.ActiveRecognitionFrame; }
+        }
+
+        /// <summary>Builds the recipe again for the masks and channels of the frame's field.</summary>
         public void UpdateMaskReference()
         {
-            RecognitionFrame frame = MainForm.Instance.ActiveRecognitionFrame;
+            RecognitionFrame frame = Frame;
             field = frame == null ? null : frame.ActiveFov;
             recipe = null;
             measureButton.Enabled = field != null && field.Masks.Count > 0 && field.Channels.Count > 0;
@@ -60,7 +68,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
 
         private void HandleMeasureClick(object sender, EventArgs e)
         {
-            RecognitionFrame frame = MainForm.Instance.ActiveRecognitionFrame;
+            RecognitionFrame frame = Frame;
             if (recipe == null || field == null || frame == null)
                 return;
             configPanel.SaveConfig();
