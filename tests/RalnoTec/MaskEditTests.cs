@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using DravoNia.Imaging;
 using ValbeVio.RalnoTec.Tools.MaskEditTool;
+using Image = DravoNia.Imaging.Image;
 using Xunit;
 
 namespace ValbeVio.Tests.RalnoTec
