@@ -45,3 +45,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes.Utilities { }
 namespace ValbeVio.Sequence { }
 namespace ValbeVioMgd { }
 namespace ValbeVio.MainGUI.Commands { }
+namespace ValbeVio.MainGUI.Controllers { }
+namespace ValbeVio.MainGUI.ViewModels.Imaging { }
+namespace ValbeVio.Presentation.Services { }
+namespace SVCell.Utility { }
