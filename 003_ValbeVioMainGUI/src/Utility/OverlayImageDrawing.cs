@@ -49,7 +49,25 @@ namespace ValbeVio.MainGUI.Utility
             }
         }
 
+        /// <summary>The bitmap drawn.</summary>
+        public Bitmap Image
+        {
+            get { return image; }
+        }
+
+        /// <summary>Size of the bitmap (empty without one).</summary>
+        public Size Size
+        {
+            get { return image == null ? Size.Empty : image.Size; }
+        }
+
         public override bool Draw(Graphics g, RectangleF clip, int z, int t, float scale)
+        {
+            return image != null && Draw(g, Rectangle.Round(new RectangleF(0, 0, image.Width * scale, image.Height * scale)));
+        }
+
+        /// <summary>Draws the whole bitmap into dst (005's measurement configuration panels draw their mask so).</summary>
+        public bool Draw(Graphics g, Rectangle dst)
         {
             if (!Visible || image == null)
                 return false;
@@ -61,7 +79,6 @@ namespace ValbeVio.MainGUI.Utility
                     ColorMatrix cm = new ColorMatrix { Matrix33 = Opacity };
                     attr.SetColorMatrix(cm);
                 }
-                Rectangle dst = Rectangle.Round(new RectangleF(0, 0, image.Width * scale, image.Height * scale));
                 g.DrawImage(image, dst, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attr);
             }
             return true;

@@ -115,6 +115,9 @@ namespace ValbeVio.MainGUI.ViewModels
         public IFieldListSource FieldSource { get { return fieldSource; } }
         public ToolBarSetViewModel ToolBar { get { return toolBar; } }
 
+        /// <summary>Mask frames edited in the gallery that are to be measured again (007's mask edit tool).</summary>
+        public List<EditedTimeframe> EditedTimeframes { get; set; } = new List<EditedTimeframe>();
+
         public ChannelMaskDisplayController ChannelMaskController
         {
             get { return channelMaskController ?? (channelMaskController = new ChannelMaskDisplayController(this)); }

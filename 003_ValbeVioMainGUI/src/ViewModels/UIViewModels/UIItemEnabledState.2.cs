@@ -28,6 +28,11 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         /// </summary>
         NonVolume = DXRenderer + MipView + GalleryView,
         NonGallery = DXRenderer + VolumeView + MipView,
-        AllViewModes = DXRenderer + VolumeView + GalleryView + MipView
+        AllViewModes = DXRenderer + VolumeView + GalleryView + MipView,
+
+        // What an item shows (005's tool buttons): its image, its text, its tool tip.
+        Image = 64,
+        Text = 128,
+        ToolTip = 256
     }
 }

@@ -66,5 +66,24 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         /// Marks an item nested under another toolbar item rather than a named tool.
         /// </summary>
         SubItem,
+
+        // Items of the measurement module (005).
+        ToolBarMeasurementTools,
+        MeasurementTool,
+        CreateAnnotations,
+        CaliperTool,
+        FreehandTool,
+        AngleTool,
+        MeasurementAnnotations,
+        GVCaliperTool,
+        GVAngleTool,
+        GVFreeHandTool,
+        GalleryPointerTool,
+        MeasurementTool_Rectangle,
+        MeasurementTool_Line,
+        MeasurementTool_Circle,
+        Annotation_LineTool,
+        Annotation_FreehandTool,
+        Annotation_AngleTool,
     }
 }

@@ -536,6 +536,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 if (value != null && !tools.Contains(value))
                     AddTool(value);
                 Invalidate();
+                if (ActiveToolChanged != null)
+                    ActiveToolChanged(this, EventArgs.Empty);
             }
         }
 
@@ -543,6 +545,21 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             return tools.FirstOrDefault(t => t.Name == name);
         }
+
+        /// <summary>The gallery's tool of type T, or null (005 and 007 find their tools so).</summary>
+        public T GetTool<T>() where T : class, IGalleryTool
+        {
+            return tools.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>The tool bar set of the gallery's view model.</summary>
+        public ToolBarSetViewModel ToolBar
+        {
+            get { return ViewModel == null ? null : ViewModel.ToolBar; }
+        }
+
+        /// <summary>Raised when ActiveTool changes.</summary>
+        public event EventHandler ActiveToolChanged;
 
         public void AddTool(IGalleryTool tool)
         {

@@ -899,7 +899,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public enum CornerControl
         {
             None = 0,
-            RecipeApplyPanel, LUT, Charts, AnnotationsPanel, MeasurementAnnotationPanel, MaskEditPanel, EnhancementTool
+            RecipeApplyPanel, LUT, Charts, AnnotationsPanel, MeasurementAnnotationPanel, MaskEditPanel, EnhancementTool,
+            // Corners and panels the measurement (005) and examination (007) modules name.
+            Annotations, LayerControls, Plot, Invisible, Home, UpperLeft, UpperRight
         }
 
         public struct DynamicCornerControl
@@ -912,7 +914,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         public enum MainTab
         {
-            None, List, Data, Config,
+            None, List, Data, Config, AnnotationsTab,
             Images = List, Graph = Data
         }
 

@@ -22,6 +22,13 @@ namespace System.Windows.Forms
         /// <summary>
         /// The top-level items.
         /// </summary>
+        /// <summary>Check boxes of the items (Simple and Recursive both show them).</summary>
+        public new CheckBoxesTypes CheckBoxes
+        {
+            get { return base.CheckBoxes ? CheckBoxesTypes.Simple : CheckBoxesTypes.None; }
+            set { base.CheckBoxes = value != CheckBoxesTypes.None; }
+        }
+
         public new TreeListViewItemCollection Items
         {
             get { return items; }
