@@ -531,14 +531,14 @@ namespace ValbeVio.SVMeasurement.Views
 
 				// maskDest is recomputed on every sense so the paint handler draws the overlay
 				// exactly where the hit test maps the mouse.
-				maskDest = new Rectangle(new Point(widthDelta, 0), DrawUtil.Scale(mask.Size, scaleFactor));
+				maskDest = new Rectangle(new Point(widthDelta, 0), DrawUtil.Scale(mask.Size, (double)scaleFactor));
 			}
 			else
 			{
 				boxCoord.Y -= heightDelta;
 				imageLoc = DrawUtil.ScaleBack(boxCoord, scaleFactor, DravoNia.Utility.Rounding.Default);
 
-				maskDest = new Rectangle(new Point(0, heightDelta), DrawUtil.Scale(mask.Size, scaleFactor));
+				maskDest = new Rectangle(new Point(0, heightDelta), DrawUtil.Scale(mask.Size, (double)scaleFactor));
 			}
 
 			// Points outside the mask image, including the letterbox margins, report 0 so nothing
