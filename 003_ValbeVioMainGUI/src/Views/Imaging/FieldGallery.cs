@@ -195,6 +195,12 @@ namespace ValbeVio.MainGUI.Views.Imaging
             RefreshPixels();
         }
 
+        /// <summary>The channel and mask shown as the active mask (null when none); 007's mask edit tool edits it.</summary>
+        public ChannelMaskPair ActiveChannelMask
+        {
+            get { return model.ActiveChannelMask; }
+        }
+
         public void GetChanMask(out int chan, out int mask)
         {
             chan = channel;
