@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Linq;
 using DravoNia.Imaging;
 using DravoNia.Recipe;
@@ -83,15 +82,22 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
         {
             if (points == null || points.Length < 3 || z >= mask.Depth)
                 return;
-            using (GraphicsPath path = new GraphicsPath())
-            {
-                path.AddPolygon(points);
-                RectangleF b = path.GetBounds();
-                for (int y = Math.Max(0, (int)b.Top); y <= Math.Min(mask.Height - 1, (int)Math.Ceiling(b.Bottom)); y++)
-                    for (int x = Math.Max(0, (int)b.Left); x <= Math.Min(mask.Width - 1, (int)Math.Ceiling(b.Right)); x++)
-                        if (path.IsVisible(x + 0.5f, y + 0.5f))
-                            mask.SetPixel(z, t, x, y, value);
-            }
+            float top = points.Min(p => p.Y), bottom = points.Max(p => p.Y), left = points.Min(p => p.X), right = points.Max(p => p.X);
+            for (int y = Math.Max(0, (int)top); y <= Math.Min(mask.Height - 1, (int)Math.Ceiling(bottom)); y++)
+                for (int x = Math.Max(0, (int)left); x <= Math.Min(mask.Width - 1, (int)Math.Ceiling(right)); x++)
+                    if (Inside(points, x + 0.5f, y + 0.5f))
+                        mask.SetPixel(z, t, x, y, value);
+        }
+
+        /// <summary>Even-odd rule: a ray from (x, y) to the right crosses the outline an odd number of times.</summary>
+        private static bool Inside(PointF[] points, float x, float y)
+        {
+            bool inside = false;
+            for (int i = 0, j = points.Length - 1; i < points.Length; j = i++)
+                if ((points[i].Y > y) != (points[j].Y > y) &&
+                    x < (points[j].X - points[i].X) * (y - points[i].Y) / (points[j].Y - points[i].Y) + points[i].X)
+                    inside = !inside;
+            return inside;
         }
 
         /// <summary>Dilates (grow) or erodes the non-zero pixels of one plane with a square of radius r.</summary>
