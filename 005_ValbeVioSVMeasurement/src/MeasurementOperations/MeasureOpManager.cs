@@ -126,10 +126,16 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
                 }
             }
 
-            double[,,] data = new double[objectCount + 1, 1, names.Count];
-            foreach (Feature obj in primaryObjSet)
+            // DataManager.AddSeries reads values[sample, frame, measure] for ids[sample]; the columns are per label.
+            double[,,] data = new double[primaryObjSet.Length, 1, names.Count];
+            for (int s = 0; s < primaryObjSet.Length; s++)
                 for (int j = 0; j < names.Count; j++)
-                    data[obj.Label, 0, j] = columns[j][obj.Label];
+                    data[s, 0, j] = primaryObjSet[s].Label >= 0 && primaryObjSet[s].Label < columns[j].Length ? columns[j][primaryObjSet[s].Label] : double.NaN;
+            // Derived measurements read the values per label (row 0: background).
+            double[,,] byLabel = new double[objectCount + 1, 1, names.Count];
+            for (int label = 0; label <= objectCount; label++)
+                for (int j = 0; j < names.Count; j++)
+                    byLabel[label, 0, j] = columns[j][label];
 
             DataManager.Instance.AddSeries(names.ToArray(), DataManager.Instance.AcquireSampleIDs(primaryObjSet),
                 new ZTRange[] { DataManager.GetSingleFrameRange(z, t) }, data, false);
@@ -140,9 +146,9 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
             foreach (WizardDerivedMeasurement dm in derivedMeas)
             {
                 if (dm.Measurement1 != null && dm.Measurement1.MaskIndex == category.MaskIndex && dm.Measurement1.MaskChannelIndex == category.MaskChannelIndex)
-                    WizardMeasurementUtil.InjectDerivedMeasData(objectCount, forDerivedMeas, infos, data, dm, dm.Measurement1, 0);
+                    WizardMeasurementUtil.InjectDerivedMeasData(objectCount, forDerivedMeas, infos, byLabel, dm, dm.Measurement1, 0);
                 if (dm.Measurement2 != null && dm.Measurement2.MaskIndex == category.MaskIndex && dm.Measurement2.MaskChannelIndex == category.MaskChannelIndex)
-                    WizardMeasurementUtil.InjectDerivedMeasData(objectCount, forDerivedMeas, infos, data, dm, dm.Measurement2, 1);
+                    WizardMeasurementUtil.InjectDerivedMeasData(objectCount, forDerivedMeas, infos, byLabel, dm, dm.Measurement2, 1);
             }
         }
 
