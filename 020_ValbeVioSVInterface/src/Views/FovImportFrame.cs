@@ -319,7 +319,65 @@ namespace ValbeVio.SVInterface.Views
             }
         }
 
-        public FovImportFrame(FovImportRecipe recipe) : base()
+        public FovImportFrame() : base()
+        {
+            RecognitionFrame.Msg.Source = "FovImportFrame";
+            base.BeginUpdate();
+
+            this.fovIOPanel = new FovIOPanel();
+            base.ImagesTabControl = this.fovIOPanel;
+            this.optionsPanel = new OptionsPanel();
+            base.ConfigTabControl = this.optionsPanel;
+
+            this.imagesTabItem.Visible = true;
+            this.dataTabItem.Visible = false;
+            base.VisibleMainTab = MainTab.Images;
+
+            this.viewer.Controls.Remove(this.viewer.TBar);
+            this.viewer.Controls.Remove(this.viewer.ZBar);
+            this.chanTabStrip.AllowDrop = false;
+            this.maskTabStrip.AllowDrop = false;
+
+            this.bottomPanel = new BottomPanel();
+            this.bottomPanel.Dock = DockStyle.Bottom;
+            this.bottomPanel.ApplyLabelStyle();
+            this.bottomPanel.applyButton.Text = "Import";
+            this.bottomPanel.applyButton.Click += new EventHandler(this.applyButton_Click);
+            this.bottomPanel.cancelButton.Click += new EventHandler(this.cancelButton_Click);
+            if (this.rightSidePanel != null)
+            {
+                this.mainPanel.Controls.Remove(this.rightSidePanel);
+                this.mainPanel.Controls.Remove(this.rightSidePanelSplitter);
+                this.mainPanel.Controls.Add(this.bottomPanel);
+                this.mainPanel.Controls.Add(this.rightSidePanelSplitter);
+                this.mainPanel.Controls.Add(this.rightSidePanel);
+            }
+            this.chartPanelSplitter.Visible = false;
+            this.vertSplitter.Expanded = false;
+
+            this.Model = new FovImportRecipe() { Name = "Fov Import Recipe" };
+
+            this.fovIOPanel.ParametersChanged += new EventHandler(this.importParametersChanged);
+            this.fovIOPanel.sortChoiceComboBox.SelectedIndexChanged += new EventHandler(this.sortChoiceChanged);
+            this.fovIOPanel.addButton.Click += new EventHandler(this.addButton_Click);
+            this.fovIOPanel.clearButton.Click += new EventHandler(this.clearButton_Click);
+            this.fovIOPanel.pathListBox.DragEnter += new DragEventHandler(this.HandlePathListBoxDragEnter);
+            this.fovIOPanel.pathListBox.DragDrop += new DragEventHandler(this.HandlePathListBoxDragDrop);
+            this.fovIOPanel.pathListBox.KeyUp += new KeyEventHandler(this.HandlePathListBoxKeyUp);
+            foreach (ButtonBase option in new ButtonBase[] { optionsPanel.loadListRadioButton, optionsPanel.loadMovieOverTRadioButton,
+                optionsPanel.loadMovieOverZRadioButton, optionsPanel.load3DMovieRadioButton, optionsPanel.useFolderNameCheckBox,
+                optionsPanel.allChannelsCheckBox, optionsPanel.executeRecipeAfterLoading })
+            {
+                if (option is RadioButton) ((RadioButton)option).CheckedChanged += new EventHandler(this.importParametersChanged);
+                else ((CheckBox)option).CheckedChanged += new EventHandler(this.importParametersChanged);
+            }
+
+            base.EndUpdate();
+
+            this.viewer.TabItemRenamed += new EventHandler<ChannelMaskRenameEventArgs>(viewerPanel_TabItemRenamed);
+        }
+
+        public FovImportFrame(FovImportRecipe recipe) : this()
         {
             // Clone the incoming recipe before the Model setter runs, so the clone keeps the
             // channel table as it was when the dialog opened. CancelUnsavedChanges restores from
