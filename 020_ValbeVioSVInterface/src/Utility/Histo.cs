@@ -8,12 +8,12 @@ namespace ValbeVio.SVInterface.Utility
     /// </summary>
     public class Histo
     {
-        private readonly long[] counts;
+        private readonly int[] counts;
         private long total;
 
         public Histo(int numBins, double[] data)
         {
-            counts = new long[Math.Max(1, numBins)];
+            counts = new int[Math.Max(1, numBins)];
             AddData(data);
         }
 
