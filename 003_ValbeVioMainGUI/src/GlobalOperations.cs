@@ -18,9 +18,10 @@ using DravoNia.Utility.Job;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Plots;
 using ValbeVio.MainGUI.Views.Imaging;
+using Action = System.Action;
 
 using Image = DravoNia.Imaging.Image;
-using Range = DravoNia.Range;
+using Range = DravoNia.Utility.Range;
 
 namespace ValbeVio.MainGUI
 {

@@ -33,8 +33,6 @@ using DravoNia.Utility;
 
 using ValbeVio.MainGUI.Controllers.WorkflowControllers;
 using ValbeVio.MainGUI.DotNetBar;
-using ValbeVio.MainGUI.Forms;
-using ValbeVio.MainGUI.Layout;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.ViewModels.ViewModelImp;
 using ValbeVio.MainGUI.ViewModels.MeltezaToolBar;
@@ -45,7 +43,6 @@ using ValbeVio.MainGUI.Views.Imaging.Views3D;
 using ValbeVio.MainGUI.Views.Imaging.HistogramView;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Utility.Conversion;
-using ValbeVio.MainGUI.Utility.EventArgs;
 using ValbeVio.MainGUI.Utility.SaveAndOpen;
 using ValbeVio.MainGUI.Utility.ViewObjects;
 
@@ -54,7 +51,8 @@ using DevComponents.DotNetBar.Ribbon;
 using Syncfusion.Grid;
 using VolumeRender;
 using VolumeRender.Surfaces;
-using VolumeRender.VolumeRenderFrame;
+using static VolumeRender.VolumeRenderFrame;
+using DravoNia.Modeling.Documentation;
 
 #endregion
 
