@@ -1,14 +1,12 @@
 using System.Linq;
 using System.Windows.Interop;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.RecipeCreator.ViewModels;
 using ValbeVio.SVEnhancement.Views;
 using ValbeVio.Presentation.Interfaces;
 using ValbeVio.Presentation.ViewModels;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Utility;
-using DravoNia.Utility.PropertyFormats;
 using System;
 using System.Windows;
 using System.Windows.Controls;
