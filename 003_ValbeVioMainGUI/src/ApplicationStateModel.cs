@@ -191,7 +191,7 @@ namespace ValbeVio.MainGUI
             }
         }
 
-        public enum RecipeDisplayModification{ActiveChannel, ChannelRGBIncludes, MaskVisibilities, MaskColorByLabels, MaskDrawOrder}
+        public enum RecipeDisplayModification{ActiveChannel, ChannelRGBIncludes, MaskVisibilities, MaskColorByLabels, MaskDrawOrder, SuppressApplyUserFieldView, LockCurrentView}
 
         public static HashSet<RecipeDisplayModification> RecipeDisplayModifications
         {

@@ -15,9 +15,7 @@ namespace ValbeVio.SVInterface {
 	using DravoNia.Imaging;
 	using DravoNia.Imaging.Codecs;
 	using DravoNia.Imaging.Readers;
-	using DravoNia.Imaging.Transforms;
 	using DravoNia.Modeling;
-	using DravoNia.Modeling.Wpf;
 	using DravoNia.Recipe;
 	using DravoNia.Utility;
 	using FENDEVO;
@@ -323,7 +321,7 @@ namespace ValbeVio.SVInterface {
 
 					// lastRange is passed by ref and refreshed by each call. A null result after a
 					// non-null series means the series has no stored range.
-					double[] col_Series = DataManager.Instance.GetSeries(Measures[i], SampleID, ref lastRange);
+					double[] col_Series = DataManager.Instance.GetSeries(Measures[i], SampleID, out lastRange);
 					if (col_Series == null) {
 						//write out empty column
 						for (int j = 1; j <= range.Count; j++)
@@ -492,7 +490,7 @@ namespace ValbeVio.SVInterface {
 
 				using (IJob trackController = controller.StartNestedJob(Measures.Length)) {
 					for (int j = 0; j < Measures.Length; j++) {
-						subSample = DataManager.Instance.GetSeries(Measures[j], objects[i], ref lastMeasRange);
+						subSample = DataManager.Instance.GetSeries(Measures[j], objects[i], out lastMeasRange);
 						if (subSample == null) {
 							//did not exist, fill in by missing-term
 							for (int tt = 0; tt < range.Count; tt++)

@@ -219,7 +219,7 @@ namespace ValbeVio.SVInterface
 			Form[] mdiKids = MainForm.Instance.MdiChildren;
 			object[] args = (object[])e.Argument;
 			ProgressJobController progressController = args[4] as ProgressJobController;
-			RecipeApplyStatus success = RecipeApplyStatus.Success;
+			RecipeApplyStatus success = RecipeApplyStatus.Ok;
 
 			ApplicationStateModel.RecipeDisplayModifications.Clear();
 
@@ -259,7 +259,7 @@ namespace ValbeVio.SVInterface
 					{
 						ZTRange r = range;
 						success = Instance.ApplyRecipeTopLevel(recipes, fields, r, false, progressController);
-						if (success == RecipeApplyStatus.Cancelled || success == RecipeApplyStatus.Failure)
+						if (success == RecipeApplyStatus.Cancelled || success == RecipeApplyStatus.Error)
 						{
 							break;
 						}
@@ -365,8 +365,8 @@ namespace ValbeVio.SVInterface
 							frame.SetEnabled(true);
 
 							// Fixing: Masks Are Not Displayed After Recipe is Applied
-							frame.UpdateView();
-							((UIItemViewModel)frame.ToolBarViewModel.GetToggleButton(UIItemID.DisplayInvalidObjectsToggleButton)).IsChecked = frame.FList.Fields.Any(field => (field.Objects.Count > 0));  //Also restores DisplayInvalidObjects button to accureate state: Turn on if there are objects to display, otherwise off.
+							((IView)frame).UpdateView();
+							((UIItemViewModel)frame.ToolBarViewModel.GetToggleButton(UIItemID.ToggleObjects)).IsChecked = frame.FList.Fields.Any(field => (field.Objects.Count > 0));  //Also restores DisplayInvalidObjects button to accureate state: Turn on if there are objects to display, otherwise off.
 
 							frame.Viewer.UpdateTrackDataVolumeRenderer();
 						}
@@ -375,7 +375,7 @@ namespace ValbeVio.SVInterface
 
 				if (MainForm.Instance.AppForm != null && MainForm.Instance.AppForm is RecognitionFrame)
 				{
-					((RecognitionFrame)MainForm.Instance.AppForm).UpdateView();
+					((IView)MainForm.Instance.AppForm).UpdateView();
 				}
 			}
 		}
@@ -591,7 +591,7 @@ namespace ValbeVio.SVInterface
 			bool autoSaveResult = (bool?)ConfigurationManager.Instance.Lookup(AutoSaveResultCfgKey) ?? false;
 
 			RecipeVariableStore vars = new RecipeVariableStore();
-			RecipeApplyStatus result = RecipeApplyStatus.Success;
+			RecipeApplyStatus result = RecipeApplyStatus.Ok;
 
 			foreach (IRecipe irec in recipes)
 			{
@@ -610,7 +610,7 @@ namespace ValbeVio.SVInterface
 				if (!ArrayUtil.IsNullOrEmpty(temp))
 				{
 					result = ApplyRecipe(temp, selectedFields, recipeParams, autoSaveResult, suppressInteraction, controller);
-					if (result == RecipeApplyStatus.Cancelled || result == RecipeApplyStatus.Failure)
+					if (result == RecipeApplyStatus.Cancelled || result == RecipeApplyStatus.Error)
 					{
 						break;
 					}
@@ -735,7 +735,7 @@ namespace ValbeVio.SVInterface
 
 						if (Settings.CloneImagesOnApply)
 						{
-							if (result == RecipeApplyStatus.Success)
+							if (result == RecipeApplyStatus.Ok)
 							{
 								for (int i = 0; i < selectedFields.Length; i++)
 								{
@@ -921,7 +921,7 @@ namespace ValbeVio.SVInterface
 					});
 			}
 
-			return RecipeApplyStatus.Success;
+			return RecipeApplyStatus.Ok;
 		}
 
 
@@ -974,7 +974,7 @@ namespace ValbeVio.SVInterface
 					MessageBox.Show(MainForm.Instance,
 						"Please select a recipe to be applied.",
 						"Select Recipe");
-					return RecipeApplyStatus.Success;
+					return RecipeApplyStatus.Ok;
 				}
 
 				foreach (Field field in fovs)
@@ -1050,7 +1050,7 @@ namespace ValbeVio.SVInterface
 			int gcPasses = 25;
 			long freed = fm.Defrag(gcPasses);
 			Msg.Timing("...Defrag took {0:N}s, freed {1:0.##} MB", (Environment.TickCount - temp) / 1000d, freed / 1000000d);
-			return RecipeApplyStatus.Success;
+			return RecipeApplyStatus.Ok;
 		}
 
 		/// <summary>
@@ -1385,7 +1385,7 @@ namespace ValbeVio.SVInterface
 					throw new Exception(loopErrorMessage);
 				}
 			}
-			return RecipeApplyStatus.Success;
+			return RecipeApplyStatus.Ok;
 		}
 
 		/// <summary>
@@ -1456,7 +1456,7 @@ namespace ValbeVio.SVInterface
 				MainForm.ShowMessageBox(GlobalInfo.GetLowMemMessage("to apply the recipe"), "Low Memory",
 					MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 				shouldReturn = true;
-				return RecipeApplyStatus.Failure;
+				return RecipeApplyStatus.Error;
 			}
 			if (x is AbortException)
 			{
@@ -1467,7 +1467,7 @@ namespace ValbeVio.SVInterface
 			}
 
 			shouldReturn = true;
-			return RecipeApplyStatus.Failure;
+			return RecipeApplyStatus.Error;
 		}
 
 		/// <summary>
@@ -2894,18 +2894,18 @@ namespace ValbeVio.SVInterface
 				return true;
 			}
 
-			bool stitchingMode = CoreModule.StitchingMode == StitchAlignment.ManualImageAlignment;
+			bool stitchingMode = CoreModule.StitchingMode == StitchAlignment.User;
 			string defaultBehavior = StringUtil.With("Default overlap ({})", defaultOverlap);
 
 			switch (CoreModule.StitchingMode)
 			{
-				case StitchAlignment.FixedOverlap:
+				case StitchAlignment.Fixed:
 					defaultBehavior = StringUtil.With("Fixed overlap ({})", defaultOverlap);
 					break;
-				case StitchAlignment.ManualImageAlignment:
+				case StitchAlignment.User:
 					defaultBehavior = "User input mode";
 					break;
-				case StitchAlignment.AutomaticStitchSearch:
+				case StitchAlignment.Auto:
 					defaultBehavior = "Automatic overlap";	// this might not ever happen
 								break;
 			}
@@ -2931,7 +2931,7 @@ namespace ValbeVio.SVInterface
 					pathsPerFrame);
 			}
 
-			stitchingDialog.VerifyPathsEnabled = (CoreModule.StitchingMode != StitchAlignment.AutomaticStitchSearch);
+			stitchingDialog.VerifyPathsEnabled = (CoreModule.StitchingMode != StitchAlignment.Auto);
 
 			DialogResult result = stitchingDialog.ShowDialog();
 			if (result == DialogResult.OK)

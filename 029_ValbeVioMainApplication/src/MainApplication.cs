@@ -458,7 +458,7 @@ namespace ValbeVio.MainApplication
                 {
                     jobController = new ProgressJobController();
                     MainGUI.GlobalOperations.CreateAndLinkProgressDialog(
-                        jobController, 1, 1, "Initializing");
+                        (ProgressJobController)jobController, 1, 1, "Initializing");
                 }
                 
                 using (IJob job = jobController.StartJob(4, "Initializing"))

@@ -4,8 +4,6 @@ using System.CodeDom.Compiler;
 using System.Collections;
 
 using DravoNia.Recipe;
-using DravoNia.Recipe.Procedures;
-using DravoNia.Recipe.IO;
 using DravoNia.Modeling;
 using DravoNia.Utility;
 

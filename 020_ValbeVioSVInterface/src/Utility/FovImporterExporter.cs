@@ -12,17 +12,9 @@ using DravoNia.Modeling;
 using ValbeVio.SVInterface;
 using ValbeVio.SVInterface.Recipes;
 using DravoNia.Imaging;
-using DravoNia.Imaging.Codecs.Jpeg;
-using DravoNia.Imaging.Codecs.Png;
-using DravoNia.Imaging.Codecs.Tiff;
 using DravoNia.Imaging.Codecs;
-using DravoNia.Imaging.Filters;
 using System.Xml.Serialization;
-using DravoNia.Modeling.Gallery;
-using DravoNia.Modeling.Units;
 using DravoNia.Recipe;
-using DravoNia.Recipe.Jobs;
-using DravoNia.Recipe.Units;
 using DravoNia.Utility;
 using DravoNia.Imaging.Readers;
 using Image = DravoNia.Imaging.Image;
@@ -484,7 +476,7 @@ namespace ValbeVio.SVInterface.Utility
                                     if (reader.Info.Width != field.Extent.Width || reader.Info.Height != field.Extent.Height)
                                         throw new DravoNiaException("Cannot import channels or masks with mismatched dimensions.", true);
 
-                                channel = new Image(field, false, false, FourCoord.Origin, new FourSpace(reader.Info.Width, reader.Info.Height), FourRes.Default, reader.Info.Precision, ImageType.FieldChannel);
+                                channel = new Image(field, false, false, FourCoord.Origin, new FourSpace(reader.Info.Width, reader.Info.Height, reader.Info.Depth, reader.Info.Span), FourRes.Default, reader.Info.Precision, ImageType.FieldChannel);
                                 channel.Name = (string) recipe[channelIndex, -1, FovIOParam.Name] ?? string.Format("Channel {0}", channelIndex);
                                 channel.Fill(reader, 0, Settings.DelayLoading, controller);
                                 field.Channels.Add(channel);
@@ -504,7 +496,7 @@ namespace ValbeVio.SVInterface.Utility
                                             if (reader.Info.Width != field.Extent.Width || reader.Info.Height != field.Extent.Height)
                                                 throw new DravoNiaException("Cannot import channels or masks with mismatched dimensions.", true);
 
-                                        mask = new Image(field, false, false, FourCoord.Origin, new FourSpace(reader.Info.Width, reader.Info.Height), FourRes.Default, reader.Info.Precision, ImageType.FieldChannel);
+                                        mask = new Image(field, false, false, FourCoord.Origin, new FourSpace(reader.Info.Width, reader.Info.Height, reader.Info.Depth, reader.Info.Span), FourRes.Default, reader.Info.Precision, ImageType.FieldChannel);
                                         mask.Name = (string) recipe[channelIndex, index, FovIOParam.Name] ?? string.Format("Mask {0}", index);
                                         // Masks are filled without the job controller, so they add
                                         // no progress steps.

@@ -51,7 +51,7 @@ namespace ValbeVio.SVInterface.Views
 				// branch above and goes straight to the base. The recipe is then mirrored into a
 				// Field so the viewer shows one tab per channel and mask.
 				this.recipe = ( FovExportRecipe ) ( value == null ? new FovExportRecipe() : value );
-				Field field = new Field();
+				Field @field = new Field();
 				Image channel, mask;
 
 				foreach( int ch in this.recipe.GetChannelIndices() )
@@ -60,7 +60,7 @@ namespace ValbeVio.SVInterface.Views
 					// Unnamed channels fall back to "Channel N", where N is the recipe's channel
 					// index, so channel 2 shows as "Channel 2".
 					channel.Name = ( string ) this.recipe[ ch, -1, FovIOParam.Name ] ?? string.Format( "Channel {0}", ch );
-					field.Channels.Add( channel );
+					@field.Channels.Add( channel );
 
 					foreach( int m in this.recipe.GetMaskIndices( ch ) )
 					{
@@ -70,13 +70,13 @@ namespace ValbeVio.SVInterface.Views
 						{
 							mask = new Image();
 							mask.Name = ( string ) this.recipe[ ch, m, FovIOParam.Name ] ?? string.Format( "Mask {0}", m );
-							ImagingUtility.AddMask( field, mask, ch );
+							ImagingUtility.AddMask( @field, mask, ch );
 						}
 					}
 				}
 
 				// The base model must be set before Init so the tabs exist when the GUI refreshes.
-				base.Model = field;
+				base.Model = @field;
 
 				string rootPath = ( this.recipe[ FovIOParam.RootPath ] as string ) ?? string.Empty;				
 				this.fovIOPanel.pathTextBox.Text = rootPath;

@@ -55,14 +55,14 @@ namespace ValbeVio.SVInterface.Views
 
                 // Build a placeholder field whose 1x1x1x1 8-bit images exist only so the viewer
                 // can create one tab per channel and mask, named from the recipe.
-                Field field = new Field();
+                Field @field = new Field();
                 Image channel, mask;
 
                 foreach (int ch_i in recipe.GetChannelIndices())
                 {
-                    channel = new Image(field, 1, 1, 1, 1, 8);
+                    channel = new Image(@field, 1, 1, 1, 1, 8);
                     channel.Name = (string)(recipe[ch_i, -1, FovIOParam.Name]) ?? string.Format("Channel {0}", ch_i);
-                    field.Channels.Add(channel);
+                    @field.Channels.Add(channel);
                     foreach (int mask_i in recipe.GetMaskIndices(ch_i))
                     {
                         // Mask index -1 is the channel's own entry, and masks with no recipe data
@@ -70,14 +70,14 @@ namespace ValbeVio.SVInterface.Views
                         if (mask_i != -1
                             && recipe[ch_i, mask_i] != null)
                         {
-                            mask = new Image(field, 1, 1, 1, 1, 8);
+                            mask = new Image(@field, 1, 1, 1, 1, 8);
                             mask.Name = (string)(recipe[ch_i, mask_i, FovIOParam.Name]) ?? string.Format("Mask {0}", mask_i);
-                            ImagingUtility.AddMask(field, mask, ch_i);
+                            ImagingUtility.AddMask(@field, mask, ch_i);
                         }
                     }
                 }
 
-                base.Model = field;
+                base.Model = @field;
 
                 // While updating is true, importParametersChanged ignores the control events
                 // raised below, so the recipe is not written back while it is being loaded.
