@@ -1,12 +1,12 @@
 // What MainApplication.Main does after its licence check (which the licence stand-ins refuse), on the
-// program's own classes: the main window, Initialize, the modules of the output folder, the recipe view
-// model factory, the main menu and the applicator; and one command-line option.
+// program's own classes. Under Mono (no WPF) each step stops where it first needs WPF; the steps before
+// that, the module list the refused licence leaves, and the unexpected-error report run for real.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using DravoNia.Utility;
+using ValbeVio.LicenseControl;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Modules;
@@ -22,22 +22,18 @@ namespace ValbeVio.Tests.Startup
             "SVMeasurement", "SytaLor", "SVTracking", "SVEventDetection", "SVAnalysis", "CyriRex",
             "SVRecipeExecutor", "TelmeRen", "SVBioStationCT", "ZenreRo" };
 
-        static MainForm form;
-        static readonly List<string> loaded = new List<string>();
-        static readonly Dictionary<string, Exception> needWpf = new Dictionary<string, Exception>();
+        static readonly string OutDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..")) + Path.DirectorySeparatorChar;
 
         /// <summary>
-        /// Main's steps after the licence check, once per test run. Modules whose activation needs
-        /// WPF (Mono has none) are kept aside with their error; every other failure fails the test.
+        /// Main's settings before the check: product configuration, licence control, paths, names, logging.
         /// </summary>
-        static MainForm Start()
+        static void SetUpAsMain()
         {
-            if (form != null) return form;
-            string outDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..")) + Path.DirectorySeparatorChar;
             GlobalInfo.ProductConfiguration = ProductConfig.Advanced;
             GlobalInfo.ProductBranding = ProductBranding.Core;
-            GlobalInfo.BinPath = outDir;
-            GlobalInfo.AppPath = outDir;
+            new SVHaspLicenseControl();
+            GlobalInfo.BinPath = OutDir;
+            GlobalInfo.AppPath = OutDir;
             GlobalInfo.AppName = "ValbeVio";
             GlobalInfo.AppVersion = new Version(0, 0);
             GlobalInfo.Globalize();
@@ -47,28 +43,6 @@ namespace ValbeVio.Tests.Startup
             typeof(App).GetField("Msg", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, new LogMessenger(GlobalInfo.ProductName));
             Settings.ReloadLastRecipes = false;
-
-            form = new MainForm();
-            form.Initialize();
-            foreach (string name in ModuleNames)
-            {
-                if (!File.Exists(outDir + name + ".dll") && !File.Exists(Path.Combine(outDir + name, name + ".dll")))
-                    continue;
-                try
-                {
-                    App.LoadModule(name);
-                    loaded.Add(name);
-                }
-                catch (ApplicationException x) when (NeedsWpf(x))
-                {
-                    needWpf[name] = x;
-                }
-            }
-            form.ViewModelFactory = App.CreateRecipeViewModelFactory(ModuleManager.Instance);
-            // App.CreateRecipeViewFactory builds a WPF DataTemplateSelector (RecipeViewFactory): not under Mono.
-            form.InitMainMenu();
-            ModuleManager.Instance.RegisterApplicator(ApplicationStateModel.RecipeApplier);
-            return form;
         }
 
         static bool NeedsWpf(Exception x)
@@ -83,39 +57,128 @@ namespace ValbeVio.Tests.Startup
             return false;
         }
 
+        /// <summary>
+        /// Main's steps after the check, each allowed to stop only because WPF is missing. Under Mono the
+        /// first one stops: the main window's object explorer holds a SwitchableControlsPanel, whose
+        /// controller field is a WPF control.
+        /// </summary>
         [Fact]
-        public void MainWindowStartsWithMenusAndModulesAndCloses()
+        public void StartUpRunsUntilItNeedsWpf()
         {
-            MainForm mi = Start();
+            SetUpAsMain();
+            MainForm mi;
+            try
+            {
+                mi = new MainForm();
+            }
+            catch (Exception x) when (NeedsWpf(x))
+            {
+                return;
+            }
+            try
+            {
+                RunAfterMainForm(mi);
+            }
+            catch (Exception x) when (NeedsWpf(x))
+            {
+            }
+        }
 
-            Assert.Same(mi, MainForm.Instance);
-            Assert.Contains(ModuleManager.Instance.Modules.Cast<SVModule>(), m => m is CoreModule);
+        /// <summary>
+        /// The rest of Main's steps, in a method of its own so that the runtime compiles it (and loads the
+        /// WPF types it names) only when the main window exists.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void RunAfterMainForm(MainForm mi)
+        {
+            mi.Initialize();
+            List<string> loaded = new List<string>();
+            foreach (string name in ModuleNames)
+            {
+                if (!File.Exists(OutDir + name + ".dll") && !File.Exists(Path.Combine(OutDir + name, name + ".dll")))
+                    continue;
+                App.LoadModule(name);
+                loaded.Add(name);
+            }
+            mi.ViewModelFactory = App.CreateRecipeViewModelFactory(ModuleManager.Instance);
+            mi.ViewFactory = App.CreateRecipeViewFactory(ModuleManager.Instance);
+            mi.InitMainMenu();
+            ModuleManager.Instance.RegisterApplicator(ApplicationStateModel.RecipeApplier);
+
+            Assert.Contains(ModuleManager.Instance.Modules, m => m is CoreModule);
             foreach (string name in loaded)
-                Assert.Contains(ModuleManager.Instance.Modules.Cast<SVModule>(), m => m.GetType().Name.EndsWith(name));
+                Assert.Contains(ModuleManager.Instance.Modules, m => m.GetType().Name.EndsWith(name));
             Assert.NotNull(ToolBarAndMenuManager.Instance.MainMenuBar.Items["FileMenu"]);
-            Assert.NotNull(mi.ViewModelFactory);
-
             mi.Close();
             mi.Dispose();
             Assert.True(mi.IsDisposed);
         }
 
+        /// <summary>
+        /// With the licence refused, the tracking and decision modules stay out of the list LoadModules
+        /// loads; the free ones are in it.
+        /// </summary>
         [Fact]
-        public void InfoOptionLogsTheLoadedAssemblies()
+        public void RefusedLicenceLeavesOnlyTheFreeModules()
         {
-            Start();
-            List<string> infos = new List<string>();
-            EventHandler<LogMessageEventArgs> listen = (s, e) => infos.Add(e.Formatted ?? e.Message);
-            Logger.Info += listen;
+            SetUpAsMain();
+            string[] modules = (string[])typeof(App).GetMethod("GetLicensedModules", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, null);
+
+            Assert.Contains("SVInterface", modules);
+            Assert.Contains("SVRecognition", modules);
+            Assert.DoesNotContain("SVTracking", modules);
+            Assert.DoesNotContain("CyriRex", modules);
+            Assert.DoesNotContain("SVBioStationCT", modules);
+        }
+
+        /// <summary>
+        /// OnUnhandledError, which the licence refusal also reaches: an error meant for the user is shown
+        /// as it is, any other one as the general message.
+        /// </summary>
+        [Fact]
+        public void UnexpectedErrorsAreReportedToTheUser()
+        {
+            SetUpAsMain();
+            List<string> errors = new List<string>();
+            EventHandler<LogMessageEventArgs> listen = (s, e) => errors.Add(e.Message);
+            Logger.Error += listen;
             try
             {
-                App.ProcessCommandLine(new[] { "-info" });
+                App.OnUnhandledError(new ApplicationException("The disk is full."));
+                App.OnUnhandledError(new InvalidOperationException("internal state"));
             }
             finally
             {
-                Logger.Info -= listen;
+                Logger.Error -= listen;
             }
-            Assert.Contains(infos, m => m.Contains("Loaded assemblies") && m.Contains("MainApplication"));
+            Assert.Equal(new[] { "The disk is full.", GlobalInfo.UnexpectedErrorMessage }, errors);
+        }
+
+        /// <summary>
+        /// -help through ProcessCommandLine prints the usage. Under Mono the method cannot be compiled (its
+        /// --runmerge: branch names RecognitionFrame, which holds a WindowsFormsIntegration host): it stops there.
+        /// </summary>
+        [Fact]
+        public void HelpOptionPrintsTheUsage()
+        {
+            SetUpAsMain();
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                Assert.Null(App.ProcessCommandLine(new[] { "-help" }));
+            }
+            catch (TypeLoadException x) when (NeedsWpf(x))
+            {
+                return;
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("ValbeVio [FILELIST] [-info] [-dev] [-activate] [--select:ITEM]", output.ToString());
         }
     }
 }
