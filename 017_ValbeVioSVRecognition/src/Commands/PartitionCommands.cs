@@ -3,21 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ValbeVio.MainGUI.Utility;
-using ValbeVio.MainGUI.WPFControls;
 using ValbeVio.MainGUI.Controls;
-using ValbeVio.MainGUI.Recipes;
-using SVCell.MainWindow;
 using ValbeVio.SVRecognition.SoftFitting;
 
-using ValbeVio.SVEnhancement.Commands.SoftFitting;
 using ValbeVio.SVRecognition.Partition;
 using ValbeVio.SVRecognition.SoftMatching;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Interfaces;
-using DravoNia.Imaging.Processors.Enhancement.SingleChannel;
-using ValbeVio.MainGUI.Utility.PatternGroup;
 using DravoNia.Utility;
-using DravoNia.Workspace;
 
 
 namespace ValbeVio.SVRecognition.Commands
@@ -219,8 +212,8 @@ namespace ValbeVio.SVRecognition.Commands
                 originalSrcImage, regionSeedMask, mediumSeedMask, adaptiveSeedMask, sizeRange, false, ref dstFillMask);
 
             // Cached images are cleared after the partition so later reads see the new mask data.
-            ImagingUtility.ClearCachedSVImage(dstFillMask, 0, 0);
-            ImagingUtility.ClearCachedSVImages(0,0,originalSrcMask,
+            FENDEVOManagedInterface.ClearCachedSVImage(dstFillMask, 0, 0);
+            FENDEVOManagedInterface.ClearCachedSVImages(0, 0, false, originalSrcMask,
                 originalSrcImage, regionSeedMask, mediumSeedMask, adaptiveSeedMask);
 
             dstFillMask.Name = "Output";

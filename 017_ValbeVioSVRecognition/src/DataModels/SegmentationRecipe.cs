@@ -1,4 +1,3 @@
-using DravoNia.Imaging.Processors.OutlierDetection;
 using System;
 using ValbeVio.MainGUI.Examination.Thresholding;
 using System.Collections;
@@ -216,6 +215,15 @@ namespace ValbeVio.SVRecognition.DataModels
         {
             get { return isUpdateable; }
             set { isUpdateable = value; }
+        }
+
+        /// <summary>
+        /// The teaching images of the samples; assignments are ignored.
+        /// </summary>
+        public FieldList LearningSet
+        {
+            get { return new FieldList(Samples.Select(s => s.TeachingImage).ToList()); }
+            set { }
         }
 
         public string SerializedUri
