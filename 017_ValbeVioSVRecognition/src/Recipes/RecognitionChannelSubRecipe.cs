@@ -4,40 +4,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Serialization;
-using ValbeVio.GUI.ABAnalysisModule;
-using ValbeVio.GUI.Common;
-using ValbeVio.GUI.Common.UserControls;
-using ValbeVio.GUI.LeibowitzModule;
-using ValbeVio.GUI.LeibowitzModule.Tracking;
-using ValbeVio.GUI.Lot;
-using ValbeVio.MainGUI.Common;
 using ValbeVio.MainGUI.Examination;
-using ValbeVio.MainGUI.Examination.LotExaminer;
-using ValbeVio.MainGUI.Examination.ROI.Selectors;
-using ValbeVio.MainGUI.Examination.ROIHandling;
 using ValbeVio.MainGUI.Examination.Thresholding;
-using ValbeVio.MainGUI.FlyCam;
 using ValbeVio.MainGUI.Modules;
-using ValbeVio.MainGUI.Recipe;
-using ValbeVio.Modules.ModuleDesign;
-using ValbeVio.Services;
-using ValbeVio.SVEnhancement.Masks;
-using ValbeVio.RalnoTec.Mask;
-using ValbeVio.RalnoTec.MaskUtility;
-using ValbeVio.SVRecipe;
-using ValbeVio.SVRecipe.Components;
-using ValbeVio.SVRecipe.EditorComponents;
 using ValbeVio.SVRecognition.PostProcessing;
 using ValbeVio.SVRecognition.PreProcessing;
-using ValbeVio.SVRecognition.Segmentation;
 using ValbeVio.SVRecognition.SoftFitting;
-using ValbeVio.SVRecognition.UISettings;
-using ValbeVio.Tasks;
-using ValbeVio.Utility;
-using ValbeVio.Utility.Background.Thresholding;
-using ValbeVio.VMWrappers;
-using ValbeVio.WPF.Common.ImageControl;
-using ValbeVio.WPF.Common.RecipeEditor;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Recipe;
@@ -785,6 +757,72 @@ namespace ValbeVio.SVRecognition.Recipes
 				arr.Add(ThresholdRecipe);
 				return arr;
 			}
+			set { }
+		}
+
+		public override bool IsParameterized
+		{
+			get { return true; }
+		}
+
+		public override bool CreatesObjects
+		{
+			get { return false; }
+		}
+
+		public override bool FloatUpParams
+		{
+			get { return true; }
+			set { }
+		}
+
+		[OptionalField] private string annotation = string.Empty;
+
+		[OptionalField] private string applicationName = string.Empty;
+
+		public override string CustomAnnotation
+		{
+			get { return annotation ?? string.Empty; }
+			set { annotation = value ?? string.Empty; }
+		}
+
+		public override string ApplicationName
+		{
+			get { return applicationName ?? string.Empty; }
+			set { applicationName = value ?? string.Empty; }
+		}
+		#endregion
+
+		#region IUpdatableRecipe Members
+		[OptionalField] private bool isUpdateable;
+
+		[OptionalField] private bool wizardCreatedRecipe;
+
+		public bool IsUpdateable
+		{
+			get { return isUpdateable; }
+			set { isUpdateable = value; }
+		}
+
+		public bool WizardCreatedRecipe
+		{
+			get { return wizardCreatedRecipe; }
+			set { wizardCreatedRecipe = value; }
+		}
+
+		/// <summary>
+		/// Built on each read from the segmentation recipe's learned images; assignments are ignored.
+		/// </summary>
+		public FieldList LearningSet
+		{
+			get { return cloneMainLearningSet(); }
+			set { }
+		}
+
+		public string SerializedUri
+		{
+			get { return tags[URI_TAG_KEY] as string; }
+			set { tags[URI_TAG_KEY] = value; }
 		}
 
 		public IDictionary UserParametizedValues()

@@ -5,12 +5,10 @@ using System.Collections.ObjectModel;
 
 using DravoNia.Recipe;
 using DravoNia.Modeling;
-using DravoNia.Modeling.Messaging;
 
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.ViewModels;
 using ValbeVio.MainGUI.Examination.Thresholding;
-using ValbeVio.MainGUI.ViewModels.Wizard;
 
 using ValbeVio.Presentation;
 using ValbeVio.Presentation.Interfaces;

@@ -55,14 +55,14 @@ namespace ValbeVio.SVInterface.Views
 
                 // Build a placeholder field whose 1x1x1x1 8-bit images exist only so the viewer
                 // can create one tab per channel and mask, named from the recipe.
-                Field field = new Field();
+                Field @field = new Field();
                 Image channel, mask;
 
                 foreach (int ch_i in recipe.GetChannelIndices())
                 {
-                    channel = new Image(field, 1, 1, 1, 1, 8);
+                    channel = new Image(@field, 1, 1, 1, 1, 8);
                     channel.Name = (string)(recipe[ch_i, -1, FovIOParam.Name]) ?? string.Format("Channel {0}", ch_i);
-                    field.Channels.Add(channel);
+                    @field.Channels.Add(channel);
                     foreach (int mask_i in recipe.GetMaskIndices(ch_i))
                     {
                         // Mask index -1 is the channel's own entry, and masks with no recipe data
@@ -70,14 +70,14 @@ namespace ValbeVio.SVInterface.Views
                         if (mask_i != -1
                             && recipe[ch_i, mask_i] != null)
                         {
-                            mask = new Image(field, 1, 1, 1, 1, 8);
+                            mask = new Image(@field, 1, 1, 1, 1, 8);
                             mask.Name = (string)(recipe[ch_i, mask_i, FovIOParam.Name]) ?? string.Format("Mask {0}", mask_i);
-                            ImagingUtility.AddMask(field, mask, ch_i);
+                            ImagingUtility.AddMask(@field, mask, ch_i);
                         }
                     }
                 }
 
-                base.Model = field;
+                base.Model = @field;
 
                 // While updating is true, importParametersChanged ignores the control events
                 // raised below, so the recipe is not written back while it is being loaded.
@@ -319,7 +319,65 @@ namespace ValbeVio.SVInterface.Views
             }
         }
 
-        public FovImportFrame(FovImportRecipe recipe) : base()
+        public FovImportFrame() : base()
+        {
+            RecognitionFrame.Msg.Source = "FovImportFrame";
+            base.BeginUpdate();
+
+            this.fovIOPanel = new FovIOPanel();
+            base.ImagesTabControl = this.fovIOPanel;
+            this.optionsPanel = new OptionsPanel();
+            base.ConfigTabControl = this.optionsPanel;
+
+            this.imagesTabItem.Visible = true;
+            this.dataTabItem.Visible = false;
+            base.VisibleMainTab = MainTab.Images;
+
+            this.viewer.Controls.Remove(this.viewer.TBar);
+            this.viewer.Controls.Remove(this.viewer.ZBar);
+            this.chanTabStrip.AllowDrop = false;
+            this.maskTabStrip.AllowDrop = false;
+
+            this.bottomPanel = new BottomPanel();
+            this.bottomPanel.Dock = DockStyle.Bottom;
+            this.bottomPanel.ApplyLabelStyle();
+            this.bottomPanel.applyButton.Text = "Import";
+            this.bottomPanel.applyButton.Click += new EventHandler(this.applyButton_Click);
+            this.bottomPanel.cancelButton.Click += new EventHandler(this.cancelButton_Click);
+            if (this.rightSidePanel != null)
+            {
+                this.mainPanel.Controls.Remove(this.rightSidePanel);
+                this.mainPanel.Controls.Remove(this.rightSidePanelSplitter);
+                this.mainPanel.Controls.Add(this.bottomPanel);
+                this.mainPanel.Controls.Add(this.rightSidePanelSplitter);
+                this.mainPanel.Controls.Add(this.rightSidePanel);
+            }
+            this.chartPanelSplitter.Visible = false;
+            this.vertSplitter.Expanded = false;
+
+            this.Model = new FovImportRecipe() { Name = "Fov Import Recipe" };
+
+            this.fovIOPanel.ParametersChanged += new EventHandler(this.importParametersChanged);
+            this.fovIOPanel.sortChoiceComboBox.SelectedIndexChanged += new EventHandler(this.sortChoiceChanged);
+            this.fovIOPanel.addButton.Click += new EventHandler(this.addButton_Click);
+            this.fovIOPanel.clearButton.Click += new EventHandler(this.clearButton_Click);
+            this.fovIOPanel.pathListBox.DragEnter += new DragEventHandler(this.HandlePathListBoxDragEnter);
+            this.fovIOPanel.pathListBox.DragDrop += new DragEventHandler(this.HandlePathListBoxDragDrop);
+            this.fovIOPanel.pathListBox.KeyUp += new KeyEventHandler(this.HandlePathListBoxKeyUp);
+            foreach (ButtonBase option in new ButtonBase[] { optionsPanel.loadListRadioButton, optionsPanel.loadMovieOverTRadioButton,
+                optionsPanel.loadMovieOverZRadioButton, optionsPanel.load3DMovieRadioButton, optionsPanel.useFolderNameCheckBox,
+                optionsPanel.allChannelsCheckBox, optionsPanel.executeRecipeAfterLoading })
+            {
+                if (option is RadioButton) ((RadioButton)option).CheckedChanged += new EventHandler(this.importParametersChanged);
+                else ((CheckBox)option).CheckedChanged += new EventHandler(this.importParametersChanged);
+            }
+
+            base.EndUpdate();
+
+            this.viewer.TabItemRenamed += new EventHandler<ChannelMaskRenameEventArgs>(viewerPanel_TabItemRenamed);
+        }
+
+        public FovImportFrame(FovImportRecipe recipe) : this()
         {
             // Clone the incoming recipe before the Model setter runs, so the clone keeps the
             // channel table as it was when the dialog opened. CancelUnsavedChanges restores from
