@@ -226,19 +226,20 @@ namespace DravoNia.Imaging
         }
 
         /// <summary>
-        /// values[sample, frame, measure]: the series of each measure for each sample, over
-        /// ranges[sample] (or the last range given for the rest).
+        /// values[sample + 1, frame, measure]: the series of each measure for each sample, over
+        /// ranges[sample] (or the last range given for the rest); row 0 is left unused, as the
+        /// callers fill rows 1..n for ids[0..n-1].
         /// </summary>
         public void AddSeries(string[] names, int[] ids, ZTRange[] ranges, double[,,] values, bool replace)
         {
-            for (int s = 0; s < ids.Length; s++)
+            for (int s = 0; s < ids.Length && s + 1 < values.GetLength(0); s++)
             {
                 ZTRange range = ranges[Math.Min(s, ranges.Length - 1)];
                 int frames = Math.Min(values.GetLength(1), range == null ? values.GetLength(1) : range.Count);
                 for (int n = 0; n < names.Length; n++)
                 {
                     var series = new double[frames];
-                    for (int f = 0; f < frames; f++) series[f] = values[s, f, n];
+                    for (int f = 0; f < frames; f++) series[f] = values[s + 1, f, n];
                     AddSeries(names[n], ids[s], range, series, replace);
                 }
             }

@@ -126,11 +126,11 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
                 }
             }
 
-            // DataManager.AddSeries reads values[sample, frame, measure] for ids[sample]; the columns are per label.
-            double[,,] data = new double[primaryObjSet.Length, 1, names.Count];
+            // DataManager.AddSeries reads values[sample + 1, frame, measure] for ids[sample]; the columns are per label.
+            double[,,] data = new double[primaryObjSet.Length + 1, 1, names.Count];
             for (int s = 0; s < primaryObjSet.Length; s++)
                 for (int j = 0; j < names.Count; j++)
-                    data[s, 0, j] = primaryObjSet[s].Label >= 0 && primaryObjSet[s].Label < columns[j].Length ? columns[j][primaryObjSet[s].Label] : double.NaN;
+                    data[s + 1, 0, j] = primaryObjSet[s].Label >= 0 && primaryObjSet[s].Label < columns[j].Length ? columns[j][primaryObjSet[s].Label] : double.NaN;
             // Derived measurements read the values per label (row 0: background).
             double[,,] byLabel = new double[objectCount + 1, 1, names.Count];
             for (int label = 0; label <= objectCount; label++)

@@ -69,9 +69,9 @@ namespace ValbeVio.SVMeasurement.Recipes
                         double mean = count > 0 ? total / count : 0;
                         double sd = count > 0 ? Math.Sqrt(Math.Max(0, squares / count - mean * mean)) : 0;
                         double[] values = { mean, total, count > 0 ? min : 0, count > 0 ? max : 0, sd };
-                        double[,,] data = new double[1, 1, values.Length];
+                        double[,,] data = new double[2, 1, values.Length];
                         for (int k = 0; k < values.Length; k++)
-                            data[0, 0, k] = values[k];
+                            data[1, 0, k] = values[k];
                         DataManager.Instance.AddSeries(names, new[] { fieldID },
                             new[] { DataManager.GetSingleFrameRange(z, t) }, data, false);
                     }
