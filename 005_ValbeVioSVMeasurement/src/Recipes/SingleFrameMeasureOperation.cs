@@ -5,8 +5,6 @@ using FENDEVO;
 using DravoNia.Imaging;
 using System.Collections.Generic;
 using DravoNia.Utility;
-using SVName = global::SVCell.Name;
-using SVSpec = global::SVCell.Spec;
 using DravoNia.Measurement.FeatureCalculation;
 using System.Linq;
 using ValbeVio.MainGUI;
@@ -341,7 +339,7 @@ namespace ValbeVio.SVMeasurement.Recipes
             
             SVConnComponentsResult primaryCCRst = null;
             SVRowWiseImage primaryCCLblMsk = null;
-            MaskConversion.LabelObjectMask(primaryMsk, z, t, out primaryCCRst, out primaryCCLblMsk);
+            MaskConversion.LabelObjectMask(primaryMsk, z, t, ref primaryCCRst, ref primaryCCLblMsk);
             labeledMasks[primaryMaskName] = primaryCCLblMsk;
             labeledMaskNames[primaryMaskName] = primaryMsk.Name;
 

@@ -527,18 +527,18 @@ namespace ValbeVio.SVMeasurement.Views
 				int widthDelta = (int)Math.Floor((configPictureBox.Width - (scaleFactor * maskSize.Width)) / 2);
 
 				boxCoord.X -= widthDelta;
-				imageLoc = DrawUtil.ScaleBack(boxCoord, scaleFactor);
+				imageLoc = DrawUtil.ScaleBack(boxCoord, scaleFactor, DravoNia.Utility.Rounding.Default);
 
 				// maskDest is recomputed on every sense so the paint handler draws the overlay
 				// exactly where the hit test maps the mouse.
-				maskDest = new Rectangle(new Point(widthDelta, 0), DrawUtil.Scale(mask.Size, scaleFactor));
+				maskDest = new Rectangle(new Point(widthDelta, 0), DrawUtil.Scale(mask.Size, (double)scaleFactor));
 			}
 			else
 			{
 				boxCoord.Y -= heightDelta;
-				imageLoc = DrawUtil.ScaleBack(boxCoord, scaleFactor);
+				imageLoc = DrawUtil.ScaleBack(boxCoord, scaleFactor, DravoNia.Utility.Rounding.Default);
 
-				maskDest = new Rectangle(new Point(0, heightDelta), DrawUtil.Scale(mask.Size, scaleFactor));
+				maskDest = new Rectangle(new Point(0, heightDelta), DrawUtil.Scale(mask.Size, (double)scaleFactor));
 			}
 
 			// Points outside the mask image, including the letterbox margins, report 0 so nothing

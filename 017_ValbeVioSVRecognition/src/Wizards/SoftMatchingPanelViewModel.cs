@@ -8,8 +8,6 @@ using System.Windows.Media;
 using System.Windows.Forms;
 using Microsoft.Windows.Controls;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Cells;
-using ValbeVio.MainGUI.Dialogs;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
@@ -26,7 +24,7 @@ using Image = System.Drawing.Image;
 using MessageBox = Microsoft.Windows.Controls.MessageBox;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 using Point = System.Drawing.Point;
-using ValbeVio.MainGUI.Views.Controls;
+using SoftMatchingRegionType = ValbeVio.SVRecognition.DataModels.SoftMatchingRegionType;
 
 
 namespace ValbeVio.SVRecognition.Wizards
