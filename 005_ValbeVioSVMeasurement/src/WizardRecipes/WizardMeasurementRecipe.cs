@@ -21,6 +21,7 @@ using System.Xml.Serialization;
 using ValbeVio.SVMeasurement.Recipes;
 using ValbeVio.SVMeasurement.MeasurementOperations;
 using ValbeVio.LicenseControl;
+using ObjectManager = ValbeVio.MainGUI.ObjectManager;
 namespace ValbeVio.SVMeasurement.WizardRecipes
 {
   [Serializable()]
@@ -959,7 +960,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
         double[] values = null;
         if (measureValues.TryGetValue(name, out values))
         {
-          MeasureInfo info = DataManager.Instance.AddSeries(name, fieldID, range, values, true);
+          Measure info = DataManager.Instance.AddSeries(name, fieldID, range, values, true);
           info.ForFovs = true; // This is a Field measure
         }
       }
