@@ -103,7 +103,7 @@ namespace SVCell.ZenreRo.Neuron {
         [Conditional("DEBUG")]
         private static void CheckInput(BoutonWrapper wrapper) {
 #if (DEBUG)
-            if (wrapper.ActiveZones.Count > 0) {
+            if (wrapper.ActiveZones.Length > 0) {
                 List<ActiveZoneWrapper> activeZones
                     = wrapper.ActiveZones.ToList();
 

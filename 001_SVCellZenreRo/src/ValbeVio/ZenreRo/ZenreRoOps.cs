@@ -14,7 +14,6 @@ using System.Drawing.Imaging;
 
 using DravoNia.Imaging;
 using DravoNia.Modeling;
-using DravoNia.Modeling.Config;
 using DravoNia.Modeling.Documentation;
 using DravoNia.Utility;
 using ValbeVio;
