@@ -18,6 +18,10 @@ namespace ValbeVio.Tests.MainGUI
 		public void AcceptedSettingIsSavedAndReloaded()
 		{
 			MainWindow.Get();
+			// This start's settings file (another test may have put a settings store of its own in place).
+			string file = System.IO.Path.Combine(MainWindow.Dir, "config", "settings.xml");
+			new DravoNia.Utility.ConfigurationManager(file);
+			new Settings.GeneralConfigurator();
 			var page = new AdvancedSettingsPanel();
 			ConfigurationEditor.AddPanel(page);
 			bool before = Settings.ForceNameAsFile;
@@ -31,7 +35,7 @@ namespace ValbeVio.Tests.MainGUI
 
 			// Next start: the settings file is read again and the configurator takes its values.
 			Settings.ForceNameAsFile = before;
-			new DravoNia.Utility.ConfigurationManager(System.IO.Path.Combine(GlobalInfo.ConfigPath, "settings.xml"));
+			new DravoNia.Utility.ConfigurationManager(file);
 			new Settings.GeneralConfigurator();
 			Assert.Equal(!before, Settings.ForceNameAsFile);
 		}

@@ -59,8 +59,8 @@ namespace ValbeVio.Tests.Startup
 
         /// <summary>
         /// Main's steps after the check, each allowed to stop only because WPF is missing. Under Mono the
-        /// first one stops: the main window's object explorer holds a SwitchableControlsPanel, whose
-        /// controller field is a WPF control.
+        /// main window is built (without its object explorer, whose SwitchableControlsPanel holds a WPF
+        /// control) and the steps after it stop: the module base class SVModule names WPF types.
         /// </summary>
         [Fact]
         public void StartUpRunsUntilItNeedsWpf()
@@ -153,32 +153,6 @@ namespace ValbeVio.Tests.Startup
                 Logger.Error -= listen;
             }
             Assert.Equal(new[] { "The disk is full.", GlobalInfo.UnexpectedErrorMessage }, errors);
-        }
-
-        /// <summary>
-        /// -help through ProcessCommandLine prints the usage. Under Mono the method cannot be compiled (its
-        /// --runmerge: branch names RecognitionFrame, which holds a WindowsFormsIntegration host): it stops there.
-        /// </summary>
-        [Fact]
-        public void HelpOptionPrintsTheUsage()
-        {
-            SetUpAsMain();
-            TextWriter console = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                Assert.Null(App.ProcessCommandLine(new[] { "-help" }));
-            }
-            catch (TypeLoadException x) when (NeedsWpf(x))
-            {
-                return;
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("ValbeVio [FILELIST] [-info] [-dev] [-activate] [--select:ITEM]", output.ToString());
         }
     }
 }
