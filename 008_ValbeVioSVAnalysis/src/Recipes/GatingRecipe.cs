@@ -4,7 +4,6 @@ using DravoNia.Modeling;
 using DravoNia.Recipe;
 using DravoNia.Utility;
 using System.Runtime.Serialization;
-using DravoNia.Recipe.Standard;
 using System.Collections;
 
 namespace ValbeVio.SVAnalysis.Recipes

@@ -23,13 +23,13 @@ namespace SVCell.CyriRex
 	using SVCell.CyriRex.Views;
 	using ValbeVio.MainGUI.Modules;
 	using ValbeVio.MainGUI.DotNetBar;
-	using ValbeVio.MainGUI.ApplicationStateModel;
 	using ValbeVio.MainGUI.Utility;
 	using ValbeVio.MainGUI;
 	using ValbeVio.MainGUI.Configuration;
 	using ValbeVio.MainGUI.Views.Imaging;
 	using ValbeVio.MainGUI.Views;
 	using ValbeVio.LicenseControl;
+	using MainGUI = ValbeVio.MainGUI;
     using DevComponents.DotNetBar;
     using DravoNia.Recipe.Interface;
     using DravoNia.Recipe.Models;

@@ -5,10 +5,7 @@ using System.Windows.Forms;
 using SVCell.CyriRex.Recipes;
 using DravoNia.Modeling;
 using DravoNia.Mining;
-using DravoNia.Mining.Components;
-using DravoNia.Mining.RTreeFramework;
 using DravoNia.Recipe;
-using DravoNia.Utility.Configurations;
 using DravoNia.Utility;
 using DravoNia.Imaging;
 

@@ -15,8 +15,8 @@ using DravoNia.Utility;
 using DRAREMEX.MachineLearningWrapper;
 using DRAREMEX.ClassifierToolWrapper;
 using ValbeVio.LicenseControl;
-using SVCell.CyriRex.Trainer;
 
+using MainGUI = ValbeVio.MainGUI;
 namespace SVCell.CyriRex.Recipes
 {
     /// <summary>

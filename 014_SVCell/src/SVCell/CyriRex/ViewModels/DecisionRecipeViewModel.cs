@@ -2,8 +2,6 @@ using SVCell.CyriRex.Recipes;
 using DravoNia.Imaging;
 using DravoNia.Mining;
 using DravoNia.Modeling;
-using DravoNia.Presentation;
-using DravoNia.Presentation.Wizards;
 using DravoNia.Recipe;
 
 namespace SVCell.CyriRex.ViewModels

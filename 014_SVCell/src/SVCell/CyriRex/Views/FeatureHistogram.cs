@@ -6,10 +6,8 @@ using DevComponents.DotNetBar;
 using DevComponents.DotNetBar.Charts;
 
 using DravoNia.Mining;
-using DravoNia.Mining.Metrics;
 using DravoNia.Utility;
 
-using DWFLabelFeatureExtract;
 
 namespace SVCell.CyriRex.Views
 {

@@ -1,28 +1,16 @@
 using System;
 using System.Windows.Forms;
 
-using DravoNia.Modeling.Common;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Mining;
-using DravoNia.Presentation;
-using DravoNia.Support;
-using DravoNia.Support.Toolbars;
-using DravoNia.Foundation.Geometry;
 using DravoNia.Imaging.Codecs;
 
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.MainGUI.Views.Support;
-using ValbeVio.MainGUI.Views.Wizards;
-using SVCell.Foundation.Controls;
-using SVCell.Foundation.Views;
-using ValbeVio.MainGUI.Views.Controls;
 using ValbeVio.MainGUI.ViewModels;
-using ValbeVio.MainGUI.ViewModels.Imaging.Toolbars;
-using SVCell.CyriRex.Controls;
+using ValbeVio.CyriRex.Controls;
 using SVCell.CyriRex.Recipes;
-using ValbeVio.Presentation.Dialogs.Features;
 
 
 namespace SVCell.CyriRex.Views

@@ -7,6 +7,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
+using MainGUI = ValbeVio.MainGUI;
 namespace SVCell.CyriRex.Views
 {
     public class RTreeSelectionEventArgs1 : EventArgs

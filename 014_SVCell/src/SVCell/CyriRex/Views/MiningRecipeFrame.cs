@@ -3,7 +3,6 @@ using DRAREMEX;
 using DRAREMEX.ClassifierToolWrapper;
 using DRAREMEX.MachineLearningWrapper;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Main_GUI_Components.Forms;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Properties;
 using ValbeVio.MainGUI.Utility;
@@ -12,16 +11,12 @@ using ValbeVio.MainGUI.ViewModels.UIViewModels;
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
 using SVCell.CyriRex.Utility;
-using SVCell.CyriRex.Views.Renderers;
 using DravoNia;
 using DravoNia.Imaging;
-using DravoNia.Imaging.Measure;
-using DravoNia.Measure;
 using DravoNia.Mining.RTree;
 using DravoNia.Mining.RTree.Objects;
 using DravoNia.Modeling;
 using DravoNia.Recipe;
-using DravoNia.System;
 using DravoNia.Utility;
 using System;
 using System.Collections;
@@ -31,6 +26,7 @@ using System.Linq;
 using System.Windows.Forms;
 using SVCell.CyriRex.Properties;
 
+using MainGUI = ValbeVio.MainGUI;
 namespace SVCell.CyriRex.Views
 {
     public class MiningRecipeFrame : RecipeFrame

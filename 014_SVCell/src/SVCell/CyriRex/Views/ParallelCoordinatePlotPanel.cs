@@ -17,13 +17,11 @@ using DravoNia.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Recipe;
 using DravoNia.Utility;
-using DravoNia.Recipe.HighLevel;
 using DravoNia.Mining;
 using DravoNia.Mining.RTree.Objects;
 
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Utility;
-using ValbeVio.MainGUI.ConfigParams;
 using ValbeVio.MainGUI.Plots;
 using SVCell.CyriRex.Properties;
 

@@ -10,6 +10,7 @@ using DravoNia.Modeling;
 using DravoNia.Mining.RTree.Objects;
 using ValbeVio.MainGUI;
 
+using MainGUI = ValbeVio.MainGUI;
 namespace SVCell.CyriRex.Views
 {
     public class RTreeParameterForm : System.Windows.Forms.Form

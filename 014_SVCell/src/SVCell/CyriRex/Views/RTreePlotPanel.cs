@@ -1,10 +1,10 @@
 namespace SVCell.CyriRex.Views
 {
     using DevComponents.DotNetBar;
-    using MainGUI;
-    using MainGUI.DotNetBar;
-    using MainGUI.Utility;
-    using MainGUI.Views;
+    using ValbeVio.MainGUI;
+    using ValbeVio.MainGUI.DotNetBar;
+    using ValbeVio.MainGUI.Utility;
+    using ValbeVio.MainGUI.Views;
     using DravoNia.Imaging;
     using DravoNia.Mining.RTree.Objects;
     using DravoNia.Modeling;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using DravoNia.Recipe;
-using ValbeVio.CyriRex.Recipes;
+using SVCell.CyriRex.Recipes;
 using DravoNia.Utility;
 
 namespace ValbeVio.CyriRex.Controls

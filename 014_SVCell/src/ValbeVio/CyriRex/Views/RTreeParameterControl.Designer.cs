@@ -1,4 +1,4 @@
-namespace ValbeVio.CyriRex.Views
+namespace SVCell.CyriRex.Views
 {
     partial class RTreeParameterControl
     {

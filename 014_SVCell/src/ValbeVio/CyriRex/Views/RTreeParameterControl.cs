@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace ValbeVio.CyriRex.Views
+namespace SVCell.CyriRex.Views
 {
     public partial class RTreeParameterControl : UserControl
     {

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using DravoNia.Modeling.Documentation;
 
-namespace ValbeVio.CyriRex.Views
+namespace SVCell.CyriRex.Views
 {
     [SpecAttribute(2654)]
     public class RTreeParameterPanel : UserControl

@@ -4,7 +4,7 @@ using System.Drawing;
 
 using DravoNia.Mining.RTree.Objects;
 
-namespace ValbeVio.CyriRex.Views
+namespace SVCell.CyriRex.Views
 {
     /// <summary>
     /// This module implements the plotting of the Rtree nodes.
