@@ -4118,7 +4118,8 @@ namespace DravoNia.Mining.RTree.Objects
 		{
 			THRESHOLDING,
 			FISHER_LINEAR,
-			BAYES_QUADRATIC
+			BAYES_QUADRATIC,
+			OverlapAllMinimum
 		}
 		private int treeDepth;
 		private int maxTreeDepth;
@@ -4131,7 +4132,9 @@ namespace DravoNia.Mining.RTree.Objects
 		public enum CriteriaType_e
 		{
 			MAXIMUM_ENTROPY,
-			MINIMUM_ERROR
+			MINIMUM_ERROR,
+			Gini,
+			CategoryOccurrences
 		}
 
 		// used for top level class labels and class names

@@ -30,6 +30,8 @@ namespace SVCell.CyriRex
 	using ValbeVio.MainGUI.Views;
 	using ValbeVio.LicenseControl;
 	using MainGUI = ValbeVio.MainGUI;
+	using static ValbeVio.MainGUI.ApplicationStateModel;
+	using ClassifierToolWrapper = DRAREMEX.ClassifierToolWrapper;
     using DevComponents.DotNetBar;
     using DravoNia.Recipe.Interface;
     using DravoNia.Recipe.Models;
@@ -1572,7 +1574,7 @@ namespace SVCell.CyriRex
 		private static bool ApplyRTreeOnObjects( ArrayList selFOVs, DecisionRecipe recipe,
 			ref ArrayList classfiedSubsets, bool makeSubset, bool makeLabeledMask, IJobController controller, ZTRange recipeTRange )
 		{
-			if (recipe.ClassifierType == ClassifierType.Crispy)
+			if (recipe.ClassifierType == ClassifierType.RTree)
 			{
 				return applyRTree(selFOVs, recipe, ref classfiedSubsets, makeSubset, makeLabeledMask, controller, recipeTRange);
 			}
@@ -3321,7 +3323,7 @@ namespace SVCell.CyriRex
 				{
 					for( int t = 0; t < fov.BaseSpan && !foundFeatures; t++ )
 					{
-						HashSet<Feature> objs = fov.GetPrimaryObjects( z, t );
+						HashSet<Feature> objs = fov.GetPrimaryObjects( z, t, false );
 
 						if( objs != null && objs.Count > 0 )
 						{
@@ -3991,7 +3993,7 @@ namespace SVCell.CyriRex
 				for( i = 0; i < srcSeriesMeasures.Length; i++ )
 				{
 					srcValues = DataManager.Instance.GetSeries(
-						srcSeriesMeasures[i], srcTrajID, ref srcRange );
+						srcSeriesMeasures[i], srcTrajID, out srcRange );
 
 					DataManager.Instance.AddSeries( srcSeriesMeasures[i],
 						newTrajID, srcRange, srcValues );

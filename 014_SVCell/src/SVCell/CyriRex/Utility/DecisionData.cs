@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using DRAREMEX;
+using ClassifierToolWrapper = DRAREMEX.ClassifierToolWrapper;
 using SVCell.CyriRex.Recipes;
 using DravoNia.Imaging;
 using DravoNia.Mining.RTree.Objects;

@@ -25,6 +25,12 @@ namespace SVCell.CyriRex.Views
 
 	  private System.ComponentModel.IContainer components = null;
 
+	  /// <summary>The recipe changed: the frame is rebuilt from it.</summary>
+	  protected void HandleObjectUpdated(object sender, EventArgs e)
+	  {
+		((IView)this).UpdateView();
+	  }
+
 	  public override IModel Model
 	  {
 		get

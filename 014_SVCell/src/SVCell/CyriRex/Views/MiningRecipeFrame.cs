@@ -268,7 +268,7 @@ namespace SVCell.CyriRex.Views
                         aLabelMgr.LabelTmpl = theRecipe.Template;
                         if (dataSmps.Count > 0)
                         {
-                            ICollection<IModel> objs = aField.GetPrimaryObjects();
+                            IEnumerable<IModel> objs = aField.GetPrimaryObjects();
                             foreach (RTreeDataSample aDataSmp in dataSmps)                                   
                             {
                                 foreach (IModel obj in objs)
@@ -449,7 +449,7 @@ namespace SVCell.CyriRex.Views
 
                         if (dataSmps.Count > 0)
                         {
-                            ICollection<IModel> objs = aField.GetPrimaryObjects();
+                            IEnumerable<IModel> objs = aField.GetPrimaryObjects();
 
                             foreach (RTreeDataSample aDataSmp in dataSmps)
                             {
@@ -565,6 +565,12 @@ namespace SVCell.CyriRex.Views
                     ValbeVio.MainGUI.MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.IgnoreObjectsRegistered = false;
                 }
             }
+        }
+
+        /// <summary>The recipe changed: the frame is rebuilt from it.</summary>
+        protected void HandleObjectUpdated(object sender, EventArgs e)
+        {
+            ((IView)this).UpdateView();
         }
 
         private void MiningRecipeFrame_LoadTrainingImageClick(object sender, EventArgs e)
@@ -841,7 +847,7 @@ namespace SVCell.CyriRex.Views
             int minCategoryIndex = 0;
             double maxCategoryErrorRatio = 0;
             double minSplitImpurityDecrease = 0;
-            RTree.RuleType_e ruleType = RTree.RuleType_e.Threshold;
+            RTree.RuleType_e ruleType = RTree.RuleType_e.THRESHOLDING;
             RTree.CriteriaType_e criteriaType = RTree.CriteriaType_e.Gini;
 
             parameterPanel.GetParameters(ref minCategoryIndex, ref numCategories, ref minLeafNodeSize, ref maxCategoryErrorRatio, ref minSplitImpurityDecrease);
@@ -933,7 +939,7 @@ namespace SVCell.CyriRex.Views
             double maxCategoryErrorRatio = 0;
             double minSplitImpurityDecrease = 0;
 
-            RTree.RuleType_e ruleType = RTree.RuleType_e.Threshold;
+            RTree.RuleType_e ruleType = RTree.RuleType_e.THRESHOLDING;
             RTree.CriteriaType_e criteriaType = RTree.CriteriaType_e.Gini;
             parameterPanel.GetParameters(ref minCategoryIndex, ref numCategories, ref minLeafNodeSize, ref maxCategoryErrorRatio, ref minSplitImpurityDecrease);
             // reconstruct  dt
@@ -1068,7 +1074,7 @@ namespace SVCell.CyriRex.Views
             int minCategoryIndex = 0;
             double maxCategoryErrorRatio = 0;
             double minSplitImpurityDecrease = 0;
-            RTree.RuleType_e ruleType = RTree.RuleType_e.Threshold;
+            RTree.RuleType_e ruleType = RTree.RuleType_e.THRESHOLDING;
             RTree.CriteriaType_e criteriaType = RTree.CriteriaType_e.Gini;
 
             parameterPanel.GetParameters(ref minCategoryIndex, ref numCategories, ref minLeafNodeSize, ref maxCategoryErrorRatio, ref minSplitImpurityDecrease);
@@ -1772,10 +1778,10 @@ namespace SVCell.CyriRex.Views
             int iCategory;
 
             // set classification labels
-            foreach (ObjectLabel aLabel in labelMgrControl.Labels)
+            foreach (ObjectLabel label in labelMgrControl.Labels)
             {
-                aClassifierClass = new Class(aLabel.Name);
-                iCategory = (recipe == null || recipe.Template == null) ? 0 : recipe.Template.GetLabelIndex(aLabel.Name);                
+                aClassifierClass = new Class(label.Name);
+                iCategory = (recipe == null || recipe.Template == null) ? 0 : recipe.Template.GetLabelIndex(label.Name);                
                 classes[iCategory] = aClassifierClass;
             }
             

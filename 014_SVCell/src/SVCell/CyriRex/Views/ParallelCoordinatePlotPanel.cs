@@ -615,7 +615,7 @@ namespace SVCell.CyriRex.Views
 			for (int i = 0; i < theNumNodeSamples; i++)
 			{
 				DataRow theDataRow					= theSampleInfoTbl.Rows[(int)this.sampleIndexArray[i]];
-				theSampleLabel[i]					= (int)dataSet[RTreeDataSet.Index.Label, (int)this.sampleIndexArray[i]];
+				theSampleLabel[i]					= (int)dataSet[RTreeDataSet.Index.LabelValue, (int)this.sampleIndexArray[i]];
 				tmpArray.Add(theSampleLabel[i]);
 			}
 
@@ -1607,7 +1607,7 @@ namespace SVCell.CyriRex.Views
 			}
 
 			string featName					= (string)
-				dataSourceDataSet[RTreeDataSet.Index.FeatureName, i];
+				dataSourceDataSet[RTreeDataSet.Index.NameOfFeature, i];
 
 			HistogramPlot theHistPlot		= new HistogramPlot();
 			theHistPlot.Chart.Legend.Enabled		= true;
