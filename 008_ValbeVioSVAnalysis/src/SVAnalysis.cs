@@ -32,6 +32,7 @@ using DravoNia.Recipe;
 using DravoNia.Utility;
 using DravoNia.Utility.Job;
 using Image = DravoNia.Imaging.Image;
+using Action = System.Action;
 
 namespace ValbeVio.SVAnalysis
 {
@@ -1370,7 +1371,7 @@ namespace ValbeVio.SVAnalysis
                     andGroup.Add(rules[i]);
                     i++;
                 }
-                while (i < rules.Count && rules[i].CompoundOp == GatingRule.CompoundType.And);
+                while (i < rules.Count && rules[i].CompoundOp == GatingCompoundOp.And);
 
                 andRuleGroups.Add(andGroup);
             }
@@ -1861,7 +1862,7 @@ namespace ValbeVio.SVAnalysis
                     andGroup.Add(recipe.GatingRules[i]);
                     i++;
                 }
-                while (i < recipe.GatingRules.Count && recipe.GatingRules[i].CompoundOp == GatingRule.CompoundType.And);
+                while (i < recipe.GatingRules.Count && recipe.GatingRules[i].CompoundOp == GatingCompoundOp.And);
 
                 andRuleGroups.Add(andGroup);
             }
@@ -2195,7 +2196,7 @@ namespace ValbeVio.SVAnalysis
                     andGroup.Add(recipe.GatingRules[i]);
                     i++;
                 }
-                while (i < recipe.GatingRules.Count && recipe.GatingRules[i].CompoundOp == GatingRule.CompoundType.And);
+                while (i < recipe.GatingRules.Count && recipe.GatingRules[i].CompoundOp == GatingCompoundOp.And);
 
                 andRuleGroups.Add(andGroup);
             }

@@ -1,4 +1,5 @@
 using System;
+using Action = System.Action;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
