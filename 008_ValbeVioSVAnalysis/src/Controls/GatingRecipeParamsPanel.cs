@@ -748,29 +748,29 @@ namespace ValbeVio.SVAnalysis.Controls
         {
             // Maps a rule criterion to the comparison type used by the scatter plot link; unknown
             // criteria give NONE.
-            GatingComparisonType type = GatingComparisonType.NONE;
+            GatingComparisonType type = GatingComparisonType.None;
             switch (Criteria)
             {
                 case GatingFilterCriteria.IsEqual:
-                    type = GatingComparisonType.EQUALTO;
+                    type = GatingComparisonType.Equal;
                     break;
                 case GatingFilterCriteria.IsNotEqual:
-                    type = GatingComparisonType.NOTEQUALTO;
+                    type = GatingComparisonType.NotEqual;
                     break;
                 case GatingFilterCriteria.IsLessThan:
-                    type = GatingComparisonType.LESSTHAN;
+                    type = GatingComparisonType.LessThan;
                     break;
                 case GatingFilterCriteria.IsGreaterThan:
-                    type = GatingComparisonType.GREATERTHAN;
+                    type = GatingComparisonType.GreaterThan;
                     break;
                 case GatingFilterCriteria.IsBetween:
-                    type = GatingComparisonType.BETWEEN;
+                    type = GatingComparisonType.Between;
                     break;
                 case GatingFilterCriteria.IsNotBetween:
-                    type = GatingComparisonType.NOTBETWEEN;
+                    type = GatingComparisonType.NotBetween;
                     break;
                 default:
-                    type = GatingComparisonType.NONE;
+                    type = GatingComparisonType.None;
                     break;
             }
 
@@ -867,7 +867,7 @@ namespace ValbeVio.SVAnalysis.Controls
                 }
                 // The upper limit comes from the plot only for BETWEEN; for other comparisons it
                 // is left as it is.
-                if (e.XAxisRule.GatingType == GatingComparisonType.BETWEEN && xAxisRulePanel.UpperLimit != e.XAxisRule.UpperLimit)
+                if (e.XAxisRule.GatingType == GatingComparisonType.Between && xAxisRulePanel.UpperLimit != e.XAxisRule.UpperLimit)
                 {
                     xAxisRulePanel.UpperLimit = e.XAxisRule.UpperLimit;
                 }
@@ -880,7 +880,7 @@ namespace ValbeVio.SVAnalysis.Controls
                     yAxisRulePanel.LowerLimit = e.YAxisRule.LowerLimit;
                 }
 
-                if (e.YAxisRule.GatingType == GatingComparisonType.BETWEEN && yAxisRulePanel.UpperLimit != e.YAxisRule.UpperLimit)
+                if (e.YAxisRule.GatingType == GatingComparisonType.Between && yAxisRulePanel.UpperLimit != e.YAxisRule.UpperLimit)
                 {
                     yAxisRulePanel.UpperLimit = e.YAxisRule.UpperLimit;
                 }
