@@ -339,7 +339,7 @@ namespace ValbeVio.SVAnalysis
                 GatingRecipeParamsPanel gatingParams = rf.ConfigTabControl as GatingRecipeParamsPanel;
                 if (gatingParams != null)
                 {
-                    rf.VisibleMainTab = RecognitionFrame.MainTab.CreateTeachingData;
+                    rf.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     gatingParams.LinkToScatterPlot();
                 }
                 else
@@ -403,7 +403,7 @@ namespace ValbeVio.SVAnalysis
                     // another handler to the linker.
                     rf.gatingRuleLinker.GatingRangeChanged += gatingParams.HandleGatingRangeChanged;
                     rf.ConfigTabControl = gatingParams;
-                    rf.VisibleMainTab = RecognitionFrame.MainTab.CreateTeachingData;
+                    rf.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     // Remove before add so that handlers already attached are not attached twice.
                     gatingParams.GateButtonClicked -= gatingPanel_GateButtonClicked;
                     gatingParams.GateButtonClicked += gatingPanel_GateButtonClicked;
@@ -423,7 +423,7 @@ namespace ValbeVio.SVAnalysis
                     gatingParams.UnlinkToScatterPlot();
                 }
 
-                rf.VisibleMainTab = RecognitionFrame.MainTab.Viewer;
+                rf.VisibleMainTab = RecognitionFrame.MainTab.Images;
             }
         }
 
@@ -606,7 +606,7 @@ namespace ValbeVio.SVAnalysis
             RecognitionFrame rf = MainForm.Instance.ActiveMdiChild as RecognitionFrame;
             if (rf != null)
             {
-                rf.SetObjectColoring(ObjectColoringMode.Field, true);
+                rf.SetObjectColoring(ObjectColoringMode.ByFov, true);
             }
         }
 
@@ -615,7 +615,7 @@ namespace ValbeVio.SVAnalysis
             RecognitionFrame rf = MainForm.Instance.ActiveMdiChild as RecognitionFrame;
             if (rf != null)
             {
-                rf.SetObjectColoring(ObjectColoringMode.Subset, true);
+                rf.SetObjectColoring(ObjectColoringMode.BySubset, true);
             }
         }
 
@@ -693,7 +693,7 @@ namespace ValbeVio.SVAnalysis
             RecognitionFrame activeRf = MainForm.Instance.ActiveRecognitionFrame;
             if (activeRf != null)
             {
-                activeRf.FeatureColoring = (activeRf.FeatureColoring == FeatureColoringMode.Normal) ? FeatureColoringMode.ByLabel : FeatureColoringMode.Normal;
+                activeRf.FeatureColoring = (activeRf.FeatureColoring == FeatureColoringMode.None) ? FeatureColoringMode.ByLabel : FeatureColoringMode.None;
                 tbamm.SetItemCheckedState(casted, activeRf.FeatureColoring == FeatureColoringMode.ByLabel, false);
             }
         }
@@ -710,7 +710,7 @@ namespace ValbeVio.SVAnalysis
                 GatingRecipeParamsPanel gatingParams = rf.ConfigTabControl as GatingRecipeParamsPanel;
                 if (gatingParams != null)
                 {
-                    rf.VisibleMainTab = RecognitionFrame.MainTab.CreateTeachingData;
+                    rf.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     gatingParams.LinkToScatterPlot();
                 }
                 else
@@ -756,7 +756,7 @@ namespace ValbeVio.SVAnalysis
 
                     rf.gatingRuleLinker.GatingRangeChanged += gatingParams.HandleGatingRangeChanged;
                     rf.ConfigTabControl = gatingParams;
-                    rf.VisibleMainTab = RecognitionFrame.MainTab.CreateTeachingData;
+                    rf.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     gatingParams.GateButtonClicked -= gatingPanel_GateButtonClicked;
                     gatingParams.GateButtonClicked += gatingPanel_GateButtonClicked;
 
@@ -775,7 +775,7 @@ namespace ValbeVio.SVAnalysis
                     gatingParams.UnlinkToScatterPlot();
                 }
 
-                rf.VisibleMainTab = RecognitionFrame.MainTab.Viewer;
+                rf.VisibleMainTab = RecognitionFrame.MainTab.Images;
             }
         }
         private void SVInterface_RecipeExecuted(object sender, EventArgs e)
@@ -823,7 +823,7 @@ namespace ValbeVio.SVAnalysis
             {
                 // Destroy the Gating params panel.
                 rf.ConfigTabControl = null;
-                rf.VisibleMainTab = RecognitionFrame.MainTab.Viewer;
+                rf.VisibleMainTab = RecognitionFrame.MainTab.Images;
 
                 // Mark button state to unchecked.
                 ButtonItem gatingButton = tbamm.GetBarItem("GateByRules") as ButtonItem;

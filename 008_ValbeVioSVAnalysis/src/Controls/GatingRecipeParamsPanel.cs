@@ -939,7 +939,7 @@ namespace ValbeVio.SVAnalysis.Controls
             RecognitionFrame lifeTimeAnalyzer = this.FindForm() as RecognitionFrame;
             if (lifeTimeAnalyzer != null)
             {
-                lifeTimeAnalyzer.VisibleCornerControl = RecognitionFrame.CornerControl.Chart;
+                lifeTimeAnalyzer.VisibleCornerControl = RecognitionFrame.CornerControl.Charts;
                 lifeTimeAnalyzer.ActiveChartControl = lifeTimeAnalyzer.DotPlot;
             }
         }

@@ -28,6 +28,10 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         /// </summary>
         NonVolume = DXRenderer + MipView + GalleryView,
         NonGallery = DXRenderer + VolumeView + MipView,
-        AllViewModes = DXRenderer + VolumeView + GalleryView + MipView
+        AllViewModes = DXRenderer + VolumeView + GalleryView + MipView,
+        // Data states named by 008; they carry no view-mode flag, so such items are enabled in every mode.
+        DataOn = 64,
+        DataOnDataOnImageReady = 128,
+        DataLoaded = 256
     }
 }

@@ -66,5 +66,11 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         /// Marks an item nested under another toolbar item rather than a named tool.
         /// </summary>
         SubItem,
+        // Items of the mining (decision tree) frame, 014.
+        PerformLabeling, Measurements, Classification_CyriRex, Tracking, MiningReports, AlgBook,
+        FeatureSelection, RTreeDesign, ContingencyTable, ParallelPlot, SiftTable,
+        // Items of the analysis tool bar, 008.
+        MM_PopupContainer, MM_ShowThresholdOverlay, MM_ToggleObjectBoundary, MM_ToggleSelectedObjectBoundary,
+        MM_Gate, MM_GateByRules, MM_ShowLabeling, MM_BurnDownflistToPixels, MM_NukeAllMeasurements,
     }
 }

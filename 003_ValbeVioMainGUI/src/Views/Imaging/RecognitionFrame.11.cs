@@ -899,7 +899,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public enum CornerControl
         {
             None = 0,
-            RecipeApplyPanel, LUT, Charts, AnnotationsPanel, MeasurementAnnotationPanel, MaskEditPanel, EnhancementTool
+            RecipeApplyPanel, LUT, Charts, AnnotationsPanel, MeasurementAnnotationPanel, MaskEditPanel, EnhancementTool, OverviewMap
         }
 
         public struct DynamicCornerControl

@@ -3648,7 +3648,7 @@ namespace SVCell.CyriRex
 
 						if ((recFrame != null) && !recFrame.InvokeRequired)
 						{
-							recFrame.VisibleMainTab = RecognitionFrame.MainTab.Objects;
+							recFrame.VisibleMainTab = RecognitionFrame.MainTab.Data;
 						}
 					}
 				}

@@ -77,7 +77,7 @@ namespace SVCell.CyriRex.Views
 		this.paramsPanel = new FuzzyLogicPanel(theRecipe);
 		this.ConfigTabControl = this.paramsPanel as System.Windows.Forms.Control;
 		this.toolBarConfig = new string[] { "RecipeToolBar" };
-		this.VisibleMainTab = RecipeFrame.MainTab.TrainYellowTab | RecipeFrame.MainTab.DataTab | RecipeFrame.MainTab.ConfigTab;
+		this.VisibleMainTab = RecipeFrame.MainTab.Config;
 
 		return true;
 	  }

@@ -320,7 +320,7 @@ namespace SVCell.CyriRex.Views
 
                 DisplayContingencyTable(recipe.Tree);
 
-                VisibleMainTab = MainTab.Results;
+                VisibleMainTab = MainTab.Graph;
                 SwitchChart(contingencyTable);
             }
             
@@ -521,8 +521,8 @@ namespace SVCell.CyriRex.Views
                     base.Model = new FieldList(recipe.FovList);
                                                                        
                     // Apply the decision recipe
-                    CyriRex.Instance.Apply(recipe, FList.Fields.ToArray());
-                    UpdateView();
+                    CyriRex.Instance.Apply(recipe, FList.Fields.ToArray(), false, new DummyJobController(), new System.ComponentModel.CancelEventArgs());
+                    ((IView)this).UpdateView();
                     
                     // The three handlers of the ZoomToAll call invalidate images or labels and cause loading/calc of new
                     //  images (stained images).                    
@@ -545,7 +545,7 @@ namespace SVCell.CyriRex.Views
                     {
                         DisplayContingencyTable(recipe.Tree);
 
-                        VisibleMainTab = MainTab.Results;
+                        VisibleMainTab = MainTab.Graph;
                         SwitchChart(contingencyTable);
                     }
 
@@ -719,7 +719,7 @@ namespace SVCell.CyriRex.Views
             if (!CreateRegulationTree(this.FList, maxTreeDepth, doFeatureSelect, allowOneSamplePerNode))
                 return false;
 
-            ValbeVio.MainGUI.Modules.SVModule.ApplyByOwner(recipe, this.FList.Fields.ToArray(), true, controller);            
+            ValbeVio.MainGUI.Modules.SVModule.ApplyByOwner(recipe, this.FList.Fields.ToArray(), true, controller, null);            
             return true;
         }
 
@@ -744,7 +744,7 @@ namespace SVCell.CyriRex.Views
             if (!UpdateRegulationTree(this.FList, maxTreeDepth, doFeatureSelect))
                 return false;
 
-            ValbeVio.MainGUI.Modules.SVModule.ApplyByOwner(recipe, this.FList.Fields.ToArray(), true, controller);
+            ValbeVio.MainGUI.Modules.SVModule.ApplyByOwner(recipe, this.FList.Fields.ToArray(), true, controller, null);
 
             return true;
         }
@@ -875,7 +875,7 @@ namespace SVCell.CyriRex.Views
 
             DisplayContingencyTable(dTree);
 
-            VisibleMainTab = MainTab.Results;
+            VisibleMainTab = MainTab.Graph;
             SwitchChart(contingencyTable);
 
             return true;
@@ -962,7 +962,7 @@ namespace SVCell.CyriRex.Views
         
             DisplayContingencyTable(dTree);
 
-            VisibleMainTab = MainTab.Results;
+            VisibleMainTab = MainTab.Graph;
             SwitchChart(contingencyTable);
 
             return true;
@@ -1099,7 +1099,7 @@ namespace SVCell.CyriRex.Views
             
             DisplayContingencyTable(dTree);
 
-            VisibleMainTab = MainTab.Results;
+            VisibleMainTab = MainTab.Graph;
             SwitchChart(contingencyTable);
 
             return true;
@@ -1198,7 +1198,7 @@ namespace SVCell.CyriRex.Views
             // change the lock icon to unlock icon(for measurements)
             if (TogglePerformLabelingSelected)
                 TogglePerformLabelingSelected = false;
-            SetObjectColoring(ObjectColoringMode.InternalColor, true);
+            SetObjectColoring(ObjectColoringMode.None, true);
         }
 
         private bool checkAvailableFeatures(ArrayList selDataObjects, bool isFOV)
