@@ -166,7 +166,7 @@ namespace ValbeVio.SVAnalysis
 
             if (MainGUI.Settings.AreSecretOptionsEnabled)
             {
-                analysisBar.Add(new ButtonViewModel(UIItemID.MM_BurnDownflistToPixels, "Burn down flist to pixels", "Remove everything but the channel images", MainGUI.GlobalInfo.AppImage, (o, e)=>
+                analysisBar.Add(new ButtonViewModel(UIItemID.MM_BurnDownflistToPixels, "Burn down flist to pixels", "Remove everything but the channel images", (Bitmap)MainGUI.GlobalInfo.AppImage, (o, e)=>
                 {
                     RecognitionFrame rf = e.ViewModel.Viewer.ParentForm as RecognitionFrame;
                     if (rf == null)
@@ -185,7 +185,7 @@ namespace ValbeVio.SVAnalysis
 
 
                 }, UIItemEnabledState.DataOn, false));
-                analysisBar.Add(new ButtonViewModel(UIItemID.MM_NukeAllMeasurements, "Nuke ALL measurements", "Remove every measurement from all images", MainGUI.GlobalInfo.AppImage, (o, e) =>
+                analysisBar.Add(new ButtonViewModel(UIItemID.MM_NukeAllMeasurements, "Nuke ALL measurements", "Remove every measurement from all images", (Bitmap)MainGUI.GlobalInfo.AppImage, (o, e) =>
                 {
                     DataManager.Instance.Clear();
 
