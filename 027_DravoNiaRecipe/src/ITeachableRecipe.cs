@@ -1,7 +1,7 @@
 namespace DravoNia.Recipe
 {
     /// <summary>
-    /// Marks a recipe that is taught from examples (recognition, decision, gating, tracking recipes).
+    /// Marks a recipe that is taught from example images.
     /// </summary>
     public interface ITeachableRecipe
     {
