@@ -1,0 +1,20 @@
+using ValbeVio.SVAnalysis.Recipes;
+using Xunit;
+
+namespace ValbeVio.Tests.SVAnalysis
+{
+    /// <summary>A gating rule decides whether an object's measurement passes the gate.</summary>
+    public class GatingRuleTests
+    {
+        [Fact]
+        public void BetweenGateIsInclusiveAndNotBetweenIsItsComplement()
+        {
+            var between = new GatingRule { Criteria = GatingFilterCriteria.IsBetween, LowerValue = 2, UpperValue = 5 };
+            var outside = new GatingRule { Criteria = GatingFilterCriteria.IsNotBetween, LowerValue = 2, UpperValue = 5 };
+            foreach (double v in new double[] { 1, 2, 3.5, 5, 6 })
+                Assert.NotEqual(between.CriteriaMet(v), outside.CriteriaMet(v));
+            Assert.True(between.CriteriaMet(2) && between.CriteriaMet(5));
+            Assert.False(between.CriteriaMet(1) || between.CriteriaMet(6));
+        }
+    }
+}
