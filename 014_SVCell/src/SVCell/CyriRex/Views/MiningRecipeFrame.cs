@@ -3,7 +3,6 @@ using DRAREMEX;
 using DRAREMEX.ClassifierToolWrapper;
 using DRAREMEX.MachineLearningWrapper;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Main_GUI_Components.Forms;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Properties;
 using ValbeVio.MainGUI.Utility;
@@ -12,16 +11,12 @@ using ValbeVio.MainGUI.ViewModels.UIViewModels;
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
 using SVCell.CyriRex.Utility;
-using SVCell.CyriRex.Views.Renderers;
 using DravoNia;
 using DravoNia.Imaging;
-using DravoNia.Imaging.Measure;
-using DravoNia.Measure;
 using DravoNia.Mining.RTree;
 using DravoNia.Mining.RTree.Objects;
 using DravoNia.Modeling;
 using DravoNia.Recipe;
-using DravoNia.System;
 using DravoNia.Utility;
 using System;
 using System.Collections;
@@ -31,6 +26,7 @@ using System.Linq;
 using System.Windows.Forms;
 using SVCell.CyriRex.Properties;
 
+using MainGUI = ValbeVio.MainGUI;
 namespace SVCell.CyriRex.Views
 {
     public class MiningRecipeFrame : RecipeFrame
@@ -272,7 +268,7 @@ namespace SVCell.CyriRex.Views
                         aLabelMgr.LabelTmpl = theRecipe.Template;
                         if (dataSmps.Count > 0)
                         {
-                            ICollection<IModel> objs = aField.GetPrimaryObjects();
+                            IEnumerable<IModel> objs = aField.GetPrimaryObjects();
                             foreach (RTreeDataSample aDataSmp in dataSmps)                                   
                             {
                                 foreach (IModel obj in objs)
@@ -324,7 +320,7 @@ namespace SVCell.CyriRex.Views
 
                 DisplayContingencyTable(recipe.Tree);
 
-                VisibleMainTab = MainTab.Results;
+                VisibleMainTab = MainTab.Graph;
                 SwitchChart(contingencyTable);
             }
             
@@ -453,7 +449,7 @@ namespace SVCell.CyriRex.Views
 
                         if (dataSmps.Count > 0)
                         {
-                            ICollection<IModel> objs = aField.GetPrimaryObjects();
+                            IEnumerable<IModel> objs = aField.GetPrimaryObjects();
 
                             foreach (RTreeDataSample aDataSmp in dataSmps)
                             {
@@ -525,8 +521,8 @@ namespace SVCell.CyriRex.Views
                     base.Model = new FieldList(recipe.FovList);
                                                                        
                     // Apply the decision recipe
-                    CyriRex.Instance.Apply(recipe, FList.Fields.ToArray());
-                    UpdateView();
+                    CyriRex.Instance.Apply(recipe, FList.Fields.ToArray(), false, new DummyJobController(), new System.ComponentModel.CancelEventArgs());
+                    ((IView)this).UpdateView();
                     
                     // The three handlers of the ZoomToAll call invalidate images or labels and cause loading/calc of new
                     //  images (stained images).                    
@@ -549,7 +545,7 @@ namespace SVCell.CyriRex.Views
                     {
                         DisplayContingencyTable(recipe.Tree);
 
-                        VisibleMainTab = MainTab.Results;
+                        VisibleMainTab = MainTab.Graph;
                         SwitchChart(contingencyTable);
                     }
 
@@ -569,6 +565,12 @@ namespace SVCell.CyriRex.Views
                     ValbeVio.MainGUI.MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.IgnoreObjectsRegistered = false;
                 }
             }
+        }
+
+        /// <summary>The recipe changed: the frame is rebuilt from it.</summary>
+        protected void HandleObjectUpdated(object sender, EventArgs e)
+        {
+            ((IView)this).UpdateView();
         }
 
         private void MiningRecipeFrame_LoadTrainingImageClick(object sender, EventArgs e)
@@ -717,7 +719,7 @@ namespace SVCell.CyriRex.Views
             if (!CreateRegulationTree(this.FList, maxTreeDepth, doFeatureSelect, allowOneSamplePerNode))
                 return false;
 
-            ValbeVio.MainGUI.Modules.SVModule.ApplyByOwner(recipe, this.FList.Fields.ToArray(), true, controller);            
+            ValbeVio.MainGUI.Modules.SVModule.ApplyByOwner(recipe, this.FList.Fields.ToArray(), true, controller, null);            
             return true;
         }
 
@@ -742,7 +744,7 @@ namespace SVCell.CyriRex.Views
             if (!UpdateRegulationTree(this.FList, maxTreeDepth, doFeatureSelect))
                 return false;
 
-            ValbeVio.MainGUI.Modules.SVModule.ApplyByOwner(recipe, this.FList.Fields.ToArray(), true, controller);
+            ValbeVio.MainGUI.Modules.SVModule.ApplyByOwner(recipe, this.FList.Fields.ToArray(), true, controller, null);
 
             return true;
         }
@@ -845,7 +847,7 @@ namespace SVCell.CyriRex.Views
             int minCategoryIndex = 0;
             double maxCategoryErrorRatio = 0;
             double minSplitImpurityDecrease = 0;
-            RTree.RuleType_e ruleType = RTree.RuleType_e.Threshold;
+            RTree.RuleType_e ruleType = RTree.RuleType_e.THRESHOLDING;
             RTree.CriteriaType_e criteriaType = RTree.CriteriaType_e.Gini;
 
             parameterPanel.GetParameters(ref minCategoryIndex, ref numCategories, ref minLeafNodeSize, ref maxCategoryErrorRatio, ref minSplitImpurityDecrease);
@@ -873,7 +875,7 @@ namespace SVCell.CyriRex.Views
 
             DisplayContingencyTable(dTree);
 
-            VisibleMainTab = MainTab.Results;
+            VisibleMainTab = MainTab.Graph;
             SwitchChart(contingencyTable);
 
             return true;
@@ -937,7 +939,7 @@ namespace SVCell.CyriRex.Views
             double maxCategoryErrorRatio = 0;
             double minSplitImpurityDecrease = 0;
 
-            RTree.RuleType_e ruleType = RTree.RuleType_e.Threshold;
+            RTree.RuleType_e ruleType = RTree.RuleType_e.THRESHOLDING;
             RTree.CriteriaType_e criteriaType = RTree.CriteriaType_e.Gini;
             parameterPanel.GetParameters(ref minCategoryIndex, ref numCategories, ref minLeafNodeSize, ref maxCategoryErrorRatio, ref minSplitImpurityDecrease);
             // reconstruct  dt
@@ -960,7 +962,7 @@ namespace SVCell.CyriRex.Views
         
             DisplayContingencyTable(dTree);
 
-            VisibleMainTab = MainTab.Results;
+            VisibleMainTab = MainTab.Graph;
             SwitchChart(contingencyTable);
 
             return true;
@@ -1072,7 +1074,7 @@ namespace SVCell.CyriRex.Views
             int minCategoryIndex = 0;
             double maxCategoryErrorRatio = 0;
             double minSplitImpurityDecrease = 0;
-            RTree.RuleType_e ruleType = RTree.RuleType_e.Threshold;
+            RTree.RuleType_e ruleType = RTree.RuleType_e.THRESHOLDING;
             RTree.CriteriaType_e criteriaType = RTree.CriteriaType_e.Gini;
 
             parameterPanel.GetParameters(ref minCategoryIndex, ref numCategories, ref minLeafNodeSize, ref maxCategoryErrorRatio, ref minSplitImpurityDecrease);
@@ -1097,7 +1099,7 @@ namespace SVCell.CyriRex.Views
             
             DisplayContingencyTable(dTree);
 
-            VisibleMainTab = MainTab.Results;
+            VisibleMainTab = MainTab.Graph;
             SwitchChart(contingencyTable);
 
             return true;
@@ -1196,7 +1198,7 @@ namespace SVCell.CyriRex.Views
             // change the lock icon to unlock icon(for measurements)
             if (TogglePerformLabelingSelected)
                 TogglePerformLabelingSelected = false;
-            SetObjectColoring(ObjectColoringMode.InternalColor, true);
+            SetObjectColoring(ObjectColoringMode.None, true);
         }
 
         private bool checkAvailableFeatures(ArrayList selDataObjects, bool isFOV)
@@ -1776,10 +1778,10 @@ namespace SVCell.CyriRex.Views
             int iCategory;
 
             // set classification labels
-            foreach (ObjectLabel aLabel in labelMgrControl.Labels)
+            foreach (ObjectLabel label in labelMgrControl.Labels)
             {
-                aClassifierClass = new Class(aLabel.Name);
-                iCategory = (recipe == null || recipe.Template == null) ? 0 : recipe.Template.GetLabelIndex(aLabel.Name);                
+                aClassifierClass = new Class(label.Name);
+                iCategory = (recipe == null || recipe.Template == null) ? 0 : recipe.Template.GetLabelIndex(label.Name);                
                 classes[iCategory] = aClassifierClass;
             }
             

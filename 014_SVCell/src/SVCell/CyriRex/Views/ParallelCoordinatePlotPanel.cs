@@ -17,13 +17,11 @@ using DravoNia.Imaging;
 using DravoNia.Modeling;
 using DravoNia.Recipe;
 using DravoNia.Utility;
-using DravoNia.Recipe.HighLevel;
 using DravoNia.Mining;
 using DravoNia.Mining.RTree.Objects;
 
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Utility;
-using ValbeVio.MainGUI.ConfigParams;
 using ValbeVio.MainGUI.Plots;
 using SVCell.CyriRex.Properties;
 
@@ -617,7 +615,7 @@ namespace SVCell.CyriRex.Views
 			for (int i = 0; i < theNumNodeSamples; i++)
 			{
 				DataRow theDataRow					= theSampleInfoTbl.Rows[(int)this.sampleIndexArray[i]];
-				theSampleLabel[i]					= (int)dataSet[RTreeDataSet.Index.Label, (int)this.sampleIndexArray[i]];
+				theSampleLabel[i]					= (int)dataSet[RTreeDataSet.Index.LabelValue, (int)this.sampleIndexArray[i]];
 				tmpArray.Add(theSampleLabel[i]);
 			}
 
@@ -1609,7 +1607,7 @@ namespace SVCell.CyriRex.Views
 			}
 
 			string featName					= (string)
-				dataSourceDataSet[RTreeDataSet.Index.FeatureName, i];
+				dataSourceDataSet[RTreeDataSet.Index.NameOfFeature, i];
 
 			HistogramPlot theHistPlot		= new HistogramPlot();
 			theHistPlot.Chart.Legend.Enabled		= true;
