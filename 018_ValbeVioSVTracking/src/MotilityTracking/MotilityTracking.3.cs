@@ -27,8 +27,6 @@ using DravoNia.Imaging.Processors.FeatureProcessors;
 using DravoNia.Imaging.Util;
 using DravoNia.Modeling;
 using DravoNia.Recipe;
-using ObjectTracking_m = TrackingPluginManaged.ObjectTracking;
-using MotilityTracking_m = TrackingPluginManaged.MotilityTracking;
 
 namespace ValbeVio.SVTracking.MotilityTracking {
    [Module("Motility Tracking")]

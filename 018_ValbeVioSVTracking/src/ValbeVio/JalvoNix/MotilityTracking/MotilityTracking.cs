@@ -14,7 +14,7 @@ using ValbeVio.CyriRex;
 using ValbeVio.JalvoNix.MitosisTracking;
 using ValbeVio.JalvoNix.CellCycleTracking;
 
-namespace ValbeVio.JalvoNix.MotilityTracking
+namespace ValbeVio.SVTracking.MotilityTracking
 {
     public partial class MotilityTracking : ValbeVio.MainGUI.Modules.SVModule
     {

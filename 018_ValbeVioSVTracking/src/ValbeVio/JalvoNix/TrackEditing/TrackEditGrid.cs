@@ -19,7 +19,7 @@ using PowerCollections;
 using Syncfusion.Windows.Forms.Grid;
 using DravoNia.Modeling.Documentation;
 
-namespace ValbeVio.JalvoNix.TrackEditing
+namespace ValbeVio.SVTracking.TrackEditing
 {
     /// <summary>
     /// Each row below the header row is one plot line and each column after the first is one frame.
@@ -70,8 +70,8 @@ namespace ValbeVio.JalvoNix.TrackEditing
         private Stopwatch timeHoveredInIconCell = new Stopwatch();
         private System.Drawing.Graphics mouseGraphics;
         private bool lineageMode = false;
-        public static Cursor cutCursor = new Cursor(Properties.Resources.CutTraj_Large.ToBitmap().GetHicon());
-        public static Cursor cutCursorDisabled = new Cursor(Properties.Resources.CutTraj_Large_Disabled.ToBitmap().GetHicon());
+        public static Cursor cutCursor = new Cursor(ValbeVio.SVTracking.Properties.Resources.CutTraj_Large.ToBitmap().GetHicon());
+        public static Cursor cutCursorDisabled = new Cursor(ValbeVio.SVTracking.Properties.Resources.CutTraj_Large_Disabled.ToBitmap().GetHicon());
         private bool cutMode = false;
         /// <summary>
         /// The default for newly added lines. Pinned lines survive updateTracks even when their
@@ -664,7 +664,7 @@ namespace ValbeVio.JalvoNix.TrackEditing
                 pinPoint = new Point((int)pinXLocation, (int)pinYLocation);
                 pinRectangle = new Rectangle(pinPoint, new Size(12, 12));
 
-                pinIcon = plotManaging.plotLines[baseRow].Pinned ? Properties.Resources.Pinned_Small : Properties.Resources.Unpinned_Small;
+                pinIcon = plotManaging.plotLines[baseRow].Pinned ? ValbeVio.SVTracking.Properties.Resources.Pinned_Small : ValbeVio.SVTracking.Properties.Resources.Unpinned_Small;
                 e.Graphics.DrawIcon(pinIcon, pinRectangle);
             }
         }
@@ -684,25 +684,25 @@ namespace ValbeVio.JalvoNix.TrackEditing
 
                 e.Renderer.Draw(e.Graphics, e.Bounds, e.RowIndex, e.ColIndex, e.Style);
                 
-                Icon icon = !lineageMode ? Properties.Resources.ObjectTracking : Properties.Resources.ObjectTracking_Disabled;
+                Icon icon = !lineageMode ? ValbeVio.SVTracking.Properties.Resources.ObjectTracking : ValbeVio.SVTracking.Properties.Resources.ObjectTracking_Disabled;
                 e.Graphics.DrawIcon(icon, trackEditIconRect);
 
-                Icon editLineageIcon = lineageMode ? Properties.Resources.EditLineageIcon : Properties.Resources.EditLineageDisabled;
+                Icon editLineageIcon = lineageMode ? ValbeVio.SVTracking.Properties.Resources.EditLineageIcon : ValbeVio.SVTracking.Properties.Resources.EditLineageDisabled;
                 e.Graphics.DrawIcon(editLineageIcon, lineageIconRect);
 
-                Icon snapIcon = trackActions.SnapToTrajectories ? Properties.Resources.Magnet_Small: Properties.Resources.Magnet_Disabled_Small;
+                Icon snapIcon = trackActions.SnapToTrajectories ? ValbeVio.SVTracking.Properties.Resources.Magnet_Small: ValbeVio.SVTracking.Properties.Resources.Magnet_Disabled_Small;
                 e.Graphics.DrawIcon(snapIcon, snapIconRect);
 
-                Icon undoIcon = Properties.Resources.undo;
+                Icon undoIcon = ValbeVio.SVTracking.Properties.Resources.undo;
                 e.Graphics.DrawIcon(undoIcon, undoIconRect);
 
-                Icon redoIcon = Properties.Resources.redo;
+                Icon redoIcon = ValbeVio.SVTracking.Properties.Resources.redo;
                 e.Graphics.DrawIcon(redoIcon, redoIconRect);
 
-                Icon doubPinIcon = PinTracks ? Properties.Resources.PinDouble_Small : Properties.Resources.UnpinDouble_Small;
+                Icon doubPinIcon = PinTracks ? ValbeVio.SVTracking.Properties.Resources.PinDouble_Small : ValbeVio.SVTracking.Properties.Resources.UnpinDouble_Small;
                 e.Graphics.DrawIcon(doubPinIcon, this.doublePinIconRect);
 
-                Icon cutTrajIcon = cutMode ? Properties.Resources.PinDouble_Small : Properties.Resources.UnpinDouble_Small;
+                Icon cutTrajIcon = cutMode ? ValbeVio.SVTracking.Properties.Resources.PinDouble_Small : ValbeVio.SVTracking.Properties.Resources.UnpinDouble_Small;
                 e.Graphics.DrawIcon(cutTrajIcon, this.cutTrajIconRect);
             }
         }
@@ -906,7 +906,7 @@ namespace ValbeVio.JalvoNix.TrackEditing
             {
                 cellContextMenu.Items.Clear();
                 cellContextMenu.Items.Add("Show Children");
-                cellContextMenu.Items[0].Image = Properties.Resources.LineageTracking.ToBitmap();
+                cellContextMenu.Items[0].Image = ValbeVio.SVTracking.Properties.Resources.LineageTracking.ToBitmap();
                 cellContextMenu.Show(sender as Control, e.MouseEventArgs.Location);
                 // The original click arguments are captured so ShowChildren_Click can recover the
                 // row and column of the clicked cell.
