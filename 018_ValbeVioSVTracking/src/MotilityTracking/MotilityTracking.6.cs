@@ -11,6 +11,7 @@ using DravoNia.Recipe;
 using System.Drawing;
 
 using PixType=System.Byte;
+using Image = DravoNia.Imaging.Image;
 using AlgInterface_m;
 using ObjectTracking_m;
 using MotilityTracking_m;

@@ -12,6 +12,7 @@ using ValbeVio.MainGUI;
 using DravoNia.Utility.GUI.List;
 using ValbeVio.MainGUI.Views.Imaging;
 using System.Drawing.Imaging;
+using Image = System.Drawing.Image;
 using SVCell.Recipe;
 using ValbeVio.SVTracking.Experiments;
 using ValbeVio.SVTracking.Recipe;
