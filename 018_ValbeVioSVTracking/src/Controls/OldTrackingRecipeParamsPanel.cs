@@ -25,7 +25,7 @@ namespace ValbeVio.SVTracking.Controls
         {
             typeBox.DropDownStyle = ComboBoxStyle.DropDownList;
             typeBox.Dock = DockStyle.Top;
-            typeBox.DataSource = Enum.GetValues(typeof(TrackingType));
+            foreach (object type in Enum.GetValues(typeof(TrackingType))) typeBox.Items.Add(type);
             typeBox.SelectedIndexChanged += (s, e) => { if (typeBox.SelectedItem != null) SetSelectedType((TrackingType)typeBox.SelectedItem); };
             paramsGrid.Dock = DockStyle.Fill;
             Controls.Add(paramsGrid);
