@@ -79,3 +79,8 @@ namespace ValbeVio.SVTracking.Visualization { }
 namespace ValbeVio.SVTracking.WizardRecipes { }
 namespace ValbeVio.Util { }
 namespace PowerCollections { }
+namespace ValbeVio.Data { }
+namespace SVCell.Recipe { }
+namespace SVCell.Recipes { }
+namespace ValbeVio.MainGUI.Recipe { }
+namespace ValbeVio.MainGUI.Windows { }

@@ -1442,7 +1442,7 @@ namespace ValbeVio.SVTracking.TrackEditing
         /// the pointer enters a different cell, which keeps redraws to one per cell crossed.
         /// </summary>
         [Spec(1615), Spec(1616)]
-        void TrackEditGrid_GridControlMouseMove(object sender, CancelMouseEventArgs e)
+        void TrackEditGrid_GridControlMouseMove(object sender, Syncfusion.Windows.Forms.CancelMouseEventArgs e)
         {
             // Track the hovered cell while the mouse is held down
             if (!mouseDown)
