@@ -3,6 +3,7 @@ using System.Windows.Forms;
 
 using ValbeVio.SVTracking.MotilityTracking;
 using ValbeVio.SVTracking.MotilityTracking_Cell3D;
+using ValbeVio.SVTracking.PluginTracking;
 using ValbeVio.SVTracking.Recipes;
 using ValbeVio.SVTracking.SoftTracking;
 
@@ -20,6 +21,10 @@ namespace ValbeVio.SVTracking.Controls
         private TrackingChannelSubRecipe recipe;
         private TrackingChannelSubRecipe updatedRecipe;
         protected bool isWizardMode = false;
+        private PluginTrackingParamsPanel pluginPanel;
+        private SoftTrackingParamsPanel softTrackingPanel;
+        private MotilityTrackingParamsPanel motilityPanel;
+        private MotilityTracking_Cell3DParamsPanel motilityCell3DPanel;
 
         public OldTrackingRecipeParamsPanel()
         {
@@ -48,6 +53,19 @@ namespace ValbeVio.SVTracking.Controls
         public TrackingChannelSubRecipe TrackingParamsUpdatedRecipe
         {
             get { return updatedRecipe; }
+        }
+
+        /// <summary>The wizard pages of each tracking type; each edits the working copy's tracking recipe.</summary>
+        public PluginTrackingParamsPanel PluginPanel { get { return Bind(ref pluginPanel); } set { pluginPanel = value; } }
+        public SoftTrackingParamsPanel SoftTrackingPanel { get { return Bind(ref softTrackingPanel); } set { softTrackingPanel = value; } }
+        public MotilityTrackingParamsPanel MotilityPanel { get { return Bind(ref motilityPanel); } set { motilityPanel = value; } }
+        public MotilityTracking_Cell3DParamsPanel MotilityCell3DPanel { get { return Bind(ref motilityCell3DPanel); } set { motilityCell3DPanel = value; } }
+
+        private T Bind<T>(ref T panel) where T : TrackingParamsPanel, new()
+        {
+            if (panel == null) panel = new T();
+            panel.SubRecipe = updatedRecipe == null ? null : updatedRecipe.TrackingRecipe;
+            return panel;
         }
 
         /// <summary>Gives the working copy a new tracking recipe of the type, unless it already has that type.</summary>
