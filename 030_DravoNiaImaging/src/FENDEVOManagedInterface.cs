@@ -509,14 +509,14 @@ namespace DravoNia.Imaging
         /// </summary>
         /// <param name="svImage"></param>
         /// <param name="image"></param>
-        public static void ConvertFromSVImage(IPixelRowSource svImage, Image image, int z, int t )
+        public static void ConvertFromSVImage(this IPixelRowSource svImage, Image image, int z, int t )
         {
             // Writeback runs first, so if it throws the cache entry remains.
             Writeback(svImage, image, z, t);
             Cache.Remove(image, z, t);
         }
 
-        public static void ConvertFromSVRowWiseImage(IPixelRowSource svImage, Image image, int z, int t)
+        public static void ConvertFromSVRowWiseImage(this IPixelRowSource svImage, Image image, int z, int t)
         {
             ConvertFromSVImage(svImage, image, z, t);
         }
