@@ -29,7 +29,6 @@ using DravoNia.Modeling;
 using DravoNia.Recipe;
 
 namespace ValbeVio.SVTracking.MotilityTracking {
-   [Module("Motility Tracking")]
    public partial class MotilityTracking : SVModule {
 
 
