@@ -15,7 +15,6 @@ using DravoNia.Modeling.Documentation;
 using DravoNia.Recipe;
 using DravoNia.Utility;
 using ValbeVio.MainGUI.DotNetBar;
-using ValbeVio.MainGUI.Recipe;
 using ValbeVio.MainGUI.Recognition.Graphics;
 using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Utility.WPF;
@@ -27,6 +26,7 @@ using VolumeRender;
 using Range = DravoNia.Utility.Range;
 using Image = DravoNia.Imaging.Image;
 using ValbeVio.MainGUI.Views.Imaging;
+using Axis = DravoNia.Imaging.Axis;
 
 namespace ValbeVio.MainGUI.Views.Imaging {
     [Spec(30)]
