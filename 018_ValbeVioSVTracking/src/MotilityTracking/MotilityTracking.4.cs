@@ -12,7 +12,6 @@ using ValbeVio.SVTracking.Recipes;
 using ValbeVio.SVMeasurement.Recipes;
 using ValbeVio.SVMeasurement.WizarRecipes;
 using ValbeVio.MainGUI.Modules;
-using Message = ValbeVio.MainGUI.Module_m.Message;
 
 namespace ValbeVio.SVTracking.MotilityTracking
 {
