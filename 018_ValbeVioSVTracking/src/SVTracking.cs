@@ -133,7 +133,7 @@ namespace ValbeVio.SVTracking
             // swallowed and tracking still loads without state summary updates.
             try
             {
-                CyriRex.CyriRex.RegulationTreeApplied += new EventHandler(CyriRex_RegulationTreeApplied);
+                SVCell.CyriRex.CyriRex.RegulationTreeApplied += new EventHandler(CyriRex_RegulationTreeApplied);
             }
             catch
             {

@@ -975,6 +975,15 @@ namespace DravoNia.Imaging {
             return boundingBox;
         }
 
+        /// <summary>The value (label) of the feature's mask at a point of the feature inside it; 0 without a mask.</summary>
+        public int GetMaskColorOfFeature() {
+            Image mask = ImagingUtility.GetFeatureMask(this);
+            PointF point = ImagingUtility.GetFeaturePointWithinMask(this, false, 20);
+            if (mask == null || point.X < 0 || point.Y < 0 || point.X >= mask.Width || point.Y >= mask.Height)
+                return 0;
+            return mask.GetPixel((int)point.X, (int)point.Y, Z, T);
+        }
+
         public RectangleF GetBoundingBoxEstimate() {
             RectangleF box = RectangleF.Empty;
 

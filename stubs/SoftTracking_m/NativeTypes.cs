@@ -120,6 +120,7 @@ public struct SoftTrackingLearnedParams
     public int eventDetectionEnabled, eventDetectionMaskIndex, numSect, maxMomentantSkippedFrames, useGlobalNewObjects;
     public float minMeanIntensity, newObjConfThreshold, potentialObjConfThreshold;
     public TrackZoneParams append, association, disassociation, division;
+    public int maxSize;
 }
 
 // Namespaces the wrapper files import; the engine's region and perception types they named are not used.

@@ -53,7 +53,7 @@ namespace ValbeVio.SVTracking.Controls
         {
             // Holding Ctrl while clicking passes true as the second argument of the re-measure
             // call.
-            SVTracking.TrackEditing.TrackEditUtil.RemeasureFromRFrameTrackingRecipe(myFrame, (Control.ModifierKeys & Keys.Control) != 0);
+            TrackEditing.TrackEditUtil.RemeasureFromRFrameTrackingRecipe(myFrame, (Control.ModifierKeys & Keys.Control) != 0);
         }
     }
 }

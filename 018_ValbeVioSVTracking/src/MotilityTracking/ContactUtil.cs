@@ -10,6 +10,8 @@ using DravoNia.Utility;
 using ValbeVio.MainGUI.Views.Utility;
 using FENDEVO;
 
+using TrackDescriptor = DravoNia.Modeling.IModel;
+
 namespace ValbeVio.SVTracking.MotilityTracking
 {
     public static class ContactUtil

@@ -191,7 +191,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
 					if (!hasError)
 					{
-						int minTrajLength = recipe.ParentRecipe.MinimumTrajLength;
+						int minTrajLength = ((TrackingChannelSubRecipe)recipe.ParentRecipe).MinimumTrajLength;
 
 						// Short-trajectory cleanup runs only when a real minimum is set and the
 						// field spans more frames than that minimum.
@@ -410,7 +410,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 			trackingParameters.allowSplit = recipe.AllowSplit;
 			trackingParameters.sizeConstraintPct = recipe.SizeConstraintPct;
 
-			trackingParameters.minTrajLengthForMerge = recipe.ParentRecipe.MinimumTrajLength;
+			trackingParameters.minTrajLengthForMerge = ((TrackingChannelSubRecipe)recipe.ParentRecipe).MinimumTrajLength;
 			trackingParameters.removeShortTrackWhenMerging = recipe.RemoveShortTrackWhenMerging;
 			trackingParameters.detect3DContacts = recipe.Detect3DSingleChannelContacts;
 			trackingParameters.minFramesToBecomeClustered = recipe.MinFramesToBecomeClustered;
@@ -663,7 +663,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 											// Post-processing rewrites seed and tracking masks in
 											// place. Both are written back to their sequences only
 											// when the call succeeds.
-											if (!SVCellAlgInterfaceWrapper.Mt2d_MotilityTrackingPostProcessing(t, image, seedMask, trackingMask, trackingParameters, trackingData, recipe.ParentRecipe.MinimumTrajLength, tStop, doPolar, doPolarLocal))
+											if (!SVCellAlgInterfaceWrapper.Mt2d_MotilityTrackingPostProcessing(t, image, seedMask, trackingMask, trackingParameters, trackingData, ((TrackingChannelSubRecipe)recipe.ParentRecipe).MinimumTrajLength, tStop, doPolar, doPolarLocal))
 											{
 												hasError = true;
 

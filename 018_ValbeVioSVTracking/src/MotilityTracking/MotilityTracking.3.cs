@@ -490,7 +490,7 @@ namespace ValbeVio.SVTracking.MotilityTracking {
 				}
 
 
-				WizardMeasurementUtil.AddPolarMinMax(selectedTrackingFtNames, availableObjectFtNames, ref isPolarMin, ref isPolarMax);
+				WizardMeasurementUtil.AddPolarMinMax(selectedTrackingFtNames, availableObjectFtNames, out isPolarMin, out isPolarMax);
 				if (isPolarMin || isPolarMax) {
 					TrackingMeasurementCalculator.AddPolarLocalMaxMin(trajectories, trackIds, isPolarMin, isPolarMax);
 				}

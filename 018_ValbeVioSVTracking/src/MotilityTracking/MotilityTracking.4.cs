@@ -557,7 +557,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
 						// Sets the two flags by ref; the polar min/max pass runs only when either
 						// is set.
-						WizardMeasurementUtil.AddPolarMinMax( measures, objMeasures, ref fieldFoundPolar, ref fieldFoundNominal );
+						WizardMeasurementUtil.AddPolarMinMax( measures, objMeasures, out fieldFoundPolar, out fieldFoundNominal );
 						if(fieldFoundPolar || fieldFoundNominal)
 						{
 							TrackingMeasurementCalculator.AddPolarLocalMaxMin( trajectories, signatureTrackDistanceFeats,

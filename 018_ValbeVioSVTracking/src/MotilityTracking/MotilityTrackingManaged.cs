@@ -74,13 +74,13 @@
           // tempSet keeps the user's own selection, without the defaults, and decides which values
           // become stored per-point columns.
           ISet<string> tempSet = new HashSet<string>( selectedMeasures.GetSelectedNames() );
-          string[] selObjMeasures = TrackingMeasurementCalculator.GetSelectedMeasures( tempSet, TrackingMeasurementCalculator.AllObjectFeatureNames, out selObjFeatureInds );
+          string[] selObjMeasures = TrackingMeasurementCalculator.GetSelectedMeasures( tempSet, TrackingMeasurementCalculator.AllObjectFeatureNames, ref selObjFeatureInds );
           // This list includes the defaults, so X, Y and State can be read for placement even when
           // they are not stored as columns.
-          string[] tempObjStatMeasureNames = TrackingMeasurementCalculator.GetSelectedMeasures( selSet, TrackingMeasurementCalculator.AllObjectFeatureNames, out copyDoubleObjFeatInds );
-          string[] selObjStatMeasures = TrackingMeasurementCalculator.GetSelectedMeasures( selSet, TrackingMeasurementCalculator.SampleStatMeasureNames, out selObjStatFeatureInds );
-          string[] selTrajMeasures = TrackingMeasurementCalculator.GetSelectedMeasures( selSet, TrackingMeasurementCalculator.TrajectoryFeatureNamesMotility, out selTrajFeatureInds );
-          string[] selFieldMeasures = TrackingMeasurementCalculator.GetSelectedMeasures( selSet, TrackingMeasurementCalculator.FieldFeatureNamesMotility, out selFieldFeatureInds );
+          string[] tempObjStatMeasureNames = TrackingMeasurementCalculator.GetSelectedMeasures( selSet, TrackingMeasurementCalculator.AllObjectFeatureNames, ref copyDoubleObjFeatInds );
+          string[] selObjStatMeasures = TrackingMeasurementCalculator.GetSelectedMeasures( selSet, TrackingMeasurementCalculator.SampleStatMeasureNames, ref selObjStatFeatureInds );
+          string[] selTrajMeasures = TrackingMeasurementCalculator.GetSelectedMeasures( selSet, TrackingMeasurementCalculator.TrajectoryFeatureNamesMotility, ref selTrajFeatureInds );
+          string[] selFieldMeasures = TrackingMeasurementCalculator.GetSelectedMeasures( selSet, TrackingMeasurementCalculator.FieldFeatureNamesMotility, ref selFieldFeatureInds );
   
           List<Feature> visitedSegments = new List<Feature>();
           List<string> addedMeasureNames = new List<string>();

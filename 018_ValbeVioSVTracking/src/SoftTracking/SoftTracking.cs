@@ -62,7 +62,7 @@ namespace ValbeVio.SVTracking.SoftTracking
 			// are handled instead.
 			if (GlobalInfo.ProductConfiguration != ProductConfig.Viewer)
 			{
-				MainForm.Instance.MainMenu.SaveTracks = new SaveTrackMeasurements(SaveTrackLocationsToCSV);
+				MainForm.Instance.MainMenu.SaveTracks = new ValbeVio.MainGUI.Views.MainMenu.SaveTrackMeasurements(SaveTrackLocationsToCSV);
 			}
 			else
 			{
@@ -353,13 +353,13 @@ namespace ValbeVio.SVTracking.SoftTracking
 				if (recipe.UseSeedMask)
 				{
 					int chanIdx = recipe.ChannelIndex;
-					int maskIdx = recipe.MaskIndex;
-					if (chanIdx >= 0 && maskIdx >= 0)
+					int seedMaskIdx = recipe.MaskIndex;
+					if (chanIdx >= 0 && seedMaskIdx >= 0)
 					{
 						// Seed points come from the seed mask at z 0 and the first frame of the
 						// range. An empty block yields null seed points, which CombineTrajectories
 						// then receives.
-						trackPoints = getTrackPointsFromMask(fov, chanIdx, maskIdx, zStart, tStart);
+						trackPoints = getTrackPointsFromMask(fov, chanIdx, seedMaskIdx, zStart, tStart);
 					}
 				}
 				else
@@ -783,7 +783,7 @@ namespace ValbeVio.SVTracking.SoftTracking
 			{
 				// Every file name is asked for before any export starts. Cancelling any one dialog
 				// aborts the whole export, including the FOVs already named.
-				if (!CoreModule.AskToSave("Save As", "CSV", "csv", targetFOVs[i].Name, ref csvFilePath))
+				if (!CoreModule.AskToSave("Save As", "CSV", "csv", targetFOVs[i].Name, out csvFilePath))
 					return;
 				paths[i] = csvFilePath;
 			}

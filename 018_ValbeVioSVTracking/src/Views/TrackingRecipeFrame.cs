@@ -111,9 +111,9 @@ namespace ValbeVio.SVTracking.Views
 		{
 			get
 			{
-				Field field = ActiveFov;
-				if (field == null) return 0;
-				if (ImagingUtility.IsRGB(field)) return -1;
+				Field @field = ActiveFov;
+				if (@field == null) return 0;
+				if (ImagingUtility.IsRGB(@field)) return -1;
 				return 0;
 			}
 		}
@@ -133,8 +133,8 @@ namespace ValbeVio.SVTracking.Views
 				recipe = value as TrackingRecipe;
 				// The base viewer gets an empty Field, since a recipe has no image of its own to
 				// show.
-				Field field = new Field();
-				base.Model = field;
+				Field @field = new Field();
+				base.Model = @field;
 				if (recipe != null)
 					recipe.ObjectUpdated += HandleObjectUpdated;
 				this.Title = recipe.Name;

@@ -259,7 +259,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                         nextSeedMask,
                                         nextMask,
                                         trackingParamsW, trackingDataW,
-                                        recipe.ParentRecipe.MinimumTrajLength,
+                                        ((TrackingChannelSubRecipe)recipe.ParentRecipe).MinimumTrajLength,
                                         tStop,
                                         useA0insteadOfB0,
                                         darkBackground))

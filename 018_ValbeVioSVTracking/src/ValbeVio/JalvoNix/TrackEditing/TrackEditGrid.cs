@@ -234,7 +234,7 @@ namespace ValbeVio.SVTracking.TrackEditing
             CellClick += new GridCellClickEventHandler(gridControl_CellClick);
             CellDoubleClick += new GridCellClickEventHandler(TrackEditGrid_CellDoubleClick);
             QueryCellInfo += new GridQueryCellInfoEventHandler(TrackEditGrid_QueryCellInfo);
-            GridControlMouseMove += new CancelMouseEventHandler(TrackEditGrid_GridControlMouseMove);
+            GridControlMouseMove += new Syncfusion.Windows.Forms.CancelMouseEventHandler(TrackEditGrid_GridControlMouseMove);
             CurrentCellStartEditing += new CancelEventHandler(TrackEditGrid_CurrentCellStartEditing);
             CurrentCellMoving += new GridCurrentCellMovingEventHandler(TrackEditGrid_CurrentCellMoving);
             SelectionChanging += new GridSelectionChangingEventHandler(TrackEditGrid_SelectionChanging);
@@ -307,7 +307,7 @@ namespace ValbeVio.SVTracking.TrackEditing
             CellClick -= new GridCellClickEventHandler(gridControl_CellClick);
             CellDoubleClick -= new GridCellClickEventHandler(TrackEditGrid_CellDoubleClick);
             QueryCellInfo -= new GridQueryCellInfoEventHandler(TrackEditGrid_QueryCellInfo);
-            GridControlMouseMove -= new CancelMouseEventHandler(TrackEditGrid_GridControlMouseMove);
+            GridControlMouseMove -= new Syncfusion.Windows.Forms.CancelMouseEventHandler(TrackEditGrid_GridControlMouseMove);
             CurrentCellStartEditing -= new CancelEventHandler(TrackEditGrid_CurrentCellStartEditing);
             Paint -= new PaintEventHandler(gridControl_onPaint);
             Disposed -= new EventHandler(TrackEditGrid_Disposed);
@@ -467,8 +467,8 @@ namespace ValbeVio.SVTracking.TrackEditing
             {
                 // If the line crosses into the rectangle, clip it
                 Line line = new Line(location1, location2);
-                line.GetIntersection(visibleClientRect, ref intercept1Horizontal, ref intercept2Horizontal);
-                line.GetIntersection(busVerticalRect, ref intercept1Vertical, ref intercept2Vertical);
+                line.GetIntersection(visibleClientRect, out intercept1Horizontal, out intercept2Horizontal);
+                line.GetIntersection(busVerticalRect, out intercept1Vertical, out intercept2Vertical);
                 // Horizontal-strip intercepts are tried before vertical-strip ones, and the second
                 // intercept before the first. An intercept still holding NaN is skipped.
                 if (!location1InRect)
