@@ -206,19 +206,19 @@ namespace ValbeVio.SVTracking
 
             // The toolbar is enabled at all times, while the edit tool below is enabled only when
             // a field is shown.
-            ToolBarViewModel tool = new ToolBarViewModel(UIItemID.TRACKING_TOOLBAR, UIItemEnabledState.ENABLE_ALWAYS, false);
+            ToolBarViewModel tool = new ToolBarViewModel(UIItemID.TrackingToolBar, UIItemEnabledState.AllViewModes, false);
 
             // display settings
             var ts = new GlobalToggleState.GlobalToggleButtonViewModel(
-                UIItemID.TRACKING_DISPLAY_SETTINGS, Properties.Resources.TrackEditSettings, trackSettingsState, UIItemEnabledState.ENABLE_ALWAYS, false)
+                UIItemID.TrackSettings, Properties.Resources.TrackEditSettings, trackSettingsState, UIItemEnabledState.AllViewModes, false)
             {
                 Name = "Track Display Options", ToolTip = "Modify how the tracks are displayed",
             };
             tool.Add(ts);
 
             // Track edit tool
-            ToolViewModel tet = new ToolViewModel(new TrackComposeTool(), UIItemID.TRACK_EDIT_TOOL, Properties.Resources.TrackEditTool,
-                UIItemEnabledState.ENABLE_AS_FIELD, false)
+            ToolViewModel tet = new ToolViewModel(new TrackComposeTool(), UIItemID.TrackEditTool, Properties.Resources.TrackEditTool,
+                UIItemEnabledState.NonVolume, false)
             {
                 Name= "Track Edit Tool", ToolTip = "Edit and create tracks",
                 PopUp = trackEditToolPopup,
@@ -808,7 +808,7 @@ namespace ValbeVio.SVTracking
         {
             // Only fully completed tracking runs adjust the views; a cancelled or failed run
             // returns false.
-            if (recipe == null || recipeApplyStatus != RecipeApplyStatus.Completed)
+            if (recipe == null || recipeApplyStatus != RecipeApplyStatus.Ok)
                 return false;
             if (recipe is TrackingRecipe)
             {
@@ -827,8 +827,8 @@ namespace ValbeVio.SVTracking
                         frame.InitObjects();
 
                         // These lines of code are to set the tabs as such.
-                        frame.VisibleMainTab = RecognitionFrame.MainTab.Mask;
-                        frame.VisibleCornerControl = RecognitionFrame.CornerControl.View;
+                        frame.VisibleMainTab = RecognitionFrame.MainTab.Images;
+                        frame.VisibleCornerControl = RecognitionFrame.CornerControl.None;
                         
                         // Prepare the View for all the selected fields to see the tracking result, if the
                         //    user forgot in order to get the best results.

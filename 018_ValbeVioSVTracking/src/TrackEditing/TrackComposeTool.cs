@@ -327,7 +327,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
         int trackMaskIndex = -1;
         string[] trackPtMeasures;
         string[] trajectoryMeasures;
-        RecognitionFrame.MainTab originalVisibleBottomTab = RecognitionFrame.MainTab.GalleryTab;
+        RecognitionFrame.MainTab originalVisibleBottomTab = RecognitionFrame.MainTab.Images;
         // The barb angle is 148.5 degrees in radians (about 2.59). Adding and subtracting it from
         // the segment direction sweeps the two barbs back past the perpendicular, so the arrow
         // head points forward along the track.
@@ -468,7 +468,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
 				this.trackActions = new TrackEditActions();
 				this.trackPlot = new TrackPlotEdit(this.trackActions,gallery);
 				frame.ConfigTabControl = this.trackPlot;
-                frame.VisibleMainTab = RecognitionFrame.MainTab.BottomPanelTab;
+                frame.VisibleMainTab = RecognitionFrame.MainTab.Config;
 				// The handler is removed before it is added, so repeated Init calls on the same
 				// frame never attach it twice.
 				frame.ModelChanged -= new System.EventHandler<DravoNia.Utility.DataEventArgs>(frame_ModelChanged);
@@ -586,7 +586,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
                     // The visible tab is saved before the tool switches to the bottom panel.
                     // StopListeningInputs restores it.
                     this.originalVisibleBottomTab = framer.VisibleMainTab;
-                    framer.VisibleMainTab = RecognitionFrame.MainTab.BottomPanelTab;
+                    framer.VisibleMainTab = RecognitionFrame.MainTab.Config;
 				}
                 if (framer.Viewer != null) {
                     framer.Viewer.ChannelMaskRemoved += new EventHandler(Viewer_ChannelMaskRemoved);
@@ -619,7 +619,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
             }
             // If the saved tab was already the bottom panel, the gallery tab is shown instead.
             // This way, leaving the tool never leaves the track grid panel in view.
-            rFrame.VisibleMainTab = this.originalVisibleBottomTab != RecognitionFrame.MainTab.BottomPanelTab ? this.originalVisibleBottomTab : RecognitionFrame.MainTab.GalleryTab;
+            rFrame.VisibleMainTab = this.originalVisibleBottomTab != RecognitionFrame.MainTab.Config ? this.originalVisibleBottomTab : RecognitionFrame.MainTab.Images;
 			if (originalConfigControl is TrackPlotEdit) {
 				originalConfigControl = null;
             }
@@ -804,7 +804,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
 			MainForm.Instance.SVCellObjectExplorer.OthersTreeView.SelectedObjects = ov;
 			clicked.UpdateView();
 			if (gallery.TracksController.CurrentFov != null)
-				gallery.TracksController.CurrentView.Update();
+				gallery.TracksController.CurrentView.Update(true);
 		}
 
         [DravoNia.Modeling.Documentation.Spec(1597)]
@@ -947,7 +947,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
 						if (trajEditData.EditPolyConnection == null) {
 							trajEditData.EditPolyConnection = new Polygon();
 							trajEditData.EditPolyConnection.Add(gallery.MapToFov(e.Location));
-							trajEditData.EditPolyConnection.AnchorsStyle = AnchorStyle.Filled;
+							trajEditData.EditPolyConnection.AnchorsStyle = AnchorStyle.Circle;
 							trajEditData.EditPolyConnection.MinimumAnchorCover = 1.5f;
 							trajEditData.EditPolyConnection.Vertices[0].FillOpacity = .8f;
 							trajEditData.EditPolyConnection.Vertices[0].Color = Color.Red;
@@ -1221,7 +1221,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
                 if (tracksView != null && tracksView.Fov == activeFOV) {
                     tracksView.Init();
                     ShowTracks();
-                    tracksView.Update();
+                    tracksView.Update(true);
                     break;
                 }
             }
@@ -1347,7 +1347,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
             PointF previousPt = inputPoly.Points[inputPoly.Points.Length - 2];
 
             SizeF vec = DrawUtil.GetVector(previousPt, trail);
-            float mag = DrawUtil.GetMag(vec);
+            float mag = (float)DrawUtil.GetMag(vec);
             double ang = DrawUtil.GetAngle(vec);
             
             double ang1 = ARROW_ANGLE + ang;
@@ -1392,7 +1392,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
 			this.trajEditData.EditPoly.Add(pt2);
             this.trajEditData.EditPoly.Add(new PointF(pt2.X + EDITING_OFFSET_X, pt2.Y + EDITING_OFFSET_Y));
 			this.trajEditData.EditPolyArrow = polyArrow(trajEditData.EditPoly);
-			this.trajEditData.EditPoly.EndUpdate();
+			this.trajEditData.EditPoly.EndUpdate(true);
         }
 		// This shows a message and returns false when there is no editable mask. Callers simply
 		// stop.
@@ -2336,7 +2336,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
             featuresTrajHeads.AddRange(TrackEditUtil.GetTrajHeadList(e.featuresDeselected));
 			FieldTracksController controller = (gallery != null) ? gallery.TracksController : null;
             if (controller.LastView != null) {
-                controller.LastView.Update();
+                controller.LastView.Update(true);
             }
             SyncSelectionWithVolumeRenderer();
         }
@@ -2512,7 +2512,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
                         if (traj != null) {
                             TrackView trajView = new TrackView(traj);
                             view.Add(trajView);
-                            view.Update(trajView);
+                            view.Update(trajView, true);
                             found++;
                         }
                     }

@@ -1229,8 +1229,8 @@ namespace ValbeVio.SVTracking.TrackEditing
         /// <returns> Null, but populates measurements object of all objects matching the tracking processing if criteria regarding new objects being added and maintaining time consistency are met </returns>
         public static void ExecuteTrackingProcedureFromSuperRecipe(RecognitionFrame myFrame, bool updateAllTracks = false)
         {
-            List<Tuple<String, DravoNia.Recipe.IRecipe>> procedures = FieldManagement.GetRecipesInProcedures(typeof(ValbeVio.SVTracking.Recipes.TrackingRecipe), false);
-            List<Tuple<String, DravoNia.Recipe.IRecipe>> measurementsProcedures = FieldManagement.GetRecipesInProcedures(typeof(ValbeVio.SVMeasurement.WizardRecipes.WizardMeasurementRecipe), false);
+            List<Tuple<String, DravoNia.Recipe.IRecipe>> procedures = FieldManagement.GetRecipesInProcedures<ValbeVio.SVTracking.Recipes.TrackingRecipe>(false);
+            List<Tuple<String, DravoNia.Recipe.IRecipe>> measurementsProcedures = FieldManagement.GetRecipesInProcedures<ValbeVio.SVMeasurement.WizardRecipes.WizardMeasurementRecipe>(false);
             ValbeVio.SVTracking.Recipes.TrackingRecipe theTrackingRecipe = null;
             string currentProcedureName = null;
 

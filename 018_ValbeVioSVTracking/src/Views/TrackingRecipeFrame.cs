@@ -162,7 +162,7 @@ namespace ValbeVio.SVTracking.Views
 		public TrackingRecipeFrame()
 		{
 			this.InitializeComponent();
-			this.viewer.CombinedChannelMode = FieldViewer.CombinedChannelMode_e.Hide;
+			this.viewer.CombinedChannelMode = FieldViewer.CombinedChannelMode_e.Disabled;
 
             // Fixed sizes here and in updateControlsArea set the layout regardless of the designer
             // values.
@@ -173,7 +173,7 @@ namespace ValbeVio.SVTracking.Views
 
             paramsPanel = new OldTrackingRecipeParamsPanel();
             ConfigTabControl = paramsPanel;
-            this.VisibleMainTab = MainTab.RecipeViewer;
+            this.VisibleMainTab = MainTab.Config;
             this.chartPanelSplitter.Visible = false;
             this.vertSplitter.Expanded = false;
             
