@@ -195,6 +195,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
             RefreshPixels();
         }
 
+        /// <summary>The display model's active channel and mask (007's and 018's editing tools read it).</summary>
+        public ChannelMaskPair ActiveChannelMask { get { return model.ActiveChannelMask; } }
+
         public void GetChanMask(out int chan, out int mask)
         {
             chan = channel;
