@@ -48,7 +48,6 @@ namespace ValbeVio.MainGUI.Reports { }
 namespace ValbeVio.MainGUI.Stage { }
 namespace ValbeVio.MainGUI.Util { }
 namespace ValbeVio.MainGUI.Utility.VolumeRendering { }
-namespace ValbeVio.MainGUI.Views.MainMenu { }
 namespace ValbeVio.MainGUI.Views.Tracking { }
 namespace ValbeVio.MainGUI.Views.Utility { }
 namespace ValbeVio.MainGUI.Views.Workspace { }

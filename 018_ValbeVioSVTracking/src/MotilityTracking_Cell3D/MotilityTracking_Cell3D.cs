@@ -4,6 +4,7 @@ using DravoNia.Imaging;
 using DravoNia.Utility;
 using ValbeVio.MainGUI;
 using ValbeVio.SVTracking.MotilityTracking;
+using ValbeVio.SVTracking.Recipes;
 
 namespace ValbeVio.SVTracking.MotilityTracking_Cell3D
 {
@@ -14,11 +15,12 @@ namespace ValbeVio.SVTracking.MotilityTracking_Cell3D
     /// </summary>
     public static class MotilityTracking_Cell3D
     {
-        public static bool ApplyRecipe(Field[] fields, int channelIndex, int maskIndex, MotilityTracking_Cell3D_SubRecipe recipe,
+        public static bool ApplyRecipe(Field[] fields, int channelIndex, int maskIndex, ITrackingSubRecipe trackingRecipe,
             ZTRange recipeTRange, IJobController controller)
         {
+            MotilityTracking_Cell3D_SubRecipe recipe = trackingRecipe as MotilityTracking_Cell3D_SubRecipe;
             if (fields == null || recipe == null)
-                throw new ArgumentNullException(fields == null ? "fields" : "recipe");
+                throw new ArgumentNullException(fields == null ? "fields" : "trackingRecipe");
 
             MotilityTrackingSubRecipe motility = new MotilityTrackingSubRecipe();
             motility.ChannelIndex = recipe.partitionMask_channelIndex;

@@ -14,7 +14,7 @@ namespace ValbeVio.SVTracking.SoftTracking
 	using ValbeVio.MainGUI.Modules;
 	using ValbeVio.MainGUI.Views.Imaging;
 	using ValbeVio.MainGUI.Views.Workspace;
-	using ValbeVio.MainGUI.Views.MainMenu;
+	using static ValbeVio.MainGUI.Views.MainMenu;
 	using ValbeVio.MainGUI.Windows;
 	using ValbeVio.MainGUI.DotNetBar;
 	using ValbeVio.MainGUI.Controls;
@@ -62,7 +62,7 @@ namespace ValbeVio.SVTracking.SoftTracking
 			// are handled instead.
 			if (GlobalInfo.ProductConfiguration != ProductConfig.Viewer)
 			{
-				MainForm.Instance.MainMenu.SaveTracks = new ValbeVio.MainGUI.Views.MainMenu.SaveTrackMeasurements(SaveTrackLocationsToCSV);
+				MainForm.Instance.MainMenu.SaveTracks = new SaveTrackMeasurements(SaveTrackLocationsToCSV);
 			}
 			else
 			{

@@ -259,7 +259,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                         nextSeedMask,
                                         nextMask,
                                         trackingParamsW, trackingDataW,
-                                        ((TrackingChannelSubRecipe)recipe.ParentRecipe).MinimumTrajLength,
+                                        ((ValbeVio.SVTracking.Recipes.TrackingChannelSubRecipe)recipe.ParentRecipe).MinimumTrajLength,
                                         tStop,
                                         useA0insteadOfB0,
                                         darkBackground))
