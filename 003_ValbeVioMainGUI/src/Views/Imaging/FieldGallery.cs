@@ -195,6 +195,18 @@ namespace ValbeVio.MainGUI.Views.Imaging
             RefreshPixels();
         }
 
+        /// <summary>Zooms to fit the union of the drawings' bounds (drawings without bounds are skipped; 018's track editor zooms to tracks).</summary>
+        public void ZoomTo(List<IDrawing> drawings)
+        {
+            RectangleF union = RectangleF.Empty;
+            foreach (DrawingBase d in drawings.OfType<DrawingBase>())
+            {
+                RectangleF b = d.GetBounds();
+                if (!b.IsEmpty) union = union.IsEmpty ? b : RectangleF.Union(union, b);
+            }
+            if (!union.IsEmpty) ZoomTo(Rectangle.Round(union));
+        }
+
         /// <summary>The display model's active channel and mask (007's and 018's editing tools read it).</summary>
         public ChannelMaskPair ActiveChannelMask { get { return model.ActiveChannelMask; } }
 
