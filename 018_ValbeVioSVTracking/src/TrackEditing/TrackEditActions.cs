@@ -8,6 +8,8 @@ using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.RalnoTec.Tools.MaskEditTool;
 
+using UndoRedoStatus = DravoNia.Imaging.History.UndoRedoStatus;
+
 namespace ValbeVio.SVTracking.TrackEditing
 {
     /// <summary>
