@@ -207,8 +207,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (!union.IsEmpty) ZoomTo(Rectangle.Round(union));
         }
 
-        /// <summary>The display model's active channel and mask (007's and 018's editing tools read it).</summary>
-        public ChannelMaskPair ActiveChannelMask { get { return model.ActiveChannelMask; } }
+        /// <summary>The channel and mask shown as the active mask (null when none); 007's mask edit tool edits it.</summary>
+        public ChannelMaskPair ActiveChannelMask
+        {
+            get { return model.ActiveChannelMask; }
+        }
 
         public void GetChanMask(out int chan, out int mask)
         {
@@ -551,6 +554,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 if (value != null && !tools.Contains(value))
                     AddTool(value);
                 Invalidate();
+                if (ActiveToolChanged != null)
+                    ActiveToolChanged(this, EventArgs.Empty);
             }
         }
 
@@ -558,6 +563,21 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             return tools.FirstOrDefault(t => t.Name == name);
         }
+
+        /// <summary>The gallery's tool of type T, or null (005 and 007 find their tools so).</summary>
+        public T GetTool<T>() where T : class, IGalleryTool
+        {
+            return tools.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>The tool bar set of the gallery's view model.</summary>
+        public ToolBarSetViewModel ToolBar
+        {
+            get { return ViewModel == null ? null : ViewModel.ToolBar; }
+        }
+
+        /// <summary>Raised when ActiveTool changes.</summary>
+        public event EventHandler ActiveToolChanged;
 
         public void AddTool(IGalleryTool tool)
         {

@@ -7,7 +7,7 @@ using System.Xml;
 using System.IO;
 using DravoNia.Modeling;
 
-namespace ValbeVio.PrisaRia.Recipes
+namespace ValbeVio.SVMeasurement.Recipes
 {
     /// <summary>
     /// Summary description for TrackingMeasurementsTemplate.
@@ -168,7 +168,7 @@ namespace ValbeVio.PrisaRia.Recipes
             return temp;
         }
 
-        public Set<string> GetSelectedFullNames(string groupName, string[] lists)
+        public Set<string> GetSelectedFullNames(string groupName, params string[] lists)
         {
             Set<string> temp = new Set<string>();
 
