@@ -14,7 +14,7 @@ using ValbeVio.CyriRex;
 using ValbeVio.JalvoNix.MitosisTracking;
 using ValbeVio.JalvoNix.CellCycleTracking;
 
-namespace ValbeVio.JalvoNix.MotilityTracking
+namespace ValbeVio.SVTracking.MotilityTracking
 {
     public partial class MotilityTracking : ValbeVio.MainGUI.Modules.SVModule
     {
@@ -259,7 +259,7 @@ namespace ValbeVio.JalvoNix.MotilityTracking
                                         nextSeedMask,
                                         nextMask,
                                         trackingParamsW, trackingDataW,
-                                        recipe.ParentRecipe.MinimumTrajLength,
+                                        ((ValbeVio.SVTracking.Recipes.TrackingChannelSubRecipe)recipe.ParentRecipe).MinimumTrajLength,
                                         tStop,
                                         useA0insteadOfB0,
                                         darkBackground))
