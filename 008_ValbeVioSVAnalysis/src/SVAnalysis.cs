@@ -32,6 +32,7 @@ using DravoNia.Recipe;
 using DravoNia.Utility;
 using DravoNia.Utility.Job;
 using Image = DravoNia.Imaging.Image;
+using Action = System.Action;
 
 namespace ValbeVio.SVAnalysis
 {
@@ -165,7 +166,7 @@ namespace ValbeVio.SVAnalysis
 
             if (MainGUI.Settings.AreSecretOptionsEnabled)
             {
-                analysisBar.Add(new ButtonViewModel(UIItemID.MM_BurnDownflistToPixels, "Burn down flist to pixels", "Remove everything but the channel images", MainGUI.GlobalInfo.AppImage, (o, e)=>
+                analysisBar.Add(new ButtonViewModel(UIItemID.MM_BurnDownflistToPixels, "Burn down flist to pixels", "Remove everything but the channel images", (Bitmap)MainGUI.GlobalInfo.AppImage, (o, e)=>
                 {
                     RecognitionFrame rf = e.ViewModel.Viewer.ParentForm as RecognitionFrame;
                     if (rf == null)
@@ -184,7 +185,7 @@ namespace ValbeVio.SVAnalysis
 
 
                 }, UIItemEnabledState.DataOn, false));
-                analysisBar.Add(new ButtonViewModel(UIItemID.MM_NukeAllMeasurements, "Nuke ALL measurements", "Remove every measurement from all images", MainGUI.GlobalInfo.AppImage, (o, e) =>
+                analysisBar.Add(new ButtonViewModel(UIItemID.MM_NukeAllMeasurements, "Nuke ALL measurements", "Remove every measurement from all images", (Bitmap)MainGUI.GlobalInfo.AppImage, (o, e) =>
                 {
                     DataManager.Instance.Clear();
 
@@ -338,7 +339,7 @@ namespace ValbeVio.SVAnalysis
                 GatingRecipeParamsPanel gatingParams = rf.ConfigTabControl as GatingRecipeParamsPanel;
                 if (gatingParams != null)
                 {
-                    rf.VisibleMainTab = RecognitionFrame.MainTab.CreateTeachingData;
+                    rf.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     gatingParams.LinkToScatterPlot();
                 }
                 else
@@ -402,7 +403,7 @@ namespace ValbeVio.SVAnalysis
                     // another handler to the linker.
                     rf.gatingRuleLinker.GatingRangeChanged += gatingParams.HandleGatingRangeChanged;
                     rf.ConfigTabControl = gatingParams;
-                    rf.VisibleMainTab = RecognitionFrame.MainTab.CreateTeachingData;
+                    rf.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     // Remove before add so that handlers already attached are not attached twice.
                     gatingParams.GateButtonClicked -= gatingPanel_GateButtonClicked;
                     gatingParams.GateButtonClicked += gatingPanel_GateButtonClicked;
@@ -422,7 +423,7 @@ namespace ValbeVio.SVAnalysis
                     gatingParams.UnlinkToScatterPlot();
                 }
 
-                rf.VisibleMainTab = RecognitionFrame.MainTab.Viewer;
+                rf.VisibleMainTab = RecognitionFrame.MainTab.Images;
             }
         }
 
@@ -605,7 +606,7 @@ namespace ValbeVio.SVAnalysis
             RecognitionFrame rf = MainForm.Instance.ActiveMdiChild as RecognitionFrame;
             if (rf != null)
             {
-                rf.SetObjectColoring(ObjectColoringMode.Field, true);
+                rf.SetObjectColoring(ObjectColoringMode.ByFov, true);
             }
         }
 
@@ -614,7 +615,7 @@ namespace ValbeVio.SVAnalysis
             RecognitionFrame rf = MainForm.Instance.ActiveMdiChild as RecognitionFrame;
             if (rf != null)
             {
-                rf.SetObjectColoring(ObjectColoringMode.Subset, true);
+                rf.SetObjectColoring(ObjectColoringMode.BySubset, true);
             }
         }
 
@@ -692,7 +693,7 @@ namespace ValbeVio.SVAnalysis
             RecognitionFrame activeRf = MainForm.Instance.ActiveRecognitionFrame;
             if (activeRf != null)
             {
-                activeRf.FeatureColoring = (activeRf.FeatureColoring == FeatureColoringMode.Normal) ? FeatureColoringMode.ByLabel : FeatureColoringMode.Normal;
+                activeRf.FeatureColoring = (activeRf.FeatureColoring == FeatureColoringMode.None) ? FeatureColoringMode.ByLabel : FeatureColoringMode.None;
                 tbamm.SetItemCheckedState(casted, activeRf.FeatureColoring == FeatureColoringMode.ByLabel, false);
             }
         }
@@ -709,7 +710,7 @@ namespace ValbeVio.SVAnalysis
                 GatingRecipeParamsPanel gatingParams = rf.ConfigTabControl as GatingRecipeParamsPanel;
                 if (gatingParams != null)
                 {
-                    rf.VisibleMainTab = RecognitionFrame.MainTab.CreateTeachingData;
+                    rf.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     gatingParams.LinkToScatterPlot();
                 }
                 else
@@ -755,7 +756,7 @@ namespace ValbeVio.SVAnalysis
 
                     rf.gatingRuleLinker.GatingRangeChanged += gatingParams.HandleGatingRangeChanged;
                     rf.ConfigTabControl = gatingParams;
-                    rf.VisibleMainTab = RecognitionFrame.MainTab.CreateTeachingData;
+                    rf.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     gatingParams.GateButtonClicked -= gatingPanel_GateButtonClicked;
                     gatingParams.GateButtonClicked += gatingPanel_GateButtonClicked;
 
@@ -774,7 +775,7 @@ namespace ValbeVio.SVAnalysis
                     gatingParams.UnlinkToScatterPlot();
                 }
 
-                rf.VisibleMainTab = RecognitionFrame.MainTab.Viewer;
+                rf.VisibleMainTab = RecognitionFrame.MainTab.Images;
             }
         }
         private void SVInterface_RecipeExecuted(object sender, EventArgs e)
@@ -822,7 +823,7 @@ namespace ValbeVio.SVAnalysis
             {
                 // Destroy the Gating params panel.
                 rf.ConfigTabControl = null;
-                rf.VisibleMainTab = RecognitionFrame.MainTab.Viewer;
+                rf.VisibleMainTab = RecognitionFrame.MainTab.Images;
 
                 // Mark button state to unchecked.
                 ButtonItem gatingButton = tbamm.GetBarItem("GateByRules") as ButtonItem;
@@ -1370,7 +1371,7 @@ namespace ValbeVio.SVAnalysis
                     andGroup.Add(rules[i]);
                     i++;
                 }
-                while (i < rules.Count && rules[i].CompoundOp == GatingRule.CompoundType.And);
+                while (i < rules.Count && rules[i].CompoundOp == GatingCompoundOp.And);
 
                 andRuleGroups.Add(andGroup);
             }
@@ -1861,7 +1862,7 @@ namespace ValbeVio.SVAnalysis
                     andGroup.Add(recipe.GatingRules[i]);
                     i++;
                 }
-                while (i < recipe.GatingRules.Count && recipe.GatingRules[i].CompoundOp == GatingRule.CompoundType.And);
+                while (i < recipe.GatingRules.Count && recipe.GatingRules[i].CompoundOp == GatingCompoundOp.And);
 
                 andRuleGroups.Add(andGroup);
             }
@@ -2195,7 +2196,7 @@ namespace ValbeVio.SVAnalysis
                     andGroup.Add(recipe.GatingRules[i]);
                     i++;
                 }
-                while (i < recipe.GatingRules.Count && recipe.GatingRules[i].CompoundOp == GatingRule.CompoundType.And);
+                while (i < recipe.GatingRules.Count && recipe.GatingRules[i].CompoundOp == GatingCompoundOp.And);
 
                 andRuleGroups.Add(andGroup);
             }
