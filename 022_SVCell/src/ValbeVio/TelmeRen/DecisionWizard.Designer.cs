@@ -52,7 +52,7 @@ namespace ValbeVio.TelmeRen
             this.epEditLabel = new DevComponents.DotNetBar.ExpandablePanel();
             this.tableLayoutPanel3 = new System.Windows.Forms.TableLayoutPanel();
             this.epAdjLabelWeight = new DevComponents.DotNetBar.ExpandablePanel();
-            this.adjustLabelWeightsControl = new CyriRex.Views.AdjustLabelWeightsControl();
+            this.adjustLabelWeightsControl = new SVCell.CyriRex.Views.AdjustLabelWeightsControl();
             this.miningLabelMgr = new MainGUI.Views.Imaging.MiningLabelMgr();
             this.label19 = new System.Windows.Forms.Label();
             this.epEditImage = new DevComponents.DotNetBar.ExpandablePanel();
@@ -287,11 +287,11 @@ namespace ValbeVio.TelmeRen
             this.classifierComboBox.AutoSize = true;
             this.classifierComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.classifierComboBox.FormattingEnabled = true;
-            this.classifierComboBox.DataSource = System.Enum.GetValues(typeof(CyriRex.Recipes.ClassifierType));
+            this.classifierComboBox.DataSource = System.Enum.GetValues(typeof(SVCell.CyriRex.Recipes.ClassifierType));
             this.classifierComboBox.Location = new System.Drawing.Point(20, 20);
             this.classifierComboBox.Name = "classifierComboBox";
             this.classifierComboBox.Size = new System.Drawing.Size(150, 21);
-            this.classifierComboBox.SelectedValue = CyriRex.Recipes.ClassifierType.DecisionTree;
+            this.classifierComboBox.SelectedValue = SVCell.CyriRex.Recipes.ClassifierType.RTree;
 
             this.groupBox3.Controls.Add(classifierComboBox);
             this.groupBox3.Dock = System.Windows.Forms.DockStyle.Top;
@@ -1117,7 +1117,7 @@ namespace ValbeVio.TelmeRen
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel3;
         private System.Windows.Forms.Label label19;
         private MainGUI.Views.Imaging.MiningLabelMgr miningLabelMgr;
-        private CyriRex.Views.AdjustLabelWeightsControl adjustLabelWeightsControl;
+        private SVCell.CyriRex.Views.AdjustLabelWeightsControl adjustLabelWeightsControl;
         private System.Windows.Forms.Button buttonBrowse;
         private Syncfusion.Windows.Forms.Tools.WizardControlPage PageAdvancedOpts;
         private DevComponents.DotNetBar.ExpandablePanel epAdvancedEdit;

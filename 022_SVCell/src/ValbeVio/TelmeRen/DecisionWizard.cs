@@ -16,9 +16,9 @@ using MachineLearningWrapper = DRAREMEX.MachineLearningWrapper;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
-using ValbeVio.CyriRex;
-using ValbeVio.CyriRex.Recipes;
-using ValbeVio.CyriRex.Views;
+using SVCell.CyriRex;
+using SVCell.CyriRex.Recipes;
+using SVCell.CyriRex.Views;
 using ValbeVio.TelmeRen.Models;
 using ValbeVio.MainGUI.Controls;
 
@@ -552,7 +552,7 @@ namespace ValbeVio.TelmeRen
 
             FieldList inputFOVs = new FieldList(userFovFrame.SelectedFovs);
             // In update mode, the new images must carry the measurements the recipe already uses.
-            if (Model.Mode == WizardMode.UpdateMode && !ValbeVio.CyriRex.CyriRex.Instance.CheckForRequiredMeasurements(
+            if (Model.Mode == WizardMode.UpdateMode && !SVCell.CyriRex.CyriRex.Instance.CheckForRequiredMeasurements(
                 inputFOVs, Model.Recipe))
             {
                 this.ShowWizardOKMessage("One of your selected images is not a valid image. Please reselect.");
@@ -1216,7 +1216,7 @@ namespace ValbeVio.TelmeRen
                 bool validDataSampleSelected = false;
                 foreach (Field field in dRecipeFrame.FList.Fields)
                 {
-                    if (ValbeVio.CyriRex.CyriRex.Instance.CheckFovForDataSamples(field))
+                    if (SVCell.CyriRex.CyriRex.Instance.CheckFovForDataSamples(field))
                     {
                         validDataSampleSelected = true;
                         break;
@@ -1326,11 +1326,11 @@ namespace ValbeVio.TelmeRen
             {
                 if (Model.Recipe.Tree == null)
                 {
-                    success = ValbeVio.CyriRex.CyriRex.Instance.DecisionWizard_CreateRegulationTree((int)this.treeDepthUpDown.Value);
+                    success = SVCell.CyriRex.CyriRex.Instance.DecisionWizard_CreateRegulationTree((int)this.treeDepthUpDown.Value);
                 }
                 else if (!Model.Recipe.Tree.TreeHasBeenEdited)
                 {
-                    success = ValbeVio.CyriRex.CyriRex.Instance.DecisionWizard_OnUpdateRegulationTree((int)this.treeDepthUpDown.Value);
+                    success = SVCell.CyriRex.CyriRex.Instance.DecisionWizard_OnUpdateRegulationTree((int)this.treeDepthUpDown.Value);
                 }
 
                 if (!success) { return false; }
@@ -1361,7 +1361,7 @@ namespace ValbeVio.TelmeRen
                     bool deleteObjects = recipe.DeleteObjects;
                     recipe.DeleteObjects = false;
                     ZTRange range = recipe.Tags["Recipe Apply Range"] as ZTRange;
-                    success = ValbeVio.CyriRex.CyriRex.ApplyDecisionRecipe(recipe, new List<Field>(dRecipeFrame.FList.Fields).ToArray(), range, new DummyJobController());
+                    success = SVCell.CyriRex.CyriRex.ApplyDecisionRecipe(recipe, new List<Field>(dRecipeFrame.FList.Fields).ToArray(), range, new DummyJobController());
                     recipe.DeleteObjects = deleteObjects;
                 }
             }
@@ -1617,11 +1617,11 @@ namespace ValbeVio.TelmeRen
             // Holding Shift imports a model into the recipe instead of exporting it.
             if ((Control.ModifierKeys & Keys.Shift) == Keys.Shift)
             {
-                ValbeVio.CyriRex.CyriRex.ImportMLClassifierModel(Model.Recipe);
+                SVCell.CyriRex.CyriRex.ImportMLClassifierModel(Model.Recipe);
                 return;
             }
 
-            ValbeVio.CyriRex.CyriRex.ExportMLClassifierModel(Model.Recipe);
+            SVCell.CyriRex.CyriRex.ExportMLClassifierModel(Model.Recipe);
         }
 
         private void buttonRemoveSampleImage_Click(object sender, EventArgs e)
@@ -1653,7 +1653,7 @@ namespace ValbeVio.TelmeRen
 
                 if (this.validateSelectedData())
                 {
-                    if (!(ValbeVio.CyriRex.CyriRex.Instance.DecisionWizard_CreateRegulationTree((int)this.treeDepthUpDown.Value)))
+                    if (!(SVCell.CyriRex.CyriRex.Instance.DecisionWizard_CreateRegulationTree((int)this.treeDepthUpDown.Value)))
                     {
                         return;
                     }
