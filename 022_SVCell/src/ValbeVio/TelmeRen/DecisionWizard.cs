@@ -16,7 +16,7 @@ using MachineLearningWrapper = DRAREMEX.MachineLearningWrapper;
 using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
-using SVCell.CyriRex;
+using ValbeVio.CyriRex;
 using SVCell.CyriRex.Recipes;
 using SVCell.CyriRex.Views;
 using ValbeVio.TelmeRen.Models;
@@ -1322,7 +1322,7 @@ namespace ValbeVio.TelmeRen
             bool success = true;
             // Decision tree: a new tree is built when there is none. An existing tree is rebuilt
             // only if it has not been edited by hand, so manual edits are kept.
-            if ((ClassifierType)classifierComboBox.SelectedItem == ClassifierType.DecisionTree)
+            if ((ClassifierType)classifierComboBox.SelectedItem == ClassifierType.RTree)
             {
                 if (Model.Recipe.Tree == null)
                 {
@@ -1349,7 +1349,7 @@ namespace ValbeVio.TelmeRen
             {
                 // DecisionForest maps to RandomForest. Every other non-tree type maps to SVM.
                 MachineLearningWrapper.ClassifierTypes type = (ClassifierType)classifierComboBox.SelectedItem ==
-                    ClassifierType.DecisionForest ? MachineLearningWrapper.ClassifierTypes.RandomForest : MachineLearningWrapper.ClassifierTypes.SVM;
+                    ClassifierType.RandomForest ? MachineLearningWrapper.ClassifierTypes.RandomForest : MachineLearningWrapper.ClassifierTypes.SVM;
                 success = dRecipeFrame.TeachMLClassifier(type);
                 buttonSaveTrainingModel.Enabled = success;
                 if (success)
