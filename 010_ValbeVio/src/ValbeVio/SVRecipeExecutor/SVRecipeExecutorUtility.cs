@@ -3,19 +3,8 @@ using System.Windows.Controls;
 using DevComponents.DotNetBar;
 using Microsoft.Win32;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.Extender;
-using ValbeVio.MainGUI.ProductionUI;
-using ValbeVio.Windows.Controls;
-using ValbeVio.Windows;
-using ValbeVio.SVAssay;
-using ValbeVio.SVMatching;
-using ValbeVio.SVRecipeExecutor.Results;
-using ValbeVio.TelmeRen.Containers;
-using ValbeVio.TelmeRen.Pages.DropScoreWizard;
 using DravoNia.Modeling;
-using DravoNia.Modeling.Metrics;
 using DravoNia.Recipe;
-using DravoNia.Runtime;
 using DravoNia.Utility;
 
 namespace ValbeVio.SVRecipeExecutor
