@@ -1,4 +1,4 @@
-using ValbeVio.TelmeRen.ViewModels;
+using SVCell.TelmeRen.ViewModels;
 using System;
 using System.Linq;
 using System.Windows;

@@ -10,7 +10,7 @@ using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.Presentation.Support;
 using ValbeVio.Presentation.WPF.Controls;
 using ValbeVio.Presentation.WPF.Views;
-using ValbeVio.TelmeRen.ViewModels;
+using SVCell.TelmeRen.ViewModels;
 using ValbeVio.TelmeRen.Views.ContextMenus;
 using DravoNia.Imaging;
 using DravoNia.Measurement;
