@@ -276,7 +276,7 @@ namespace SVCell.TelmeRen
             // 
             this.singleViewer.AllowDrop = true;
             this.singleViewer.BackgroundImage = ((Image)(resources.GetObject("singleViewer.BackgroundImage")));
-            this.singleViewer.CurrentViewMode = MainGUI.GlobalInfo.DefaultViewMode;
+            this.singleViewer.CurrentViewMode = ValbeVio.MainGUI.GlobalInfo.DefaultViewMode;
             this.singleViewer.Dock = DockStyle.Fill;
             this.singleViewer.Location = new Point(0, 26);
             this.singleViewer.Name = "singleViewer";
@@ -778,7 +778,7 @@ namespace SVCell.TelmeRen
                 State.ViewMode == WizardMode.AutoMode)
             {
                 // Show the recipe page as a single panel
-                ValbeVio.MainGUI.DotNetBar.NavigationPaneEx navEx = eRecipeFrame.RightSidePanel[SVEnhancement.SVEnhancement.EnhancementTag] as ValbeVio.MainGUI.DotNetBar.NavigationPaneEx;
+                ValbeVio.MainGUI.DotNetBar.NavigationPaneEx navEx = eRecipeFrame.RightSidePanel[ValbeVio.SVEnhancement.SVEnhancement.EnhancementTag] as ValbeVio.MainGUI.DotNetBar.NavigationPaneEx;
                 navEx.ShowAsSinglePanel = false;
                 navEx.SelectedNavBar = navEx.ImageEnhancementNavBar;
             }
@@ -786,7 +786,7 @@ namespace SVCell.TelmeRen
             {
                 EnhancementOpsPanel opsPanel = eRecipeFrame.ConfigTabControl as EnhancementOpsPanel;
                 opsPanel.ShowParameterizeButton = ValbeVio.LicenseControl.SVLicenseControl.Instance.Check(ValbeVio.LicenseControl.SVLicenseControl.DeveloperFeature);
-                opsPanel.ViewMode = MainGUI.Settings.IsDeveloper ? EnhancementOpsPanel.View.DeveloperMode : EnhancementOpsPanel.View.NonDeveloperMode;
+                opsPanel.ViewMode = ValbeVio.MainGUI.Settings.IsDeveloper ? EnhancementOpsPanel.View.DeveloperMode : EnhancementOpsPanel.View.NonDeveloperMode;
             }
         }
 
@@ -838,7 +838,7 @@ namespace SVCell.TelmeRen
 
         private void HandleHelpClick(object sender, EventArgs e)
         {
-            if (System.IO.File.Exists(MainGUI.GlobalInfo.HelpFilePath))
+            if (System.IO.File.Exists(ValbeVio.MainGUI.GlobalInfo.HelpFilePath))
             {
                 string helpFile = "";
 
@@ -911,7 +911,7 @@ namespace SVCell.TelmeRen
                     }
                 }
 
-                MainGUI.HelpManager.ShowHelp(this, MainGUI.GlobalInfo.HelpFilePath, helpFile);
+                ValbeVio.MainGUI.HelpManager.ShowHelp(this, ValbeVio.MainGUI.GlobalInfo.HelpFilePath, helpFile);
             }
         }
 
@@ -946,7 +946,7 @@ namespace SVCell.TelmeRen
             EnhancementOpsPanel opsPanel = eRecipeFrame.ConfigTabControl as EnhancementOpsPanel;
             // The ops are saved from the panel while the frame still exists; the
             // save-teaching-image choice is read at the same moment.
-            SVEnhancement.SVEnhancement.Instance.doSaveOps(opsPanel, true);
+            ValbeVio.SVEnhancement.SVEnhancement.Instance.doSaveOps(opsPanel, true);
 
             saveTeachingImage = opsPanel.SaveTeachingImage;
 

@@ -2202,7 +2202,7 @@ namespace SVCell.TelmeRen
             model.InputImageSet = inputImageSet;
             if (recipe == null)
             {
-                recipe = SVMeasurement.SVMeasurement.CreateWizardMeasurementRecipe<WizardMeasurementRecipe>();
+                recipe = ValbeVio.SVMeasurement.SVMeasurement.CreateWizardMeasurementRecipe<WizardMeasurementRecipe>();
                 // The new name is numbered from the count of existing wizard recipes. For example,
                 // with 3 existing recipes the new one is "Wizard Measurement Procedure 4".
                 int num = ObjectManager.Instance.GetObjectCount(typeof(WizardMeasurementRecipe)) + 1;
@@ -2357,7 +2357,7 @@ namespace SVCell.TelmeRen
             mRecipe.Modified = true;
             // Derived measures are registered only on Finish, after IsUpdateable, Fov and Modified
             // have been set.
-            SVMeasurement.SVMeasurement.Instance.RegisterDerivedMeasures(mRecipe);
+            ValbeVio.SVMeasurement.SVMeasurement.Instance.RegisterDerivedMeasures(mRecipe);
 
             MainForm.Instance.SVCellObjectExplorer.SelectedObject = mRecipe;
             ClosingOperation();

@@ -7,18 +7,18 @@ namespace SVCell.TelmeRen
     using System.IO;
     using System.Linq;
     using System.Windows.Forms;
-    using MainGUI;
-    using MainGUI.DotNetBar;
-    using MainGUI.Utility;
-    using MainGUI.Views.Imaging;
+    using ValbeVio.MainGUI;
+    using ValbeVio.MainGUI.DotNetBar;
+    using ValbeVio.MainGUI.Utility;
+    using ValbeVio.MainGUI.Views.Imaging;
     using DravoNia.Imaging;
     using DravoNia.Modeling;
     using DravoNia.Utility;
-    using SVMeasurement.WizardRecipeViews;
-    using SVTracking.MotilityTracking;
-    using SVTracking.MotilityTracking_Cell3D;
-    using SVTracking.Recipes;
-    using SVTracking.SoftTracking;
+    using ValbeVio.SVMeasurement.WizardRecipeViews;
+    using ValbeVio.SVTracking.MotilityTracking;
+    using ValbeVio.SVTracking.MotilityTracking_Cell3D;
+    using ValbeVio.SVTracking.Recipes;
+    using ValbeVio.SVTracking.SoftTracking;
     using ButtonItem = DevComponents.DotNetBar.ButtonItem;
 
     /// <summary>
@@ -327,7 +327,7 @@ namespace SVCell.TelmeRen
         /// Occurs when wizard gets canceled
         private void wizardControl1_Cancel(object sender, EventArgs e)
         {
-            var result = MessageBox.Show(MainGUI.Views.Imaging.RecognitionFrame.WizardClosingMsg, "Wizard", MessageBoxButtons.YesNo);
+            var result = MessageBox.Show(ValbeVio.MainGUI.Views.Imaging.RecognitionFrame.WizardClosingMsg, "Wizard", MessageBoxButtons.YesNo);
             if (result == DialogResult.Yes)
             {
                 if (wMode == WizardMode.TeachingMode)

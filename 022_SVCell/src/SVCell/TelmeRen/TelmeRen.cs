@@ -229,7 +229,7 @@ namespace SVCell.TelmeRen
 
 			// A new tracking data group launches the tracking wizard. The event is cancelled so
 			// the default handling does not also run.
-			if (eventArgs.Data == typeof(SVTracking.Recipes.TrackingRecipe))
+			if (eventArgs.Data == typeof(ValbeVio.SVTracking.Recipes.TrackingRecipe))
 			{
 				this.OnTrackingWizard();
 				eventArgs.Cancel = true;
@@ -412,7 +412,7 @@ namespace SVCell.TelmeRen
 					{
 						LaunchDecisionWizard(recipe as IRecipe);
 					}
-					else if (recipe is SVTracking.Recipes.TrackingRecipe)
+					else if (recipe is ValbeVio.SVTracking.Recipes.TrackingRecipe)
 					{
 						LaunchTrackingWizard(recipe as IRecipe, false);
 					}
@@ -443,14 +443,14 @@ namespace SVCell.TelmeRen
 
 			TelmeRenForm obj = null;
 
-			if (recipe is SVMeasurement.WizardRecipes.WizardMeasurementRecipe)
+			if (recipe is ValbeVio.SVMeasurement.WizardRecipes.WizardMeasurementRecipe)
 			{
-				obj = new MeasurementWizardForm((SVMeasurement.WizardRecipes.WizardMeasurementRecipe)recipe,	FieldList.GetEmptyFieldList());
+				obj = new MeasurementWizardForm((ValbeVio.SVMeasurement.WizardRecipes.WizardMeasurementRecipe)recipe,	FieldList.GetEmptyFieldList());
 			}
 			
-			else if (recipe is SVRecognition.Recipes.RecognitionRecipe)
+			else if (recipe is ValbeVio.SVRecognition.Recipes.RecognitionRecipe)
 			{
-				obj = new SegmentationWizardForm((SVRecognition.Recipes.RecognitionRecipe)recipe, wizardMode);
+				obj = new SegmentationWizardForm((ValbeVio.SVRecognition.Recipes.RecognitionRecipe)recipe, wizardMode);
 			}
 			else if (recipe is ValbeVio.SVEnhancement.Recipes.EnhancementRecipe)
 			{
@@ -465,17 +465,17 @@ namespace SVCell.TelmeRen
 					ViewManager.Instance.Display((ValbeVio.SVEnhancement.Recipes.EnhancementRecipe)recipe);
 				}
 			}
-			else if (recipe is SVRecognition.Partition.NewPartitionRecipe)
+			else if (recipe is ValbeVio.SVRecognition.Partition.NewPartitionRecipe)
 			{
-				obj = new PartitionWizard.PartitionWizardForm(recipe as SVRecognition.Partition.NewPartitionRecipe, getLoadedImages(), WizardMode.UpdateMode);
+				obj = new PartitionWizard.PartitionWizardForm(recipe as ValbeVio.SVRecognition.Partition.NewPartitionRecipe, getLoadedImages(), WizardMode.UpdateMode);
 			}
-			else if (recipe is SVRecognition.DataModels.SegmentationRecipe)
+			else if (recipe is ValbeVio.SVRecognition.DataModels.SegmentationRecipe)
 			{
-				SVRecognition.SVRecognition.LaunchSegmentationWizard(recipe as SVRecognition.DataModels.SegmentationRecipe, null, false, false);
+				ValbeVio.SVRecognition.SVRecognition.LaunchSegmentationWizard(recipe as ValbeVio.SVRecognition.DataModels.SegmentationRecipe, null, false, false);
 			}
-			else if (recipe is SVRecognition.PixelClassifier.PixelClassifierRecipe)
+			else if (recipe is ValbeVio.SVRecognition.PixelClassifier.PixelClassifierRecipe)
 			{
-				SVRecognition.SVRecognition.LaunchPixelClassifierWizard(recipe as SVRecognition.PixelClassifier.PixelClassifierRecipe, null, false, false);
+				ValbeVio.SVRecognition.SVRecognition.LaunchPixelClassifierWizard(recipe as ValbeVio.SVRecognition.PixelClassifier.PixelClassifierRecipe, null, false, false);
 			}
 			return obj;
 		}
@@ -514,12 +514,12 @@ namespace SVCell.TelmeRen
 		/// <param name="convertingModel"></param>
 		private bool ConvertRecipe(IModel convertingModel)
 		{
-			if (convertingModel is SVRecognition.Recipes.RecognitionRecipe)
+			if (convertingModel is ValbeVio.SVRecognition.Recipes.RecognitionRecipe)
 			{
 				DialogResult result = System.Windows.Forms.MessageBox.Show("To use the wizard on this older recipe, it must be converted.  Continue?", "Convert recipe", MessageBoxButtons.OKCancel);
 				if (result == DialogResult.Cancel)
 					return false;
-				SVRecognition.Recipes.RecognitionRecipe convertingRecipe = convertingModel as SVRecognition.Recipes.RecognitionRecipe;
+				ValbeVio.SVRecognition.Recipes.RecognitionRecipe convertingRecipe = convertingModel as ValbeVio.SVRecognition.Recipes.RecognitionRecipe;
 
 				// When the recipe has no learning set, the user is asked to load a teaching image.
 				// If the learning set is still empty afterwards, the conversion is abandoned.
@@ -537,11 +537,11 @@ namespace SVCell.TelmeRen
 				if (result == DialogResult.Yes)
 					update_from_scratch = true;
 
-				SVRecognition.Recipes.RecognitionRecipe currentRecipe1 = convertingModel as SVRecognition.Recipes.RecognitionRecipe;
-				SVRecognition.Recipes.RecognitionChannelRecipe crRecipe = currentRecipe1.ActiveChannelRecipe;
+				ValbeVio.SVRecognition.Recipes.RecognitionRecipe currentRecipe1 = convertingModel as ValbeVio.SVRecognition.Recipes.RecognitionRecipe;
+				ValbeVio.SVRecognition.Recipes.RecognitionChannelRecipe crRecipe = currentRecipe1.ActiveChannelRecipe;
 				// Only the active channel recipe's sub-recipes are parameterized and get the
 				// update-from-scratch flag.
-				foreach (SVRecognition.Recipes.RecognitionChannelSubRecipe subRecipe in crRecipe.SubRecipes)
+				foreach (ValbeVio.SVRecognition.Recipes.RecognitionChannelSubRecipe subRecipe in crRecipe.SubRecipes)
 				{
 					if (!subRecipe.ThresholdRecipe.Parameterized)
 						subRecipe.ThresholdRecipe.Parameterized = true;
@@ -559,7 +559,7 @@ namespace SVCell.TelmeRen
 			}
 		}
 
-		private static void setConvertedRecipeWizardValues(SVRecognition.Recipes.RecognitionRecipe convertingRecipe)
+		private static void setConvertedRecipeWizardValues(ValbeVio.SVRecognition.Recipes.RecognitionRecipe convertingRecipe)
 		{
 			convertingRecipe.WizardCreatedRecipe = true;
 			convertingRecipe.IsUpdateable = true;
@@ -572,11 +572,11 @@ namespace SVCell.TelmeRen
 			// both indices end at the array lengths rather than at a valid slot.
 			for (channelIndex = 0; channelIndex < convertingRecipe.ChannelRecipes.Length; channelIndex++)
 			{
-				SVRecognition.Recipes.RecognitionChannelRecipe channelRecipe = convertingRecipe.ChannelRecipes[channelIndex];
+				ValbeVio.SVRecognition.Recipes.RecognitionChannelRecipe channelRecipe = convertingRecipe.ChannelRecipes[channelIndex];
 
 				for (maskIndex = 0; maskIndex < channelRecipe.SubRecipes.Length; maskIndex++)
 				{
-					SVRecognition.Recipes.RecognitionChannelSubRecipe subRecipe = channelRecipe.SubRecipes[maskIndex];
+					ValbeVio.SVRecognition.Recipes.RecognitionChannelSubRecipe subRecipe = channelRecipe.SubRecipes[maskIndex];
 					found = (subRecipe.ThresholdRecipe != null);
 					if (found)
 						break;
@@ -737,7 +737,7 @@ namespace SVCell.TelmeRen
 			if (FindActiveWizardSession())
 			{ return; }
 
-			activeWizardForm = new SegmentationWizardForm((SVRecognition.Recipes.RecognitionRecipe)null);
+			activeWizardForm = new SegmentationWizardForm((ValbeVio.SVRecognition.Recipes.RecognitionRecipe)null);
 
 			// Set up event handling and create the Wizard Form window.
 			SetUpHandlers(activeWizardForm);
@@ -777,13 +777,13 @@ namespace SVCell.TelmeRen
 			{
 				IModel model = ObjectManager.Instance.BuildDefault(typeof(ValbeVio.SVEnhancement.Recipes.EnhancementRecipe));
 
-				if (model == null || !(model is SVEnhancement.Recipes.EnhancementRecipe))
+				if (model == null || !(model is ValbeVio.SVEnhancement.Recipes.EnhancementRecipe))
 				{ return; }
 
-				SVEnhancement.Recipes.EnhancementRecipe rcp = (model as SVEnhancement.Recipes.EnhancementRecipe);
+				ValbeVio.SVEnhancement.Recipes.EnhancementRecipe rcp = (model as ValbeVio.SVEnhancement.Recipes.EnhancementRecipe);
 				ObjectManager.Instance.Import(rcp);
 				MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.Update(rcp);
-				SVEnhancement.SVEnhancement.Instance.LastSelectedRecipe = rcp;
+				ValbeVio.SVEnhancement.SVEnhancement.Instance.LastSelectedRecipe = rcp;
 				MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.SelectedObject = rcp;
 			}
 		}
@@ -796,7 +796,7 @@ namespace SVCell.TelmeRen
 			if (FindActiveWizardSession())
 			{ return; }
 
-			activeWizardForm = new MeasurementWizardForm((SVMeasurement.WizardRecipes.WizardMeasurementRecipe)null, FieldList.GetEmptyFieldList());
+			activeWizardForm = new MeasurementWizardForm((ValbeVio.SVMeasurement.WizardRecipes.WizardMeasurementRecipe)null, FieldList.GetEmptyFieldList());
 
 			// Set up event handling and create the Wizard Form window.
 			SetUpHandlers(activeWizardForm);
@@ -832,7 +832,7 @@ namespace SVCell.TelmeRen
 			if (FindActiveWizardSession())
 			{ return; }
 
-			SVTracking.Recipes.TrackingRecipe recipe = (SVTracking.Recipes.TrackingRecipe)ValbeVio.SVTracking.SVTracking.Instance.BuildDefault(typeof(SVTracking.Recipes.TrackingRecipe));
+			ValbeVio.SVTracking.Recipes.TrackingRecipe recipe = (ValbeVio.SVTracking.Recipes.TrackingRecipe)ValbeVio.SVTracking.SVTracking.Instance.BuildDefault(typeof(ValbeVio.SVTracking.Recipes.TrackingRecipe));
 			LaunchTrackingWizard(recipe, true);
 		}
 
@@ -1138,7 +1138,7 @@ namespace SVCell.TelmeRen
 			RecipeRunAllCommand sharedCommand = new RecipeRunAllCommand(
 									 (IRecipe recipe, Field[] fields, ZTRange range, int channelIndex) =>
 									 {
-										 SVInterface.SVInterface.ApplyRecipe(recipe, fields, new ZTRange[] { range },
+										 ValbeVio.SVInterface.SVInterface.ApplyRecipe(recipe, fields, new ZTRange[] { range },
 												 channelIndex, new DummyJobController());
 									 });
 
@@ -1190,7 +1190,7 @@ namespace SVCell.TelmeRen
 				// this is used by subwizard's cancel event to correctly close viewmodel changes
 				subWizardViewModel = recipe;
 				SegmentationWizardForm wizard = new SegmentationWizardForm(
-					(SVRecognition.Recipes.RecognitionRecipe)recipe.RecipeModel, args.TeachingSet);
+					(ValbeVio.SVRecognition.Recipes.RecognitionRecipe)recipe.RecipeModel, args.TeachingSet);
 				displaySubWizard(wizard, mainform);
 				return wizard;
 			};
@@ -1200,8 +1200,8 @@ namespace SVCell.TelmeRen
 			WizardInstantiator launchCallback = (recipe, args) =>
 			{
 				var segmentationRecipe =
-					((SVRecognition.ViewModels.SegmentationRecipeViewModel)recipe).RecipeModel as SVRecognition.DataModels.SegmentationRecipe;
-				SVRecognition.SVRecognition.LaunchSegmentationWizard(segmentationRecipe, args.TeachingSet.Fields, true, false);
+					((ValbeVio.SVRecognition.ViewModels.SegmentationRecipeViewModel)recipe).RecipeModel as ValbeVio.SVRecognition.DataModels.SegmentationRecipe;
+				ValbeVio.SVRecognition.SVRecognition.LaunchSegmentationWizard(segmentationRecipe, args.TeachingSet.Fields, true, false);
 				recipe.IsModified = true;
 				recipe.RefreshProperties();
 				return null;
@@ -1210,10 +1210,10 @@ namespace SVCell.TelmeRen
 			wizardFactory.RegisterType<ValbeVio.SVRecognition.ViewModels.SegmentationRecipeViewModel>(launchCallback);
 
 			/* tracking wizard */
-			wizardFactory.RegisterType<SVTracking.ViewModels.TrackingRecipeViewModel>((recipe, args) =>
+			wizardFactory.RegisterType<ValbeVio.SVTracking.ViewModels.TrackingRecipeViewModel>((recipe, args) =>
 			{
 				subWizardViewModel = recipe;
-				NewTrackingWizardForm wizard = new NewTrackingWizardForm(recipe.RecipeModel as SVTracking.Recipes.TrackingRecipe,
+				NewTrackingWizardForm wizard = new NewTrackingWizardForm(recipe.RecipeModel as ValbeVio.SVTracking.Recipes.TrackingRecipe,
 												 args.TeachingSet);
 				displaySubWizard(wizard, mainform);
 				return null;
@@ -1239,18 +1239,18 @@ namespace SVCell.TelmeRen
 					fieldInput = args.TeachingSet;
 				}
 				PartitionWizard.PartitionWizardForm wizard =
-					new PartitionWizard.PartitionWizardForm(recipe.RecipeModel as SVRecognition.Partition.NewPartitionRecipe,
+					new PartitionWizard.PartitionWizardForm(recipe.RecipeModel as ValbeVio.SVRecognition.Partition.NewPartitionRecipe,
 									 fieldInput, WizardMode.UpdateMode);
 				displaySubWizard(wizard, mainform);
 				return null;
 			});
 
 			/* measurement wizard */
-			wizardFactory.RegisterType<SVMeasurement.ViewModels.MeasurementRecipeViewModel>((recipe, args) =>
+			wizardFactory.RegisterType<ValbeVio.SVMeasurement.ViewModels.MeasurementRecipeViewModel>((recipe, args) =>
 			{
 				subWizardViewModel = recipe;
 				MeasurementWizardForm wizard = new MeasurementWizardForm(
-					recipe.RecipeModel as SVMeasurement.WizardRecipes.WizardMeasurementRecipe, args.TeachingSet);
+					recipe.RecipeModel as ValbeVio.SVMeasurement.WizardRecipes.WizardMeasurementRecipe, args.TeachingSet);
 				displaySubWizard(wizard, mainform);
 				return null;
 			});

@@ -34,12 +34,12 @@ namespace SVCell.TelmeRen
         #region Settings Flag
         public static bool UnrestrictedSettings
         {
-            get { return MainGUI.Settings.IsSupportLicensed; }
+            get { return ValbeVio.MainGUI.Settings.IsSupportLicensed; }
         }
 
         public static bool IsDeveloper
         {
-            get { return MainGUI.Settings.IsDeveloper; }
+            get { return ValbeVio.MainGUI.Settings.IsDeveloper; }
         }
 
         [Obsolete("Use MainMenu view model property instead.")]
@@ -403,9 +403,9 @@ namespace SVCell.TelmeRen
 
                 // When the viewer shows substituted SoftMatching images, only the single tagged
                 // image at index 0, 0 is mapped, giving a one-entry array.
-                if (viewer.ImageSubstitutionTag == SVRecognition.SoftMatching.SoftMatching.ModuleTag)
+                if (viewer.ImageSubstitutionTag == ValbeVio.SVRecognition.SoftMatching.SoftMatching.ModuleTag)
                 {
-                    var topHatImage = SVRecognition.SoftMatching.SoftMatching.getTaggedImage(field, 0, 0, viewer.ImageSubstitutionTag, true);
+                    var topHatImage = ValbeVio.SVRecognition.SoftMatching.SoftMatching.getTaggedImage(field, 0, 0, viewer.ImageSubstitutionTag, true);
                     intensityMaps.Insert(0, GlobalOperations.GetChannelMapping(topHatImage, autoAdjust));
                 }
                 // Otherwise, we will still be displaying the actual images of the field, so autoadjust here as per usual.

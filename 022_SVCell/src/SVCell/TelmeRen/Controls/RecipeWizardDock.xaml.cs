@@ -75,7 +75,7 @@ You can get to it by right clicking a recipe in the context menu and selecting "
             set { this.DataContext = value; }
         }
 
-        private MainGUI.ViewModels.RecipeWizardViewModel WizardVM
+        private ValbeVio.MainGUI.ViewModels.RecipeWizardViewModel WizardVM
         {
             get { return ViewModel.WizardViewModel; }
         }

@@ -74,7 +74,7 @@ namespace SVCell.TelmeRen.Controls
         /// </summary>
         protected void Init(UserControl wizardControl)
         {
-            MainGUI.MainForm.Instance.IgnoreDrops = true;
+            ValbeVio.MainGUI.MainForm.Instance.IgnoreDrops = true;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace SVCell.TelmeRen.Controls
         /// </summary>
         void CloseWindow()
         {
-            MainGUI.MainForm.Instance.Show();
+            ValbeVio.MainGUI.MainForm.Instance.Show();
             Window statWin = Parent as Window;
             statWin.Close();
         }

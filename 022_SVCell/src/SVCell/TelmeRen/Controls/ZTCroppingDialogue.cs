@@ -89,7 +89,7 @@ namespace SVCell.TelmeRen.Controls
             InitializeComponent();
             // The Measurement configuration hides the Z selector, so only time can be chosen
             // there.
-            if (MainGUI.GlobalInfo.ProductConfiguration == MainGUI.ProductConfig.Measurement)
+            if (ValbeVio.MainGUI.GlobalInfo.ProductConfiguration == ValbeVio.MainGUI.ProductConfig.Measurement)
             {
                 groupBox2.Visible = false;
             }

@@ -3,7 +3,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 	internal partial class SelectImagePage
 	{
 		private System.ComponentModel.IContainer components;
-		private MainGUI.Views.Imaging.FieldViewer viewer;
+		private ValbeVio.MainGUI.Views.Imaging.FieldViewer viewer;
 		private System.Windows.Forms.Panel pnlSidePanel;
 		private WizardZoomBar zoomBar;
 		private System.Windows.Forms.TableLayoutPanel pnlViewControls;
@@ -20,7 +20,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 
 		private void InitializeComponent()
 		{
-			this.viewer = new MainGUI.Views.Imaging.FieldViewer();
+			this.viewer = new ValbeVio.MainGUI.Views.Imaging.FieldViewer();
 			this.pnlSidePanel = new System.Windows.Forms.Panel();
 			this.lblExplanation = new System.Windows.Forms.Label();
 			this.zoomBar = new WizardZoomBar();
@@ -37,7 +37,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 			this.viewer.ShowMBar = true;
 			this.viewer.ShowTBar = true;
 			this.viewer.ShowZBar = true;
-			this.viewer.CombinedChannelMode = MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.High;
+			this.viewer.CombinedChannelMode = ValbeVio.MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.High;
 			this.viewer.Size = new System.Drawing.Size(368, 467);
 			this.viewer.TabIndex = 0;
 			this.viewer.FListSet += new System.EventHandler(this.viewer_FListSet);

@@ -32,7 +32,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 			}
 		}
 
-		public MainGUI.Views.Imaging.FieldViewer ImageViewer
+		public ValbeVio.MainGUI.Views.Imaging.FieldViewer ImageViewer
 		{
 			get { return viewer; }
 		}
@@ -42,7 +42,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 			InitializeComponent();
 			viewer.CurrentViewMode = GlobalInfo.DefaultViewMode;
 			viewer.DataLinkListeningEnabled = false;
-			viewer.CombinedChannelMode = MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.High;
+			viewer.CombinedChannelMode = ValbeVio.MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.High;
 			viewer.ActiveFovChanged += OnActiveFovChanged;
 			viewer.ChanTabs.SelectedTabChanged += OnActiveChannelChanged;
 			zoomBar.LUTToggled += HandleLUTToggled;
@@ -152,7 +152,7 @@ Clicking the help button will provide the [[Partition Help|partition help]]")]
 
 		private void viewer_FListSet(object sender, System.EventArgs e)
 		{
-			var viewer = sender as MainGUI.Views.Imaging.FieldViewer;
+			var viewer = sender as ValbeVio.MainGUI.Views.Imaging.FieldViewer;
 			if (viewer == null || viewer.FList == null) { return; }
 
 			if (zoomBar == null)
