@@ -18,11 +18,13 @@ using ValbeVio.Presentation.Interfaces;
 using SVCell.TelmeRen.Controls;
 using SVCell.TelmeRen.ViewModels;
 using SVCell.TelmeRen.Views;
+using ValbeVio.TelmeRen.Views;
 using ValbeVio.Presentation.ViewModels;
 using ValbeVio.Presentation.Support;
 
 
 using DravoNia.Modeling;
+using Action = System.Action;
 using DravoNia.Modeling.Documentation;
 using DravoNia.Recipe;
 using DravoNia.Utility;

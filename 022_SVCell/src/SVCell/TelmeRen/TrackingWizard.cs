@@ -1,6 +1,6 @@
 namespace SVCell.TelmeRen
 {
-    using MainGUI;
+    using ValbeVio.MainGUI;
     using SVCell.TelmeRen.Models;
     using SVCell.TelmeRen.WizardPages;
     using ValbeVio.Presentation;

@@ -14,6 +14,7 @@ using SVCell.TelmeRen.Controls;
 using SVCell.TelmeRen.PartitionWizard;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
+using Action = System.Action;
 using DravoNia.Utility;
 
 namespace SVCell.TelmeRen

@@ -1,3 +1,4 @@
+using SVCell.TelmeRen;
 using System;
 
 namespace ValbeVio.TelmeRen

@@ -1,3 +1,4 @@
+using SVCell.TelmeRen;
 using System;
 using System.Drawing;
 using System.Collections;

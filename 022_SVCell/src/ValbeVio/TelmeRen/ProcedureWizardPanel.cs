@@ -1,3 +1,4 @@
+using SVCell.TelmeRen;
 namespace ValbeVio.TelmeRen
 {
     /// <summary>

@@ -9,6 +9,7 @@ using SVCell.TelmeRen.ViewModels;
 using SVCell.TelmeRen.WizardPages;
 using DravoNia.Recipe;
 using DravoNia.Modeling;
+using Action = System.Action;
 using SVCell.Controls;
 using ValbeVio.SVMeasurement.MeasurementControls;
 using ValbeVio.MainGUI.Views.Data;

@@ -20,7 +20,7 @@ namespace SVCell.TelmeRen.PartitionWizard
         #region Properties
         private WizardMode viewMode;
         private System.ComponentModel.IContainer components;
-        private PartitionWizard partitionWizard;
+        private ValbeVio.TelmeRen.PartitionWizard.PartitionWizard partitionWizard;
 
         public override TelmeRenUserControl ContainedWizard
         {
@@ -66,7 +66,7 @@ namespace SVCell.TelmeRen.PartitionWizard
             this.InitializeLifetimeService();
             viewMode = mode;
             Icon = GlobalInfo.FrameIcon;
-            partitionWizard = new PartitionWizard(recipe, mode, inputImages)
+            partitionWizard = new ValbeVio.TelmeRen.PartitionWizard.PartitionWizard(recipe, mode, inputImages)
             {
                 Dock = DockStyle.Fill
             };
@@ -158,7 +158,7 @@ namespace SVCell.TelmeRen.PartitionWizard
 
         private void InitializeComponent()
         {
-            this.partitionWizard = new PartitionWizard();
+            this.partitionWizard = new ValbeVio.TelmeRen.PartitionWizard.PartitionWizard();
             this.SuspendLayout();
             // 
             // partitionWizard
