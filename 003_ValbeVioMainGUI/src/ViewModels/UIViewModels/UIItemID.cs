@@ -66,5 +66,12 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         /// Marks an item nested under another toolbar item rather than a named tool.
         /// </summary>
         SubItem,
+        /// <summary>
+        /// Face, file and recipe-application items the wizards (022) name.
+        /// </summary>
+        FileBar, FileOpen, FaceMenu, SelectInspectionScope, ApplyConfirmationBar, ApplyRecipe,
+        ApplyRecipeAllFovs, ApplyRecipeThisFov, ApplyRecipeThisTime, ApplyRecipeAllTimes, ApplyRecipeTuning,
+        LaunchRecipePage, DisplayRecipeParameters, DisplayRecipeDetail,
+        MEASUREMENT, TRACKING, EXAMINATION_MEASUREMENT, EXAMINATION_TRACKING,
     }
 }

@@ -2122,8 +2122,8 @@ namespace SVCell.TelmeRen
             }
             // Both input type selectors start at SingleMeasType. AddDerivedMeasurement casts
             // SelectedItem to the enum, so these selectors must never be left empty.
-            cbMeas1Type.SelectedItem = DerivedInputMeasurementType.SingleMeasType;
-            cbMeas2Type.SelectedItem = DerivedInputMeasurementType.SingleMeasType;
+            cbMeas1Type.SelectedItem = DerivedInputMeasurementType.Value;
+            cbMeas2Type.SelectedItem = DerivedInputMeasurementType.Value;
 
             zoomBar.LUTToggled += HandleLUTToggled;
 
@@ -2837,7 +2837,7 @@ namespace SVCell.TelmeRen
 
                 switch (mRecipe.RecipeType)
                 {
-                    case MeasurementRecipeType.FieldObjectMeasurement:
+                    case MeasurementRecipeType.ObjectMeasurement:
                         if (mRecipe.Config.IsFieldMeasurement)
                         {
                             rbFieldMeas.Checked = true;
@@ -2866,11 +2866,11 @@ namespace SVCell.TelmeRen
                             }
                         }
                         break;
-                    case MeasurementRecipeType.SoftTrackMeasurement:
+                    case MeasurementRecipeType.SoftTrackingTrajectory:
                         rbSoftTrackMeas.Checked = true;
                         rbSoftTrackMeas.Enabled = true;
                         break;
-                    case MeasurementRecipeType.HardTrackMeasurement:
+                    case MeasurementRecipeType.MotilityTrajectoryMeasurement:
                         rbMotTrackMeas.Checked = true;
                         rbMotTrackMeas.Enabled = true;                        
                         break;
@@ -2878,7 +2878,7 @@ namespace SVCell.TelmeRen
                 ObjMeasPrimeMask.Enabled = false;
                 // In review mode, only the radio button for the recipe's own type is enabled, and
                 // the primary mask selector is shown but locked.
-                ObjMeasPrimeMask.Visible = (mRecipe.RecipeType != MeasurementRecipeType.FieldObjectMeasurement || !mRecipe.Config.IsFieldMeasurement);
+                ObjMeasPrimeMask.Visible = (mRecipe.RecipeType != MeasurementRecipeType.ObjectMeasurement || !mRecipe.Config.IsFieldMeasurement);
                 ObjMeasText.Text = "The following was selected as Primary Mask:";
                 ObjMeasText.Visible = !mRecipe.Config.IsFieldMeasurement;
             }
@@ -2918,14 +2918,14 @@ namespace SVCell.TelmeRen
                 // Only the tracking types change the recipe type at this point. The field and
                 // object choices are stored later, as Config.IsFieldMeasurement, on the standard
                 // features page.
-                mRecipe.ChangeRecipeType(MeasurementRecipeType.HardTrackMeasurement);
+                mRecipe.ChangeRecipeType(MeasurementRecipeType.MotilityTrajectoryMeasurement);
             }
             else
             {
                 PageMeasurementType.NextPage = PageSoftTrackMeasures;
                 PageSoftTrackMeasures.PreviousPage = PageMeasurementType;
 
-                mRecipe.ChangeRecipeType(MeasurementRecipeType.SoftTrackMeasurement);
+                mRecipe.ChangeRecipeType(MeasurementRecipeType.SoftTrackingTrajectory);
             }
 
             // The clear flags are written on every Next, so they always reflect the checkboxes as
@@ -3190,19 +3190,19 @@ namespace SVCell.TelmeRen
             // appear in the dropdown.
             if(derivedOpComboBox.Items == null || derivedOpComboBox.Items.Count == 0)
             {
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.AddMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.MultMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.DivideMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.SubsMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.AndMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.XorMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.OrMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.EqualsMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.LessThanMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.GreaterThanMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.NotMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.MTQMeas);
-                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.MOQMeas);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Sum);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Product);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Ratio);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.ReverseRatio);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Difference);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.ReverseDifference);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.AbsDifference);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Max);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Min);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Mean);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Log);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Log10);
+                derivedOpComboBox.Items.Add(DerivedMeasurementOperationType.Abs);
             }
                         
             wizardMeasurementConfigPanel.BringToFront();
@@ -3441,16 +3441,16 @@ namespace SVCell.TelmeRen
             // equation string defines the result.
             DerivedMeasurementOperationType selectedDerivedType = (derivedOpComboBox.SelectedItem != null)
                                                                       ? (DerivedMeasurementOperationType) derivedOpComboBox.SelectedItem
-                                                                      : DerivedMeasurementOperationType.Unknown;
+                                                                      : DerivedMeasurementOperationType.None;
 
             if (derivedMeas1.SelectedItem == null)
             {
                 MessageBox.Show("Please select Measurement 1", "Wizard", MessageBoxButtons.OK);
                     return;
             }
-            else if ((selectedDerivedType != DerivedMeasurementOperationType.MTQMeas)
-                        && (selectedDerivedType != DerivedMeasurementOperationType.MOQMeas)
-                        && (selectedDerivedType != DerivedMeasurementOperationType.NotMeas)
+            else if ((selectedDerivedType != DerivedMeasurementOperationType.Log10)
+                        && (selectedDerivedType != DerivedMeasurementOperationType.Abs)
+                        && (selectedDerivedType != DerivedMeasurementOperationType.Log)
                         && (derivedMeas2.SelectedItem == null))
             {
                 MessageBox.Show("Please select Measurement 2", "Wizard", MessageBoxButtons.OK);
@@ -3478,8 +3478,8 @@ namespace SVCell.TelmeRen
             derivedMeas1.SelectedItem = null;
             derivedMeas2.SelectedItem = null;
             derivedOpComboBox.SelectedItem = null;
-            cbMeas1Type.SelectedItem = DerivedInputMeasurementType.SingleMeasType;
-            cbMeas2Type.SelectedItem = DerivedInputMeasurementType.SingleMeasType;
+            cbMeas1Type.SelectedItem = DerivedInputMeasurementType.Value;
+            cbMeas2Type.SelectedItem = DerivedInputMeasurementType.Value;
             derivedMeas1.Enabled = true;
             derivedMeas2.Enabled = true;
             AddDerivedMeasButton.Enabled = false;
@@ -3498,12 +3498,12 @@ namespace SVCell.TelmeRen
                 // The single-input operations disable the second input and clear any earlier
                 // selection in it, so a stale Measurement 2 is not carried into the new
                 // measurement.
-                cbMeas2Type.Enabled = derivedMeas2.Enabled = operatorType != DerivedMeasurementOperationType.NotMeas &&
-                                                             operatorType != DerivedMeasurementOperationType.MOQMeas &&
-                                                             operatorType != DerivedMeasurementOperationType.MTQMeas;
-                derivedMeas2.SelectedItem = (operatorType != DerivedMeasurementOperationType.NotMeas &&
-                                             operatorType != DerivedMeasurementOperationType.MOQMeas &&
-                                             operatorType != DerivedMeasurementOperationType.MTQMeas)
+                cbMeas2Type.Enabled = derivedMeas2.Enabled = operatorType != DerivedMeasurementOperationType.Log &&
+                                                             operatorType != DerivedMeasurementOperationType.Abs &&
+                                                             operatorType != DerivedMeasurementOperationType.Log10;
+                derivedMeas2.SelectedItem = (operatorType != DerivedMeasurementOperationType.Log &&
+                                             operatorType != DerivedMeasurementOperationType.Abs &&
+                                             operatorType != DerivedMeasurementOperationType.Log10)
                                                 ? derivedMeas2.SelectedItem
                                                 : null;
             }
@@ -3573,11 +3573,11 @@ namespace SVCell.TelmeRen
                     string newMeasurementName = madtc.DefaultMeasurementName + " " + singleMeasurement.Name;
                     // Each template result uses one feature as both inputs. The equation string
                     // defines the result, which is why the operation is Unknown.
-                    var newMeasurement = new WizardDerivedMeasurement(DerivedMeasurementOperationType.Unknown,
+                    var newMeasurement = new WizardDerivedMeasurement(DerivedMeasurementOperationType.None,
                                                                       singleMeasurement,
-                                                                      DerivedInputMeasurementType.SingleMeasType,
+                                                                      DerivedInputMeasurementType.Value,
                                                                       singleMeasurement,
-                                                                      DerivedInputMeasurementType.SingleMeasType,
+                                                                      DerivedInputMeasurementType.Value,
                                                                       madtc.EquationString)
                                               {
                                                   Name = newMeasurementName

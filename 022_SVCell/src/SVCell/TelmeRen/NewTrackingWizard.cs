@@ -175,7 +175,7 @@ namespace SVCell.TelmeRen
             {
                 // An existing recipe opens in updateable mode only if it was marked updateable.
                 // Otherwise it opens review-only, and cancelling will restore the snapshot.
-                this.wMode = recipe.IsUpdateable ? WizardMode.UpdateableMode : WizardMode.ReviewOnlyMode;
+                this.wMode = recipe.IsUpdateable ? WizardMode.UpdateMode : WizardMode.ReviewOnlyMode;
                 this.PageWelcome.Title = recipe.Name;
             }
             wizardNavBar.Visible = false;

@@ -99,11 +99,11 @@ namespace SVCell.TelmeRen
                     // soft-tracking selections page.
                     case TrackingPage.ChooseType:
                         {
-                            if (Model.TrackType == TrackingType.Motility)
+                            if (Model.TrackType == TrackingType.MotilityTracking)
                             {
                                 return TrackingPage.MotilitySelections;
                             }
-                            if (Model.TrackType == TrackingType.Motility3DFluorescent)
+                            if (Model.TrackType == TrackingType.MotilityTracking_3DFluorescent)
                             {
                                 return TrackingPage.Motility3DFluorescentSelections;
                             }
@@ -306,11 +306,11 @@ namespace SVCell.TelmeRen
         // that condition does not hold, it stops at the Selections page.
         TrackingPage GetPreviousPageFromRecipeOptions()
         {
-            if (Model.TrackType == TrackingType.Motility)
+            if (Model.TrackType == TrackingType.MotilityTracking)
             {
                 return (Model.ShouldDoMeasurements && !WizardBeacon.IsCellQuantConfig()) ? TrackingPage.MotilityOptions : TrackingPage.MotilitySelections;
             }
-            if (Model.TrackType == TrackingType.Motility3DFluorescent)
+            if (Model.TrackType == TrackingType.MotilityTracking_3DFluorescent)
             {
                 return (Model.ShouldDoMeasurements && !WizardBeacon.IsCellQuantConfig()) ? TrackingPage.Motility3DFluorescentOptions : TrackingPage.Motility3DFluorescentSelections;
             }
@@ -380,7 +380,7 @@ namespace SVCell.TelmeRen
             {
                 PageLeaveMethods.Add((int)TrackingPage.Welcome, () =>
                 {
-                    Model.TrackType = TrackingType.Motility;
+                    Model.TrackType = TrackingType.MotilityTracking;
                 });
             }
         }
@@ -413,7 +413,7 @@ namespace SVCell.TelmeRen
                 var btnSoftTracking = new RadioButton()
                 {
                     Text = "Soft Tracking",
-                    Checked = Model.TrackType == TrackingType.SoftTrack
+                    Checked = Model.TrackType == TrackingType.SoftTracking
                 };
 
                 // Widens the button by 100 pixels so the label is not clipped.
@@ -426,14 +426,14 @@ namespace SVCell.TelmeRen
                 var btnMotility = new RadioButton()
                 {
                     Text = "Motility",
-                    Checked = Model.TrackType == TrackingType.Motility
+                    Checked = Model.TrackType == TrackingType.MotilityTracking
                 };
 
                 btnMotility.CheckedChanged += new EventHandler((s, e) =>
                 {
                     if (btnMotility.Checked)
                     {
-                        Model.TrackType = TrackingType.Motility;
+                        Model.TrackType = TrackingType.MotilityTracking;
                     }
                 });
                 vertPanel.Controls.Add(btnMotility);
@@ -518,7 +518,7 @@ namespace SVCell.TelmeRen
             RadioButton ck = (RadioButton)sender;
             if (ck.Checked)
             {
-                Model.TrackType = TrackingType.SoftTrack;
+                Model.TrackType = TrackingType.SoftTracking;
             }
         }
 
@@ -527,7 +527,7 @@ namespace SVCell.TelmeRen
             RadioButton ck = (RadioButton)sender;
             if (ck.Checked)
             {
-                Model.TrackType = TrackingType.Motility;
+                Model.TrackType = TrackingType.MotilityTracking;
             }
         }
 
@@ -536,7 +536,7 @@ namespace SVCell.TelmeRen
             RadioButton ck = (RadioButton)sender;
             if (ck.Checked)
             {
-                Model.TrackType = TrackingType.Motility3DFluorescent;
+                Model.TrackType = TrackingType.MotilityTracking_3DFluorescent;
             }
         }
 
@@ -702,15 +702,15 @@ namespace SVCell.TelmeRen
                 }
                 else if (trackingRecipeList.ActiveChannelRecipe.SubRecipes[trackingRecipeList.ActiveChannelRecipe.ActiveSubRecipeIndex].TrackingRecipe is MotilityTrackingSubRecipe)
                 {
-                    Model.TrackType = TrackingType.Motility;
+                    Model.TrackType = TrackingType.MotilityTracking;
                 }
                 else if (trackingRecipeList.ActiveChannelRecipe.SubRecipes[trackingRecipeList.ActiveChannelRecipe.ActiveSubRecipeIndex].TrackingRecipe is MotilityTracking_Cell3D_SubRecipe)
                 {
-                    Model.TrackType = TrackingType.Motility3DFluorescent;
+                    Model.TrackType = TrackingType.MotilityTracking_3DFluorescent;
                 }
                 else
                 {
-                    Model.TrackType = TrackingType.SoftTrack;
+                    Model.TrackType = TrackingType.SoftTracking;
                 }
             }
         }

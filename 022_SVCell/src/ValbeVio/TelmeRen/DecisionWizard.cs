@@ -715,7 +715,7 @@ namespace ValbeVio.TelmeRen
             if (Model.Recipe.Tree != null)
             {
                 this.SetAdvancedView(true);
-                this.dRecipeFrame.VisibleMainTab = RecognitionFrame.MainTab.Train;
+                this.dRecipeFrame.VisibleMainTab = RecognitionFrame.MainTab.Config;
                 this.HideSettingsTab();
 
                 //synchronize the weights with what we chose earlier in the adjust label weights control.
@@ -860,7 +860,7 @@ namespace ValbeVio.TelmeRen
 
                     // The Browse tab is shown when any field has objects. Otherwise the Main tab
                     // is shown.
-                    this.userFovFrame.VisibleMainTab = hasObjects ? RecognitionFrame.MainTab.Browse : RecognitionFrame.MainTab.Main;
+                    this.userFovFrame.VisibleMainTab = hasObjects ? RecognitionFrame.MainTab.Data : RecognitionFrame.MainTab.List;
                 }
 
                 if (userFovFrame.SelectedFovs.Count == 0 && userFovFrame.FList.Fields.Count > 0)
@@ -1470,7 +1470,7 @@ namespace ValbeVio.TelmeRen
 
                 if (show)
                 {
-                    this.dRecipeFrame.VisibleMainTab = RecognitionFrame.MainTab.Train;
+                    this.dRecipeFrame.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     this.HideSettingsTab();
                 }
             }

@@ -69,14 +69,14 @@ namespace SVCell.TelmeRen.Models
             set
             {
                 trackType = value;
-                if (trackType == TrackingType.Soft)
-                    trackingFrame.TrackingPanel.SetSelectedType(TrackingType.Soft);
-                else if (trackType == TrackingType.Motility)
-                    trackingFrame.TrackingPanel.SetSelectedType(TrackingType.Motility);
+                if (trackType == TrackingType.SoftTracking)
+                    trackingFrame.TrackingPanel.SetSelectedType(TrackingType.SoftTracking);
+                else if (trackType == TrackingType.MotilityTracking)
+                    trackingFrame.TrackingPanel.SetSelectedType(TrackingType.MotilityTracking);
                 else if (trackType == TrackingType.Plugin)
                     trackingFrame.TrackingPanel.SetSelectedType(TrackingType.Plugin);
                 else
-                    trackingFrame.TrackingPanel.SetSelectedType(TrackingType.None);
+                    trackingFrame.TrackingPanel.SetSelectedType((TrackingType)(-1)); // no type (TrackingType has no None)
 
                 SubRecipe = trackingFrame.TrackingPanel.TrackingParamsUpdatedRecipe.TrackingRecipe;
             }

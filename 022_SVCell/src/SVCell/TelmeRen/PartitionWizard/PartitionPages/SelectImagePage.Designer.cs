@@ -37,7 +37,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 			this.viewer.ShowMBar = true;
 			this.viewer.ShowTBar = true;
 			this.viewer.ShowZBar = true;
-			this.viewer.CombinedChannelMode = ValbeVio.MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.High;
+			this.viewer.CombinedChannelMode = ValbeVio.MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.Enabled;
 			this.viewer.Size = new System.Drawing.Size(368, 467);
 			this.viewer.TabIndex = 0;
 			this.viewer.FListSet += new System.EventHandler(this.viewer_FListSet);

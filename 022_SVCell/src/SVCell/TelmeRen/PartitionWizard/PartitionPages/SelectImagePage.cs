@@ -42,7 +42,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 			InitializeComponent();
 			viewer.CurrentViewMode = GlobalInfo.DefaultViewMode;
 			viewer.DataLinkListeningEnabled = false;
-			viewer.CombinedChannelMode = ValbeVio.MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.High;
+			viewer.CombinedChannelMode = ValbeVio.MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.Enabled;
 			viewer.ActiveFovChanged += OnActiveFovChanged;
 			viewer.ChanTabs.SelectedTabChanged += OnActiveChannelChanged;
 			zoomBar.LUTToggled += HandleLUTToggled;
