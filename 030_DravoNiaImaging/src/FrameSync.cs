@@ -40,6 +40,7 @@ namespace DravoNia.Imaging
         bool ScanRepeat { get; set; }
         FrameAdvanceDirection ScanDirection { get; set; }
         double ScanFps { get; set; }
+        bool IsPlaying { get; }
         void Add(IFrameSynced fs, SyncPriority pri = SyncPriority.Normal);
         void Remove(IFrameSynced fs);
         void Reset();

@@ -183,7 +183,7 @@ namespace ValbeVio.MainGUI.Controls
     /// A SimpleCropDailog is used to set the time and Z positions that
     /// a FOV is cropped to.
     /// </summary>
-    partial class SimpleCropDialog : Form
+    public partial class SimpleCropDialog : Form
     {
         public int MaxT
         {

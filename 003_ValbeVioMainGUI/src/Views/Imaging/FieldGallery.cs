@@ -544,6 +544,12 @@ namespace ValbeVio.MainGUI.Views.Imaging
             return tools.FirstOrDefault(t => t.Name == name);
         }
 
+        /// <summary>The first tool of the given type, or null.</summary>
+        public T GetTool<T>() where T : class, IGalleryTool
+        {
+            return tools.OfType<T>().FirstOrDefault();
+        }
+
         public void AddTool(IGalleryTool tool)
         {
             if (tool == null || tools.Contains(tool))

@@ -175,7 +175,7 @@ namespace SVCell.TelmeRen
                 this.PageEnd};
             this.wizardControl.Finish += new EventHandler(this.HandleFinishClick);
             this.wizardControl.Cancel += new EventHandler(this.HandleCancelClick);
-            this.wizardControl.AfterPageSelect += new Wizard.WizardPageSelectEventHandler(this.HandleAfterPageSelect);
+            this.wizardControl.AfterPageSelect += new Syncfusion.Windows.Forms.Tools.Wizard.WizardPageSelectEventHandler(this.HandleAfterPageSelect);
             // 
             // pictureBox1
             // 

@@ -193,7 +193,7 @@ namespace SVCell.TelmeRen
             this.PageWelcome = new Syncfusion.Windows.Forms.Tools.WizardControlPage(this.components);
             this.WelcomeLabel = new System.Windows.Forms.Label();
             this.PageSelectImage = new Syncfusion.Windows.Forms.Tools.WizardControlPage(this.components);
-            this.zoomBar = new ValbeVio.SVMeasurement.WizardRecipeViews.WizardZoomBar();
+            this.zoomBar = new WizardZoomBar();
             this.panel1 = new System.Windows.Forms.Panel();
             this.label25 = new System.Windows.Forms.Label();
             this.labelSelectImage = new System.Windows.Forms.Label();

@@ -18,6 +18,7 @@ using ValbeVio.Presentation.Interfaces;
 using SVCell.TelmeRen.Controls;
 using SVCell.TelmeRen.ViewModels;
 using SVCell.TelmeRen.Views;
+using ValbeVio.TelmeRen;
 using ValbeVio.TelmeRen.Views;
 using ValbeVio.Presentation.ViewModels;
 using ValbeVio.Presentation.Support;

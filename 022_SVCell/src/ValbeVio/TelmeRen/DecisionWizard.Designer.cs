@@ -175,7 +175,7 @@ namespace ValbeVio.TelmeRen
             // 
             this.gradientPanel1.Border3DStyle = System.Windows.Forms.Border3DStyle.Flat;
             this.gradientPanel1.BorderColor = System.Drawing.Color.Black;
-            if (!TelmeRen.WizardBeacon.IsCellQuantConfig())
+            if (!SVCell.TelmeRen.WizardBeacon.IsCellQuantConfig())
             {
                 this.gradientPanel1.Controls.Add(this.pictureBox1);
             }            

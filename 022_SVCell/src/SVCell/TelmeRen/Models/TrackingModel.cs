@@ -88,11 +88,11 @@ namespace SVCell.TelmeRen.Models
             {
                 // This is a pass-through to the frame model's template flag, so it needs
                 // trackingFrame.
-                return trackingFrame.Model.TemplateCanBeDisabledByUser;
+                return ((TrackingRecipe)trackingFrame.Model).TemplateCanBeDisabledByUser;
             }
             set
             {
-                trackingFrame.Model.TemplateCanBeDisabledByUser = value;
+                ((TrackingRecipe)trackingFrame.Model).TemplateCanBeDisabledByUser = value;
 
             }
         }

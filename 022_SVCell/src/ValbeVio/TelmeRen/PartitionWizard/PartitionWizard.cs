@@ -104,7 +104,7 @@ namespace ValbeVio.TelmeRen.PartitionWizard
                 // In the CellQuantPro configuration the first input field seeds the teaching set.
                 // This needs at least one input field; an empty list fails at Fields[0].
                 if (GlobalInfo.ProductConfiguration == ProductConfig.CellQuantProGUI)
-                    model.TeachingImages.Add(ImagingUtility.CopySingleChannelAndMask(inputFields.Fields[0]));
+                    model.TeachingImages.Add(ImagingUtility.CopySingleChannelAndMask(inputFields.Fields[0], 0, 0, 0, 0));
 
                 model.Recipe.TeachingSamples.Clear();
             }
@@ -436,7 +436,7 @@ namespace ValbeVio.TelmeRen.PartitionWizard
             // 
             this.pictureBox1.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.pictureBox1.BorderStyle = BorderStyle.FixedSingle;
-            this.pictureBox1.Image = ((Image)(resources.GetObject("pictureBox1.Image")));
+            this.pictureBox1.Image = ((System.Drawing.Image)(resources.GetObject("pictureBox1.Image")));
             this.pictureBox1.Location = new Point(534, 4);
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.Size = new Size(61, 61);

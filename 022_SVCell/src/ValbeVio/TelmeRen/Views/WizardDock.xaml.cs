@@ -117,7 +117,7 @@ the recipes parameters, and apply to the current image set. It will also let the
                 if (GlobalInfo.ProductConfiguration == ProductConfig.SVRecognition) {
                     return ((RecognitionFrame)MainForm.Instance.AppForm).Viewer;
                 } else {
-                    return WizardDisplayFrame.DisplayFrame.Viewer;
+                    return SVCell.TelmeRen.TelmeRen.WizardDisplayFrame.DisplayFrame.Viewer;
                 }
             }
         }

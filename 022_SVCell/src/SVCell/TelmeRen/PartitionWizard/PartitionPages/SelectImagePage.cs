@@ -62,7 +62,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 
 			// Assumes ActiveFov is non-null; IsValid checks that first and stops via
 			// short-circuit.
-			return field.ContainsPosition(zIndex, tIndex, chanIndex);
+			return ImagingUtility.ContainsPosition(field, zIndex, tIndex, chanIndex);
 		}
 
 		private Field getSelectedImage()
@@ -73,7 +73,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 			var maskIndex = viewer.ActiveMaskIndex;
 			var field = viewer.ActiveFov;
 
-			if(field.ContainsPosition(zIndex, tIndex, chanIndex))
+			if(ImagingUtility.ContainsPosition(field, zIndex, tIndex, chanIndex))
 			{
 				return field.CopySingleChannelAndMask(zIndex, tIndex, chanIndex, maskIndex, false);
 			}
