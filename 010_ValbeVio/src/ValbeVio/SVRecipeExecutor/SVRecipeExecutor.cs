@@ -23,6 +23,7 @@ using SVCell.TelmeRen;
 using SVCell.TelmeRen.Controls;
 using SVCell.TelmeRen.ViewModels;
 using SVCell.TelmeRen.Views;
+using ValbeVio.TelmeRen.Views;
 using CyriRex.SVRecipeExecutor;
 using DravoNia.Communication;
 using DravoNia.Imaging;
