@@ -191,6 +191,16 @@ namespace ValbeVio.MainGUI
         }
 
         /// <summary>
+        /// The list with every path moved (or added) to the front, the first path first.
+        /// </summary>
+        public static string[] UpdateRecentFiles(string[] files, int max, string[] paths)
+        {
+            for (int i = paths.Length - 1; i >= 0; i--)
+                files = UpdateRecentFiles(files, max, paths[i]);
+            return files;
+        }
+
+        /// <summary>
         /// Fills the menu with one numbered item per file (the path in the item's Tag), clicked
         /// through click; a "Clear list" item is added when clear is given. The menu is disabled
         /// when there are no files.

@@ -20,6 +20,7 @@ namespace CQDistWrapper {
 
 	public class CQDistException : Exception {
 		public CQDistException(CQDistError error, string message) : base(message) { Error = error; }
+		public CQDistException(CQDistError error) : this(error, error.ToString()) { }
 		public CQDistError Error { get; private set; }
 	}
 

@@ -67,11 +67,12 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         /// </summary>
         SubItem,
         /// <summary>
-        /// Face, file and recipe-application items the wizards (022) name.
+        /// Face, file, recipe-application and mask items the wizards (022) and the recipe executor (010) name.
         /// </summary>
         FileBar, FileOpen, FaceMenu, SelectInspectionScope, ApplyConfirmationBar, ApplyRecipe,
         ApplyRecipeAllFovs, ApplyRecipeThisFov, ApplyRecipeThisTime, ApplyRecipeAllTimes, ApplyRecipeTuning,
         LaunchRecipePage, DisplayRecipeParameters, DisplayRecipeDetail,
         MEASUREMENT, TRACKING, EXAMINATION_MEASUREMENT, EXAMINATION_TRACKING,
+        CENTER_ON_FOV, NEXT_MASK, PREVIOUS_MASK, REMaskOverlay_RGB, REMergeMap,
     }
 }

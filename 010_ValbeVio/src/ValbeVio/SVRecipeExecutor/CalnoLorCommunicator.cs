@@ -583,14 +583,14 @@ namespace ValbeVio.SVRecipeExecutor
                         RecipeApplyStatus applyStatus = ValbeVio.SVInterface.SVInterface.ApplyRecipe(recipeList, new Field[] { field }, applyRange, progressController);
                         // A user abort counts as done, not stopped, so the remote side sees a
                         // clean end.
-                        if (applyStatus == RecipeApplyStatus.Abort)
+                        if (applyStatus == RecipeApplyStatus.Cancelled)
                         {
                             statusCode = CLQAEStatusCode.CLQ_DONE;
                             success = true;
                             args.Cancel = true;
                             return;
                         }
-                        else if (applyStatus != RecipeApplyStatus.Success)
+                        else if (applyStatus != RecipeApplyStatus.Ok)
                         {
                             success = false;
                             return;

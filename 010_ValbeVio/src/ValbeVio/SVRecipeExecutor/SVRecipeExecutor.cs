@@ -247,9 +247,9 @@ namespace ValbeVio.SVRecipeExecutor
             rf.Viewer.Gallery.AddAllKnownTools();
             UpdateMenuBarForImage(rf);
 
-            wizardDockViewModel = TelmeRen.TelmeRen.CreateDockViewModel(MainForm.Instance);
+            wizardDockViewModel = SVCell.TelmeRen.TelmeRen.CreateDockViewModel(MainForm.Instance);
             wizardDockViewModel.RecipeSet.PropertyChanged += new PropertyChangedEventHandler(HandleRecipeSetPropertyChanged);
-            wizardDockViewModel.RecipeSet.Collections.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(SVRecipeExecutor_CollectionChanged);
+            ((System.Collections.Specialized.INotifyCollectionChanged)wizardDockViewModel.RecipeSet.Collections).CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(SVRecipeExecutor_CollectionChanged);
             addRecipeWizard(rf, wizardDockViewModel);
             rf.ResumeLayout(true);
 
@@ -387,10 +387,10 @@ namespace ValbeVio.SVRecipeExecutor
                         int localMachineLaunchNumber = 0;
                         switch (ApplicationStateModel.CurrentTrialType)
                         {
-                            case ApplicationStateModel.TrialTypes.Days:
+                            case ApplicationStateModel.TrialTypes.TrialExpDate:
                                 ApplicationStateModel.TrialStartingDate = DateTime.Parse(StringEncryption.DecryptString((byte[])licenseRegistry.GetValue(RegTrialName)));
                                 break;
-                            case ApplicationStateModel.TrialTypes.Launches:
+                            case ApplicationStateModel.TrialTypes.NumberOfLaunches:
                                 localMachineLaunchNumber = int.Parse(StringEncryption.DecryptString((byte[])licenseRegistry.GetValue(RegTrialName)));
                                 licenseRegistry = Registry.CurrentUser.CreateSubKey(RERegistryPath);
                                 if (licenseRegistry.GetValue(RegTrialName) != null)
@@ -415,10 +415,10 @@ namespace ValbeVio.SVRecipeExecutor
                 Logger.WriteLine("Error parsing trial period, assuming trial has expired.");
                 switch (ApplicationStateModel.CurrentTrialType)
                 {
-                    case ApplicationStateModel.TrialTypes.Days:
+                    case ApplicationStateModel.TrialTypes.TrialExpDate:
                         ApplicationStateModel.TrialStartingDate = DateTime.MinValue;
                         break;
-                    case ApplicationStateModel.TrialTypes.Launches:
+                    case ApplicationStateModel.TrialTypes.NumberOfLaunches:
                         ApplicationStateModel.CurrentTrialLaunchNumber = int.MaxValue; // force expired
                         break;
                 }
@@ -433,12 +433,12 @@ namespace ValbeVio.SVRecipeExecutor
             {
                 switch (ApplicationStateModel.CurrentTrialType)
                 {
-                    case ApplicationStateModel.TrialTypes.Days:
+                    case ApplicationStateModel.TrialTypes.TrialExpDate:
                         ApplicationStateModel.TrialStartingDate = DateTime.Now;
                         if (!readOnly)
                             licenseRegistry.SetValue(RegTrialName, StringEncryption.EncryptString(ApplicationStateModel.TrialStartingDate.ToString()));
                         break;
-                    case ApplicationStateModel.TrialTypes.Launches:
+                    case ApplicationStateModel.TrialTypes.NumberOfLaunches:
                         ApplicationStateModel.CurrentTrialLaunchNumber = readOnly ? 0 : 1;
                         if (!readOnly)
                             licenseRegistry.SetValue(RegTrialName, StringEncryption.EncryptString(ApplicationStateModel.CurrentTrialLaunchNumber.ToString()));
@@ -449,10 +449,10 @@ namespace ValbeVio.SVRecipeExecutor
             {
                 switch (ApplicationStateModel.CurrentTrialType)
                 {
-                    case ApplicationStateModel.TrialTypes.Days:
+                    case ApplicationStateModel.TrialTypes.TrialExpDate:
                         ApplicationStateModel.TrialStartingDate = DateTime.Parse(StringEncryption.DecryptString((byte[])licenseRegistry.GetValue(RegTrialName)));
                         break;
-                    case ApplicationStateModel.TrialTypes.Launches:
+                    case ApplicationStateModel.TrialTypes.NumberOfLaunches:
                         ApplicationStateModel.CurrentTrialLaunchNumber = int.Parse(StringEncryption.DecryptString((byte[])licenseRegistry.GetValue(RegTrialName))) + (readOnly ? 0 : 1);
                         if (!readOnly)
                             licenseRegistry.SetValue(RegTrialName, StringEncryption.EncryptString(ApplicationStateModel.CurrentTrialLaunchNumber.ToString()));
@@ -490,14 +490,14 @@ namespace ValbeVio.SVRecipeExecutor
                 "Measure",
                  new WinFormsIntegration { Child = dock, Dock = DockStyle.Fill },
                  0,
-                 RecognitionFrame.CornerControl.MeasurementPanel);
+                 RecognitionFrame.CornerControl.RecipeApplyPanel);
 
             dock.KeyDown += new System.Windows.Input.KeyEventHandler(appFrame.HandleWPFKeyDown);
             appFrame.ChartPanelExpansion = (int)dock.MinWidth + 200;
 
             displayFrame = new RecipeWizardDisplayFrame(appFrame);
             displayFrame.ImageView = wizard.ImageView;
-            appFrame.VisibleCornerControl = RecognitionFrame.CornerControl.MeasurementPanel;
+            appFrame.VisibleCornerControl = RecognitionFrame.CornerControl.RecipeApplyPanel;
         }
 
 
@@ -709,13 +709,13 @@ namespace ValbeVio.SVRecipeExecutor
 
         void LinkMenuToolBar(ToolBarSetViewModel toolBarSet)
         {
-            toolBarSet.GetTool(UIItemID.POINTER).PropertyChanged += HandlePointerTool_PropertyChanged;
-            toolBarSet.GetTool(UIItemID.MAGNIFIER).PropertyChanged += HandleMagnifierTool_PropertyChanged;
+            toolBarSet.GetTool(UIItemID.PointerTool).PropertyChanged += HandlePointerTool_PropertyChanged;
+            toolBarSet.GetTool(UIItemID.MagnifierTool).PropertyChanged += HandleMagnifierTool_PropertyChanged;
             toolBarSet.GetGlobalToggleButtonViewModel(UIItemID.CENTER_ON_FOV).GlobalState.Toggled += HandleMaskDisplayOptions_IsCheckChanged;
-            toolBarSet.GetGlobalToggleButtonViewModel(UIItemID.TOGGLE_TRACK_DISPLAY_OPTIONS).GlobalState.Toggled += HandleTrackSettings_IsCheckedChanged;
-            toolBarSet.GetToggleButton(UIItemID.REMaskOverlayChannelOnly).IsCheckedChanged += HandleOverlayChannelOnly_CheckChanged;
-            toolBarSet.GetToggleButton(UIItemID.REMaskOverlayMasksOnly).IsCheckedChanged += HandleOverlayMasksOnly_CheckChanged;
-            toolBarSet.GetToggleButton(UIItemID.REMaskOverlay).IsCheckedChanged += HandleOverlay_CheckChanged;
+            toolBarSet.GetGlobalToggleButtonViewModel(UIItemID.TrackSettings).GlobalState.Toggled += HandleTrackSettings_IsCheckedChanged;
+            toolBarSet.GetToggleButton(UIItemID.OverlayChannelOnly).IsCheckedChanged += HandleOverlayChannelOnly_CheckChanged;
+            toolBarSet.GetToggleButton(UIItemID.OverlayMasksOnly).IsCheckedChanged += HandleOverlayMasksOnly_CheckChanged;
+            toolBarSet.GetToggleButton(UIItemID.Overlay).IsCheckedChanged += HandleOverlay_CheckChanged;
         }
 
         private void HandleOverlayChannelOnly_CheckChanged(object sender, ToggleButtonEventArgs e)
@@ -1012,13 +1012,13 @@ namespace ValbeVio.SVRecipeExecutor
                     rf.ToolBarViewModel.OnAll(item => item.IsEnabled = hasMask, new UIItemID[]
                 {
                     UIItemID.NEXT_MASK, UIItemID.PREVIOUS_MASK, 
-                    UIItemID.REMaskOverlayMasksOnly, 
-                    UIItemID.REMaskOverlay,
+                    UIItemID.OverlayMasksOnly, 
+                    UIItemID.Overlay,
                     UIItemID.REMaskOverlay_RGB
                  });
                     if (!hasMask)
                     {
-                        rf.ToolBarViewModel.GetToggleButton(UIItemID.REMaskOverlayChannelOnly).IsChecked = true;
+                        rf.ToolBarViewModel.GetToggleButton(UIItemID.OverlayChannelOnly).IsChecked = true;
                     }
 
                     // Update image specific menu items
@@ -1250,13 +1250,13 @@ namespace ValbeVio.SVRecipeExecutor
             // closes the wizard
             if (CoreModule.InWizardMode)
             {
-                TelmeRen.TelmeRen.CloseActiveWizardSession();
+                SVCell.TelmeRen.TelmeRen.CloseActiveWizardSession();
             }
 
             RecognitionFrame appFrame = sender as RecognitionFrame;
             if (appFrame != null)
             {
-                var ctrl = appFrame.GetCornerControl(RecognitionFrame.CornerControl.MeasurementPanel) as RecipeApplyPanel;
+                var ctrl = appFrame.GetCornerControl(RecognitionFrame.CornerControl.RecipeApplyPanel) as RecipeApplyPanel;
 
                 if (ctrl != null && ctrl.recipesComboBox.SelectedItem is IRecipe)
                     Settings.LastSelectedRecipe = (ctrl.recipesComboBox.SelectedItem as IRecipe).Name;
@@ -1321,8 +1321,8 @@ namespace ValbeVio.SVRecipeExecutor
                 mf.Gallery.MetaOverlayOn = false;
                 mf.Gallery.ScaleOverlayOn = false;
                 var tb = mf.ToolBarViewModel;
-                tb.GetToggleButton(UIItemID.META_OVERLAY).IsChecked = false;
-                tb.GetToggleButton(UIItemID.SCALE_OVERLAY).IsChecked = false;
+                tb.GetToggleButton(UIItemID.ToggleMetaData).IsChecked = false;
+                tb.GetToggleButton(UIItemID.ToggleScale).IsChecked = false;
                 if (wizardDockViewModel.WizardViewModel.DisplayedHelpRecipe != null)
                 {
                     wizardDockViewModel.WizardViewModel.DisplayedHelpRecipe.IsDisplayingHelp = false;
@@ -1346,7 +1346,7 @@ namespace ValbeVio.SVRecipeExecutor
             tbs.ActiveTool.IsActive = false;
             tbs.GetToggleButton(UIItemID.REMergeMap).IsChecked = false;
             tbs.GetGlobalToggleButtonViewModel(UIItemID.CENTER_ON_FOV).IsChecked = false;
-            tbs.GetGlobalToggleButtonViewModel(UIItemID.TOGGLE_TRACK_DISPLAY_OPTIONS).IsChecked = false;
+            tbs.GetGlobalToggleButtonViewModel(UIItemID.TrackSettings).IsChecked = false;
             Instance.wizardDockViewModel.OriginalImageView = new FieldListViewModel(FieldList.GetEmptyFieldList());
             ObjectManager.Instance.Remove(removing);
         }
@@ -1398,7 +1398,7 @@ namespace ValbeVio.SVRecipeExecutor
             {
                 ObjectManager.Instance.Update(field);
             }
-            appFrame.UpdateView(); // needed here as the overlay may have been drawn by finalization filters
+            ((IView)appFrame).UpdateView(); // needed here as the overlay may have been drawn by finalization filters
             appFrame.Title = GlobalInfo.ProductName;
 
             UpdateMenuBarForImage(appFrame);
@@ -1410,7 +1410,7 @@ namespace ValbeVio.SVRecipeExecutor
                 Application.Exit();
 
             appFrame.Charts.TheActiveControl = appFrame.TChart;
-            appFrame.VisibleCornerControl = RecognitionFrame.CornerControl.ChartPanel;
+            appFrame.VisibleCornerControl = RecognitionFrame.CornerControl.Charts;
 
             MainForm.Instance.AppForm.BringToFront();
             MainForm.Instance.AppForm.Activate();
@@ -2517,7 +2517,7 @@ namespace ValbeVio.SVRecipeExecutor
 
             if (fov.RowBased)
             {
-                ret.Data = img.GetPixels(pos.Strip, pos.Z, pos.T);
+                ret.Data = img.GetPixels(pos.Strip, pos.Z, pos.T, false);
             }
             else
             {
@@ -2600,7 +2600,7 @@ namespace ValbeVio.SVRecipeExecutor
             {
                 if (fov.RowBased)
                 {
-                    data = img.GetPixels(pos.Strip, pos.Z, pos.T);
+                    data = img.GetPixels(pos.Strip, pos.Z, pos.T, false);
                 }
                 else
                 {

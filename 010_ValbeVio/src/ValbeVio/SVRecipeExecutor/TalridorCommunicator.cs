@@ -535,7 +535,7 @@ namespace ValbeVio.SVRecipeExecutor
                         // If the run ended with an Aborted result, the executor is aborted as
                         // well.
                         if (args.Result is RecipeApplyStatus &&
-                            (RecipeApplyStatus)args.Result == RecipeApplyStatus.Aborted)
+                            (RecipeApplyStatus)args.Result == RecipeApplyStatus.Cancelled)
                         {
                             SVRecipeExecutor.Instance.AbortInstance();
                         }
