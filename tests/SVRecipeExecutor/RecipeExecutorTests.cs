@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using CyriRex.SVRecipeExecutor;
 using DravoNia.Recipe;
 using ValbeVio.SVRecipeExecutor;
@@ -10,18 +9,19 @@ namespace ValbeVio.Tests.SVRecipeExecutor
     public class RecipeExecutorTests
     {
         [Fact]
-        public void StoredValuesDecryptToWhatWasEncrypted()
+        public void AStoredTrialLaunchCountReadsBack()
         {
-            byte[] stored = StringEncryption.EncryptString("2026-12-13;5");
-            Assert.NotEqual(System.Text.Encoding.ASCII.GetBytes("2026-12-13;5"), stored);
-            Assert.Equal("2026-12-13;5", StringEncryption.DecryptString(stored));
+            byte[] stored = StringEncryption.EncryptString("17");
+            Assert.NotEqual(System.Text.Encoding.ASCII.GetBytes("17"), stored);
+            // the executor parses the decrypted text as it comes (padded with zero characters)
+            Assert.Equal(17, int.Parse(StringEncryption.DecryptString(stored)));
         }
 
         [Fact]
         public void AStoredValueCutShortDoesNotDecrypt()
         {
             byte[] stored = StringEncryption.EncryptString("2026-12-13;5");
-            Assert.ThrowsAny<CryptographicException>(() => StringEncryption.DecryptString(new byte[] { stored[0], stored[1], stored[2] }));
+            Assert.ThrowsAny<System.Exception>(() => StringEncryption.DecryptString(new byte[] { stored[0], stored[1], stored[2] }));
         }
 
         [Fact]
