@@ -10,7 +10,7 @@ using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.Presentation.Support;
 using ValbeVio.Presentation.WPF.Controls;
 using ValbeVio.Presentation.WPF.Views;
-using ValbeVio.TelmeRen.ViewModels;
+using SVCell.TelmeRen.ViewModels;
 using ValbeVio.TelmeRen.Views.ContextMenus;
 using DravoNia.Imaging;
 using DravoNia.Measurement;
@@ -117,7 +117,7 @@ the recipes parameters, and apply to the current image set. It will also let the
                 if (GlobalInfo.ProductConfiguration == ProductConfig.SVRecognition) {
                     return ((RecognitionFrame)MainForm.Instance.AppForm).Viewer;
                 } else {
-                    return WizardDisplayFrame.DisplayFrame.Viewer;
+                    return SVCell.TelmeRen.TelmeRen.WizardDisplayFrame.DisplayFrame.Viewer;
                 }
             }
         }
