@@ -10,13 +10,14 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
     [Serializable]
     public class MeasureOp : ICloneable
     {
-        public MeasureOp(ProxyOperator baseOp)
+        public MeasureOp(IOperator baseOp)
         {
             BaseOp = baseOp;
         }
 
-        /// <summary>The operator: ID, name, group, category, and the bound method that measures.</summary>
-        public ProxyOperator BaseOp { get; private set; }
+        /// <summary>The operator: ID, name, group, category, and the bound method that measures (or, for an
+        /// operator added by MeasureOpManager.AddMeasureOp, its own Invoke).</summary>
+        public IOperator BaseOp { get; private set; }
 
         public string Name
         {

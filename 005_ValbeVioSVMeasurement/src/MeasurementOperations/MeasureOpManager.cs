@@ -29,17 +29,25 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
             typeof(MacroTextureMeasurementOps),
         };
 
+        private static readonly List<IOperator> addedOps = new List<IOperator>();
+
+        /// <summary>
+        /// Adds an operator from outside this module (a user measurement function) to the lists; it is run
+        /// with the arguments, the per-label values and the iteration on its three input pins.
+        /// </summary>
+        public static void AddMeasureOp(IOperator op)
+        {
+            addedOps.Add(op);
+        }
+
         private static List<MeasureOp> GetOps(bool confocal)
         {
             var list = new List<MeasureOp>();
-            foreach (Type type in OperatorClasses)
+            foreach (IOperator op in OperatorClasses.SelectMany(type => RemotingProxyOperator.ExtractOps(type)).Concat(addedOps))
             {
-                foreach (ProxyOperator op in RemotingProxyOperator.ExtractOps(type))
-                {
-                    if (op.Ignore || (op.Category == PolarCoordinateMeasurements.ConfocalCategory) != confocal)
-                        continue;
-                    list.Add(new MeasureOp(op));
-                }
+                if (op.Ignore || (op.Category == PolarCoordinateMeasurements.ConfocalCategory) != confocal)
+                    continue;
+                list.Add(new MeasureOp(op));
             }
             return list;
         }
@@ -62,13 +70,26 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         /// </summary>
         private static List<KeyValuePair<string, double[]>> Measure(MeasureOp op, MeasurementArguments args, int objectCount, Dictionary<Type, object> instances)
         {
-            Type type = Type.GetType(op.BaseOp.BindingType);
-            MethodInfo method = type.GetMethod(op.BaseOp.BindingMethod);
+            var runs = new List<KeyValuePair<string, double[]>>();
+            ProxyOperator proxy = op.BaseOp as ProxyOperator;
+            if (proxy == null)
+            {
+                double[] output = new double[objectCount + 1];
+                Hashtable operands = new Hashtable();
+                operands[op.BaseOp.GetInput(0)] = args;
+                operands[op.BaseOp.GetInput(1)] = output;
+                operands[op.BaseOp.GetInput(2)] = 0;
+                op.BaseOp.Invoke(operands);
+                runs.Add(new KeyValuePair<string, double[]>(string.Empty, output));
+                return runs;
+            }
+
+            Type type = Type.GetType(proxy.BindingType);
+            MethodInfo method = type.GetMethod(proxy.BindingMethod);
             object instance;
             if (!instances.TryGetValue(type, out instance))
                 instances[type] = instance = Activator.CreateInstance(type);
 
-            var runs = new List<KeyValuePair<string, double[]>>();
             if (method.GetParameters().Length == 2)
             {
                 double[] values = new double[objectCount + 1];

@@ -18,7 +18,8 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         public enum MeasurementType { 
             Objects,
             Field,
-            Tracks
+            Tracks,
+            Full
         }
 
         Feature[] measureObjects;
