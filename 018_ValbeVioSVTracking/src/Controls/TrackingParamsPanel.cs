@@ -22,6 +22,15 @@ namespace ValbeVio.SVTracking.Controls
         /// <summary>The tracking recipe the pages edit.</summary>
         public ITrackingSubRecipe SubRecipe { get; set; }
 
+        /// <summary>The tracking recipe as the tracking wizard sets it: shown in the grid at once.</summary>
+        public ITrackingSubRecipe Recipe { get { return SubRecipe; } set { SubRecipe = value; grid.SelectedObject = value; } }
+
+        /// <summary>Clears the grid before the tracking wizard shows this page.</summary>
+        public void AdjustForNewTrackingWizard() { grid.SelectedObject = null; }
+
+        /// <summary>The grid edits the recipe itself; this commits the value still being edited.</summary>
+        public void SaveParamsToRecipe() { ValidateChildren(); }
+
         /// <summary>The measurement selection of SubRecipe; null when it has none.</summary>
         protected abstract TrackingMeasurementTemplate MeasurementConfig { get; set; }
 
