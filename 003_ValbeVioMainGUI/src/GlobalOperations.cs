@@ -74,6 +74,22 @@ namespace ValbeVio.MainGUI
                 dialog.Show();
         }
 
+        /// <summary>As above, the dialog owned by a WPF window (017's wizards).</summary>
+        public static void CreateAndLinkProgressDialog(ProgressJobController controller, int fovCount, int recipeCount, string title, System.Windows.Window owner)
+        {
+            IntPtr handle = owner == null ? IntPtr.Zero : new System.Windows.Interop.WindowInteropHelper(owner).Handle;
+            if (controller == null || handle == IntPtr.Zero)
+            {
+                CreateAndLinkProgressDialog(controller, fovCount, recipeCount, title);
+                return;
+            }
+            NativeWindow ownerWindow = new NativeWindow();
+            ownerWindow.AssignHandle(handle);
+            ProgressDialog dialog = new ProgressDialog(controller, fovCount > 1 || recipeCount > 1, title);
+            dialog.FormClosed += (s, e) => ownerWindow.ReleaseHandle();
+            dialog.Show(ownerWindow);
+        }
+
         private sealed class ProgressDialog : Form
         {
             private readonly ProgressJobController controller;

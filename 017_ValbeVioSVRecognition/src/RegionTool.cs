@@ -800,7 +800,7 @@ namespace ValbeVio.SVRecognition
             if (GripIsSelected)
                 return;
 
-            CurrentlySelectedLocale = gallery.GetView(mouseLocation.X, mouseLocation.Y);
+            CurrentlySelectedLocale = gallery.GetView(mouseLocation.X, mouseLocation.Y, false, false);
             // right mouse button scroll
             if (downRef.IsNaPoint() && (displayOnly || e.Button == MouseButtons.Right))
             {

@@ -234,6 +234,7 @@ namespace ValbeVio.MainGUI.Utility
 			get {
 				switch (rt) {
 					case RegionType.Freehand:
+					case RegionType.Filled:
 						// Freehand needs at least 3 lines and Line needs two points more than 2
 						// units apart. For Rectangle, the distance is measured between opposite
 						// corners 0 and 2.
@@ -244,6 +245,7 @@ namespace ValbeVio.MainGUI.Utility
 					case RegionType.FreehandLine:
 						return poly.LineCount >= 2;
 					case RegionType.Rectangle:
+					case RegionType.RectangleFilled:
 						pts = poly.Points;
 						return pts.Length == 4 && DrawUtil.GetDist(pts[0], pts[2]) > 2;
 					default:

@@ -33,6 +33,10 @@ namespace ValbeVio.MainGUI.Utility
         /// <summary>
         /// Represents a circle region.
         /// </summary>
-        Circle
+        Circle,
+
+        // Names 017 uses for the shapes above, and filled shapes (drawn filled into masks).
+        Rect = Rectangle, HLine = Line, Poly = Freehand, Polygon = Freehand, PolyLine = FreehandLine, InnerCircle = Circle,
+        Filled, RectangleFilled, CircleFilled
     }
 }

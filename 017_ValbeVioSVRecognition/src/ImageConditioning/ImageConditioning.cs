@@ -731,9 +731,9 @@ namespace ValbeVio.SVRecognition.ImageConditioning
                     FENDEVOManagedInterface.ConvertFromSVRowWiseImage(svProcOutput, sidePanel.OutputImage, depthIndex, spanIndex);
                 }
             }
-            // OnMissing.Zero makes absent pixels render as zero instead of failing the bitmap
+            // OnMissing.ReturnBlank makes absent pixels render as zero instead of failing the bitmap
             // conversion.
-            sidePanel.OutputPanel.Image = ImageVis.ToBitmap(sidePanel.OutputImage, depthIndex, spanIndex, OnMissing.Zero);
+            sidePanel.OutputPanel.Image = ImageVis.ToBitmap(sidePanel.OutputImage, depthIndex, spanIndex, OnMissing.ReturnBlank);
 
             if (sidePanel.Preview)
             {

@@ -226,7 +226,7 @@ namespace ValbeVio.SVRecognition.Partition
             toolBarConfig = list.ToArray();
 
             ConfigTabControl = controlPanel;
-            VisibleMainTab = RecognitionFrame.MainTab.Property;
+            VisibleMainTab = RecognitionFrame.MainTab.Config;
 
             // Removed again in saveButton_Click so a confirmed save does not ask the discard
             // question.

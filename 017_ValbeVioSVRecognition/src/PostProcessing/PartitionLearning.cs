@@ -371,7 +371,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                         if (channelIndex < 0)
                         {
                             using (Bitmap imageUnary = ValbeVio.MainGUI.Views.Imaging.ImageVis.ToBitmap(field, z, t,
-                                OnMissing.MissingOnNull))
+                                OnMissing.ReturnNull))
                             {
                                 if (imageUnary == null)
                                 {

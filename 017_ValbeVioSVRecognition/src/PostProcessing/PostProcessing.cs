@@ -546,7 +546,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                     }
                     else
                     {
-                        using (Bitmap bmp = ImageVis.ToBitmap(field, z, t, OnMissing.ReturnEmpty))
+                        using (Bitmap bmp = ImageVis.ToBitmap(field, z, t, OnMissing.ReturnBlank))
                         {
                             if (bmp == null)
                                 continue;
@@ -757,9 +757,9 @@ namespace ValbeVio.SVRecognition.PostProcessing
                             // overwrite the same two files on each failure.
                             if (Directory.Exists(@"C:/imagesTmp"))
                             {
-                                using (var bitmap = ImageVis.ToBitmap(segMask, z, t, OnMissing.ReturnEmpty))
+                                using (var bitmap = ImageVis.ToBitmap(segMask, z, t, OnMissing.ReturnBlank))
                                 {
-                                    using (var bitmap2 = ImageVis.ToBitmap(refMask, z, t, OnMissing.ReturnEmpty))
+                                    using (var bitmap2 = ImageVis.ToBitmap(refMask, z, t, OnMissing.ReturnBlank))
                                     {
                                         bitmap.Save(@"C:/imagesTmp/debug_segMask.bmp");
                                         bitmap2.Save(@"C:/imagesTmp/debug_refMask.bmp");

@@ -224,8 +224,8 @@ namespace ValbeVio.SVRecognition.PreProcessing
             if (context != SeekContext.None) { return; }
 
             if (inputPanel != null && outputPanel != null) {
-                inputPanel.Image = ImageVis.ToBitmap(source, Guide.Z, Guide.T, OnMissing.MaxBlack);
-                outputPanel.Image = ImageVis.ToBitmap(output, Guide.Z, Guide.T, OnMissing.MaxBlack);
+                inputPanel.Image = ImageVis.ToBitmap(source, Guide.Z, Guide.T, OnMissing.ReturnBlank);
+                outputPanel.Image = ImageVis.ToBitmap(output, Guide.Z, Guide.T, OnMissing.ReturnBlank);
             }
         }
 
@@ -291,7 +291,7 @@ namespace ValbeVio.SVRecognition.PreProcessing
             panel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             panel.Controls.Add(pb, 0, panel.RowStyles.Count - 1);
 
-            pb.Image = ImageVis.ToBitmap(image, frame.Z, frame.T, pb.Size, null, OnMissing.MaxBlack);
+            pb.Image = ImageVis.ToBitmap(image, frame.Z, frame.T, pb.Size, null, OnMissing.ReturnBlank);
             MainGUI.Examination.Magnifier.Magnifier.AddMagnifiedControl(pb);
 
             PanelEx lbl = new PanelEx();
@@ -341,7 +341,7 @@ namespace ValbeVio.SVRecognition.PreProcessing
 
                 if (outputPanel != null)
                 {
-                    outputPanel.Image = ImageVis.ToBitmap(output, frame.Z, frame.T, OnMissing.MaxBlack);
+                    outputPanel.Image = ImageVis.ToBitmap(output, frame.Z, frame.T, OnMissing.ReturnBlank);
                 }
 
                 return true;

@@ -98,7 +98,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
                     viewer.Z, viewer.T,
                     toDraw, toDraw.Size,
                     Color.FromArgb(180, 255, 0, 0),
-                    OnMissing.TransparentBlack);
+                    OnMissing.ReturnBlank);
             else
                 return null;
         }
@@ -496,8 +496,8 @@ namespace ValbeVio.SVRecognition.SoftMatching
             // boxes are null and nothing is drawn.
             if (context != 0 || inputPanel == null || outputPanel == null)
                 return;
-            inputPanel.Image = ImageVis.ToBitmap(source, Guide.Z, Guide.T, OnMissing.DefaultColor);
-            outputPanel.Image = ImageVis.ToBitmap(output, Guide.Z, Guide.T, OnMissing.DefaultColor);
+            inputPanel.Image = ImageVis.ToBitmap(source, Guide.Z, Guide.T, OnMissing.ReturnBlank);
+            outputPanel.Image = ImageVis.ToBitmap(output, Guide.Z, Guide.T, OnMissing.ReturnBlank);
         }
 
         /// <summary>
@@ -558,7 +558,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
             {
                 pbox.Image = ImageVis.ToBitmap(
                     image, viewer.Z, viewer.T, pbox.Size, null,
-                    OnMissing.DefaultColor);
+                    OnMissing.ReturnBlank);
                 PanelEx label = pbox.Tag as PanelEx;
                 if (label != null)
                     label.Text = image.Name;
@@ -622,7 +622,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
                 Thresholding.Render(recentParams, source, viewer.Z, viewer.T, null, output, false);
 
                 if (UpdateOutputPanel)
-                    outputPanel.Image = ImageVis.ToBitmap(output, viewer.Z, viewer.T, OnMissing.DefaultColor);
+                    outputPanel.Image = ImageVis.ToBitmap(output, viewer.Z, viewer.T, OnMissing.ReturnBlank);
             }
             catch (Exception e)
             {

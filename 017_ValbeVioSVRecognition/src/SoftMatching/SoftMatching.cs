@@ -337,7 +337,7 @@ namespace ValbeVio.SVRecognition.SoftMatching {
                     // No Mask
                     if( viewer.ActiveMaskIndex < 0 ) CreateMask( viewer );
 
-                    RegionTool regionTool = gallery.SetActiveTool<RegionTool>( true );
+                    RegionTool regionTool = gallery.SetActiveTool<RegionTool>( true ) as RegionTool;
                     if( regionTool == null ) return;
                     // Regions go to the view under the mouse. If no view is under the mouse,
                     // nothing is added, but the gallery is still refreshed.
@@ -1675,7 +1675,7 @@ namespace ValbeVio.SVRecognition.SoftMatching {
                     }
                     else {
                         // Use the combined image
-                        using( Bitmap combinedBitmap = ImageVis.ToBitmap( field, zIndex, tIndex, OnMissing.RawGray ) ) {
+                        using( Bitmap combinedBitmap = ImageVis.ToBitmap( field, zIndex, tIndex, OnMissing.ReturnBlank ) ) {
                             if( combinedBitmap == null ) {
                                 Msg.Error( "Error getting combined color image." );
                                 return false;
@@ -1851,7 +1851,7 @@ namespace ValbeVio.SVRecognition.SoftMatching {
                     confidenceImage = FENDEVOManagedInterface.ConvertToSVRowWiseImage( inputImage, zIndex, tIndex );
                 }
                 else {
-                    using( Bitmap combinedBitmap = ImageVis.ToBitmap( field, zIndex, tIndex, OnMissing.RawGray ) ) {
+                    using( Bitmap combinedBitmap = ImageVis.ToBitmap( field, zIndex, tIndex, OnMissing.ReturnBlank ) ) {
                         if( combinedBitmap == null ) {
                             Msg.Error( "Error getting combined color image." );
                             return false;
@@ -2190,7 +2190,7 @@ namespace ValbeVio.SVRecognition.SoftMatching {
                         }
                         else {
                             // Get combined image
-                            using( Bitmap combinedBitmap = ImageVis.ToBitmap( field, zIndex, tIndex, OnMissing.RawGray ) ) {
+                            using( Bitmap combinedBitmap = ImageVis.ToBitmap( field, zIndex, tIndex, OnMissing.ReturnBlank ) ) {
                                 if( combinedBitmap == null ) {
                                     Msg.Error( "Error getting combined color image." );
                                     return null;

@@ -9,6 +9,9 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
         Direct,
         Adaptive,
         Projection,
-        Homotopic
+        Homotopic,
+
+        // Names 017 uses for the direct (global, luminance-level) mode.
+        Global = Direct, Luminance = Direct
     }
 }

@@ -9,6 +9,10 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 		Percentile = 1,
 		DeviceMax = 2,
 		ImageMax = 3,
-		NormalizedProjection = 4
+		NormalizedProjection = 4,
+
+		// Names 017 uses; Percentage is per cent of the device maximum.
+		AbsoluteIntensity = Absolute, Raw = Absolute, PercentHistogram = Percentile,
+		Percentage = 5
 	}
 }

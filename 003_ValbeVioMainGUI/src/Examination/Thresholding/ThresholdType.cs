@@ -13,6 +13,11 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
         DarkBimodalOffset,
         BrightBimodalOffset,
         HorizontalProjection,
-        VerticalProjection
+        VerticalProjection,
+
+        // Names 017 uses: Upper keeps levels from the lower bound up, Lower those up to it.
+        ArbitraryRange = Range, None = Range, Relative = Range,
+        Bimodal = BimodalOffset, DarkBimodal = DarkBimodalOffset, BrightBimodal = BrightBimodalOffset,
+        Upper, Lower
     }
 }

@@ -1010,6 +1010,18 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 					L = (int)((max)*thr.LowerThreshold);
 					U = (int)((max)*thr.UpperThreshold);
 					break;
+				case ThresholdScale.Percentage:
+					L = (int)(max * thr.LowerThreshold / 100);
+					U = (int)(max * thr.UpperThreshold / 100);
+					break;
+			}
+			// Upper keeps the levels from the lower bound up; Lower keeps those up to it.
+			if (thr.ThresholdType == ThresholdType.Upper)
+				U = max;
+			else if (thr.ThresholdType == ThresholdType.Lower)
+			{
+				U = L;
+				L = 0;
 			}
 
 			// Projection bounds are not clamped, because they are compared with projection sums,

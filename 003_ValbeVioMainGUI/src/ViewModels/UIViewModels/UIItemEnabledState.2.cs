@@ -22,6 +22,9 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         MipView = 8,
         HasZ = 16,
         HasT = 32,
+        // Product and selection conditions 017 names; IsEnabled checks view modes and Z/T only.
+        Always = 0, SVPlus = 0x200, Professional = 0x400, Basic = 0x800, Reviewer = 0x1000,
+        FieldSelected = 0x2000, MaskSelected = 0x4000, BeforeSelectionOrNoDefect = 0x8000,
         /// <summary>
         /// Combined masks: NonVolume = 1 + 8 + 4 = 13, NonGallery = 1 + 2 + 8 = 11, AllViewModes =
         /// 15. HasZ and HasT are not included.

@@ -62,6 +62,12 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         ConfocalToolBar,
         MeasureNeruonFromMaskButtton,
         SpineEditTool,
+        // Items of the recognition module (017); the aliases name the items above.
+        SelectROITool = RoiTool, LineRegion = StrightLineTool, FreeHandRegion = FreehandRegionTool,
+        FreeHandLineRegion = FreehandLineRegionTool, BarRegion = RegionToolBar, BtnSaveThreshold = SaveThresholdButton,
+        BarSegmentation = SpineEditTool + 1, TbtnThresholdToSegMask, Recognition, PixelClassifierPanelToolBar,
+        PixelClassifierTrainingRegionLine, PixelClassifierTrainingRegionFreehand, PixelClassifierTrainingRegionFreehandLine,
+        FileOperation, FovSelector, ColorMode, ColorChannel, CellRotation, ContrastBrightness,
         /// <summary>
         /// Marks an item nested under another toolbar item rather than a named tool.
         /// </summary>

@@ -4039,7 +4039,9 @@ namespace ValbeVio.MainGUI.Views.Imaging {
         public enum CombinedChannelMode_e {
             Auto,
             Enabled,
-            Disabled
+            Disabled,
+            // Names 017 uses for showing the combined channel.
+            Mix = Enabled, Linear = Enabled, Combined = Enabled, CombineFalseColor = Enabled
         }
     }
 }

@@ -19,7 +19,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
     /// </summary>
     public class ImageController : Controller<ImageView>
     {
-        public enum ViewMode { Single, Multi }
+        public enum ViewMode { Single, Multi, Plane = Single, Mip = Multi }
         ViewMode viewState = ViewMode.Single;
 
         public ViewMode ViewState

@@ -12,6 +12,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         XY = 0x1,
         XZ = 0x2,
         YZ = 0x4,
-        All = XY | XZ | YZ
+        All = XY | XZ | YZ,
+        Full = None // no single slice view (017)
     }
 }
