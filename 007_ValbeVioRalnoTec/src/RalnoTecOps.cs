@@ -5,14 +5,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 
-using ArrayTuple = DravoNia.Imaging.ArrayTuple;
 using Image = DravoNia.Imaging.Image;
 using Field = DravoNia.Imaging.Field;
 using ImagingUtility = DravoNia.Imaging.ImagingUtility;
-using ResampleType = DravoNia.Imaging.ResampleType;
-using FilterMask = DravoNia.Imaging.FilterMask;
-using GlobalStatement = DravoNia.Modeling.GlobalStatement;
-using SVImage = DravoNia.Imaging.SVImage;
 
 using DravoNia.Modeling;
 using DravoNia.Imaging;
@@ -124,9 +119,9 @@ namespace ValbeVio.RalnoTec
 			float percentWidth,
 			[Input( MinValue = 0.5, MaxValue = 100, DefaultValue = 50 )]
 			float percentHeight,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool saveOriginal,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool applyToAll )
         {
 			if (input == null)
@@ -248,9 +243,9 @@ namespace ValbeVio.RalnoTec
 			newWidth,
 			[Input( MinValue = 1, MaxValue = 0, DefaultValue = 2, Description="#MaxValue=+0:H#DefaultValue=/0:H" )] int
 			newHeight,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool saveOriginal,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool applyToAll )
         {
 			if (input == null)
@@ -387,7 +382,7 @@ namespace ValbeVio.RalnoTec
 		public void Upsample(
 			[Input(AliasRestriction=AliasRestriction.Immutable)]
             Image input,
-			[Input(DefaultValue=true)]
+			[Input(DefaultValue=1)]
 			bool applyToAll
             )
         {
@@ -463,12 +458,17 @@ namespace ValbeVio.RalnoTec
 			Dictionary<Guid,Guid> mapIDs;
 			Dictionary<Guid,IModel> existingModelSharing;
 
-			cropField = field.Clone(ZTRange.Infinite, false, 
-				outputRect,		
-				true,
-				true, true, true, true,
-				true,
-				out mapIDs, out existingModelSharing, null);
+			cropField = field.Crop(ZTRange.Infinite, outputRect, true, null);
+			// Copies are matched to their sources by label and frame (Crop keeps both).
+			mapIDs = new Dictionary<Guid,Guid>();
+			existingModelSharing = new Dictionary<Guid,IModel>();
+			foreach (Feature copy in cropField.Objects)
+				foreach (Feature source in field.Objects)
+					if (source.Label == copy.Label && source.Z == copy.Z && source.T == copy.T && source.IsTrajectory == copy.IsTrajectory && !mapIDs.ContainsKey(source.ID))
+					{
+						mapIDs[source.ID] = copy.ID;
+						break;
+					}
 
             // These tags are removed so the clone does not carry the source's apply range or
             // display preferences.
