@@ -901,7 +901,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
             None = 0,
             RecipeApplyPanel, LUT, Charts, AnnotationsPanel, MeasurementAnnotationPanel, MaskEditPanel, EnhancementTool,
             // Corners and panels the measurement (005) and examination (007) modules name.
-            Annotations, LayerControls, Plot, Invisible, Home, UpperLeft, UpperRight
+            Annotations, LayerControls, Plot, Invisible, Home, UpperLeft, UpperRight,
+            // The partition frame (017) shows only its channel toggle: neither LUT nor charts.
+            AllChannelToggle
         }
 
         public struct DynamicCornerControl
