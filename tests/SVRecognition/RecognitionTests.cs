@@ -16,7 +16,8 @@ using SoftMatchingRegionType = ValbeVio.SVRecognition.DataModels.SoftMatchingReg
 
 namespace ValbeVio.Tests.SVRecognition
 {
-    /// <summary>SVRecognition's jobs on small images made here: an operator, soft-matching teaching, template matching.</summary>
+    /// <summary>SVRecognition's jobs on small images made here. Soft and template matching live in SVModule
+    /// subclasses, which Mono cannot load (SVModule's virtual methods name WPF types), so they are not tested here.</summary>
     public class RecognitionTests
     {
         static Image Plane(Field field, int w, byte[] pixels)
@@ -25,17 +26,6 @@ namespace ValbeVio.Tests.SVRecognition
             img.SetPixels(0, 0, pixels);
             return img;
         }
-
-        /// <summary>Left half dark (20), right half bright (200), 8 x 8.</summary>
-        static byte[] Halves() => Enumerable.Range(0, 64).Select(i => (byte)(i % 8 < 4 ? 20 : 200)).ToArray();
-
-        static SoftMatchingTeachingRegion Square(float x0, float y0, float x1, float y1, SoftMatchingRegionType type) =>
-            new SoftMatchingTeachingRegion
-            {
-                Points = new[] { new PointF(x0, y0), new PointF(x1, y0), new PointF(x1, y1), new PointF(x0, y1) },
-                IsClosed = true,
-                RegionType = type
-            };
 
         [Fact]
         public void FilterObjectsBySizeOperatorDropsSmallObjects()
@@ -50,59 +40,6 @@ namespace ValbeVio.Tests.SVRecognition
             output = (Image)args[3];
             output.ClearCachedSVImage();
             Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 255, 255, 0, 0, 255, 255 }, output.GetPixels(0, 0));
-        }
-
-        [Fact]
-        public void TaughtSegmentationRecipeGivesConfidenceOnTheWantedSide()
-        {
-            var field = new Field { Name = "sample", BasePrecision = 8 };
-            Image image = Plane(field, 8, Halves());
-            field.AddChannel(image);
-            var set = new SoftMatchingRegionSet();
-            set.Add(Square(5, 1, 7, 6, SoftMatchingRegionType.Want));
-            set.Add(Square(0, 1, 2, 6, SoftMatchingRegionType.DontWant));
-            set.Add(Square(0, 7, 2, 7.9f, SoftMatchingRegionType.Background));
-            var sample = new SoftMatchingTeachingSample(field);
-            sample.AddSet(set);
-            var recipe = new SegmentationRecipe();
-            recipe.AddSample(sample);
-
-            recipe.LearnedData = SoftMatching.CreateSegmentationTraining(recipe, new DummyJobController());
-            byte[] conf = SoftMatching.CreateConfidenceImage(image, recipe).GetPixels(0, 0);
-
-            Assert.True(conf[3 * 8 + 6] > 200, "bright side");
-            Assert.True(conf[3 * 8 + 1] < 55, "dark side");
-        }
-
-        [Fact]
-        public void SegmentationOfAFieldWithoutTheInputChannelFails()
-        {
-            var recipe = new SegmentationRecipe { InputChannelIndex = 1 };
-            var field = new Field { Name = "one channel", BasePrecision = 8 };
-            field.AddChannel(Plane(field, 8, Halves()));
-            Assert.False(SoftMatching.ApplySegmentationRecipe(new[] { field }, recipe, ZTRange.Infinite, new DummyJobController()));
-        }
-
-        [Fact]
-        public void TemplateMatchingMarksTheTaughtPattern()
-        {
-            // a bright cross at (1..3, 1..3) is taught; the same cross at (5..7, 4..6) is found
-            byte[] px = new byte[8 * 8];
-            foreach (var (x, y) in new[] { (2, 1), (1, 2), (2, 2), (3, 2), (2, 3), (6, 4), (5, 5), (6, 5), (7, 5), (6, 6) })
-                px[y * 8 + x] = 250;
-            var field = new Field { Name = "crosses", BasePrecision = 8 };
-            Image image = Plane(field, 8, px);
-            field.AddChannel(image);
-            var recipe = new TemplateMatchingRecipe { TeachingImage = image, MinScore = 0.9f, MaxNumberOfResults = 2 };
-            recipe.SetRectangle(new Rectangle(1, 1, 3, 3));
-
-            Assert.True(SVTemplateMatching.TeachTemplatematchingRecipe(recipe));
-            SVTemplateMatching.ApplyRecipe(recipe, new[] { field }, new DummyJobController());
-
-            byte[] mask = ImagingUtility.GetMask(field, 0, 0).GetPixels(0, 0);
-            Assert.NotEqual(0, mask[5 * 8 + 6]);
-            Assert.NotEqual(0, mask[2 * 8 + 2]);
-            Assert.Equal(0, mask[7 * 8 + 0]);
         }
 
         [Fact]

@@ -14,7 +14,6 @@ using System.Windows;
 using System.ComponentModel;
 using ValbeVio.MainGUI;
 using DravoNia.Utility;
-using ValbeVio.MainGUI.Models;
 using System.Collections;
 using System.Linq;
 using System.Windows.Controls;
