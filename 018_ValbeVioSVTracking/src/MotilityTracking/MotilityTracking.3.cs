@@ -27,11 +27,8 @@ using DravoNia.Imaging.Processors.FeatureProcessors;
 using DravoNia.Imaging.Util;
 using DravoNia.Modeling;
 using DravoNia.Recipe;
-using ObjectTracking_m = TrackingPluginManaged.ObjectTracking;
-using MotilityTracking_m = TrackingPluginManaged.MotilityTracking;
 
 namespace ValbeVio.SVTracking.MotilityTracking {
-   [Module("Motility Tracking")]
    public partial class MotilityTracking : SVModule {
 
 
@@ -493,7 +490,7 @@ namespace ValbeVio.SVTracking.MotilityTracking {
 				}
 
 
-				WizardMeasurementUtil.AddPolarMinMax(selectedTrackingFtNames, availableObjectFtNames, ref isPolarMin, ref isPolarMax);
+				WizardMeasurementUtil.AddPolarMinMax(selectedTrackingFtNames, availableObjectFtNames, out isPolarMin, out isPolarMax);
 				if (isPolarMin || isPolarMax) {
 					TrackingMeasurementCalculator.AddPolarLocalMaxMin(trajectories, trackIds, isPolarMin, isPolarMax);
 				}

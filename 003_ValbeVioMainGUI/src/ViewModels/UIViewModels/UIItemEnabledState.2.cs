@@ -36,6 +36,10 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         // What an item shows (005's tool buttons): its image, its text, its tool tip.
         Image = 64,
         Text = 128,
-        ToolTip = 256
+        ToolTip = 256,
+        // Data states named by 008; they carry no view-mode flag, so such items are enabled in every mode.
+        DataOn = 512,
+        DataOnDataOnImageReady = 1024,
+        DataLoaded = 2048
     }
 }

@@ -91,5 +91,20 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         Annotation_LineTool,
         Annotation_FreehandTool,
         Annotation_AngleTool,
+        // Items of the mining (decision tree) frame, 014.
+        PerformLabeling, Measurements, Classification_CyriRex, Tracking, MiningReports, AlgBook,
+        FeatureSelection, RTreeDesign, ContingencyTable, ParallelPlot, SiftTable,
+        // Items of the analysis tool bar, 008.
+        MM_PopupContainer, MM_ShowThresholdOverlay, MM_ToggleObjectBoundary, MM_ToggleSelectedObjectBoundary,
+        MM_Gate, MM_GateByRules, MM_ShowLabeling, MM_BurnDownflistToPixels, MM_NukeAllMeasurements,
+
+        /// <summary>
+        /// Face, file, recipe-application and mask items the wizards (022) and the recipe executor (010) name.
+        /// </summary>
+        FileBar, FileOpen, FaceMenu, SelectInspectionScope, ApplyConfirmationBar, ApplyRecipe,
+        ApplyRecipeAllFovs, ApplyRecipeThisFov, ApplyRecipeThisTime, ApplyRecipeAllTimes, ApplyRecipeTuning,
+        LaunchRecipePage, DisplayRecipeParameters, DisplayRecipeDetail,
+        MEASUREMENT, TRACKING, EXAMINATION_MEASUREMENT, EXAMINATION_TRACKING,
+        CENTER_ON_FOV, NEXT_MASK, PREVIOUS_MASK, REMaskOverlay_RGB, REMergeMap,
     }
 }

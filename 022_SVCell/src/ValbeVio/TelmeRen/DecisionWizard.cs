@@ -1,3 +1,4 @@
+using SVCell.TelmeRen;
 using System;
 using System.Drawing;
 using System.Collections;
@@ -17,8 +18,8 @@ using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Views;
 using ValbeVio.MainGUI.Views.Imaging;
 using ValbeVio.CyriRex;
-using ValbeVio.CyriRex.Recipes;
-using ValbeVio.CyriRex.Views;
+using SVCell.CyriRex.Recipes;
+using SVCell.CyriRex.Views;
 using ValbeVio.TelmeRen.Models;
 using ValbeVio.MainGUI.Controls;
 
@@ -552,7 +553,7 @@ namespace ValbeVio.TelmeRen
 
             FieldList inputFOVs = new FieldList(userFovFrame.SelectedFovs);
             // In update mode, the new images must carry the measurements the recipe already uses.
-            if (Model.Mode == WizardMode.UpdateMode && !ValbeVio.CyriRex.CyriRex.Instance.CheckForRequiredMeasurements(
+            if (Model.Mode == WizardMode.UpdateMode && !SVCell.CyriRex.CyriRex.Instance.CheckForRequiredMeasurements(
                 inputFOVs, Model.Recipe))
             {
                 this.ShowWizardOKMessage("One of your selected images is not a valid image. Please reselect.");
@@ -714,7 +715,7 @@ namespace ValbeVio.TelmeRen
             if (Model.Recipe.Tree != null)
             {
                 this.SetAdvancedView(true);
-                this.dRecipeFrame.VisibleMainTab = RecognitionFrame.MainTab.Train;
+                this.dRecipeFrame.VisibleMainTab = RecognitionFrame.MainTab.Config;
                 this.HideSettingsTab();
 
                 //synchronize the weights with what we chose earlier in the adjust label weights control.
@@ -859,7 +860,7 @@ namespace ValbeVio.TelmeRen
 
                     // The Browse tab is shown when any field has objects. Otherwise the Main tab
                     // is shown.
-                    this.userFovFrame.VisibleMainTab = hasObjects ? RecognitionFrame.MainTab.Browse : RecognitionFrame.MainTab.Main;
+                    this.userFovFrame.VisibleMainTab = hasObjects ? RecognitionFrame.MainTab.Data : RecognitionFrame.MainTab.List;
                 }
 
                 if (userFovFrame.SelectedFovs.Count == 0 && userFovFrame.FList.Fields.Count > 0)
@@ -1216,7 +1217,7 @@ namespace ValbeVio.TelmeRen
                 bool validDataSampleSelected = false;
                 foreach (Field field in dRecipeFrame.FList.Fields)
                 {
-                    if (ValbeVio.CyriRex.CyriRex.Instance.CheckFovForDataSamples(field))
+                    if (SVCell.CyriRex.CyriRex.Instance.CheckFovForDataSamples(field))
                     {
                         validDataSampleSelected = true;
                         break;
@@ -1322,15 +1323,15 @@ namespace ValbeVio.TelmeRen
             bool success = true;
             // Decision tree: a new tree is built when there is none. An existing tree is rebuilt
             // only if it has not been edited by hand, so manual edits are kept.
-            if ((ClassifierType)classifierComboBox.SelectedItem == ClassifierType.DecisionTree)
+            if ((ClassifierType)classifierComboBox.SelectedItem == ClassifierType.RTree)
             {
                 if (Model.Recipe.Tree == null)
                 {
-                    success = ValbeVio.CyriRex.CyriRex.Instance.DecisionWizard_CreateRegulationTree((int)this.treeDepthUpDown.Value);
+                    success = SVCell.CyriRex.CyriRex.Instance.DecisionWizard_CreateRegulationTree((int)this.treeDepthUpDown.Value);
                 }
                 else if (!Model.Recipe.Tree.TreeHasBeenEdited)
                 {
-                    success = ValbeVio.CyriRex.CyriRex.Instance.DecisionWizard_OnUpdateRegulationTree((int)this.treeDepthUpDown.Value);
+                    success = SVCell.CyriRex.CyriRex.Instance.DecisionWizard_OnUpdateRegulationTree((int)this.treeDepthUpDown.Value);
                 }
 
                 if (!success) { return false; }
@@ -1349,7 +1350,7 @@ namespace ValbeVio.TelmeRen
             {
                 // DecisionForest maps to RandomForest. Every other non-tree type maps to SVM.
                 MachineLearningWrapper.ClassifierTypes type = (ClassifierType)classifierComboBox.SelectedItem ==
-                    ClassifierType.DecisionForest ? MachineLearningWrapper.ClassifierTypes.RandomForest : MachineLearningWrapper.ClassifierTypes.SVM;
+                    ClassifierType.RandomForest ? MachineLearningWrapper.ClassifierTypes.RandomForest : MachineLearningWrapper.ClassifierTypes.SVM;
                 success = dRecipeFrame.TeachMLClassifier(type);
                 buttonSaveTrainingModel.Enabled = success;
                 if (success)
@@ -1361,7 +1362,7 @@ namespace ValbeVio.TelmeRen
                     bool deleteObjects = recipe.DeleteObjects;
                     recipe.DeleteObjects = false;
                     ZTRange range = recipe.Tags["Recipe Apply Range"] as ZTRange;
-                    success = ValbeVio.CyriRex.CyriRex.ApplyDecisionRecipe(recipe, new List<Field>(dRecipeFrame.FList.Fields).ToArray(), range, new DummyJobController());
+                    success = SVCell.CyriRex.CyriRex.ApplyDecisionRecipe(recipe, new List<Field>(dRecipeFrame.FList.Fields).ToArray(), range, new DummyJobController());
                     recipe.DeleteObjects = deleteObjects;
                 }
             }
@@ -1469,7 +1470,7 @@ namespace ValbeVio.TelmeRen
 
                 if (show)
                 {
-                    this.dRecipeFrame.VisibleMainTab = RecognitionFrame.MainTab.Train;
+                    this.dRecipeFrame.VisibleMainTab = RecognitionFrame.MainTab.Config;
                     this.HideSettingsTab();
                 }
             }
@@ -1617,11 +1618,11 @@ namespace ValbeVio.TelmeRen
             // Holding Shift imports a model into the recipe instead of exporting it.
             if ((Control.ModifierKeys & Keys.Shift) == Keys.Shift)
             {
-                ValbeVio.CyriRex.CyriRex.ImportMLClassifierModel(Model.Recipe);
+                SVCell.CyriRex.CyriRex.ImportMLClassifierModel(Model.Recipe);
                 return;
             }
 
-            ValbeVio.CyriRex.CyriRex.ExportMLClassifierModel(Model.Recipe);
+            SVCell.CyriRex.CyriRex.ExportMLClassifierModel(Model.Recipe);
         }
 
         private void buttonRemoveSampleImage_Click(object sender, EventArgs e)
@@ -1653,7 +1654,7 @@ namespace ValbeVio.TelmeRen
 
                 if (this.validateSelectedData())
                 {
-                    if (!(ValbeVio.CyriRex.CyriRex.Instance.DecisionWizard_CreateRegulationTree((int)this.treeDepthUpDown.Value)))
+                    if (!(SVCell.CyriRex.CyriRex.Instance.DecisionWizard_CreateRegulationTree((int)this.treeDepthUpDown.Value)))
                     {
                         return;
                     }

@@ -32,7 +32,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 			}
 		}
 
-		public MainGUI.Views.Imaging.FieldViewer ImageViewer
+		public ValbeVio.MainGUI.Views.Imaging.FieldViewer ImageViewer
 		{
 			get { return viewer; }
 		}
@@ -42,7 +42,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 			InitializeComponent();
 			viewer.CurrentViewMode = GlobalInfo.DefaultViewMode;
 			viewer.DataLinkListeningEnabled = false;
-			viewer.CombinedChannelMode = MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.High;
+			viewer.CombinedChannelMode = ValbeVio.MainGUI.Views.Imaging.FieldViewer.CombinedChannelMode_e.Enabled;
 			viewer.ActiveFovChanged += OnActiveFovChanged;
 			viewer.ChanTabs.SelectedTabChanged += OnActiveChannelChanged;
 			zoomBar.LUTToggled += HandleLUTToggled;
@@ -62,7 +62,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 
 			// Assumes ActiveFov is non-null; IsValid checks that first and stops via
 			// short-circuit.
-			return field.ContainsPosition(zIndex, tIndex, chanIndex);
+			return ImagingUtility.ContainsPosition(field, zIndex, tIndex, chanIndex);
 		}
 
 		private Field getSelectedImage()
@@ -73,7 +73,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 			var maskIndex = viewer.ActiveMaskIndex;
 			var field = viewer.ActiveFov;
 
-			if(field.ContainsPosition(zIndex, tIndex, chanIndex))
+			if(ImagingUtility.ContainsPosition(field, zIndex, tIndex, chanIndex))
 			{
 				return field.CopySingleChannelAndMask(zIndex, tIndex, chanIndex, maskIndex, false);
 			}
@@ -152,7 +152,7 @@ Clicking the help button will provide the [[Partition Help|partition help]]")]
 
 		private void viewer_FListSet(object sender, System.EventArgs e)
 		{
-			var viewer = sender as MainGUI.Views.Imaging.FieldViewer;
+			var viewer = sender as ValbeVio.MainGUI.Views.Imaging.FieldViewer;
 			if (viewer == null || viewer.FList == null) { return; }
 
 			if (zoomBar == null)
