@@ -18,7 +18,8 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         public enum MeasurementType { 
             Objects,
             Field,
-            Tracks
+            Tracks,
+            Full = Field // the whole field, its mask as primary mask (023's user measurements)
         }
 
         Feature[] measureObjects;
