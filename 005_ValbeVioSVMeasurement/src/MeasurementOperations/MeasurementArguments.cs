@@ -19,7 +19,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
             Objects,
             Field,
             Tracks,
-            Full
+            Full = Field // the whole field, its mask as primary mask (023's user measurements)
         }
 
         Feature[] measureObjects;
