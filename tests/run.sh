@@ -6,10 +6,11 @@ dotnet build ValbeVio.sln -nologo -v q -clp:ErrorsOnly -m
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48*/xunit.console.exe | head -1)
 export MONO_IOMAP=all
 if [ -z "$DISPLAY" ]; then
-  Xvfb :87 -screen 0 1280x1024x24 >/dev/null 2>&1 &
+  n=87; while [ -e /tmp/.X$n-lock ]; do n=$((n+1)); done
+  Xvfb :$n -screen 0 1280x1024x24 >/dev/null 2>&1 &
   xvfb=$!
   trap 'kill $xvfb 2>/dev/null' EXIT
-  export DISPLAY=:87
+  export DISPLAY=:$n
   sleep 1
 fi
 set +e
