@@ -62,6 +62,12 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         ConfocalToolBar,
         MeasureNeruonFromMaskButtton,
         SpineEditTool,
+        // Items of the recognition module (017); the aliases name the items above.
+        SelectROITool = RoiTool, LineRegion = StrightLineTool, FreeHandRegion = FreehandRegionTool,
+        FreeHandLineRegion = FreehandLineRegionTool, BarRegion = RegionToolBar, BtnSaveThreshold = SaveThresholdButton,
+        BarSegmentation = SpineEditTool + 1, TbtnThresholdToSegMask, Recognition, PixelClassifierPanelToolBar,
+        PixelClassifierTrainingRegionLine, PixelClassifierTrainingRegionFreehand, PixelClassifierTrainingRegionFreehandLine,
+        FileOperation, FovSelector, ColorMode, ColorChannel, CellRotation, ContrastBrightness,
         /// <summary>
         /// Marks an item nested under another toolbar item rather than a named tool.
         /// </summary>
@@ -91,5 +97,14 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         // Items of the analysis tool bar, 008.
         MM_PopupContainer, MM_ShowThresholdOverlay, MM_ToggleObjectBoundary, MM_ToggleSelectedObjectBoundary,
         MM_Gate, MM_GateByRules, MM_ShowLabeling, MM_BurnDownflistToPixels, MM_NukeAllMeasurements,
+
+        /// <summary>
+        /// Face, file, recipe-application and mask items the wizards (022) and the recipe executor (010) name.
+        /// </summary>
+        FileBar, FileOpen, FaceMenu, SelectInspectionScope, ApplyConfirmationBar, ApplyRecipe,
+        ApplyRecipeAllFovs, ApplyRecipeThisFov, ApplyRecipeThisTime, ApplyRecipeAllTimes, ApplyRecipeTuning,
+        LaunchRecipePage, DisplayRecipeParameters, DisplayRecipeDetail,
+        MEASUREMENT, TRACKING, EXAMINATION_MEASUREMENT, EXAMINATION_TRACKING,
+        CENTER_ON_FOV, NEXT_MASK, PREVIOUS_MASK, REMaskOverlay_RGB, REMergeMap,
     }
 }
