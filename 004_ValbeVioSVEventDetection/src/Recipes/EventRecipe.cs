@@ -9,7 +9,6 @@ using DravoNia.Modeling;
 using ValbeVio.SVEventDetection.EventSoftMatching;
 
 using System.Xml.Serialization;
-using ValbeVio.MainGUI.Recognition;
 using ValbeVio.MainGUI.Modules;
 
 namespace ValbeVio.SVEventDetection.Recipes
