@@ -1,0 +1,29 @@
+using SoftMatching_m;
+using ValbeVio.SVEventDetection.EventSoftMatching;
+using Xunit;
+
+namespace ValbeVio.Tests.SVEventDetection
+{
+    /// <summary>An event soft-matching procedure taught from measurement series, then copied (procedure copy/paste).</summary>
+    public class EventSoftMatchingRecipeTests
+    {
+        [Fact]
+        public void CopyKeepsWhatWasLearned()
+        {
+            // Two measures over ten frames; frames 6-8 are the wanted event, 0-2 not, 3-4 background.
+            double[] data = { 0, 0, 0, 0, 0, 10, 10, 10, 10, 10, 1, 1, 1, 1, 1, 5, 5, 5, 5, 5 };
+            var recipe = new EventSoftMatchingRecipe();
+            Assert.False(recipe.Ready);
+            Assert.True(InteractiveSegWrapper.LearnData(data, 2, 10, new[] { 6, 8 }, 1, new[] { 0, 2 }, 1, new[] { 3, 4 }, 1, recipe));
+
+            var copy = (EventSoftMatchingRecipe)recipe.Clone();
+
+            Assert.True(copy.Ready);
+            double[] original = null, copied = null;
+            Assert.True(InteractiveSegWrapper.EnhanceData(data, 2, 10, recipe, ref original));
+            Assert.True(InteractiveSegWrapper.EnhanceData(data, 2, 10, copy, ref copied));
+            Assert.Equal(original, copied);
+            Assert.True(copied[7] > copied[1]);
+        }
+    }
+}
