@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Runtime.Serialization;
 
-using Recipe = DravoNia.Recipe.RecipeFactory;
 using DravoNia.Recipe;
-using DravoNia.Recipe.Controls;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using ValbeVio.SVEventDetection.EventSoftMatching;
 
 using System.Xml.Serialization;
-using ValbeVio.MainGUI.Recognition;
 using ValbeVio.MainGUI.Modules;
 
 namespace ValbeVio.SVEventDetection.Recipes

@@ -2605,6 +2605,7 @@ namespace ValbeVio.SVEnhancement.Controls
             PINNED = 10,
             Bit = 11,
             Analysis = 12,
+            Modal = 13,
         }
     }
 }
