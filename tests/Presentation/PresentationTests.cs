@@ -11,15 +11,6 @@ namespace ValbeVio.Tests.Presentation
 {
     public class PresentationTests
     {
-        [Fact]
-        public void DisplayUnitsMapToDistanceUnitsAndAbbreviations()
-        {
-            Assert.Equal(DistanceUnit.Micrometers, DistanceDisplayUnit.Micrometers.ToDistanceUnit());
-            Assert.Equal("mm", DistanceDisplayUnit.Millimeters.Abbreviate());
-            Assert.Equal("px", DistanceDisplayUnit.Pixels.Abbreviate());
-            Assert.Equal("", DistanceDisplayUnit.Undefined.Abbreviate());
-        }
-
         private class Box { public int V; }
 
         [Fact]

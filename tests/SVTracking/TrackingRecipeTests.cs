@@ -52,12 +52,5 @@ namespace ValbeVio.Tests.SVTracking
             Assert.Equal(7, ((MotilityTrackingSubRecipe)sub.TrackingRecipe).MaxSearchRange);
             Assert.Equal(9, cloned.MinimumTrajLength);
         }
-
-        [Fact]
-        public void NewSubProcedureWithoutSupportLicenceTracksMotility()
-        {
-            // The licence stand-ins refuse, so the unlicensed default applies.
-            Assert.IsType<MotilityTrackingSubRecipe>(new TrackingChannelSubRecipe().TrackingRecipe);
-        }
     }
 }

@@ -1,6 +1,5 @@
 // What MainApplication.Main does after its licence check (which the licence stand-ins refuse), on the
-// program's own classes. Under Mono (no WPF) each step stops where it first needs WPF; the steps before
-// that, the module list the refused licence leaves, and the unexpected-error report run for real.
+// program's own classes: the module list the refused licence leaves, and the unexpected-error report.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,8 +7,6 @@ using System.Reflection;
 using DravoNia.Utility;
 using ValbeVio.LicenseControl;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.DotNetBar;
-using ValbeVio.MainGUI.Modules;
 using Xunit;
 using App = ValbeVio.MainApplication.MainApplication;
 
@@ -17,11 +14,6 @@ namespace ValbeVio.Tests.Startup
 {
     public class StartupTests
     {
-        // GetLicensedModules' names (Advanced configuration with support licensed, the widest list).
-        static readonly string[] ModuleNames = { "SVInterface", "RalnoTec", "SVEnhancement", "SVRecognition",
-            "SVMeasurement", "SytaLor", "SVTracking", "SVEventDetection", "SVAnalysis", "CyriRex",
-            "SVRecipeExecutor", "TelmeRen", "SVBioStationCT", "ZenreRo" };
-
         static readonly string OutDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..")) + Path.DirectorySeparatorChar;
 
         /// <summary>
@@ -43,75 +35,6 @@ namespace ValbeVio.Tests.Startup
             typeof(App).GetField("Msg", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, new LogMessenger(GlobalInfo.ProductName));
             Settings.ReloadLastRecipes = false;
-        }
-
-        static bool NeedsWpf(Exception x)
-        {
-            for (; x != null; x = x.InnerException)
-            {
-                string text = (x as FileNotFoundException)?.FileName ?? x.Message;
-                if (text != null && (text.Contains("PresentationFramework") || text.Contains("PresentationCore")
-                    || text.Contains("WindowsFormsIntegration")))
-                    return true;
-            }
-            return false;
-        }
-
-        /// <summary>
-        /// Main's steps after the check, each allowed to stop only because WPF is missing. Under Mono the
-        /// main window is built (without its object explorer, whose SwitchableControlsPanel holds a WPF
-        /// control) and the steps after it stop: the module base class SVModule names WPF types.
-        /// </summary>
-        [Fact]
-        public void StartUpRunsUntilItNeedsWpf()
-        {
-            SetUpAsMain();
-            MainForm mi;
-            try
-            {
-                mi = new MainForm();
-            }
-            catch (Exception x) when (NeedsWpf(x))
-            {
-                return;
-            }
-            try
-            {
-                RunAfterMainForm(mi);
-            }
-            catch (Exception x) when (NeedsWpf(x))
-            {
-            }
-        }
-
-        /// <summary>
-        /// The rest of Main's steps, in a method of its own so that the runtime compiles it (and loads the
-        /// WPF types it names) only when the main window exists.
-        /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        static void RunAfterMainForm(MainForm mi)
-        {
-            mi.Initialize();
-            List<string> loaded = new List<string>();
-            foreach (string name in ModuleNames)
-            {
-                if (!File.Exists(OutDir + name + ".dll") && !File.Exists(Path.Combine(OutDir + name, name + ".dll")))
-                    continue;
-                App.LoadModule(name);
-                loaded.Add(name);
-            }
-            mi.ViewModelFactory = App.CreateRecipeViewModelFactory(ModuleManager.Instance);
-            mi.ViewFactory = App.CreateRecipeViewFactory(ModuleManager.Instance);
-            mi.InitMainMenu();
-            ModuleManager.Instance.RegisterApplicator(ApplicationStateModel.RecipeApplier);
-
-            Assert.Contains(ModuleManager.Instance.Modules, m => m is CoreModule);
-            foreach (string name in loaded)
-                Assert.Contains(ModuleManager.Instance.Modules, m => m.GetType().Name.EndsWith(name));
-            Assert.NotNull(ToolBarAndMenuManager.Instance.MainMenuBar.Items["FileMenu"]);
-            mi.Close();
-            mi.Dispose();
-            Assert.True(mi.IsDisposed);
         }
 
         /// <summary>

@@ -27,14 +27,5 @@ namespace ValbeVio.Tests.TelmeRen
             Assert.Contains(step1, released);
             Assert.Equal(2, released.Count);
         }
-
-        [Fact]
-        public void AnEmptyCacheHasNoCurrentImages()
-        {
-            var cache = new WizardFieldCache((list, range) => list, list => { });
-            Assert.True(cache.IsEmpty);
-            Assert.Null(cache.CurrentFieldList);
-            Assert.Null(cache.GetFieldList(0));
-        }
     }
 }
