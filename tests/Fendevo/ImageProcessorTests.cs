@@ -12,6 +12,74 @@ namespace ValbeVio.Tests.Fendevo
         }
 
         [Fact]
+        public void SubtractClipsAtZeroAndAddClipsAtTheTop()
+        {
+            SVImage a = Image(3, 10, 200, 50), b = Image(3, 20, 100, 50), output = new SVImage();
+            SVImageProcessor.Default.Subtract(a, b, output, ArithmeticScheme.XMinY_0);
+            Assert.Equal(new byte[] { 0, 100, 0 }, output.GetData());
+            SVImageProcessor.Default.Add(a, b, output);
+            Assert.Equal(new byte[] { 30, 255, 100 }, output.GetData());
+        }
+
+        [Fact]
+        public void LowerThresholdKeepsPixelsBelowTheThreshold()
+        {
+            SVImage output = new SVImage(3, 1, 8);
+            SVImageProcessor.Default.LowerThreshold(Image(3, 5, 10, 20), 10, output);
+            Assert.Equal(new byte[] { 255, 0, 0 }, output.GetData());
+        }
+
+        [Fact]
+        public void CCLabelCountsObjectsAndTheirAreas()
+        {
+            SVImage mask = Image(5,
+                1, 1, 0, 0, 0,
+                1, 0, 0, 1, 1,
+                0, 0, 0, 1, 1);
+            SVImage labels = new SVImage();
+            SVConnComponentsResult result = new SVConnComponentsResult();
+            SVImageProcessor.Default.CCLabel(8, mask, labels, result);
+            Assert.Equal(2, result.NumCC);
+            Assert.Equal(new uint[] { 3, 4 }, result.CCArea);
+            Assert.Equal(2, labels.GetPixel(4, 2));
+        }
+
+        [Fact]
+        public void DilationGrowsAPixelAndErosionShrinksItBack()
+        {
+            SVRowWiseImage input = new SVRowWiseImage(5, 5, 8), grown = new SVRowWiseImage(), shrunk = new SVRowWiseImage();
+            input.SetPixel(2, 2, 255);
+            SVRowWiseImageProcessor.Default.Dilate(input, 3, grown);
+            SVRowWiseImageProcessor.Default.Erode(grown, 3, shrunk);
+            SVImage count = new SVImage(grown.GetData(), 5, 5);
+            Assert.Equal(9, count.GetCount());
+            Assert.Equal(input.GetData(), shrunk.GetData());
+        }
+
+        [Fact]
+        public void HistogramCountsValuesAndGivesMeanAndRange()
+        {
+            SVHistogram histogram = new SVHistogram();
+            SVImageProcessor.Default.Histogram(Image(4, 1, 3, 3, 5), histogram, 0, 5, 0f, 1f);
+            Assert.Equal(new uint[] { 0, 1, 0, 2, 0, 1 }, histogram.GetCounts());
+            Assert.Equal(3f, histogram.Mean);
+            Assert.Equal(1f, histogram.Minimum);
+            Assert.Equal(5f, histogram.Maximum);
+        }
+
+        [Fact]
+        public void MaximumProjectionOfAStackTakesThePixelMaximum()
+        {
+            SVRowWiseImageStack stack = new SVRowWiseImageStack();
+            stack.Allocate(2, 1, 8, 2);
+            stack.GetRowWiseImage(0).SetData(new byte[] { 1, 9 });
+            stack.GetRowWiseImage(1).SetData(new byte[] { 7, 2 });
+            SVRowWiseImage output = new SVRowWiseImage();
+            Assert.True(SV3DProjection.Projection(stack, SV3DProjection.SV3DProjectionFunction.Max, output));
+            Assert.Equal(new byte[] { 7, 9 }, output.GetData());
+        }
+
+        [Fact]
         public void MissingInputDataIsRejected()
         {
             Assert.Throws<ArgumentException>(() => SVImageProcessor.Default.CheckInput((SVImage)null));

@@ -46,6 +46,14 @@ namespace ValbeVio.Tests.Processors
         }
 
         [Fact]
+        public void Dilate3x3GrowsAPixel()
+        {
+            Image input = Plane(3, 0, 0, 0, 0, 255, 0, 0, 0, 0);
+            Image output = Run(typeof(FendevoRowWiseProcessor), "b8c767f0-43b1-11db-840d-001111211d25", 1, input, Plane(3, new byte[9]));
+            Assert.All(Pixels(output), p => Assert.Equal(255, p));
+        }
+
+        [Fact]
         public void Labeling4NumbersSeparateObjects()
         {
             Image mask = Plane(4, 255, 0, 0, 255, 255, 0, 0, 255);
@@ -55,6 +63,14 @@ namespace ValbeVio.Tests.Processors
             Assert.Equal(p[3], p[7]);
             Assert.NotEqual(p[0], p[3]);
             Assert.Equal(0, p[1]);
+        }
+
+        [Fact]
+        public void MeanFilterAveragesTheNeighbourhood()
+        {
+            Image input = Plane(3, 0, 0, 0, 0, 90, 0, 0, 0, 0);
+            Image output = Run(typeof(FendevoRowWiseProcessor), "7f9b805c-8281-4e6a-8295-6a5068f5d59c", 3, input, 1, 1, Plane(3, new byte[9]));
+            Assert.Equal(10, Pixels(output)[4]);
         }
     }
 }
