@@ -94,7 +94,7 @@ namespace DravoNia.Imaging
 
         public bool IsMultiComponent { get; set; }
 
-        public bool PreviewMappingOn { get; set; }
+        public bool PreviewMappingOn { get { return Tags["PreviewMappingOn"] is bool on && on; } set { Tags["PreviewMappingOn"] = value; } }
 
         /// <summary>Row-based when any channel keeps its frames by rows.</summary>
         public bool RowBased => channels.Cast<Image>().Any(c => c.RowBased);
