@@ -630,10 +630,10 @@ namespace DravoNia.Imaging
             }
         }
 
-        private void CopyObjects(Field copy, ZTRange range, bool includeObjs, bool includeTracks)
+        private void CopyObjects(Field copy, ZTRange range, bool includeObjs, bool includeTracks, List<int> sampleIds = null)
         {
             if (includeObjs)
-                foreach (Feature f in objects.Where(o => !o.IsTrajectory).ToList())
+                foreach (Feature f in objects.Where(o => !o.IsTrajectory && (sampleIds == null || sampleIds.Contains(o.SampleID))).ToList())
                 {
                     if (!range.IsAllInfinite && range.GetIntersection(f).IsEmpty) continue;
                     Feature c = range.IsAllInfinite ? f.Clone() : f.Clone(range, true);
@@ -641,7 +641,7 @@ namespace DravoNia.Imaging
                     copy.objects.Add(c);
                 }
             if (includeTracks)
-                foreach (Feature head in objects.Where(o => o.IsTrajectoryHead).ToList())
+                foreach (Feature head in objects.Where(o => o.IsTrajectoryHead && (sampleIds == null || sampleIds.Contains(o.SampleID))).ToList())
                     head.CloneTrack(copy, range.IsAllInfinite ? Utility.Range.Infinite : range.T, true);
         }
 
@@ -744,9 +744,8 @@ namespace DravoNia.Imaging
             CopyAssignments(copy, map);
             if (copyObjects)
             {
-                CopyObjects(copy, range, true, true);
-                if (sampleIds != null)
-                    foreach (Feature f in copy.objects.Where(f => !sampleIds.Contains(f.SampleID)).ToList()) copy.objects.Remove(f);
+                // The copies get sample IDs of their own, so the originals are chosen by theirs.
+                CopyObjects(copy, range, true, true, sampleIds);
                 if (!area.IsEmpty || !range.IsAllInfinite)
                     foreach (Feature f in copy.objects)
                     {

@@ -31,5 +31,22 @@ namespace ValbeVio.Tests.Imaging
 			Assert.Same(copy, objCopy.Field);
 			Assert.Contains(objCopy, copy.Objects);
 		}
+
+		[Fact]
+		public void CropBySampleIdsKeepsOnlyThoseObjects()
+		{
+			var field = new Field { Name = "fov", BasePrecision = 8, ID = Guid.NewGuid() };
+			var chan = new Image(field, 4, 3, 1, 1, 8) { ID = Guid.NewGuid() };
+			chan.SetPixels(0, 0, new byte[12]);
+			field.AddChannel(chan);
+			var kept = new Feature { Field = field, XY = new Point(1, 1), ID = Guid.NewGuid() };
+			field.Objects.Add(kept);
+			field.Objects.Add(new Feature { Field = field, XY = new Point(2, 2), ID = Guid.NewGuid() });
+
+			Field copy = field.Crop(ZTRange.Infinite, Rectangle.Empty, true, new List<int> { kept.SampleID });
+
+			var only = Assert.Single(copy.Objects);
+			Assert.Equal(kept.XY, only.XY);
+		}
 	}
 }
