@@ -740,14 +740,11 @@ namespace SVCell.TelmeRen
 			if (FindActiveWizardSession())
 			{ return; }
 
-			activeWizardForm = new SegmentationWizardForm((ValbeVio.SVRecognition.Recipes.RecognitionRecipe)null);
-
-			// Set up event handling and create the Wizard Form window.
-			SetUpHandlers(activeWizardForm);
-
-			CoreModule.InWizardMode = true;
-
-			WizardBeacon.DisplayAndDockWizard(activeWizardForm, MainForm.Instance);
+			// A new segmentation procedure, imported before 017's segmentation wizard teaches it.
+			var recipe = new ValbeVio.SVRecognition.DataModels.SegmentationRecipe();
+			recipe.Name = WizardBeacon.GetDefaultProcedureName("Segmentation Procedure", typeof(ValbeVio.SVRecognition.DataModels.SegmentationRecipe));
+			ObjectManager.Instance.Import(recipe);
+			ValbeVio.SVRecognition.SVRecognition.LaunchSegmentationWizard(recipe, null, false, true);
 		}
 
 		public void OnTemplateMatchingWizard()
