@@ -9,7 +9,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         /// <summary>
         /// Creates the frame's controls: bar manager and dock sites, the viewer on the left, the
         /// main tabs (List, Data, Config: MainTab order) behind a splitter on the right, and the
-        /// corner panel above the tabs.
+        /// corner panel above the tabs. The bars are read from their definition file when the
+        /// frame loads (HandleLoadBarDefinition).
         /// </summary>
         private void InitializeComponent()
         {
@@ -44,6 +45,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             this.SuspendLayout();
 
             this.barManager.ParentForm = this;
+            this.barManager.DefinitionName = "RecognitionFrame.barManager.xml";
             this.barManager.TopDockSite = this.barTopDockSite;
             this.barManager.BottomDockSite = this.barBottomDockSite;
             this.barManager.LeftDockSite = this.barLeftDockSite;
@@ -111,7 +113,18 @@ namespace ValbeVio.MainGUI.Views.Imaging
             this.Controls.Add(this.barTopDockSite);
             this.Controls.Add(this.barBottomDockSite);
             this.Name = "RecognitionFrame";
+            this.Load += HandleLoadBarDefinition;
             this.ResumeLayout(false);
+        }
+
+        /// <summary>
+        /// Reads the frame's bars from the definition file beside MainGUI.dll (a derived frame's
+        /// too), once its constructor has run; DefinitionLoaded then runs OnBarsLoaded.
+        /// </summary>
+        private void HandleLoadBarDefinition(object sender, System.EventArgs e)
+        {
+            string dir = System.IO.Path.GetDirectoryName(typeof(RecognitionFrame).Assembly.Location);
+            this.barManager.LoadDefinition(System.IO.Path.Combine(dir, this.barManager.DefinitionName));
         }
 
         /// <summary>Attaches (once) the drop, drag and right-click handlers of the channel tab strip.</summary>
