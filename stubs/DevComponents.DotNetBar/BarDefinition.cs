@@ -18,7 +18,8 @@
 // Visible, DockLine, DockOffset.
 // Item attributes: Type (ButtonItem, LabelItem, ComboBoxItem, TextBoxItem, ControlContainerItem, DockContainerItem,
 // ColorPickerDropDown), Name, Text, Tooltip, BeginGroup, Enabled, Visible, Checked, PopupType (Menu | Container |
-// ContainerControl), Shortcut (eShortcut names, comma separated).
+// ContainerControl), Shortcut (eShortcut names, comma separated), OptionGroup (button items of one group under one parent:
+// checking one unchecks the others).
 using System;
 using System.Xml.Linq;
 
@@ -113,6 +114,7 @@ namespace DevComponents.DotNetBar
             if (popup != null) popup.PopupType = Enum<ePopupType>(e, "PopupType", ePopupType.Menu);
             ButtonItem button = item as ButtonItem;
             if (button != null) button.Checked = Flag(e, "Checked", false);
+            if (button != null) button.OptionGroup = (string)e.Attribute("OptionGroup");
             foreach (XElement sub in e.Elements("Item")) item.SubItems.Add(ReadItem(sub));
             return item;
         }
@@ -137,6 +139,7 @@ namespace DevComponents.DotNetBar
             if (popup != null && popup.PopupType != ePopupType.Menu) e.Add(new XAttribute("PopupType", popup.PopupType));
             ButtonItem button = item as ButtonItem;
             if (button != null && button.Checked) e.Add(new XAttribute("Checked", true));
+            if (button != null && button.OptionGroup != null) e.Add(new XAttribute("OptionGroup", button.OptionGroup));
             foreach (BaseItem sub in item.SubItems) e.Add(WriteItem(sub));
             return e;
         }

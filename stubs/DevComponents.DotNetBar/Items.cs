@@ -295,6 +295,10 @@ namespace DevComponents.DotNetBar
                 if (isChecked == value) return;
                 isChecked = value;
                 SetViewChecked();
+                if (value && OptionGroup != null && Parent != null)
+                    foreach (BaseItem item in Parent.SubItems)
+                        if (item != this && item is ButtonItem && ((ButtonItem)item).OptionGroup == OptionGroup)
+                            ((ButtonItem)item).Checked = false;
                 if (CheckedChanged != null) CheckedChanged(this, EventArgs.Empty);
             }
         }
@@ -352,6 +356,7 @@ namespace DevComponents.DotNetBar
             b.Icon = Icon;
             b.ImageIndex = ImageIndex;
             b.ButtonStyle = ButtonStyle;
+            b.OptionGroup = OptionGroup;
         }
     }
 
