@@ -100,8 +100,10 @@ namespace Syncfusion.Windows.Forms.Tools
     }
     public delegate void TreeNodeAdvEditEventHandler(object sender, TreeNodeAdvEditEventArgs e);
 
-    public class TreeViewAdv : TreeView
+    public class TreeViewAdv : TreeView, ISupportInitialize
     {
+        void ISupportInitialize.BeginInit() { }
+        void ISupportInitialize.EndInit() { }
         private readonly Label helpText = new Label { Visible = false };
         private readonly Label toolTip = new Label { Visible = false };
 

@@ -75,8 +75,10 @@ namespace Syncfusion.Windows.Forms.Tools
         internal void OnPageLoad() { if (PageLoad != null) PageLoad(this, EventArgs.Empty); }
     }
 
-    public class WizardControl : UserControl
+    public class WizardControl : UserControl, ISupportInitialize
     {
+        void ISupportInitialize.BeginInit() { }
+        void ISupportInitialize.EndInit() { }
         private WizardControlPage[] pages = new WizardControlPage[0];
         private WizardControlPage selected;
         private WizardContainer container;
