@@ -827,8 +827,8 @@ namespace ValbeVio.SVTracking
                         frame.InitObjects();
 
                         // These lines of code are to set the tabs as such.
-                        frame.VisibleMainTab = RecognitionFrame.MainTab.Images;
-                        frame.VisibleCornerControl = RecognitionFrame.CornerControl.None;
+                        frame.VisibleMainTab = RecognitionFrame.MainTab.Mask;
+                        frame.VisibleCornerControl = RecognitionFrame.CornerControl.View;
                         
                         // Prepare the View for all the selected fields to see the tracking result, if the
                         //    user forgot in order to get the best results.

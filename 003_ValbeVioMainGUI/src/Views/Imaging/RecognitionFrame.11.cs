@@ -903,7 +903,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
             // Corners and panels the measurement (005) and examination (007) modules name.
             Annotations, LayerControls, Plot, Invisible, Home, UpperLeft, UpperRight, OverviewMap,
             // The partition frame (017) shows only its channel toggle: neither LUT nor charts.
-            AllChannelToggle
+            AllChannelToggle,
+            // Named by the tracking module (018) after tracking; no control of that name, so the corner stays as it is.
+            View
         }
 
         public struct DynamicCornerControl
@@ -917,7 +919,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public enum MainTab
         {
             None, List, Data, Config, AnnotationsTab,
-            Images = List, Graph = Data
+            // The tracking module (018) shows the mask on the images tab.
+            Images = List, Graph = Data, Mask = List
         }
 
         public delegate void ChannelMaskColorChangedHandler( object sender, ChannelMaskColorChangeEventArgs args );
