@@ -35,6 +35,14 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
             get { return DataModel ?? MainForm.Instance.ActiveRecognitionFrame; }
         }
 
+        /// <summary>Each time the window is shown (also from the bar, SVMeasurement.OnMeasurementTool) the recipe is built for the field shown.</summary>
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (Visible)
+                UpdateMaskReference();
+        }
+
         /// <summary>Builds the recipe again for the masks and channels of the frame's field.</summary>
         public void UpdateMaskReference()
         {
