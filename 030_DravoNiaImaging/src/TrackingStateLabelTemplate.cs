@@ -106,10 +106,12 @@ namespace DravoNia.Imaging
         public TrackingStateLabelTemplate()
             : base()
         {
+            // A state template labels the tracking state of the track points.
+            this.measureName = "Tracking State";
         }
 
         public TrackingStateLabelTemplate(string theName)
-            : base()
+            : this()
         {
             this.name = theName;
         }
@@ -117,8 +119,8 @@ namespace DravoNia.Imaging
         public override object Clone()
         {
             TrackingStateLabelTemplate labelTemplate = new TrackingStateLabelTemplate();
-            // The clone does not copy the measure name or isLabelTemplate, so it reports invalid
-            // until these are set. A null name throws.
+            // The clone does not copy isLabelTemplate, so it reports invalid until that is set. A
+            // null name throws.
             labelTemplate.Name = (string)this.name.Clone();
             if (this.labels.Count > 0)
             {
