@@ -1,4 +1,7 @@
+using System.Collections;
+using System.Linq;
 using DravoNia.Imaging;
+using ValbeVio.SVMeasurement.Recipes;
 using ValbeVio.SVMeasurement.WizardRecipes;
 
 namespace ValbeVio.SVMeasurement.Configuration
@@ -6,7 +9,7 @@ namespace ValbeVio.SVMeasurement.Configuration
     /// <summary>
     /// Builds a measurement wizard recipe's configuration for a teaching image (written from the
     /// measurement wizard of 022, its caller), with mask and channel information gathered as
-    /// SVMeasurement.BuildWizardMeasurementRecipe does.
+    /// SVMeasurement.BuildWizardMeasurementRecipe does; maps a measurement recipe onto a field.
     /// </summary>
     public static class MeasConfigUtil
     {
@@ -53,6 +56,39 @@ namespace ValbeVio.SVMeasurement.Configuration
                 config.Reconfigure(recipe.Config);
             }
             recipe.Config = config;
+        }
+
+        /// <summary>
+        /// Maps a measurement recipe's template onto a field when the recipe has no mapping yet (the
+        /// recipe window does so for its example field), by name and by index: each mask the template's
+        /// categories need (for a derived mask, its sources) to the field's mask of that name, else its
+        /// first mask; each category to all the field's channels.
+        /// </summary>
+        public static void MapRecipeToField(NewMeasurementRecipe recipe, Field fov)
+        {
+            if (recipe.MaskMapping.Count > 0 || fov == null || fov.Masks.Count == 0 || recipe.Template == null)
+                return;
+            MeasurementConfig config = recipe.Template.Config;
+            foreach (MeasurementCategory category in config.Categories)
+            {
+                recipe.ChannelMapping[category.CategoryName] = new ArrayList(fov.Channels.Select(c => c.Name).ToList());
+                recipe.ChannelIndexMapping[category.CategoryName] = new ArrayList(Enumerable.Range(0, fov.Channels.Count).ToList());
+                foreach (string required in config.GetRequiredMasks(category.CategoryName))
+                {
+                    string source1 = required, source2 = "None", operation = "None";
+                    bool single = true;
+                    if (config.IsDerivedMask(required))
+                        config.GetDerivedMaskInfo(required, ref source1, ref source2, ref operation, ref single);
+                    foreach (string name in new[] { source1, source2 }.Where(n => n != "None"))
+                    {
+                        Image mask = fov.Masks.FirstOrDefault(m => m.Name == name) ?? fov.Masks[0];
+                        int channelIndex = 0, maskIndex = 0;
+                        ImagingUtility.LookupChannelMaskIndices(fov, mask, ref channelIndex, ref maskIndex);
+                        recipe.MaskMapping[name] = new[] { ImagingUtility.GetMaskChannel(fov, mask).Name, mask.Name };
+                        recipe.MaskIndexMapping[name] = new[] { channelIndex, maskIndex };
+                    }
+                }
+            }
         }
     }
 }

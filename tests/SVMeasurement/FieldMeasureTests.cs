@@ -1,12 +1,13 @@
 using System;
 using System.Collections;
 using DravoNia.Imaging;
+using ValbeVio.SVMeasurement.Configuration;
 using ValbeVio.SVMeasurement.WizardRecipes;
 using Xunit;
 
 namespace ValbeVio.Tests.SVMeasurement
 {
-    /// <summary>A wizard recipe's field measurement as the recipe invokes it: every channel measured as one object per frame.</summary>
+    /// <summary>A wizard recipe's field measurement as the recipe invokes it: every channel measured as one object per frame, with the measures the recipe selects.</summary>
     public class FieldMeasureTests
     {
         [Fact]
@@ -17,13 +18,18 @@ namespace ValbeVio.Tests.SVMeasurement
             channel.SetPixels(0, 0, new byte[] { 10, 20, 30, 40 });
             channel.SetPixels(0, 1, new byte[] { 0, 0, 0, 8 });
             field.AddChannel(channel);
+            field.AddMask(new Image(field, 2, 2, 1, 2, 8) { Name = "M0", ID = Guid.NewGuid() }, 0);
+            var recipe = new WizardMeasurementRecipe();
+            MeasConfigUtil.setupRecipeConfigs(field, true, recipe);
+            recipe.Config.Categories[0].IntensityGroups[0].SelectAFeature("Mean", true);
+            recipe.Config.Categories[0].IntensityGroups[0].SelectAFeature("Max", true);
 
-            WizardMeasureOperationForField.Instance.Invoke(new Hashtable { { "FOV", field } }, null);
+            WizardMeasureOperationForField.Instance.Invoke(new Hashtable { { "FOV", field }, { "MeasurementRecipe", recipe } }, null);
 
             int id = DataManager.Instance.GetSampleID(field);
             Assert.Equal(25.0, DataManager.Instance.GetValueAt("C0 Field Mean", id, 0, 0), 6);
-            Assert.Equal(100.0, DataManager.Instance.GetValueAt("C0 Field Total", id, 0, 0), 6);
             Assert.Equal(8.0, DataManager.Instance.GetValueAt("C0 Field Max", id, 0, 1), 6);
+            Assert.DoesNotContain("C0 Field Total", DataManager.Instance.GetAllMeasures(id, false));
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using Image = DravoNia.Imaging.Image;
@@ -8,8 +10,8 @@ namespace ValbeVio.SVMeasurement.Recipes
 {
     /// <summary>
     /// Field measurement of a measurement recipe: each channel of the field, frame by frame over the
-    /// recipe's apply range, measured as one object (the whole plane); the values are field measures.
-    /// Inputs: MeasurementRecipe, FOV, Recipe Apply Range (the whole field when absent).
+    /// recipe's apply range, measured as one object (the whole plane) with the measures its template
+    /// selects; the values are field measures. Inputs: MeasurementRecipe, FOV, Recipe Apply Range (the whole field when absent).
     /// </summary>
     public class FieldMeasureOperation : MeasureOperation
     {
@@ -29,20 +31,26 @@ namespace ValbeVio.SVMeasurement.Recipes
         {
             if (operands == null || !(operands["FOV"] is Field))
                 throw new Exception("No valid FOV is provided.");
-            FieldMeasurements.Measure((Field)operands["FOV"], operands["Recipe Apply Range"] as ZTRange);
+            var selected = new List<SingleMeasurement>();
+            foreach (MeasurementCategory category in ((NewMeasurementRecipe)operands["MeasurementRecipe"]).Template.Config.Categories)
+                category.GetSelectedFeatures(selected);
+            FieldMeasurements.Measure((Field)operands["FOV"], operands["Recipe Apply Range"] as ZTRange, selected.Select(m => m.Feature1).ToList());
         }
     }
 
     /// <summary>
-    /// Whole-plane intensity measures of every channel of a field (mean, total, minimum, maximum and
-    /// standard deviation of the pixels of each frame), added as series of the field's sample.
+    /// Whole-plane intensity measures of every channel of a field (those selected of mean, total, minimum,
+    /// maximum and standard deviation of the pixels of each frame), added as series of the field's sample.
     /// </summary>
     public static class FieldMeasurements
     {
         private static readonly string[] Stats = { "Mean", "Total", "Min", "Max", "StdDev" };
 
-        public static void Measure(Field fov, ZTRange range)
+        public static void Measure(Field fov, ZTRange range, ICollection<string> selected)
         {
+            string[] stats = Stats.Where(selected.Contains).ToArray();
+            if (stats.Length == 0)
+                return;
             if (ZTRange.IsNullOrEmpty(range))
                 range = new ZTRange(0, 0, fov.BaseDepth - 1, fov.BaseSpan - 1, 1, 1);
             int fieldID = DataManager.Instance.AcquireSampleID(fov);
@@ -51,7 +59,7 @@ namespace ValbeVio.SVMeasurement.Recipes
                 Image channel = ImagingUtility.GetChannel(fov, c);
                 if (channel == null)
                     continue;
-                string[] names = Array.ConvertAll(Stats, s => channel.Name + " Field " + s);
+                string[] names = Array.ConvertAll(stats, s => channel.Name + " Field " + s);
                 for (int t = range.T.Min; t <= range.T.Max; t += range.T.Interval)
                     for (int z = range.Z.Min; z <= range.Z.Max; z += range.Z.Interval)
                     {
@@ -68,7 +76,8 @@ namespace ValbeVio.SVMeasurement.Recipes
                             }
                         double mean = count > 0 ? total / count : 0;
                         double sd = count > 0 ? Math.Sqrt(Math.Max(0, squares / count - mean * mean)) : 0;
-                        double[] values = { mean, total, count > 0 ? min : 0, count > 0 ? max : 0, sd };
+                        double[] all = { mean, total, count > 0 ? min : 0, count > 0 ? max : 0, sd };
+                        double[] values = Array.ConvertAll(stats, s => all[Array.IndexOf(Stats, s)]);
                         double[,,] data = new double[2, 1, values.Length];
                         for (int k = 0; k < values.Length; k++)
                             data[1, 0, k] = values[k];

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using DravoNia.Imaging;
@@ -13,9 +14,10 @@ namespace ValbeVio.SVMeasurement.Views
 {
     /// <summary>
     /// Window of a measurement recipe (NewMeasurementRecipe) over its example field: the recipe's
-    /// template in the setup tabs, applying the recipe to the field, and contrast boosting, which
-    /// ranks the measures of the field's objects by how much they differ between objects
-    /// (coefficient of variation) and adds the best ones as standardised ("boosted") measures.
+    /// template in the setup tabs, mapped onto the field's masks and channels, applying the recipe to
+    /// the field, and contrast boosting, which ranks the measures of the field's objects by how much
+    /// they differ between objects (coefficient of variation) and adds the best ones as standardised
+    /// ("boosted") measures.
     /// </summary>
     public class MeasurementSetupForm : RecipeFrame
     {
@@ -27,6 +29,7 @@ namespace ValbeVio.SVMeasurement.Views
         public MeasurementSetupForm(NewMeasurementRecipe theRecipe, Field example) : base()
         {
             recipe = theRecipe;
+            Configuration.MeasConfigUtil.MapRecipeToField(recipe, example);
             FieldList fovList = new FieldList();
             if (example != null) fovList.Add(example);
             base.Model = fovList;
@@ -89,7 +92,8 @@ namespace ValbeVio.SVMeasurement.Views
 
         /// <summary>
         /// Adds, for the three best ranked measures (ranking first when needed), a boosted measure: the
-        /// measure standardised over the objects ((value - mean) / standard deviation).
+        /// measure standardised over the objects ((value - mean) / standard deviation). The formulas are
+        /// kept in the recipe, which computes them each time it is applied (MeasureOperation.CalcBoosted).
         /// </summary>
         public bool CreateContrastBoostingFeatures(bool silent)
         {
@@ -103,9 +107,19 @@ namespace ValbeVio.SVMeasurement.Views
                 double[] known = v.Where(x => !double.IsNaN(x)).ToArray();
                 double mean = known.Length > 0 ? known.Average() : 0;
                 double sd = known.Length > 1 ? Math.Sqrt(known.Sum(x => (x - mean) * (x - mean)) / (known.Length - 1)) : 0;
-                for (int i = 0; i < ids.Length; i++)
-                    DataManager.Instance.AddStat(name + " (boosted)", ids[i], sd > 0 ? (v[i] - mean) / sd : 0);
+                string boosted = name + " (boosted)";
+                int at = recipe.BoostedFeatureDbNames.IndexOf(boosted);
+                if (at < 0)
+                {
+                    at = recipe.BoostedFeatureDbNames.Count;
+                    recipe.BoostedFeatureNames.Add(boosted);
+                    recipe.BoostedFeatureDbNames.Add(boosted);
+                    recipe.BoostedFeatureComponents.Add(new[] { name });
+                    recipe.BoostedFeatureFormulas.Add(null);
+                }
+                recipe.BoostedFeatureFormulas[at] = sd > 0 ? string.Format(CultureInfo.InvariantCulture, "([{0}] - {1:R}) / {2:R}", name, mean, sd) : "0";
             }
+            SingleFrameMeasureOperation.Instance.CalcBoosted(recipe, objects);
             if (!silent)
                 MessageBox.Show(this, "Boosted measures added for: " + string.Join(", ", ranking.Take(3).Select(p => p.Key)), "Contrast Boosting");
             return true;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using DravoNia.Imaging;
 using DravoNia.Modeling;
 using ValbeVio.SVMeasurement.Recipes;
@@ -8,7 +9,8 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
 {
     /// <summary>
     /// Field measurement of a wizard measurement recipe (Config.IsFieldMeasurement): the channels of the
-    /// field measured as one object per frame over the apply range (FieldMeasurements).
+    /// field measured as one object per frame over the apply range with the measures the recipe selects
+    /// (FieldMeasurements).
     /// Inputs: MeasurementRecipe, FOV, Recipe Apply Range (the whole field when absent).
     /// </summary>
     public class WizardMeasureOperationForField : WizardMeasureOperation
@@ -29,7 +31,8 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
         {
             if (operands == null || !(operands["FOV"] is Field))
                 throw new Exception("No valid FOV is provided.");
-            FieldMeasurements.Measure((Field)operands["FOV"], operands["Recipe Apply Range"] as ZTRange);
+            FieldMeasurements.Measure((Field)operands["FOV"], operands["Recipe Apply Range"] as ZTRange,
+                ((WizardMeasurementRecipe)operands["MeasurementRecipe"]).Config.SelectedFeatures.Select(m => m.Feature).ToList());
         }
     }
 }

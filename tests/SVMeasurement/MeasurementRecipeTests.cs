@@ -1,0 +1,66 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Resources;
+using DravoNia.Imaging;
+using ValbeVio.SVMeasurement.Configuration;
+using ValbeVio.SVMeasurement.Recipes;
+using Xunit;
+
+namespace ValbeVio.Tests.SVMeasurement
+{
+    /// <summary>
+    /// A classic measurement procedure as SVMeasurement.BuildMeasurementRecipe builds it from the shipped default
+    /// template, mapped onto its example field as its window maps it, measured frame by frame as
+    /// NewMeasurementRecipe.ApplyMeasurementRecipe does (the object manager that invokes it there needs the modules).
+    /// </summary>
+    public class MeasurementRecipeTests
+    {
+        static string ShippedResource(string name)
+        {
+            return new ResourceManager("SVCell.SVMeasurement.Properties.Resources", typeof(NewMeasurementRecipe).Assembly).GetString(name);
+        }
+
+        [Fact]
+        public void ShippedTemplateMeasuresAreasAndMeansOfTheMappedField()
+        {
+            // Two objects in a 6x4 field: a 2x2 square of 10s and a 1x3 bar of 40s.
+            var field = new Field { Name = "fov", BasePrecision = 8 };
+            var channel = new Image(field, 6, 4, 1, 1, 8) { Name = "C0", ID = Guid.NewGuid() };
+            channel.SetPixels(0, 0, new byte[] { 10, 10, 0, 0, 0, 0, 10, 10, 0, 0, 40, 0, 0, 0, 0, 0, 40, 0, 0, 0, 0, 0, 40, 0 });
+            field.AddChannel(channel);
+            var mask = new Image(field, 6, 4, 1, 1, 8) { Name = "Objects", ID = Guid.NewGuid() };
+            mask.SetPixels(0, 0, channel.GetPixels(0, 0, true).Select(v => v > 0 ? (byte)255 : (byte)0).ToArray());
+            field.AddMask(mask, 0);
+            var template = new MeasurementTemplate();
+            template.LoadTemplateFromXMLString(ShippedResource("CellMeasurementConfig"));
+            foreach (MeasurementCategory category in template.Config.Categories)
+            {
+                category.SelectAFeature("Area", true);
+                category.SelectAFeature("Mean", true);
+            }
+            var recipe = new NewMeasurementRecipe(template, null, null);
+
+            MeasConfigUtil.MapRecipeToField(recipe, field);
+            SingleFrameMeasureOperation.Instance.Invoke(new Hashtable { { "MeasurementRecipe", recipe }, { "FOV", field }, { "Z", 0 }, { "T", 0 } }, null);
+
+            var objects = field.GetPrimaryObjects().OrderBy(o => o.Label).Select(o => DataManager.Instance.GetSampleID(o)).ToArray();
+            Assert.Equal(2, objects.Length);
+            Assert.Equal(4.0, DataManager.Instance.GetValueAt("C0-Objects_Area", objects[0], 0, 0), 6);
+            Assert.Equal(10.0, DataManager.Instance.GetValueAt("C0-Objects_MeanIntensity", objects[0], 0, 0), 6);
+            Assert.Equal(3.0, DataManager.Instance.GetValueAt("C0-Objects_Area", objects[1], 0, 0), 6);
+            Assert.Equal(40.0, DataManager.Instance.GetValueAt("C0-Objects_MeanIntensity", objects[1], 0, 0), 6);
+        }
+
+        [Fact]
+        public void ShippedSoftTrackingMeasuresHaveTheListsTheCalculatorReads()
+        {
+            TrackingMeasurementTemplate template = SoftTrackingMeasurementsCalculator.GetDefaultMeasurementConfig();
+
+            Assert.Contains("Velocity Magnitude", template.GetSelectedFullNames("Track Point Measurements", "KINETIC"));
+            Assert.Contains("Gaussian Mean X", template.GetSelectedFullNames("Track Point Measurements", "GAUSSIAN FITTING"));
+            Assert.Contains("Avg Match Score", template.GetSelectedFullNames("Trajectory Measurements", "CONFIDENCE"));
+            Assert.Contains("X", template.GetSelectedFullNames("Track Point Measurements", "DEFAULT"));
+        }
+    }
+}
