@@ -11,7 +11,8 @@ namespace ValbeVio.SVMeasurement.Recipes
     /// <summary>
     /// Field measurement of a measurement recipe: each channel of the field, frame by frame over the
     /// recipe's apply range, measured as one object (the whole plane) with the measures its template
-    /// selects; the values are field measures. Inputs: MeasurementRecipe, FOV, Recipe Apply Range (the whole field when absent).
+    /// selects; the values are field measures.
+    /// Inputs: MeasurementRecipe, FOV, Recipe Apply Range (the whole field when absent).
     /// </summary>
     public class FieldMeasureOperation : MeasureOperation
     {

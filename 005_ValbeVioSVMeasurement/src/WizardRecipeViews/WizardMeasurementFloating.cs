@@ -35,7 +35,10 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
             get { return DataModel ?? MainForm.Instance.ActiveRecognitionFrame; }
         }
 
-        /// <summary>Each time the window is shown (also from the bar, SVMeasurement.OnMeasurementTool) the recipe is built for the field shown.</summary>
+        /// <summary>
+        /// Each time the window is shown (also from the bar, SVMeasurement.OnMeasurementTool) the recipe is
+        /// built for the field shown.
+        /// </summary>
         protected override void OnVisibleChanged(EventArgs e)
         {
             base.OnVisibleChanged(e);

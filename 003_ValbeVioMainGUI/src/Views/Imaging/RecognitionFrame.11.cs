@@ -904,7 +904,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
             Annotations, LayerControls, Plot, Invisible, Home, UpperLeft, UpperRight, OverviewMap,
             // The partition frame (017) shows only its channel toggle: neither LUT nor charts.
             AllChannelToggle,
-            // Named by the tracking module (018) after tracking; no control of that name, so the corner stays as it is.
+            // Named by the tracking module (018) after tracking; no control is added under it, so the
+            // corner panel stays as it is.
             View
         }
 
