@@ -482,6 +482,13 @@ namespace ValbeVio.SVEventDetection
 
                                                 if (subRecipe != null)
                                                 {
+                                                    // A learned event soft-matching procedure first gives the field its
+                                                    // confidence series, which the sub-procedure may test.
+                                                    if (subRecipe.EventSMRecipe != null)
+                                                    {
+                                                        EventSoftMatching.EventSoftMatching.ApplyRecipe(new Field[] { fov }, channelIndex, maskIndex, subRecipe.EventSMRecipe, range, jobController);
+                                                    }
+
                                                     if (subRecipe.Ready)
                                                     {
                                                         ApplyRecipe(subRecipe, fov, channelIndex, maskIndex, range, jobController, cea);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DravoNia.Utility;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
@@ -185,9 +186,10 @@ namespace FENDEVO
 
         /// <summary>
         /// Plain stand-in for branch analysis: branches are the 8-connected parts of the skeleton without its
-        /// cross points, labelled into outline. Arrays are indexed by branch from 1; start and end are a
-        /// branch's first and last pixel in scan order, length its pixel count, and minimum distance its
-        /// smallest distance to the background of the original mask.
+        /// cross points (see SeparateBranches), labelled into outline. Arrays are indexed by branch from 1; start
+        /// and end are a branch's ends (see BranchEnds), startingIndices and endingIndices the branch touched at
+        /// each (-1 for none), length its pixel count, and minimum distance its smallest distance to the
+        /// background of the original mask. The angle is unused.
         /// </summary>
         [GroupAttribute("Confocal")]
         public unsafe void AnalyzeBranches(SVImage original, SVImage skeleton, [ResultAttribute] SVImage outline, out int[] startingIndices, out float[] startX,
@@ -196,34 +198,123 @@ namespace FENDEVO
             CheckInput(original);
             CheckInput(skeleton);
             CheckOutput(outline);
-            int count;
-            BranchSeparation(original, skeleton, out count, angleThreshold * (float)(Math.PI / 180.0));
+            int w = skeleton.Width;
+            int[] labels = new int[w * skeleton.Height];
+            for (int i = 0; i < labels.Length; i++)
+                labels[i] = skeleton.GetPixel(i % w, i / w);
+            int count = SeparateBranches(labels, w, skeleton.Height, 1);
             CopyImage(skeleton, outline);
-            startingIndices = new int[count + 1];
-            endingIndices = new int[count + 1];
+            for (int i = 0; i < labels.Length; i++)
+                outline.SetPixel(i % w, i / w, Math.Max(0, labels[i]));
+            int[] start, end;
+            BranchEnds(labels, w, skeleton.Height, 1, count, out start, out end, out startingIndices, out endingIndices);
             startX = new float[count + 1];
             startY = new float[count + 1];
             lengths = new float[count + 1];
             minDistances = new float[count + 1];
+            for (int i = 1; i <= count; i++) {
+                startX[i] = start[i] % w;
+                startY[i] = start[i] / w;
+                minDistances[i] = float.MaxValue;
+            }
             using (SVImage distance = new SVImage()) {
                 DistanceXform8(original, distance);
-                for (int i = 1; i <= count; i++)
-                    minDistances[i] = float.MaxValue;
-                for (int y = 0; y < outline.Height; y++)
-                    for (int x = 0; x < outline.Width; x++) {
-                        int l = outline.GetPixel(x, y);
-                        if (l <= 0 || l > count)
-                            continue;
-                        if (lengths[l] == 0) {
-                            startingIndices[l] = y * outline.Width + x;
-                            startX[l] = x;
-                            startY[l] = y;
-                        }
-                        endingIndices[l] = y * outline.Width + x;
-                        lengths[l]++;
-                        minDistances[l] = Math.Min(minDistances[l], distance.GetPixel(x, y));
-                    }
+                for (int i = 0; i < labels.Length; i++) {
+                    int l = labels[i];
+                    if (l <= 0)
+                        continue;
+                    lengths[l]++;
+                    minDistances[l] = Math.Min(minDistances[l], distance.GetPixel(i % w, i / w));
+                }
             }
+        }
+
+        /// <summary>
+        /// Separates the skeleton voxels (non-zero) of a w*h*d volume in place: those with three or more
+        /// 26-neighbours (8 in 2-D) become -1 (cross points), the rest are labelled by 26-connected branch
+        /// 1..count in scan order. Returns count.
+        /// </summary>
+        private static int SeparateBranches(int[] voxels, int w, int h, int d)
+        {
+            int[] skeleton = (int[])voxels.Clone();
+            for (int v = 0; v < voxels.Length; v++)
+                if (skeleton[v] != 0)
+                    voxels[v] = Neighbours(v, w, h, d).Count(u => skeleton[u] != 0) >= 3 ? -1 : int.MaxValue;
+            int count = 0;
+            for (int v = 0; v < voxels.Length; v++) {
+                if (voxels[v] != int.MaxValue)
+                    continue;
+                voxels[v] = ++count;
+                var stack = new System.Collections.Generic.Stack<int>(new int[] { v });
+                while (stack.Count > 0)
+                    foreach (int u in Neighbours(stack.Pop(), w, h, d))
+                        if (voxels[u] == int.MaxValue) {
+                            voxels[u] = count;
+                            stack.Push(u);
+                        }
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// The ends of branches 1..count of SeparateBranches' labels: start and end are a branch's first and
+        /// last voxel in scan order with at most one neighbour of its own (both its first voxel when it has
+        /// none), startBranch and endBranch the lowest other branch reached there through adjoining cross
+        /// points (-1 for none; entry 0 is unused and -1).
+        /// </summary>
+        private static void BranchEnds(int[] labels, int w, int h, int d, int count, out int[] start, out int[] end, out int[] startBranch, out int[] endBranch)
+        {
+            start = new int[count + 1];
+            end = new int[count + 1];
+            startBranch = new int[count + 1];
+            endBranch = new int[count + 1];
+            int[] first = new int[count + 1];
+            for (int l = 0; l <= count; l++)
+                start[l] = first[l] = startBranch[l] = endBranch[l] = -1;
+            for (int v = 0; v < labels.Length; v++) {
+                int l = labels[v];
+                if (l <= 0)
+                    continue;
+                if (first[l] < 0)
+                    first[l] = v;
+                if (Neighbours(v, w, h, d).Count(u => labels[u] == l) <= 1) {
+                    if (start[l] < 0)
+                        start[l] = v;
+                    end[l] = v;
+                }
+            }
+            for (int l = 1; l <= count; l++) {
+                if (start[l] < 0)
+                    start[l] = end[l] = first[l];
+                startBranch[l] = TouchedBranch(labels, w, h, d, start[l]);
+                endBranch[l] = TouchedBranch(labels, w, h, d, end[l]);
+            }
+        }
+
+        /// <summary>The lowest branch other than v's own reached from v through adjoining cross points; -1 for none.</summary>
+        private static int TouchedBranch(int[] labels, int w, int h, int d, int v)
+        {
+            int best = -1;
+            var seen = new System.Collections.Generic.HashSet<int> { v };
+            var stack = new System.Collections.Generic.Stack<int>(new int[] { v });
+            while (stack.Count > 0)
+                foreach (int u in Neighbours(stack.Pop(), w, h, d))
+                    if (labels[u] == -1 && seen.Add(u))
+                        stack.Push(u);
+                    else if (labels[u] > 0 && labels[u] != labels[v] && (best < 0 || labels[u] < best))
+                        best = labels[u];
+            return best;
+        }
+
+        /// <summary>The offsets of the 26 neighbours (8 when d is 1) of offset v in a w*h*d volume.</summary>
+        private static System.Collections.Generic.IEnumerable<int> Neighbours(int v, int w, int h, int d)
+        {
+            int x = v % w, y = v / w % h, z = v / (w * h);
+            for (int dz = -1; dz <= 1; dz++)
+                for (int dy = -1; dy <= 1; dy++)
+                    for (int dx = -1; dx <= 1; dx++)
+                        if ((dx | dy | dz) != 0 && x + dx >= 0 && x + dx < w && y + dy >= 0 && y + dy < h && z + dz >= 0 && z + dz < d)
+                            yield return v + (dz * h + dy) * w + dx;
         }
 
         /// <summary>
@@ -325,9 +416,11 @@ namespace FENDEVO
         }
 
         /// <summary>
-        /// Plain stand-in for 3-D branch analysis: branches are the 26-connected parts of the skeleton stack;
-        /// start and end are each branch's first and last voxel in scan order (indices are voxel offsets) and
-        /// its voxels are appended, in scan order, as one trace to traceX and traceY.
+        /// Plain stand-in for 3-D branch analysis: branches are the 26-connected parts of the skeleton stack
+        /// without its cross points (see SeparateBranches), indexed from 1 (entry 0 unused: -1 and an empty
+        /// trace); start and end are each branch's ends (see BranchEnds), startingIndices and endingIndices the
+        /// branch touched at each (-1 for none), and its trace runs from its start voxel from neighbour to
+        /// neighbour.
         /// </summary>
         [GroupAttribute("Confocal")]
         public unsafe void Analyze3DBranches(SVImageStack skeleton, out int[] startingIndices, out float[] startX, out float[] startY,
@@ -335,39 +428,32 @@ namespace FENDEVO
             System.Collections.Generic.List<System.Collections.Generic.List<float>> traceY)
         {
             CheckInput(skeleton);
-            using (SVImageStack labels = new SVImageStack()) {
-                if (!X86ImageProcessor.Label3D((NativeImageStack*)skeleton.Native.ToPointer(), (NativeImageStack*)labels.Native.ToPointer(), 26, null, -1, -1, -1))
-                    throw new FENDEVOException("Analyze3DBranches failed");
-                var tx = new System.Collections.Generic.SortedDictionary<int, System.Collections.Generic.List<float>>();
-                var ty = new System.Collections.Generic.SortedDictionary<int, System.Collections.Generic.List<float>>();
-                var first = new System.Collections.Generic.Dictionary<int, int>();
-                var last = new System.Collections.Generic.Dictionary<int, int>();
-                for (int z = 0; z < labels.NumImages; z++)
-                    for (int y = 0; y < labels.Height; y++)
-                        for (int x = 0; x < labels.Width; x++) {
-                            int l = labels.GetPixel(z, x, y);
-                            if (l == 0)
-                                continue;
-                            if (!tx.ContainsKey(l)) {
-                                tx[l] = new System.Collections.Generic.List<float>();
-                                ty[l] = new System.Collections.Generic.List<float>();
-                                first[l] = (z * labels.Height + y) * labels.Width + x;
-                            }
-                            tx[l].Add(x);
-                            ty[l].Add(y);
-                            last[l] = (z * labels.Height + y) * labels.Width + x;
-                        }
-                int n = tx.Count, i = 0;
-                startingIndices = new int[n]; endingIndices = new int[n];
-                startX = new float[n]; startY = new float[n]; endX = new float[n]; endY = new float[n];
-                foreach (int l in tx.Keys) {
-                    startingIndices[i] = first[l]; endingIndices[i] = last[l];
-                    startX[i] = tx[l][0]; startY[i] = ty[l][0];
-                    endX[i] = tx[l][tx[l].Count - 1]; endY[i] = ty[l][ty[l].Count - 1];
-                    if (traceX != null) traceX.Add(tx[l]);
-                    if (traceY != null) traceY.Add(ty[l]);
-                    i++;
+            int w = skeleton.Width, h = skeleton.Height, plane = w * h;
+            int[] labels = new int[plane * skeleton.NumImages];
+            for (int v = 0; v < labels.Length; v++)
+                labels[v] = skeleton.GetPixel(v / plane, v % w, v / w % h);
+            int count = SeparateBranches(labels, w, h, skeleton.NumImages);
+            int[] start, end;
+            BranchEnds(labels, w, h, skeleton.NumImages, count, out start, out end, out startingIndices, out endingIndices);
+            startX = new float[count + 1]; startY = new float[count + 1]; endX = new float[count + 1]; endY = new float[count + 1];
+            for (int l = 0; l <= count; l++) {
+                var tx = new System.Collections.Generic.List<float>();
+                var ty = new System.Collections.Generic.List<float>();
+                for (int v = start[l], next; v >= 0; v = next) {
+                    tx.Add(v % w);
+                    ty.Add(v / w % h);
+                    labels[v] = 0;
+                    next = -1;
+                    foreach (int u in Neighbours(v, w, h, skeleton.NumImages))
+                        if (labels[u] == l)
+                            next = u;
                 }
+                if (l > 0) {
+                    startX[l] = start[l] % w; startY[l] = start[l] / w % h;
+                    endX[l] = end[l] % w; endY[l] = end[l] / w % h;
+                }
+                if (traceX != null) traceX.Add(tx);
+                if (traceY != null) traceY.Add(ty);
             }
         }
 

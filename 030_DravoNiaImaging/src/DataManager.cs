@@ -375,7 +375,8 @@ namespace DravoNia.Imaging
 
         public double[] GetValues(string name, int[] ids, double missing) => ids.Select(i => GetValue(name, i, missing)).ToArray();
 
-        public double[] GetValues(IEnumerable<string> names, int id) => names.Select(n => GetValue(n, id, double.NaN)).ToArray();
+        /// <summary>The stats of one sample in the order of names; -1 for a measure it does not have.</summary>
+        public double[] GetValues(IEnumerable<string> names, int id) => names.Select(n => GetValue(n, id, -1)).ToArray();
 
         public double[] GetValues(IEnumerable<string> names, object owner) => GetValues(names, GetSampleID(owner));
 

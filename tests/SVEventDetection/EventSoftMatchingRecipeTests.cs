@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using DravoNia.Utility;
 using SoftMatching_m;
 using ValbeVio.SVEventDetection.EventSoftMatching;
 using Xunit;
@@ -15,6 +17,10 @@ namespace ValbeVio.Tests.SVEventDetection
             var recipe = new EventSoftMatchingRecipe();
             Assert.False(recipe.Ready);
             Assert.True(InteractiveSegWrapper.LearnData(data, 2, 10, new[] { 6, 8 }, 1, new[] { 0, 2 }, 1, new[] { 3, 4 }, 1, recipe));
+            // Learn mode (EventSoftMatching.OnSMEvent) records the field, its regions and measures in the procedure.
+            var field = new DravoNia.Imaging.Field();
+            recipe.AddLearnedImage(field, new List<Range<double>> { new Range<double>(6, 8) }, new List<Range<double>> { new Range<double>(0, 2) },
+                new List<Range<double>> { new Range<double>(3, 4) }, new List<string> { "A", "B" });
 
             var copy = (EventSoftMatchingRecipe)recipe.Clone();
 
@@ -24,6 +30,9 @@ namespace ValbeVio.Tests.SVEventDetection
             Assert.True(InteractiveSegWrapper.EnhanceData(data, 2, 10, copy, ref copied));
             Assert.Equal(original, copied);
             Assert.True(copied[7] > copied[1]);
+            var sample = copy.GetLearnedSampleData((DravoNia.Modeling.IModel)copy.LearnedImages[0]);
+            Assert.Equal(8.0, ((Range<double>)sample.WantRegions[0]).Max);
+            Assert.Equal(new List<string> { "A", "B" }, copy.LearnedMeasures);
         }
     }
 }

@@ -290,9 +290,10 @@ namespace SVCell.ZenreRo.Neuron
       else
         startIndex = skeleton.Length - 1;
 
-      // 2 copy radii and volume
+      // 2 copy radii, volume and the traced length
       this.SpineVolume = sourceSpine.WholeVolume;
       this.SpineRadii = sourceSpine.TraceRadii;
+      this.spineLength = sourceSpine.SpineLength;
 
 
       // counts parent skeleton points up to and including the first one within a distance of 3 of

@@ -6,6 +6,7 @@ namespace ValbeVio.SVEventDetection.EventSoftMatching
     using System.Collections;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     using ValbeVio.SVEventDetection.Recipes;
@@ -333,10 +334,9 @@ namespace ValbeVio.SVEventDetection.EventSoftMatching
                 EventSoftMatchingLearnDataSample learnDataSample = this.GetLearnedSampleData(learnedImage) as EventSoftMatchingLearnDataSample;
                 if (learnDataSample != null)
                 {
-                    // Each region list is cast with as List. If a list is stored as some other
-                    // IList, the cast gives null and the foreach in AddLearnedImage throws.
-                    clone.AddLearnedImage(learnDataSample.LearnedImage, learnDataSample.WantRegions as List<Range<double>> , 
-                        learnDataSample.DontWantRegions as List<Range<double>>, learnDataSample.BackgroundRegions as List<Range<double>>, learnDataSample.LearnedMeasures);
+                    // AddLearnedImage stores the regions in ArrayLists; they are copied into lists.
+                    clone.AddLearnedImage(learnDataSample.LearnedImage, learnDataSample.WantRegions.Cast<Range<double>>().ToList(), 
+                        learnDataSample.DontWantRegions.Cast<Range<double>>().ToList(), learnDataSample.BackgroundRegions.Cast<Range<double>>().ToList(), learnDataSample.LearnedMeasures);
                 }
             }
             // The wrapped data is copied again after the samples are added, on top of the earlier

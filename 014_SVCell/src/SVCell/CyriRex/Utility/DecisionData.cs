@@ -73,10 +73,8 @@ namespace SVCell.CyriRex.Utility
 					ObjectLabelManager mgr = DataManager.Instance.GetDecisionLabelManager(f.Field);
 					ObjectLabel label = (mgr == null) ? null : mgr.GetLabel(f);
 
-					// Label index 0 is used when there is no recipe or template. Otherwise
-					// label.Name is read even when label is null, and the exception that follows
-					// is caught below, returning null.
-					int labelIndex = (recipe == null || recipe.Template == null) ? 0 : recipe.Template.GetLabelIndex(label.Name);
+					// Label index 0 is used when there is no recipe or template, or the object is unlabelled.
+					int labelIndex = (recipe == null || recipe.Template == null || label == null) ? 0 : recipe.Template.GetLabelIndex(label.Name);
 
 					samples[i] = new RTreeDataSample(
 						values,
@@ -132,7 +130,7 @@ namespace SVCell.CyriRex.Utility
 						ObjectLabelManager mgr = DataManager.Instance.GetDecisionLabelManager(f.Field);
 						ObjectLabel label = (mgr == null) ? null : mgr.GetLabel(f);
 
-						int labelIndex = (recipe == null || recipe.Template == null) ? 0 : recipe.Template.GetLabelIndex(label.Name);
+						int labelIndex = (recipe == null || recipe.Template == null || label == null) ? 0 : recipe.Template.GetLabelIndex(label.Name);
 						ClassifierToolWrapper.Data data = new global::DRAREMEX.ClassifierToolWrapper.Data(labelIndex, values);
 						samples.Add(data);
 					}
