@@ -11,7 +11,6 @@ using DravoNia.Imaging;
 using DravoNia.Imaging.Properties;
 using ValbeVio.Presentation.Interfaces;
 using DravoNia.Utility.Job;
-using SVActionController = ValbeVio.MainGUI.SVActionController;
 
 namespace ValbeVio.SVMeasurement.Objects
 {
