@@ -140,6 +140,7 @@ namespace ValbeVio.MainGUI
 
             new Settings.GeneralConfigurator();
             new Settings.CustomConfigurator();
+            Configuration.ConfigurationEditor.AddPanel(new Configuration.AdvancedSettingsPanel());
 
             wizardFactory = new WizardFactory();
 

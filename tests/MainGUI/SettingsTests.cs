@@ -11,7 +11,7 @@ namespace ValbeVio.Tests.MainGUI
 	{
 		private static T Field<T>(object o, string name)
 		{
-			return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+			return (T)(o == null ? typeof(ConfigurationEditor) : o.GetType()).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic).GetValue(o);
 		}
 
 		[Fact]
@@ -22,11 +22,11 @@ namespace ValbeVio.Tests.MainGUI
 			string file = System.IO.Path.Combine(MainWindow.Dir, "config", "settings.xml");
 			new DravoNia.Utility.ConfigurationManager(file);
 			new Settings.GeneralConfigurator();
-			var page = new AdvancedSettingsPanel();
-			ConfigurationEditor.AddPanel(page);
 			bool before = Settings.ForceNameAsFile;
 			using (var editor = new ConfigurationEditor())
 			{
+				// The application's own page, as the main window registers it.
+				var page = (AdvancedSettingsPanel)Field<System.Collections.Hashtable>(null, "panels")["Advanced"];
 				editor.Show(); // shown, the pages are refreshed from the stored settings
 				Field<CheckBox>(page, "forceNameAsFileCheckBox").Checked = !before;
 				Field<Button>(editor, "acceptButton").PerformClick();
