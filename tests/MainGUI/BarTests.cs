@@ -1,5 +1,6 @@
 using DevComponents.DotNetBar;
 using ValbeVio.MainGUI;
+using ValbeVio.MainGUI.DotNetBar;
 using Xunit;
 
 namespace ValbeVio.Tests.MainGUI
@@ -20,6 +21,22 @@ namespace ValbeVio.Tests.MainGUI
 			Assert.NotNull(menu.Items["EditMenu"].SubItems["EditUndo#Enable:i#Handle:e{CoreModule}"]);
 			Assert.NotNull(form.LeftStatusPanel);
 
+		}
+
+		/// <summary>
+		/// Enable:i items (Edit > Undo, the Analysis tool bar, ...) are ignored by the menu update: no
+		/// module has an Enable method for them, so ToolBarAndMenuManager.UpdateItems leaves them enabled
+		/// while an image window is active (UpdateItems names RecognitionFrame, which Mono cannot load).
+		/// </summary>
+		[Fact]
+		public void EnableIItemsAreLeftToTheImageWindowRule()
+		{
+			MainForm form = MainWindow.Get();
+			ToolBarAndMenuManager bars = ToolBarAndMenuManager.Instance;
+			BaseItem undo = form.Bars["MenuBar"].Items["EditMenu"].SubItems["EditUndo#Enable:i#Handle:e{CoreModule}"];
+			BaseItem boundaries = form.Bars["AnalysisToolBar"].Items[0];
+			Assert.True(bars.GetEnablePart(undo)[0].IsIgnoredItem);
+			Assert.True(bars.GetEnablePart(boundaries)[0].IsIgnoredItem);
 		}
 	}
 }

@@ -5,10 +5,10 @@ namespace ValbeVio.MainGUI.DotNetBar
     /// <summary>
     /// One enable or handle part of a bar item name (Base#Enable:&lt;flag&gt;#Handle:&lt;flag&gt;, see
     /// ToolBarAndMenuManager.GetItemNameParts). The flag is a letter, optionally followed by a list in
-    /// braces: a (always), g or Global (global: every module's Enable/On method), i (owner module of the
+    /// braces: a (always), g or Global (global: every module's Enable/On method), c (owner module of the
     /// object selected in the object explorer), e{Module,...} (the named modules), o{Type,...} (owner
     /// modules of the named data types), d{Type,...} or d{*} (enabled while such data is selected),
-    /// n (ignored by the menu update).
+    /// i (ignored by the menu update: enabled while an image window is active).
     /// </summary>
     public class DNBItemNameData
     {
@@ -29,11 +29,11 @@ namespace ValbeVio.MainGUI.DotNetBar
 
         public bool IsAlwaysItem { get { return Flag == "a"; } }
         public bool IsGlobalItem { get { return Flag == "g"; } }
-        public bool IsSelectedDataOwnerItem { get { return Flag == "i"; } }
+        public bool IsSelectedDataOwnerItem { get { return Flag == "c"; } }
         public bool IsSpecifiedModuleItem { get { return Flag == "e"; } }
         public bool IsSpecifiedDataOwnerItem { get { return Flag == "o"; } }
         public bool IsDataSelectedItem { get { return Flag == "d"; } }
-        public bool IsIgnoredItem { get { return Flag == "n"; } }
+        public bool IsIgnoredItem { get { return Flag == "i"; } }
 
         private DNBItemNameData(string flag, string[] dataTypes)
         {
@@ -49,7 +49,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             if (string.IsNullOrEmpty(text))
                 return null;
             string flag = text.StartsWith("Global", StringComparison.OrdinalIgnoreCase) ? "g" : text.Substring(0, 1).ToLower();
-            if ("agieodn".IndexOf(flag, StringComparison.Ordinal) < 0)
+            if ("agceodi".IndexOf(flag, StringComparison.Ordinal) < 0)
                 return null;
             string[] dataTypes = new string[0];
             int open = text.IndexOf('{');
