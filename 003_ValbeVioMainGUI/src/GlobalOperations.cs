@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -17,6 +18,7 @@ using DravoNia.Utility.Job;
 
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Plots;
+using ValbeVio.MainGUI.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using Action = System.Action;
 
@@ -570,7 +572,8 @@ namespace ValbeVio.MainGUI
         }
 
         /// <summary>
-        /// The volume region to work on in the active frame: its whole FOV volume.
+        /// The volume region to work on in the active frame: the selected volume region of its
+        /// active channel, mask and time point.
         /// </summary>
         public static Rectangle3I getVolumeRegionSelection()
         {
@@ -578,7 +581,33 @@ namespace ValbeVio.MainGUI
             Field fov = frame == null ? null : frame.ActiveFov;
             if (fov == null)
                 return new Rectangle3I();
-            return new Rectangle3I(0, 0, 0, fov.BaseGrid.Width, fov.BaseGrid.Height, fov.BaseDepth);
+            return getVolumeRegionSelection(fov, frame.Viewer.ActiveChannelIndex, frame.Viewer.ActiveMaskIndex, frame.T);
+        }
+
+        /// <summary>
+        /// The box where the three views of the (last) selected volume region agree: the XY view
+        /// holds x and y, the YZ view z along its X, the XZ view z along its Y; a view without a
+        /// drawing spans its whole view. The whole FOV volume when no volume region is selected.
+        /// </summary>
+        public static Rectangle3I getVolumeRegionSelection(Field fov, int chan, int mask, int t)
+        {
+            ArrayList regions = ImagingUtility.GetVolumeRegions(fov, chan, mask, t, false, false);
+            RegionDrawing3D region = regions == null ? null : regions.OfType<RegionDrawing3D>().LastOrDefault(r => r.Selected);
+            if (region == null)
+                return new Rectangle3I(0, 0, 0, fov.BaseGrid.Width, fov.BaseGrid.Height, fov.BaseDepth);
+            RectangleF xy = ViewBounds(region.DrawingXY, region.BoundsXY);
+            RectangleF yz = ViewBounds(region.DrawingYZ, region.BoundsYZ);
+            RectangleF xz = ViewBounds(region.DrawingXZ, region.BoundsXZ);
+            int x = (int)Math.Max(xy.X, xz.X), y = (int)Math.Max(xy.Y, yz.Y), z = (int)Math.Max(yz.X, xz.Y);
+            return new Rectangle3I(x, y, z, (int)Math.Min(xy.Right, xz.Right) - x, (int)Math.Min(xy.Bottom, yz.Bottom) - y,
+                (int)Math.Min(yz.Right, xz.Bottom) - z);
+        }
+
+        private static RectangleF ViewBounds(RegionDrawing drawing, Rectangle view)
+        {
+            RectangleF bounds = drawing == null ? view : DrawUtil.Frame(drawing.Shape.Points);
+            bounds.Offset(-view.X, -view.Y);
+            return bounds;
         }
 
         private static Field CropField(Field fov, Rectangle3I region)
