@@ -66,6 +66,7 @@ namespace ValbeVio.SVEnhancement
         public SVEnhancement()
         {
             instance = this;
+            MainForm.Instance.MainMenu.CreateFunction = OnCreateUserFunction;
         }
 
         protected override void RegisterTypes()

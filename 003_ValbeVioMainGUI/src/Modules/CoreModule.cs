@@ -112,6 +112,24 @@ namespace ValbeVio.MainGUI.Modules
         {
             instance = this;
             base.RegisterModule();
+            MainForm.Instance.MainMenu.LaunchCropTool = () => LaunchCropAndProjectionTool(new CropToolView(), "Crop Tool");
+            MainForm.Instance.MainMenu.LaunchProjectionTool = () => LaunchCropAndProjectionTool(new ProjectionToolView(), "Projection Tool");
+        }
+
+        /// <summary>
+        /// Opens the crop or the projection tool (Tools menu) on the selected fields.
+        /// </summary>
+        private static void LaunchCropAndProjectionTool(System.Windows.Controls.UserControl view, string title)
+        {
+            Field[] fields = MainForm.GetSelectedFields();
+            if (fields == null || fields.Length == 0)
+            {
+                MainForm.Info("Please select the field(s) to be processed.");
+                return;
+            }
+            view.DataContext = new ViewModels.CropAndProjectionViewModel(
+                fields.Select(f => ApplicationStateModel.ViewModelManager.GetFieldViewModel(f)).ToList());
+            GlobalOperations.OpenWpfWindowAtCenterApplication(GlobalOperations.CreateContentWindow(view, title), true);
         }
 
         #region Menu handlers
