@@ -38,5 +38,24 @@ namespace ValbeVio.Tests.MainGUI
 			Assert.True(bars.GetEnablePart(undo)[0].IsIgnoredItem);
 			Assert.True(bars.GetEnablePart(boundaries)[0].IsIgnoredItem);
 		}
+
+		/// <summary>
+		/// The object tree's context menu items and the measurement table's "Export all" item
+		/// (FilePrintToExcel) are routed to CoreModule's On&lt;Item&gt; handlers (CoreModule, a module class,
+		/// cannot load under Mono; the handlers were followed by reading).
+		/// </summary>
+		[Fact]
+		public void ObjectTreeAndExportAllItemsAreHandledByCoreModule()
+		{
+			MainForm form = MainWindow.Get();
+			var items = new System.Collections.Generic.List<BaseItem>();
+			foreach (string menu in new[] { "DataNodeContextMenu", "DataGroupContextMenu" })
+				foreach (BaseItem item in form.ContextMenus[menu].SubItems)
+					items.Add(item);
+			items.Add(form.Bars["MenuBar"].Items["FileMenu"].SubItems["FilePrintToExcel#Enable:a#Handle:e{CoreModule}"]);
+			Assert.Equal(7, items.Count);
+			foreach (BaseItem item in items)
+				Assert.Equal("CoreModule", ToolBarAndMenuManager.Instance.GetHandlePart(item)[0].DataTypes[0]);
+		}
 	}
 }

@@ -149,6 +149,108 @@ namespace ValbeVio.MainGUI.Modules
             ApplicationStateModel.ActionController.RedoNext();
         }
 
+        /// <summary>
+        /// Measurement table's "Export all": the active frame's measurements to an Excel file.
+        /// </summary>
+        protected void OnFilePrintToExcel()
+        {
+            PrintToExcel_Click();
+        }
+
+        protected void OnSortFieldListNameAscending()
+        {
+            SortSelectedFieldLists(true);
+        }
+
+        protected void OnSortFieldListNameDescending()
+        {
+            SortSelectedFieldLists(false);
+        }
+
+        private static void SortSelectedFieldLists(bool ascending)
+        {
+            foreach (FieldList list in MainForm.Instance.SVCellObjectExplorer.GetSelected<FieldList>())
+            {
+                list.Sort(ascending, ModelComparison.Name);
+                ObjectManager.Instance.Update(list);
+            }
+        }
+
+        /// <summary>
+        /// Locks the selected procedure lists, or unlocks them when they are locked.
+        /// </summary>
+        protected void OnLockRecipeList()
+        {
+            foreach (RecipeList list in MainForm.Instance.SVCellObjectExplorer.GetSelected<RecipeList>())
+            {
+                list.ReadOnly = !list.ReadOnly;
+                ObjectManager.Instance.Update(list);
+            }
+        }
+
+        /// <summary>
+        /// Selects the clicked node of the object tree with everything under it.
+        /// </summary>
+        protected void OnDataNodeSelectAll()
+        {
+            Controls.ObjectTreeView tree = MainForm.Instance.SVCellObjectExplorer.ActiveTreeView;
+            if (tree != null && tree.ClickedNode != null)
+                tree.SelectAllModels(tree.ClickedNode);
+        }
+
+        protected void OnDataNodeDisplay()
+        {
+            ViewManager.Instance.Display(MainForm.Instance.SVCellObjectExplorer.SelectedObjects);
+        }
+
+        protected void OnDataNodeHide()
+        {
+            foreach (IModel model in MainForm.Instance.SVCellObjectExplorer.SelectedObjects)
+                ViewManager.Instance.Hide(model);
+        }
+
+        /// <summary>
+        /// Shows every object of the clicked type folder.
+        /// </summary>
+        protected void OnDataGroupDisplayAll()
+        {
+            ViewManager.Instance.Display(ObjectManager.Instance.GetObjects(MainForm.Instance.SVCellObjectExplorer.ClickedType).Cast<IModel>().ToList());
+        }
+
+        protected void OnDataGroupHideAll()
+        {
+            foreach (IModel model in ObjectManager.Instance.GetObjects(MainForm.Instance.SVCellObjectExplorer.ClickedType))
+                ViewManager.Instance.Hide(model);
+        }
+
+        /// <summary>
+        /// "New" of a type folder: the modules may create the object their own way (a wizard) and
+        /// cancel; otherwise the type's owner builds a default one.
+        /// </summary>
+        protected void OnDataGroupNewDefault()
+        {
+            Type type = MainForm.Instance.SVCellObjectExplorer.ClickedType;
+            DataCancelEventArgs e = new DataCancelEventArgs(false, type);
+            CancelEventHandler handler = NewDataGroup;
+            if (handler != null)
+                handler(this, e);
+            if (!e.Cancel)
+                ObjectManager.Instance.BuildDefault(type);
+        }
+
+        /// <summary>
+        /// Learn mode of the recipe frame (its tool bar's ToggleLearnMode): the frame's recipe is
+        /// the one taught while the item is checked.
+        /// </summary>
+        protected void OnToggleLearnMode(BaseItem item)
+        {
+            ButtonItem button = item as ButtonItem;
+            RecognitionFrame frame = MainForm.Instance.ActiveRecognitionFrame;
+            bool on = button != null && button.Checked && frame != null;
+            TeachingRecipe = on ? frame.Model as IRecipe : null;
+            InLearnMode = on;
+        }
+
         #endregion
 
         #region Saving models
