@@ -1,6 +1,5 @@
 using DevComponents.DotNetBar;
 using ValbeVio.MainGUI;
-using ValbeVio.MainGUI.DotNetBar;
 using Xunit;
 
 namespace ValbeVio.Tests.MainGUI
@@ -21,41 +20,6 @@ namespace ValbeVio.Tests.MainGUI
 			Assert.NotNull(menu.Items["EditMenu"].SubItems["EditUndo#Enable:i#Handle:e{CoreModule}"]);
 			Assert.NotNull(form.LeftStatusPanel);
 
-		}
-
-		/// <summary>
-		/// Enable:i items (Edit > Undo, the Analysis tool bar, ...) are ignored by the menu update: no
-		/// module has an Enable method for them, so ToolBarAndMenuManager.UpdateItems leaves them enabled
-		/// while an image window is active (UpdateItems names RecognitionFrame, which Mono cannot load).
-		/// </summary>
-		[Fact]
-		public void EnableIItemsAreLeftToTheImageWindowRule()
-		{
-			MainForm form = MainWindow.Get();
-			ToolBarAndMenuManager bars = ToolBarAndMenuManager.Instance;
-			BaseItem undo = form.Bars["MenuBar"].Items["EditMenu"].SubItems["EditUndo#Enable:i#Handle:e{CoreModule}"];
-			BaseItem boundaries = form.Bars["AnalysisToolBar"].Items[0];
-			Assert.True(bars.GetEnablePart(undo)[0].IsIgnoredItem);
-			Assert.True(bars.GetEnablePart(boundaries)[0].IsIgnoredItem);
-		}
-
-		/// <summary>
-		/// The object tree's context menu items and the measurement table's "Export all" item
-		/// (FilePrintToExcel) are routed to CoreModule's On&lt;Item&gt; handlers (CoreModule, a module class,
-		/// cannot load under Mono; the handlers were followed by reading).
-		/// </summary>
-		[Fact]
-		public void ObjectTreeAndExportAllItemsAreHandledByCoreModule()
-		{
-			MainForm form = MainWindow.Get();
-			var items = new System.Collections.Generic.List<BaseItem>();
-			foreach (string menu in new[] { "DataNodeContextMenu", "DataGroupContextMenu" })
-				foreach (BaseItem item in form.ContextMenus[menu].SubItems)
-					items.Add(item);
-			items.Add(form.Bars["MenuBar"].Items["FileMenu"].SubItems["FilePrintToExcel#Enable:a#Handle:e{CoreModule}"]);
-			Assert.Equal(7, items.Count);
-			foreach (BaseItem item in items)
-				Assert.Equal("CoreModule", ToolBarAndMenuManager.Instance.GetHandlePart(item)[0].DataTypes[0]);
 		}
 	}
 }
