@@ -66,7 +66,6 @@ namespace ValbeVio.SVEnhancement
         public SVEnhancement()
         {
             instance = this;
-            MainForm.Instance.MainMenu.CreateFunction = OnCreateUserFunction;
         }
 
         protected override void RegisterTypes()
@@ -79,6 +78,11 @@ namespace ValbeVio.SVEnhancement
                 MainForm.Instance.FolderIconsList.Images[treeViewIconsName],
                 MainForm.Instance.RecipeIconsList.Images[treeViewIconsName],
                 MainForm.Instance.SVCellObjectExplorer.RecipesTreeView);
+        }
+
+        protected override void Initialize()
+        {
+            MainForm.Instance.MainMenu.CreateFunction = OnCreateUserFunction;
         }
 
         #region Operators
