@@ -80,6 +80,11 @@ namespace ValbeVio.SVEnhancement
                 MainForm.Instance.SVCellObjectExplorer.RecipesTreeView);
         }
 
+        protected override void Initialize()
+        {
+            MainForm.Instance.MainMenu.CreateFunction = OnCreateUserFunction;
+        }
+
         #region Operators
 
         /// <summary>
