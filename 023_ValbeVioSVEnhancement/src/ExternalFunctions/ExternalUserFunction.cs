@@ -29,7 +29,7 @@ namespace ValbeVio.SVEnhancement.ExternalFunctions
             set { dllName = value; }
         }
 
-        [JsonProperty(PropertyName = "MeasurementType")]
+        [JsonProperty(PropertyName = "MeasurementType", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public DegreeCombo MeasurementType
         {
             get { return measurementType; }

@@ -36,7 +36,8 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
         /// Writes each overlay into its mask: the pixels inside its polygon (each polygon of a 3-D
         /// stack on its own plane, from Shape.Z up) at the shape's T are set (addToMask; the shape's
         /// label, or the mask's maximum value) or cleared. Image-processing shapes grow (add) or shrink
-        /// (remove) the whole mask plane by Shape.Width pixels.
+        /// (remove) the objects of the mask plane (only those of Shape.SelectedSampleIDs for the selected-objects
+        /// shape) by Shape.Width pixels.
         /// </summary>
         public static void CreateMaskFromOverlays(List<MaskEditOverlay> overlays, Field field, int channelIndex, bool addToMask)
         {
@@ -53,7 +54,8 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
                     case EditShapeType.imageProcessingOperation:
                     case EditShapeType.imageProcessingOperationSelectedObjects:
                         for (int z = 0; z < mask.Depth; z++)
-                            GrowOrShrink(mask, z, t, Math.Max(1, shape.Width), addToMask);
+                            GrowOrShrink(mask, z, t, Math.Max(1, shape.Width), addToMask, shape.ShapeType != EditShapeType.imageProcessingOperationSelectedObjects ? null :
+                                new HashSet<int>(field.GetObjects(mask, z, t, true).Where(f => shape.SelectedSampleIDs.Contains(f.SampleID)).Select(f => f.Label)));
                         break;
                     case EditShapeType.imageProcessingOperationPlane:
                         if (shape.IpPoints != null)
@@ -100,8 +102,11 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
             return inside;
         }
 
-        /// <summary>Dilates (grow) or erodes the non-zero pixels of one plane with a square of radius r.</summary>
-        private static void GrowOrShrink(Image mask, int z, int t, int r, bool grow)
+        /// <summary>
+        /// Dilates (grow) into the background or erodes the non-zero pixels of one plane with a square of
+        /// radius r; only the objects whose labels are given when labels is set.
+        /// </summary>
+        private static void GrowOrShrink(Image mask, int z, int t, int r, bool grow, HashSet<int> labels)
         {
             int w = mask.Width, h = mask.Height;
             int[,] src = new int[w, h];
@@ -111,13 +116,15 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                 {
-                    int found = grow ? 0 : src[x, y];
+                    int found = src[x, y];
+                    if (!grow && labels != null && !labels.Contains(found))
+                        continue;
                     for (int dy = -r; dy <= r && (grow ? found == 0 : found != 0); dy++)
                         for (int dx = -r; dx <= r; dx++)
                         {
                             int xx = x + dx, yy = y + dy;
                             int v = xx < 0 || yy < 0 || xx >= w || yy >= h ? 0 : src[xx, yy];
-                            if (grow && v != 0) { found = v; break; }
+                            if (grow && v != 0 && (labels == null || labels.Contains(v))) { found = v; break; }
                             if (!grow && v == 0) { found = 0; break; }
                         }
                     if (found != src[x, y])

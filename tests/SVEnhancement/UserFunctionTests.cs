@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.IO;
+using DravoNia.Imaging;
+using DravoNia.Utility;
+using PluginInterface_m;
+using ValbeVio.MainGUI;
+using ValbeVio.SVEnhancement.ExternalFunctions;
+using Xunit;
+
+namespace ValbeVio.Tests.SVEnhancement
+{
+    /// <summary>User functions read from FID files by ExternalFunctionIO.</summary>
+    public class UserFunctionTests
+    {
+        /// <summary>
+        /// An area measurement written to a FID file, its DLL in the user plug-in folder (the PluginInterface_m
+        /// stand-in finds a plug-in when its DLL file exists): reading the FIDs and extracting the operators
+        /// gives the measurement the Area degree hint.
+        /// </summary>
+        [Fact]
+        public void MeasurementUnitOfAFidReachesTheDegreeHint()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fid" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            GlobalInfo.UserPluginDLLPath = dir;
+            File.WriteAllBytes(Path.Combine(dir, "UF.dll"), new byte[1]);
+            var written = new ExternalUserFunction { Name = "UF Area Ratio", DLLName = "UF",
+                FIDType = UserFIDFunctionType.Function_Determine_Area_Ratio, MeasurementType = DegreeCombo.Area };
+            JsonUtil.serializeToJSON(new List<ExternalUserFunction> { written }, Path.Combine(dir, "area.FID"));
+
+            var io = new ExternalFunctionIO();
+            Assert.True(io.LoadFIDS(dir));
+            io.ExtractOps();
+            Assert.Equal(DegreeCombo.Area, DataManager.GetDegreeHint("UF Area Ratio"));
+            Directory.Delete(dir, true);
+        }
+    }
+}
