@@ -458,17 +458,12 @@ namespace ValbeVio.RalnoTec
 			Dictionary<Guid,Guid> mapIDs;
 			Dictionary<Guid,IModel> existingModelSharing;
 
-			cropField = field.Crop(ZTRange.Infinite, outputRect, true, null);
-			// Copies are matched to their sources by label and frame (Crop keeps both).
-			mapIDs = new Dictionary<Guid,Guid>();
-			existingModelSharing = new Dictionary<Guid,IModel>();
-			foreach (Feature copy in cropField.Objects)
-				foreach (Feature source in field.Objects)
-					if (source.Label == copy.Label && source.Z == copy.Z && source.T == copy.T && source.IsTrajectory == copy.IsTrajectory && !mapIDs.ContainsKey(source.ID))
-					{
-						mapIDs[source.ID] = copy.ID;
-						break;
-					}
+			cropField = field.Clone(ZTRange.Infinite, false, 
+				outputRect,		
+				true,
+				true, true, true, true,
+				true,
+				out mapIDs, out existingModelSharing, null);
 
             // These tags are removed so the clone does not carry the source's apply range or
             // display preferences.
