@@ -83,18 +83,26 @@ namespace ValbeVio.SVEnhancement
         #region Operators
 
         /// <summary>
-        /// The FENDEVO operators, read once from their binding classes.
+        /// The FENDEVO operators, read once from their binding classes, one per ID: the row-wise
+        /// binding where both classes declare an ID (its Ignore marks the IDs it superseded).
         /// </summary>
         public override List<IOperator> ExtractOps()
         {
             if (ops == null)
             {
                 ops = new List<IOperator>();
-                ops.AddRange(RemotingProxyOperator.ExtractOps(typeof(FendevoProcessor)));
                 ops.AddRange(RemotingProxyOperator.ExtractOps(typeof(FendevoRowWiseProcessor)));
+                ops.AddRange(RemotingProxyOperator.ExtractOps(typeof(FendevoProcessor)).Where(op => !ops.Any(o => o.ID == op.ID)).ToList());
                 ops.AddRange(RemotingProxyOperator.ExtractOps(typeof(Sv3D)));
             }
             return new List<IOperator>(ops);
+        }
+
+        /// <summary>These operators and those of the other modules (OpsManager collects them as the modules load).</summary>
+        private IEnumerable<IOperator> allOps()
+        {
+            List<IOperator> own = ExtractOps();
+            return OpsManager.Instance == null ? own : own.Concat(OpsManager.Instance.Ops.Except(own));
         }
 
         /// <summary>
@@ -115,7 +123,7 @@ namespace ValbeVio.SVEnhancement
         /// <summary>The operator with this ID, or null when no operator has it.</summary>
         public IOperator GetOp(Guid id)
         {
-            IOperator op = ExtractOps().FirstOrDefault(o => o.ID == id) ?? ExtractUserOps().FirstOrDefault(o => o.ID == id);
+            IOperator op = allOps().FirstOrDefault(o => o.ID == id) ?? ExtractUserOps().FirstOrDefault(o => o.ID == id);
             if (op == null)
             {
                 Msg.Warning("No enhancement operator has the ID {0}.", id);
@@ -636,7 +644,7 @@ namespace ValbeVio.SVEnhancement
         public NavigationPaneEx createNavPane(bool showAsSinglePanel)
         {
             NavigationPaneEx navPane = new NavigationPaneEx();
-            List<IOperator> shown = ExtractOps().Where(isShown).ToList();
+            List<IOperator> shown = allOps().Where(isShown).ToList();
             addGroups(navPane, navPane.AdvancedNavBar, shown);
             addGroups(navPane, navPane.ImageEnhancementNavBar, shown.Where(op => op.Category != "PostProcessingCategory"));
             addGroups(navPane, navPane.MaskRefinementNavBar, shown.Where(op => op.Category == "PostProcessingCategory"));
