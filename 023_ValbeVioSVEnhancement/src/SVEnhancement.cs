@@ -13,6 +13,7 @@ using DravoNia.Modeling;
 using DravoNia.Recipe;
 using DravoNia.Utility;
 using ValbeVio.MainGUI;
+using ValbeVio.MainGUI.Controls;
 using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Views;
@@ -58,7 +59,7 @@ namespace ValbeVio.SVEnhancement
             get { return instance; }
         }
 
-        /// <summary>The recipe the enhancement menu items act on.</summary>
+        /// <summary>The recipe the enhancement menu items act on: the last one made or selected in the object explorer.</summary>
         public EnhancementRecipe LastSelectedRecipe { get; set; }
 
         public override string TreeViewIconsName { get { return treeViewIconsName; } }
@@ -66,6 +67,20 @@ namespace ValbeVio.SVEnhancement
         public SVEnhancement()
         {
             instance = this;
+            MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.SelectionChanged += new SelectionChangedHandler(HandleSelectionChanged);
+            ObjectManager.Instance.ObjectsRemoved += new EventHandler<ObjectsEventArgs>(HandleObjectsRemoved);
+        }
+
+        private void HandleSelectionChanged(ObjectTreeView sender, IModel[] selected, IModel[] deselected)
+        {
+            if (selected != null && selected.Length > 0 && selected[0] is EnhancementRecipe)
+                LastSelectedRecipe = (EnhancementRecipe)selected[0];
+        }
+
+        private void HandleObjectsRemoved(object sender, ObjectsEventArgs e)
+        {
+            if (e != null && LastSelectedRecipe != null && Array.IndexOf(e.Objects, LastSelectedRecipe) >= 0)
+                LastSelectedRecipe = null;
         }
 
         protected override void RegisterTypes()
