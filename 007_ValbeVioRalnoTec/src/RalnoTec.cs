@@ -82,8 +82,8 @@ namespace ValbeVio.RalnoTec
         }
 
         /// <summary>
-        /// Draws the overlays of the active frame (the scale bar or image information the toggle shows)
-        /// at full resolution and writes every pixel they cover into the active channel
+        /// Draws the overlay asked for (the scale bar for Scale, else the image information) of the active frame
+        /// at full resolution and writes every pixel it covers into the active channel
         /// at the shown z and t, at the channel's maximum value. False when there is no active
         /// field or channel, or the user does not confirm.
         /// </summary>
@@ -101,9 +101,14 @@ namespace ValbeVio.RalnoTec
             Rectangle bounds = new Rectangle(0, 0, channel.Width, channel.Height);
             int z = gallery.Z, t = gallery.T;
             int value = (int)channel.MaxPixelValue;
+            int view = gallery.GetView(gallery.Width / 2, gallery.Height / 2, false, false);
             using (Bitmap bmp = new Bitmap(bounds.Width, bounds.Height))
             {
-                gallery.Draw(gallery.GetView(gallery.Width / 2, gallery.Height / 2, false, false), bounds, z, t, 1, RenderLayers.Overlays, OnMissing.DrawSpecial, bmp);
+                using (Graphics g = Graphics.FromImage(bmp))
+                    if (overlay == HudElements.Scale)
+                        gallery.DrawScaleOverlay(view, 1, g, bounds);
+                    else
+                        gallery.DrawMetaOverlay(view, 1, g, bounds);
                 for (int y = 0; y < bmp.Height; y++)
                     for (int x = 0; x < bmp.Width; x++)
                         if (bmp.GetPixel(x, y).A != 0)

@@ -328,6 +328,19 @@ namespace ValbeVio.MainGUI.Views.Imaging
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
+            for (int i = 0; i < items.Count && (MetaOverlayOn || ScaleOverlayOn); i++)
+            {
+                PointF offset = GetOffset(i);
+                Size size = GetActiveSize(items[i]);
+                Rectangle view = DrawUtil.IsNaPoint(offset) ? Rectangle.Empty : Rectangle.Intersect(ClientRectangle, Rectangle.Round(
+                    new RectangleF(offset.X * scale - ScrollX, offset.Y * scale - ScrollY, size.Width * scale, size.Height * scale)));
+                if (view.IsEmpty)
+                    continue;
+                if (MetaOverlayOn)
+                    DrawMetaOverlay(i, scale, e.Graphics, view);
+                if (ScaleOverlayOn)
+                    DrawScaleOverlay(i, scale, e.Graphics, view);
+            }
             if (MinimapDisplayed)
                 minimap.Draw(e.Graphics, new Rectangle(Point.Empty, ClipArea.Size));
         }
@@ -903,15 +916,23 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 g.DrawString(text, font, Brushes.White, viewable.X + 4, viewable.Y + 4);
         }
 
-        /// <summary>Draws a scale bar (100 pixels of the field at the given scale) at the bottom left.</summary>
+        /// <summary>
+        /// Draws a scale bar at the bottom left: a power of ten of the field's XY unit (from its resolution), 10 to 100
+        /// pixels long at the given scale, labelled with its length.
+        /// </summary>
         public void DrawScaleOverlay(int view, float targetScale, Graphics g, Rectangle viewable)
         {
             if (view < 0 || view >= items.Count)
                 return;
-            float len = 100f * targetScale;
+            FourRes res = items[view].Units;
+            double perPixel = res.XRes > 0 ? res.XRes : 1;
+            double length = Math.Pow(10, Math.Floor(Math.Log10(100 / targetScale * perPixel)));
+            float len = (float)(length / perPixel * targetScale);
             float y = viewable.Bottom - 12;
             using (Pen pen = new Pen(Color.White, 3f))
                 g.DrawLine(pen, viewable.X + 8, y, viewable.X + 8 + len, y);
+            using (Font font = new Font(FontFamily.GenericSansSerif, 9f))
+                g.DrawString(length + " " + FourRes.Abbreviate(res.XYUnit), font, Brushes.White, viewable.X + 8, y - 18);
         }
 
         #endregion
