@@ -13,6 +13,7 @@ using DravoNia.Modeling;
 using DravoNia.Recipe;
 using DravoNia.Utility;
 using ValbeVio.MainGUI;
+using ValbeVio.MainGUI.Controls;
 using ValbeVio.MainGUI.DotNetBar;
 using ValbeVio.MainGUI.Modules;
 using ValbeVio.MainGUI.Views;
@@ -58,7 +59,7 @@ namespace ValbeVio.SVEnhancement
             get { return instance; }
         }
 
-        /// <summary>The recipe the enhancement menu items act on.</summary>
+        /// <summary>The recipe the enhancement menu items act on: the last one made or selected in the object explorer.</summary>
         public EnhancementRecipe LastSelectedRecipe { get; set; }
 
         public override string TreeViewIconsName { get { return treeViewIconsName; } }
@@ -66,6 +67,20 @@ namespace ValbeVio.SVEnhancement
         public SVEnhancement()
         {
             instance = this;
+            MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.SelectionChanged += new SelectionChangedHandler(HandleSelectionChanged);
+            ObjectManager.Instance.ObjectsRemoved += new EventHandler<ObjectsEventArgs>(HandleObjectsRemoved);
+        }
+
+        private void HandleSelectionChanged(ObjectTreeView sender, IModel[] selected, IModel[] deselected)
+        {
+            if (selected != null && selected.Length > 0 && selected[0] is EnhancementRecipe)
+                LastSelectedRecipe = (EnhancementRecipe)selected[0];
+        }
+
+        private void HandleObjectsRemoved(object sender, ObjectsEventArgs e)
+        {
+            if (e != null && LastSelectedRecipe != null && Array.IndexOf(e.Objects, LastSelectedRecipe) >= 0)
+                LastSelectedRecipe = null;
         }
 
         protected override void RegisterTypes()
@@ -88,18 +103,26 @@ namespace ValbeVio.SVEnhancement
         #region Operators
 
         /// <summary>
-        /// The FENDEVO operators, read once from their binding classes.
+        /// The FENDEVO operators, read once from their binding classes, one per ID: the row-wise
+        /// binding where both classes declare an ID (its Ignore marks the IDs it superseded).
         /// </summary>
         public override List<IOperator> ExtractOps()
         {
             if (ops == null)
             {
                 ops = new List<IOperator>();
-                ops.AddRange(RemotingProxyOperator.ExtractOps(typeof(FendevoProcessor)));
                 ops.AddRange(RemotingProxyOperator.ExtractOps(typeof(FendevoRowWiseProcessor)));
+                ops.AddRange(RemotingProxyOperator.ExtractOps(typeof(FendevoProcessor)).Where(op => !ops.Any(o => o.ID == op.ID)).ToList());
                 ops.AddRange(RemotingProxyOperator.ExtractOps(typeof(Sv3D)));
             }
             return new List<IOperator>(ops);
+        }
+
+        /// <summary>These operators and those of the other modules (OpsManager collects them as the modules load).</summary>
+        private IEnumerable<IOperator> allOps()
+        {
+            List<IOperator> own = ExtractOps();
+            return OpsManager.Instance == null ? own : own.Concat(OpsManager.Instance.Ops.Except(own));
         }
 
         /// <summary>
@@ -120,7 +143,7 @@ namespace ValbeVio.SVEnhancement
         /// <summary>The operator with this ID, or null when no operator has it.</summary>
         public IOperator GetOp(Guid id)
         {
-            IOperator op = ExtractOps().FirstOrDefault(o => o.ID == id) ?? ExtractUserOps().FirstOrDefault(o => o.ID == id);
+            IOperator op = allOps().FirstOrDefault(o => o.ID == id) ?? ExtractUserOps().FirstOrDefault(o => o.ID == id);
             if (op == null)
             {
                 Msg.Warning("No enhancement operator has the ID {0}.", id);
@@ -641,7 +664,7 @@ namespace ValbeVio.SVEnhancement
         public NavigationPaneEx createNavPane(bool showAsSinglePanel)
         {
             NavigationPaneEx navPane = new NavigationPaneEx();
-            List<IOperator> shown = ExtractOps().Where(isShown).ToList();
+            List<IOperator> shown = allOps().Where(isShown).ToList();
             addGroups(navPane, navPane.AdvancedNavBar, shown);
             addGroups(navPane, navPane.ImageEnhancementNavBar, shown.Where(op => op.Category != "PostProcessingCategory"));
             addGroups(navPane, navPane.MaskRefinementNavBar, shown.Where(op => op.Category == "PostProcessingCategory"));
