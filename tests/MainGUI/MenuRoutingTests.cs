@@ -26,7 +26,7 @@ namespace ValbeVio.Tests.MainGUI
 
 		/// <summary>
 		/// The object tree's context menu items and the measurement table's "Export all" item
-		/// (FilePrintToExcel) are routed to CoreModule's On&lt;Item&gt; handlers (CoreModule, a module class,
+		/// (FilePrintToExcel) and the procedure windows' learn mode (ToggleLearnMode) are routed to CoreModule's On&lt;Item&gt; handlers (CoreModule, a module class,
 		/// cannot load under Mono; the handlers were followed by reading).
 		/// </summary>
 		[Fact]
@@ -38,7 +38,8 @@ namespace ValbeVio.Tests.MainGUI
 				foreach (BaseItem item in form.ContextMenus[menu].SubItems)
 					items.Add(item);
 			items.Add(form.Bars["MenuBar"].Items["FileMenu"].SubItems["FilePrintToExcel#Enable:a#Handle:e{CoreModule}"]);
-			Assert.Equal(7, items.Count);
+			items.Add(form.Bars["RecipeToolBar"].Items[0]);
+			Assert.Equal(8, items.Count);
 			foreach (BaseItem item in items)
 				Assert.Equal("CoreModule", ToolBarAndMenuManager.Instance.GetHandlePart(item)[0].DataTypes[0]);
 		}
