@@ -361,9 +361,9 @@ namespace FENDEVO
 
 		unsafe private T[] Select<T>(Func<ConnComponent, T> field)
 		{
-			T[] values = new T[NumCC];
-			for (int i = 0; i < values.Length; i++)
-				values[i] = field(ccResult[0].items[i]);
+			T[] values = new T[NumCC + 1];
+			for (int i = 1; i < values.Length; i++)
+				values[i] = field(ccResult[0].items[i - 1]);
 			return values;
 		}
 

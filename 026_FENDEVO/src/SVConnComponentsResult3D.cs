@@ -19,9 +19,9 @@ namespace FENDEVO
 
 		unsafe private int[] Select(Func<ConnComponent3D, int> field)
 		{
-			int[] values = new int[conn[0].numCC];
-			for (int i = 0; i < values.Length; i++)
-				values[i] = field(conn[0].items[i]);
+			int[] values = new int[conn[0].numCC + 1];
+			for (int i = 1; i < values.Length; i++)
+				values[i] = field(conn[0].items[i - 1]);
 			return values;
 		}
 

@@ -30,9 +30,9 @@ namespace FENDEVO
 
 		unsafe private int[] Select(Func<ConnComponent3D, int> field)
 		{
-			int[] values = new int[m_conn[0].numCC];
-			for (int i = 0; i < values.Length; i++)
-				values[i] = field(m_conn[0].items[i]);
+			int[] values = new int[m_conn[0].numCC + 1];
+			for (int i = 1; i < values.Length; i++)
+				values[i] = field(m_conn[0].items[i - 1]);
 			return values;
 		}
 

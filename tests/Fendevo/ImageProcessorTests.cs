@@ -40,7 +40,7 @@ namespace ValbeVio.Tests.Fendevo
             SVConnComponentsResult result = new SVConnComponentsResult();
             SVImageProcessor.Default.CCLabel(8, mask, labels, result);
             Assert.Equal(2, result.NumCC);
-            Assert.Equal(new uint[] { 3, 4 }, result.CCArea);
+            Assert.Equal(new uint[] { 0, 3, 4 }, result.CCArea);
             Assert.Equal(2, labels.GetPixel(4, 2));
         }
 

@@ -115,7 +115,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
 
 
-                for (int i = 0; i < outputResult.numCC; i++)
+                for (int i = 1; i <= outputResult.numCC; i++)
                 {
                     // The track labels are read from both masks at the corner of the component's
                     // bounding box (min X, Y, Z).
