@@ -37,11 +37,12 @@ namespace DravoNia.Imaging
     /// <summary>The Z or the T axis of a frame stack.</summary>
     public enum FrameDimsZT { Z = 0, T = 1 }
 
-    /// <summary>What kind of object a Feature is.</summary>
+    /// <summary>What kind of object a Feature is: an object unless set otherwise; the trackers' points are trajectories.</summary>
     public enum FeatureType
     {
-        None = 0, Object, Trajectory, TrajectoryHead, Contact, ContactTrajectory, Cell, Marker, Point, Path, Ellipse,
-        Annotation, Observation, Primitive, ConfocalFeature, ConfocalObject, Neuron, LineageTree, Module, MANUAL, Track = Trajectory
+        None = 0, Object = None, Trajectory, TrajectoryHead, Contact, ContactTrajectory, Cell, Point, Path, Ellipse,
+        Annotation, Observation, Primitive, ConfocalFeature, ConfocalObject, Neuron, LineageTree, Module,
+        Track = Trajectory, Marker = Trajectory, MANUAL = Trajectory
     }
 
     /// <summary>Structures of a neuron traced in a confocal stack.</summary>
