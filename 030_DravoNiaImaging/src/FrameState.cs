@@ -58,13 +58,15 @@ namespace DravoNia.Imaging
 
         /// <summary>
         /// The state to change: this one, or, when this one is a recorded save of a versioned set,
-        /// a new current state after it (the redo chain is dropped).
+        /// a new current state after it (the redo chain is dropped) under a new manager version, so
+        /// a save of the changed state is told from the one before.
         /// </summary>
         internal FrameState Touch()
         {
             Info.Modified = DateTime.UtcNow;
             if (!Info.Versioned || Activated <= 0 || Info.Current != this) return this;
             Info.ClearRedo(false);
+            Info.Manager.Version++;
             var next = new FrameState(Info, this) { Prev = this };
             Next = next;
             Info.Current = next;
