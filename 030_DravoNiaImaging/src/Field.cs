@@ -123,6 +123,14 @@ namespace DravoNia.Imaging
 
         public FourRes BaseRes { get { return units; } set { ApplyRes(value ?? FourRes.Default); } }
 
+        /// <summary>The extent of the channels and masks (the one set while there are none).</summary>
+        [ModelProperty]
+        public override FourSpace Extent
+        {
+            get { return Images.Any() ? new FourSpace(BaseGrid.Width * units.XRes, BaseGrid.Height * units.YRes, BaseDepth * units.ZRes, BaseSpan * units.TRes) : base.Extent; }
+            set { base.Extent = value; }
+        }
+
         /// <summary>Takes the base grid, depth, span and precision from the channels and masks.</summary>
         public void UpdateDims()
         {
@@ -554,7 +562,7 @@ namespace DravoNia.Imaging
 
         public void AddMeasurementAnnotations(IEnumerable<IMeasurementAnnotationRegion> list)
         {
-            foreach (var a in list) AddMeasurementAnnotation(a);
+            if (list != null) foreach (var a in list) AddMeasurementAnnotation(a);
         }
 
         public void AddTrackAnnotation(int trackLabel, string annotation) => trackAnnotations[trackLabel] = annotation;
@@ -630,12 +638,13 @@ namespace DravoNia.Imaging
             }
         }
 
-        private void CopyObjects(Field copy, ZTRange range, bool includeObjs, bool includeTracks, List<int> sampleIds = null)
+        private void CopyObjects(Field copy, ZTRange range, bool includeObjs, bool includeTracks, List<int> sampleIds = null, Rectangle area = default(Rectangle))
         {
             if (includeObjs)
                 foreach (Feature f in objects.Where(o => !o.IsTrajectory && (sampleIds == null || sampleIds.Contains(o.SampleID))).ToList())
                 {
                     if (!range.IsAllInfinite && range.GetIntersection(f).IsEmpty) continue;
+                    if (!area.IsEmpty && !((RectangleF)area).IntersectsWith(f.GetBoundingBox())) continue;
                     Feature c = range.IsAllInfinite ? f.Clone() : f.Clone(range, true);
                     c.Field = copy;
                     copy.objects.Add(c);
@@ -745,7 +754,7 @@ namespace DravoNia.Imaging
             if (copyObjects)
             {
                 // The copies get sample IDs of their own, so the originals are chosen by theirs.
-                CopyObjects(copy, range, true, true, sampleIds);
+                CopyObjects(copy, range, true, true, sampleIds, area);
                 if (!area.IsEmpty || !range.IsAllInfinite)
                     foreach (Feature f in copy.objects)
                     {
@@ -819,8 +828,12 @@ namespace DravoNia.Imaging
         {
             foreach (Image img in Images)
             {
-                if (saveOriginal) img.SaveRSOrigImgInfo();
+                // Resampling deletes the image's frames and clears its saved original, so a copy
+                // sharing the frames is kept and recorded afterwards.
+                FrameSet orig = saveOriginal ? FrameManager.Default.Add(img.FrameSet.Dimensions) : null;
+                orig?.CopyFrom(img.FrameSet);
                 img.Resample(size);
+                if (saveOriginal) img.Tags["RSOrigInplaceImgFrames~"] = img.Tags["RSOrigImgFrames~"] = orig;
             }
             UpdateDims();
         }
@@ -837,6 +850,14 @@ namespace DravoNia.Imaging
             }
             if (any) UpdateDims();
             return any;
+        }
+
+        /// <summary>Swaps Z and T of the field and of every channel and mask.</summary>
+        public override void FlipZT()
+        {
+            base.FlipZT();
+            foreach (Image img in Images) img.FlipZT();
+            UpdateDims();
         }
 
         public void ReverseDim(FrameDimsZT dim)
