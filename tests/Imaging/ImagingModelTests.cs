@@ -46,17 +46,19 @@ namespace ValbeVio.Tests.Imaging
 			SVConnComponentsResult cc = null;
 			SVRowWiseImage labels = null;
 			MaskConversion.LabelObjectMask((Image)f.Masks[0], 0, 0, ref cc, ref labels);
-			MaskConversion.ConvertMaskToROIs((Image)f.Masks[0], null, labels, cc.NumCC, false, true, true, 0, 0);
+			Feature[] made = MaskConversion.ConvertMaskToROIs((Image)f.Masks[0], (Image)f.Channels[0], labels, cc.NumCC, false, true, true, 0, 0);
+			DataManager.Instance.AddStat("Area", DataManager.Instance.AcquireSampleID(made[0]), 10.0);
 
 			string path = Path.Combine(dir, "objects.tif");
 			MultiSaveOp.Encode(f, path, false, 0, false, true, new DummyModelManager(), new DummyJobController());
+			DataManager.Instance.Clear();
 			Subset[] subsets;
 			Field back = MultiLoadOp.Load(path, new DummyModelManager(), false, true, true, out subsets, new DummyJobController()).Fields[0];
 
 			Feature obj = Assert.Single(back.Objects);
 			Assert.Equal(FeatureType.Object, obj.Type);
 			Assert.Equal(10.0, obj.Extent.Width);
-			Assert.Single(back.GetPrimaryObjects(FeatureType.Object));
+			Assert.Equal(10.0, DataManager.Instance.GetValue("Area", obj));
 		}
 
 		[Fact]
