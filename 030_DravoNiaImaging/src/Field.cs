@@ -828,10 +828,11 @@ namespace DravoNia.Imaging
         {
             foreach (Image img in Images)
             {
-                // Resampling deletes the image's frames and clears its saved original, so a copy
-                // sharing the frames is kept and recorded afterwards.
-                FrameSet orig = saveOriginal ? FrameManager.Default.Add(img.FrameSet.Dimensions) : null;
-                orig?.CopyFrom(img.FrameSet);
+                // Resampling deletes the image's frames and its saved original (Image.Delete), so the
+                // original (the earliest kept, else a copy sharing the frames) is taken off and put back.
+                FrameSet orig = img.Tags["RSOrigInplaceImgFrames~"] as FrameSet;
+                if (saveOriginal && orig == null) { orig = FrameManager.Default.Add(img.FrameSet.Dimensions); orig.CopyFrom(img.FrameSet); }
+                if (saveOriginal) img.Tags["RSOrigInplaceImgFrames~"] = img.Tags["RSOrigImgFrames~"] = null;
                 img.Resample(size);
                 if (saveOriginal) img.Tags["RSOrigInplaceImgFrames~"] = img.Tags["RSOrigImgFrames~"] = orig;
             }

@@ -147,6 +147,8 @@ namespace ValbeVio.Tests.Imaging
 			var ops = new RalnoTecOps();
 			ops.DownsamplePercent(ref chan, 50, 50, true, true);
 			Assert.Equal(new Size(4, 3), mask.Size);
+			ops.DownsamplePercent(ref chan, 50, 50, true, true);
+			Assert.Equal(2, mask.Width);
 			ops.Upsample(chan, true);
 
 			Assert.Equal(new Size(8, 6), chan.Size);
