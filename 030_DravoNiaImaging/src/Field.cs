@@ -638,13 +638,20 @@ namespace DravoNia.Imaging
             }
         }
 
+        /// <summary>Whether the object lies outside the XY area (empty: whole plane); an object without extent by its location.</summary>
+        private static bool IsOutside(Feature f, Rectangle area)
+        {
+            RectangleF box = f.GetBoundingBox();
+            return !area.IsEmpty && (box.IsEmpty ? !area.Contains(f.XY) : !((RectangleF)area).IntersectsWith(box));
+        }
+
         private void CopyObjects(Field copy, ZTRange range, bool includeObjs, bool includeTracks, List<int> sampleIds = null, Rectangle area = default(Rectangle))
         {
             if (includeObjs)
                 foreach (Feature f in objects.Where(o => !o.IsTrajectory && (sampleIds == null || sampleIds.Contains(o.SampleID))).ToList())
                 {
                     if (!range.IsAllInfinite && range.GetIntersection(f).IsEmpty) continue;
-                    if (!area.IsEmpty && !((RectangleF)area).IntersectsWith(f.GetBoundingBox())) continue;
+                    if (IsOutside(f, area)) continue;
                     Feature c = range.IsAllInfinite ? f.Clone() : f.Clone(range, true);
                     c.Field = copy;
                     copy.objects.Add(c);
@@ -706,6 +713,7 @@ namespace DravoNia.Imaging
                 if (!f.IsTrajectory && includeObjs)
                 {
                     if (!range.IsAllInfinite && range.GetIntersection(f).IsEmpty) continue;
+                    if (IsOutside(f, area)) continue;
                     c = range.IsAllInfinite ? f.Clone() : f.Clone(range, true);
                     c.Field = copy;
                     copy.objects.Add(c);

@@ -16,7 +16,7 @@ namespace ValbeVio.Tests.RalnoTec
     /// </summary>
     public class RalnoTecOpsTests
     {
-        /// <summary>Crop X/Y of an 8x8 field to x/y 2-5: a 4x4 field carrying the field measurement of the original.</summary>
+        /// <summary>Crop X/Y of an 8x8 field to x/y 2-5: a 4x4 field carrying the field measurement of the original and only the objects inside the area.</summary>
         [Fact]
         public void CropXYKeepsTheFieldsMeasurements()
         {
@@ -25,6 +25,8 @@ namespace ValbeVio.Tests.RalnoTec
             var channel = new Image(field, 8, 8, 1, 1, 8) { Name = "C0", ID = Guid.NewGuid() };
             field.AddChannel(channel);
             DataManager.Instance.AddStat("Cell Count", DataManager.Instance.AcquireSampleID(field), 7);
+            field.AddObject(new Feature(field, null, new System.Drawing.RectangleF(3, 3, 1, 1)) { Label = 1, ID = Guid.NewGuid() });
+            field.AddObject(new Feature(field, null, new System.Drawing.RectangleF(0, 0, 1, 1)) { Label = 2, ID = Guid.NewGuid() });
 
             Field crop;
             FieldInfo instance = typeof(MainForm).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
@@ -34,6 +36,7 @@ namespace ValbeVio.Tests.RalnoTec
             finally { instance.SetValue(null, window); }
             Assert.Equal(4, crop.Width);
             Assert.Equal(7, DataManager.Instance.GetValue("Cell Count", crop));
+            Assert.Equal(1, Assert.Single(crop.Objects).Label);
         }
     }
 }
