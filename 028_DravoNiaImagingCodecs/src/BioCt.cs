@@ -970,15 +970,19 @@ namespace DravoNia.Imaging.Codecs
                                     // file.
                                     sponiards = ArrayUtil.GetInverseMap(ordering, false, rehash.Length);
 
-                                    wretched = new string[spans * zDims * ctwList.Count];
+                                    var slots = new string[spans * zDims * ctwList.Count];
+                                    var zipSlots = null == wretched ? null : new string[slots.Length];
                                     for (int i = 0; i < legs.Length; i++)
                                     {
-                                        wretched[ordering[i]] = legs[i];
+                                        slots[ordering[i]] = legs[i];
+                                        if (null != zipSlots)
+                                            zipSlots[ordering[i]] = wretched[i];
                                     }
-                                    // legs is now in slot order, with null where no file exists;
-                                    // because of that reorder, the label becomes XYZTC for every
-                                    // branch.
-                                    legs = wretched;
+                                    // legs (and the archive of each file, if any) is now in slot
+                                    // order, with null where no file exists; because of that
+                                    // reorder, the label becomes XYZTC for every branch.
+                                    legs = slots;
+                                    wretched = zipSlots;
                                     labelList = "XYZTC";
                                 }
                             }

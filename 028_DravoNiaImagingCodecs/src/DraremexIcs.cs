@@ -84,11 +84,10 @@ namespace DravoNia.Imaging.Codecs {
         Fov = f==null? new Field() : f;
         Fov.LoadInfo = this;
         LoadMetadataOrThrow();
-        // The addon has to be read before the switch to IDS, because LoadAddon swaps Reader for a
-        // while and goes by the ICS location.
-        LoadAddon();
         SwitchToIds();
         LoadImagesOrThrow();
+        // The addon comes after the channels: its masks are assigned to them.
+        LoadAddon();
         return this;
       } // Load
 
@@ -98,12 +97,31 @@ namespace DravoNia.Imaging.Codecs {
         // A field without an addon still loads, just without objects, subsets or restored channel
         // tags.
         if (!File.Exists(path)) return;
-        IcsReader ir = (IcsReader)Reader; // Save main field reader
         TiffReader r = null;
         try {
           r = new TiffReader(new ImageMetaData(path, new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read)));
-          Reader = r;
-          LoadMetadataOrThrow();
+          Subsets = new AddonLoader(r, Manager, JC, IncludeObjects, IncludeSubsets).Load(Fov).Subsets;
+          Fov.LoadInfo = this;
+        } finally {
+          if (r!=null) r.Dispose();
+        } // try
+      } // LoadAddon
+
+
+      // Loads the addon through the TIFF loader, whose readers know its mask, object and measurement
+      // blobs. Its images are the masks, read at once (the addon closes after loading) and added
+      // before the channel tags that assign them.
+      class AddonLoader : DraremexTiff.FieldLoader {
+        public AddonLoader(TiffReader r, IModelManager manager, IJobController jc, bool includeObjects, bool includeSubsets)
+          : base(r, manager, jc, false, includeObjects, includeSubsets) { }
+
+        protected override void LoadImagesOrThrow() {
+          for (int m = 0; Reader.Info.LayerTypes!=null && m<Reader.Info.LayerTypes.Count; ++m) {
+            var mask = new Image(Fov, Reader.Info.GetWidth(m), Reader.Info.GetHeight(m), Reader.Info.GetDepth(m), Reader.Info.GetSpan(m), Reader.Info.GetPrecision(m)).Fill(Reader, m, false, JC);
+            mask.Name = Reader.Info.LayerNames[m];
+            Fov.Masks.Add(mask);
+            RestoreImageTags(mask, Reader.Info.LayerTags[m] ?? new Hashtable(), Manager, idmap);
+          } // for
           IDictionary[] chanTags = Fov.Tags["Temp/ChannelTags"] as IDictionary[];
           // Start old-ICS specific ----------
           if (chanTags!=null && chanTags.Length==Fov.Channels.Count) {
@@ -111,15 +129,8 @@ namespace DravoNia.Imaging.Codecs {
             Fov.Tags.Remove("Temp/ChannelTags");
           } // if
           // End old-ICS specific ------------
-          if (IncludeObjects) { LoadObjects(); LoadVolumeObjects(); LoadAnnotations(); LoadMeasurementAnnotations(); }
-          if (IncludeSubsets) LoadSubsets();
-        } finally {
-          // The main ICS reader must be put back even when loading the addon fails, or the image
-          // load would read from the TIFF.
-          Reader = ir; // Restore main field reader
-          if (r!=null) r.Dispose();
-        } // try
-      } // LoadAddon
+        } // LoadImagesOrThrow
+      } // class AddonLoader
 
 
       // Switches the reader's stream from the ICS file to its IDS file.

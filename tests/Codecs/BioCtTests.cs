@@ -60,6 +60,21 @@ namespace ValbeVio.Tests.Codecs
 		}
 
 		[Fact]
+		public void ChannelFoldersImport()
+		{
+			string exp = Path.Combine(dir, "exp3");
+			Directory.CreateDirectory(Path.Combine(exp, "CH1"));
+			Directory.CreateDirectory(Path.Combine(exp, "CH2"));
+			File.WriteAllBytes(Path.Combine(exp, "CH1", "a.tif"), Tiff(DraremexTiffTests.Ramp(W * H, 2)));
+			File.WriteAllBytes(Path.Combine(exp, "CH2", "b.tif"), Tiff(DraremexTiffTests.Ramp(W * H, 3)));
+			File.WriteAllText(Path.Combine(exp, "micro.csv"), "File Name,Time Stamp\nCH1/a.tif,24-01-02_10:00:00\nCH2/b.tif,24-01-02_10:00:00\n");
+
+			var fov = BioCt.LoadCsv(Path.Combine(exp, "micro.csv"), StitchAlignment.User, false, false, true, null, null, null, new DummyJobController()).Fields[0];
+			Assert.Equal(new[] { "CH1", "CH2" }, fov.ChannelNames);
+			Assert.Equal(DraremexTiffTests.Ramp(W * H, 3), ((Image)fov.Channels[1]).GetPixels(0, 0, false));
+		}
+
+		[Fact]
 		public void NestedZipImports()
 		{
 			string data = Path.Combine(dir, "data.zip");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Codecs;
 using DravoNia.Modeling;
@@ -19,6 +20,7 @@ namespace ValbeVio.Tests.Codecs
 		public void IcsSaveAndLoadThroughTheOperators()
 		{
 			var f = DraremexTiffTests.MakeField(8, 6);
+			f.AddObject(new Feature(f, null, new System.Drawing.RectangleF(0, 0, 4, 3)) { Type = FeatureType.Object });
 			string path = Path.Combine(dir, "field.ics");
 			MultiSaveOp.Encode(f, path, false, 0, false, true, new DummyModelManager(), new DummyJobController());
 			Assert.True(File.Exists(Path.ChangeExtension(path, "ids")));
@@ -28,6 +30,9 @@ namespace ValbeVio.Tests.Codecs
 			Assert.Equal(2, back.Channels.Count);
 			for (int c = 0; c < 2; c++)
 				Assert.Equal(((Image)f.Channels[c]).GetPixels(0, 0, false), ((Image)back.Channels[c]).GetPixels(0, 0, false));
+			Assert.Equal(1, back.Masks.Count);
+			Assert.Equal(((Image)f.Masks[0]).GetPixels(0, 0, false), ((Image)back.Masks[0]).GetPixels(0, 0, false));
+			Assert.Equal(4.0, back.Objects.Single().Extent.Width);
 		}
 	}
 }

@@ -55,6 +55,8 @@ namespace ValbeVio.Tests.Codecs
 			var p1 = new Feature(f, null, new System.Drawing.RectangleF(5, 6, 2, 2)) { Type = FeatureType.Trajectory, Predecessor = p0 };
 			p0.Successor = p1;
 			f.AddObject(p0);
+			f.AddObject(p1);
+			DataManager.Instance.AddStat("Cell Count", DataManager.Instance.AcquireSampleID(f), 1.0);
 
 			string path = Path.Combine(dir, "field.tif");
 			using (var writer = new TiffWriter(path))
@@ -70,8 +72,22 @@ namespace ValbeVio.Tests.Codecs
 			var cell = back.Objects.Single(o => !o.IsTrajectory);
 			Assert.Equal(new System.Drawing.RectangleF(2, 3, 4, 5), new System.Drawing.RectangleF((float)cell.Location.X, (float)cell.Location.Y, (float)cell.Extent.Width, (float)cell.Extent.Height));
 			Assert.Equal(20.0, DataManager.Instance.GetValue("Area", cell));
+			Assert.Equal(1.0, DataManager.Instance.GetValue("Cell Count", back));
 			var head = back.GetTrajectories().Single(t => t.IsTrajectoryHead);
 			Assert.Equal(5.0, head.Successor.Location.X);
+		}
+
+		[Fact]
+		public void CompressedImagesComeBack()
+		{
+			var f = MakeField(16, 12);
+			string path = Path.Combine(dir, "packed.tif");
+			MultiSaveOp.Encode(f, path, true, 1, false, true, new DummyModelManager(), new DummyJobController());
+
+			Subset[] subsets;
+			var back = MultiLoadOp.Load(path, new DummyModelManager(), false, true, true, out subsets, new DummyJobController()).Fields[0];
+			for (int c = 0; c < 2; c++)
+				Assert.Equal(((Image)f.Channels[c]).GetPixels(0, 0, false), ((Image)back.Channels[c]).GetPixels(0, 0, false));
 		}
 	}
 }

@@ -2295,6 +2295,9 @@ public partial class TiffReader : ImageReader
 			case TiffCompression.PackBits:
 				decode = TiffPackBits.Decode;
 				break;
+			case TiffCompression.LZ4:
+				decode = (src, srcOffset, srcCount, dst, dstOffset, dstCount) => LZ4mm.LZ4Codec.Decode64(src, (int)srcOffset, srcCount, dst, dstOffset, dstCount, true);
+				break;
 			case TiffCompression.Unknown:
 				decode = GuessDecode;
 				break;

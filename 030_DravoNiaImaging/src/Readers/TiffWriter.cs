@@ -689,8 +689,9 @@ namespace DravoNia.Imaging.Readers
 
 			int rowSize = imageSize / height;
 			int rowBytes = rowsPerStrip * rowSize;
-			if (compression == TiffCompression.Lzw)
+			if (compression == TiffCompression.Lzw || compression == TiffCompression.LZ4)
 			{
+				Func<byte[], int, int, Stream, int> encode = compression == TiffCompression.Lzw ? TiffLzw.Encode : (Func<byte[], int, int, Stream, int>)EncodeLZ4;
 				if (data == null) data = Assemble(rowData, rowSize, imageSize);
 				if (predictor == TiffPredictor.HorizontalDifferencing)
 					ImageUtil.EncodeHorizontalDifference(data, width * components, height, precInBytes * 8);
@@ -699,7 +700,7 @@ namespace DravoNia.Imaging.Readers
 				using (var buffer = new MemoryStream(rowBytes + (Math.Min(rowBytes / 2, 0x100000))))
 				{
 					stripOffsets[0] = pos;
-					stripByteCounts[0] = TiffLzw.Encode(data, 0, rowBytes, buffer);
+					stripByteCounts[0] = encode(data, 0, rowBytes, buffer);
 					// GetBuffer avoids copying. Only the encoded byte count is written, since the
 					// buffer may hold stale bytes from earlier strips.
 					stream.Write(buffer.GetBuffer(), 0, (int)stripByteCounts[0]);
@@ -710,7 +711,7 @@ namespace DravoNia.Imaging.Readers
 						stripOffsets[i] = stripOffsets[i - 1] + stripByteCounts[i - 1];
 						int cbRows = Math.Min(rowBytes, imageSize - rowBytes * i);
 						buffer.Position = 0;
-						stripByteCounts[i] = TiffLzw.Encode(data, rowBytes * i, cbRows, buffer);
+						stripByteCounts[i] = encode(data, rowBytes * i, cbRows, buffer);
 						stream.Write(buffer.GetBuffer(), 0, (int)stripByteCounts[i]);
 					}
 				}
@@ -771,6 +772,14 @@ namespace DravoNia.Imaging.Readers
 			}
 
 			return (int)(stream.Position - pos);
+		}
+
+		/// <summary>Writes one strip as an LZ4 block (LZ4mm); TiffReader decodes it to the strip's size.</summary>
+		private static int EncodeLZ4(byte[] src, int offset, int count, Stream dst)
+		{
+			byte[] block = LZ4mm.LZ4Codec.Encode64(src, offset, count);
+			dst.Write(block, 0, block.Length);
+			return block.Length;
 		}
 
 		private static int GetIfdSize(int entryCount, bool tf8)
