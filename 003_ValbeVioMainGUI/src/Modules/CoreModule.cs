@@ -249,6 +249,16 @@ namespace ValbeVio.MainGUI.Modules
 
         private bool SaveFieldList(FieldList list, string path, ErrorPolicy policy, IJobController controller)
         {
+            // A TIFF or ICS file holds one field: each field goes to a file of its own, the first to
+            // the path, the others numbered after it (name_2.tif, ...). ND2 holds the whole list.
+            if (!path.EndsWith(".nd2", StringComparison.OrdinalIgnoreCase))
+            {
+                bool ok = true;
+                for (int i = 0; i < list.Fields.Count; i++)
+                    ok &= SaveFov(list.Fields[i], i == 0 ? path : Path.Combine(Path.GetDirectoryName(path),
+                        Path.GetFileNameWithoutExtension(path) + "_" + (i + 1) + Path.GetExtension(path)), controller, policy);
+                return ok;
+            }
             try
             {
                 MultiSaveOp.Encode(list, path, Settings.DefaultCompression != CompressionType.None,
