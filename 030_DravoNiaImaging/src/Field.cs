@@ -468,15 +468,16 @@ namespace DravoNia.Imaging
         public HashSet<Feature> GetNeurons() => Confocal(ConfocalType.Neuron);
 
         /// <summary>
-        /// Splits the objects for saving: objects with their track points (each gets a measurement
-        /// record, as the loader hands one to each), contact trajectories, plain objects that are
-        /// not of type Object, and trajectory heads.
+        /// Splits the objects for saving: plain objects followed by the points of each track in the
+        /// order the tracks are saved (each gets a measurement record, as the loader hands one to
+        /// each object it reads back), contact trajectories, plain objects that are not of type
+        /// Object, and trajectory heads.
         /// </summary>
         public void extractObjectSets(out Feature[] objs, out HashSet<Feature> contacts, out Feature[] genericObjects, out Feature[] tracks)
         {
             contacts = new HashSet<Feature>(objects.Where(f => f is ContactFeature && f.IsTrajectoryHead));
             tracks = objects.Where(f => f.IsTrajectoryHead && !(f is ContactFeature)).ToArray();
-            objs = objects.Where(f => !(f is ContactFeature)).ToArray();
+            objs = objects.Where(f => !f.IsTrajectory && !(f is ContactFeature)).Concat(tracks.SelectMany(TrackPoints)).ToArray();
             genericObjects = objs.Where(f => !f.IsTrajectory && f.Type != FeatureType.Object).ToArray();
         }
 

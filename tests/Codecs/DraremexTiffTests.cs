@@ -55,7 +55,6 @@ namespace ValbeVio.Tests.Codecs
 			var p1 = new Feature(f, null, new System.Drawing.RectangleF(5, 6, 2, 2)) { Type = FeatureType.Trajectory, Predecessor = p0 };
 			p0.Successor = p1;
 			f.AddObject(p0);
-			f.AddObject(p1);
 			DataManager.Instance.AddStat("Cell Count", DataManager.Instance.AcquireSampleID(f), 1.0);
 
 			string path = Path.Combine(dir, "field.tif");
