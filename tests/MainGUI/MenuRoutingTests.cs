@@ -9,19 +9,24 @@ namespace ValbeVio.Tests.MainGUI
 	public class MenuRoutingTests
 	{
 		/// <summary>
-		/// Enable:i items (Edit > Undo, the Analysis tool bar, ...) are ignored by the menu update: no
-		/// module has an Enable method for them, so ToolBarAndMenuManager.UpdateItems leaves them enabled
-		/// while an image window is active (UpdateItems names RecognitionFrame, which Mono cannot load).
+		/// i items are global: the menu update asks every module's Enable method (none declares one, so Edit > Undo
+		/// and the Analysis tool bar stay enabled), and a click raises GlobalItemClicked, where 022 serves the
+		/// object tree's WizardConvert#Handle:i.
 		/// </summary>
 		[Fact]
-		public void EnableIItemsAreLeftToTheImageWindowRule()
+		public void IItemsAreGlobal()
 		{
 			MainForm form = MainWindow.Get();
 			ToolBarAndMenuManager bars = ToolBarAndMenuManager.Instance;
 			BaseItem undo = form.Bars["MenuBar"].Items["EditMenu"].SubItems["EditUndo#Enable:i#Handle:e{CoreModule}"];
-			BaseItem boundaries = form.Bars["AnalysisToolBar"].Items[0];
-			Assert.True(bars.GetEnablePart(undo)[0].IsIgnoredItem);
-			Assert.True(bars.GetEnablePart(boundaries)[0].IsIgnoredItem);
+			Assert.True(bars.GetEnablePart(undo)[0].IsGlobalItem);
+			Assert.True(bars.GetEnablePart(form.Bars["AnalysisToolBar"].Items[0])[0].IsGlobalItem);
+			string clicked = null;
+			System.EventHandler handler = (s, e) => clicked = bars.GetItemBaseName((BaseItem)s);
+			bars.GlobalItemClicked += handler;
+			try { bars.Click(new ButtonItem("WizardConvert#Handle:i", "Convert Recipe")); }
+			finally { bars.GlobalItemClicked -= handler; }
+			Assert.Equal("WizardConvert", clicked);
 		}
 
 		/// <summary>

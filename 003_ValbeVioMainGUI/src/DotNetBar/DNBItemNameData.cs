@@ -5,10 +5,11 @@ namespace ValbeVio.MainGUI.DotNetBar
     /// <summary>
     /// One enable or handle part of a bar item name (Base#Enable:&lt;flag&gt;#Handle:&lt;flag&gt;, see
     /// ToolBarAndMenuManager.GetItemNameParts). The flag is a letter, optionally followed by a list in
-    /// braces: a (always), g or Global (global: every module's Enable/On method), c (owner module of the
-    /// object selected in the object explorer), e{Module,...} (the named modules), o{Type,...} (owner
-    /// modules of the named data types), d{Type,...} or d{*} (enabled while such data is selected),
-    /// i (ignored by the menu update: enabled while an image window is active).
+    /// braces: a (always), g, Global or i (global: every module's Enable method, and a click raises
+    /// GlobalItemClicked, where 022 serves the object tree's WizardUpdate/WizardConvert#Handle:i items),
+    /// c (owner module of the object selected in the object explorer), e{Module,...} (the named modules),
+    /// o{Type,...} (owner modules of the named data types), d{Type,...} or d{*} (enabled while such data
+    /// is selected), n (ignored by the menu update).
     /// </summary>
     public class DNBItemNameData
     {
@@ -28,12 +29,12 @@ namespace ValbeVio.MainGUI.DotNetBar
         public string[] DataTypes { get; private set; }
 
         public bool IsAlwaysItem { get { return Flag == "a"; } }
-        public bool IsGlobalItem { get { return Flag == "g"; } }
+        public bool IsGlobalItem { get { return Flag == "g" || Flag == "i"; } }
         public bool IsSelectedDataOwnerItem { get { return Flag == "c"; } }
         public bool IsSpecifiedModuleItem { get { return Flag == "e"; } }
         public bool IsSpecifiedDataOwnerItem { get { return Flag == "o"; } }
         public bool IsDataSelectedItem { get { return Flag == "d"; } }
-        public bool IsIgnoredItem { get { return Flag == "i"; } }
+        public bool IsIgnoredItem { get { return Flag == "n"; } }
 
         private DNBItemNameData(string flag, string[] dataTypes)
         {
@@ -49,7 +50,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             if (string.IsNullOrEmpty(text))
                 return null;
             string flag = text.StartsWith("Global", StringComparison.OrdinalIgnoreCase) ? "g" : text.Substring(0, 1).ToLower();
-            if ("agceodi".IndexOf(flag, StringComparison.Ordinal) < 0)
+            if ("agceodin".IndexOf(flag, StringComparison.Ordinal) < 0)
                 return null;
             string[] dataTypes = new string[0];
             int open = text.IndexOf('{');
