@@ -139,5 +139,22 @@ namespace ValbeVio.Tests.MainGUI
 			recognition.BarManager.LoadDefinition(ModuleBarFile("SVRecognition"));
 			Assert.False(tbamm.GetBarItem(recognition.Bars["RecognitionToolBar"], "PartitionLearningMode").Visible);
 		}
+
+		/// <summary>
+		/// The decision tree's context menu (014): MiningRecipeFrame hooks DisplayContingencyTable and DisplayNodeSamples by
+		/// their full names outside any try, and the tree items are handled by CyriRex, whose On handlers edit the frame's tree.
+		/// </summary>
+		[Fact]
+		public void DecisionTreeContextMenuHasTheItemsTheFrameHooksAndRoutesThemToCyriRex()
+		{
+			MainWindow.Get();
+			var cyriRex = new SVCell.CyriRex.DesignForm();
+			cyriRex.BarManager.LoadDefinition(ModuleBarFile("CyriRex"));
+			BaseItem menu = cyriRex.BarManager.ContextMenus["RTreeContextMenu"];
+			Assert.NotNull(menu.SubItems["DisplayContingencyTable#Enable:i#Handle:e{CyriRex}"]);
+			Assert.NotNull(menu.SubItems["DisplayNodeSamples#Enable:i#Handle:e{CyriRex}"]);
+			foreach (BaseItem item in menu.SubItems)
+				Assert.Equal(new[] { "CyriRex" }, ToolBarAndMenuManager.Instance.GetHandlePart(item)[0].DataTypes);
+		}
 	}
 }
