@@ -11,7 +11,7 @@ namespace ValbeVio.Tests.MainGUI
 	public class BarTests
 	{
 		/// <summary>A module's bar file where the program reads it: out/&lt;Module&gt;/, beside the module's DLL.</summary>
-		static string ModuleBarFile(string module)
+		internal static string ModuleBarFile(string module)
 		{
 			return Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "..", module, "DesignForm.barManager.xml");
 		}
@@ -64,11 +64,10 @@ namespace ValbeVio.Tests.MainGUI
 		}
 
 		/// <summary>
-		/// File > Import starts the import (SVInterface.HandleGlobalItemClicked, a module class: read), the
-		/// track colourings are toggles of one group, Gate by Rules and the spatial-temporal channels are toggles
-		/// (Click checks them as below before it calls the module's handler, which Mono cannot load: read),
-		/// and the recognition tool bar's FreehandRegion toggle reaches ToggleItemClicked checked
-		/// (EventSoftMatching.HandleToggleItemClicked: read).
+		/// File > Import starts the import (SVInterface.HandleGlobalItemClicked), the track colourings are toggles
+		/// of one group, Gate by Rules and the spatial-temporal channels are toggles, the recognition tool bar's
+		/// FreehandRegion toggle reaches ToggleItemClicked checked (EventSoftMatching.HandleToggleItemClicked), and
+		/// its PartitionLearningMode is a hidden item that SVRecognition's ToolbarItemsToInclude shows.
 		/// </summary>
 		[Fact]
 		public void MainBarItemsStartImportAndToggle()
@@ -103,14 +102,14 @@ namespace ValbeVio.Tests.MainGUI
 			tbamm.Click(freehand);
 			tbamm.ToggleItemClicked -= onToggle;
 			Assert.True(toggled == freehand && freehand.Checked);
+			Assert.False(tbamm.GetBarItem(recognition.Bars["RecognitionToolBar"], "PartitionLearningMode").Visible);
 		}
 
 		/// <summary>
 		/// The names 018 and 017 look up: MaskEditTool and ToggleTrackEditing on tool bars of the main window
 		/// (GetToolBarItem; 018's bar is added there by SVModule.RegisterToolBars), ToggleOverlay on the
 		/// ExaminationToolBar the frame copies in (LoadToolBars) and ViewOverlay in the frame's menu
-		/// (GetActiveContainerItem), PartitionLearningMode a hidden item of SVRecognition's tool bar that its
-		/// ToolbarItemsToInclude shows (module classes: read).
+		/// (GetActiveContainerItem).
 		/// </summary>
 		[Fact]
 		public void ItemsTheTrackingAndRecognitionModulesLookUpAreDefined()
@@ -134,27 +133,6 @@ namespace ValbeVio.Tests.MainGUI
 			Bar trackingBar = tracking.Bars["TrackingToolBar"];
 			Assert.True(!trackingBar.MenuBar && trackingBar.LayoutType == eLayoutType.Toolbar);
 			Assert.True(tbamm.IsToggleItem(tbamm.GetBarItem(trackingBar, "ToggleTrackEditing")));
-
-			var recognition = new ValbeVio.SVRecognition.DesignForm();
-			recognition.BarManager.LoadDefinition(ModuleBarFile("SVRecognition"));
-			Assert.False(tbamm.GetBarItem(recognition.Bars["RecognitionToolBar"], "PartitionLearningMode").Visible);
-		}
-
-		/// <summary>
-		/// The decision tree's context menu (014): MiningRecipeFrame hooks DisplayContingencyTable and DisplayNodeSamples by
-		/// their full names outside any try, and the tree items are handled by CyriRex, whose On handlers edit the frame's tree.
-		/// </summary>
-		[Fact]
-		public void DecisionTreeContextMenuHasTheItemsTheFrameHooksAndRoutesThemToCyriRex()
-		{
-			MainWindow.Get();
-			var cyriRex = new SVCell.CyriRex.DesignForm();
-			cyriRex.BarManager.LoadDefinition(ModuleBarFile("CyriRex"));
-			BaseItem menu = cyriRex.BarManager.ContextMenus["RTreeContextMenu"];
-			Assert.NotNull(menu.SubItems["DisplayContingencyTable#Enable:i#Handle:e{CyriRex}"]);
-			Assert.NotNull(menu.SubItems["DisplayNodeSamples#Enable:i#Handle:e{CyriRex}"]);
-			foreach (BaseItem item in menu.SubItems)
-				Assert.Equal(new[] { "CyriRex" }, ToolBarAndMenuManager.Instance.GetHandlePart(item)[0].DataTypes);
 		}
 	}
 }

@@ -11,8 +11,7 @@ namespace ValbeVio.Tests.MainGUI
     public class GalleryOverlayTests
     {
         /// <summary>
-        /// A field of 0.5 µm pixels drawn at scale 1: the bar is 10 µm, 20 pixels long (plus the pen's round-off),
-        /// not a fixed 100 pixels.
+        /// A field of 0.5 µm pixels drawn at scale 1: the bar is 10 µm, 20 pixels long (plus the pen's round-off).
         /// </summary>
         [Fact]
         public void ScaleBarFollowsTheFieldsResolution()

@@ -30,23 +30,32 @@ namespace ValbeVio.Tests.MainGUI
 		}
 
 		/// <summary>
-		/// The object tree's context menu items and the measurement table's "Export all" item
-		/// (FilePrintToExcel) and the procedure windows' learn mode (ToggleLearnMode) are routed to CoreModule's On&lt;Item&gt; handlers (CoreModule, a module class,
-		/// cannot load under Mono; the handlers were followed by reading).
+		/// The object tree's context menu items, the measurement table's "Export all" item (FilePrintToExcel) and the
+		/// procedure windows' learn mode (ToggleLearnMode) are routed to CoreModule's On&lt;Item&gt; handlers; the decision
+		/// tree's context menu (014) to CyriRex's, whose On handlers edit MiningRecipeFrame's tree, and it holds the two
+		/// items the frame hooks by their full names outside any try.
 		/// </summary>
 		[Fact]
-		public void ObjectTreeAndExportAllItemsAreHandledByCoreModule()
+		public void ObjectTreeExportAllAndDecisionTreeItemsAreHandledByTheirModules()
 		{
 			MainForm form = MainWindow.Get();
-			var items = new System.Collections.Generic.List<BaseItem>();
+			var items = new System.Collections.Generic.List<System.Tuple<BaseItem, string>>();
 			foreach (string menu in new[] { "DataNodeContextMenu", "DataGroupContextMenu" })
 				foreach (BaseItem item in form.ContextMenus[menu].SubItems)
-					items.Add(item);
-			items.Add(form.Bars["MenuBar"].Items["FileMenu"].SubItems["FilePrintToExcel#Enable:a#Handle:e{CoreModule}"]);
-			items.Add(form.Bars["RecipeToolBar"].Items[0]);
+					items.Add(System.Tuple.Create(item, "CoreModule"));
+			items.Add(System.Tuple.Create(form.Bars["MenuBar"].Items["FileMenu"].SubItems["FilePrintToExcel#Enable:a#Handle:e{CoreModule}"], "CoreModule"));
+			items.Add(System.Tuple.Create(form.Bars["RecipeToolBar"].Items[0], "CoreModule"));
 			Assert.Equal(8, items.Count);
-			foreach (BaseItem item in items)
-				Assert.Equal("CoreModule", ToolBarAndMenuManager.Instance.GetHandlePart(item)[0].DataTypes[0]);
+
+			var cyriRex = new SVCell.CyriRex.DesignForm();
+			cyriRex.BarManager.LoadDefinition(BarTests.ModuleBarFile("CyriRex"));
+			BaseItem tree = cyriRex.BarManager.ContextMenus["RTreeContextMenu"];
+			Assert.NotNull(tree.SubItems["DisplayContingencyTable#Enable:i#Handle:e{CyriRex}"]);
+			Assert.NotNull(tree.SubItems["DisplayNodeSamples#Enable:i#Handle:e{CyriRex}"]);
+			foreach (BaseItem item in tree.SubItems)
+				items.Add(System.Tuple.Create(item, "CyriRex"));
+			foreach (var item in items)
+				Assert.Equal(new[] { item.Item2 }, ToolBarAndMenuManager.Instance.GetHandlePart(item.Item1)[0].DataTypes);
 		}
 	}
 }

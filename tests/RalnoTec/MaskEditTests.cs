@@ -48,7 +48,6 @@ namespace ValbeVio.Tests.RalnoTec
             MaskEditUtil.CreateMaskFromOverlays(new List<MaskEditOverlay> { Square(Guid.NewGuid(), 0, 3) }, field, 0, true);
             Assert.Equal(0, mask.GetPixel(1, 1, 0, 0));
         }
-    
 
         /// <summary>
         /// Touching objects 1 (x 1-2) and 2 (x 3-4) on one row of an 8x1 mask; object 1 is selected in the tracking view and

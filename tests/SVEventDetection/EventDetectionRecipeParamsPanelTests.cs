@@ -10,7 +10,7 @@ namespace ValbeVio.Tests.SVEventDetection
 {
     /// <summary>
     /// The parameter panel of the event-detection procedure window (EventDetectionRecipeFrame shows the active
-    /// channel's sub-procedure in it; the frame and SVEventDetection.ApplyRecipe are WPF/module steps, read).
+    /// channel's sub-procedure in it).
     /// </summary>
     public class EventDetectionRecipeParamsPanelTests
     {
