@@ -174,8 +174,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         }
 
         /// <summary>
-        /// The menu of a tab strip's empty area: add a channel or mask at the end, plus the save
-        /// items of the strip.
+        /// The menu of a tab strip's empty area: add a channel or mask at the end (on the channel
+        /// strip also the combined channel), plus the save items of the strip.
         /// </summary>
         protected virtual ButtonItem getTabStripContextMenu(TabStrip tabStrip)
         {
@@ -186,6 +186,13 @@ namespace ValbeVio.MainGUI.Views.Imaging
             addItem.Click += HandleAddChannelOrMaskButtonClick;
             addItem.Tag = tabStrip;
             menu.SubItems.Add(addItem);
+            if (tabStrip == chanTabStrip)
+            {
+                ButtonItem addCombinedItem = new ButtonItem("addCombinedItem", "Add Combined Channel");
+                addCombinedItem.Click += HandleAddChannelOrMaskButtonClick;
+                addCombinedItem.Tag = tabStrip;
+                menu.SubItems.Add(addCombinedItem);
+            }
             foreach (var item in getSaveChannelMaskItems(tabStrip))
                 menu.SubItems.Add(item);
             return menu;
