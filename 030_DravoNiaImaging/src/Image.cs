@@ -1016,7 +1016,7 @@ namespace DravoNia.Imaging
                 // extent then takes the original X/Y size.
                 this.fs.Delete();
                 this.fs = orig;
-                this.Extent = FourSpace.FromXY(orig.Dimensions.SizeXY, this.Extent);
+                this.Extent = FourSpace.FromXY(orig.GetDimensions(this.Bpp).SizeXY, this.Extent);
                 this.ClearRSOrigImgInfo();
             }
             else
@@ -1026,8 +1026,8 @@ namespace DravoNia.Imaging
         private Size GetOriginalSize(FrameSet orig)
         {
             // Without a saved original, the current size counts as original. The bytes per sample
-            // are inferred from the current size.
-            return (orig == null) ? this.Size : orig.GetDimensions(orig.InferBytesPerSample(this.Size)).SizeXY;
+            // are the image's own.
+            return (orig == null) ? this.Size : orig.GetDimensions(this.Bpp).SizeXY;
         }
 
         public Image GetOriginalImg()

@@ -137,7 +137,8 @@ namespace ValbeVio.Tests.Imaging
 		public void RestoreAfterAnInPlaceDownsampleBringsBackEveryImage()
 		{
 			var field = new Field();
-			Image chan = Plane(field, 8, 6, i => (byte)i);
+			var chan = new Image(field, 8, 6, 1, 1, 16) { ID = Guid.NewGuid() };
+			chan.SetPixels(0, 0, Enumerable.Range(0, 96).Select(i => (byte)(i + 1)).ToArray());
 			field.AddChannel(chan);
 			Image mask = field.CreateDefaultMask(0);
 			mask.SetPixels(0, 0, Enumerable.Range(0, 48).Select(i => (byte)(i < 10 ? 255 : 0)).ToArray());
