@@ -319,24 +319,21 @@ namespace FENDEVO
 
         /// <summary>
         /// Plain stand-in for branch separation: the skeleton's cross points (three or more neighbours) are
-        /// removed and the remaining 8-connected branches are labelled in place; the angle is unused.
+        /// removed and the remaining 8-connected branches are labelled in place (see SeparateBranches); the
+        /// angle is unused.
         /// </summary>
         [GroupAttribute("Confocal")]
         public unsafe void BranchSeparation(SVImage mask, [ResultAttribute] SVImage skeleton, out int connections, float angleThreshold)
         {
             CheckInput(mask);
             CheckInput(skeleton);
-            using (SVImage crossPoints = new SVImage())
-            using (SVImage branches = new SVImage()) {
-                if (!NativeProcessor->CrossPoints((IpImage*)skeleton.Native.ToPointer(), (IpImage*)crossPoints.Native.ToPointer()))
-                    throw new FENDEVOException("BranchSeparation failed");
-                GreaterThan(skeleton, 0, branches);
-                Subtract(branches, crossPoints, branches, ArithmeticScheme.Clip);
-                SVConnComponentsResult result = new SVConnComponentsResult();
-                CCLabel(8, branches, skeleton, result, skeleton.Precision);
-                connections = result.NumCC;
-                result.Dispose();
-            }
+            int w = skeleton.Width;
+            int[] labels = new int[w * skeleton.Height];
+            for (int i = 0; i < labels.Length; i++)
+                labels[i] = skeleton.GetPixel(i % w, i / w);
+            connections = SeparateBranches(labels, w, skeleton.Height, 1);
+            for (int i = 0; i < labels.Length; i++)
+                skeleton.SetPixel(i % w, i / w, Math.Max(0, labels[i]));
         }
 
         /// <summary>

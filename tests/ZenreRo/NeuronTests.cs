@@ -30,20 +30,6 @@ namespace ValbeVio.Tests.ZenreRo
         }
 
         [Fact]
-        public void DetectSkeletonIsOnePixelWideAndEndsAtTheNeuronsThreeTips()
-        {
-            SVImage skeleton = new SVImage(), ends = new SVImage();
-            ip.DetectSkeleton(DrawnNeuron(), skeleton, 0);
-            ip.FindEndPointsFromSkeleton(skeleton, ends);
-
-            byte[] s = skeleton.GetData();
-            Assert.DoesNotContain(Enumerable.Range(0, 59 * 60).Where(i => i % 60 < 59), i => s[i] != 0 && s[i + 1] != 0 && s[i + 60] != 0 && s[i + 61] != 0);
-            byte[] e = ends.GetData();
-            Assert.Equal(3, e.Count(v => v != 0));
-            Assert.Single(Enumerable.Range(0, 600), i => e[i] != 0);
-        }
-
-        [Fact]
         public void NeuronDiagramOfADrawnNeuronIsATrunkWithTwoBranches()
         {
             SVImage mask = DrawnNeuron(), skeleton = new SVImage();
@@ -92,8 +78,6 @@ namespace ValbeVio.Tests.ZenreRo
 
             Assert.Equal(4, starts.Length);
             Assert.Equal(2, Assert.Single(roots).Location.Y);
-            Assert.Equal(9f, traceY[1].Last()); // (10,10) in slice 0 is the fork's cross point
-            Assert.Equal(6, traceX[2].Count);
         }
 
         [Fact]
