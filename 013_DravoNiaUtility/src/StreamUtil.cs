@@ -232,6 +232,7 @@ namespace DravoNia.Utility {
 			case CompressionType.None: return stream;
 			case CompressionType.Gzip: return new GZipStream(stream, CompressionMode.Compress, true);
 			case CompressionType.Bzip2: return new ICSharpCode.SharpZipLib.BZip2.BZip2OutputStream(stream);
+			case CompressionType.Lz4: return K4os.Compression.LZ4.Streams.LZ4Stream.Encode(stream);
 			default: throw new NotSupportedException(compression + " not supported.");
 			}
 		}
@@ -287,6 +288,9 @@ namespace DravoNia.Utility {
 				case CompressionType.Bzip2:
 					if (input.CanSeek && !IsBzip2(input, true)) break;
 					return new ICSharpCode.SharpZipLib.BZip2.BZip2InputStream(input);
+				case CompressionType.Lz4:
+					if (input.CanSeek && !IsLz4(input, true)) break;
+					return K4os.Compression.LZ4.Streams.LZ4Stream.Decode(input);
 				case CompressionType.Lzma:
 					return DecodeLzma(input); //uses a MemoryStream internally
 				case CompressionType.Any:
@@ -311,6 +315,9 @@ namespace DravoNia.Utility {
 			// and can only be checked by attempting a decode.
 			if (tryFirst != CompressionType.Bzip2 && IsBzip2(input, true))
 				try { return new ICSharpCode.SharpZipLib.BZip2.BZip2InputStream(input); } // not a good candidate until populated, no peek
+				catch { input.Seek(pos, SeekOrigin.Begin); } // restore position
+			if (tryFirst != CompressionType.Lz4 && IsLz4(input, true))
+				try { return K4os.Compression.LZ4.Streams.LZ4Stream.Decode(input); }
 				catch { input.Seek(pos, SeekOrigin.Begin); } // restore position
 
 			// try Zlib, no flags
@@ -415,6 +422,23 @@ namespace DravoNia.Utility {
 			}
 		}
 		#endregion specific: Bzip2
+
+		#region specific: LZ4
+
+		/// <summary>
+		/// Checks the four-byte LZ4 frame magic number 0x184D2204, stored little-endian. With peek,
+		/// the position is restored afterwards.
+		/// </summary>
+		public static bool IsLz4(Stream s, bool peek) {
+			if (s == null || !s.CanRead) return false;
+			long pos = peek ? s.Position : -1;
+			try {
+				return s.ReadByte() == 0x04 && s.ReadByte() == 0x22 && s.ReadByte() == 0x4d && s.ReadByte() == 0x18;
+			} finally {
+				if (peek) s.Seek(pos, SeekOrigin.Begin);
+			}
+		}
+		#endregion specific: LZ4
 
 		#region specific: LZMA
 

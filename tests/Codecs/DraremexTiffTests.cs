@@ -77,6 +77,25 @@ namespace ValbeVio.Tests.Codecs
 		}
 
 		[Fact]
+		public void CellObjectWithMeasurementSavesAndComesBack()
+		{
+			var f = MakeField(16, 12);
+			var cell = new Feature(f, null, new System.Drawing.RectangleF(2, 3, 4, 5)) { Type = FeatureType.Cell, Name = "cell" };
+			f.AddObject(cell);
+			DataManager.Instance.AddStat("Area", DataManager.Instance.AcquireSampleID(cell), 20.0);
+
+			string path = Path.Combine(dir, "cells.tif");
+			MultiSaveOp.Encode(f, path, false, 0, false, true, new DummyModelManager(), new DummyJobController());
+			DataManager.Instance.Clear();
+			Subset[] subsets;
+			var back = MultiLoadOp.Load(path, new DummyModelManager(), false, true, true, out subsets, new DummyJobController()).Fields[0];
+
+			var obj = Assert.Single(back.Objects);
+			Assert.Equal(FeatureType.Cell, obj.Type);
+			Assert.Equal(20.0, DataManager.Instance.GetValue("Area", obj));
+		}
+
+		[Fact]
 		public void CompressedImagesComeBack()
 		{
 			var f = MakeField(16, 12);
