@@ -110,9 +110,9 @@ internal static unsafe class NativeMethods
     internal static bool NativeFENDEVO_max_addGaussianNoise(X86ImageProcessor* p, IpImage* a, int mean, int sd, IpImage* o) => p->AddGaussianNoise(a, mean, sd, o);
 
     internal static bool NativeFENDEVO_max_multiDirDecompose(X86ImageProcessor* p, IpImage* a, int n, int len, int wid, int f, IpImage* v, IpImage* h) => p->MultiDirDecompose(a, n, len, wid, v, h);
-    /// <summary>Stand-in: the skeleton variant decomposes the skeleton of the input.</summary>
+    /// <summary>Stand-in: the skeleton's pieces are split by direction (see X86ImageProcessor); the size limits are unused.</summary>
     internal static bool NativeFENDEVO_max_multiDirDecomposeSkeleton(X86ImageProcessor* p, IpImage* a, IpImage* v, IpImage* h, int n, int len, int wid, int f)
-        => X86ImageProcessor.Skeleton(a, v) && p->MultiDirDecompose(v, n, len, wid, v, h);
+        => p->MultiDirDecomposeSkeleton(a, n, v, h);
     internal static bool NativeFENDEVO_max_Extract2Major(X86ImageProcessor* p, IpImage* h, IpImage* v, IpImage* o) => p->Extract2Major(h, v, o);
     internal static bool NativeFENDEVO_max_SoftTraceSegments(X86ImageProcessor* p, IpImage* seg, IpImage* a, IpImage* mask, IpImage* o, int i1, int i2, int i3, int i4, float f1, int i5,
         float f2, int i6, float f3, float f4, float f5, int i7, float f6, int i8, int i9, int i10) => p->SoftTraceSegments(seg, a, mask, o);
