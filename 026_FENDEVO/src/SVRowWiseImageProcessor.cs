@@ -154,27 +154,26 @@ namespace FENDEVO
 
         /// <summary>
         /// Plain stand-in for extended depth of field: the output takes, at each pixel, the value of the slice
-        /// in [startIndex, endIndex] with the highest local contrast (absolute difference to its 3x3 average);
-        /// depthMap receives that slice index per pixel, row after row.
+        /// with the highest local contrast (absolute difference to its contrastKernelSize-square average);
+        /// depthMap receives that slice index per pixel, row after row. The consistency factor is unused.
         /// </summary>
         [GroupAttribute("3D")]
-        public void GetHSEDFResult(SVImageStack input, int startIndex, int endIndex, [ResultAttribute] SVImage output, ref float[] depthMap)
+        public void GetHSEDFResult(SVImageStack input, int contrastKernelSize, int consistencyFactor, [ResultAttribute] SVImage output, ref float[] depthMap)
         {
             CheckInput(input);
             CheckOutput(output);
-            int first = Math.Max(0, startIndex), last = Math.Min(input.NumImages - 1, endIndex < 0 ? input.NumImages - 1 : endIndex);
             if (!output.IsAllocated || output.Size != input.Size)
                 output.Allocate(input.Width, input.Height, input.Depth);
             depthMap = new float[input.Width * input.Height];
             float[] best = new float[depthMap.Length];
-            for (int z = first; z <= last; z++) {
+            for (int z = 0; z < input.NumImages; z++) {
                 SVImage slice = input.GetImage(z);
                 using (SVImage average = new SVImage()) {
-                    AverageFilter(slice, 3, 3, average);
+                    AverageFilter(slice, contrastKernelSize, contrastKernelSize, average);
                     for (int y = 0, i = 0; y < input.Height; y++)
                         for (int x = 0; x < input.Width; x++, i++) {
                             float contrast = Math.Abs(slice.GetPixel(x, y) - average.GetPixel(x, y));
-                            if (z == first || contrast > best[i]) {
+                            if (z == 0 || contrast > best[i]) {
                                 best[i] = contrast;
                                 depthMap[i] = z;
                                 output.SetPixel(x, y, slice.GetPixel(x, y));

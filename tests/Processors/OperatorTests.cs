@@ -72,5 +72,20 @@ namespace ValbeVio.Tests.Processors
             Image output = Run(typeof(FendevoRowWiseProcessor), "7f9b805c-8281-4e6a-8295-6a5068f5d59c", 3, input, 1, 1, Plane(3, new byte[9]));
             Assert.Equal(10, Pixels(output)[4]);
         }
+
+        [Fact]
+        public void HSEDFProjectionTakesTheSharpestPlane()
+        {
+            // A 6x6 checkerboard around 100 whose contrast is 10, 30, 60, 20, 5 in planes 0-4: plane 2 is the sharpest.
+            int[] amplitude = { 10, 30, 60, 20, 5 };
+            var stack = new Image(null, 6, 6, 5, 1, 8);
+            for (int z = 0; z < 5; z++) {
+                var px = new byte[36];
+                for (int i = 0; i < 36; i++) px[i] = (byte)(100 + ((i % 6 + i / 6) % 2 == 0 ? amplitude[z] : -amplitude[z]));
+                stack.SetPixels(z, 0, px);
+            }
+            Image output = Run(typeof(Sv3D), "6F6B5676-81BC-47E3-B632-F300503C0A42", 3, stack, 5, 5, new Image(null, 6, 6, 1, 1, 8));
+            Assert.Equal(stack.GetPixels(2, 0), Pixels(output));
+        }
     }
 }
