@@ -478,15 +478,15 @@ namespace DravoNia.Imaging
         /// <summary>
         /// Splits the objects for saving: plain objects followed by the points of each track in the
         /// order the tracks are saved (each gets a measurement record, as the loader hands one to
-        /// each object it reads back), contact trajectories, plain objects that are not of type
-        /// Object, and trajectory heads.
+        /// each object it reads back), contact trajectories, all of those objects again when any
+        /// plain one is not of type Object (else none), and trajectory heads.
         /// </summary>
         public void extractObjectSets(out Feature[] objs, out HashSet<Feature> contacts, out Feature[] genericObjects, out Feature[] tracks)
         {
             contacts = new HashSet<Feature>(objects.Where(f => f is ContactFeature && f.IsTrajectoryHead));
             tracks = objects.Where(f => f.IsTrajectoryHead && !(f is ContactFeature)).ToArray();
             objs = objects.Where(f => !f.IsTrajectory && !(f is ContactFeature)).Concat(tracks.SelectMany(TrackPoints)).ToArray();
-            genericObjects = objs.Where(f => !f.IsTrajectory && f.Type != FeatureType.Object).ToArray();
+            genericObjects = objs.Any(f => !f.IsTrajectory && f.Type != FeatureType.Object) ? objs : new Feature[0];
         }
 
         /// <summary>Smallest and largest step length between successive trajectory points.</summary>

@@ -80,6 +80,9 @@ namespace ValbeVio.Tests.Codecs
 		public void CellObjectWithMeasurementSavesAndComesBack()
 		{
 			var f = MakeField(16, 12);
+			var plain = new Feature(f, null, new System.Drawing.RectangleF(8, 1, 3, 3)) { Type = FeatureType.Object, Name = "plain" };
+			f.AddObject(plain);
+			DataManager.Instance.AddStat("Area", DataManager.Instance.AcquireSampleID(plain), 9.0);
 			var cell = new Feature(f, null, new System.Drawing.RectangleF(2, 3, 4, 5)) { Type = FeatureType.Cell, Name = "cell" };
 			f.AddObject(cell);
 			DataManager.Instance.AddStat("Area", DataManager.Instance.AcquireSampleID(cell), 20.0);
@@ -90,9 +93,9 @@ namespace ValbeVio.Tests.Codecs
 			Subset[] subsets;
 			var back = MultiLoadOp.Load(path, new DummyModelManager(), false, true, true, out subsets, new DummyJobController()).Fields[0];
 
-			var obj = Assert.Single(back.Objects);
-			Assert.Equal(FeatureType.Cell, obj.Type);
-			Assert.Equal(20.0, DataManager.Instance.GetValue("Area", obj));
+			Assert.Equal(2, back.Objects.Count);
+			Assert.Equal(9.0, DataManager.Instance.GetValue("Area", back.Objects.Single(o => o.Type == FeatureType.Object)));
+			Assert.Equal(20.0, DataManager.Instance.GetValue("Area", back.Objects.Single(o => o.Type == FeatureType.Cell)));
 		}
 
 		[Fact]
