@@ -318,15 +318,17 @@ namespace FENDEVO
         }
 
         /// <summary>
-        /// Plain stand-in for branch separation: the skeleton's cross points (three or more neighbours) are
-        /// removed and the remaining 8-connected branches are labelled in place (see SeparateBranches); the
-        /// angle is unused.
+        /// Plain stand-in for branch separation: the result is the mask's skeleton, whose cross points (three or
+        /// more neighbours) are removed and whose remaining 8-connected branches are labelled (see SeparateBranches);
+        /// the angle is unused.
         /// </summary>
         [GroupAttribute("Confocal")]
         public unsafe void BranchSeparation(SVImage mask, [ResultAttribute] SVImage skeleton, out int connections, float angleThreshold)
         {
             CheckInput(mask);
             CheckInput(skeleton);
+            if (!X86ImageProcessor.Skeleton(mask.Native.ToPointer(), skeleton.Native.ToPointer()))
+                throw new FENDEVOException("BranchSeparation failed");
             int w = skeleton.Width;
             int[] labels = new int[w * skeleton.Height];
             for (int i = 0; i < labels.Length; i++)
