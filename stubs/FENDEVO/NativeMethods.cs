@@ -121,8 +121,8 @@ internal static unsafe class NativeMethods
     internal static bool NativeFENDEVO_max_detectSkeleton(X86ImageProcessor* p, IpImage* a, IpImage* o, int smoothing, int n, bool f) => X86ImageProcessor.Skeleton(a, o);
     internal static bool NativeFENDEVO_max_detectSkeleton_fast(X86ImageProcessor* p, IpImage* a, IpImage* o, int smoothing, int n, bool f) => X86ImageProcessor.Skeleton(a, o);
 
-    /// <summary>Stand-in: the 3-D skeleton is taken slice by slice.</summary>
-    internal static bool NativeFENDEVO_max_detect3DSkeleton(NativeImageStack* a, NativeImageStack* o, int threshold) => Slices(a, null, o, (x, y, z) => X86ImageProcessor.Skeleton((void*)x, (void*)z));
+    /// <summary>Stand-in: the voxels above threshold are kept and the 3-D skeleton is taken slice by slice.</summary>
+    internal static bool NativeFENDEVO_max_detect3DSkeleton(NativeImageStack* a, NativeImageStack* o, int threshold) { X86ImageProcessor e = default; return Slices(a, null, o, (x, y, z) => e.GreaterThan((void*)x, threshold, (void*)z) && X86ImageProcessor.Skeleton((void*)z, (void*)z)); }
     /// <summary>Stand-in: the longest 3-D skeleton is the largest 26-connected part of the slice-wise skeleton.</summary>
     internal static bool NativeFENDEVO_max_detectLongest3DSkeleton(NativeImageStack* a, NativeImageStack* o, int threshold)
     {
