@@ -76,13 +76,13 @@ namespace FENDEVO
 		}
 
 		/// <summary>
-		/// One value per object of the measure at index (measure * 5 + direction).
+		/// One value per label 1..count (entry 0 unused) of the measure at index (measure * 5 + direction).
 		/// </summary>
 		unsafe private double[] Values(int index)
 		{
-			double[] values = new double[nativeMeasurements->count];
-			for (int i = 0; i < values.Length; i++)
-				values[i] = nativeMeasurements->values[i * 25 + index];
+			double[] values = new double[nativeMeasurements->count + 1];
+			for (int i = 1; i < values.Length; i++)
+				values[i] = nativeMeasurements->values[(i - 1) * 25 + index];
 			return values;
 		}
 

@@ -49,5 +49,37 @@ namespace ValbeVio.Tests.SVMeasurement
             int id = DataManager.Instance.GetSampleID(cell);
             Assert.Equal(4.0, DataManager.Instance.GetValueAt("C0-Mask_LineLength", id, 0, 0), 3);
         }
+
+        [Fact]
+        public void MacroTextureValuesAreTakenByLabel()
+        {
+            // Label 1 is flat (energy 1); label 2 has columns of 255 and 0 (smallest energy 0.5, southward).
+            var labels = new SVRowWiseImage(8, 4, 16);
+            byte[] pixels = new byte[32];
+            for (int y = 0; y < 4; y++)
+                for (int x = 0; x < 8; x++) {
+                    labels.SetPixel(x, y, x < 3 ? 1 : x > 3 ? 2 : 0);
+                    pixels[y * 8 + x] = (byte)(x > 3 && x % 2 == 0 ? 255 : 0);
+                }
+            Assert.Equal(new[] { 1.0, 0.5 }, MeasureEachObject(MeasureOpManager.GetExternalMeasurementList(), "EnergyMinimum", labels, pixels, 2));
+        }
+
+        /// <summary>
+        /// Applies the named operator to objects 1..count of the labels as the recipe's object measurement
+        /// applies it; the value it gives each object.
+        /// </summary>
+        private static double[] MeasureEachObject(List<MeasureOp> ops, string name, SVRowWiseImage labels, byte[] pixels, int count)
+        {
+            var field = new Field();
+            var channel = new Image(field, labels.Width, labels.Height, 1, 1, 8) { Name = "C0", ID = Guid.NewGuid() };
+            channel.SetPixels(0, 0, pixels);
+            field.AddChannel(channel);
+            Feature[] cells = Enumerable.Range(1, count).Select(label => new Feature { Label = label }).ToArray();
+            var group = new MeasureOpGroup(ops);
+            group.MeasurementList.Single(op => op.Name == name).Selected = true;
+            MeasureOpManager.ApplyMeasureOps(group, field, channel, labels, labels, "Mask", "C0", count, cells, 0, 0,
+                new List<WizardDerivedMeasurement>(), new Hashtable());
+            return cells.Select(cell => DataManager.Instance.GetValueAt("C0-Mask_" + name, DataManager.Instance.GetSampleID(cell), 0, 0)).ToArray();
+        }
     }
 }
