@@ -1911,16 +1911,16 @@ namespace FENDEVO
         }
 
         /// <summary>
-        /// Plain stand-in for rod measurements: for each label 1..objectCount, the length is the object's
-        /// best-fit ellipse major axis and the width its area divided by that length.
+        /// Plain stand-in for rod measurements: for each label 1..objectCount (entry 0 unused), the length is the
+        /// object's best-fit ellipse major axis and the width its area divided by that length.
         /// </summary>
         [GroupAttribute("Measurement")]
         public void GetRodLikeMeasurements(SVRowWiseImage mask, int objectCount, out int[] widths, out float[] lengths)
         {
             if (mask == null || !mask.IsAllocated)
                 throw new ArgumentException("Missing image data");
-            widths = new int[objectCount];
-            lengths = new float[objectCount];
+            widths = new int[objectCount + 1];
+            lengths = new float[objectCount + 1];
             double[] n = new double[objectCount], sx = new double[objectCount], sy = new double[objectCount], sxx = new double[objectCount], syy = new double[objectCount], sxy = new double[objectCount];
             for (int y = 0; y < mask.Height; y++)
                 for (int x = 0; x < mask.Width; x++) {
@@ -1931,8 +1931,8 @@ namespace FENDEVO
             for (int l = 0; l < objectCount; l++) {
                 if (n[l] == 0) continue;
                 double cx = sx[l] / n[l], cy = sy[l] / n[l], a = sxx[l] / n[l] - cx * cx, b = syy[l] / n[l] - cy * cy, c = sxy[l] / n[l] - cx * cy;
-                lengths[l] = (float)(4 * Math.Sqrt(Math.Max(0, (a + b + Math.Sqrt((a - b) * (a - b) + 4 * c * c)) / 2)));
-                widths[l] = (int)Math.Round(lengths[l] > 0 ? n[l] / lengths[l] : n[l]);
+                lengths[l + 1] = (float)(4 * Math.Sqrt(Math.Max(0, (a + b + Math.Sqrt((a - b) * (a - b) + 4 * c * c)) / 2)));
+                widths[l + 1] = (int)Math.Round(lengths[l + 1] > 0 ? n[l] / lengths[l + 1] : n[l]);
             }
         }
 

@@ -401,15 +401,8 @@ namespace FENDEVO
                 System.Drawing.PointF[] points;
                 outlines[i] = new SVPolygon(traced.TryGetValue(i, out points) ? points : new System.Drawing.PointF[0]) { Label = i };
             }
-            using (SVRowWiseImage mask = new SVRowWiseImage(labels.GetData(), labels.Width, labels.Height)) {
-                int[] w;
-                float[] l;
-                GetRodLikeMeasurements(mask, count, out w, out l);
-                widths = new int[count + 1];
-                lengths = new float[count + 1];
-                Array.Copy(w, 0, widths, 1, count);
-                Array.Copy(l, 0, lengths, 1, count);
-            }
+            using (SVRowWiseImage mask = new SVRowWiseImage(labels.GetData(), labels.Width, labels.Height))
+                GetRodLikeMeasurements(mask, count, out widths, out lengths);
         }
 
         /// <summary>

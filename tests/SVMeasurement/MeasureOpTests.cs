@@ -64,6 +64,20 @@ namespace ValbeVio.Tests.SVMeasurement
             Assert.Equal(new[] { 1.0, 0.5 }, MeasureEachObject(MeasureOpManager.GetExternalMeasurementList(), "EnergyMinimum", labels, pixels, 2));
         }
 
+        [Fact]
+        public void RodLikeWidthAndLengthAreTakenByLabel()
+        {
+            // Label 1 is a line of 5 pixels, label 2 a 3x3 square.
+            var labels = new SVRowWiseImage(8, 4, 16);
+            for (int x = 0; x < 5; x++)
+                labels.SetPixel(x, 0, 1);
+            for (int y = 1; y < 4; y++)
+                for (int x = 5; x < 8; x++)
+                    labels.SetPixel(x, y, 2);
+            Assert.Equal(new[] { 1.0, 3.0 }, MeasureEachObject(MeasureOpManager.GetMeasurementList(), "Rod Like Width", labels, new byte[32], 2));
+            Assert.Equal(new[] { 5.657, 3.266 }, MeasureEachObject(MeasureOpManager.GetMeasurementList(), "Rod Like Length", labels, new byte[32], 2).Select(v => Math.Round(v, 3)));
+        }
+
         /// <summary>
         /// Applies the named operator to objects 1..count of the labels as the recipe's object measurement
         /// applies it; the value it gives each object.
