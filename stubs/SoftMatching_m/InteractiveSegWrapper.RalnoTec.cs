@@ -1,6 +1,6 @@
 // Stands in for the quick downsampling member of SoftMatching_m.InteractiveSegWrapper that 007 RalnoTec calls.
-// Computed for real: each output pixel is the mean of the input block it covers (block size from the two
-// image sizes; percentFactor is the size the caller made the output with).
+// Computed for real: the output is made percentFactor percent of the input's width and height, and each
+// output pixel is the mean of the input block it covers.
 using System;
 using AlgStandIns;
 using FENDEVO;
@@ -12,7 +12,7 @@ namespace SoftMatching_m
         public static bool DownsampleQuickAvg(SVRowWiseImage input, float percentFactor, SVRowWiseImage output)
         {
             if (input == null || output == null || percentFactor <= 0) return false;
-            Vol v = Vol.Of(input), o = Vol.Of(output);
+            Vol v = Vol.Of(input), o = new Vol((int)(v.W * (percentFactor / 100f)), (int)(v.H * (percentFactor / 100f)), 1, output.Precision);
             double sx = (double)v.W / o.W, sy = (double)v.H / o.H;
             for (int y = 0; y < o.H; y++)
                 for (int x = 0; x < o.W; x++)
