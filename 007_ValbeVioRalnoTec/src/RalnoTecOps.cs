@@ -145,7 +145,7 @@ namespace ValbeVio.RalnoTec
 			{
 				input.ClearRSOrigImgInfo();
 
-				input.Resample(ComputeSize(percentWidth, percentHeight, input.Field));
+				input.Resample(ComputeSize(percentWidth, percentHeight, input.Field), saveOriginal);
 			}
 
 			input.SaveRSOrigImgInfo( originalFrameSet );

@@ -837,15 +837,7 @@ namespace DravoNia.Imaging
         public void Resample(Size size, bool saveOriginal)
         {
             foreach (Image img in Images)
-            {
-                // Resampling deletes the image's frames and its saved original (Image.Delete), so the
-                // original (the earliest kept, else a copy sharing the frames) is taken off and put back.
-                FrameSet orig = img.Tags["RSOrigInplaceImgFrames~"] as FrameSet;
-                if (saveOriginal && orig == null) { orig = FrameManager.Default.Add(img.FrameSet.Dimensions); orig.CopyFrom(img.FrameSet); }
-                if (saveOriginal) img.Tags["RSOrigInplaceImgFrames~"] = img.Tags["RSOrigImgFrames~"] = null;
-                img.Resample(size);
-                if (saveOriginal) img.Tags["RSOrigInplaceImgFrames~"] = img.Tags["RSOrigImgFrames~"] = orig;
-            }
+                img.Resample(size, saveOriginal);
             UpdateDims();
         }
 

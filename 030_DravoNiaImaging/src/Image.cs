@@ -1074,6 +1074,19 @@ namespace DravoNia.Imaging
             ResampleCopyToFS(ref dstSize, byteDepth, dstImage, ref targetImage, ref dst);
         }
 
+        /// <summary>Resamples to the size; the original is kept for RestoreOriginalImg when asked.</summary>
+        public void Resample(Size size, bool saveOriginal)
+        {
+            // Resampling deletes the image's frames and its saved original (the Extent setter calls
+            // Delete), so the original (the earliest kept, else a copy of the frames) is taken off
+            // and put back.
+            FrameSet orig = Tags["RSOrigInplaceImgFrames~"] as FrameSet;
+            if (saveOriginal && orig == null) { orig = FrameManager.Default.Add(fs.Dimensions); orig.CopyFrom(fs); }
+            if (saveOriginal) Tags["RSOrigInplaceImgFrames~"] = Tags["RSOrigImgFrames~"] = null;
+            Resample(size);
+            if (saveOriginal) Tags["RSOrigInplaceImgFrames~"] = Tags["RSOrigImgFrames~"] = orig;
+        }
+
         public void ResampleCopyToFS(ref Size dstSize, int byteDepth, Image dstImage, ref Image targetImage, ref FrameSet dst)
         {
             if (targetImage == null) targetImage = this;

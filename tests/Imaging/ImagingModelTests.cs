@@ -156,6 +156,12 @@ namespace ValbeVio.Tests.Imaging
 			Assert.Equal(new Size(8, 6), mask.Size);
 			Assert.Equal(chanPixels, chan.GetPixels(0, 0, false));
 			Assert.Equal(maskPixels, mask.GetPixels(0, 0, false));
+
+			ops.DownsamplePercent(ref chan, 50, 50, true, false);
+			Assert.Equal(new Size(4, 3), chan.Size);
+			ops.Upsample(chan, false);
+			Assert.Equal(new Size(8, 6), chan.Size);
+			Assert.Equal(chanPixels, chan.GetPixels(0, 0, false));
 		}
 
 		[Fact]
