@@ -11,10 +11,9 @@ namespace FENDEVO
         Normalize = 3
     }
 
-    /// <summary>Bits per pixel of an output image; Auto lets the engine choose.</summary>
+    /// <summary>Bits per pixel of an output image.</summary>
     public enum OutputImageDepth
     {
-        Auto = -1,
         Depth1 = 1,
         Depth8 = 8,
         Depth16 = 16,
