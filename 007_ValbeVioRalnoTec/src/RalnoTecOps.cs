@@ -271,7 +271,7 @@ namespace ValbeVio.RalnoTec
 			{
 				input.ClearRSOrigImgInfo();
 
-				input.Resample(new Size( newWidth, newHeight));
+				input.Resample(new Size( newWidth, newHeight), saveOriginal);
 			}
 
 			input.SaveRSOrigImgInfo( microscopeFrames );

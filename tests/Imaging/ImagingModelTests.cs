@@ -162,6 +162,12 @@ namespace ValbeVio.Tests.Imaging
 			ops.Upsample(chan, false);
 			Assert.Equal(new Size(8, 6), chan.Size);
 			Assert.Equal(chanPixels, chan.GetPixels(0, 0, false));
+
+			ops.Downsample(chan, 4, 3, true, false);
+			Assert.Equal(new Size(4, 3), chan.Size);
+			ops.Upsample(chan, false);
+			Assert.Equal(new Size(8, 6), chan.Size);
+			Assert.Equal(chanPixels, chan.GetPixels(0, 0, false));
 		}
 
 		[Fact]
