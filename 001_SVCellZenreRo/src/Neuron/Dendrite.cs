@@ -82,8 +82,8 @@ namespace SVCell.ZenreRo.Neuron
 
         public bool IsRoot
         {
-            // A dendrite is the root only when it references itself as its root.
-            get { return rootDendrite == this; }
+            // A dendrite is the root when it has no parent dendrite or references itself as its root.
+            get { return rootDendrite == null || rootDendrite == this; }
         }
         public override ConfocalType ConfocalType
         {
