@@ -506,7 +506,8 @@ namespace SVCell.ZenreRo.Neuron
       root.Title = (this.PieceID - 1).ToString();
       root.Data = this;
       
-      root.AddChild( this.head.CreateDiagram() );
+      if( null != this.head )
+        root.AddChild( this.head.CreateDiagram() );
       return root;
     }
 
@@ -567,13 +568,14 @@ namespace SVCell.ZenreRo.Neuron
 
         // the sphere radius is r = cbrt(3V / (4π)); a head volume of 33.51 gives a radius of about
         // 2.
-        double radius = Math.Pow( (head.HeadVolume / 4f * 3) / Math.PI, 1.0 / 3 );
+        double radius = null != head ? Math.Pow( (head.HeadVolume / 4f * 3) / Math.PI, 1.0 / 3 ) : 0;
 
         // the 2D length adds the head radius to the raw spine length and is never reported below
         // 1.
         spineMeasurements.Add( "Spine Length", Math.Max( 1, SpineLength + radius ) );
         spineMeasurements.Add( "Spine Location", SpineLengthOnDendrite );
 
+        if( null != this.head )
         foreach( var item in this.head.Measurements2D )
         {
           if( item.Value < 0 ) continue; // negative value indicates no measurement;
