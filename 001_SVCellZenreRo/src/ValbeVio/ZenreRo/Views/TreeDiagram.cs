@@ -58,7 +58,7 @@ namespace SVCell.ZenreRo.Views
 
         private ContextMenu treeContextMenu, nodeContextMenu;
         private int nodeCount;
-        private string[] diagramInfo;
+        private string[] diagramInfo = new string[0];
 
         /*Events*/
         public EventHandler OnDisplayChanged { get; set; }
@@ -211,6 +211,7 @@ namespace SVCell.ZenreRo.Views
                 if (root != value)
                 {
                     root = value;
+                    selectedNodes.Clear();
                     nodeCount = root.GetNodeCount();
                     remapTree();
                     resetDiagramInfo();
@@ -744,7 +745,7 @@ namespace SVCell.ZenreRo.Views
                 Feature f = DataManager.Instance.GetOwner<Feature>(id);
                 TreeDiagramNode n;
 
-                if (featureNodeMap.TryGetValue(f, out n))
+                if (f != null && featureNodeMap.TryGetValue(f, out n))
                 {
                     n.IsSelected = false;
                     selectedNodes.Remove(n);
