@@ -368,11 +368,10 @@ namespace SVCell.ZenreRo
 			// BoutonExtraction receives null instead of three values.
 			if (junctionImg.Field != null)
 			{
-				// Resolution is passed as X, Y, Z in that order; slot 2 is filled from YRes here,
-				// not from ZRes.
+				// Resolution is passed as X, Y, Z in that order; slot 2 is filled from ZRes.
 				resolution[0] = (float)junctionImg.Field.BaseRes.XRes;
 				resolution[1] = (float)junctionImg.Field.BaseRes.YRes;
-				resolution[2] = (float)junctionImg.Field.BaseRes.YRes;
+				resolution[2] = (float)junctionImg.Field.BaseRes.ZRes;
 			} else {
 				resolution = null;
 			}
