@@ -263,8 +263,8 @@ namespace SVCell.ZenreRo.Views
     {
       get
       {
-        // only the direct parent's collapsed flag is checked, not the flags further up the tree.
-        return ( Parent == null || !Parent.isCollapsed );
+        // the direct parent's collapsed flag is checked, then the flags further up the tree.
+        return ( Parent == null || ( !Parent.isCollapsed && Parent.IsDisplayed ) );
       }
     }
     #endregion
