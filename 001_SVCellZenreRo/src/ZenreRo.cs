@@ -603,10 +603,13 @@ namespace SVCell.ZenreRo
             {
                 AddPieceToFov2D(fov, mask, spine, label++);                
                 objects.Add(spine);
-                // The head is added without a null check here, unlike in addDendriteToFov and
+                // The head is added only when present, as in addDendriteToFov and
                 // addDendriteToFovSIM.
-                AddPieceToFov2D(fov, mask, spine.Head, label);                
-                objects.Add(spine.Head);
+                if (spine.Head != null)
+                {
+                    AddPieceToFov2D(fov, mask, spine.Head, label);
+                    objects.Add(spine.Head);
+                }
             }
             ObjectManager.Instance.ImportAll(objects.ToArray());
             fov.SetChannelMaskTagObject(0, -1, "SelectedCombinedChannel", true, false);
