@@ -565,7 +565,7 @@ namespace ValbeVio.MainGUI
         }
 
         public static readonly FileFilter AllFilter =
-            new FileFilter("All files (*.*)", "*.*");
+            new FileFilter("All files (*.*)", "*");
     }
 
 
