@@ -52,7 +52,7 @@ namespace ValbeVio.MainGUI.Configuration
         private static TreeNode[] GetSubNodes(string[] paths, int parent)
         {
             // The last path, or one whose next path does not share its prefix, has no children.
-            if (parent > paths.Length - 2 || !paths[parent + 1].StartsWith(paths[parent]))
+            if (parent > paths.Length - 2 || !paths[parent + 1].StartsWith(paths[parent] + ":"))
             {
                 return new TreeNode[0];
             }
@@ -61,8 +61,13 @@ namespace ValbeVio.MainGUI.Configuration
             // Children must follow their parent directly in registration order. The scan stops at
             // the first path that does not start with the parent's path, so for "Display",
             // "Display:Colors", "Camera", Display gets one child and Camera none.
-            while (num < paths.Length && paths[num].StartsWith(paths[parent]))
+            while (num < paths.Length && paths[num].StartsWith(paths[parent] + ":"))
             {
+                if (paths[num].IndexOf(':', paths[parent].Length + 1) != -1)
+                {
+                    num++;
+                    continue;
+                }
                 string[] strArrays = paths[num].Split(new char[] { ':' });
                 // Only the text after the last ':' is shown, trimmed, so "Display: Colors" is
                 // labelled "Colors".
