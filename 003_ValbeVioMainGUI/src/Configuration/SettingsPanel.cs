@@ -241,6 +241,8 @@ namespace ValbeVio.MainGUI.Configuration
 		{
 			// All keys are written between BeginUpdate and EndUpdate, so they apply as one batch.
 			ConfigurationManager.Instance.BeginUpdate();
+			try
+			{
 			foreach (ConfigKey key in changes)
 			{
 				Control c = controls[key];
@@ -303,7 +305,7 @@ namespace ValbeVio.MainGUI.Configuration
 							{
 								if (t.IsEnum)
 									// Catch any state mismatches => index, const ptr, etc.
-									val = Enum.ToObject(t, ((TrackBar)subc).Value);
+									val = Enum.GetValues(t).GetValue(((TrackBar)subc).Value);
 								else if (subc.Tag is IConvertible)
 									val = Convert.ChangeType(((TrackBar)subc).Value, t);
 							}
@@ -365,7 +367,11 @@ namespace ValbeVio.MainGUI.Configuration
                     ConfigurationManager.Instance.Apply (key, val);
                 }
 			}
-			ConfigurationManager.Instance.EndUpdate();
+			}
+			finally
+			{
+				ConfigurationManager.Instance.EndUpdate();
+			}
 			// The change list is cleared, so a second Apply without further edits writes nothing.
 			changes.Clear();
 		}
