@@ -144,14 +144,16 @@ namespace ValbeVio.MainGUI.Controls
             // rectangle.
             this.editBox.Size = new Size(rect.Width, rect.Height - delta);
             this.editBox.Show();
-            // Each edit adds the box again and attaches the handlers below again, so they pile up
-            // and fire more than once per key or focus loss.
+            // Each edit adds the box again; the handlers below are detached before being attached,
+            // so each fires once per key or focus loss.
             this.Controls.AddRange(new Control[] { this.editBox });
             this.editBox.Text = itemText;
 
             // Set focus
             this.editBox.Focus();
             this.editBox.SelectAll();
+            this.editBox.KeyPress -= new KeyPressEventHandler(EditOver);
+            this.editBox.LostFocus -= new EventHandler(FocusOver);
             this.editBox.KeyPress += new KeyPressEventHandler(EditOver);
             this.editBox.LostFocus += new EventHandler(FocusOver);
         }
