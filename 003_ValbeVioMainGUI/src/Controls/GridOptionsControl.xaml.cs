@@ -38,6 +38,7 @@ namespace ValbeVio.MainGUI.Controls
 
         public void Init()
         {
+            Unhook();
             // Colour and name columns are read-only; colour is set through the picker started in
             // BeginningEdit.
             DataGrid.Columns[1].IsReadOnly = true;
@@ -52,12 +53,15 @@ namespace ValbeVio.MainGUI.Controls
 
                 // Needs UpdateCurrentPlot to have set currentPlot; for an unmatched chart type it
                 // keeps its previous value or stays null.
-                this.EnableLegend.IsChecked = currentPlot.Chart.Legend.Enabled;
-
-                ClearGridData();
-                foreach (Series series in currentPlot.Chart.Series)
+                if (currentPlot != null)
                 {
-                    BindDataToGrid(series);
+                    this.EnableLegend.IsChecked = currentPlot.Chart.Legend.Enabled;
+
+                    ClearGridData();
+                    foreach (Series series in currentPlot.Chart.Series)
+                    {
+                        BindDataToGrid(series);
+                    }
                 }
             }
 
@@ -79,7 +83,10 @@ namespace ValbeVio.MainGUI.Controls
         {
             DataGrid.CurrentCellChanged -= DataGrid_CurrentCellChanged;
             DataGrid.BeginningEdit -= DataGrid_BeginningEdit;
-            colorPicker.ColorSelected -= colorPicker_ColorSelected;
+            if (colorPicker != null)
+            {
+                colorPicker.ColorSelected -= colorPicker_ColorSelected;
+            }
             EnableLegend.Checked -= EnableLegend_Check;
             EnableLegend.Unchecked -= EnableLegend_Check;
         }
