@@ -675,7 +675,7 @@ namespace ValbeVio.MainGUI.Controls
 			// the name. For example, 12 files and a count of 3 give 4 files per image, and image n
 			// takes files 4n to 4n+3.
 			int filesPerImage = fileCount / count;
-			if (filesPerImage * count == fileCount)
+			if ((filesPerImage > 0) && (filesPerImage * count == fileCount))
 				if ((namesTextBox.Text == origName) || (namesTextBox.Text == ""))
 				{
 					string[] names = new string[count];
