@@ -661,7 +661,7 @@ namespace ValbeVio.MainGUI.Controls
                     channelListView.Items.Add(item);
                     item.Selected = true;
 
-                    AddNewImageColumn(paths, "Channel" + channelCnt);
+                    AddNewImageColumn(validImages, "Channel" + channelCnt);
                     ++channelCnt;
 
                     if (skipped > 0)
@@ -718,7 +718,7 @@ namespace ValbeVio.MainGUI.Controls
                     channelListView.Items.Add(item);
                     item.Selected = true;
 
-                    AddNewImageColumn(paths, "Channel" + channelCnt);
+                    AddNewImageColumn((string[])imgLists[imgLists.Count - 1], "Channel" + channelCnt);
                     ++channelCnt;
 
                     if (skipped > 0)
@@ -788,6 +788,8 @@ namespace ValbeVio.MainGUI.Controls
                 if (paths != null && paths.Length > 0)
                 {
                     Array.Sort(paths, new MyCaseInsensitiveComparer());
+                    paths = Array.FindAll(paths, ImageFormatUtil.IsKnownExtension);
+                    if (paths.Length == 0) return;
 
                     int channelIndex = channelItem.Index;
 
@@ -849,6 +851,10 @@ namespace ValbeVio.MainGUI.Controls
             {
                 string path = file.DirectoryName + "\\" + file.Name;
 
+                if (!ImageFormatUtil.IsKnownExtension(path))
+                {
+                    continue;
+                }
                 paths.Add(path);
             }
 
