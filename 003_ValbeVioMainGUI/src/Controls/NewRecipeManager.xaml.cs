@@ -755,10 +755,9 @@ namespace ValbeVio.MainGUI.Controls
                         {
                             MessageBox.Show(string.Format("{0} is not a valid recipe file.", fileName), "Error loading file");
                             File.Delete(path);
-                            // An invalid file stops the whole import: files later in the selection
-                            // are not processed, and recipes already accepted are neither added
-                            // nor loaded.
-                            return;
+                            // An invalid file is skipped; files later in the selection are still
+                            // processed.
+                            continue;
                         }
                         RecipeTreeViewItem item = new RecipeTreeViewItem(recipe, path);
                         if (CheckRecipeLoadedStatus(path, item))
@@ -795,8 +794,11 @@ namespace ValbeVio.MainGUI.Controls
 
         private void exportButton_Click(object sender, RoutedEventArgs e)
         {
-            // These reads happen before the null check on SelectedItem, so they require a
-            // selection.
+            if (allRecipeTreeView.SelectedItem == null)
+            {
+                return;
+            }
+            // These reads require a selection.
             var previousGeneratedType = this.GetSelectedModel().GeneratedType == RecipeGeneratedType.FactoryRecipe;
             var previousStaticPath = this.GetSelectedModel().StaticLoadedPath;
             if (allRecipeTreeView.SelectedItem != null)
@@ -1251,6 +1253,10 @@ namespace ValbeVio.MainGUI.Controls
         private void reloadButton_Click(object sender, RoutedEventArgs e)
         {
             RecipeTreeViewItem model = (RecipeTreeViewItem)allRecipeTreeView.SelectedItem;
+            if (model == null)
+            {
+                return;
+            }
             reloadRecipe(model);
         }
 
@@ -1388,7 +1394,10 @@ namespace ValbeVio.MainGUI.Controls
             //The name was the same as the editing state started.
             if (strNewName == tempRecipeName)
             {
-                OverwriteRecipe(textBox, recipe, strNewName, recipe);
+                if (OverwriteRecipe(textBox, recipe, strNewName, recipe) == false)
+                {
+                    return;
+                }
             }
             else
             {
@@ -1548,6 +1557,7 @@ namespace ValbeVio.MainGUI.Controls
                     // Escape toggles editing (always off here, since the box is visible) and
                     // restores the name from before the edit.
                     textBox.Text = tempRecipeName;
+                    inRenamingState = false;
                     ChangeEditingState(model);
                     model.RecipeName = tempRecipeName;
                     model.RefreshProperties();
@@ -1653,6 +1663,10 @@ namespace ValbeVio.MainGUI.Controls
 
         private void PropertiesButton_Click(object sender, RoutedEventArgs e)
         {
+            if (GetSelectedModel() == null)
+            {
+                return;
+            }
             var model = new ViewModels.RecipeProperties.RecipePropertyListViewModel(GetSelectedModel().RecipeModel);
             Window w = new Window
             {
