@@ -144,7 +144,7 @@ namespace ValbeVio.MainGUI.Controls
             }
             else if (this.m != null)
             {
-                if (o.m == null)
+                if (o.m == null || o.slotName != null)
                 {
                     if (o.slotName != null)
                         return -1;
