@@ -98,10 +98,10 @@ namespace ValbeVio.MainGUI.Controls
 			resolved = false;
 			if (c != null)
 			{
-				// WPF controls are measured from their screen position and their full Width and
-				// Height.
+				// WPF controls are measured from their screen position and their rendered
+				// ActualWidth and ActualHeight.
 				Point p = c.PointToScreen(new Point(0, 0));
-				res = new Rectangle((int)p.X, (int)p.Y, (int)c.Width, (int)c.Height);
+				res = new Rectangle((int)p.X, (int)p.Y, (int)c.ActualWidth, (int)c.ActualHeight);
 				resolved = true;
 			}
 			else if (wfc != null && !wfc.IsDisposed)
