@@ -76,7 +76,7 @@ namespace ValbeVio.MainGUI.Controls.RecipeManager
 		{
 			string result = this.text.Text;
             if (result.EndsWith("\r\n"))
-                result = result.Remove(result.Length - 3);
+                result = result.Remove(result.Length - 2);
 
 			return result;
 		}
