@@ -280,10 +280,13 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
         /// </summary>
         private void contactDataGrid_RowsAdded(object sender, DataGridViewRowsAddedEventArgs e)
         {
-            System.Drawing.Color cellColor = ((ContactBinding)contactDataGrid.Rows[e.RowIndex].DataBoundItem).GetColor();
+            for (int r = e.RowIndex; r < e.RowIndex + e.RowCount; r++)
+            {
+                System.Drawing.Color cellColor = ((ContactBinding)contactDataGrid.Rows[r].DataBoundItem).GetColor();
 
-            contactDataGrid[colorColumnIndex, e.RowIndex].Style.BackColor = cellColor;
-            contactDataGrid[colorColumnIndex, e.RowIndex].Style.SelectionBackColor = cellColor;
+                contactDataGrid[colorColumnIndex, r].Style.BackColor = cellColor;
+                contactDataGrid[colorColumnIndex, r].Style.SelectionBackColor = cellColor;
+            }
             groupBox.Text = "Contact Rendering Settings: " + contactDataGrid.Rows.Count + " contacts";
         }
 
@@ -297,10 +300,10 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
             currManager.SuspendBinding();
             if (applyToAllTRadio.Checked)
             {
-                // The scroll bar runs 0..109 and the value is divided by Maximum, so 65 maps to
-                // 65/109 ≈ 0.60 in the renderer, while the row keeps the raw 65. With LargeChange
-                // at its default of 10, user scrolling tops out at 100, which gives about 0.92.
-                float value = ((float)e.NewValue - transSlider.Minimum) / (transSlider.Maximum);
+                // The scroll bar runs 0..109, but with LargeChange at its default of 10 user
+                // scrolling tops out at 100, so the value is divided by that reachable range:
+                // 65 maps to 0.65 in the renderer, while the row keeps the raw 65.
+                float value = ((float)e.NewValue - transSlider.Minimum) / (transSlider.Maximum - transSlider.LargeChange + 1 - transSlider.Minimum);
                 settings.Opacity = value;
                 // DontEditShow is held only around this update, so the renderer applies opacity
                 // without touching visibility.
@@ -316,9 +319,9 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
             {
                 for (int i = 0; i < contactDataGrid.SelectedRows.Count; i++)
                 {
-                    // Same mapping as the all-T branch: the renderer gets NewValue over Maximum,
-                    // so 65 becomes about 0.60, and the row stores the raw NewValue.
-                    float value = ((float)e.NewValue - transSlider.Minimum) / (transSlider.Maximum);
+                    // Same mapping as the all-T branch: the renderer gets NewValue over the
+                    // reachable range, so 65 becomes 0.65, and the row stores the raw NewValue.
+                    float value = ((float)e.NewValue - transSlider.Minimum) / (transSlider.Maximum - transSlider.LargeChange + 1 - transSlider.Minimum);
                     ContactBinding current = ((ContactBinding)contactDataGrid.SelectedRows[i].DataBoundItem);
 
                     frame.Viewer.VolumeRenderer.SetOpacityForMask(value, current.GetContact().ID.ToString(), current.GetContact().T);
@@ -351,7 +354,7 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
                     {
                         if (contactDataGrid.Rows[i].Cells[j].ColumnIndex == colorColumnIndex)
                         {
-                            contactDataGrid.Rows[i].Cells[j].Style.BackColor = System.Drawing.Color.FromName(((ContactBinding)contactDataGrid.Rows[i].DataBoundItem).Color);
+                            contactDataGrid.Rows[i].Cells[j].Style.BackColor = ((ContactBinding)contactDataGrid.Rows[i].DataBoundItem).GetColor();
                         }
                         else
                         {
@@ -373,7 +376,7 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
                     {
                         if (contactDataGrid.SelectedRows[i].Cells[j].ColumnIndex == colorColumnIndex)
                         {
-                            contactDataGrid.SelectedRows[i].Cells[j].Style.BackColor = System.Drawing.Color.FromName(((ContactBinding)contactDataGrid.SelectedRows[i].DataBoundItem).Color);
+                            contactDataGrid.SelectedRows[i].Cells[j].Style.BackColor = ((ContactBinding)contactDataGrid.SelectedRows[i].DataBoundItem).GetColor();
                         }
                         else
                         {

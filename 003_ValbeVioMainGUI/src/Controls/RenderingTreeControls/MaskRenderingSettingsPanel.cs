@@ -370,9 +370,10 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
 		
 		public void DoAllTOpacityChange(int newOpacity)
 		{
-			// This maps the slider position to a 0..1 range by dividing by Maximum. For example,
-			// with Minimum 0 and Maximum 109, a value of 65 gives 65/109, about 0.596.
-			settings.Opacity = (float)(newOpacity - transSlider.Minimum) / (float)transSlider.Maximum;
+			// This maps the slider position to a 0..1 range by dividing by the reachable range
+			// (Maximum - LargeChange + 1). For example, with Minimum 0, Maximum 109 and LargeChange
+			// 10, a value of 65 gives 65/100.
+			settings.Opacity = (float)(newOpacity - transSlider.Minimum) / (float)(transSlider.Maximum - transSlider.LargeChange + 1 - transSlider.Minimum);
 			// DontEditShow is raised only around the global update, so that only opacity changes
 			// and the show state is left alone.
 			settings.DontEditShow = true;
@@ -402,7 +403,7 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
 				{
 					// This uses the same mapping as DoAllTOpacityChange. The result is applied per
 					// mask ID for the current tFrame only.
-					float opacity = (float)(newValue - transSlider.Minimum) / (float)transSlider.Maximum;
+					float opacity = (float)(newValue - transSlider.Minimum) / (float)(transSlider.Maximum - transSlider.LargeChange + 1 - transSlider.Minimum);
 					frame.Viewer.VolumeRenderer.SetOpacityForMask(opacity, ((VolumeObjectBinding)volumeDataGrid.SelectedRows[i].DataBoundItem).GetVolume().ID.ToString(), tFrame);
 					((VolumeObjectBinding)volumeDataGrid.SelectedRows[i].DataBoundItem).Opacity = newValue;
 				}
@@ -517,7 +518,7 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
 						// Only the colour cell keeps the mask colour; the other cells go white to
 						// mark the row as shown.
 						System.Drawing.Color c = (volumeDataGrid.Rows[i].Cells[j].ColumnIndex == colorColumnIndex) ?
-							System.Drawing.Color.FromName(((VolumeObjectBinding)volumeDataGrid.Rows[i].DataBoundItem).Color) :
+							((VolumeObjectBinding)volumeDataGrid.Rows[i].DataBoundItem).GetColor() :
 							System.Drawing.Color.White;
 						volumeDataGrid.Rows[i].Cells[j].Style.BackColor = c;
 					}
@@ -533,7 +534,7 @@ namespace ValbeVio.MainGUI.Controls.RenderingTreeControls
 					for(int j = 0; j < volumeDataGrid.SelectedRows[i].Cells.Count; ++j)
 					{
 						System.Drawing.Color c = (volumeDataGrid.SelectedRows[i].Cells[j].ColumnIndex == colorColumnIndex) ?
-							System.Drawing.Color.FromName(((VolumeObjectBinding)volumeDataGrid.SelectedRows[i].DataBoundItem).Color) :
+							((VolumeObjectBinding)volumeDataGrid.SelectedRows[i].DataBoundItem).GetColor() :
 							System.Drawing.Color.White;
 						volumeDataGrid.SelectedRows[i].Cells[j].Style.BackColor = c;
 					}
