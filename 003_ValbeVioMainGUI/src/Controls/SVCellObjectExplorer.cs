@@ -499,7 +499,7 @@ namespace ValbeVio.MainGUI.Controls
             }
             if (others.Count > 0)
             {
-                this.templatesTreeView.SelectedObjects = others.ToArray();
+                this.othersTreeView.SelectedObjects = others.ToArray();
             }
         }
 
