@@ -317,7 +317,7 @@ namespace ValbeVio.MainGUI.Controls
             for (int i = 0; i < theControls.Length; i++)
             {
                 bool controlFound = false;
-                for(int j=0; j<_availableControls.Length;j++)
+                for(int j=0; j<controlCount;j++)
                 {
                     if (_availableControls[j].Equals(theControls[i]))
                     {
@@ -373,10 +373,10 @@ namespace ValbeVio.MainGUI.Controls
             // New controls are appended after the existing ones, so earlier indices and
             // activeControlIndex stay valid.
             Control[] old = _availableControls;
-            _availableControls = new Control[old.Length + cCount];
+            _availableControls = new Control[controlCount + cCount];
 
             int j1 = 0;
-            for (; j1 < old.Length; j1++)
+            for (; j1 < controlCount; j1++)
             {
                 _availableControls[j1] = old[j1];
             }
@@ -387,7 +387,7 @@ namespace ValbeVio.MainGUI.Controls
                 j1++;
             }
 
-            controlCount = old.Length + cCount;
+            controlCount = controlCount + cCount;
 
             // Switches to the first control passed in, even if it was already present and
             // therefore skipped.
@@ -485,7 +485,7 @@ namespace ValbeVio.MainGUI.Controls
             
             // Re-selecting the current control only re-checks its button, because WPF clicks turn
             // a checked ToggleButton off; no event is raised.
-            if(ControlCount == 1 || controlIndex == activeControlIndex)
+            if(activeControl != null && (ControlCount == 1 || controlIndex == activeControlIndex))
             {
                 ToggleButton btn = (controller.iconsPanel.Children.Count > activeControlIndex) ? controller.iconsPanel.Children[ActiveControlIndex] as ToggleButton : null;
                 if (btn != null)
