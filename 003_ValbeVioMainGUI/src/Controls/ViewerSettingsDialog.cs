@@ -98,6 +98,9 @@ Toolbar Icon: [[File:Icon_Rendering.png]]",
 
         private bool isDisposing;
 
+        // The frame whose guide this dialog joined in the constructor.
+        private RecognitionFrame guideFrame;
+
         private bool ignoreTreeSelection;
 
         private System.Windows.Forms.ColorDialog colorDialog1;
@@ -176,6 +179,7 @@ Toolbar Icon: [[File:Icon_Rendering.png]]",
             
             // the cursor
 			activeForm.Viewer.Guide.Add(this, SyncPriority.BEFORE_MOST);
+			this.guideFrame = activeForm;
 
 			Msg.Info("Viewer Settings Dialog fully initialized.");
 
@@ -561,6 +565,13 @@ Toolbar Icon: [[File:Icon_Rendering.png]]",
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing && guideFrame != null)
+            {
+                guideFrame.Viewer.Guide.Remove(this);
+                guideFrame = null;
+                isDisposing = true;
+                this.guide = null;
             }
             base.Dispose(disposing);
         }
