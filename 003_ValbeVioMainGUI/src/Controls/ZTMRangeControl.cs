@@ -447,6 +447,7 @@ namespace ValbeVio.MainGUI.Controls {
                     applyAllCheckBox.Checked = true;
                 }
                 else {
+                    applyAllCheckBox.Checked = false;
                     SetZ(value.Z);
                     SetT(value.T);
                     SetM(value.M);
