@@ -74,7 +74,8 @@ namespace ValbeVio.MainGUI
             // Messages that arrive before the main form exists are dropped rather than queued.
             if (MainForm.Instance == null) return;
 
-            argQueue.Add(e);
+            lock (argQueue)
+                argQueue.Add(e);
 
             // We assume there is only one DialogHandler.
             if (MainForm.Instance.InvokeRequired)
@@ -104,20 +105,26 @@ namespace ValbeVio.MainGUI
             // The timer is stopped first so that the modal box below cannot trigger a second
             // display.
             timer.Stop();
-            if (argQueue.Count == 0) return;
+            List<DialogMessageArgs> queued;
+            lock (argQueue)
+            {
+                queued = new List<DialogMessageArgs>(argQueue);
+                argQueue.Clear();
+            }
+            if (queued.Count == 0) return;
             Dictionary<Level, List<string>> dialogEvents = new Dictionary<Level, List<string>>();
             StringBuilder messageToDisplayNext = new StringBuilder();
 
-            string title = String.Format("{0} {1}", argQueue[0].MessageSource, Enum.GetName(typeof(Level), argQueue[0].Level));
+            string title = String.Format("{0} {1}", queued[0].MessageSource, Enum.GetName(typeof(Level), queued[0].Level));
             // With more than one queued message, the title is always "Warnings", even if some
             // messages are errors.
-            if (argQueue.Count > 1) title = "Warnings";
+            if (queued.Count > 1) title = "Warnings";
 
-            for (int ii = 0; ii < argQueue.Count; ii++)
+            for (int ii = 0; ii < queued.Count; ii++)
             {
-                if (!dialogEvents.ContainsKey(argQueue[ii].Level))
-                    dialogEvents.Add(argQueue[ii].Level, new List<string>());
-                dialogEvents[argQueue[ii].Level].Add(argQueue[ii].Message);
+                if (!dialogEvents.ContainsKey(queued[ii].Level))
+                    dialogEvents.Add(queued[ii].Level, new List<string>());
+                dialogEvents[queued[ii].Level].Add(queued[ii].Message);
             }
 
             // Groups are listed in Level declaration order, whatever order the messages arrived
@@ -134,9 +141,8 @@ namespace ValbeVio.MainGUI
 
             MessageBoxIcon icon = dialogEvents.ContainsKey(Level.Error) ? MessageBoxIcon.Error : MessageBoxIcon.Exclamation;
             MainForm.ShowMessageBox(messageToDisplayNext.ToString(), title, MessageBoxButtons.OK, icon, MessageBoxDefaultButton.Button1);
-            // The queue is cleared only after the box closes; a message added in the meantime is
-            // lost without being shown.
-            argQueue.Clear();
+            // The queue was emptied before the box opened; a message added in the meantime stays
+            // queued for a later display.
         }
 
         public static bool DialogEventsEnabled = true;
