@@ -18,17 +18,17 @@ namespace ValbeVio.MainGUI.DotNetBar {
         /// </summary>
         /// <value>The control this panel is hosting.</value>
         public Control HostedControl {
-            // Setting a new control adds it without removing the previous one, so a replaced
-            // control stays in Controls; only setting null removes the current one.
+            // Setting a new control or null removes the previous one from Controls.
             get { return hostedControl; }
             set {
                 // A non-null control is docked to fill before being added, so it takes the whole
                 // content area under the title bar.
+                if (hostedControl != value && Controls.Contains(hostedControl)) {
+                    Controls.Remove(hostedControl);
+                }
                 if (value != null) {
                     value.Dock = DockStyle.Fill;
                     Controls.Add(value);
-                } else if (Controls.Contains(hostedControl)) {
-                    Controls.Remove(hostedControl);
                 }
                 hostedControl = value;
             }
