@@ -316,9 +316,10 @@ namespace ValbeVio.MainGUI.DotNetBar
             NavigationPanePanel navPanel = null;
             foreach (System.Windows.Forms.Control control in mainPanel.Controls)
             {
-                navPanel = control as NavigationPanePanel;
-                if (navPanel != null && navPanel.ParentItem == rootBaseItem)
+                NavigationPanePanel candidate = control as NavigationPanePanel;
+                if (candidate != null && candidate.ParentItem == rootBaseItem)
                 {
+                    navPanel = candidate;
                     break;
                 }
             }
@@ -329,8 +330,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             }
 
             // A click reaches the host only for a leaf item or for a root that has no children;
-            // clicking a root that owns sub-items merely re-raises its own click below and leaves
-            // the pane on the function list.
+            // clicking a root that owns sub-items leaves the pane on the function list.
             if (baseItem != rootBaseItem || rootBaseItem.SubItems.Count == 0)
             {
                 // Host subscribers run before the pane switches to the parameter page, so a
@@ -343,7 +343,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                 lastSelectedItem[rootBaseItem] = baseItem;
             }
 
-            if (rootBaseItem != null)
+            if (baseItem != rootBaseItem)
                 rootBaseItem.RaiseClick();
         }
         protected override void Dispose(bool disposing)
