@@ -373,10 +373,11 @@ namespace ValbeVio.MainGUI.DotNetBar
 				return;
 			}
 
-			// Cleanup is reached from both accept and Escape, and LostFocus can follow either; the
-			// guard on IsDisposed and on the tab still belonging to this strip makes a second call
-			// a no-op.
+			// Cleanup is reached from both accept and Escape, and LostFocus is detached before the
+			// box is removed; the guard on IsDisposed and on the tab still belonging to this strip
+			// makes a second call a no-op.
 			renamingTabItem = null;
+			nameBox.LostFocus -= nameLabel_LostFocus;
 			Parent.Controls.Remove(nameBox);
 			MainForm.Instance.MouseClick -= Parent_MouseClick;
 
