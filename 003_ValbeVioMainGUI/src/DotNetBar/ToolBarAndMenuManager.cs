@@ -56,6 +56,7 @@ namespace ValbeVio.MainGUI.DotNetBar
         private const char ITEM_NAME_FLAG_DELIMETER = ':';
         private List<BaseItem> defaultMenus = new List<BaseItem>();
         private Dictionary<string, BaseItem> savedMenus = new Dictionary<string, BaseItem>();
+        private Dictionary<string, int> defaultSubItemCounts = new Dictionary<string, int>();
         private ModuleManager moduleManager;
         private DotNetBarManager mainBarManager;
         private Bar mainMenuBar;
@@ -190,6 +191,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             {
                 this.defaultMenus.Add(baseItem);
                 this.savedMenus[baseItem.Name] = baseItem;
+                this.defaultSubItemCounts[baseItem.Name] = baseItem.SubItems.Count;
             }
             // 500 ms per tick, so a flashing button completes one highlight on/off cycle each
             // second.
@@ -296,10 +298,9 @@ namespace ValbeVio.MainGUI.DotNetBar
                             string name = "Enable" + baseItemName;
                             foreach (string typeString in dnbItemNameData.DataTypes)
                             {
-                                // Type.GetType resolves only assembly-qualified names, or names in
-                                // the calling or core assembly. If it returns null, GetOwner is
-                                // called with null.
-                                ISVModule owner = ObjectManager.Instance.GetOwner(Type.GetType(typeString));
+                                // The type is resolved the same way as on the click path. If it
+                                // cannot be found, GetOwner is called with null.
+                                ISVModule owner = ObjectManager.Instance.GetOwner(TypeUtil.FindType(typeString, false));
                                 if (owner == null)
                                     ToolBarAndMenuManager.Msg.Debug("Unable to find owner module of {0} type.", new object[1]
                                     {
@@ -438,9 +439,12 @@ namespace ValbeVio.MainGUI.DotNetBar
             if (baseItem == null)
                 return false;
             int index;
-            // Everything from the first BeginGroup subitem onward is removed. If the default menu
-            // itself contains a group separator, its own items after it are removed too.
-            for (index = 0; index < baseItem.SubItems.Count && !baseItem.SubItems[index].BeginGroup; ++index)
+            int defaultCount;
+            if (!this.defaultSubItemCounts.TryGetValue(baseItem.Name, out defaultCount))
+                defaultCount = 0;
+            // Everything from the first BeginGroup subitem past the menu's default items onward is
+            // removed, so the default menu's own group separators are kept.
+            for (index = defaultCount; index < baseItem.SubItems.Count && !baseItem.SubItems[index].BeginGroup; ++index)
                 ;
             while (baseItem.SubItems.Count > index)
                 baseItem.SubItems.RemoveAt(index);
@@ -489,11 +493,11 @@ namespace ValbeVio.MainGUI.DotNetBar
             for (int index = 0; index < strArray.Length; ++index)
             {
                 string str = strArray[index].ToLower();
-                if (index != 0 && str.Equals(modifier))
+                if (index != 0 && (str.Equals(modifier) || str.StartsWith(modifier + ":")))
                 {
                     // The returned data includes the modifier word itself as element 0, because
-                    // the whole matched part is split. A part is only matched when its whole text
-                    // equals the modifier, so a modifier carrying ":"-data never matches.
+                    // the whole matched part is split. A part matches when its text equals the
+                    // modifier or is the modifier followed by ":"-data.
                     data = strArray[index].Split(new char[1] { ':' });
                     return true;
                 }
@@ -635,11 +639,10 @@ namespace ValbeVio.MainGUI.DotNetBar
         public string GetItemOptionGroup(ButtonItem item)
         {
             string[] data = (string[])null;
-            // GetItemModifierData only matches a part that is exactly "optiongroup", so data[0] is
-            // that word itself.
+            // data[0] is the modifier word itself; the group name, when present, follows it.
             if (!this.GetItemModifierData(item.Name, "OptionGroup", out data) || ArrayUtil.IsNullOrEmpty((Array)data))
                 return (string)null;
-            return data[0];
+            return data.Length > 1 ? data[1] : data[0];
         }
 
         public bool IsIgnoreItem(BaseItem item)
