@@ -84,8 +84,11 @@ namespace ValbeVio.MainGUI.Examination.Magnifier
             if (dgv == null)
                 return;
 
-            // The value at the entered cell is shown as text, so the cell must hold a value.
-            MainForm.Instance.RightStatusPanel.Text = dgv[e.ColumnIndex, e.RowIndex].Value.ToString();
+            if (e.RowIndex < 0 || e.ColumnIndex < 0)
+                return;
+
+            // The value at the entered cell is shown as text; a cell without a value shows empty text.
+            MainForm.Instance.RightStatusPanel.Text = Convert.ToString(dgv[e.ColumnIndex, e.RowIndex].Value);
         }
         static void PixelGrid_CellMouseLeave(object sender, DataGridViewCellEventArgs e)
         {
