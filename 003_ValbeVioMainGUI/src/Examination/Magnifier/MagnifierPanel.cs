@@ -44,6 +44,7 @@ namespace ValbeVio.MainGUI.Examination.Magnifier {
 			}
 			pixelGrid.MouseMove += pixelGrid_MouseMove;
 			pixelGrid.MouseClick += pixelGrid_MouseClick;
+			pixelGrid.DoubleClick += pixelGrid_DoubleClick;
 			// Drawing goes to a Graphics held for the life of the control, not through Paint, so
 			// drawn content is not redrawn after an invalidate.
 			graphics = this.CreateGraphics();
