@@ -460,11 +460,11 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public bool ExcludeZero
         {
-            get { return this.excludeZeroCheckBox.Checked; }
+            get { return !this.excludeZeroCheckBox.Checked; }
             set
             {
-                if(value != this.excludeZeroCheckBox.Checked)
-                    this.excludeZeroCheckBox.Checked = value;
+                if(value == this.excludeZeroCheckBox.Checked)
+                    this.excludeZeroCheckBox.Checked = !value;
             }
         }
         [Browsable(false)]
@@ -563,13 +563,16 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
             }
             set 
             {
-                // Null is ignored. The boxes are set by index, bypassing the property setters'
-                // checks.
+                // Null is ignored. The mode box is set by index; type and scale go through the
+                // property setters, and in Projection mode the projection units box is set.
                 if(value == null)
                     return;
                 this.modeBox.SelectedIndex = (int)value.ThresholdMode;
-                this.offsetBox.SelectedIndex = (int)value.ThresholdType;
-                this.unitsBox.SelectedIndex = (int)value.ThresholdScale;                    
+                this.ThresholdType = value.ThresholdType;
+                if (value.ThresholdMode == ThresholdMode.Projection)
+                    this.projectionUnitsBox.SelectedIndex = value.ThresholdScale == ThresholdScale.Absolute ? 0 : 1;
+                else
+                    this.ThresholdScale = value.ThresholdScale;
                 // The range must be set before SetRange, so that the bar limits already fit the
                 // incoming thresholds.
                 this.IntensityRange = value.IntensityRange;
