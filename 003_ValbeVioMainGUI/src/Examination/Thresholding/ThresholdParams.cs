@@ -660,6 +660,11 @@ namespace ValbeVio.MainGUI.Examination.Thresholding {
 		/// </summary>
 		[OnDeserializing]
 		private void OnDeserializing(StreamingContext context) {
+			this.thresholdType = ValbeVio.MainGUI.Examination.Thresholding.ThresholdType.BimodalOffset;
+			this.adaptiveKernelSize = ThresholdParams.DefaultAdaptiveKernelSize;
+			this.homotopicKernelSize = ThresholdParams.DefaultHomotopicKernelSize;
+			this.protectLower = true;
+
 			if (LowerThresholdLimit == 0 && UpperThresholdLimit == 0) {
 				LowerThresholdLimit = -1;
 				UpperThresholdLimit = -1;
