@@ -197,7 +197,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 			if (pixels == null || pixels.Length == 0)
 				return false;
 
-			if (rois == null || rois.Count == 0)
+			if (rois != null && rois.Count == 0)
 				return false;
 
 			Image buffer = null;
@@ -340,7 +340,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 
 			var locker = dst.LockBits(new Rectangle(x, y, roi.Width, roi.Height), ImageLockMode.WriteOnly, dst.PixelFormat);
 			int dstStride = Math.Abs(locker.Stride)/4;
-		    var pDst = (int*)locker.Scan0.ToPointer() + (y*dstStride + x);
+		    var pDst = (int*)locker.Scan0.ToPointer();
 
 			Image.BatchRwScope batchScope = null;
 
@@ -486,8 +486,8 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 				fixed (byte* pDst = dstPixels)
 				{
 					// For 16-bit targets this byte offset is cast to a ushort pointer, so roi.X is
-					// counted in bytes, not pixels.
-					int i = roi.Y*dstRowStride + roi.X;
+					// scaled by the bytes per pixel.
+					int i = roi.Y*dstRowStride + roi.X*dstStride;
 
 					if (dstStride == 1)
 					{
