@@ -287,7 +287,7 @@ namespace ValbeVio.MainGUI
 
 					if (deleteObj)
 					{
-						var primaryObjects = new HashSet<Feature>(field.GetPrimaryObjects(recipeParams, true));
+						var primaryObjects = new HashSet<Feature>((IEnumerable<Feature>)field.GetPrimaryObjects(recipeParams, true) ?? Enumerable.Empty<Feature>());
 						// Only features of type Object are kept, so other feature kinds returned
 						// for the range stay in place.
 						primaryObjects.RemoveWhere(obj => obj.Type != FeatureType.Object);
