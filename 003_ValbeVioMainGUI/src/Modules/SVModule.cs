@@ -958,6 +958,7 @@ namespace ValbeVio.MainGUI.Modules
 			// Each field is applied on its own with the same CancelEventArgs, so a cancel from any
 			// field's before or after step stops all remaining fields; fields already applied are
 			// not undone.
+			var presetRange = recipe.Tags["Recipe Apply Range"] as ZTRange;
 			foreach (Field field in inputs)
 			{
 				NotifyBeforeApplyRecipeToField(recipe, field, cea);
@@ -967,10 +968,9 @@ namespace ValbeVio.MainGUI.Modules
 					return;
 				}
 				DateTime start = DateTime.Now;
-				// A range already stored under "Recipe Apply Range" is reused for every field;
-				// only the first field without one fixes it, and later fields in the same call
-				// keep that first field's range.
-				var applyRange = recipe.Tags["Recipe Apply Range"] as ZTRange;
+				// A range already stored under "Recipe Apply Range" before the call is reused for
+				// every field; without one, each field gets its own range for its own apply.
+				var applyRange = presetRange;
 				if (applyRange == null)
 				{
 					applyRange = ZTRange.GetRange(field);
@@ -981,6 +981,10 @@ namespace ValbeVio.MainGUI.Modules
 					asyncMode, jobController, cea);
 				Msg.Timing("Recipe {0} processing time = {1}", recipe.Name, PrettyPrinter.FormatTimeSpanInMilliseconds(DateTime.Now.Subtract(start).Ticks));
 				NotifyAfterApplyRecipeToField(recipe, field, cea);
+				if (presetRange == null)
+				{
+					recipe.Tags["Recipe Apply Range"] = null;
+				}
 				if (cea.Cancel)
 				{
 					Msg.Info("Recipe {0} cancelled.", recipe.Name);
