@@ -1327,7 +1327,9 @@ namespace ValbeVio.MainGUI {
 
 			if (GlobalInfo.ProductConfiguration != ProductConfig.CellQuant && MainForm.Instance.SVCellObjectExplorer.ActiveTreeView.IsHandleCreated) {
 				MainForm.Instance.SVCellObjectExplorer.ActiveTreeView.Invoke(new TreeSwap(treeSwapFunction), new object[] { tabForTree });
-				MainForm.Instance.SVCellObjectExplorer.SelectedObjects = models.ToArray();
+				mainThreadInvoker.Invoke((Action)(() => {
+					MainForm.Instance.SVCellObjectExplorer.SelectedObjects = models.ToArray();
+				}));
 			}
 
 			worker.Models = models.ToArray();
@@ -1461,7 +1463,7 @@ namespace ValbeVio.MainGUI {
 
 							// Check if the data loaded doesn't have calibration
 							if (!IsFieldCalibrated(target) && MainForm.Instance.AllowVisible)
-								OpenCalibrationDialog(target);
+								MainForm.Instance.Invoke((Action<Field>)OpenCalibrationDialog, target);
 
 							return true;
 						}
