@@ -48,6 +48,7 @@ namespace ValbeVio.MainGUI.Plots {
             Editor = GlobalOperations.CreateContentWindow(editor, "Cylinder Plot - Options");
             // Closing the window by hand also clears IsOptionsOpen.
             Editor.IsVisibleChanged += (a, b) => plot.IsOptionsOpen = Editor.IsVisible;
+            Editor.Closed += (a, b) => Editor = null;
             Editor.Width = 600;
             Editor.Height = 800;
             Editor.ResizeMode = ResizeMode.CanResize;
