@@ -267,7 +267,11 @@ namespace ValbeVio.MainGUI.Plots
                         {
                             for (int i = 0; i < value[group].Length; i++)
                             {
-                                info.Add(new DataPointInfo(Chart, group, i));
+                                int j = Array.IndexOf(ids[group], value[group][i]);
+                                if (j != -1 && ptOffsets[group][j] != -1)
+                                {
+                                    info.Add(new DataPointInfo(Chart, group, ptOffsets[group][j]));
+                                }
                             }
                         }
                     }
@@ -1351,7 +1355,7 @@ namespace ValbeVio.MainGUI.Plots
                 }
                 else
                 {
-                    YMeasure = availableMeasures[yindex];
+                    YMeasure = availableMeasures[Math.Min(yindex, availableMeasures.Length - 1)];
                 }
                 yMeasSelector = new CustomSelectLabel(MakeMeasureMenu(yMeasures, null, new EventHandler(HandleYMeasSelection), false));
                 yMeasSelector.Parent = this;
