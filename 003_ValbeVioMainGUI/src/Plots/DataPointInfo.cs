@@ -142,21 +142,9 @@ namespace ValbeVio.MainGUI.Plots
 
         public override int GetHashCode()
         {
-            // When a group is set, the hash uses the group so that group-equal points across
-            // series hash alike. Mixing group and series instances can still give equal points
-            // different hashes.
-            if (Group != null)
-            {
-                return Group.GetHashCode() ^ Index.GetHashCode();
-            }
-            if (Series != null)
-            {
-                return Series.GetHashCode() ^ Index.GetHashCode();
-            }
-            else
-            {
-                return Index.GetHashCode();
-            }
+            // Equal points may differ in group or in series, so the hash uses the index alone
+            // to keep equal points hashing alike.
+            return Index.GetHashCode();
         }
 
         public static bool operator ==(DataPointInfo x, DataPointInfo y)
@@ -171,8 +159,8 @@ namespace ValbeVio.MainGUI.Plots
 
         public override string ToString()
         {
-            // This throws if the point no longer resolves, because DataPoint is then null.
-            return string.Format("DataPointInfo {0}:{1} {2}", SeriesIndex, Index, DataPoint.Color);
+            // The colour is left empty if the point no longer resolves, because DataPoint is then null.
+            return string.Format("DataPointInfo {0}:{1} {2}", SeriesIndex, Index, DataPoint != null ? (object)DataPoint.Color : null);
         }
     }
 }
