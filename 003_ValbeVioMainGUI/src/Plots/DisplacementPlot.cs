@@ -178,6 +178,7 @@ namespace ValbeVio.MainGUI.Plots
             // Moving in time only redraws markers when anchors are shown for the current frame
             // alone; selection-driven seeks are ignored.
             if (dims == FrameDims.T && context != SeekContext.Selected
+                && MainForm.Instance.ActiveRecognitionFrame != null
                 && MainForm.Instance.ActiveRecognitionFrame.Viewer.Model.TrackModel.HideAnchors == TrackingAnchorDisplayMode.FrameOnly)
             {
                 this.updateNodes(MainForm.Instance.ActiveRecognitionFrame.Viewer.TBar.FramePosition);
@@ -566,7 +567,8 @@ namespace ValbeVio.MainGUI.Plots
                 AddPoint(s, s.Color, p.X - pos.X, -(p.Y - pos.Y));
             }
 
-            if (MainForm.Instance.ActiveRecognitionFrame.Viewer.Model.TrackModel.HideAnchors == TrackingAnchorDisplayMode.FrameOnly)
+            if (MainForm.Instance.ActiveRecognitionFrame != null
+                && MainForm.Instance.ActiveRecognitionFrame.Viewer.Model.TrackModel.HideAnchors == TrackingAnchorDisplayMode.FrameOnly)
             {
                 DravoNia.Utility.Range tRange = displacer.GetTrackRange().T;
                 // Point k of the series belongs to frame tRange.Min + k, so the current frame's
@@ -577,7 +579,8 @@ namespace ValbeVio.MainGUI.Plots
                     this.setupNodeVisual(s.Points[difference], s.Color);
                 }
             }
-            else if (MainForm.Instance.ActiveRecognitionFrame.Viewer.Model.TrackModel.HideAnchors == TrackingAnchorDisplayMode.All)
+            else if (MainForm.Instance.ActiveRecognitionFrame != null
+                && MainForm.Instance.ActiveRecognitionFrame.Viewer.Model.TrackModel.HideAnchors == TrackingAnchorDisplayMode.All)
             {
                 foreach (DataPoint p in s.Points)
                 {
@@ -1299,7 +1302,7 @@ namespace ValbeVio.MainGUI.Plots
                 // ClearSelection notifies linked views of the removal; the new points are then
                 // selected without notifying.
                 ClearSelection();
-                SetSelection(GetPoints(value),true);
+                SetSeriesSelection(value, new int[] { });
 			}
 		}
 
