@@ -97,7 +97,7 @@ namespace ValbeVio.MainGUI.Plots
                     else if (max < 0 && max >= -delta)
                     {
                         max = 0;
-                        min += delta - max;
+                        min -= delta - max;
                     }
                     else
                     {
