@@ -88,8 +88,8 @@ namespace ValbeVio.MainGUI.Plots
         {
             // With no chart image, the legend capture is returned on its own.
             System.Drawing.Bitmap legendImage = CaptureImage();
-            System.Drawing.Bitmap mergedImage = legendImage;
-            if (chartImage != null)
+            System.Drawing.Bitmap mergedImage = legendImage ?? chartImage;
+            if (chartImage != null && legendImage != null)
             {
                 System.Drawing.Color background = System.Drawing.Color.Transparent;
                 System.Drawing.RectangleF chartRegion = new System.Drawing.RectangleF(chartLocation, chartImage.Size);
