@@ -952,7 +952,7 @@ namespace ValbeVio.MainGUI.Plots
 						if (info.Index == 0 || info.Index > id.Length)
 							continue;
 						if (points1[series] == null)
-							points1[series] = new List<int>(ids[series].Length);
+							points1[series] = new List<int>(ids[series / 2].Length);
 						points1[series].AddRange(idbins[info.SeriesIndex][info.Index - 1]);
 					}
 				}
@@ -962,7 +962,7 @@ namespace ValbeVio.MainGUI.Plots
 						var info = (DataPointInfo)points[i];
 						int series = info.SeriesIndex;
 						if (points1[series] == null)
-							points1[series] = new List<int>(ids[series].Length);
+							points1[series] = new List<int>(ids[series / 2].Length);
 						points1[series].AddRange(idbins[info.SeriesIndex][info.Index]);
 					}
 			}
