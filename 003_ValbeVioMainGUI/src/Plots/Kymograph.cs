@@ -544,9 +544,10 @@ namespace ValbeVio.MainGUI.Plots
                   }
 
                   // Scale color proportional to channel intensity
-                  int R = (int)(((float)(val - tMin) / tMax) * overlayColor.R);
-                  int G = (int)(((float)(val - tMin) / tMax) * overlayColor.G);
-                  int B = (int)(((float)(val - tMin) / tMax) * overlayColor.B);
+                  float scale = (tMax != 0) ? ((float)(val - tMin) / tMax) : 0f;
+                  int R = (int)(scale * overlayColor.R);
+                  int G = (int)(scale * overlayColor.G);
+                  int B = (int)(scale * overlayColor.B);
 
                   chanKymo.SetPixel(i, (t - tStart), Color.FromArgb(R, G, B));
                }
