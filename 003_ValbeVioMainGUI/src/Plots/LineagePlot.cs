@@ -69,8 +69,8 @@ namespace ValbeVio.MainGUI.Plots {
         }
 
         public int ParentFormT {
-            // Throws when no guide is attached. OnPaint and OnMouseClick both read it.
-            get { return guide.T; }
+            // Falls back to the plot's own T when no guide is attached. OnPaint and OnMouseClick both read it.
+            get { return (guide != null ? guide.T : t); }
         }
         
         /// <summary>
@@ -132,7 +132,7 @@ namespace ValbeVio.MainGUI.Plots {
                 if (selection != null) {
                     // Replays the current selection as all-added, since this view missed earlier
                     // selection events.
-                    HandleDataSelectionChanged(this, new DataLinkEventArgs2(
+                    HandleDataSelectionChanged(null, new DataLinkEventArgs2(
                             DataLinker.Instance.GetSelectedSamples(),
                             new int[0]));
                 }
@@ -301,7 +301,7 @@ namespace ValbeVio.MainGUI.Plots {
             base.OnSizeChanged(e);
             // Keeps a 10% margin on each side, then moves the chart 10 pixels right. Panning later
             // moves chartBounds directly.
-            chartBounds = Rectangle.Inflate(this.Bounds, -this.Width / 10, -this.Height / 10);
+            chartBounds = Rectangle.Inflate(this.ClientRectangle, -this.Width / 10, -this.Height / 10);
             chartBounds.X += 10;
             chartBounds.Width -= 10;
             Populate();
