@@ -1250,7 +1250,7 @@ namespace ValbeVio.MainGUI.Plots
 
 			// The form-level wheel event fires for the whole form, so only wheel turns over this
 			// chart change the bin count.
-			if (!Bounds.Contains(PointToClient(Control.MousePosition)) ||
+			if (!ClientRectangle.Contains(PointToClient(Control.MousePosition)) ||
 				e.Delta == 0)
 				return;
 

@@ -1470,7 +1470,7 @@ The text box will contain the current value of the bound being edited.  At any p
 		{ 
 			try {
 				// ignore events fired by child controls
-				if (!Bounds.Contains(PointToClient(Control.MousePosition))) return; 
+				if (!ClientRectangle.Contains(PointToClient(Control.MousePosition))) return; 
 				Chart current = sender as Chart ?? Chart;
 
 				// Check for copy chart image shortcut
