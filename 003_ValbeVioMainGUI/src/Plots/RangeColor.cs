@@ -1,4 +1,5 @@
 using System.Diagnostics.Contracts;
+using System.Globalization;
 using System.Text;
 using System;
 using System.Drawing;
@@ -199,7 +200,7 @@ namespace ValbeVio.MainGUI.Plots
         public override string ToString()
         {
             // The "R" format round-trips the doubles, so Parse restores the same Min and Max.
-            var builder = new StringBuilder().AppendFormat("{0} {1:R} {2:R}", ColorString, Min, Max);
+            var builder = new StringBuilder().AppendFormat(CultureInfo.InvariantCulture, "{0} {1:R} {2:R}", ColorString, Min, Max);
 
             // Quoting the name lets it contain spaces or separators and still come back as a
             // single token.
@@ -241,9 +242,9 @@ namespace ValbeVio.MainGUI.Plots
             {
                 r.ColorString = NextColumn(text, ref position);
 
-                // double.Parse uses the current culture, matching the culture ToString wrote with.
-                r.Min = double.Parse(NextColumn(text, ref position));
-                r.Max = double.Parse(NextColumn(text, ref position));
+                // double.Parse uses the invariant culture, matching the culture ToString wrote with.
+                r.Min = double.Parse(NextColumn(text, ref position), CultureInfo.InvariantCulture);
+                r.Max = double.Parse(NextColumn(text, ref position), CultureInfo.InvariantCulture);
 
                 // Enabled is false if "[off]" appears anywhere after the max column, whatever
                 // comes before it.
