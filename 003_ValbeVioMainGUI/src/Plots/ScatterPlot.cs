@@ -786,6 +786,12 @@ namespace ValbeVio.MainGUI.Plots
             {
                 //MouseDown originated on limit
                 ChartArea area = e.HTR.ChartArea;
+                if (area == null)
+                {
+                    this.limitHitType = LimitHitTestType.None;
+                    EnableRubberbandSelection = true;
+                    return true;
+                }
                 // View bounds are rounded to 2 decimals, the same precision as the new limit
                 // value. The clamped limits below then match the "0.00" labels.
                 double viewMinX = Math.Round(area.AxisX.View.GetViewMinimum(), 2);
