@@ -273,6 +273,8 @@ namespace ValbeVio.MainGUI.Plots
             lastMeasures = measures;
             lastSamples = samples;
             lastGroups = groups;
+            lastZ = z;
+            lastT = t;
 
             // A group that is null or empty gives whatever ArrayUtil.First returns for it.
             Measure[] populatedMeasures = 
