@@ -547,7 +547,7 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
         {
           // Stops at whichever is shorter, the stamps or the data, so the loop never indexes past
           // either array.
-          if (yi >= tstamps.Length) { break; }
+          if (yi >= tstamps.Length || yi >= ys.Length) { break; }
           AddPoint(s, s.Color, tstamps[yi], ys[yi]);
         }
       }
@@ -768,8 +768,8 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
         y2Measures = new BitArray(yMeasures.Length);
       }
 
-      var stamps = new double[ids.Length][];
-      var stampses = new double[ids.Length][][];
+      var stamps = new double[this.ids.Length][];
+      var stampses = new double[this.ids.Length][][];
       bool haveTS = true;
       bool forceT = false;
       bool policed = false;
@@ -972,13 +972,16 @@ You may remove the secondary axis by unchecking the '''Secondary axis''' context
       for (int i = 0; i < points.Count; i++)
       {
         DataPointInfo p = (DataPointInfo)points[i];
-        // This index arithmetic maps a series index to a group or selection slot. With several
-        // measures it treats series as laid out in blocks of mc, which differs from how AddSeries
-        // appends them.
-        int m = p.SeriesIndex / mc;
+        // Series indices below gc are group series. Later ones map to the selection slot whose
+        // series range, as recorded in selIdSeries, contains them.
+        int m = p.SeriesIndex;
         if (m < 0) { arr[i] = -1; }
         else if (m < gc) { arr[i] = groupIds[gseries[m]]; }
-        else if (m - gc < selIds.Count) { arr[i] = selIds[m - gc]; }
+        else
+        {
+          int k = selIdSeries.FindLastIndex(s => s <= m);
+          if (k >= 0 && k < selIds.Count) { arr[i] = selIds[k]; }
+        }
       }
       return arr;
     }
