@@ -74,10 +74,9 @@ namespace ValbeVio.MainGUI.ServiceProvider.GalleryViewer
             {
                 MeasurementServiceProvider.Init(DataManager.Instance, _rFrame.DataControl, _rFrame.ActiveFov);
             }
-            if (_rFrame.Gallery != null)
+            if (_rFrame.Gallery != null && _rFrame.Viewer != null)
             {
-                // This line reads Viewer.ViewModel, but the Viewer null check comes only
-                // afterward.
+                // This line reads Viewer.ViewModel, so the Viewer is checked with the Gallery.
                 VisualServiceProvider.Init(_rFrame.Gallery, _rFrame.Viewer.ViewModel.ChannelMaskController, 0);
             }
             if (_rFrame.Viewer != null)
