@@ -995,6 +995,10 @@ namespace ValbeVio.MainGUI.Utility
             int num = Math.Max(0, point.Y / cell.Height) * grid.Width + Math.Max(0, point.X / cell.Width);
             if (num >= items.Count)
             {
+                if (grid.Width == 0)
+                {
+                    return;
+                }
                 int num2 = point.X - items.Count % grid.Width * cell.Width;
                 int num3 = point.Y - grid.Height * cell.Height;
                 if (num3 <= num2)
@@ -1419,7 +1423,7 @@ namespace ValbeVio.MainGUI.Utility
             if (isPreview)
             {
                 double num8 = (double)(tgrid.Width * tsz.Width) * (double)(targetScale / scale) / (double)(tgrid.Width * tsz.Width);
-                double num9 = (double)(tgrid.Height * tsz.Height) * (double)(targetScale / scale) / (double)(tgrid.Width * tsz.Width);
+                double num9 = (double)(tgrid.Height * tsz.Height) * (double)(targetScale / scale) / (double)(tgrid.Height * tsz.Height);
                 num11 = (int)((double)num / (double)tsz.Width * num8);
                 num10 = ((num11 > num8) ? ((int)(num11 - num8)) : 0);
                 if ((double)num11 <= num8)
@@ -1453,6 +1457,7 @@ namespace ValbeVio.MainGUI.Utility
                     DrawUtil.Blit(cxg, cxclip, tile, subclip.X - bnds.X, subclip.Y - bnds.Y);
                     if (noContent != null)
                     {
+                        cxg.TranslateTransform(-ScrollX, -ScrollY);
                         DrawCacheable(num7, cxg, wclip, targetScale);
                     }
                 }
