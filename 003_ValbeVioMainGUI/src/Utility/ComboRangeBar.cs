@@ -372,6 +372,7 @@ namespace ValbeVio.MainGUI.Utility
             // update does not clear that update's flag too early.
             bool updState = updating;
             updating = true;
+            if (lowerValue > this.UpperValue) this.UpperValue = upperValue;
             this.LowerValue = lowerValue;
             this.UpperValue = upperValue;
             // The values are truncated to int for the bar, e.g. 2.7 selects from 2.
