@@ -280,6 +280,7 @@ namespace ValbeVio.MainGUI.Utility
 		{
 			if (drawings.Remove(drawing))
 			{
+				hit = prevHit = -1;
 				drawing.Controller = null;
 				return true;
 			}
