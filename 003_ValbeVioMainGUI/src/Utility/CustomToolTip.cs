@@ -35,9 +35,9 @@ namespace ValbeVio.MainGUI.Utility
             set
             {
                 this.m_Text.Text = value;
-                // UpdateComponents also needs a non-null image, so setting text while the image is
-                // null throws.
-                if (value != null)
+                // UpdateComponents also needs a non-null image, so the relayout waits until an
+                // image is set.
+                if (value != null && this.m_Image.Image != null)
                 {
                     this.UpdateComponents();
                 }
@@ -229,7 +229,7 @@ namespace ValbeVio.MainGUI.Utility
                 // Resize by \n token 
                 if (this.m_Text.Text[n] == '\n')
                 {
-                    // The row count sets the label height; each '\n' adds one line height.
+                    // Each '\n' is counted; the autosized height already covers every line.
                     rows++;
                 }
 
@@ -254,7 +254,7 @@ namespace ValbeVio.MainGUI.Utility
             this.m_Text.AutoSize = false;
             // The text label sits to the right of the image holder, which is two pixels wider than
             // the image for its one-pixel border.
-            this.m_Text.SetBounds(this.m_ImageHolder.Bounds.X + this.m_ImageHolder.Width, this.m_ImageHolder.Bounds.Y, width, rows * height);
+            this.m_Text.SetBounds(this.m_ImageHolder.Bounds.X + this.m_ImageHolder.Width, this.m_ImageHolder.Bounds.Y, width, height);
 
             // Resize Height //
 
