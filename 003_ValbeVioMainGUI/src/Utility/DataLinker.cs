@@ -157,6 +157,9 @@ namespace ValbeVio.MainGUI.Utility
 
                 foreach (IDataLinkListener listener in listenerList)
                 {
+                    if (IsLinkedUnderAnyKey(broadcaster, listener))
+                        continue;
+
                     broadcaster.DataSelectionChanged -= listener.DataSelectionChangedHandler;
                     broadcaster.DataUpdated -= listener.DataUpdatedHandler;
                     broadcaster.DataRemoved -= listener.DataRemovedHandler;
@@ -198,6 +201,9 @@ namespace ValbeVio.MainGUI.Utility
 
                 foreach (IDataLinkBroadcaster broadcaster in broadcasterList)
                 {
+                    if (IsLinkedUnderAnyKey(broadcaster, listener))
+                        continue;
+
                     broadcaster.DataSelectionChanged -= listener.DataSelectionChangedHandler;
                     broadcaster.DataUpdated -= listener.DataUpdatedHandler;
                     broadcaster.DataRemoved -= listener.DataRemovedHandler;
@@ -276,6 +282,21 @@ namespace ValbeVio.MainGUI.Utility
         public int? GetGVExaminedSample()
         {
             return MainForm.Instance.SVCellObjectExplorer.OthersTreeView.GVExmainedSample;
+        }
+
+        /// <summary>
+        /// True if the pair is still registered together under some link object, in which case
+        /// its single shared subscription must stay.
+        /// </summary>
+        private bool IsLinkedUnderAnyKey(IDataLinkBroadcaster broadcaster, IDataLinkListener listener)
+        {
+            foreach (DictionaryEntry entry in broadcasters)
+            {
+                ArrayList listenerList = listeners[entry.Key] as ArrayList;
+                if (listenerList != null && ((ArrayList)entry.Value).Contains(broadcaster) && listenerList.Contains(listener))
+                    return true;
+            }
+            return false;
         }
 
         private Hashtable broadcasters = new Hashtable();
