@@ -37,7 +37,7 @@ namespace ValbeVio.MainGUI.Utility
         public D this[int i]
         {
             // Indices at or past Count return null instead of throwing.
-            get { return i >= drawings.Count ? null : drawings[i]; }
+            get { return i < 0 || i >= drawings.Count ? null : drawings[i]; }
         }
 
         /// <summary>
@@ -119,8 +119,8 @@ namespace ValbeVio.MainGUI.Utility
         /// </summary>
         public bool Remove(int i)
         {
-            // Index 0 is never removed by this method.
-            if (i < 1 || i >= drawings.Count)
+            // Indices outside the list are not removed.
+            if (i < 0 || i >= drawings.Count)
                 return false;
 
             this.drawings.RemoveAt(i);
@@ -158,7 +158,7 @@ namespace ValbeVio.MainGUI.Utility
             this.drawings.RemoveAt(i);
             // When moving forward, RemoveAt shifts the later items back one place, so inserting at
             // dest lands exactly on dest. For example, Move(0,2) on [A,B,C,D] gives [B,C,A,D].
-            this.drawings.Insert(dest + (i < dest ? 0 : 1), tmp);
+            this.drawings.Insert(dest, tmp);
             hit = -1;
 
             return true;
@@ -236,9 +236,9 @@ namespace ValbeVio.MainGUI.Utility
             hit = -1;
             if (!visible) return -1;
             
-            // The search starts at index 0, so among overlapping drawings the one painted first is
-            // returned.
-            for (int i = 0; i < drawings.Count; ++i)
+            // The search starts at the last index, so among overlapping drawings the one painted last
+            // (topmost) is returned.
+            for (int i = drawings.Count - 1; i >= 0; --i)
             {
                 var drawing = this.drawings[i];
                 if (drawing.HitTest(pt, z, t, scale, minTarget))
