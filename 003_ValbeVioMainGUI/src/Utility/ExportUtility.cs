@@ -406,6 +406,10 @@ namespace ValbeVio.MainGUI.Utility
 		private static bool ExportExcelWorkbookXLSX (string path, List<string[,]> entries, List<string> tabNames)
 		{
 			var fi = new FileInfo (path);
+			if (fi.Exists) {
+				fi.Delete ();
+				fi.Refresh ();
+			}
 			var pack = new OfficeOpenXml.ExcelPackage (fi);
 			for (int n = 0; n < tabNames.Count; n++) {
 			    var ws = pack.Workbook.Worksheets.Add (tabNames [n]);
