@@ -803,13 +803,13 @@ namespace ValbeVio.MainGUI.Utility
             // Always display these
             if (fg.MetaOverlayOn)
             {
-                // The overlays get the user's print scale, not the fitted size, so overlay size
-                // follows numeric_Scale.
-                fg.DrawMetaOverlay(view, (float)this.printScale, g, viewable);
+                // The overlays get the scale at which the image was actually drawn, so overlay
+                // size follows the printed image.
+                fg.DrawMetaOverlay(view, (float)clip.Width / fg.ActiveFov.BaseGrid.Width, g, viewable);
             }
             if (fg.ScaleOverlayOn)
             {
-                fg.DrawScaleOverlay(view, (float)this.printScale, g, viewable);
+                fg.DrawScaleOverlay(view, (float)clip.Width / fg.ActiveFov.BaseGrid.Width, g, viewable);
             }
         }
 
