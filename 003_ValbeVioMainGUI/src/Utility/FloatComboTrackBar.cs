@@ -70,9 +70,10 @@ namespace ValbeVio.MainGUI.Utility
                 // Non-positive steps are ignored, because the step count divides by this value.
                 if (value <= 0)
                     return;
+                decimal val = TrackBarValue;
                 increment = value;
                 trackBar.Maximum = (int)Math.Truncate((maximum - minimum) / value) + 1;
-                trackBar.Value = (int)Math.Truncate(trackBar.Value * Increment);
+                TrackBarValue = val;
                 ValueUpDownBoxIncrement = value;
             }
         }
@@ -159,10 +160,10 @@ namespace ValbeVio.MainGUI.Utility
         public FloatComboTrackBar(float min, float max, float increment, float value)
             :this()
         {
-            Value = value;
             Minimum = min;
             Maximum = max;
             Increment = increment;
+            Value = value;
         }
 
         public FloatComboTrackBar()
