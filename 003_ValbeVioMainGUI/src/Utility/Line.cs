@@ -186,7 +186,7 @@ namespace ValbeVio.MainGUI.Utility {
 		public void SetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) {
 			// P1 is restored while p2 is still a marker, so it is stored without Set; P2 then
 			// calls Set, which recomputes A, B, C.
-			P1 = (PointF)info.GetValue("p1", typeof(PointF));
+			p1 = (PointF)info.GetValue("p1", typeof(PointF));
 			P2 = (PointF)info.GetValue("p2", typeof(PointF));
 		}
 
@@ -266,7 +266,7 @@ namespace ValbeVio.MainGUI.Utility {
 			float xLine = GetX(y);
 			// Exact float comparison, so a point must lie exactly on the line; use the margin
 			// overload when a tolerance is needed.
-			if ((float.IsNaN(xLine) && y != C) || (x != xLine))
+			if ((float.IsNaN(xLine) && y != GetY(x)) || (!float.IsNaN(xLine) && x != xLine))
 				return false;
 			return DrawUtil.Contains(Bounds, new PointF(x, y));
 		}
@@ -320,8 +320,9 @@ namespace ValbeVio.MainGUI.Utility {
 		/// with a rectangle (defined by two points: (left, top) and (right, bottom))
 		/// </summary>
 		public void GetIntersection(RectangleF rect, out PointF p1, out PointF p2) {
-			// Edges are tested in order: left, top, right, bottom. Right and bottom use Exclusive
-			// so a corner already found on left or top is not counted twice.
+			// Edges are tested in order: left, top, right, bottom. Right is Inclusive and relies on
+			// the equality check for the top-right corner; bottom uses Exclusive so a corner
+			// already found on left or right is not counted twice.
 			p1 = p2 = DrawUtil.NaPointF;
 			PointF[] points = new PointF[2];
 			int found = 0;
@@ -341,7 +342,7 @@ namespace ValbeVio.MainGUI.Utility {
 			if (!DrawUtil.IsNaPoint(points[found]) && !points[0].Equals(points[1])) found++;
 			if (found < 2) {
 				line.Set(right, top, right, bottom);
-				points[found] = line.GetIntersection(this, EndPoints.Exclusive);
+				points[found] = line.GetIntersection(this, EndPoints.Inclusive);
 				if (!DrawUtil.IsNaPoint(points[found]) && !points[0].Equals(points[1])) found++;
 				if (found < 2) {
 					// Turns the right edge into the bottom edge (left,bottom)->(right,bottom).
