@@ -296,9 +296,16 @@ namespace ValbeVio.MainGUI.Utility
                                 break;
                             }
                         }
-                        // With no single colour set, or when colouring by bit plane, the colour
-                        // comes from DrawUtil.GetContrastColor for the pixel value.
-                        if (this.color.IsEmpty || this.colorByBitPlane)
+                        // When colouring by bit plane, the plane's configured colour is used, or
+                        // DrawUtil.GetContrastColor for the plane if none is set.
+                        if (this.colorByBitPlane)
+                        {
+                            useColor = this.colors[l].IsEmpty ? DrawUtil.GetContrastColor(l, true) : this.colors[l];
+                            break;
+                        }
+                        // With no single colour set, the colour comes from
+                        // DrawUtil.GetContrastColor for the pixel value.
+                        if (this.color.IsEmpty)
                         {
                             useColor = DrawUtil.GetContrastColor(i, true);
                             break;
