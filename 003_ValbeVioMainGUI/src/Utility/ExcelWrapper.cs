@@ -79,10 +79,9 @@ namespace ValbeVio.MainGUI.Utility
             }
             else
             {
-                FileInfo excelFile = new FileInfo(path);
-                // The xlsx package is bound to this path now, so Save writes to it without being
-                // given the path again. The xls branch uses SaveAs with savePath instead.
-                excelPackage = new ExcelPackage(excelFile);
+                // The xlsx package starts empty, like the xls workbook, and Save writes it to
+                // savePath, so a workbook already at that path is replaced.
+                excelPackage = new ExcelPackage();
             }
         }
 
@@ -144,7 +143,7 @@ namespace ValbeVio.MainGUI.Utility
             if (FileFormat == ExcelFormat.xls)
                 excelEngine.Excel.Workbooks[0].SaveAs(savePath);
             else
-                excelPackage.Save();
+                excelPackage.SaveAs(new FileInfo(savePath));
         }
 
         public void Dispose()

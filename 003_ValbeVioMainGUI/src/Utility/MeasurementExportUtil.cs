@@ -89,7 +89,7 @@ namespace ValbeVio.MainGUI.Utility
                                 // and T from 0 to 20000, the fragments are 0-16382 and
                                 // 16382-20000. Column 1 holds the row labels, so the last frame
                                 // lands in column 1 + 16383 = 16384, the sheet limit.
-                                ZTRange fragment = new ZTRange(zt.Z, new DravoNia.Utility.Range(zt.T.Min + i * maxCols, Math.Min(zt.T.Max, (i * maxCols) + maxCols)));
+                                ZTRange fragment = new ZTRange(zt.Z, new DravoNia.Utility.Range(zt.T.Min + i * maxCols, Math.Min(zt.T.Max, zt.T.Min + (i * maxCols) + maxCols)));
                                 string append = string.Format("_T{0}-T{1}", fragment.T.Min, fragment.T.Max);
 
                                 // Syncfusion's new workbook may already contain default sheets.
@@ -120,7 +120,7 @@ namespace ValbeVio.MainGUI.Utility
                     for (int j = 0; j < seriesMeasuresNames.Length; ++j) {
                         using (var time_job = controller.StartNestedJob(zt.T.Extent / maxCols + 1)) {
                             for (int i = 0; i < zt.T.Extent / maxCols + 1; ++i) {
-                                ZTRange fragment = new ZTRange(zt.Z, new DravoNia.Utility.Range(zt.T.Min + i * maxCols, Math.Min(zt.T.Max, (i * maxCols) + maxCols)));
+                                ZTRange fragment = new ZTRange(zt.Z, new DravoNia.Utility.Range(zt.T.Min + i * maxCols, Math.Min(zt.T.Max, zt.T.Min + (i * maxCols) + maxCols)));
                                 string append = string.Format("_T{0}-T{1}", fragment.T.Min, fragment.T.Max);
 
                                 if (workbook.Worksheets.Count <= sheetNr)
@@ -165,9 +165,9 @@ namespace ValbeVio.MainGUI.Utility
                 string[] seriesMeasuresNamesFOV = DataManager.Instance.GetSeriesMeasures(fovLabelToIDSFPDict.Values.SelectMany(x => x).ToArray());
 
                 FileInfo file = new FileInfo(path);
-                // The package opens at this path, so any worksheets already in that file are
-                // counted by the sheetNr check below.
-                ExcelPackage package = new ExcelPackage(file);
+                // The package starts empty and is written to this path when saved, so any
+                // worksheets already in that file are replaced.
+                ExcelPackage package = new ExcelPackage();
 
                 // Export FOV Measures
                 int sheetNr = 0;
@@ -175,7 +175,7 @@ namespace ValbeVio.MainGUI.Utility
                     for (int j = 0; j < fovs.Count; ++j) {
                         using (var time_job = controller.StartNestedJob(zt.T.Extent / maxCols + 1)) {
                             for (int i = 0; i < zt.T.Extent / maxCols + 1; ++i) {
-                                ZTRange fragment = new ZTRange(zt.Z, new DravoNia.Utility.Range(zt.T.Min + i * maxCols, Math.Min(zt.T.Max, (i * maxCols) + maxCols)));
+                                ZTRange fragment = new ZTRange(zt.Z, new DravoNia.Utility.Range(zt.T.Min + i * maxCols, Math.Min(zt.T.Max, zt.T.Min + (i * maxCols) + maxCols)));
                                 string append = string.Format("_T{0}-T{1}", fragment.T.Min, fragment.T.Max);
 
                                 // A new sheet is added only when the workbook has fewer sheets
@@ -206,7 +206,7 @@ namespace ValbeVio.MainGUI.Utility
                     for (int j = 0; j < seriesMeasuresNames.Length; ++j) {
                         using (var time_job = controller.StartNestedJob(zt.T.Extent / maxCols + 1)) {
                             for (int i = 0; i < zt.T.Extent / maxCols + 1; ++i) {
-                                ZTRange fragment = new ZTRange(zt.Z, new DravoNia.Utility.Range(zt.T.Min + i * maxCols, Math.Min(zt.T.Max, (i * maxCols) + maxCols)));
+                                ZTRange fragment = new ZTRange(zt.Z, new DravoNia.Utility.Range(zt.T.Min + i * maxCols, Math.Min(zt.T.Max, zt.T.Min + (i * maxCols) + maxCols)));
                                 string append = string.Format("_T{0}-T{1}", fragment.T.Min, fragment.T.Max);
 
                                 if (package.Workbook.Worksheets.Count <= sheetNr)
@@ -227,7 +227,7 @@ namespace ValbeVio.MainGUI.Utility
                         fov_job.AbortThrow();
                     }
                 }
-                package.Save();
+                package.SaveAs(file);
                 package.Dispose();
             }
         }
