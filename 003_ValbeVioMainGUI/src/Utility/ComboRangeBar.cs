@@ -295,11 +295,13 @@ namespace ValbeVio.MainGUI.Utility
                 rangeBar.RangeMinimum = down;
             }
             // Writes only changed values, so an unchanged box does not raise ValueChanged a second
-            // time.
-            if (down != rangeBar.RangeMinimum)
-                lowerUpDown.Value = (decimal)rangeBar.RangeMinimum;
-            if (up != rangeBar.RangeMaximum)
-                upperUpDown.Value = (decimal)rangeBar.RangeMaximum;
+            // time. The dragged range is read first, because the lower box's handler can move the
+            // bar's maximum.
+            double min = rangeBar.RangeMinimum, max = rangeBar.RangeMaximum;
+            if (down != min)
+                lowerUpDown.Value = (decimal)min;
+            if (up != max)
+                upperUpDown.Value = (decimal)max;
         }
 
         private void lowerUpDown_ValueChanged(object sender, EventArgs e)

@@ -193,14 +193,17 @@ namespace ValbeVio.MainGUI.Utility
                 stepUpDown.Maximum = (int)(rangeBar.RangeMaximum - rangeBar.RangeMinimum + 1);
             }
 
-            if (lowerRangeValue != rangeBar.RangeMinimum)
+            double newRangeMinimum = rangeBar.RangeMinimum;
+            double newRangeMaximum = rangeBar.RangeMaximum;
+
+            if (lowerRangeValue != newRangeMinimum)
             {
-                lowerUpDown.Value = (decimal)rangeBar.RangeMinimum;
+                lowerUpDown.Value = (decimal)newRangeMinimum;
             }
 
-            if (upperRangeValue != rangeBar.RangeMaximum)
+            if (upperRangeValue != newRangeMaximum)
             {
-                upperUpDown.Value = (decimal)rangeBar.RangeMaximum;
+                upperUpDown.Value = (decimal)newRangeMaximum;
             }
         }
 
