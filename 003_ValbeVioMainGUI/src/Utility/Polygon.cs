@@ -97,6 +97,13 @@ namespace ValbeVio.MainGUI.Utility
 			lineFadeStep = source.lineFadeStep;
 			vertexFadeStep = source.vertexFadeStep;
 			uniformVertices = source.uniformVertices;
+			fillAlpha = source.fillAlpha;
+			firstDrawnPoint = source.firstDrawnPoint;
+			lastDrawnPoint = source.lastDrawnPoint;
+			VectorColoration = source.VectorColoration;
+			gradientBlend = source.gradientBlend;
+			gradientStartColor = source.gradientStartColor;
+			gradientEndColor = source.gradientEndColor;
 		}
 
 		#endregion constructors
@@ -280,6 +287,7 @@ namespace ValbeVio.MainGUI.Utility
 			set {
 				if(value != firstDrawnPoint) {
 					firstDrawnPoint = value;
+					UpdatePath();
 					cachedBoundsScale = -1;
 				}
 			}
@@ -294,6 +302,7 @@ namespace ValbeVio.MainGUI.Utility
 			set {
 				if(value != lastDrawnPoint) {
 					lastDrawnPoint = value;
+					UpdatePath();
 					cachedBoundsScale = -1;
 				}
 			}
@@ -670,7 +679,7 @@ namespace ValbeVio.MainGUI.Utility
 		/// Gets a rectangle that contains the structure's bounds.
 		/// </summary>
 		public override RectangleF GetBounds() {
-			if(!DrawUtil.IsNaRect(cachedBounds)) return cachedBounds;
+			if(cachedBoundsScale != -1 && !DrawUtil.IsNaRect(cachedBounds)) return cachedBounds;
 			return GetBounds(1, true);
 		}
 
@@ -957,24 +966,24 @@ namespace ValbeVio.MainGUI.Utility
 						a = this.lineFade;
 						int first = Math.Max(0, firstDrawnPoint);
 						int last = Math.Min(points.Length-1, lastDrawnPoint);
-                        // Integer division makes (i-1)/d and i/d either 0 or 1. If d is 0 the loop
-                        // does not run.
+                        // The blend factors run from 0 to 1 across the drawn range. If d is 0 the
+                        // loop does not run.
                         int d = last - first;
 						for(int i=first+1; i<=last; i++) {
 							pointForColor1 = points[i - 1];
 							pointForColor2 = points[i];
 							if(!DrawUtil.IsNaPoint(pointForColor2)) {
-								Color color1 = Color.FromArgb(this.gradientStartColor.R - (this.gradientStartColor.R - gradientEndColor.R) * ((i-1)/d),
-									gradientStartColor.G - (gradientStartColor.G - gradientEndColor.G) * ((i-1)/d),
-									gradientStartColor.B - (gradientStartColor.B - gradientEndColor.B) * ((i-1)/d));
-								Color color2 = Color.FromArgb(this.gradientStartColor.R - (this.gradientStartColor.R - gradientEndColor.R) * (i/d),
-									gradientStartColor.G - (gradientStartColor.G - gradientEndColor.G) * (i/d),
-									gradientStartColor.B - (gradientStartColor.B - gradientEndColor.B) * (i/d));
+								float f1 = (float)(i-1-first)/d, f2 = (float)(i-first)/d;
+								Color color1 = Color.FromArgb((int)(this.gradientStartColor.R - (this.gradientStartColor.R - gradientEndColor.R) * f1),
+									(int)(gradientStartColor.G - (gradientStartColor.G - gradientEndColor.G) * f1),
+									(int)(gradientStartColor.B - (gradientStartColor.B - gradientEndColor.B) * f1));
+								Color color2 = Color.FromArgb((int)(this.gradientStartColor.R - (this.gradientStartColor.R - gradientEndColor.R) * f2),
+									(int)(gradientStartColor.G - (gradientStartColor.G - gradientEndColor.G) * f2),
+									(int)(gradientStartColor.B - (gradientStartColor.B - gradientEndColor.B) * f2));
 								LinearGradientBrush gradient = new LinearGradientBrush(pointForColor1, pointForColor2, color1, color2);
-								// The gradient brush is set on the shared pen, but the line is
-								// drawn with the clone 'drawing'.
-								pen.Color = Color.Empty;
-								pen.Brush = gradient;
+								// The gradient brush is set on the clone 'drawing', which draws
+								// the line.
+								drawing.Brush = gradient;
 								g.DrawLine(drawing, pointForColor1, pointForColor2);
 							}
 						}
@@ -1253,6 +1262,7 @@ namespace ValbeVio.MainGUI.Utility
             Line li, lj;
             PointF pi, pj, pk, pl, p = DrawUtil.NaPointF;
             var polynew = new Polygon();
+            var changed = false;
             for (var i = 0; i < lines.Count; i++) {
                 li = lines[i];
                 pi = lines[(i+1) % lines.Count].P2;
@@ -1286,14 +1296,15 @@ namespace ValbeVio.MainGUI.Utility
                             // back to its first. That line is not part of the original chain, so
                             // it is removed here.
                             lines.RemoveAt(i+polynew.points.Length-1);
+                            changed = true;
                             break;
                         }
                     }
                 }
             }
-            // The result is only taken when the line list grew. If nothing was spliced in, the
+            // The result is only taken when a loop was spliced in. If nothing was spliced in, the
             // points stay as they were.
-            if (lines.Count > points.Length) {  // <= 表示没加过线段,没变化
+            if (changed) {  // false 表示没加过线段,没变化
                 GetPoints(lines, ref points);
                 UpdateFromPoints();
             }
@@ -1358,8 +1369,8 @@ namespace ValbeVio.MainGUI.Utility
                                 // figure out which piece wants to be smaller
 								if(j - i < N/2) { // take the up to the intersection of the two lines
 									lines.RemoveRange(i, j+1-i); // j+1-i lines need to be removed
-									lines.Insert(i, new Line(l1.P2, intsect));
-									lines.Insert(i+1, new Line(intsect, l2.P1));
+									lines.Insert(i, new Line(l1.P1, intsect));
+									lines.Insert(i+1, new Line(intsect, l2.P2));
 									pts.RemoveRange(i+1, (j+1)-(i+1)); // remove all the points from i+1 to j (as is j == original j+1, but the same
 									pts.Insert(i+1, intsect);
 								} else { 	// take anything but from the lines apart
@@ -1579,11 +1590,12 @@ namespace ValbeVio.MainGUI.Utility
 		/// 对polygon位置进行调整. 
 		/// </summary>
 		public void MovePolygon(float offsetX, float offsetY) {
-			// Unlike Shift, this does not refresh the path, vertices or cached bounds.
+			// Like Shift, this refreshes the path, vertices and cached bounds.
 			for (int i = 0; i < points.Length; i++) {
 				points[i].X += offsetX;
 				points[i].Y += offsetY;
 			}
+			UpdateFromPoints();
 		}
 
 		/// <summary>
@@ -1622,6 +1634,7 @@ namespace ValbeVio.MainGUI.Utility
 					points[i].Y = relativePoints[i].Y + anchorPoint.Y;
 				}
 			}
+			UpdateFromPoints();
 
 		}
 
