@@ -140,7 +140,7 @@ namespace ValbeVio.MainGUI.Utility
             // After a cancel, this returns the last state that was actually cached rather than the
             // requested one.
             int finalIndex = Math.Min(imageCache.CurrentState, applyingIndex + 1);
-            finished(new ApplicationCacheFinishedArgs(imageCache.GetFieldList(finalIndex), Steps[finalIndex - 1], wasCancelled));
+            finished(new ApplicationCacheFinishedArgs(imageCache.GetFieldList(finalIndex), finalIndex > 0 ? Steps[finalIndex - 1] : null, wasCancelled));
 
             applyingIndex = -1;
         }
@@ -345,12 +345,13 @@ namespace ValbeVio.MainGUI.Utility
         void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // The same rule as the synchronous path applies, but Result is null when the run was
-            // cancelled.
+            // cancelled or failed.
             int finalIndex = Math.Min(imageCache.CurrentState, applyingIndex + 1);
+            bool stopped = e.Cancelled || e.Error != null;
             finished(new ApplicationCacheFinishedArgs(
-                e.Cancelled ? null : imageCache.GetFieldList(finalIndex),
-                Steps[finalIndex - 1],
-                e.Cancelled));
+                stopped ? null : imageCache.GetFieldList(finalIndex),
+                finalIndex > 0 ? Steps[finalIndex - 1] : null,
+                stopped));
             applyingIndex = -1;
         }
 
