@@ -76,6 +76,9 @@ namespace ValbeVio.MainGUI.Utility
 			// reapplies the pen settings.
 			if (!IsDisposed) return;
             base.Resurrect();
+            linePen = new Pen(Color.White);
+            dashPen = new Pen(dashColor);
+            dashPen.DashOffset = dashOffset;
             UpdatePoly();
         }
 
