@@ -114,8 +114,8 @@ namespace ValbeVio.MainGUI.Utility
         public SingleComboTrackBarForMerge()
         {
             InitializeComponent();
-            trackBarEx1.Value = 0;
-            valueUpDown.Value = 0;
+            trackBarEx1.Value = minimum;
+            valueUpDown.Value = minimum;
 
             trackBarEx1.ShowButtons = false;
             trackBarEx1.ShowFocusRect = false;
