@@ -360,7 +360,10 @@ namespace ValbeVio.MainGUI.Utility
             // only the global update below.
             if (SelectedNode is SettingsNode && ((SettingsNode)selectedNode).Panel is MaskRenderingSettingsPanel)
             {
-                UpdateMask(rgFrame.ActiveFov, tree, c, mask, t);
+                // With c equal to -1 there is no single channel, so the panel's own channel index
+                // is used.
+                MaskRenderingSettingsPanel maskPanel = (MaskRenderingSettingsPanel)((SettingsNode)selectedNode).Panel;
+                UpdateMask(rgFrame.ActiveFov, tree, (c == -1) ? maskPanel.ChannelIndex : c, mask, t);
             }
             else if (SelectedNode is SettingsNode && ((SettingsNode)selectedNode).Panel is ContactRenderingSettingsPanel)
             {
