@@ -57,7 +57,7 @@ namespace ValbeVio.MainGUI.Utility {
                     if(monitoredControls.Count == 0) { return; }
                 } else if(CollUtil.ContentsAreSame(value, monitoredControls)) { return; }
                 Stop();
-                foreach(var control in value) { AddControl(control); }
+                if(value != null) { foreach(var control in value) { AddControl(control); } }
             }
         }
         public int ControlCount { get { return monitoredControls.Count; } }
@@ -225,7 +225,7 @@ namespace ValbeVio.MainGUI.Utility {
             // control that received the press. OnMouseUp is raised either way.
             if(sender == mouseDownControl) {
                 // A drag ends in a drop and never also counts as a click.
-                if(mouseDragged) { OnMouseDrop(pointer); return; }
+                if(mouseDragged) { OnMouseDrop(pointer); mouseDownPosition = DrawUtil.NaPointF; return; }
                 // ClickTime is one hour, so in practice any non-dragged press counts as a click
                 // unless the field is changed.
                 if(duration.TotalMilliseconds <= ClickTime) {
@@ -248,6 +248,7 @@ namespace ValbeVio.MainGUI.Utility {
                     }
                 }
             }
+            mouseDownPosition = DrawUtil.NaPointF;
         }
 
         /// <summary>
