@@ -133,7 +133,10 @@ namespace ValbeVio.MainGUI.Utility
             try
             {
                 if (graphicsPath != null)
+                {
                     graphicsPath.Dispose();
+                    graphicsPath = null;
+                }
             }
             catch { }
             base.Cleanup();
@@ -186,7 +189,7 @@ namespace ValbeVio.MainGUI.Utility
                     return;
                 x = value.X;
                 y = value.Y;
-                cachedBoundsScale = -1f;
+                UpdateGraphicsPath();
             }
         }
 
