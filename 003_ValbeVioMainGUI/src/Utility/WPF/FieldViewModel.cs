@@ -129,6 +129,7 @@ namespace ValbeVio.MainGUI.Utility.WPF
                     // The annotations collection is kept on the same resolution so its drawing and
                     // measurements match the field.
                     this.annotations.PixelResolution = value;
+                    this.measurementAnnotations.PixelResolution = value;
 					OnPropertyChanged(PixelResolutionKey);
 				}
             }
@@ -572,7 +573,7 @@ namespace ValbeVio.MainGUI.Utility.WPF
 					if (removed.Masks.Count > 0)
 					{
 						var removedMasks = removed.Masks;
-						var maskIndexes = Enumerable.Range(e.OldStartingIndex, e.OldItems.Count)
+						var maskIndexes = Enumerable.Range(0, removed.Masks.Count)
 													.ToArray();
 						this.notifyImagesChanged(new ChannelMasksChangedEventArgs(null, null,
 																				  null,
