@@ -186,9 +186,8 @@ namespace ValbeVio.MainGUI.ViewModels.BioCT
             set {
                 if (offsetX != value) {
                     offsetX = value;
-                    // DisplayX depends on OffsetX but is not notified here; bindings only update
-                    // on the next scale change.
-                    OnPropertyChanged(OffsetXKey);
+                    // DisplayX depends on OffsetX, so it is notified with it.
+                    OnPropertyChanged(OffsetXKey, DisplayXKey);
                 }
             }
         }
@@ -200,7 +199,7 @@ namespace ValbeVio.MainGUI.ViewModels.BioCT
             set {
                 if (offsetY != value) {
                     offsetY = value;
-                    OnPropertyChanged(OffsetYKey);
+                    OnPropertyChanged(OffsetYKey, DisplayYKey);
                 }
             }
         }
