@@ -364,6 +364,7 @@ namespace ValbeVio.MainGUI.ViewModels.BioCT
             // Division uses the X range only. If DisplayWidth is 0, scaleX is 0, and if the range
             // is 0, the result is infinite.
             scaleX = DisplayWidth / (maxX - MinX);
+            updateYScale();
         }
 
         private void updateYScale()
