@@ -406,7 +406,7 @@ namespace ValbeVio.MainGUI.ViewModels
                                             // Make sure to keep brightness and contrast information from channels that were kept.
                                             // At this point, field vms and fields are of same size because they are one-to-one.
                                             // The channel setting is a cloned setting, so that the projected image does not share the same settings
-                                            int channelCount = newFieldVM.Channels.First().IsRGB ? newFieldVM.Channels.Count - 1 : newFieldVM.Channels.Count;
+                                            int channelCount = newFieldVM.Channels.Count > 0 && newFieldVM.Channels.First().IsRGB ? newFieldVM.Channels.Count - 1 : newFieldVM.Channels.Count;
                                             for (int i = 0; i < channelCount; i++)
                                             {
                                                 newFieldVM.GetChannel(i).CopyDisplaySettings(channels[i]);
@@ -446,7 +446,7 @@ namespace ValbeVio.MainGUI.ViewModels
                         for (int i = 0; i < projectionResults.Fields.Count; ++i)
                         {
                             FieldViewModel fVM = ApplicationStateModel.ViewModelManager.GetFieldViewModel(projectionResults.Fields[i]);
-                            int channelCount = fVM.Channels.First().IsRGB ? fVM.Channels.Count - 1 : fVM.Channels.Count;
+                            int channelCount = fVM.Channels.Count > 0 && fVM.Channels.First().IsRGB ? fVM.Channels.Count - 1 : fVM.Channels.Count;
                             for (int j = 0; j < channelCount; j++)
                             {
                                 fVM.GetChannel(j).CopyDisplaySettings(channels[iIndex]);
