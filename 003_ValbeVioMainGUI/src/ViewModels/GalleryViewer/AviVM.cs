@@ -185,6 +185,8 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
             {
                 var man        = new AviManager(filename, false);
                 AviFile.VideoStream stream = null;
+                try
+                {
 
                 var controller = new ProgressJobController();
                 GlobalOperations.CreateAndLinkProgressDialog(controller, 1, 1, "Saving previews as avi.");
@@ -232,7 +234,11 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
                     }
                 }
 
-                man.Close();
+                }
+                finally
+                {
+                    man.Close();
+                }
                 RequestClose();
             }
         }
