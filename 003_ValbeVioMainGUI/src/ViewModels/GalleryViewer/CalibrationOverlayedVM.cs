@@ -189,8 +189,8 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
             set
             {
                 // With no models the new value is dropped and the old one stays. A choice made
-                // before the models exist is therefore lost, and new models get no visibility from
-                // this setting.
+                // before the models exist is therefore lost; setupModel gives new models their
+                // visibility from this setting.
                 if (CalibrationOverlayedModels == null || CalibrationOverlayedModels.Count == 0) return;
                 if (_displayTimeframeOverlay == value) return;
 
@@ -486,8 +486,8 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
             }
             set
             {
-                // setupModel always starts new models at 100% of DisplayImgSize whatever this
-                // value holds, so the scale has to be set again after the models are rebuilt.
+                // setupModel starts new models at this scale of DisplayImgSize, so the scale
+                // carries over when the models are rebuilt.
                 if (CalibrationOverlayedModels == null) return;
 
                 _exportScale = value;
@@ -507,8 +507,8 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
         public const string CalibrationOverlayedModelsPropertyName = "CalibrationOverlayedModels";
         protected ObservableCollection<IGVCalibrationOverlayModel> _calibrationOverlayedModels;
         /// <summary>
-        /// Replacing the collection does not carry over hidden labels or grid rows. setupModel only
-        /// copies size, colours, locations and margins.
+        /// Replacing the collection does not itself set up the models. setupModel copies size,
+        /// colours, locations, margins, visibility and grid rows.
         /// </summary>
         public ObservableCollection<IGVCalibrationOverlayModel> CalibrationOverlayedModels
         {
@@ -568,13 +568,37 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
 
             model.RequestDraw += HandleModelRequestDraw;
 
-            model.DisplaySize = GVCalibrationOverlayedModel.DisplayImgSize;
+            model.DisplaySize = GVCalibrationOverlayedModel.DisplayImgSize * ExportScale / 100;
             model.CalibrationColor = CalibrationOverlayColor;
             model.CalibrationLocation = DisplayCalibrationLocation;
             model.CalibrationMargin = new Thickness(CalibrationMarginLeft, CalibrationMarginTop, CalibrationMarginRight, CalibrationMarginBottom);
             model.TimeFrameColor = TimeframeOverlayColor;
             model.TimeLocation = DisplayTimeLocation;
             model.TimeMargin = new Thickness(TimeMarginLeft, TimeMarginTop, TimeMarginRight, TimeMarginBottom);
+
+            int index = CalibrationOverlayedModels == null ? -1 : CalibrationOverlayedModels.IndexOf(model);
+            int count = CalibrationOverlayedModels == null ? 0 : CalibrationOverlayedModels.Count;
+            model.TimeVisibility = getOverlayVisibility(DisplayTimeframeOverlay, index, count);
+            model.CalibrationVisibility = getOverlayVisibility(DisplayCalibrationOverlay, index, count);
+            model.TimeGridRow = getCorrectGridRow(DisplayTimeLocation, TimePlacement);
+            model.CalibrationGridRow = getCorrectGridRow(DisplayCalibrationLocation, CalibrationPlacement);
+        }
+
+        private static Visibility getOverlayVisibility(DisplayOverlayFrames frames, int index, int count)
+        {
+            switch (frames)
+            {
+                case DisplayOverlayFrames.First:
+                    return index == 0 ? Visibility.Visible : Visibility.Hidden;
+                case DisplayOverlayFrames.FirstAndLast:
+                    return index == 0 || index == count - 1 ? Visibility.Visible : Visibility.Hidden;
+                case DisplayOverlayFrames.Last:
+                    return index == count - 1 ? Visibility.Visible : Visibility.Hidden;
+                case DisplayOverlayFrames.None:
+                    return Visibility.Hidden;
+                default:
+                    return Visibility.Visible;
+            }
         }
 
         private void updateModelCalibrationMargins()

@@ -138,13 +138,13 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
         public void SetModels(IList<IGVCalibrationOverlayModel> models)
         {
             if(models == null) { return; }
+            // The collection is built before the models are set up, so setupModel sees each
+            // model's place in it for the overlay visibility.
+            this.CalibrationOverlayedModels = new System.Collections.ObjectModel.ObservableCollection<IGVCalibrationOverlayModel>(models);
             foreach (var item in models)
             {
                 setupModel(item);
             }
-            // The collection is built only after every model is set up, so each already carries
-            // the display size and margin when bound.
-            this.CalibrationOverlayedModels = new System.Collections.ObjectModel.ObservableCollection<IGVCalibrationOverlayModel>(models);
             // Assigning the property to itself sends the row count through the setter, which
             // clamps it to the new model count and recomputes the columns.
             ExportRows = ExportRows;
