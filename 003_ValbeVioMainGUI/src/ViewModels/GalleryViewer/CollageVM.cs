@@ -57,7 +57,7 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
 			get { return _exportRows; }
 			set
 			{
-				if (CalibrationOverlayedModels == null) { return; }
+				if (CalibrationOverlayedModels == null || CalibrationOverlayedModels.Count == 0) { return; }
 
 				value = DravoNia.Utility.MathUtil.Clamp(value, 1, CalibrationOverlayedModels.Count);
 
