@@ -329,9 +329,8 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
             }
             set
             {
-                // The value is not validated. Zero or a negative number makes the loop in
-                // GetFilmTimeRange run forever.
-                _previewTimeInterval = value;
+                // An interval below 1 is raised to 1, since GetFilmTimeRange needs a positive step.
+                _previewTimeInterval = Math.Max(1, value);
                 updateTimeFramesToPrivew();
                 RaisePropertyChanged(PreviewTimeIntervalPropertyName);
             }
@@ -778,14 +777,14 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
             {
                 _annotationWindow.Close();
             });
-            // The annotation window is created once. Later calls reshow it without setting the new
-            // content, so the content built here is only shown the first time.
+            // The annotation window is created once. Later calls replace its content and reshow it.
             if (_annotationWindow == null)
             {
                 _annotationWindow = Utility.SetupDialog(content, "Add Annotation", ResizeMode.NoResize);
             }
             else
             {
+                _annotationWindow.Content = content;
                 Utility.ReShowWindow(_annotationWindow);
             }
         }
