@@ -94,7 +94,7 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
             set
             {
                 
-                if(CalibrationOverlayedModels == null)
+                if(CalibrationOverlayedModels == null || CalibrationOverlayedModels.Count == 0)
                 {
                     return;
                 }
