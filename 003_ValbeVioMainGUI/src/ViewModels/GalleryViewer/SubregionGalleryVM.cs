@@ -632,10 +632,12 @@ namespace ValbeVio.MainGUI.ViewModels.GalleryViewer
             {
                 if (GVModels != null)
                 {
+                    _updateSelectionFromCode = true;
                     foreach (IGVModel gm in GVModels)
                     {
                         gm.IsSelected = true;
                     }
+                    _updateSelectionFromCode = false;
                 }
                 onGVSelectionChanged();
             });
