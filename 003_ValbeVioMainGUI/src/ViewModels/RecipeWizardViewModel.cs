@@ -1233,6 +1233,7 @@ namespace ValbeVio.MainGUI.ViewModels
                 Status = "Viewing result of";
                 CurrentStepName = applicationResult.AppliedRecipe.RecipeName;
                 lastSuccesfullyAppliedRecipe = applicationResult.AppliedRecipe;
+                updateAppliedStatus(getContainingStep(applicationResult.AppliedRecipe));
                 ApplyProgress = 100;
 
                 // The callback is cleared after one call, so a later single-step apply does not
