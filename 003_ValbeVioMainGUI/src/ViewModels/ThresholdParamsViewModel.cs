@@ -228,13 +228,13 @@ namespace ValbeVio.MainGUI.ViewModels
         #region Include Zero Pixels
         public virtual bool IncludeZeroPixels
         {
-            // This maps directly to ExcludeZero, with no inversion.
-            get { return model.ExcludeZero; }
+            // This maps to the inverse of ExcludeZero.
+            get { return !model.ExcludeZero; }
             set
             {
-                if (model.ExcludeZero != value)
+                if (model.ExcludeZero == value)
                 {
-                    model.ExcludeZero = value;
+                    model.ExcludeZero = !value;
                     OnCacheDependentPropertyChanged(IncludeZeroPixelsKey);
                 }
             }

@@ -277,15 +277,14 @@ namespace ValbeVio.SVRecognition.Wizards.Thresholding
         {
             get
             {
-                // Returns and stores model.ExcludeZero directly, with no inversion between the two
-                // names.
-                return model.ExcludeZero;
+                // This maps to the inverse of ExcludeZero.
+                return !model.ExcludeZero;
             }
             set
             {
-                if (model.ExcludeZero != value)
+                if (model.ExcludeZero == value)
                 {
-                    model.ExcludeZero = value;
+                    model.ExcludeZero = !value;
                     if (viewer != null)
                     {
                         viewer.Gallery.ExcludeZero = model.ExcludeZero;
