@@ -184,6 +184,7 @@ namespace ValbeVio.MainGUI.ViewModels
             readonlyToolBars = new ReadOnlyObservableCollection<ToolBarViewModel>(toolBars);
             tools = new ObservableCollection<ToolViewModel>();
             readonlyTools = new ReadOnlyObservableCollection<ToolViewModel>(tools);
+            REGISTERED_BARS.Add(this);
         }
 
         /// <summary>
@@ -457,8 +458,7 @@ namespace ValbeVio.MainGUI.ViewModels
         /// </summary>
         /// <param name="toolBarSetting">the action</param>
         public static void GlobalAction(System.Action<ToolBarSetViewModel> toolBarSetting) {
-            // REGISTERED_BARS is never added to in this class, so this acts only on sets
-            // registered elsewhere.
+            // Acts on every set that has been created and not yet disposed.
             if (toolBarSetting != null)
                 foreach (ToolBarSetViewModel item in REGISTERED_BARS)
                     toolBarSetting(item);
@@ -508,14 +508,14 @@ namespace ValbeVio.MainGUI.ViewModels
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void barItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
-            // New items are added before old ones are removed, so a Replace that keeps the same ID
-            // throws on the duplicate key.
-            if (e.NewItems != null)
-                foreach (UIItemViewModel item in e.NewItems)
-                    addUIItem(item);
+            // Old items are removed before new ones are added, so a Replace that keeps the same ID
+            // does not clash on the key.
             if (e.OldItems != null)
                 foreach (UIItemViewModel item in e.OldItems)
                     removeUIItem(item);
+            if (e.NewItems != null)
+                foreach (UIItemViewModel item in e.NewItems)
+                    addUIItem(item);
         }
 
         /// <summary>
@@ -576,6 +576,7 @@ namespace ValbeVio.MainGUI.ViewModels
         /// Disposes all resources
         /// </summary>
         public void Dispose() {
+            REGISTERED_BARS.Remove(this);
             // Items are only disposed; their event handlers stay attached and both collections
             // keep their entries.
             foreach (ToolBarViewModel bar in toolBars) {
