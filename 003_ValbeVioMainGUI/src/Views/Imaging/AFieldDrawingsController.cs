@@ -129,9 +129,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			if (this.gallery != null)
 			{
 				int index = gallery.MousedView;
-				// The early return skips updating the inner hit, so prevInnerHit and innerhit keep
-				// their old values.
-				if (index < 0 || index >= drawings.Count) return (-1);
+				// The early return still moves the inner hit into prevInnerHit and clears innerhit.
+				if (index < 0 || index >= drawings.Count) { prevInnerHit = innerhit; innerhit = -1; return (-1); }
 				hitGroup = drawings[index];
 				lastHitGroup = drawings[index];
 				hit = hitGroup.HitTest(pt, z, t, scale, minTarget) ? index : -1;
