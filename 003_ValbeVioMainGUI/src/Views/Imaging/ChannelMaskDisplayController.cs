@@ -39,6 +39,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         private ReadOnlyObservableCollection<ChannelDataItem> readonlyLayers;
         private FieldViewModel activeField;
         private Dictionary<object, bool> expandedDict = new Dictionary<object, bool>();
+        private Dictionary<object, string> knownNames = new Dictionary<object, string>();
 
         // synchronizes the selected fields, consider for future, not all cell/segment masks for all images for all fields
         public bool ApplyToSelection { get { return this.model.SelectedFields.Count() > 1; } }
@@ -130,9 +131,13 @@ namespace ValbeVio.MainGUI.Views.Imaging
             switch (e.PropertyName)
             {
                 case "Name":
-                    // The old name is read from the selected field before synching, so it relies
-                    // on that field's channel still holding the previous name.
-                    var newXX = new ChannelMaskRenameEventArgs() { OldName = model.SelectedField.GetChannel(chanData.Index).Name, NewName = chanData.Name };
+                    // The old name is the one recorded when the channel was hooked or last renamed,
+                    // since the selected field's channel may be this same object.
+                    string oldChanName;
+                    if (!knownNames.TryGetValue(chanData, out oldChanName))
+                        oldChanName = model.SelectedField.GetChannel(chanData.Index).Name;
+                    knownNames[chanData] = chanData.Name;
+                    var newXX = new ChannelMaskRenameEventArgs() { OldName = oldChanName, NewName = chanData.Name };
                     newXX.OptString = e.PropertyName;
                     newE = newXX;
                     this.synchChannels(chanData.Index, (chan) => chan.Name = chanData.Name);
@@ -181,9 +186,13 @@ namespace ValbeVio.MainGUI.Views.Imaging
             switch (e.PropertyName)
             {
                 case "Name":
-                    // Like a channel rename, the old name comes from the selected field, read
-                    // before the synch.
-                    newE = new ChannelMaskRenameEventArgs() { OldName = model.SelectedField.GetMask(maskData.Parent.Index, maskData.Index).Name, NewName = maskData.Name };
+                    // Like a channel rename, the old name is the one recorded when the mask was
+                    // hooked or last renamed.
+                    string oldMaskName;
+                    if (!knownNames.TryGetValue(maskData, out oldMaskName))
+                        oldMaskName = model.SelectedField.GetMask(maskData.Parent.Index, maskData.Index).Name;
+                    knownNames[maskData] = maskData.Name;
+                    newE = new ChannelMaskRenameEventArgs() { OldName = oldMaskName, NewName = maskData.Name };
                     newE.OptString = e.PropertyName;
                     this.synchMasks(maskData.Parent.Index, maskData.Index, (mask) => mask.Name = maskData.Name);
                     break;
@@ -253,11 +262,13 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             channel.PropertyChanged -= Channel_PropertyChanged;
             channel.PropertyChanged += Channel_PropertyChanged;
+            knownNames[channel] = channel.Name;
 
             foreach (MaskDataItem mask in channel.Masks)
             {
                 mask.PropertyChanged -= mask_PropertyChanged;
                 mask.PropertyChanged += mask_PropertyChanged;
+                knownNames[mask] = mask.Name;
             }
         }
         private void unHookChannel(ChannelDataItem channel)
@@ -279,6 +290,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             foreach (ChannelDataItem item in readonlyLayers)
                 unHookChannel(item);
             layers.Clear();
+            knownNames.Clear();
 
             if (activeField != null) // need to possibly add child element PropertyChanged
             {
@@ -377,6 +389,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 layers.Add(chan);
                 chan.PropertyChanged -= Channel_PropertyChanged;
                 chan.PropertyChanged += Channel_PropertyChanged;
+                knownNames[chan] = chan.Name;
             }
 
             foreach (MaskDataItem mask in e.OldMasks)
@@ -388,6 +401,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             {
                 mask.PropertyChanged -= mask_PropertyChanged;
                 mask.PropertyChanged += mask_PropertyChanged;
+                knownNames[mask] = mask.Name;
             }
 
             if (e.OldMasks.Length > 0 || e.NewMasks.Length > 0)
