@@ -138,6 +138,10 @@ namespace ValbeVio.MainGUI.Views.Imaging
             updatePolyBounds();
             
             polyBounds.Draw(g, clip, scale);
+            if (grips == null || rotateGrip == null)
+            {
+                return false;
+            }
             rotateGrip.Draw(g, clip, scale);
             for (int i = 0; i < NUM_GRIPS; i++)
             {
