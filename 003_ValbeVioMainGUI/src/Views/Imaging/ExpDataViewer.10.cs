@@ -550,7 +550,8 @@ namespace ValbeVio.MainGUI.Views.Imaging {
             grid.AlphaBlendSelectionColor = Color.FromArgb(64, SystemColors.Highlight);
             // Gallery mode limits the grid to selecting one row at a time; other modes allow
             // multi-extended selection of any range.
-            if (MainForm.Instance.ActiveRecognitionFrame.CurrentViewMode == ViewMode.Gallery) {
+            if (MainForm.Instance != null && MainForm.Instance.ActiveRecognitionFrame != null &&
+                MainForm.Instance.ActiveRecognitionFrame.CurrentViewMode == ViewMode.Gallery) {
                 grid.AllowSelection = GridSelectionFlags.Row;
                 grid.ListBoxSelectionMode= SelectionMode.One;
             } else {
