@@ -319,7 +319,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
             }
             updatingSelection = false;
             // activeGrid may be null here when this control is the sender and no grid is active.
-            rl = activeGrid.Selections.Ranges;
+            rl = activeGrid?.Selections.Ranges;
             if (sender != this && rl.Count > 0) {
                 if (selectedToTop) {
                     SendSelectedToTop(); 
@@ -343,9 +343,8 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                         if (objCur != null && objCur.IsTrajectoryHead) {
                             int TU = 0;
                             double[] eventArray = DataManager.Instance.GetSeries("Event Detected", objCur);
-                            // Length is read before the null test, so a null series would throw
-                            // before the test is reached.
-                            if (eventArray.Length > 0 && eventArray != null) {
+                            // A null or empty series falls back to the head's own T.
+                            if (eventArray != null && eventArray.Length > 0) {
                                 int idxEvent = -1;
                                 for (int i = 0; i < eventArray.Length; ++i) {
                                     if (eventArray[i] > 0) {
@@ -592,6 +591,9 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                         temp.ShowMode = MiningLabelMgr.ShowMode_e.READONLY;
                         foreach (var fov in selectedFovs) {
                             var trajs = ImagingUtility.GetChannelMaskTagObject(fov, recogWindow.Viewer.ActiveChannelIndex, recogWindow.Viewer.ActiveMaskIndex, "Trajectories") as List<Feature>;
+                            if (trajs == null) {
+                                continue;
+                            }
                             foreach (var traj in trajs) {
                                 traj.Tags["Label Template"] = template;
 
