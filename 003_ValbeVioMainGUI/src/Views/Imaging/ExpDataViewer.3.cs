@@ -171,11 +171,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 		/// </summary>
 		private static double ConvertToOleAut(TimeSpan time)
 		{
-			// Adding the span to DateTime.MinValue and taking away MinValue's OA date gives the
-			// span in days, for example 6 hours gives 0.25. The tick count is capped at MaxValue,
-			// so spans beyond the DateTime range are clamped to it.
-			return new DateTime(Math.Min(DateTime.MaxValue.Ticks, (DateTime.MinValue + time).Ticks)).ToOADate() -
-			       DateTime.MinValue.ToOADate();
+			// The span is returned in days, for example 6 hours gives 0.25.
+			return time.TotalDays;
 		}
 
 		#endregion
@@ -327,10 +324,10 @@ namespace ValbeVio.MainGUI.Views.Imaging
 					//people frequently exceed 255 cols in these.  Chop 'em up if needed
 					int pages = 0;
 					int poolID = 0;
-					// Each page holds MaxXlsCols - rowOffset - 1 tracks; the loop runs while the
+					// Each page holds MaxXlsCols - 2 * rowOffset - 1 tracks; the loop runs while the
 					// first track of the page is still in range, so at least one page is made
 					// whenever any trajectory exists.
-					for (int page = 0; page * (MeasurementExportUtil.MaxXlsCols - rowOffset - 1) < traj.Length; ++page)
+					for (int page = 0; page * (MeasurementExportUtil.MaxXlsCols - 2 * rowOffset - 1) < traj.Length; ++page)
 					{
 						string sheetname = string.Format("{0} {1}", keys[i], page + 1);
 						if (allocated > 0)
@@ -502,7 +499,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 					//people frequently exceed 255 cols in these.  Chop 'em up if needed
 					int pages = 0;
 					int poolID = 0;
-					for (int page = 0; page * (MeasurementExportUtil.MaxXlsCols - rowOffset - 1) < traj.Length; ++page)
+					for (int page = 0; page * (MeasurementExportUtil.MaxXlsCols - 2 * rowOffset - 1) < traj.Length; ++page)
 					{
 						string sheetname = string.Format("{0} {1}", keys[i], page + 1);
 						if (allocated > 0)
