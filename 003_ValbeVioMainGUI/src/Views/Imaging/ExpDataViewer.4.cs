@@ -340,11 +340,12 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 }
 
                 // The file is written only if every step above completed. An exception skips the
-                // save and is not rethrown.
+                // save and is passed on to the caller.
                 workbook.SaveAs(path);
             }
             catch (System.Exception)
             {
+                throw;
             }
             finally
             {

@@ -334,12 +334,13 @@ namespace ValbeVio.MainGUI.Views.Imaging
                         }
                     }
                 }
-                // Saving happens only inside the try, and any exception is swallowed. When that
-                // happens, the file is left as it was and the caller is not told.
+                // Saving happens only inside the try, and any exception is passed on to the
+                // caller.
                 wbPkg.Save();
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
