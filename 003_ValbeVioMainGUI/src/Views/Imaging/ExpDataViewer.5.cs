@@ -142,7 +142,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                         double[] ang = DataManager.Instance.GetSeries(ang1Str, trajArr[i], ref zt);
                         // A track is skipped when any series is missing or the lengths disagree,
                         // because k below indexes all three arrays in step.
-                        if (volume == null || vel == null || volume.Length != vel.Length || volume.Length != ang.Length)
+                        if (volume == null || vel == null || ang == null || volume.Length != vel.Length || volume.Length != ang.Length)
                             continue;
                         List<ContactFeature> contacts = new List<ContactFeature>();
                         if (trajArr[i].ContactPointAssociations.Count > 0)
@@ -447,8 +447,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 continue;
             }
 
-            // The same "<Parameters>" sheet is looked up for every field. When it is found,
-            // ClearData wipes whatever earlier fields wrote, while row keeps counting up.
+            // The same "<Parameters>" sheet is looked up for every field. When it is found, it is
+            // cleared only before the first field writes to it, so later fields append below.
             if (wb.Worksheets.Count > 0)
             {
                 sheet = wb.Worksheets["<Parameters>"];
@@ -468,7 +468,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     sheet = wb.Worksheets.Create("<Parameters>");
                 }
             }
-            else
+            else if (row == 1)
             {
                 sheet.ClearData();
             }
