@@ -473,6 +473,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
             grid.ActivateToolTip += HandleActivateToolTip;
             grid.ResizingColumns += HandleResizingColumns;
             grid.ResizingRows += HandleResizingRows;
+            grid.Layout += HandleSummaryLayout;
             grid.Paint += HandleGridPaint;
         }
 
@@ -488,8 +489,8 @@ namespace ValbeVio.MainGUI.Views.Imaging {
             grid.ActivateToolTip -= HandleActivateToolTip;
             grid.ResizingColumns -= HandleResizingColumns;
             grid.ResizingRows -= HandleResizingRows;
-            // The Layout handler is removed here even though HookupSummary does not add it,
-            // because it is attached by InitSummaryChildren.
+            // The Layout handler is removed here. It is attached by HookupSummary and by
+            // InitSummaryChildren.
             grid.Layout -= HandleSummaryLayout;
             grid.Paint -= HandleGridPaint;
         }
