@@ -122,7 +122,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			{
 				UnhookGrids();
 				grids.RemoveRange(1, Math.Max(grids.Count - 2, 0));
-				inits.RemoveRange(1, inits.Count - 2);
+				inits.RemoveRange(1, Math.Max(inits.Count - 2, 0));
       }
 
 			summarySrc.Reinit();
