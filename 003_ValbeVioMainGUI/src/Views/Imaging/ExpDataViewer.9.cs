@@ -37,6 +37,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 {
                     grid.Controls[0].Visible = true;
                     grid.Controls[1].Visible = toggleStatsButton.Checked;
+                    grid.Controls[2].Visible = toggleStatsButton.Checked;
                 }
             }
             else
