@@ -131,10 +131,16 @@ namespace ValbeVio.MainGUI.Views.Imaging
 				frame2.BeginUpdate();
 			}
 			
-			if (MeasurementExportUtil.Excel2003Compat) {//use the old route
-				ExportXls( path, zt, controller, true );
-			} else {//go xlsx route
-				ExportXLSX( path, zt, controller, true );
+			try {
+				if (MeasurementExportUtil.Excel2003Compat) {//use the old route
+					ExportXls( path, zt, controller, true );
+				} else {//go xlsx route
+					ExportXLSX( path, zt, controller, true );
+				}
+			} finally {
+				if (frame2!=null) {
+					frame2.EndUpdate(true);
+				}
 			}
 		}
 		
