@@ -643,21 +643,22 @@ namespace ValbeVio.MainGUI.Views.Imaging
         }
 
 		/// <summary>
-		/// Writes back only polygons[0], as the first component of the slice. Other components and
-		/// children are left untouched.
+		/// Writes back only polygons[0], as the component with the longest path in the slice. Other
+		/// components and children are left untouched.
 		/// </summary>
 		private void SetModelPathData(int z, int t, List<Polygon> polys)
 		{
 			if (obj == null) return;
 			var points = polys[0].Points;
 			var rect = DrawUtil.Frame(points);
-            // The new slice origin is the top-left of the outline's frame, and the points are
-            // stored relative to it. For example, points at (12,7) and (20,15) give origin (12,7)
-            // and relative points (0,0) and (8,8).
+            // A new or empty slice takes the top-left of the outline's frame as origin; a slice
+            // with components keeps its origin. The points are stored relative to the origin. For
+            // example, points at (12,7) and (20,15) with origin (12,7) give (0,0) and (8,8).
             float offsetX = rect.X;
 			float offsetY = rect.Y;
 			var slice = obj.GetSlice(z, t);
 			if (slice == null) slice = new Cluster(new FourCoord(offsetX, offsetY, z, t));
+			else if (!slice.IsEmpty) { offsetX = (float)slice.Location.X; offsetY = (float)slice.Location.Y; }
 			else if ((float)slice.Location.X != offsetX || (float)slice.Location.Y != offsetY)
 				slice.Location = new FourCoord(offsetX, offsetY, z, t);
 			var outline = new PointD[points.Length];
@@ -668,8 +669,12 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			{
 				// Bounds are updated on the component first, then on the slice, because the slice
 				// bounds depend on its components.
-				slice.Components[0].Path = outline;
-				slice.Components[0].UpdateBounds();
+				int target = 0;
+				int maxPath = 0;
+				for (int c = 0; c < slice.Components.Length; c++)
+					if (slice.Components[c].Path.Length > maxPath) { maxPath = slice.Components[c].Path.Length; target = c; }
+				slice.Components[target].Path = outline;
+				slice.Components[target].UpdateBounds();
 				slice.UpdateBounds();
 			}
 			obj.SetSlice(slice);
