@@ -404,12 +404,13 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                 // A combined tab is shown in Auto mode when there are at least
                 // minNumCombinedChannels (2) channels, and always in Enabled mode.
                 if ((channels.Count >= minNumCombinedChannels && CombinedChannelMode == CombinedChannelMode_e.Auto) || CombinedChannelMode == CombinedChannelMode_e.Enabled) {
-                    // The combined tab's Tag is the owning field of the first channel, so its
-                    // model is the field rather than an image.
-                    Image comImg = (Image)channels[0];
+                    // The combined tab's Tag is the owning field of the first channel, or the
+                    // field itself when there are no channels, so its model is the field rather
+                    // than an image.
+                    Image comImg = channels.Count > 0 ? (Image)channels[0] : null;
                     combinedTab = new TabItem();
                     SetAsCombinedTab(combinedTab, channels.Count);
-                    combinedTab.Tag = comImg.Field;
+                    combinedTab.Tag = comImg != null ? comImg.Field : fov;
                     chanTabStrip.Tabs.Insert(0, combinedTab);
                     tabStripChanged = true;
 
@@ -490,7 +491,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                 if ((channels.Count >= minNumCombinedChannels && CombinedChannelMode == CombinedChannelMode_e.Auto) || CombinedChannelMode == CombinedChannelMode_e.Enabled) {
                     combinedTab = new TabItem();
                     SetAsCombinedTab(combinedTab, channels.Count);
-                    combinedTab.Tag = ((Image)channels[0]).Field;
+                    combinedTab.Tag = channels.Count > 0 ? ((Image)channels[0]).Field : fov;
                     chanTabStrip.AddTabItem(combinedTab);
                     tabStripChanged = true;
                 }
@@ -1435,8 +1436,8 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                 else {
                     ViewModel.SelectedField.Field.InsertChannel(newChannel, insertIndex, channelName);
                 }
-                // With no insert index, the reported index is the channel count after adding.
-                channelIndex = insertIndex < 0 ? ViewModel.SelectedField.Field.Channels.Count : insertIndex;
+                // With no insert index, the reported index is that of the last channel after adding.
+                channelIndex = insertIndex < 0 ? ViewModel.SelectedField.Field.Channels.Count - 1 : insertIndex;
                 return ViewModel.SelectedField.Field.Channels[channelIndex] as Image;
             }
 
@@ -2606,9 +2607,11 @@ namespace ValbeVio.MainGUI.Views.Imaging {
             base.Dispose(disposing);
 
             // ViewModel is disposed after base.Dispose, outside the disposing check, so it runs on
-            // every Dispose call.
-            this.ViewModel.Dispose();
-            this.monitorProperties(this.ViewModel, false);
+            // every Dispose call that has a view model.
+            if (this.ViewModel != null) {
+                this.ViewModel.Dispose();
+                this.monitorProperties(this.ViewModel, false);
+            }
         }
 
      
@@ -2687,7 +2690,9 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                     // Each removed channel reports the first old index in the event data.
                     args.ChannelIndex = e.OldChannelIndexes.First();
                     args.MaskIndex = -1;
-                    ChannelMaskRemoved(this, args);
+                    if (ChannelMaskRemoved != null) {
+                        ChannelMaskRemoved(this, args);
+                    }
                 }
 
                 foreach (var mask in e.NewMasks) {
@@ -2705,7 +2710,9 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                     args.ChannelIndex = mask.Parent.Index;
                     // Each removed mask reports the first old mask index in the event data.
                     args.MaskIndex = e.OldMaskIndexes.First();
-                    ChannelMaskRemoved(this, args);
+                    if (ChannelMaskRemoved != null) {
+                        ChannelMaskRemoved(this, args);
+                    }
                 }
 
                 OnChannelMixChanged();
