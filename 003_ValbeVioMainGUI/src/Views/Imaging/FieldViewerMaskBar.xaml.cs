@@ -113,7 +113,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
                 callback.Callback.Invoke(new ChannelMaskPair(newItem.Parent.Index, newItem.Index));
             }
-            else if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            else if (source.SelectedField != null && e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 // Only the first dropped file is loaded; any further files are ignored.
                 string[] fileName = (string[])e.Data.GetData(DataFormats.FileDrop);
