@@ -90,8 +90,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         /// <inheritdoc />
         public Range ScanLoop {
             get {return scanLoop;}
-            // Goes through Play, so assigning an invalid loop pauses the scan.
-            set {Play(scanDim, value, scanFps);}
+            // While playing it goes through Play, so assigning an invalid loop pauses the scan.
+            set {if (IsPlaying) Play(scanDim, value, scanFps); else {scanLoop = value; resumeLoop = value;}}
         }
 
         /// <inheritdoc />
@@ -121,7 +121,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         /// <inheritdoc />
         public double ScanFps {
             get {return scanFps;}
-            set {Play(scanDim, scanLoop, value);}
+            set {if (IsPlaying) Play(scanDim, scanLoop, value); else scanFps = value;}
         }
 
         /// <inheritdoc />
@@ -147,7 +147,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
             t = template.t;
             c = template.c;
             m = template.m;
-            scanDim = template.scanDim;
+            resumeDim = template.IsPlaying ? template.scanDim : template.resumeDim;
+            resumeLoop = template.IsPlaying ? template.scanLoop : template.resumeLoop;
             scanFps = template.scanFps;
             scanLoop = template.scanLoop;
             reverse = template.reverse;
@@ -274,11 +275,13 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         /// <inheritdoc />
         public void SetFrom(FrameCursor template) {
-            // Pauses first so the old timer stops before scan settings are overwritten. The copied
-            // scanDim can then report playing with no timer running.
+            // Pauses first so the old timer stops before scan settings are overwritten. A playing
+            // template's scan, or a paused template's resume state, is kept as resume state rather
+            // than started.
             Pause();
             ZHome = template.ZHome;
-            scanDim = template.scanDim;
+            resumeDim = template.IsPlaying ? template.scanDim : template.resumeDim;
+            resumeLoop = template.IsPlaying ? template.scanLoop : template.resumeLoop;
             scanFps = template.scanFps;
             scanLoop = template.scanLoop;
             reverse = template.reverse;
