@@ -52,7 +52,15 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			{
 				if (value != currentlySelectedEditPolys)
 				{
-					currentlySelectedEditPolys = value;
+					if (value != null)
+					{
+						this.SetEditSelection(value);
+					}
+					else
+					{
+						currentlySelectedEditPolys = value;
+						this.overlays.Clear();
+					}
 					gallery.Refresh();
 				}
 			}
@@ -201,6 +209,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 		public void SetEditSelection(List<EditPolyDrawing> inputEditDrawings)
 		{
 			this.ensureListsInit();
+			this.currentlySelectedEditPolys = new List<EditPolyDrawing>();
 			this.ClearEditSelection(false);
 			// The caller's list becomes the selection itself, so later changes to the selection
 			// also change that list.
