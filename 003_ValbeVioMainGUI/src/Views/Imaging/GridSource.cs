@@ -258,8 +258,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         #endregion
         #region Sort Order
         /// <summary>
-        /// Built lazily as id to display row, and cached until the next Sort clears it. Duplicate
-        /// ids keep the last row found.
+        /// Built lazily as id to display row, and cached until the next Sort or SendSelectedToTop
+        /// clears it. Duplicate ids keep the last row found.
         /// </summary>
         public Dictionary<int, int> GetRowLookup()
         {
@@ -415,6 +415,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             }
 
             Sorter = reorder;
+            IdRowMap = null;
         }
         #endregion
     }
