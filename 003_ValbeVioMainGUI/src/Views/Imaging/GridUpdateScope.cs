@@ -46,6 +46,8 @@ namespace ValbeVio.MainGUI.Views.Imaging {
                 // Dispose's RestoreScroll has a saved position to return to.
                 if (active != null && viewer.SaveScroll(active, false))
                     active.BeginUpdate();
+                else
+                    active = null;
                 // BeginUpdate is only called when a viewer was found, and Dispose calls EndUpdate
                 // under the same condition, so the two stay paired.
                 grid.BeginUpdate();
