@@ -344,6 +344,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
             Image chan = (Image)fov.Channels[c];
             // The target is one Z plane and one time frame, at the source channel's width, height
             // and precision, to receive the maximum over all Z frames.
+            if (imageMIP != null)
+            {
+                imageMIP.Delete();
+                imageMIP = null;
+            }
             imageMIP = new Image((Field)null, chan.Width, chan.Height, 1, 1, chan.Precision);
 
             SVRowWiseImageStack img = FENDEVOManagedInterface.ConvertToSVRowWiseImageStack(chan, t);
@@ -414,8 +419,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 return false;
 
             bool skip = true;
+            bool skipChannel;
 
-            Image chan = Gallery.GetEffectiveChannel(fov, c, out skip);
+            Image chan = Gallery.GetEffectiveChannel(fov, c, out skipChannel);
 
             // Draw XY
             RectangleF src = GetBounds(z, t, scale);
@@ -816,6 +822,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         internal override Size GetSize(int c)
         {
+            if (fov.Channels.Count == 0 || c < 0 || c >= fov.Channels.Count) return base.GetSize(c);
             var chan = (Image)fov.Channels[c];
 
             Size size = chan.Size;
