@@ -134,9 +134,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
             var lin = info.Lineages[row];
 
-            // Columns below Data.Count are looked up by title in the per-lineage data; later
-            // columns are track statistics.
-            if (col < lin.Data.Count)
+            int dataCols = titles.Count - 4 * info.TrackMeasures.Length;
+
+            // Columns below the series and stat measure count are looked up by title in the
+            // per-lineage data; later columns are track statistics.
+            if (col < dataCols)
             {
                 double[] data;
 
@@ -159,7 +161,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
             // After this, col counts from the first track statistic: col 5 is the Max (5 % 4 = 1)
             // of the second track measure (5 / 4 = 1).
-            col -= lin.Data.Count;
+            col -= dataCols;
 
             RunningStats stats;
 
