@@ -22,6 +22,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
         /// MIP request always computes.
         /// </summary>
         private int maskMIPChannel = -2;
+        // Mask index of the cached MIP.
+        private int maskMIPMask = -2;
 
         public List<OverlayImageDrawingSettings> Settings
         {
@@ -90,6 +92,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             // Colour is always copied, but opacity is written only when it differs, so an
             // unchanged opacity leaves the model untouched.
+            if (model == null) { return; }
             model.CustomColor = overlaySettings.Color;
             if (overlaySettings.Opacity != model.Opacity)
             {
@@ -263,7 +266,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             if (fov.Masks.Count < 1) { return null; }   // no masks
             // check to see if we have previously calculated it
-            if (maskMIP != null && maskMIP.T == t && maskMIPChannel == c)
+            if (maskMIP != null && maskMIP.T == t && maskMIPChannel == c && maskMIPMask == m)
             {
                 return maskMIP;
             }
@@ -272,6 +275,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
             Image fovMask = (Image)fov.Masks[index];
             // Holds one z slice and one timepoint, at the source precision.
+            if (maskMIP != null) { maskMIP.Delete(); maskMIP = null; }
             maskMIP = new Image(null, fovMask.Width, fovMask.Height, 1 , 1, fovMask.Precision);
             SVRowWiseImageStack source = FENDEVOManagedInterface.ConvertToSVRowWiseImageStack(fovMask, t);
             SVRowWiseImage mip = FENDEVOManagedInterface.GetSVRowWiseImage(maskMIP, 0, 0);
@@ -279,6 +283,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             SV3DProjection.Projection(source, SV3DProjection.SV3DProjectionFunction.Max, mip);
             FENDEVOManagedInterface.ConvertFromSVRowWiseImage(mip, maskMIP, 0, t);
             maskMIPChannel = c;
+            maskMIPMask = m;
             // T is set so the cache check above matches the next request.
             maskMIP.T = t;
             return maskMIP;
