@@ -369,7 +369,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             Region origClip = g.Clip;
             // g.Clip is replaced for the port draw and restored in finally, so the next port
             // starts from the caller's clip.
-            g.Clip = new Region();
+            g.SetClip(clippedBounds);
 
             try
             {
@@ -1222,6 +1222,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
                         tv.Dispose();
                     }
                     TrackViews.Clear();
+                    if (maskView != null)
+                        maskView.Dispose();
                 }
                 finally
                 {
