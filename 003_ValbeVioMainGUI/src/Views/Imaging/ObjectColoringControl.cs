@@ -97,8 +97,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
             // Returns false for a null or empty list and leaves the grid untouched.
             if (objs == null || objs.Length == 0) return false;       
 
-            // All rows are created up front, one per input entry, before any cell is filled.
-            roiSetupDataGridView.Rows.Add(objs.Length);
+            // All rows are created up front, one per non-null input entry, before any cell is filled.
+            int validCount = 0;
+            foreach (IModel o in objs)
+                if (o != null) validCount++;
+            if (validCount > 0) roiSetupDataGridView.Rows.Add(validCount);
 
             int rowIndex = 0;
             foreach (IModel ele in objs)
@@ -475,7 +478,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 roiSetupDataGridView.Columns.Count > e.ColumnIndex && e.ColumnIndex >= 0)            
             {
                 roiSetupDataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex].Selected = true;
-                if (roiSetupDataGridView.CurrentCell.ColumnIndex == FILL_COLOR)
+                if (e.ColumnIndex == FILL_COLOR)
                     ShowColorPicker();
             }            
         }
@@ -485,6 +488,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
             //Get gate name first
             if (e.ColumnIndex == 0 && e.RowIndex != -1)
                 renameGateTemp = roiSetupDataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex].Value as string;
+        }
+
+        private void roiSetupDataGridView_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+        {
+            renameGateTemp = "";
         }
 
         private void roiSetupDataGridView_CellValueChanged(object sender, DataGridViewCellEventArgs e)
@@ -622,6 +630,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             this.roiSetupDataGridView.CellMouseClick += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.roiSetupDataGridView_CellMouseClick);
             this.roiSetupDataGridView.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.roiSetupDataGridView_CellValueChanged);
             this.roiSetupDataGridView.CellBeginEdit += new System.Windows.Forms.DataGridViewCellCancelEventHandler(this.roiSetupDataGridView_CellBeginEdit);
+            this.roiSetupDataGridView.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.roiSetupDataGridView_CellEndEdit);
             // 
             // nameCol
             // 
