@@ -997,12 +997,12 @@ Misc =
             List<int> pixelList = new List<int>();
             Image pixelMask = null;
 
-            // The loops start one pixel in from the top and left edges and stop one pixel short of
-            // the bottom and right edges, so a one-pixel border of the clipped bounds is never
-            // sampled. For example, bounds 10..20 in x visit x = 11..18.
-            for (int y = bounds.Top + 1; y < bounds.Bottom - 1; y++)
+            // The loops visit every pixel of the clipped bounds, from the top and left edges up to
+            // but not including the bottom and right edges. For example, bounds 10..20 in x visit
+            // x = 10..19.
+            for (int y = bounds.Top; y < bounds.Bottom; y++)
                {
-               for (int x = bounds.Left + 1; x < bounds.Right - 1; x++)
+               for (int x = bounds.Left; x < bounds.Right; x++)
                   {
                   // A positive label picks only mask pixels equal to that label. A label of zero
                   // or less picks every non-zero mask pixel.
@@ -1201,11 +1201,11 @@ Misc =
                   // Generate a sub-region corresponding to the current band
                   Image subRegionImage = new Image(featureDistXForm.Field, featureDistXForm.Width, featureDistXForm.Height, featureDistXForm.Depth, featureDistXForm.Span, featureDistXForm.Precision);
 
-                  // Band b covers distance values from b/N·max+1 up to (b+1)/N·max. With max 20
+                  // Band b covers distance values from floor(b·max/N)+1 up to floor((b+1)·max/N). With max 20
                   // and N 4, band 0 is 1..5, band 1 is 6..10, and band 3 is 16..20, so the bands
                   // never overlap.
-                  thresholdParams.LowerThreshold = ((float)bandIndex / (float)settingsModel.NumBands) * stepSize + 1;
-                  thresholdParams.UpperThreshold = ((float)(bandIndex + 1) / (float)settingsModel.NumBands) * stepSize;
+                  thresholdParams.LowerThreshold = (bandIndex * stepSize) / (int)settingsModel.NumBands + 1;
+                  thresholdParams.UpperThreshold = ((bandIndex + 1) * stepSize) / (int)settingsModel.NumBands;
 
                   Thresholding.WriteThreshold(featureDistXForm, thresholdParams, ZTRange.FirstIndex, subRegionImage);
                   // Each band is inserted at the front, so the list runs from the outermost
@@ -2515,7 +2515,10 @@ Misc =
                Feature sel = selectedObj as Feature;
                if (sel != null && !selectedFeatures.Contains(sel))
                   {
-                  addedFeatures.Add(sel);
+                  if (!removedFeatures.Remove(sel))
+                     {
+                     addedFeatures.Add(sel);
+                     }
                   selectedFeatures.Add(sel);
                   }
                }
