@@ -532,7 +532,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 double obTotal = -1.0;
                 if (Settings.NormalizeModeObject && data.Secondary != null)
                 {
+                    double savedPeak = maxPeakValue;
                     obTotal = GetTotalFromStats(data.Secondary, XResolution, z, t);
+                    maxPeakValue = savedPeak;
                 }
                 Series rawSeries = GetSeriesFromStats(data.Line, XResolution, z, t, obTotal);
                 rawSeries.Type = SeriesChartType.Spline;
@@ -601,11 +603,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 }
                 else
                 {
-                    // The exponent spans log10(bX)+log10(aX), so for aX = 1 it runs from 10^0 to
-                    // bX across the bins. For example, bX = 1000 with 100 bins gives bin 50
+                    // The exponent runs from log10(aX) to log10(bX), so the bins go from aX to bX.
+                    // For example, aX = 1, bX = 1000 with 100 bins gives bin 50
                     // starting at 10^1.5, about 31.
-                    startX = (int)Math.Pow(10, ((double)i / (double)xResolution) * ((Math.Log10(bX) + Math.Log10(aX))));
-                    endX = (int)Math.Pow(10, ((double)(i + 1) / (double)xResolution) * ((Math.Log10(bX) + Math.Log10(aX))));
+                    startX = (int)Math.Pow(10, Math.Log10(aX) + ((double)i / (double)xResolution) * ((Math.Log10(bX) - Math.Log10(aX))));
+                    endX = (int)Math.Pow(10, Math.Log10(aX) + ((double)(i + 1) / (double)xResolution) * ((Math.Log10(bX) - Math.Log10(aX))));
                     startX = Math.Max(1, startX);
                     endX = Math.Min(statHist.Length - 1, endX);
                     // On log scales the plotted X is the bin midpoint, while the linear branch
@@ -641,9 +643,10 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 normalizedY = point.Y;
                 if (Settings.NormalizeModePeak)
                 {
-                    // Peak mode scales the highest bin to 100. If every bin is 0, maxPeak is 0 and
-                    // the result is NaN.
-                    normalizedY = normalizedY * NORMALIZATION_TOTAL / maxPeak;
+                    // Peak mode scales the highest bin to 100. If every bin is 0, the points stay
+                    // at 0.
+                    if (maxPeak > 0.0)
+                        normalizedY = normalizedY * NORMALIZATION_TOTAL / maxPeak;
                     series.Points.AddXY(point.X, normalizedY);
                 }
                 else if (Settings.NormalizeModeTotal || Settings.NormalizeModeObject)
@@ -653,15 +656,17 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     // the same as total mode.
                     if (Settings.NormalizeModeObject && obTotal > 0.0)
                         normalizedY = normalizedY * NORMALIZATION_TOTAL / obTotal;
-                    else
+                    else if (totalCount > 0.0)
                         normalizedY = normalizedY * NORMALIZATION_TOTAL / totalCount;
                     series.Points.AddXY(point.X, normalizedY);
                 }
             }
             // maxPeakValue only grows between ClearChartLines calls, so it holds the tallest
-            // total-normalized peak across all lines. AdjustYAxis uses it as the axis height. It
+            // total- or object-normalized peak across all lines. AdjustYAxis uses it as the axis height. It
             // is computed even in peak mode.
-            maxPeakValue = Math.Max((maxPeak * NORMALIZATION_TOTAL / totalCount), maxPeakValue);
+            double normTotal = (Settings.NormalizeModeObject && obTotal > 0.0) ? obTotal : totalCount;
+            if (normTotal > 0.0)
+                maxPeakValue = Math.Max((maxPeak * NORMALIZATION_TOTAL / normTotal), maxPeakValue);
 
             return series;
         }
@@ -706,8 +711,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 }
                 else
                 {
-                    startX = (int)Math.Pow(10, ((double)i / (double)xResolution) * ((Math.Log10(bX) + Math.Log10(aX))));
-                    endX = (int)Math.Pow(10, ((double)(i + 1) / (double)xResolution) * ((Math.Log10(bX) + Math.Log10(aX))));
+                    startX = (int)Math.Pow(10, Math.Log10(aX) + ((double)i / (double)xResolution) * ((Math.Log10(bX) - Math.Log10(aX))));
+                    endX = (int)Math.Pow(10, Math.Log10(aX) + ((double)(i + 1) / (double)xResolution) * ((Math.Log10(bX) - Math.Log10(aX))));
                     startX = Math.Max(1, startX);
                     endX = Math.Min(statHist.Length - 1, endX);
                     startVal = (startX + endX) / 2.0;
