@@ -30,7 +30,10 @@ namespace ValbeVio.MainGUI.Views.Imaging
             // drawing is lost.
             set
             {
+                Bitmap previous = overlay;
                 overlay = new Bitmap(value.Width, value.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                if (previous != null)
+                    previous.Dispose();
                 Clear();
             }
         }
