@@ -965,15 +965,18 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			if (KeyInfo.IsKeyDown(Keys.ControlKey))
 			{                           
 				// Ctrl+Shift toggles every index between the previous and the current click,
-				// inclusive. Ctrl alone sets prevClicked to inView-1 so the loop toggles only
-				// inView.
+				// including the current click but not the previous one. Ctrl alone sets
+				// prevClicked to inView so the loop toggles only inView.
+				int anchor = prevClicked;
 				if (KeyInfo.IsKeyDown(Keys.ShiftKey))
 					MathUtil.Sort(ref prevClicked, ref inView);
 				else
-					prevClicked = inView - 1;
+					prevClicked = inView;
 
-				for (int i = prevClicked + 1; i <= inView; i++)
+				for (int i = prevClicked; i <= inView; i++)
 				{
+					if (i == anchor && i != lastClicked)
+						continue;
 					if (selected.Contains(i))
 						selected.Remove(i);
 					else
