@@ -558,7 +558,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 transPicker.DestinationImage =
                     rightClickedTabItem.Tag as DravoNia.Imaging.Image;
 
-                TransparencyPicker tp = new TransparencyPicker(this);
+                TransparencyPicker tp = transPicker;
                 content = tp;
             }
             if (null == content)
