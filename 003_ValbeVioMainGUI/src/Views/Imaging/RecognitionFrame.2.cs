@@ -201,12 +201,13 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         protected override void OnClosed(EventArgs e)
         {
-            // This re-runs OnClosed on the UI thread, but execution then continues here on the
-            // calling thread as well, so the teardown below can run twice.
+            // This re-runs OnClosed on the UI thread and returns, so the teardown below runs only
+            // once, on the UI thread.
             if (InvokeRequired)
             {
                 Proc closeMethod = () => OnClosed(e);
                 Invoke(closeMethod);
+                return;
             }
 
             GlobalOperations.removeControlTreePrefs(this);
