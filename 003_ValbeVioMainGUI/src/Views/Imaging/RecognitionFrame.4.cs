@@ -590,6 +590,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 }
                 channelItem.Name = channelName;
                 channelItem.Text = name;
+                channelItem.Enabled = true;
 
                 buildChannelOverlayMenu(channelItem, ActiveFov, channelIndex); 
 
@@ -597,9 +598,15 @@ namespace ValbeVio.MainGUI.Views.Imaging
             }
 
             // See if we have too many channels from the last time the user clicked on the menu
-            while (mainButton.SubItems.Count > chanTabStrip.Tabs.Count)
+            while (mainButton.SubItems.Count > Math.Max(itemIndex, 1))
             {
                 mainButton.SubItems.RemoveAt(mainButton.SubItems.Count - 1);
+            }
+            if (itemIndex == 0 && mainButton.SubItems.Count > 0)
+            {
+                mainButton.SubItems[0].SubItems.Clear();
+                mainButton.SubItems[0].Text = "None";
+                mainButton.SubItems[0].Enabled = false;
             }
         }
         #endregion
