@@ -317,7 +317,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
 			// Display the text describing what we'll do when we drop.
 			if (animBarInsertion < animBar.FrameCount - 0.5)
-				MiddleStatusText = string.Format("Insert series at frame {0}...", (int)Math.Floor(animBarInsertion));
+				MiddleStatusText = string.Format("Insert series at frame {0}...", (int)Math.Round(animBarInsertion));
 			else
 				MiddleStatusText = "Append series...";
 		}
@@ -735,6 +735,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 				catch (Exception ex)
 				{
 					Msg.Debug(ex);
+					MainForm.Error("Error trying to merge {0}.", src.Name);
 					return;
 				}
 			}
