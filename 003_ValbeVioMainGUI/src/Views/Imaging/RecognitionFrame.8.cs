@@ -310,10 +310,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 iconList.Add(Resources.Kymograph);
             }
 
-            // The object histogram is reused across rebuilds, so events and the guide are hooked
-            // only when it is first created; its target field is refreshed every time.
-            if (objectHistogramControl == null)
+            // The object histogram is reused across rebuilds while it is not disposed, so events
+            // and the guide are hooked only when it is created; its target field is refreshed every time.
+            if (objectHistogramControl == null || objectHistogramControl.IsDisposed)
             {
+                if (objectHistogramControl != null) objectHistogramControl.UnhookEvents(this);
                 objectHistogramControl = new ObjectHistogram();
                 objectHistogramControl.Guide = this.Guide;
                 objectHistogramControl.HookupEvents(this);
@@ -694,11 +695,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 return;
             }
 
+            FixPlots();
             if (lastChart == null)
             {
                 lastChart = Histogram;
             }
-            FixPlots();
 
             if (charts != null && lastChart != null)
             {
