@@ -620,9 +620,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
       foreach (var field in SelectedFovs) {
         var img = ImagingUtility.GetChannel(field, channel);
-        // Checked is read as it is at click time and applied to the same channel index in every
-        // selected field.
-        img.IsBrightField = (sender as ButtonItem).Checked;
+        // Checked is read as it is at click time and its opposite is applied to the same channel
+        // index in every selected field.
+        img.IsBrightField = !(sender as ButtonItem).Checked;
       }
 
       viewer.RefreshPixels();
