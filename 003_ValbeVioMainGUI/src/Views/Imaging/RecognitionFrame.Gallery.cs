@@ -421,6 +421,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			galleryViewer.DataContext = null;
 			ToggleChartButtonsForGV(true);
 			Viewer.Controls.Remove(GalleryViewerHost);
+			Viewer.Controls.Add(Gallery);
 			Gallery.Dock = DockStyle.Fill;
 		}
 
@@ -754,32 +755,32 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
 		private void InitZoomDropList()
 		{
-			// The list is built only once. Later calls after a change to a zoom setting do nothing
-			// while zoomDropDown already exists.
+			// The combo box is created only once. Every call rebuilds the list, so a change to a
+			// zoom setting shows the new levels.
 			if( zoomDropDown == null )
 			{
 				zoomDropDown = new System.Windows.Forms.ComboBox();
 
 				zoomDropDown.DropDownStyle = ComboBoxStyle.DropDownList;
+			}
 
-				// Detaching before attaching keeps the handler from being subscribed twice.
-				zoomDropDown.SelectedIndexChanged -= HandleZoomMenuClick;
-				zoomDropDown.SelectedIndexChanged += HandleZoomMenuClick;
+			// Detaching before attaching keeps the handler from being subscribed twice.
+			zoomDropDown.SelectedIndexChanged -= HandleZoomMenuClick;
 
-				zoomDropDown.Items.Clear();
-				double[] items = Settings.ZoomPcts;
-				for( int i = 0; i < items.Length; ++i )
-				{
-					// Settings.ZoomPcts holds percentages, so 25 becomes a scale of 0.25, shown as
-					// "25.0%". A null Tag marks an entry as a preset.
-					var item = new ComboBoxItem("ImageZoom", FormatZoomText((float)(items[i]/100)));
-					item.Tag = null;
-					zoomDropDown.Items.Add(item);
-				}
-				if (gallery != null)
-				{
-					UpdateZoomDroplist();
-				}
+			zoomDropDown.Items.Clear();
+			double[] items = Settings.ZoomPcts;
+			for( int i = 0; i < items.Length; ++i )
+			{
+				// Settings.ZoomPcts holds percentages, so 25 becomes a scale of 0.25, shown as
+				// "25.0%". A null Tag marks an entry as a preset.
+				var item = new ComboBoxItem("ImageZoom", FormatZoomText((float)(items[i]/100)));
+				item.Tag = null;
+				zoomDropDown.Items.Add(item);
+			}
+			zoomDropDown.SelectedIndexChanged += HandleZoomMenuClick;
+			if (gallery != null)
+			{
+				UpdateZoomDroplist();
 			}
 		}
 
