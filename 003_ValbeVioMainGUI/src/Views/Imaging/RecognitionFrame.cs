@@ -461,10 +461,12 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     Viewer.ImageSubstitution = (KeyValuePair<String, ChannelMaskPair>)FList.Tags["SavedSubstitution~"];
                     FList.Tags.Remove("SavedSubstitution~");
                 }
-
-                // This always runs after any restore above, so the visible state ends with no
-                // substitution in effect.
-                Viewer.ImageSubstitution = new KeyValuePair<String, ChannelMaskPair>(null, null);
+                else
+                {
+                    // With nothing to restore, the visible state ends with no substitution in
+                    // effect.
+                    Viewer.ImageSubstitution = new KeyValuePair<String, ChannelMaskPair>(null, null);
+                }
             }
             else
             {
