@@ -27,16 +27,15 @@ namespace ValbeVio.MainGUI.Views.Imaging
             this.Grid = grid;
         }
         /// <summary>
-        /// Row and column counts are the grid control's pixel height and width, not its row and
-        /// column counts.
+        /// Row and column counts are the grid control's row and column counts.
         /// </summary>
         public override int RowCount
         {
-            get { return this.Grid.Height; }
+            get { return this.Grid.RowCount; }
         }
         public override int ColCount
         {
-            get { return Grid.Width; }
+            get { return Grid.ColCount; }
         }
 
         public override DravoNia.Modeling.IModel GetModel(int row)
