@@ -1337,12 +1337,12 @@ namespace ValbeVio.MainGUI.Views.Imaging
                             MenuItem backAndForth = NavOptionsContextMenu.MenuItems["Back and Forth"];
                             MenuItem forward = NavOptionsContextMenu.MenuItems["Forward"];
                             MenuItem backward = NavOptionsContextMenu.MenuItems["Backward"];
-                            backAndForth.Checked = guide.ScanDirection == FrameAdvanceDirection.BackAndForth;
-                            forward.Checked = guide.ScanDirection == FrameAdvanceDirection.Forward;
-                            backward.Checked = guide.ScanDirection == FrameAdvanceDirection.Backward;
+                            backAndForth.Checked = guide != null && guide.ScanDirection == FrameAdvanceDirection.BackAndForth;
+                            forward.Checked = guide != null && guide.ScanDirection == FrameAdvanceDirection.Forward;
+                            backward.Checked = guide != null && guide.ScanDirection == FrameAdvanceDirection.Backward;
 
                             MenuItem repeat = NavOptionsContextMenu.MenuItems["Repeat"];
-                            repeat.Checked = guide.ScanRepeat;
+                            repeat.Checked = guide != null && guide.ScanRepeat;
 
                             MenuItem fastestAdvance = NavOptionsContextMenu.MenuItems["Fastest Advance"];
                             MenuItem realTimeAdvance = NavOptionsContextMenu.MenuItems["Real Time"];
