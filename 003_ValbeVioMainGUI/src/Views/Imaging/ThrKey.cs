@@ -44,7 +44,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         private readonly bool thrProtectLower;
 
         /// <summary>
-        /// Computed once in the public constructor and returned by GetHashCode. It must only ever
+        /// Computed once in each constructor and returned by GetHashCode. It must only ever
         /// be built from the same fields that equals compares.
         /// </summary>
         private int hash;
@@ -261,6 +261,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
         private ThrKey()
         {
+            this.hash = ThrKey.Hash(this.thrMode, this.thrType, this.thrScale, this.thrAdaptiveKernelSize, this.thrHomotopicKernelSize, this.thrHomotopicMinimum, this.thrLower, this.thrUpper, this.thrExcludeZero, this.thrInverted, this.thrLowerLimit, this.thrUpperLimit, this.thrProtectLower);
         }
 
         /// <summary>
