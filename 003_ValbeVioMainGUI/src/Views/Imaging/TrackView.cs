@@ -64,7 +64,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 		int window = 1;
         bool showDefaultCurrentVertex = true;
         
-        int showLocationMap = (int)TrajectoryOverlayMode_e.Lineage;
+        int showLocationMap = 0;
                 
         /// <summary>
         /// Indexed by tracking state value; several states share a color.
@@ -270,9 +270,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
 		
 		public override bool Visible
 		{
-			// Because && binds tighter than ||, the view counts as visible whenever
-			// VisibleOnlyWhenSelected is off, whatever the other conditions.
-			get { return base.Visible && polygons != null && polygons.Count > 0 && polygons[0] != null && !hidden && Selected || !VisibleOnlyWhenSelected; }
+			// The view needs polygons and must not be hidden; then it is visible when selected
+			// or when VisibleOnlyWhenSelected is off.
+			get { return base.Visible && polygons != null && polygons.Count > 0 && polygons[0] != null && !hidden && (Selected || !VisibleOnlyWhenSelected); }
 			set { base.Visible = value; }
 		}
 
