@@ -62,6 +62,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			
 			if (e.Button == MouseButtons.Right) {
 				DataGridView.HitTestInfo hti = labelDataGridView.HitTest(e.X, e.Y);
+				if (hti.RowIndex < 0)
+					return;
 				labelDataGridView.Rows[hti.RowIndex].Selected = true;
 
 				if (hti.ColumnIndex == this.OUTPUT_STATES) {
