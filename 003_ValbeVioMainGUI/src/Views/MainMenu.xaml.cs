@@ -120,7 +120,8 @@ namespace ValbeVio.MainGUI.Views
             UndoRedoController.HistoriesChanged += UndoRedoController_HistoriesChanged;
             // Starts with a one-element range. The file menu replaces it with the selected field's
             // range each time the menu opens.
-            RangeView.ViewModel = new ApplyRangeViewModel(new ZTRangeViewModel(new ZTRange(1,1,1,1,1,1), 1, 1));
+            exportRange = new ZTRangeViewModel(new ZTRange(1,1,1,1,1,1), 1, 1);
+            RangeView.ViewModel = new ApplyRangeViewModel(exportRange);
         }
 
         /// <summary>
