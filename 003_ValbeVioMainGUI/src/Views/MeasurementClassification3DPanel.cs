@@ -114,7 +114,8 @@ namespace ValbeVio.MainGUI.Views
                 {
                     UnhookCurrentPlot();
                     plot = value;
-                    HookupCurrentPlot();
+                    if (plot != null)
+                        HookupCurrentPlot();
                 }
             }
         }
@@ -179,13 +180,14 @@ namespace ValbeVio.MainGUI.Views
         {
             // Slider writes made while loading a selected ellipse must not echo back, or the
             // plot's ellipse would be rebuilt from half-updated bar values.
-            if (!isUpdating)
+            if (!isUpdating && IsValidEllipseSelected())
                 plot.SetEllipse(ellipsesDropDown.SelectedIndex, CreateEllipseFromBarValues());
         }
 
         void ellipsesDropDown_SelectedIndexChanged(object sender, EventArgs e)
         {
-            UpdateForSelectedEllipse();
+            if (IsValidEllipseSelected())
+                UpdateForSelectedEllipse();
         }
 
         void HandleEllipseModified(EllipseModifiedEvent args)
@@ -227,17 +229,21 @@ namespace ValbeVio.MainGUI.Views
                 // so all three must drop the same index.
                 selectedLabels.RemoveAt(args.Index);
                 ellipsesDropDown.Items.RemoveAt(args.Index);
+                if (ellipsesDropDown.Items.Count == 0)
+                {
+                    ellipsesDropDown.Items.Add("<No Regions>");
+                }
                 // The selection moves to the next ellipse, or to the last one when the removed
-                // ellipse was at the end; with none left this gives -1.
+                // ellipse was at the end; with none left the placeholder is selected.
                 ellipsesDropDown.SelectedIndex = Math.Min(args.Index, ellipsesDropDown.Items.Count - 1);
             }
 
-            hasItems = ellipsesDropDown.Items.Count > 0;
+            hasItems = plot.GetReadOnlyEllipseList().Count > 0;
 
             // The handler reapplies slider values only when the ellipse it changed is the one
             // shown; isUpdating stops the slider writes from being pushed back to the plot as a
             // new ellipse.
-            if (args.Index == ellipsesDropDown.SelectedIndex)
+            if (args.Index == ellipsesDropDown.SelectedIndex && IsValidEllipseSelected())
             {
                 isUpdating = true;
                 UpdateForSelectedEllipse();
@@ -247,8 +253,8 @@ namespace ValbeVio.MainGUI.Views
 
         void HandleEllipseListModified(object sender, EllipseListModifiedEventArgs args)
         {
-            // selectedLabels is not cleared here, so it grows by the list count on every rebuild
-            // and may no longer match combo indices.
+            // selectedLabels is rebuilt together with the combo items so its indices match the combo.
+            selectedLabels.Clear();
             ellipsesDropDown.Items.Clear();
 
             int count = 0;
@@ -403,9 +409,13 @@ namespace ValbeVio.MainGUI.Views
 
         void AddEllipse(Ellipse3DPlotRegion region)
         {
+            if (plot == null)
+                return;
             plot.AddEllipse(region);
-            // selectedLabels gets one entry per added ellipse, the first label or null, so it
-            // stays the same length as the plot's list.
+            // selectedLabels gets one entry per added ellipse, the first label or null, unless the
+            // Added handler already gave it one, so it stays the same length as the plot's list.
+            if (selectedLabels.Count >= plot.GetReadOnlyEllipseList().Count)
+                return;
             if (labelMgr.Labels.Count == 0)
             {
                 selectedLabels.Add(null);
@@ -418,14 +428,15 @@ namespace ValbeVio.MainGUI.Views
 
         void RemoveEllipse(int index)
         {
-            plot.RemoveEllipse(index);
+            if (plot != null)
+                plot.RemoveEllipse(index);
         }
 
         bool IsValidEllipseSelected()
         {
             // The bounds are checked against the plot's list, not the combo, because the combo may
             // hold only the placeholder.
-            return ellipsesDropDown.SelectedIndex >= 0 && ellipsesDropDown.SelectedIndex < plot.GetReadOnlyEllipseList().Count;
+            return plot != null && ellipsesDropDown.SelectedIndex >= 0 && ellipsesDropDown.SelectedIndex < plot.GetReadOnlyEllipseList().Count;
         }
 
         Ellipse3DPlotRegion GetCurrentlySelectedEllipse()
