@@ -42,7 +42,7 @@ namespace ValbeVio.MainGUI.Views
         /// <summary>
         /// Private backing for the clamped maximum; only the Max change callback writes it.
         /// </summary>
-        private static DependencyProperty UpDownMaxProperty = DependencyProperty.Register("UpDownMax", typeof(int), typeof(RangeView));
+        private static DependencyProperty UpDownMaxProperty = DependencyProperty.Register("UpDownMax", typeof(int), typeof(RangeView), new PropertyMetadata(1));
 
         private int UpDownMax
         {
