@@ -56,7 +56,7 @@ namespace ValbeVio.MainGUI.Views
         public bool Selected
         {
             get { return MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.isSelected(this.Model); }
-            set { MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.SetSelected(this.Model, true); }
+            set { MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.SetSelected(this.Model, value); }
         }
 
         public void UpdateView()

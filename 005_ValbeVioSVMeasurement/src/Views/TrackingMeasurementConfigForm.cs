@@ -94,7 +94,7 @@ namespace ValbeVio.SVMeasurement.Views
         bool IView.Selected
         {
             get { return MainForm.Instance.SVCellObjectExplorer.IsSelected(Model); }
-            set { MainForm.Instance.SVCellObjectExplorer.SetSelected(Model, true); }
+            set { MainForm.Instance.SVCellObjectExplorer.SetSelected(Model, value); }
         }
 
         void IView.Close()

@@ -39,7 +39,7 @@ namespace ValbeVio.SVTracking.Views
             }
             set
             {
-                MainForm.Instance.SVCellObjectExplorer.SetSelected(this.Model, true);
+                MainForm.Instance.SVCellObjectExplorer.SetSelected(this.Model, value);
             }
         }
 

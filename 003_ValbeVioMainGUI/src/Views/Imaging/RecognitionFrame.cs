@@ -802,7 +802,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         bool IView.Selected
         {
             get { return MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.isSelected(this.Model); }
-            set { MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.SetSelected(this.Model , true); }
+            set { MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.SetSelected(this.Model , value); }
         }
 
         #endregion PROPERTIES

@@ -144,7 +144,7 @@ namespace SVCell.CyriRex.Views
 			}
 			set
 			{
-				MainGUI.MainForm.Instance.SVCellObjectExplorer.SetSelected(this.Model, true);
+				MainGUI.MainForm.Instance.SVCellObjectExplorer.SetSelected(this.Model, value);
 			}
 		}
 
