@@ -186,7 +186,7 @@ namespace ValbeVio.SVEventDetection.Controls {
 			{
 				if (gatingRecipeComboBox.Items.Count > 0)
 				{
-					gatingRecipeComboBox.SelectedIndex = 0;
+					gatingRecipeComboBox.SelectedIndex = (gatingRecipeComboBox.Items[0] is IRecipe) ? -1 : 0;
 				}
 			}
 			else
