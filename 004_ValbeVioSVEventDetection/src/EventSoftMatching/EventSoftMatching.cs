@@ -525,6 +525,8 @@ namespace ValbeVio.SVEventDetection.EventSoftMatching
 
             var result = new List<double[]>();
 
+            i = 0;
+
             foreach (var row in rawData)
             {
                 if (row == null) continue;
@@ -547,7 +549,7 @@ namespace ValbeVio.SVEventDetection.EventSoftMatching
                     nr[j + offset] = Double.IsNaN(row[j]) ? padValue : row[j];
                 }
 
-                for (j = row.Length; j < length; j++)
+                for (j = offset + row.Length; j < length; j++)
                 {
                     nr[j] = padValue;
 
@@ -570,7 +572,7 @@ namespace ValbeVio.SVEventDetection.EventSoftMatching
         {
             var checkboxItem = MainForm.Instance.ActiveMdiChild as RecognitionFrame;
             if (checkboxItem == null) return;
-            var regionTool = (RegionTool)checkboxItem.ActiveTool;
+            var regionTool = checkboxItem.ActiveTool as RegionTool;
             if (regionTool != null)
             {
                 regionTool.DeselectAll();
