@@ -86,10 +86,21 @@ namespace ValbeVio.SVEventDetection.Recipes
             }
             set
             {
-                // Clamped to -1..Count-1; -1 means none, and ActiveChannelRecipe then returns
+                // Clamped to -1..highest key; -1 means none, and ActiveChannelRecipe then returns
                 // null. The value is then used as a dictionary key.
-                activeChannelRecipeIndex = Math.Max(Math.Min(value, (channelRecipes.Count - 1)), -1);
+                activeChannelRecipeIndex = Math.Max(Math.Min(value, MaxChannelKey()), -1);
             }
+        }
+
+        private int MaxChannelKey()
+        {
+            int max = -1;
+            foreach (int key in channelRecipes.Keys)
+            {
+                if (key > max)
+                    max = key;
+            }
+            return max;
         }
 
         public EventDetectionChannelRecipe ActiveChannelRecipe

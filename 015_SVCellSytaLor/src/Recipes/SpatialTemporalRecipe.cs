@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using DravoNia;
 using DravoNia.Imaging;
@@ -76,8 +77,8 @@ namespace SVCell.SytaLor.Recipes
 		public int ActiveChannelRecipeIndex
 		{
 			get { return activeChannelRecipeIndex; }
-			// Held between -1 and count - 1; with no channel recipes it becomes -1.
-			set { activeChannelRecipeIndex = Math.Max(Math.Min(value, channelRecipes.Count - 1), -1); }
+			// Held between -1 and the highest key; with no channel recipes it becomes -1.
+			set { activeChannelRecipeIndex = Math.Max(Math.Min(value, channelRecipes.Keys.DefaultIfEmpty(-1).Max()), -1); }
 		}
 		#endregion
 		

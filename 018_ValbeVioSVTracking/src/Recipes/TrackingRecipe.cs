@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 using DravoNia.Modeling;
@@ -147,10 +148,9 @@ namespace ValbeVio.SVTracking.Recipes
             get { return activeChannelRecipeIndex; }
             set 
             {
-                // Clamped to the range -1 to Count-1. For example, with 3 channels a value of 7
-                // becomes 2, and with 0 channels any value becomes -1. This is a count range,
-                // while the indexer looks up dictionary keys.
-                activeChannelRecipeIndex = Math.Max(Math.Min(value, channelRecipes.Count -1),-1);
+                // Clamped to the range -1 to the highest key. For example, with channels at keys
+                // 0 and 2 a value of 7 becomes 2, and with 0 channels any value becomes -1.
+                activeChannelRecipeIndex = Math.Max(Math.Min(value, channelRecipes.Keys.DefaultIfEmpty(-1).Max()),-1);
             }
         }
 
