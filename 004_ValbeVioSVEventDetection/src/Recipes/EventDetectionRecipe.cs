@@ -144,7 +144,7 @@ namespace ValbeVio.SVEventDetection.Recipes
 
                     if (img.Tags != null)
                     {
-                        if (img.Tags["Derived"] != null && img.Tags["Derived"] == Boolean.TrueString)
+                        if (img.Tags["Derived"] != null && Boolean.TrueString.Equals(img.Tags["Derived"]))
                             chRecipe.IsDerived = true;
                     }
                     if ((chRecipe != null) && (chRecipe.IsDerived == false))

@@ -300,6 +300,7 @@ namespace ValbeVio.SVEventDetection.Recipes
             copy.MinPeriod = this.MinPeriod;
             copy.SmoothingSize = this.SmoothingSize;
             copy.SwitchOnlyOnce = this.SwitchOnlyOnce;
+            copy.NeighborhoodRange = this.NeighborhoodRange;
             copy.BeginOffset = this.BeginOffset.Clone() as OffsetInfo;
             copy.EndOffset = this.EndOffset.Clone() as OffsetInfo;
             copy.AllowOverlap = this.AllowOverlap;
@@ -601,7 +602,7 @@ namespace ValbeVio.SVEventDetection.Recipes
             {
                 // Restores the derived flag that OnSerializing stored, because IsDerived itself is
                 // not serialized.
-                if (serializedData["Derived"] != null && serializedData["Derived"] == Boolean.TrueString)
+                if (serializedData["Derived"] != null && Boolean.TrueString.Equals(serializedData["Derived"]))
                     IsDerived = true;
             }
         }
