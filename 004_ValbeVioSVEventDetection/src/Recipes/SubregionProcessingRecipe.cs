@@ -75,21 +75,24 @@ namespace ValbeVio.SVEventDetection.Recipes
 
         public SubregionProcessingRecipe Clone()
         {
-            // Copies only the listed fields; ChannelIndex, MaskIndex, FilterType,
-            // ExtractObjectsFromMask and UpdateOutputMask keep their defaults in the copy, so a
-            // new field must be added here to survive cloning.
+            // Copies only the listed fields, so a new field must be added here to survive cloning.
             SubregionProcessingRecipe ret = new SubregionProcessingRecipe();
             ret.Name = this.Name;
+            ret.ChannelIndex = this.ChannelIndex;
+            ret.MaskIndex = this.MaskIndex;
+            ret.FilterType = this.FilterType;
+            ret.ExtractObjectsFromMask = this.ExtractObjectsFromMask;
+            ret.UpdateOutputMask = this.UpdateOutputMask;
             ret.MinSizeCriteria = this.MinSizeCriteria;
             ret.MaxSizeCriteria = this.MaxSizeCriteria;
             ret.SelectedMeasure = this.SelectedMeasure;
             ret.MinCriteria = this.MinCriteria;
             ret.MaxCriteria = this.MaxCriteria;
-            // Throws NullReferenceException if any of the three sub-step recipes is still null,
-            // because none is set by the constructor.
-            ret.GatingRecipe = this.GatingRecipe.Clone() as RecipeExecutionEventArgs;
-            ret.MatchedRecipe = this.MatchedRecipe.Clone() as RecipeExecutionEventArgs;
-            ret.UnmatchedRecipe = this.UnmatchedRecipe.Clone() as RecipeExecutionEventArgs;
+            // A sub-step recipe that is still null stays null in the copy, because none is set
+            // by the constructor.
+            ret.GatingRecipe = this.GatingRecipe == null ? null : this.GatingRecipe.Clone() as RecipeExecutionEventArgs;
+            ret.MatchedRecipe = this.MatchedRecipe == null ? null : this.MatchedRecipe.Clone() as RecipeExecutionEventArgs;
+            ret.UnmatchedRecipe = this.UnmatchedRecipe == null ? null : this.UnmatchedRecipe.Clone() as RecipeExecutionEventArgs;
             ret.UseOriginalResolution = this.UseOriginalResolution;
             ret.PaddingSize = this.PaddingSize;
             return ret;
