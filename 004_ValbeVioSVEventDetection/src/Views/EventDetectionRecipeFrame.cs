@@ -378,6 +378,7 @@ namespace ValbeVio.SVEventDetection.Views
 		{
 			if(disposing)
 			{
+				if (this.recipe != null) this.recipe.ObjectUpdated -= HandleObjectUpdated;
 				if(components != null)
 				{
 					components.Dispose();

@@ -285,6 +285,8 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
             {
                 components.Dispose();
             }
+            if (disposing && recipe != null)
+                recipe.ObjectUpdated -= new EventHandler(HandleObjectUpdated);
             base.Dispose(disposing);
         }
 

@@ -19,6 +19,8 @@ namespace SVCell.SytaLor.Views
             {
                 components.Dispose();
             }
+            if (disposing && recipe != null)
+                recipe.ObjectUpdated -= HandleObjectUpdated;
             base.Dispose(disposing);
         }
 

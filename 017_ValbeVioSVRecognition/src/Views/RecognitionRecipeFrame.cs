@@ -684,6 +684,8 @@ namespace ValbeVio.SVRecognition.Views
                 {
                     components.Dispose();
                 }
+                if (recipe != null)
+                    (recipe as ModelBase).ObjectUpdated -= HandleObjectUpdated;
             }
             base.Dispose(disposing);
         }

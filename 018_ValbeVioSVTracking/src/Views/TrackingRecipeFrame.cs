@@ -78,6 +78,8 @@ namespace ValbeVio.SVTracking.Views
             {
                 components.Dispose();
             }
+            if (disposing && recipe != null)
+                recipe.ObjectUpdated -= HandleObjectUpdated;
             base.Dispose(disposing);
         }
 

@@ -93,6 +93,8 @@ namespace SVCell.CyriRex.Views
 		{
 		  components.Dispose();
 		}
+		if (disposing && this.recipe != null)
+		  this.recipe.ObjectUpdated -= new EventHandler(this.HandleObjectUpdated);
 		base.Dispose(disposing);
 	  }
 

@@ -1828,6 +1828,8 @@ namespace SVCell.CyriRex.Views
             {
                 components.Dispose();
             }
+            if (disposing && recipe != null)
+                recipe.ObjectUpdated -= new EventHandler(HandleObjectUpdated);
             base.Dispose(disposing);
         }
 
