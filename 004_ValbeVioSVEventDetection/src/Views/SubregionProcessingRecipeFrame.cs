@@ -34,6 +34,8 @@ namespace ValbeVio.SVEventDetection.Views
 			{
 				if (components != null)
 				components.Dispose();
+				if (this.recipe != null)
+					this.recipe.ObjectUpdated -= new EventHandler(this.HandleObjectUpdated);
 			}
 			base.Dispose(disposing);
 		}
