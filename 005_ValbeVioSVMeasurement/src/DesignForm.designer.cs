@@ -98,6 +98,10 @@ namespace ValbeVio.SVMeasurement {
             // DesignForm
             // 
             this.ClientSize = new System.Drawing.Size(772, 247);
+            this.Controls.Add(this.barLeftDockSite);
+            this.Controls.Add(this.barRightDockSite);
+            this.Controls.Add(this.barTopDockSite);
+            this.Controls.Add(this.barBottomDockSite);
             this.Name = "DesignForm";
             this.ResumeLayout(false);
 
