@@ -117,6 +117,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
                       if (measureOpPair.Value.BaseOp.Name ==  KeepMeasurement.Name && measureOpPair.Value.BaseOp.Group == KeepMeasurement.GroupName)
                       {
                           newMeasurements.Add(measureOpPair.Key, measureOpPair.Value);
+                          break;
                       }
 
                   }
