@@ -88,13 +88,12 @@ namespace ValbeVio.SVMeasurement.Objects {
         private IList<int> getImgPixels()
         {
             RecognitionFrame frame = MainForm.Instance.ActiveRecognitionFrame;
-            // With no active frame or image this returns an empty list, not the single zero used
-            // below.
+            // With no active frame or image this returns the same single zero used below.
             if (frame == null)
-                return new List<int>();
+                return new List<int> { 0 };
             var img = frame.ActiveFov.Channels[frame.Gallery.ActiveChannel] as DravoNia.Imaging.Image;
             if(img == null)
-                return new List<int>();
+                return new List<int> { 0 };
             // The cast truncates toward zero, so Y values 4.1 and 4.9 fall in the same row 4.
             var o_groups = regionPoints.GroupBy(pt => (int)pt.Y).Select(g => g);
             List<int> pixels = new List<int>();

@@ -87,11 +87,11 @@ namespace ValbeVio.SVMeasurement.Objects
             // read, not from the frame the line was drawn on.
             RecognitionFrame rf = MainForm.Instance.ActiveRecognitionFrame;
             if (rf == null)
-                return new List<int>();
+                return new List<int> { 0 };
             //Get the input image
             DravoNia.Imaging.Image input = rf.ActiveFov.Channels[rf.Gallery.ActiveChannel] as DravoNia.Imaging.Image;
             if (input == null)
-                return new List<int>();
+                return new List<int> { 0 };
 
             List<int> Ints = new List<int>();
 
