@@ -104,8 +104,9 @@ namespace ValbeVio.SVMeasurement.Objects
             // The casts truncate toward zero, so 2.7 becomes 2 and -0.5 becomes 0.
             Point startRounded = new Point((int)Start.X, (int)Start.Y);
             Point endRounded = new Point((int)End.X, (int)End.Y);
-            // The start pixel is marked covered but its value is never added to the sample.
+            // The start pixel is marked covered and its value is added to the sample.
             List<Point> coveredPoints = new List<Point> { startRounded };
+            Ints.Add(input.GetPixel(startRounded.X, startRounded.Y, Z, T));
 
             // Unit steps along the line, so each pass advances about one unit and gaps between
             // collected pixels stay small.
