@@ -168,6 +168,10 @@ namespace ValbeVio.SVMeasurement.Recipes
 					}
 				}
 			}
+			if (featureData == null)
+			{
+				return;
+			}
 			// Derived and inter-mask steps read featureData, so they must run after the basic
 			// features are calculated.
 			CalculateDerivedMeasurements(measureRecipe, fov, masks, featureLists, featureData, labeledMaskNames, primaryObjSet, range);
@@ -312,11 +316,11 @@ namespace ValbeVio.SVMeasurement.Recipes
 									}
 								}
 								tIndex++;
+								subJob.Advance();
 							}
-							featureData[channel.Name + "-" + pair.ConfigMaskName] = basicFeatures;
-							DataManager.Instance.AddSeries(basicFeatureNames, DataManager.Instance.AcquireSampleIDs(primaryObjSet), new ZTRange[] { range }, basicFeatures, true);
-							subJob.Advance();
 						}
+						featureData[channel.Name + "-" + pair.ConfigMaskName] = basicFeatures;
+						DataManager.Instance.AddSeries(basicFeatureNames, DataManager.Instance.AcquireSampleIDs(primaryObjSet), new ZTRange[] { range }, basicFeatures, true);
 					}
 					measureJob.Advance();
 				}
