@@ -139,7 +139,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 				{
 					if (measureRecipe.UseIndexMapping)
 					{
-						int[] indexes = de.Value as int[];
+						int[] indexes = (int[])measureRecipe.MaskIndexMapping[de.Key];
 						Image mask = ImagingUtility.GetMask(fov, indexes[0], indexes[1]);
 						if (mask == null)
 							throw new Exception("Missing required mask (Mask " + indexes[1] + " of channel " + indexes[0] + ")" + " for " + de.Key + ".");
@@ -176,10 +176,13 @@ namespace ValbeVio.SVMeasurement.Recipes
 				if (sourceMask1 == null)
 					return null;
 
-				indexes = (int[])recipe.MaskIndexMapping[sourceMask2Name];
-				sourceMask2 = ImagingUtility.GetMask(fov, indexes[0], indexes[1]);
-				if (sourceMask2 == null)
-					return null;
+				if (!sourceMask2Name.Equals("None"))
+				{
+					indexes = (int[])recipe.MaskIndexMapping[sourceMask2Name];
+					sourceMask2 = ImagingUtility.GetMask(fov, indexes[0], indexes[1]);
+					if (sourceMask2 == null)
+						return null;
+				}
 			}
 			else
 			{
@@ -188,10 +191,13 @@ namespace ValbeVio.SVMeasurement.Recipes
 				if (sourceMask1 == null)
 					return null;
 
-				string[] maskMap2 = (string[])recipe.MaskMapping[sourceMask2Name];
-				sourceMask2 = ImagingUtility.GetMask(fov, maskMap2[0], maskMap2[1]);
-				if (sourceMask2 == null)
-					return null;
+				if (!sourceMask2Name.Equals("None"))
+				{
+					string[] maskMap2 = (string[])recipe.MaskMapping[sourceMask2Name];
+					sourceMask2 = ImagingUtility.GetMask(fov, maskMap2[0], maskMap2[1]);
+					if (sourceMask2 == null)
+						return null;
+				}
 			}
 
 			Image m = null;
@@ -309,6 +315,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 					throw new Exception("Missing required prime mask (" + maskMap[1] + " of " + maskMap[0] + " channel)" + " for " + measureRecipe.Template.Config.PrimaryMask + ".");
 				}
 
+				maskMap = (string[])measureRecipe.MaskMapping[measureRecipe.Template.Config.PrimaryMask];
 				if (maskMap != null && maskMap.Length == 2)
 				{
 					measureRecipe.PrimaryChannel = maskMap[0];
@@ -700,8 +707,8 @@ namespace ValbeVio.SVMeasurement.Recipes
 					if (feat1List != null)
 						GetAllSelectedFeaturesOfACategory(category, ref feat1List, ref feat2List);
 
-					maskToAllMeasures[category.Mask1Name] = removeDuplicateFeatures(feat1List);
-					maskToAllMeasures[category.Mask2Name] = removeDuplicateFeatures(feat2List);
+					maskToAllMeasures[category.Mask1Name] = feat1List != null && feat1List.Count == 0 ? feat1List : removeDuplicateFeatures(feat1List);
+					maskToAllMeasures[category.Mask2Name] = feat2List != null && feat2List.Count == 0 ? feat2List : removeDuplicateFeatures(feat2List);
 
 				}
 			}
