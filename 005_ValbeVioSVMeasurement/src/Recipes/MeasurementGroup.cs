@@ -13,7 +13,7 @@ namespace ValbeVio.SVMeasurement.Recipes {
         private string		groupType = string.Empty;
         /// <summary>
         /// Can be set to null through MeasurementLists. The count and select-all members handle
-        /// null, but IsSelected, SelectAFeature, CheckAFeature, GetSelectedNames and Clone do not.
+        /// null, as do IsSelected, SelectAFeature, CheckAFeature, GetSelectedNames and Clone.
         /// </summary>
         private ArrayList	measurementLists = new ArrayList();
 
@@ -129,6 +129,8 @@ namespace ValbeVio.SVMeasurement.Recipes {
         /// <returns></returns>
         public bool IsSelected(string name) {
             // Stops at the first list that reports the name as selected.
+            if (measurementLists == null)
+                return false;
             foreach (MeasurementList ml in measurementLists) {
                 if (ml.IsSelected(name))
                     return true;
@@ -192,6 +194,8 @@ namespace ValbeVio.SVMeasurement.Recipes {
         }
         public Set<string> GetSelectedNames() {
             Set<string> result = new Set<string>();
+            if (this.measurementLists == null)
+                return result;
             foreach (MeasurementList ml in this.measurementLists) {
                 // Set union, so a name selected in several lists appears only once.
                 result.UnionWith(ml.GetSelectedNames());
@@ -200,6 +204,8 @@ namespace ValbeVio.SVMeasurement.Recipes {
         }
         public Set<string> GetSelectedFullNames() {
             Set<string> result = new Set<string>();
+            if (this.measurementLists == null)
+                return result;
             foreach (MeasurementList ml in this.measurementLists) {
                 result.UnionWith(ml.GetSelectedFullNames());
             }
@@ -207,7 +213,7 @@ namespace ValbeVio.SVMeasurement.Recipes {
         }
 
         public bool SelectAFeature(string featName, bool selection) {
-            if (featName == null) return false;
+            if (featName == null || measurementLists == null) return false;
 
             foreach (MeasurementList ml in measurementLists) {
                 // Only the first list that accepts the name is changed. A feature of the same name
@@ -226,7 +232,7 @@ namespace ValbeVio.SVMeasurement.Recipes {
         /// <param name="selection"></param>
         /// <returns></returns>
         public bool CheckAFeature(string featName, string channelImageName, bool selection) {
-            if (featName == null) return false;
+            if (featName == null || measurementLists == null) return false;
 
             foreach (MeasurementList ml in measurementLists) {
                 // Matching uses the feature name plus the optional channel. As with
@@ -245,6 +251,10 @@ namespace ValbeVio.SVMeasurement.Recipes {
         public object Clone() {
             MeasurementGroup newGroup = new MeasurementGroup();
             newGroup.GroupType = this.groupType;
+            if (this.measurementLists == null) {
+                newGroup.MeasurementLists = null;
+                return newGroup;
+            }
             MeasurementList[] newMls = new MeasurementList[this.measurementLists.Count];
             int i = 0;
             foreach (MeasurementList ml in this.measurementLists) {
