@@ -165,7 +165,7 @@ namespace ValbeVio.SVMeasurement.Recipes
             if (null == xmlPath) return false;
 
             XmlDocument myXMLDoc;
-            XmlTextReader myXMLReader;
+            XmlTextReader myXMLReader = null;
             XPathNavigator myXPathNavigator;
             MeasurementCategory myCategory = null;
             MeasurementGroup myGroup = null;
@@ -189,6 +189,11 @@ namespace ValbeVio.SVMeasurement.Recipes
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (myXMLReader != null)
+                    myXMLReader.Close();
             }
         }
 
@@ -331,9 +336,9 @@ namespace ValbeVio.SVMeasurement.Recipes
             // IsSelected.
             writer.WriteElementString("Feature1", measurement.Feature1.ToString());
             writer.WriteElementString("Feature2", measurement.Feature2.ToString());
-            // Operation is written as "operation:unit" with no degree, so a loaded UnitDegree is
-            // not written back.
-            writer.WriteElementString("Operation", measurement.OperationType.ToString() + ":" + measurement.UnitType.ToString());
+            // Operation is written as "operation:unit", followed by "*degree" when the unit degree
+            // is above one.
+            writer.WriteElementString("Operation", measurement.OperationType.ToString() + ":" + measurement.UnitType.ToString() + (measurement.UnitDegree > 1 ? "*" + measurement.UnitDegree.ToString() : ""));
             writer.WriteElementString("Name", measurement.Name);
             if (measurement.IsSelected)
             {
