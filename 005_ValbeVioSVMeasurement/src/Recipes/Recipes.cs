@@ -667,9 +667,10 @@ namespace ValbeVio.SVMeasurement.Recipes
 
 					foreach(CellMeasurementCategory cat in value)
 					{
-						// This stores each category's display name in the list, not a
-						// MeasurementCategory object.
-						categories.Add(GetCategoryName(cat));
+						// This stores a MeasurementCategory named with each category's display name.
+						MeasurementCategory measCat = new MeasurementCategory();
+						measCat.CategoryName = GetCategoryName(cat);
+						categories.Add(measCat);
 					}
 				}
 			}
@@ -690,6 +691,12 @@ namespace ValbeVio.SVMeasurement.Recipes
 
 			// Each category is cloned on its own so the copy can change selections without
 			// touching this config. Categories is assigned last so the copy gets its own list.
+			if(categories == null)
+			{
+				config.Categories = null;
+				return config;
+			}
+
 			MeasurementCategory[] cats = new MeasurementCategory[categories.Count];
 
 			// Copy object do a deep copy
@@ -1075,10 +1082,16 @@ namespace ValbeVio.SVMeasurement.Recipes
 				// Cytoplasm and Nucleus, each once.
 				foreach(CellMeasurementCategory c in configs)
 				{
-					// Inter Cell and any unlisted category set no flag here, even though
-					// GetRequiredMasks asks Whole Cell for Inter Cell.
+					// Any unlisted category sets no flag here. Inter Cell asks for Whole Cell,
+					// as GetRequiredMasks does.
 					switch(c)
 					{
+						case CellMeasurementCategory.InterCell:
+						{
+							addFlags[(int) CellMaskType.WholeCell - 1] = true;
+							break;
+						}
+
 						case CellMeasurementCategory.CellBoundary:
 						{
 							addFlags[(int) CellMaskType.CellBoundary - 1] = true;
