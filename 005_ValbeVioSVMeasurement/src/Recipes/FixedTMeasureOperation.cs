@@ -485,12 +485,11 @@ namespace ValbeVio.SVMeasurement.Recipes
 							double[,,] filteredData = new double[primaryObjSet.Length + 1, range.Count, interFeatures.Count];
 							for (int i = 1; i < primaryObjSet.Length; i++)
 							{
-								int objIndex = primaryObjSet[i].Label;
 								for (int t = 0; t < range.Count; t++)
 								{
 									for (int f = 0; f < interFeatures.Count; f++)
 									{
-										filteredData[i, t, f] = finalData[objIndex, t, f];
+										filteredData[i, t, f] = finalData[i, t, f];
 									}
 								}
 							}
@@ -579,12 +578,11 @@ namespace ValbeVio.SVMeasurement.Recipes
 						double[,,] filteredData = new double[primaryObjSet.Length + 1, range.Count, derivedFeatures.Count];
 						for (int i = 1; i < primaryObjSet.Length; i++)
 						{
-							int objIndex = primaryObjSet[i].Label;
 							for (int t = 0; t < range.Count; t++)
 							{
 								for (int f = 0; f < derivedFeatures.Count; f++)
 								{
-									filteredData[i, t, f] = finalData[objIndex, t, f];
+									filteredData[i, t, f] = finalData[i, t, f];
 								}
 							}
 						}

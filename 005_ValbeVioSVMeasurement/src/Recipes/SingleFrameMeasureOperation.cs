@@ -162,7 +162,7 @@ namespace ValbeVio.SVMeasurement.Recipes
             }
             finally
             {
-                foreach (object o in labeledMasks)
+                foreach (object o in labeledMasks.Values)
                 {
                     SVRowWiseImage predef = o as SVRowWiseImage;
                     if (predef != null)
@@ -170,6 +170,11 @@ namespace ValbeVio.SVMeasurement.Recipes
                         predef.Dispose();
                     }
                 }
+            }
+
+            if (features == null)
+            {
+                return;
             }
 
             // Derived and inter-mask values read the basic feature tables, so they must run after
@@ -363,6 +368,7 @@ namespace ValbeVio.SVMeasurement.Recipes
                     derivedT = t;
                     derivedZ = z;
                 }
+                primaryMaskNative = null;
                 if (!maskImg.IsEmptyBlock(derivedZ, derivedT))
                 {
                     primaryMaskNative = FENDEVOManagedInterface.ConvertToSVRowWiseImage(maskImg, z, t);
@@ -391,6 +397,7 @@ namespace ValbeVio.SVMeasurement.Recipes
                             labeledMasks[item.Key.ToString()] = secondaryCCLblMask;
                             labeledMaskNames[item.Key.ToString()] = maskImg.Name;
                             tmpLbImg.Dispose();
+                            primaryMaskNative.Dispose();
                         }
                     }
                 }
@@ -515,10 +522,9 @@ namespace ValbeVio.SVMeasurement.Recipes
                                 double[,,] dataToReturn = new double[primaryObjSet.Length + 1, 1, interMaskFeatures.Count];
                                 for (int i = 1; i <= primaryObjSet.Length; i++)
                                 {
-                                    int l = primaryObjSet[i - 1].Label;
                                     for (int j = 0; j < interMaskFeatures.Count; j++)
                                     {
-                                        dataToReturn[i, 0, j] = primaryObjectMeasureMents[l, 0, j];
+                                        dataToReturn[i, 0, j] = primaryObjectMeasureMents[i, 0, j];
                                     }
                                 }
 
@@ -618,15 +624,14 @@ namespace ValbeVio.SVMeasurement.Recipes
 
                         if (channel != null)
                         {
-                            // The rows are reordered by object label, in the same way as the basic
+                            // The rows already follow the primary object order of the basic
                             // features.
                             double[,,] dataToReturn = new double[primaryObjSet.Length + 1, 1, derivedFeatures.Count];
                             for (int i = 1; i <= primaryObjSet.Length; i++)
                             {
-                                int l = primaryObjSet[i - 1].Label;
                                 for (int j = 0; j < derivedFeatures.Count; j++)
                                 {
-                                    dataToReturn[i, 0, j] = primaryObjectMeasureMents[l, 0, j];
+                                    dataToReturn[i, 0, j] = primaryObjectMeasureMents[i, 0, j];
                                 }
                             }
 
