@@ -30,6 +30,12 @@ namespace ValbeVio.Tests.MainGUI
 			Assert.Equal(2, layout.min);
 			Assert.Equal(11, layout.max);
 			Assert.Equal(new[] { 2, 5, 10 }, layout.valid.ToArray()); // bin counts that divide the 10 integer values
+
+			// Values all below zero and ending within one span of it: the axis is pinned at zero and padded
+			// below, the mirror of 2..10 giving 0..18.
+			layout = new DynamicBinLayoutCalculator(DynamicModeType.Decimal).CalculateBins(new[] { new double[] { -10, -6, -2 } }, 5);
+			Assert.Equal(-18, layout.min);
+			Assert.Equal(0, layout.max);
 		}
 	}
 }
