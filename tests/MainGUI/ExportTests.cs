@@ -41,12 +41,19 @@ namespace ValbeVio.Tests.MainGUI
 			int id = DataManager.Instance.AcquireSampleID(field);
 			DataManager.Instance.AddStat("Intensity", id, 42.0);
 			string path = Path.Combine(MainWindow.Dir, "fov.xlsx");
+			// A workbook already at the path, as when an earlier export is overwritten.
+			using (var old = new ExcelPackage(new FileInfo(path)))
+			{
+				old.Workbook.Worksheets.Add("Earlier").Cells[40, 2].Value = "stale";
+				old.Save();
+			}
 
 			MeasurementExportUtil.ExportSpreadsheetFrameless(field, path);
 
 			using (var pack = new ExcelPackage(new FileInfo(path)))
 			{
 				ExcelWorksheet ws = pack.Workbook.Worksheets["Summary"];
+				Assert.Equal("", ws.Cells[40, 2].Text);
 				Assert.Equal("fov", ws.Cells[2, 3].Text);
 				int col = Enumerable.Range(5, 10).First(c => ws.Cells[1, c].Text.StartsWith("Intensity"));
 				Assert.Equal(42.0, ws.Cells[2, col].GetValue<double>());
