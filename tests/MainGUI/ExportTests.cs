@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DravoNia.Imaging;
+using DravoNia.Utility;
 using OfficeOpenXml;
 using ValbeVio.MainGUI.Utility;
 using Xunit;
@@ -58,6 +59,30 @@ namespace ValbeVio.Tests.MainGUI
 				int col = Enumerable.Range(5, 10).First(c => ws.Cells[1, c].Text.StartsWith("Intensity"));
 				Assert.Equal(42.0, ws.Cells[2, col].GetValue<double>());
 			}
+		}
+
+		/// <summary>
+		/// Frames 5 to 16390 over a workbook already at the path: two sheets, the first up to the column limit
+		/// (16382 frames after the start), the second with the rest.
+		/// </summary>
+		[Fact]
+		public void FieldPagesCoverEveryFrameOfTheRange()
+		{
+			MainWindow.Get();
+			var field = new Field { Name = "fov", BasePrecision = 8 };
+			DataManager.Instance.AcquireSampleID(field);
+			string path = Path.Combine(MainWindow.Dir, "pages.xlsx");
+			using (var old = new ExcelPackage(new FileInfo(path)))
+			{
+				old.Workbook.Worksheets.Add("Earlier 1");
+				old.Workbook.Worksheets.Add("Earlier 2");
+				old.Save();
+			}
+
+			MeasurementExportUtil.ExportPagesFormatted(path, new List<Field> { field }, new ZTRange(5, 16390), new DummyJobController());
+
+			using (var pack = new ExcelPackage(new FileInfo(path)))
+				Assert.Equal(new[] { "fov_T5-T16387", "fov_T16387-T16390" }, pack.Workbook.Worksheets.Select(w => w.Name));
 		}
 
 		[Fact]
