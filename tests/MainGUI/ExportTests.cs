@@ -5,6 +5,7 @@ using DravoNia.Imaging;
 using DravoNia.Utility;
 using OfficeOpenXml;
 using ValbeVio.MainGUI.Utility;
+using ValbeVio.MainGUI.Views.Imaging;
 using Xunit;
 
 namespace ValbeVio.Tests.MainGUI
@@ -101,6 +102,28 @@ namespace ValbeVio.Tests.MainGUI
 			ExportUtility.ExportTrackMeasurementsCsv(field, path);
 
 			Assert.Equal(new[] { "Name, Speed", "Track 1, 1.25000", "Track 2, 2.50000" }, File.ReadAllLines(path));
+		}
+
+		/// <summary>Excel 97 export of a series for one track more than a sheet's columns hold: every track gets a column.</summary>
+		[Fact]
+		public void TrackSeriesOverTwoSheetsKeepEveryTrack()
+		{
+			MainWindow.Get();
+			var field = new Field { Name = "fov", BasePrecision = 8 };
+			for (int i = 0; i < 254; i++)
+			{
+				var head = new Feature { Field = field, Name = "Track " + i, Type = FeatureType.Trajectory };
+				field.Objects.Add(head);
+				DataManager.Instance.AddSeries("Step", head, new ZTRange(0, 1), new[] { 1.0, 2.0 });
+			}
+			string path = Path.Combine(MainWindow.Dir, "steps.xls");
+
+			MeasurementExportUtil.Excel2003Compat = true;
+			try { ExpDataViewer.ExportTrackingXls(field, path, false); }
+			finally { MeasurementExportUtil.Excel2003Compat = false; }
+
+			using (var pack = new ExcelPackage(new FileInfo(path)))
+				Assert.Equal(254, pack.Workbook.Worksheets.Sum(ws => Enumerable.Range(3, 254).Count(c => ws.Cells[1, c].Text.StartsWith("Track "))));
 		}
 	}
 }
