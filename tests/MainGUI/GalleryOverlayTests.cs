@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using DravoNia.Imaging;
+using DravoNia.Utility;
 using ValbeVio.MainGUI.Views.Imaging;
 using Image = DravoNia.Imaging.Image;
 using Xunit;
@@ -31,6 +32,28 @@ namespace ValbeVio.Tests.MainGUI
                         lit++;
                 Assert.InRange(lit, 20, 22);
             }
+        }
+
+        /// <summary>
+        /// An object whose slice holds a small part first and its larger outline second: editing the
+        /// outline drawn for it writes back to that outline and leaves the small part where it was.
+        /// </summary>
+        [Fact]
+        public void EditedOutlineIsWrittenBackToItsOwnComponent()
+        {
+            MainWindow.Get();
+            var small = new Outline(new[] { new PointD(0, 0), new PointD(2, 0), new PointD(0, 2) });
+            var large = new Outline(new[] { new PointD(10, 10), new PointD(20, 10), new PointD(20, 20), new PointD(10, 20), new PointD(5, 15) });
+            var feature = new Feature();
+            feature.SetSlice(new Cluster(new FourCoord(5, 5, 0, 0), small, large));
+            var overlay = new FeatureOverlay2(feature);
+
+            overlay.GetOuterShape().Points = new[] { new PointF(16, 16), new PointF(26, 16), new PointF(26, 26), new PointF(16, 26) };
+            overlay.UpdateModel();
+
+            Cluster slice = feature.GetSlice(0, 0);
+            Assert.Equal(new[] { new PointF(5, 5), new PointF(7, 5), new PointF(5, 7) }, slice.GetPoints(0));
+            Assert.Equal(new PointF(16, 16), slice.GetPoints(1)[0]);
         }
     }
 }
