@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DravoNia.Utility;
 using SoftMatching_m;
+using ValbeVio.SVEventDetection.Recipes;
 using ValbeVio.SVEventDetection.EventSoftMatching;
 using Xunit;
 
@@ -33,6 +34,18 @@ namespace ValbeVio.Tests.SVEventDetection
             var sample = copy.GetLearnedSampleData((DravoNia.Modeling.IModel)copy.LearnedImages[0]);
             Assert.Equal(8.0, ((Range<double>)sample.WantRegions[0]).Max);
             Assert.Equal(new List<string> { "A", "B" }, copy.LearnedMeasures);
+        }
+
+        [Fact]
+        public void CopyOfANewSubregionProcedureKeepsItsChannelAndFilter()
+        {
+            var recipe = new SubregionProcessingRecipe { ChannelIndex = 1, MaskIndex = 2, FilterType = SubregionProcessingRecipe.FilterType_e.Size };
+
+            var copy = (SubregionProcessingRecipe)((System.ICloneable)recipe).Clone();
+
+            Assert.Equal(1, copy.ChannelIndex);
+            Assert.Equal(2, copy.MaskIndex);
+            Assert.Equal(SubregionProcessingRecipe.FilterType_e.Size, copy.FilterType);
         }
     }
 }
