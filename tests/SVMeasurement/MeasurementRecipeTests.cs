@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Resources;
 using DravoNia.Imaging;
@@ -50,6 +52,24 @@ namespace ValbeVio.Tests.SVMeasurement
             Assert.Equal(10.0, DataManager.Instance.GetValueAt("C0-Objects_MeanIntensity", objects[0], 0, 0), 6);
             Assert.Equal(3.0, DataManager.Instance.GetValueAt("C0-Objects_Area", objects[1], 0, 0), 6);
             Assert.Equal(40.0, DataManager.Instance.GetValueAt("C0-Objects_MeanIntensity", objects[1], 0, 0), 6);
+        }
+
+        [Fact]
+        public void SavedTemplateKeepsTheUnitDegreeOfArea()
+        {
+            var template = new MeasurementTemplate();
+            template.LoadTemplateFromXMLString(ShippedResource("CellMeasurementConfig"));
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+            template.SaveTemplateAsXML(path);
+            var saved = new MeasurementTemplate();
+            Assert.True(saved.LoadTemplateFromXMLFile(path));
+            File.Delete(path);
+
+            MeasurementCategory category = saved.Config.Categories[0];
+            category.SelectAFeature("Area", true);
+            var area = new List<SingleMeasurement>();
+            category.DefaultGroup.GetSelectedFeatures(area);
+            Assert.Equal(2, area.Single().UnitDegree);
         }
 
         [Fact]
