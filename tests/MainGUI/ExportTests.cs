@@ -2,8 +2,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DravoNia.Imaging;
+using DravoNia.Utility;
 using OfficeOpenXml;
 using ValbeVio.MainGUI.Utility;
+using ValbeVio.MainGUI.Views.Imaging;
 using Xunit;
 
 namespace ValbeVio.Tests.MainGUI
@@ -41,16 +43,47 @@ namespace ValbeVio.Tests.MainGUI
 			int id = DataManager.Instance.AcquireSampleID(field);
 			DataManager.Instance.AddStat("Intensity", id, 42.0);
 			string path = Path.Combine(MainWindow.Dir, "fov.xlsx");
+			// A workbook already at the path, as when an earlier export is overwritten.
+			using (var old = new ExcelPackage(new FileInfo(path)))
+			{
+				old.Workbook.Worksheets.Add("Earlier").Cells[40, 2].Value = "stale";
+				old.Save();
+			}
 
 			MeasurementExportUtil.ExportSpreadsheetFrameless(field, path);
 
 			using (var pack = new ExcelPackage(new FileInfo(path)))
 			{
 				ExcelWorksheet ws = pack.Workbook.Worksheets["Summary"];
+				Assert.Equal("", ws.Cells[40, 2].Text);
 				Assert.Equal("fov", ws.Cells[2, 3].Text);
 				int col = Enumerable.Range(5, 10).First(c => ws.Cells[1, c].Text.StartsWith("Intensity"));
 				Assert.Equal(42.0, ws.Cells[2, col].GetValue<double>());
 			}
+		}
+
+		/// <summary>
+		/// Frames 5 to 16390 over a workbook already at the path: two sheets, the first up to the column limit
+		/// (16382 frames after the start), the second with the rest.
+		/// </summary>
+		[Fact]
+		public void FieldPagesCoverEveryFrameOfTheRange()
+		{
+			MainWindow.Get();
+			var field = new Field { Name = "fov", BasePrecision = 8 };
+			DataManager.Instance.AcquireSampleID(field);
+			string path = Path.Combine(MainWindow.Dir, "pages.xlsx");
+			using (var old = new ExcelPackage(new FileInfo(path)))
+			{
+				old.Workbook.Worksheets.Add("Earlier 1");
+				old.Workbook.Worksheets.Add("Earlier 2");
+				old.Save();
+			}
+
+			MeasurementExportUtil.ExportPagesFormatted(path, new List<Field> { field }, new ZTRange(5, 16390), new DummyJobController());
+
+			using (var pack = new ExcelPackage(new FileInfo(path)))
+				Assert.Equal(new[] { "fov_T5-T16387", "fov_T16387-T16390" }, pack.Workbook.Worksheets.Select(w => w.Name));
 		}
 
 		[Fact]
@@ -69,6 +102,28 @@ namespace ValbeVio.Tests.MainGUI
 			ExportUtility.ExportTrackMeasurementsCsv(field, path);
 
 			Assert.Equal(new[] { "Name, Speed", "Track 1, 1.25000", "Track 2, 2.50000" }, File.ReadAllLines(path));
+		}
+
+		/// <summary>Excel 97 export of a series for one track more than a sheet's columns hold: every track gets a column.</summary>
+		[Fact]
+		public void TrackSeriesOverTwoSheetsKeepEveryTrack()
+		{
+			MainWindow.Get();
+			var field = new Field { Name = "fov", BasePrecision = 8 };
+			for (int i = 0; i < 254; i++)
+			{
+				var head = new Feature { Field = field, Name = "Track " + i, Type = FeatureType.Trajectory };
+				field.Objects.Add(head);
+				DataManager.Instance.AddSeries("Step", head, new ZTRange(0, 1), new[] { 1.0, 2.0 });
+			}
+			string path = Path.Combine(MainWindow.Dir, "steps.xls");
+
+			MeasurementExportUtil.Excel2003Compat = true;
+			try { ExpDataViewer.ExportTrackingXls(field, path, false); }
+			finally { MeasurementExportUtil.Excel2003Compat = false; }
+
+			using (var pack = new ExcelPackage(new FileInfo(path)))
+				Assert.Equal(254, pack.Workbook.Worksheets.Sum(ws => Enumerable.Range(3, 254).Count(c => ws.Cells[1, c].Text.StartsWith("Track "))));
 		}
 	}
 }

@@ -295,11 +295,13 @@ namespace ValbeVio.MainGUI.Utility
                 rangeBar.RangeMinimum = down;
             }
             // Writes only changed values, so an unchanged box does not raise ValueChanged a second
-            // time.
-            if (down != rangeBar.RangeMinimum)
-                lowerUpDown.Value = (decimal)rangeBar.RangeMinimum;
-            if (up != rangeBar.RangeMaximum)
-                upperUpDown.Value = (decimal)rangeBar.RangeMaximum;
+            // time. The dragged range is read first, because the lower box's handler can move the
+            // bar's maximum.
+            double min = rangeBar.RangeMinimum, max = rangeBar.RangeMaximum;
+            if (down != min)
+                lowerUpDown.Value = (decimal)min;
+            if (up != max)
+                upperUpDown.Value = (decimal)max;
         }
 
         private void lowerUpDown_ValueChanged(object sender, EventArgs e)
@@ -372,6 +374,7 @@ namespace ValbeVio.MainGUI.Utility
             // update does not clear that update's flag too early.
             bool updState = updating;
             updating = true;
+            if (lowerValue > this.UpperValue) this.UpperValue = upperValue;
             this.LowerValue = lowerValue;
             this.UpperValue = upperValue;
             // The values are truncated to int for the bar, e.g. 2.7 selects from 2.

@@ -168,6 +168,10 @@ namespace ValbeVio.SVMeasurement.Recipes
 					}
 				}
 			}
+			if (featureData == null)
+			{
+				return;
+			}
 			// Derived and inter-mask steps read featureData, so they must run after the basic
 			// features are calculated.
 			CalculateDerivedMeasurements(measureRecipe, fov, masks, featureLists, featureData, labeledMaskNames, primaryObjSet, range);
@@ -312,11 +316,11 @@ namespace ValbeVio.SVMeasurement.Recipes
 									}
 								}
 								tIndex++;
+								subJob.Advance();
 							}
-							featureData[channel.Name + "-" + pair.ConfigMaskName] = basicFeatures;
-							DataManager.Instance.AddSeries(basicFeatureNames, DataManager.Instance.AcquireSampleIDs(primaryObjSet), new ZTRange[] { range }, basicFeatures, true);
-							subJob.Advance();
 						}
+						featureData[channel.Name + "-" + pair.ConfigMaskName] = basicFeatures;
+						DataManager.Instance.AddSeries(basicFeatureNames, DataManager.Instance.AcquireSampleIDs(primaryObjSet), new ZTRange[] { range }, basicFeatures, true);
 					}
 					measureJob.Advance();
 				}
@@ -481,12 +485,11 @@ namespace ValbeVio.SVMeasurement.Recipes
 							double[,,] filteredData = new double[primaryObjSet.Length + 1, range.Count, interFeatures.Count];
 							for (int i = 1; i < primaryObjSet.Length; i++)
 							{
-								int objIndex = primaryObjSet[i].Label;
 								for (int t = 0; t < range.Count; t++)
 								{
 									for (int f = 0; f < interFeatures.Count; f++)
 									{
-										filteredData[i, t, f] = finalData[objIndex, t, f];
+										filteredData[i, t, f] = finalData[i, t, f];
 									}
 								}
 							}
@@ -575,12 +578,11 @@ namespace ValbeVio.SVMeasurement.Recipes
 						double[,,] filteredData = new double[primaryObjSet.Length + 1, range.Count, derivedFeatures.Count];
 						for (int i = 1; i < primaryObjSet.Length; i++)
 						{
-							int objIndex = primaryObjSet[i].Label;
 							for (int t = 0; t < range.Count; t++)
 							{
 								for (int f = 0; f < derivedFeatures.Count; f++)
 								{
-									filteredData[i, t, f] = finalData[objIndex, t, f];
+									filteredData[i, t, f] = finalData[i, t, f];
 								}
 							}
 						}

@@ -461,10 +461,12 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     Viewer.ImageSubstitution = (KeyValuePair<String, ChannelMaskPair>)FList.Tags["SavedSubstitution~"];
                     FList.Tags.Remove("SavedSubstitution~");
                 }
-
-                // This always runs after any restore above, so the visible state ends with no
-                // substitution in effect.
-                Viewer.ImageSubstitution = new KeyValuePair<String, ChannelMaskPair>(null, null);
+                else
+                {
+                    // With nothing to restore, the visible state ends with no substitution in
+                    // effect.
+                    Viewer.ImageSubstitution = new KeyValuePair<String, ChannelMaskPair>(null, null);
+                }
             }
             else
             {
@@ -800,7 +802,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         bool IView.Selected
         {
             get { return MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.isSelected(this.Model); }
-            set { MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.SetSelected(this.Model , true); }
+            set { MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.SetSelected(this.Model , value); }
         }
 
         #endregion PROPERTIES
