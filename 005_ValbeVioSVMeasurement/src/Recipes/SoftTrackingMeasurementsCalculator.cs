@@ -187,7 +187,7 @@ namespace ValbeVio.SVMeasurement.Recipes
             // update measurement values
             string[] measurementsTP = new string[selectedTrackPointMeasNames.Count];
             int k = 0;
-            int trStateIdx = 0;
+            int trStateIdx = -1;
             foreach (string s in selectedTrackPointMeasNames)
             {
                 measurementsTP[k] = string.Intern(s);
@@ -242,7 +242,8 @@ namespace ValbeVio.SVMeasurement.Recipes
                     }
 
 
-                    trajPointFt.TrackingState = (int)trajMeas[trStateIdx];
+                    if (trStateIdx >= 0)
+                        trajPointFt.TrackingState = (int)trajMeas[trStateIdx];
 
                     j += stepSize;
 
@@ -724,7 +725,7 @@ namespace ValbeVio.SVMeasurement.Recipes
                     maxDropMeasList.Add("Drop at Max Drop Strength Boundary " + intensityChannelName);
                     isCalDropsArray[3] = true;
                 }
-                if (selectedTrajMeasNames.Contains("Drop at Max Drop Strength"))
+                if (selectedTrajMeasNames.Contains("ADS of Max Drop Strength"))
                 {
                     maxDropMeasList.Add("ADS of Max Drop Strength Boundary " + intensityChannelName);
                     isCalDropsArray[4] = true;
