@@ -1254,7 +1254,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 			int j = 0;
 			if ( measType == 0 ) {	// Mean intensity
 				for (i = start; i <= end; i++) {
-					Iavg[j] = (float)traj[i].MeanIntensity;
+					Iavg[j] = (float)traj[i - traj.StartFrame].MeanIntensity;
 					j++;
 				}
 				// Smooth the mean intensity using a light average filter
@@ -1262,7 +1262,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 			} else { // Average intensity 
 				for (i = start; i <= end; i++)
 				{
-					Iavg[j] = (float)traj[i].AvgIntensity;
+					Iavg[j] = (float)traj[i - traj.StartFrame].AvgIntensity;
 					j++;
 				}
 				Iavg2 = Iavg; 
@@ -1578,7 +1578,7 @@ namespace ValbeVio.SVMeasurement.Recipes
 			{
 				if (
 					selectedMeasures.Contains("Major-to-minor Ratio") ||
-					selectedMeasures.Contains("xxEllipse Fitting Anglex") ||
+					selectedMeasures.Contains("Ellipse Fitting Angle") ||
 					selectedMeasures.Contains("Max Polar Radius") ||
 					selectedMeasures.Contains("Min Polar Radius") ||
 					selectedMeasures.Contains("Norm Mean Radius") ||
