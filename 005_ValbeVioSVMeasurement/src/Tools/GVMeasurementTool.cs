@@ -314,10 +314,12 @@ namespace ValbeVio.SVMeasurement.Tools
 
             var applicableViewModels = _annotationViewModels.Where(x => 
                 ((IMeasurementAnnotationRegion)x.Annotation).MeasurementAnnotationName.Equals(modelToExtend.MeasurementName) &&
-                ((IMeasurementAnnotationRegion)x.Annotation).AssoicatedFeatureName.Equals(gvModel.Name));
+                ((IMeasurementAnnotationRegion)x.Annotation).AssoicatedFeatureName.Equals(gvModel.Name) &&
+                ((IMeasurementAnnotationRegion)x.Annotation).MeasurementType.Equals(modelToExtend.MeasurementType) &&
+                ((IMeasurementAnnotationRegion)x.Annotation).FillColor.Equals(modelToExtend.FillColor));
 
             // ToDictionary throws if two matching annotations share a TFrame, so each frame may
-            // hold at most one annotation per measurement and feature.
+            // hold at most one annotation per measurement, feature, type and colour.
             var timeToVM = applicableViewModels.ToDictionary(x => x.TFrame, x => x);
 
             if (timeToVM.IsNullOrEmpty())
@@ -353,12 +355,13 @@ namespace ValbeVio.SVMeasurement.Tools
                         throw new InvalidOperationException("MeasurementDrawingType and MeasurementType should be equal.");
 
                     // The view model is removed from the field and from the tool's list, then
-                    // added back to the field only. Because of that it is no longer tracked in
-                    // _annotationViewModels.
+                    // added back to the field and to _annotationViewModels.
                     removeRegionHelper(existingViewModel);
 
                     existingViewModel.Annotation = newAnnoRegion;
                     AddRegion(existingViewModel);
+                    if (!_annotationViewModels.Contains(existingViewModel))
+                        _annotationViewModels.Add(existingViewModel);
                 }
                 else //no matching at that time
                 {
