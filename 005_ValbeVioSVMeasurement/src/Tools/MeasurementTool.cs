@@ -98,6 +98,10 @@ namespace ValbeVio.SVMeasurement.Tools
             setupHandlers(gallery, true);
 
             RecognitionFrame rf = CurrentRF;
+            if (rf == null)
+            {
+                return;
+            }
             // Begin and end bracket the corner-control change and the hookup so the frame redraws
             // once instead of twice.
             rf.BeginUpdate();   // To prevent from two redraws.
