@@ -36,7 +36,7 @@ namespace ValbeVio.SVMeasurement.Views
 		public bool UpdateCategory(MeasurementCategory theCategory, bool readOnlyFlag)
 		{
 			// Update category name
-			categoryLabel.Text = theCategory.CategoryName;
+			categoryLabel.Text = (theCategory != null) ? theCategory.CategoryName : string.Empty;
 			// Must be set before the tree is rebuilt, since the check handlers read it to decide
 			// whether to cancel or apply ticks.
 			isReadOnly = readOnlyFlag;
