@@ -122,6 +122,8 @@ namespace ValbeVio.SVMeasurement.ViewModels {
             }
             set {
                 angleAnnotation = value as AngleAnnotation;
+                if (angleAnnotation != null)
+                    segmentPolygon.Points = getSegmentPoints();
             }
         }
 
