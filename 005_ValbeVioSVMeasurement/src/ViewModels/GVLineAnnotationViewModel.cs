@@ -14,19 +14,19 @@ namespace ValbeVio.SVMeasurement.ViewModels
     {
         /// <summary>
         /// The pen uses the model's FillColor, so the line takes its feature's colour, and the
-        /// green base pen is used only when lineAnnotation is null. The highlighted pen differs
+        /// green base pen is used only when lineAnnotation is not a measurement region. The highlighted pen differs
         /// only in width, 3 instead of 1.
         /// </summary>
         protected override Pen getNormalColor()
         {
-            return lineAnnotation != null
+            return lineAnnotation is IMeasurementAnnotationRegion
                 ? new Pen(((IMeasurementAnnotationRegion)lineAnnotation).FillColor, 1) { LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round }
                 : base.getNormalColor();
         }
 
         protected override Pen getHighlightedColor()
         {
-            return lineAnnotation != null
+            return lineAnnotation is IMeasurementAnnotationRegion
                 ? new Pen(((IMeasurementAnnotationRegion)lineAnnotation).FillColor, 3) { LineJoin = LineJoin.Round, StartCap = LineCap.Round, EndCap = LineCap.Round }
                 : base.getHighlightedColor();
         }
