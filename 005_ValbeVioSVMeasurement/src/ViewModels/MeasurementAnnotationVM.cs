@@ -261,6 +261,7 @@ namespace ValbeVio.SVMeasurement.ViewModels
                 if (ExmainedData == null)
                 {
                     SelectedToolModel = null;
+                    regenerateMeasurementModels(null);
                     return;
                 }
 
@@ -543,8 +544,8 @@ namespace ValbeVio.SVMeasurement.ViewModels
                     }
 
                     // If the removed tool was the selected one, the selection moves to the first
-                    // remaining tool. With one or no tools left, the stale selection stays.
-                    if (ToolModels.Count > 1 && Object.Equals(SelectedToolModel,
+                    // remaining tool. With no tools left, the stale selection stays.
+                    if (ToolModels.Count > 0 && Object.Equals(SelectedToolModel,
                             removedToolModel))
                     {
                         SelectedToolModel = ToolModels[0];
