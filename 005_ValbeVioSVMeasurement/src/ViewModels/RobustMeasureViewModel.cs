@@ -646,9 +646,9 @@ namespace ValbeVio.SVMeasurement.ViewModels
                         {
                             if (features[i].IsTrajectory)
                             {
-                                // The track range is clipped to the requested range. If nothing is
+                                // The track range is clipped to the filled range. If nothing is
                                 // left, the track adds no series.
-                                ZTRange trackRange = features[i].GetTrackRange().GetIntersection(applyRange);
+                                ZTRange trackRange = features[i].GetTrackRange().GetIntersection(intersection);
                                 if (!trackRange.IsEmpty)
                                 {
                                     int ID = DataManager.Instance.GetSampleID(features[i]);
@@ -662,12 +662,11 @@ namespace ValbeVio.SVMeasurement.ViewModels
                                         for (int t = trackRange.T.Min; t <= trackRange.T.Max; t++)
                                         {
                                             Feature pt = features[i].GetTrajectoryPointAt(t);
-                                            if (pt != null)
+                                            if (pt != null && intersection.Intersects(pt.Z, t))
                                             {
                                                 // The point's own Z picks the cell, so a track can
-                                                // move in depth over time. If the track range
-                                                // reaches outside the channel's range, this cell was
-                                                // never filled and is null.
+                                                // move in depth over time. Only points inside the
+                                                // filled range are read.
                                                 outs[t - trackRange.T.Min] = dictionary[pt.Z,t][k][i];
                                             }
                                             else
@@ -685,7 +684,7 @@ namespace ValbeVio.SVMeasurement.ViewModels
                                     }
                                 }
                             }
-                            else if (applyRange.Intersects(features[i].Z, features[i].T))
+                            else if (intersection.Intersects(features[i].Z, features[i].T))
                             {
                                 // A single-point range at the object's own Z and T, so the series
                                 // holds exactly one value.
