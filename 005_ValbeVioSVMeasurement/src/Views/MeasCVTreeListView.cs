@@ -67,10 +67,11 @@ namespace ValbeVio.SVMeasurement.Views
                 // Get the unchecked feature set
                 bool[] uncheckedFlags = (bool[])uncheckedList[i];
 
-                // One failing group stops the update before EndUpdate is reached. Groups added
+                // One failing group ends the update early. Groups added
                 // before it stay in the tree.
                 if (!UpdateCVForConfig(groupName, groupText, featNames, featDBNames, featData, uncheckedFlags))
                 {
+                    cvTreeListView.EndUpdate();
                     return false;
                 }
             }
