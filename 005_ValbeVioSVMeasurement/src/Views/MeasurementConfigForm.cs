@@ -1022,19 +1022,24 @@ namespace ValbeVio.SVMeasurement.Views
             {
                 if (e.IsSelected)
                 {
-                    categoryTabStrip.SelectedTabIndex = e.ItemIndex;
+                    foreach (TabItem t in categoryTabStrip.Tabs)
+                        if (t.Text.Equals(e.Item.Text)) { categoryTabStrip.SelectedTab = t; break; }
                 }
             }
             else
             {
-                // This indexes tabs by list position and assumes both hold the same categories in
-                // the same order.
-                TabItem tabItem = categoryTabStrip.Tabs[e.ItemIndex];
+                // The tab is found by its category name, since categories without features have
+                // no tab.
+                TabItem tabItem = null;
+                foreach (TabItem t in categoryTabStrip.Tabs)
+                    if (t.Text.Equals(e.Item.Text)) { tabItem = t; break; }
+                if (tabItem == null)
+                    return;
                 TabControlPanel tabControlPanel = (TabControlPanel)tabItem.AttachedControl;
                 if (e.IsSelected)
                 {
                     tabItem.Visible = true;
-                    categoryTabStrip.SelectedTabIndex = e.ItemIndex;
+                    categoryTabStrip.SelectedTab = tabItem;
                 }
                 else
                 {
@@ -1156,14 +1161,15 @@ namespace ValbeVio.SVMeasurement.Views
 
                 if (item != null)
                 {
-                    // Tabs and list items share indexes, so the selected tab's position picks the
-                    // list row to uncheck.
-                    int index = categoryTabStrip.Tabs.IndexOf(categoryTabStrip.SelectedTab);
+                    // The selected tab's category name picks the list row to uncheck, and the tab
+                    // is hidden.
+                    int index = Array.IndexOf(ConfigList, item.Text);
 
                     if (index >= 0 && index < categoryListView.Items.Count)
                     {
                         categoryListView.Items[index].Selected = false;
                         categoryListView.Items[index].Checked = false;
+                        item.Visible = false;
                     }
                 }
             }

@@ -43,8 +43,8 @@ namespace ValbeVio.SVMeasurement.Views
 				// Update image properties
 				UpdateImage(value.ConfigType);
 
-				// All three views are rebuilt together. Tab indices must line up with list item
-				// indices, because the selection handlers index one by the other.
+				// All three views are rebuilt together. The selection handlers match tabs and list
+				// items by category name.
 				cheatListView.Items.Clear();        // Clear control configuration
 				configContextMenuStrip.Items.Clear(); // Clear categories
 				configTabStrip.Tabs.Clear();        // Clear tabs
@@ -863,19 +863,24 @@ namespace ValbeVio.SVMeasurement.Views
 			if (e.Item.Checked)
 			{
 				if (e.IsSelected)
-					configTabStrip.SelectedTabIndex = e.ItemIndex;
+					foreach (TabItem t in configTabStrip.Tabs)
+						if (t.Text.Equals(e.Item.Text)) { configTabStrip.SelectedTab = t; break; }
 			}
 			else
 			{
-				// The list item index is used directly as the tab index, which relies on each
-				// category having a tab.
-				TabItem tab = configTabStrip.Tabs[e.ItemIndex];
+				// The tab is found by its category name, since categories without features have
+				// no tab.
+				TabItem tab = null;
+				foreach (TabItem t in configTabStrip.Tabs)
+					if (t.Text.Equals(e.Item.Text)) { tab = t; break; }
+				if (tab == null)
+					return;
 				TabControlPanel tabPanel = (TabControlPanel)tab.AttachedControl;
 
 				if (e.IsSelected)
 				{
 					tab.Visible = true;
-					configTabStrip.SelectedTabIndex = e.ItemIndex;
+					configTabStrip.SelectedTab = tab;
 				}
 				else
 					tab.Visible = false;
@@ -1002,13 +1007,14 @@ namespace ValbeVio.SVMeasurement.Views
 				TabItem tabItem = configTabStrip.SelectedTab;
 				if (tabItem != null)
 				{
-					int index = configTabStrip.Tabs.IndexOf(configTabStrip.SelectedTab);
-					// The tab index is reused as the list index. Unchecking the item leads to the
-					// tab being hidden when the list selection changes.
+					int index = Array.IndexOf(ConfigList, tabItem.Text);
+					// The list item is found by the tab's category name. The item is unchecked and
+					// the tab is hidden.
 					if (index >= 0 && index < cheatListView.Items.Count)
 					{
 						cheatListView.Items[index].Selected = false;
 						cheatListView.Items[index].Checked = false;
+						tabItem.Visible = false;
 					}
 				}
 			}
