@@ -140,7 +140,10 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
                     // Only measurement nodes carry a WizardDerivedMeasurement Tag. An
                     // OperationNode Tag makes the cast return null.
                     WizardDerivedMeasurement wizMeas = e.Node.Tag as WizardDerivedMeasurement;
-                    wizMeas.IsSelected = e.Node.Checked;
+                    if (wizMeas != null)
+                    {
+                        wizMeas.IsSelected = e.Node.Checked;
+                    }
                 }
             }
         }
@@ -172,7 +175,10 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
                 WizardDerivedMeasurement wizMeas = e.Node.Tag as WizardDerivedMeasurement;
                 // The name is stored trimmed. A label of only spaces gets past the empty check in
                 // NodeEditorValidating.
-                wizMeas.Name = e.Node.Text.Trim();
+                if (wizMeas != null)
+                {
+                    wizMeas.Name = e.Node.Text.Trim();
+                }
             }
         }
 
@@ -226,14 +232,14 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
                 this.renameMenuItem.Visible = true;
                 this.toolStripModifyEquation.Visible = false;
             }
-            // The right-clicked node is cached here because the click handlers run after the menu
-            // has closed. They act on this node, not on SelectedNode.
-            rightMouseDownNodeCached = featureTreeView.RMouseDownNode;
+            // The node the menu was built for is cached here because the click handlers run after
+            // the menu has closed. They act on this node.
+            rightMouseDownNodeCached = featureTreeView.SelectedNode;
         }
 
         private void toolStripModifyEquation_Click(object sender, EventArgs e)
         {
-            // The menu item is visible only when an OperationNode was right-clicked, so the cached
+            // The menu item is visible only when an OperationNode was selected, so the cached
             // node is expected to be set.
             OperationNode opNode = rightMouseDownNodeCached.Tag as OperationNode;
 

@@ -441,9 +441,9 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
                 return;
             }
 
-            // Cache the right mouse down node, since TreeView.RMouseDownNode 
-            // will be cleared once the context menu pops up on the scene.
-            this.rightMouseDownNodeCached = this.featureTreeView.RMouseDownNode;
+            // Cache the node the menu was checked for, since the click handlers
+            // run after the context menu has closed.
+            this.rightMouseDownNodeCached = this.featureTreeView.SelectedNode;
         }
     }
 }
