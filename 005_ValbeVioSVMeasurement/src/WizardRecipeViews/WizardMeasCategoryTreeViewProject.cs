@@ -28,12 +28,12 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
         }
 
         /// <summary>
-        /// Sets the label and read-only state first, then rebuilds the tree. theCategory is
-        /// dereferenced for the label before the null check in ShowFeatureTree.
+        /// Sets the label and read-only state first, then rebuilds the tree. A null theCategory
+        /// gives an empty label, and ShowFeatureTree then clears the tree.
         /// </summary>
         public bool UpdateCategory(WizardMeasurementCategory theCategory, bool readOnlyFlag)
         {
-            this.categoryLabel.Text = theCategory.CategoryName;
+            this.categoryLabel.Text = theCategory != null ? theCategory.CategoryName : String.Empty;
             this.isReadOnly = readOnlyFlag;
             return this.ShowFeatureTree(theCategory);
         }
