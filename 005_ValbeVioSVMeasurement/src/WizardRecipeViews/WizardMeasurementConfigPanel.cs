@@ -141,8 +141,8 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
                 configTabStrip.Update();
             }
             AddDerivedMeasurementTab(_config.DerivedMeasurements);
-            // Always passes false for read-only here, whatever the checkbox shows.
-            wizardDerivedMeasurementPanel1.UpdateDerivedMeasurements(_config.DerivedMeasurements, false);
+            // Passes the read-only state the checkbox shows.
+            wizardDerivedMeasurementPanel1.UpdateDerivedMeasurements(_config.DerivedMeasurements, this.readOnlyCheckBox.Checked);
 
             this.configTabStrip.SelectedTabIndex = selectedTabIndex;
             this.Refresh();
@@ -233,7 +233,9 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
             // Tab events fired by the designer before a config is set are ignored.
             if (_config == null)
                 return;
-            // Clearing the tabs can fire this with no selected tab, which would throw here.
+            // Clearing the tabs can fire this with no selected tab, which is ignored.
+            if (configTabStrip.SelectedTab == null)
+                return;
             string selectedTabName = configTabStrip.SelectedTab.Text;
             if (selectedTabName.Equals("Advanced Measurement"))
             {
