@@ -352,6 +352,11 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
                                         measureRecipe.Config.DerivedMeasurements, forDerivedMeas);
                             }
                             #endregion
+
+                            if (!IsPrimaryMask)
+                            {
+                                labeledMask.Dispose();
+                            }
                         }
                     }
                 }
@@ -850,6 +855,10 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
             {
                  // With pre-partitioned segmentation, the mask's own values are used as labels
                  // instead of the freshly computed connected-component labels.
+                 if (labeledMask != null)
+                 {
+                     labeledMask.Dispose();
+                 }
                  return FENDEVOManagedInterface.ConvertToSVRowWiseImage(primaryMsk, z, t);   // in case of prepartitioned Object segmentation has to be used for measurement
             }
             else
