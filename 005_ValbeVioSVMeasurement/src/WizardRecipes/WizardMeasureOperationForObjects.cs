@@ -905,6 +905,8 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
                 // border as given. The intermediate image is released by the using block.
                 if (AlgInterface_m.SVCellAlgInterfaceWrapper.AZOIPartition(labeledPrimaryMask, maskToMeasureSegData, border, partitioned, labeledMask) == false)
                 {
+                    maskToMeasureSegData.Dispose();
+                    labeledMask.Dispose();
                     return null;
                 }
             }

@@ -134,8 +134,8 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
                             CalculateBasicMeasurements(measureRecipe, fov, objectCount, labeledPrimaryMask, primaryMaskImg, primaryObjSet, trackPts, z, t, intensityImageForDerivedCalculations);
                             // Block index puts time fastest and slice slowest, e.g. T.Min=0,
                             // T.Extent=5, z-Z.Min=2, t=3 gives 3+5*2=13. It subtracts the minimum
-                            // but does not divide by the interval, so it stays inside
-                            // totalBlockNum only when the interval is 1.
+                            // but does not divide by the interval; Extent spans Min to Max whatever
+                            // the interval, so it stays inside totalBlockNum.
                             int blockIndex = t - range.T.Min + range.T.Extent * (z - range.Z.Min);
                             objcetCounts[blockIndex] = objectCount;
                             tempPrimObjSets[blockIndex] = primaryObjSet;
@@ -429,6 +429,10 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
                             CalculateBasicConfocalMeasurements(category.MeasurementOpGroup, labeledMask, maskChannel,
                                                 maskName, maskChannelName,
                                                 objectCount, primaryObjSet, trackPts, z, t, measureRecipe.Config.DerivedMeasurements, forDerivedMeas);
+                            if (!primMaskMeasChnl)
+                            {
+                                labeledMask.Dispose();
+                            }
 
                         }
                     }
@@ -1023,12 +1027,15 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
             FENDEVO.SVRowWiseImage rowWiseOutputMask = new FENDEVO.SVRowWiseImage(mask.Width, mask.Height, 16);
 
             bool success = AlgWrapper.SVCellAlgInterfaceWrapper.AZOIPartition(labeledPrimaryMask, rws, DONTCARE, rowWiseOutputMask, labeledOutputMask);
+            rws.Dispose();
             if (!success)
             {
+                rowWiseOutputMask.Dispose();
+                labeledOutputMask.Dispose();
                 return null;
             }
-            // Only the partitioned mask is released here. The labeled output goes back to the
-            // caller.
+            // The converted and partitioned masks are released here. The labeled output goes
+            // back to the caller.
             rowWiseOutputMask.Dispose();
 
 
