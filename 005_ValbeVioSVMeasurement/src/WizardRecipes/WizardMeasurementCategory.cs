@@ -200,6 +200,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
             WizardMeasurementGroup morphologyhTmpl, WizardMeasurementGroup intensityTmpl)
         {
             this.categoryName = maskInfo.Name;
+            this.measureOpGroup = new MeasureOpGroup(MeasureOpManager.GetMeasurementList());
 
             this.maskIndex = maskInfo.Index;
             this.maskName = maskInfo.Name;
