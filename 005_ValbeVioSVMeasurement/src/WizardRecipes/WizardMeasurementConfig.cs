@@ -289,6 +289,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
             {
                 derivedMeasurements.Add(otherConfig.DerivedMeasurements[i].Clone() as WizardDerivedMeasurement);
             }
+            UpdateParentForDerived();
             configName = otherConfig.configName;
             primaryMaskIndex = otherConfig.primaryMaskIndex;
             primaryMaskChannelIndex = otherConfig.primaryMaskChannelIndex;
