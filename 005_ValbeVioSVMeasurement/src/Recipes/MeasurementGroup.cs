@@ -123,7 +123,7 @@ namespace ValbeVio.SVMeasurement.Recipes {
         }
 
         /// <summary>
-        /// Returns true if any sub-list contains the measurement with the specified name
+        /// Returns true if any sub-list has the measurement with the specified name selected
         /// </summary>
         /// <param name="name">The name of the measurement to investigate</param>
         /// <returns></returns>

@@ -128,13 +128,12 @@ namespace ValbeVio.SVMeasurement.Recipes
 
         public bool IsSelected( string name )
         {
-            // Despite its name, this only checks that an entry with a matching Name exists. It
-            // ignores the entry's IsSelected flag.
+            // The first entry with a matching Name gives its IsSelected flag.
             foreach ( SingleMeasurement feat in features )
             {
                 if ( feat.Name == name )
                 {
-                    return true;
+                    return feat.IsSelected;
                 }
             }
 

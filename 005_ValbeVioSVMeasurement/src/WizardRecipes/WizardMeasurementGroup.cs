@@ -259,7 +259,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
         #endregion
 
         /// <summary>
-        /// 判斷量測項目群集中是否有此項目
+        /// 判斷量測項目群集中是否已選取此項目
         /// </summary>
         /// <param name="name">量測項目名</param>
         /// <returns>bool</returns>

@@ -133,7 +133,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
             {
                 if (features[i].Name == name)
                 {
-                    return true;
+                    return features[i].IsSelected;
                 }
             }
             return false;
