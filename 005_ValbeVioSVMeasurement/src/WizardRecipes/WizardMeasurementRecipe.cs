@@ -620,6 +620,12 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
       clone.clearExistingFieldMeasurements = this.clearExistingFieldMeasurements;
       clone.clearExistingTrackMeasurements = this.clearExistingTrackMeasurements;
       clone.clearExistingObjectMeasurements = this.clearExistingObjectMeasurements;
+      clone.clearExistingConfocalObjectMeasurements = this.clearExistingConfocalObjectMeasurements;
+      clone.recipeType = this.recipeType;
+      clone.trackingMeasures = this.trackingMeasures;
+      clone.sampleWindowSize = this.sampleWindowSize;
+      clone.refDirectionAngle = this.refDirectionAngle;
+      clone.softTrackingParams = this.softTrackingParams;
       return clone;
     }
     #endregion
@@ -1091,6 +1097,8 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
       StringBuilder sb = new StringBuilder();
 
       sb.Append(base.ToExportString());
+      if (this.config == null)
+        return sb.ToString();
 
       // Field recipes export -1 and N/A for channel and mask since they have no primary mask.
       sb.Append(this.config.IsFieldMeasurement ? "Field" : "Object");
