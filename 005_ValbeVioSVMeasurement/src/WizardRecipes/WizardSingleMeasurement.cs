@@ -156,6 +156,8 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
                 feature = this.feature,
                 name = this.name,
                 givenName = this.givenName,
+                groupName = this.groupName,
+                categoryName = this.categoryName,
                 unitType = this.unitType,
                 unitDegree = this.unitDegree,
                 unitName = this.unitName,
