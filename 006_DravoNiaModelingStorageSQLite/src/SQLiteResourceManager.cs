@@ -705,6 +705,12 @@ namespace DravoNia.Modeling.Storage.SQLite
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void Delete(Guid id, Int32 block)
 		{
+			Int32 indexedBlock;
+			if (!getMappedBlock(id, block, out indexedBlock)) {
+				return;
+			}
+			block = indexedBlock;
+
 			// delete any cached items if cache is enabled
 			if (cacheEnabled) {
 				Block block2 = new Block(id, block);
@@ -813,7 +819,13 @@ namespace DravoNia.Modeling.Storage.SQLite
 							if (data != null && cacheEnabled) {
 								// Data read from the table is cached with its stored size column
 								// as cost.
-								cache.Insert(blk, data, (Int32)(Int64)reader["size"]);
+								object cached = data;
+								if (protectedMode && data is ICloneable) {
+									try {
+										cached = ((ICloneable)data).Clone();
+									} catch {}
+								}
+								cache.Insert(blk, cached, (Int32)(Int64)reader["size"]);
 							}
 							return data;
 						}
@@ -961,6 +973,7 @@ namespace DravoNia.Modeling.Storage.SQLite
 			} catch (Exception e) {
 				// file not found, file inaccessible, TransactionScope timeout, etc.
 				Msg.Debug(e);
+				return;
 			}
 			
 			if (cacheEnabled) {
@@ -1153,10 +1166,9 @@ namespace DravoNia.Modeling.Storage.SQLite
 							Int32 indexedBlock;
 							if (getMappedBlock(ids[i], block, out indexedBlock)) {
 							} else {
-								// When one resource's block is marked removed, the method returns
-								// at that point. Later IDs in the list are not written, and
-								// ResumeTrim is not reached.
-								return;
+								// When one resource's block is marked removed, that element is
+								// skipped and later IDs in the list are still written.
+								continue;
 							}
 							cmd.CommandText = sql;
 							// Parameters are rebuilt for each element because the block value
@@ -1272,9 +1284,9 @@ namespace DravoNia.Modeling.Storage.SQLite
 				}
 			}
 			for (Int32 i = 0; i < map.Length; i++) {
-				// Identity entries are skipped, so a block that maps to itself keeps whatever
-				// entry it already had.
-				if (map[i] != i) {
+				// Entries that already match the current mapping are skipped.
+				Int32 current;
+				if (!getMappedBlock(id, i, out current) || map[i] != current) {
 					mapBlock(id, i, map[i]);
 				}
 			}
