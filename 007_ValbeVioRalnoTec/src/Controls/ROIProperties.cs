@@ -68,11 +68,11 @@ namespace ValbeVio.RalnoTec.Controls {
 			
 			numeric_Width.Minimum = 0;
 			numeric_Width.Maximum = (bounds.Width - GetModifiedRectCenterX() ) * 2;
-			numeric_Width.Maximum = Math.Min(numeric_Width.Maximum * 2, GetModifiedRectCenterX() * 2 + 1);
+			numeric_Width.Maximum = Math.Min(numeric_Width.Maximum, GetModifiedRectCenterX() * 2 + 1);
 			
 			numeric_Height.Minimum = 0;
 			numeric_Height.Maximum = (bounds.Height - GetModifiedRectCenterY() ) * 2;
-			numeric_Height.Maximum = Math.Min(numeric_Height.Maximum * 2, GetModifiedRectCenterY() * 2 + 1);
+			numeric_Height.Maximum = Math.Min(numeric_Height.Maximum, GetModifiedRectCenterY() * 2 + 1);
 			
 			HookupValueChanged(true);
 		}
