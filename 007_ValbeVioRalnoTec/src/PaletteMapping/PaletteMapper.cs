@@ -251,8 +251,8 @@ namespace ValbeVio.RalnoTec.PaletteMapping
                         // code below toggles itself.
                         if (startIndex < endIndex)
                         {
-                            // Every panel in the range is flipped, but only those that differ from
-                            // the anchor's new state are reported.
+                            // Every panel in the range takes the anchor's new state, and only those
+                            // that differed from it are reported.
                             for (int i = startIndex + 1; i <= endIndex; i++)
                             {
                                 if (this.boxData[i].selected != this.select)
@@ -261,7 +261,7 @@ namespace ValbeVio.RalnoTec.PaletteMapping
                                     valIndicies.Add(i);
                                     clickedSelected.Add(!this.boxData[i].selected);
                                 }
-                                this.boxData[i].selected = !this.boxData[i].selected;
+                                this.boxData[i].selected = this.select;
                                 this.panels[i].BorderStyle = this.boxData[i].selected ? BorderStyle.Fixed3D : BorderStyle.FixedSingle;
                             }
                         }
@@ -277,7 +277,7 @@ namespace ValbeVio.RalnoTec.PaletteMapping
                                     valIndicies.Add(i);
                                     clickedSelected.Add(!this.boxData[i].selected);
                                 }
-                                this.boxData[i].selected = !this.boxData[i].selected;
+                                this.boxData[i].selected = this.select;
                                 this.panels[i].BorderStyle = this.boxData[i].selected ? BorderStyle.Fixed3D : BorderStyle.FixedSingle;
                             }
                         }
