@@ -79,6 +79,7 @@ namespace ValbeVio.RalnoTec {
 			this.enabled = enabled;
 			this.roi = roi;
 			UpdatePoly();
+			poly.Opacity = alpha * (enabled ? 1 : 0.6F);
 		}
 
 		public void UpdateRoiFromPoly() {
