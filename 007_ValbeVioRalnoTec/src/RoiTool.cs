@@ -614,7 +614,7 @@ Properties are brought up through the right click context menu.  From here you c
                     Rectangle r = downRoi.ROI;
                     // The snapshot is sized at the view's zoom. A 100×50 ROI at scale 2 gives a
                     // 200×100 bitmap, with fractional sizes truncated by the cast.
-                    bmp = new Bitmap((int)(r.Width * gallery.ScaleFactor), (int)(downRoi.ROI.Height * gallery.ScaleFactor));
+                    bmp = new Bitmap(Math.Max(1, (int)(r.Width * gallery.ScaleFactor)), Math.Max(1, (int)(downRoi.ROI.Height * gallery.ScaleFactor)));
                     gallery.Draw(locale, downRoi.ROI, gallery.Z, gallery.T, gallery.ScaleFactor, ALL_RENDER_LAYERS_EXCEPT_TOOL, OnMissing.DrawSpecial, bmp);
                 }
                 else
