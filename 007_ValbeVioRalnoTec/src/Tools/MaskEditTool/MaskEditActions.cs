@@ -112,9 +112,12 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
                         // shape in the operation.
                         bool status = (local != null ? local.FrameSet.RestoreNearestExisting(newArgs.maskSaveBefore.Saved) : false);
                         Field field = GetAssociatedField(newArgs.shapesToRemove[i]);
-                        EditedTimeframe edited = new EditedTimeframe(field, local.ID, gallery.T, gallery.Z);
-                        if (!EditedTimeframes.Contains(edited))
-                            EditedTimeframes.Add(edited);
+                        if (local != null)
+                        {
+                            EditedTimeframe edited = new EditedTimeframe(field, local.ID, gallery.T, gallery.Z);
+                            if (!EditedTimeframes.Contains(edited))
+                                EditedTimeframes.Add(edited);
+                        }
                         Msg.Debug("Undo: Restore token {0}...success:{1}", newArgs.maskSaveBefore, status);
                         break;
                     }
@@ -219,10 +222,11 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool
                     // the first Add or Delete shape triggers a save.
                     argsPointer.maskSaveBefore = local.FrameSet.Save(true);
                     Msg.Info("Saved FOV token for commiting: {0}", argsPointer.maskSaveBefore);
+                    last = o;
                     break;
                 }
-                // last is set only for shapes that come before the first Add or Delete shape. When
-                // the very first shape is Add or Delete, last stays null and the shapesToRemove
+                // last ends as the first Add or Delete shape, or else the final shape in the list.
+                // When shapesToAdd is empty, last stays null and the shapesToRemove
                 // fallback below is used.
                 last = o;
             }
