@@ -74,7 +74,7 @@ namespace SVCell.ZenreRo.Tool {
 		}
 
 		public override bool HitTest (PointF pt, int z, int t, float scale, float minTarget) {
-			return Visible && Shape != null && Shape.Poly.HitTest(pt, scale, minTarget); // Implicitly checking if it is visible.
+			return Visible && Shape != null && Shape.CoversT(t) && Shape.CoversZ(z) && Shape.Poly.HitTest(pt, scale, minTarget); // Implicitly checking if it is visible.
 		}
 
 		public void UpdateView () { UpdateView(true); }

@@ -99,6 +99,9 @@ namespace ValbeVio.RalnoTec.Tools.MaskEditTool {
 
 			if (!Visible)
 				return false;
+
+			if (!Shape.CoversT(t) || !Shape.CoversZ(z))
+				return false;
 			return Shape.Poly.HitTest(pt, scale, minTarget);
 		}
 
