@@ -769,6 +769,7 @@ The right side panel's behavior is to synchronize selection between the image vi
         #region Handlers
         private void HandleKeyPress(Object sender, KeyPressEventArgs e)
         {
+            if (!InputEnabled || gallery == null || panel == null) { return; }
             switch (e.KeyChar)
             {
                 case 'A':
@@ -1466,11 +1467,9 @@ The right side panel's behavior is to synchronize selection between the image vi
 			{
 				case MaskEditDrawMode.FreeFormPolygon:
 					currentOverlay.Shape.Poly.Closed = true;
-					currentOverlay = null;
-					// currentOverlay is set to null one line earlier, so the argument passed here
-					// is always null in this branch. The drawn shape is dropped rather than
-					// committed.
+					// The drawn shape is committed before currentOverlay is cleared.
 					CommitAddShape(currentOverlay);
+					currentOverlay = null;
                 gallery.Invalidate();
 					break;
 				case MaskEditDrawMode.Polygon:
