@@ -347,6 +347,11 @@ namespace ValbeVio.SVAnalysis.Controls
             // afterwards.
             int index = rulePanels.IndexOf(lastSelectedPanel);
 
+            if (xAxisRulePanel == lastSelectedPanel)
+                xAxisRulePanel = null;
+            if (yAxisRulePanel == lastSelectedPanel)
+                yAxisRulePanel = null;
+
 			rulePanels.Remove(lastSelectedPanel);
 
             if (rulePanels.Count > 0)
@@ -406,6 +411,8 @@ namespace ValbeVio.SVAnalysis.Controls
 				return;
 
 			// must remove all panels from the rules panel collection as well
+			xAxisRulePanel = null;
+			yAxisRulePanel = null;
 			rulePanels.Clear();
 			redrawRulePanels();
 			ResumeLayout();
@@ -907,6 +914,10 @@ namespace ValbeVio.SVAnalysis.Controls
 
                 xAxisRulePanel = rulePanel;
             }
+            else if (xAxisRulePanel == rulePanel)
+            {
+                xAxisRulePanel = null;
+            }
 
             NotifyXYAxisRuleUpdated();
         }
@@ -929,6 +940,10 @@ namespace ValbeVio.SVAnalysis.Controls
                 }
 
                 yAxisRulePanel = rulePanel;
+            }
+            else if (yAxisRulePanel == rulePanel)
+            {
+                yAxisRulePanel = null;
             }
 
             NotifyXYAxisRuleUpdated();
