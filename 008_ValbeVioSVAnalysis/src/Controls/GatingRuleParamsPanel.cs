@@ -183,9 +183,9 @@ namespace ValbeVio.SVAnalysis.Controls
                 
                 this.rule.CompoundOp = this.andButton.Checked ? 
                     GatingCompoundOp.And : GatingCompoundOp.Or;
-                // This throws when no measurement is selected, which happens when the panel was
-                // built with an empty measurement list.
-                this.rule.MeasureName = this.measComboBox.SelectedItem.ToString();
+                // With no measurement selected, which happens when the panel was built with an
+                // empty measurement list, the rule keeps its current measurement name.
+                if (this.measComboBox.SelectedItem != null) this.rule.MeasureName = this.measComboBox.SelectedItem.ToString();
                 this.rule.Criteria = (GatingFilterCriteria)this.criteriaOpComboBox.SelectedItem;
                 // The return values of TryParse are ignored, so text that fails to parse sets the
                 // bound to 0 rather than keeping the previous value.
@@ -220,6 +220,10 @@ namespace ValbeVio.SVAnalysis.Controls
 
                 this.SuspendLayout();
 
+                // A timeFrame of -1 means the whole track, so any other value turns on the
+                // per-frame option.
+                usingTimeFrameCheckBox.Checked = (this.rule.timeFrame != -1);
+                specificTimeFrameUpDown.Value = (usingTimeFrameCheckBox.Checked ? this.rule.timeFrame : 0);
                 // A rule can name a measurement that is not in the current list, so it is added
                 // first; without this, setting SelectedItem would leave the selection unchanged.
                 if (!this.measComboBox.Items.Contains(this.rule.MeasureName)) this.measComboBox.Items.Add(this.rule.MeasureName);
@@ -229,10 +233,6 @@ namespace ValbeVio.SVAnalysis.Controls
                 this.criteriaOpComboBox.SelectedIndex = (int)this.rule.Criteria;
                 this.lowerValueTextbox.Text = this.rule.LowerValue.ToString();
                 this.upperValueTextbox.Text = this.rule.UpperValue.ToString();
-                // A timeFrame of -1 means the whole track, so any other value turns on the
-                // per-frame option.
-                usingTimeFrameCheckBox.Checked = (this.rule.timeFrame != -1);
-                specificTimeFrameUpDown.Value = (usingTimeFrameCheckBox.Checked ? this.rule.timeFrame : 0);
 
 
                 if (this.rule.CompoundOp == GatingCompoundOp.None)
