@@ -63,7 +63,7 @@ namespace ValbeVio.SVAnalysis.Controls
             {
                 // The handler is removed before it is added, so repeated calls, such as each
                 // DataModel assignment, leave only one subscription. These are static events, so
-                // the subscription outlives the control.
+                // the subscription is removed in Dispose.
                 ApplicationStateModel.CQFieldsLoaded -= ApplicationStateModel_CQFieldsLoaded;
                 ApplicationStateModel.CQFieldsLoaded += ApplicationStateModel_CQFieldsLoaded;
 
@@ -431,11 +431,13 @@ namespace ValbeVio.SVAnalysis.Controls
 
         /// <summary>
         /// Handlers are detached and the tracks controller's state is committed to XML. The static
-        /// event subscriptions remain.
+        /// event subscriptions are removed.
         /// </summary>
         public void Dispose()
         {
             hookupEvents(false);
+            ApplicationStateModel.CQFieldsLoaded -= ApplicationStateModel_CQFieldsLoaded;
+            SVModule.AfterApplyRecipeToField -= SVInterface_AfterApplyRecipeToField;
 
             if (rframe != null && rframe.Gallery != null)
             {
@@ -484,7 +486,7 @@ namespace ValbeVio.SVAnalysis.Controls
             // matching the slider, or "All" selected with the slider already at maximum. This
             // keeps a slider-driven combo update from bouncing back into the slider.
             if (ComboBox_VisibleLength.SelectedIndex == -1 ||
-                (ComboBox_VisibleLength.SelectedIndex != 0 && ComboBox_VisibleLength.SelectedIndex < CommonTickValues.Length && TrackVisibilityLength.Value == CommonTickValues[ComboBox_VisibleLength.SelectedIndex]) ||
+                (ComboBox_VisibleLength.SelectedIndex != 0 && ComboBox_VisibleLength.SelectedIndex <= CommonTickValues.Length && TrackVisibilityLength.Value == CommonTickValues[ComboBox_VisibleLength.SelectedIndex - 1]) ||
                 (ComboBox_VisibleLength.SelectedIndex == ComboBox_VisibleLength.Items.Count - 1 && TrackVisibilityLength.Value == TrackVisibilityLength.Maximum))
             { }
             else if (ComboBox_VisibleLength.SelectedIndex == ComboBox_VisibleLength.Items.Count - 1)
