@@ -339,6 +339,11 @@ namespace ValbeVio.SVAnalysis.Recipes
             g.annotation = this.annotation;
             g.gateType = this.gateType;
             g.cropTrackDuringApply = this.cropTrackDuringApply;
+            g.saveCropTrackDuringApply = this.saveCropTrackDuringApply;
+            g.deleteTrackOnRuleFail = this.deleteTrackOnRuleFail;
+            g.deleteAllObjects = this.deleteAllObjects;
+            g.usingSpecificTime = this.usingSpecificTime;
+            g.specificTimeFrame = this.specificTimeFrame;
             return g;
         }
     }
