@@ -71,6 +71,7 @@ namespace ValbeVio.SVAnalysis.Recipes
                 Criteria = this.Criteria,
                 LowerValue = this.LowerValue,
                 UpperValue = this.UpperValue,
+                timeFrame = this.timeFrame,
                 CompoundOp = this.CompoundOp
             };
             return g;
