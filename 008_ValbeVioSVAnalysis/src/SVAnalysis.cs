@@ -2263,7 +2263,7 @@ namespace ValbeVio.SVAnalysis
                         bool addThisTrack = false;
 
                         // A track passes when the rules are met at any of its time points
-                        for (int t = track.GetTrackRange().T.Min; t < track.GetTrackRange().T.Max; t++)
+                        for (int t = track.GetTrackRange().T.Min; t <= track.GetTrackRange().T.Max; t++)
                         {
                             foreach (List<GatingRule> andGroup in andRuleGroups)
                             {
@@ -2273,7 +2273,7 @@ namespace ValbeVio.SVAnalysis
                                 {
                                     List<string> list1 = new List<string>();
                                     list1.Add(andRule.MeasureName);
-                                    double tempVal = DataManager.Instance.GetValuesAt(list1, sampleId, 0, t + andRule.timeFrame)[0];
+                                    double tempVal = DataManager.Instance.GetValuesAt(list1, sampleId, 0, t + (andRule.timeFrame != -1 ? andRule.timeFrame : 0))[0];
                                     andRuleResult &= andRule.CriteriaMet(tempVal);
 
                                     if (!andRuleResult)
