@@ -450,8 +450,8 @@ namespace DravoNia.Mining.RTree.Objects
         }
 
         /// <summary>
-        /// Builds with fixed defaults: depth 5, 5 categories, alpha 0.5, beta 0, and at least 2
-        /// samples per expansion.
+        /// Builds with fixed defaults: depth 5, 5 categories (or the data set's count if higher),
+        /// alpha 0.5, beta 0, and at least 2 samples per expansion.
         /// </summary>
         public RTree(RTreeDataSet theDataSet)
         {
@@ -736,7 +736,7 @@ namespace DravoNia.Mining.RTree.Objects
                 svRTree.CopyFromOtherRTree(theRTree);
             }
 
-            maxNumCategories = theMaxNumCategories;
+            maxNumCategories = Math.Max(theMaxNumCategories, theDataSet.NumCategories);
             maxTreeDepth = theMaxDepth;
             alpha = theAlpha;
             beta = theBeta;
@@ -1111,9 +1111,11 @@ namespace DravoNia.Mining.RTree.Objects
             // Deserialize, which assumes the new format.
             BinaryReader bReader = new BinaryReader(stream);
             RTree newTree = new RTree();
-            newTree.Deserialize(bReader, false);
+            bool loaded = newTree.Deserialize(bReader, false);
             bReader.Close();
             stream.Close();
+            if (!loaded)
+            { return; }
 
             // The tree is read into a temporary instance and then deep-copied, so the links in
             // this instance are rebuilt from node indices.
@@ -1125,10 +1127,10 @@ namespace DravoNia.Mining.RTree.Objects
         public void Save(string path)
         {
 
-            // Delete the old file first.
+            // Delete the old file first when its extension can be saved.
             try
             {
-                if (File.Exists(path))
+                if (File.Exists(path) && isSaveExtension(Path.GetExtension(path)))
                 {
                     File.Delete(path);
                 }
@@ -1178,6 +1180,13 @@ namespace DravoNia.Mining.RTree.Objects
                 Msg.Warning("Tree serialization skipped because data set {0} is not saved.", trainingDataSet.DataSetName);
             }
             return true;
+        }
+        private static bool isSaveExtension(string extension)
+        {
+            return extension.Equals(".rtree") || extension.Equals(".RTREE") ||
+                extension.Equals(".ptree") || extension.Equals(".PTREE") ||
+                extension.Equals(".h") || extension.Equals(".H") ||
+                extension.Equals(".csv") || extension.Equals(".CSV");
         }
         private bool saveAsPTree(string path)
         {
@@ -1393,6 +1402,19 @@ namespace DravoNia.Mining.RTree.Objects
             if (alpha == 0.5)
             {
                 applyAsCrispyTreeFlag = true;
+                int leafIndex = -1;
+                int leafResult = 0;
+                applyCrispyTreeNode(inputDataSet, sample, ref leafResult, ref leafIndex, RootNode);
+                for (int p = 0; p < numNodesInTree; p++)
+                { pathProb[p] = 0; }
+                RTreeNode pathNode = rtreeNodes[leafIndex];
+                while (true)
+                {
+                    pathProb[pathNode.NodeIndex] = 1;
+                    if (pathNode.NodeIndex == 0)
+                    { break; }
+                    pathNode = pathNode.Parent;
+                }
                 return ApplyRTree(inputDataSet, sample, ref result, confidence);
             }
 
