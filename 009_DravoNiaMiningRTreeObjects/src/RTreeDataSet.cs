@@ -278,8 +278,8 @@ namespace DravoNia.Mining.RTree.Objects
 
             strSelectedFeat = r.Split(selectedFeatLine);
 
-            // Index 0 is the key word, so parsing starts at 1. One bad token makes the whole
-            // selection null instead of a partial mask.
+            // Index 0 is the key word, so parsing starts at 1. Tokens that fail to parse or are
+            // out of range are skipped.
             for (i=1; i < strSelectedFeat.Length; i++)
             {
                 try
@@ -290,8 +290,7 @@ namespace DravoNia.Mining.RTree.Objects
                 catch
                 {
                     Msg.Error("Could not parse {0} as selected feature number - ignoring", strSelectedFeat[i]);
-                    returnBitArray = null; 
-                    break;
+                    continue;
                 }
             }
 
@@ -304,7 +303,7 @@ namespace DravoNia.Mining.RTree.Objects
         /// </summary>
         private BitArray GetCategorySelection(string selectedCatLine, int[] theAllCategories)
         {
-            BitArray returnBitArray = new BitArray(numCategories);
+            BitArray returnBitArray = new BitArray(theAllCategories.Length);
 
             // Second, try to parse the selected categories line.
             string[] strSelectedCats;
@@ -313,8 +312,7 @@ namespace DravoNia.Mining.RTree.Objects
 
             strSelectedCats = r.Split(selectedCatLine);
 
-            // Tokens that fail to parse are skipped, unlike in GetFeatureSelection, which discards
-            // the whole selection.
+            // Tokens that fail to parse are skipped, as in GetFeatureSelection.
             for (i=1; i < strSelectedCats.Length; i++)
             {
                 try
@@ -515,8 +513,10 @@ namespace DravoNia.Mining.RTree.Objects
             for (i = 0; i < 100 && !endOfHeader; i++)
             {
                 inputLine = sr.ReadLine();
+                if (inputLine == null)
+                    break;
                 val = inputLine.Trim();
-                if (val[0] != '#')
+                if (val.Length > 0 && val[0] != '#')
                 {
                     strNumbers = r.Split(val);
 
@@ -686,7 +686,7 @@ namespace DravoNia.Mining.RTree.Objects
             }
             else
             {
-                selectedCategories = new BitArray(numCategories, true);
+                selectedCategories = new BitArray(labels.Length, true);
             }
             
 
@@ -694,7 +694,7 @@ namespace DravoNia.Mining.RTree.Objects
 			sampleDataList = new ArrayList(numSamplesInFile);
 			featureMin = new double[numFeatures];
 			featureMax = new double[numFeatures];
-			categoryCount = new int[numCategories];
+			categoryCount = new int[labels.Length];
                 for (i = 0; i < numFeatures; i++)
                 {
 					featureMin[i] = Double.MaxValue;
@@ -713,8 +713,11 @@ namespace DravoNia.Mining.RTree.Objects
                 for (i = 0; i < numSamplesInFile; i++)
                 {
                     inputLine = sr.ReadLine();
+                    if (inputLine == null)
+                        break;
                     val = inputLine.Trim();
                     strNumbers = r.Split(val);
+                    cat = -1;
                     try
                     {
                         categoryInData = Convert.ToInt32(strNumbers[0]);
@@ -735,10 +738,9 @@ namespace DravoNia.Mining.RTree.Objects
                     {
                         categoryInData = -1;
                     }
-                    // When the category is not found in labels, or fails to parse, cat keeps its
-                    // value from the previous line (0 for the first line), so the sample is filed
-                    // under that category.
-                    if (selectedCategories[cat])
+                    // When the category is not found in labels, or fails to parse, cat stays -1
+                    // and the sample is skipped.
+                    if (cat >= 0 && selectedCategories[cat])
                     {
                         try
                         {
@@ -749,10 +751,10 @@ namespace DravoNia.Mining.RTree.Objects
                             weightVal = 1.0f;
                         }
                         features = new double[numFeatures];
-                        // Columns after the category and weight fill features in order; a line
-                        // with more than numFeatures values overruns the array, and missing values
+                        // Columns after the category and weight fill features in order; values
+                        // beyond numFeatures are ignored, and missing values
                         // stay 0 without updating min or max.
-                        for (k = 0; k < strNumbers.Length - 2; k++)
+                        for (k = 0; k < strNumbers.Length - 2 && k < numFeatures; k++)
                         {
                             try
                             {
@@ -1340,9 +1342,11 @@ namespace DravoNia.Mining.RTree.Objects
             else
             {
                 this.featureNames = new string[size];
+                this.indexOfFeature = new Hashtable();
                 for (int i = 0; i < size; i++)
                 {
                     this.featureNames[i] = bReader.ReadString();
+                    this.indexOfFeature[this.featureNames[i]] = i;
                 }
             }
 
@@ -1406,9 +1410,8 @@ namespace DravoNia.Mining.RTree.Objects
             size = bReader.ReadInt32();
             if (size == 0)
             {
-                // An empty sample list comes back as null, so later Add calls or enumeration would
-                // throw.
-                this.sampleDataList = null;
+                // An empty sample list comes back as an empty list.
+                this.sampleDataList = new ArrayList();
             }
             else
             {
