@@ -419,7 +419,7 @@ namespace DravoNia.Mining.RTree.Objects
             {
                 bWriter.Write(MagicString);
                 bWriter.Write(nodeLabel);
-                bWriter.Write(nodeLabelName);
+                bWriter.Write(nodeLabelName ?? string.Empty);
                 bWriter.Write(nodeIndex);
                 bWriter.Write(nodeDepth);
                 bWriter.Write(isTerminalNode);
@@ -803,10 +803,11 @@ namespace DravoNia.Mining.RTree.Objects
                 output.Write("FIdx=" + featureIndex + " [" + featureName + "] Thres=" + threshold);
             }
             output.Write(" Cnt=" + numSamples + " Stat=[ ");
-            // statistics must be non-null here, and a node loaded from a zero-length statistics
-            // block has it null, so ToString throws for such a node.
-            foreach (int iint in statistics)
-                output.Write(iint + " ");
+            // statistics is null on a new node or one loaded from a zero-length statistics
+            // block; such a node prints an empty list.
+            if (statistics != null)
+                foreach (int iint in statistics)
+                    output.Write(iint + " ");
             output.Write("]\n");
         }
         #endregion
