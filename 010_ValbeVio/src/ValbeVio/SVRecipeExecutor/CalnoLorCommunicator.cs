@@ -341,8 +341,8 @@ namespace ValbeVio.SVRecipeExecutor
             int uuid = PrettyPrinter.GetLast32(model.ID);
             loadedRecipes[uuid] = model;
 
-            // requestedData is only assigned from Start onward by a previous handler. Calling this
-            // before any status or list query leaves it null here.
+            // A new reply buffer is staged here, so this works before any status or list query.
+            requestedData = new TagData();
             requestedData.Data = StrToByte(uuid.ToString());
             commNode.Post(OTHER_PROCESS_ID, (int)CQIDCode.CQ_ID_POST_INITIALIZE_RECIPE);
 
@@ -428,6 +428,11 @@ namespace ValbeVio.SVRecipeExecutor
                 }
                 catch (AbortException)
                 {
+                    success = false;
+                }
+                catch (Exception e)
+                {
+                    log.Error("Stitch job failed ({0}).", e.ToString());
                     success = false;
                 }
                 finally
@@ -605,9 +610,13 @@ namespace ValbeVio.SVRecipeExecutor
                     //Save result image to specific path.
                     try
                     {
-                        // The bool that SaveResults returns is ignored. Only a thrown exception
-                        // marks the job as failed.
-                        SaveResults(field, inputImagePath, outputFolderPath);
+                        // A false return from SaveResults or a thrown exception marks the job as
+                        // failed.
+                        if (!SaveResults(field, inputImagePath, outputFolderPath))
+                        {
+                            success = false;
+                            return;
+                        }
                     }
                     catch (Exception e)
                     {
