@@ -198,9 +198,10 @@ namespace ValbeVio.SVRecipeExecutor
 				throw new InvalidOperationException("Uninitialized cqdist node.");
 
 			int stripSize = exp.PlaneSize.Height / exp.Counts.Strip;
-			// For the last strip the row offset is taken with the adjusted strip size; with uneven
-			// strips it uses the larger size in place of the even one.
-			int stripNum = (int)(y / stripSize);
+			// The row offset is taken from the start of the strip, found with the even strip size;
+			// the extra rows of uneven strips belong to the last strip.
+			int stripNum = Math.Min((int)(y / stripSize), exp.Counts.Strip - 1);
+			int stripStart = stripNum * stripSize;
 			if (stripNum == exp.Counts.Strip - 1) // Last
 			{
 				// Adjust for uneven strips
@@ -223,7 +224,7 @@ namespace ValbeVio.SVRecipeExecutor
 
 			// Multiple strips
 			byte[] row = new byte[scanLineSize];
-			Buffer.BlockCopy(data.Data, ((int)y - stripNum * stripSize) * row.Length, row, 0, row.Length);
+			Buffer.BlockCopy(data.Data, ((int)y - stripStart) * row.Length, row, 0, row.Length);
 			return row;
 		}
 
@@ -235,7 +236,7 @@ namespace ValbeVio.SVRecipeExecutor
 				throw new InvalidOperationException("Uninitialized cqdist node.");
 
 			int stripSize = exp.PlaneSize.Height / exp.Counts.Strip;
-			int stripNum = y / stripSize;
+			int stripNum = Math.Min(y / stripSize, exp.Counts.Strip - 1);
 			// Starts the bundle at the first row of its strip, so the rows returned can begin
 			// before the requested y.
 			y = stripNum * stripSize; // Now align to multiple of strip size
@@ -395,7 +396,8 @@ namespace ValbeVio.SVRecipeExecutor
 				throw new InvalidOperationException("Uninitialized cqdist node.");
 
 			int stripSize = exp.PlaneSize.Height / exp.Counts.Strip;
-			int stripNum = (int)(y / stripSize);
+			int stripNum = Math.Min((int)(y / stripSize), exp.Counts.Strip - 1);
+			int stripStart = stripNum * stripSize;
 			if (stripNum == exp.Counts.Strip - 1) // Last
 			{
 				// Adjust for uneven strips
@@ -415,7 +417,7 @@ namespace ValbeVio.SVRecipeExecutor
 
 			data.Data = Decode(data.Data, mask, stripSize * scanLineSize);
 
-			if (stripSize == exp.PlaneSize.Height) // Single strip
+			if (exp.Counts.Strip == exp.PlaneSize.Height) // One row per strip
 				return data.Data;
 
 			// The row is cut from decoded data, so a deep row is two bytes per pixel.
@@ -424,7 +426,7 @@ namespace ValbeVio.SVRecipeExecutor
 
 			// Multiple strips
 			byte[] row = new byte[scanLineSize];
-			Buffer.BlockCopy(data.Data, ((int)y - stripNum * stripSize) * row.Length, row, 0, scanLineSize);
+			Buffer.BlockCopy(data.Data, ((int)y - stripStart) * row.Length, row, 0, scanLineSize);
 			return row;
 		}
 
@@ -437,7 +439,7 @@ namespace ValbeVio.SVRecipeExecutor
 				throw new InvalidOperationException("Uninitialized cqdist node.");
 
 			int stripSize = exp.PlaneSize.Height / exp.Counts.Strip;
-			int stripNum = y / stripSize;
+			int stripNum = Math.Min(y / stripSize, exp.Counts.Strip - 1);
 			y = stripNum * stripSize; // Now align to multiple of strip size
 			if (stripNum == exp.Counts.Strip - 1) // Last
 			{
