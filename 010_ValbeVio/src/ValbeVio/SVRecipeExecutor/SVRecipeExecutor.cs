@@ -1286,12 +1286,14 @@ namespace ValbeVio.SVRecipeExecutor
                 // 1. Cancel this close process if client doesn't say 'yes' or 'no'
                 if (!doConfirmSave(appFrame.FList.Fields.ToArray()))
                 {
+                    e.Cancel = true;
                     return;
                 }
 
                 // 2. Cancel this close process if client doesn't confirm the exit
                 if (doConfirmExit(wizardDockViewModel.RecipeSet.Collections))
                 {
+                    e.Cancel = true;
                     return;
                 }
             }
@@ -2176,6 +2178,7 @@ namespace ValbeVio.SVRecipeExecutor
                             {
                                 for (int s = 0; s < exp.Counts.Strip; s++)
                                 {
+                                    height = strip;
                                     if (s == exp.Counts.Strip - 1)
                                     {
                                         height = exp.PlaneSize.Height - (exp.Counts.Strip - 1) * strip;
@@ -2260,6 +2263,7 @@ namespace ValbeVio.SVRecipeExecutor
                     {
                         for (int s = 0; s < exp.Counts.Strip; s++)
                         {
+                            height = strip;
                             if (s == exp.Counts.Strip - 1)
                             {
                                 height = exp.PlaneSize.Height - (exp.Counts.Strip - 1) * strip;
@@ -2276,15 +2280,16 @@ namespace ValbeVio.SVRecipeExecutor
                                 }
                                 else
                                 {
+                                    int rowBytes = data;
                                     if (maskInfo.Deep)
                                     {
-                                        data /= 2;
+                                        rowBytes /= 2;
                                     }
                                     int rowStart = s * strip;
                                     for (int row = 0; row < height; row++)
                                     {
-                                        byte[] rowData = new byte[data];
-                                        Buffer.BlockCopy(mask.Data, row * data, rowData, 0, data);
+                                        byte[] rowData = new byte[rowBytes];
+                                        Buffer.BlockCopy(mask.Data, row * rowBytes, rowData, 0, rowBytes);
                                         img.SetPixels(rowStart + row, mask.Pos.Z, mask.Pos.T, rowData);
                                     }
                                 }
