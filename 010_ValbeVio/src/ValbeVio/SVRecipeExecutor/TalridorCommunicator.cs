@@ -378,6 +378,12 @@ namespace ValbeVio.SVRecipeExecutor
 
             fields = appFrame.FList;
 
+            if (recipe == null)
+            {
+                log.Error("Recipe {0} not found, nothing applied.", applyParams.RecipeName);
+                return;
+            }
+
             ZTRange[] zRanges = applyParams.ApplyRanges;
 
             log.Debug("Apply recipe on image.  Recipe:{0}   Range Count: {1}  Plane/Component: {2}/{3}",
@@ -463,9 +469,9 @@ namespace ValbeVio.SVRecipeExecutor
                     using (IJob dummyJob = job.StartJob("Generating intensity image"))
                     {
                         Image combImage = ImageVis.GetCombinedGrayscaleImage(fld, GrayscaleMethod.Intensity);
-                        combImage.ReadOnly = false;
                         if (combImage != null)
                         {
+                            combImage.ReadOnly = false;
                             ImagingUtility.AddChannel(fld, combImage, 0);
 
                             if (modifiedFields == null)
@@ -478,9 +484,12 @@ namespace ValbeVio.SVRecipeExecutor
                     }
                 }
 
-                // This list gets one entry per field. The completion handler reads it with the
-                // same index as modifiedFields.
-                modifiedChannels.Add(channelIndex);
+                // This list gets one entry per modified field. The completion handler reads it with
+                // the same index as modifiedFields.
+                if (modifiedFields != null && modifiedFields.Fields.Count > modifiedChannels.Count)
+                {
+                    modifiedChannels.Add(channelIndex);
+                }
             }
 
 
@@ -882,7 +891,7 @@ namespace ValbeVio.SVRecipeExecutor
 
             // Consecutive frame numbers are grouped into one range each. For example, frames 3, 4,
             // 5, 9 give the ranges 3..5 and 9..9. Every range uses Z index 0 and a step of 1.
-            Array.Sort(rangeBuffer, 0, rangeBuffer.Length - 1);
+            Array.Sort(rangeBuffer, 0, rangeBuffer.Length);
 
             short[] seqNums = new short[rangeBuffer.Length];
             short seqNumIndex = 1;
