@@ -97,15 +97,14 @@ namespace DravoNia.Modeling
                             return compare;
                         break;
                     case ActionComparison.Operator:
-                        // A null Op on x always sorts first, even when y.Op is also null, so this
-                        // criterion is not symmetric for null operators.
-                        compare = x.Op == null ? -1 : this.OpComparer.Compare(x.Op, y.Op);
+                        // A null Op sorts before any non-null Op; two null Ops are equal here.
+                        compare = x.Op == null ? (y.Op == null ? 0 : -1) : (y.Op == null ? +1 : this.OpComparer.Compare(x.Op, y.Op));
                         if (compare != 0)
                             return compare;
                         break;
                     case ActionComparison.Session:
-                        // Same null rule as Operator: a null Session on x always returns -1.
-                        compare = x.Session == null ? -1 : this.SessionComparer.Compare(x.Session, y.Session);
+                        // Same null rule as Operator: a null Session sorts first, two nulls are equal.
+                        compare = x.Session == null ? (y.Session == null ? 0 : -1) : (y.Session == null ? +1 : this.SessionComparer.Compare(x.Session, y.Session));
                         if (compare != 0)
                             return compare;
                         break;
