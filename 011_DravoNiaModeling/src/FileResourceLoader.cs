@@ -39,8 +39,15 @@ namespace DravoNia.Modeling
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 Byte[] data = new Byte[fs.Length];
-                // A single Read call whose return count is not checked.
-                fs.Read(data, 0, data.Length);
+                // Read repeatedly until the buffer is full.
+                int offset = 0;
+                while (offset < data.Length)
+                {
+                    int count = fs.Read(data, offset, data.Length - offset);
+                    if (count == 0)
+                        throw new EndOfStreamException();
+                    offset += count;
+                }
                 return data;
             }
         }
