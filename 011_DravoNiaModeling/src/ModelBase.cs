@@ -392,13 +392,13 @@ namespace DravoNia.Modeling {
 
       // The source is held aside in the non-serialized table so it is not written out, and it is
       // put back after serialization.
-      if (source != null && nonserializedData == null) {
-        nonserializedData = new Hashtable();
+      if (source != null) {
+        if (nonserializedData == null)
+          nonserializedData = new Hashtable();
 
         nonserializedData["source"] = source;
       }
-      // Cleared even when the table already existed, in which case the source is not stashed and
-      // is lost after serialization.
+      // Cleared so the source is not written out; it is restored from the non-serialized table.
       this.source = null;
       OnSerializingTags(context);
     }
