@@ -134,7 +134,7 @@ namespace DravoNia.Modeling
            if (action == null)
                 return;
 
-            if (operands != null)
+            if (operands != null && retMsg.Exception == null)
             {
                 foreach (OperatorPin output in action.Op.Outputs)
                 {
