@@ -176,7 +176,8 @@ namespace DravoNia.Modeling
                     typeName = value;
                 }
             }
-            get { return typeName; }
+            // The short name, as display and default lookups expect, once the stored name resolves.
+            get { return Type != null ? Type.Name : typeName; }
         }
         public TypeInfo TypeInfo
         {
@@ -201,9 +202,9 @@ namespace DravoNia.Modeling
                 if (value != typeInfo)
                 {
                     typeInfo = value;
-                    // Stores only the short type name, while the getter resolves with
-                    // Type.GetType, which generally needs a namespace-qualified name.
-                    typeName = typeInfo.Type.Name;
+                    // Stores the assembly-qualified name so the getter can resolve it with
+                    // Type.GetType.
+                    typeName = typeInfo.Type.AssemblyQualifiedName ?? typeInfo.Type.Name;
                 }
             }
         }
