@@ -55,7 +55,7 @@ namespace DravoNia.Modeling
             // The string overload keys on the name as given, so an assembly-qualified name and a
             // short name for one type fill separate pool entries.
             Type t = Type.GetType(typeName);
-            if (t.BaseType == typeof(OperatorBound)) {
+            if (t != null && t.BaseType == typeof(OperatorBound)) {
                 obj = Activator.CreateInstance(t);
                 ((OperatorBound) obj).ModelManager = manager;
             }

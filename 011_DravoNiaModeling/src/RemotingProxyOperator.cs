@@ -40,6 +40,8 @@ namespace DravoNia.Modeling
 				return;
 		    
             ops = ProxyFactory.Get(bindingType, manager) as OperatorBound;
+			// An unresolvable binding type leaves minf null, so Invoke reports the method as not resolved.
+			if (ops == null) { minf = null; return; }
 
 			MemberInfo[] mems = ops.GetType().FindMembers(
 				MemberTypes.Method,
