@@ -331,14 +331,31 @@ namespace DravoNia.Modeling
             }
             if (y == null) return 1;
 
-            // Compare always uses Group, Name, then Inputs and does not read Order or
-            // OriginComparer. The != test is reference-aware string inequality, so equal strings
-            // fall through to the next property.
-            if (x.Group != y.Group) return NameComparer.Compare(x.Group, y.Group);
-            if (x.Name  != y.Name)  return NameComparer.Compare(x.Name, y.Name);
-            // Inputs are compared element by element with a natural string comparer, and a shorter
-            // sequence counts as the lesser.
-            return InputsComparer.Compare(x.Inputs, y.Inputs);
+            // Criteria are tried in Order, and the first nonzero result decides. The != test is
+            // reference-aware string inequality, so equal strings fall through to the next property.
+            foreach (OpComparison c in order)
+            {
+                int b = 0;
+                switch (c)
+                {
+                    case OpComparison.Group:
+                        if (x.Group != y.Group) b = NameComparer.Compare(x.Group, y.Group);
+                        break;
+                    case OpComparison.Name:
+                        if (x.Name != y.Name) b = NameComparer.Compare(x.Name, y.Name);
+                        break;
+                    case OpComparison.Origin:
+                        b = OriginComparer.Compare(x.Origin, y.Origin);
+                        break;
+                    case OpComparison.Inputs:
+                        // Inputs are compared element by element with a natural string comparer, and
+                        // a shorter sequence counts as the lesser.
+                        b = InputsComparer.Compare(x.Inputs, y.Inputs);
+                        break;
+                }
+                if (b != 0) return b;
+            }
+            return 0;
         }
     }
 }
