@@ -37,6 +37,7 @@ namespace DravoNia.Modeling
 		public ModelDuplicatePolicyQuery QueryImportingDuplicatePolicy;
 
 		private Hashtable/*<Key=guid:Value=IModel>*/ featureHashTableCached = null;
+		private Type featureTypeCached = null;
 
 		// Should new Operators be detected and automatically registered?
 		public bool RecordNewOperators;
@@ -230,10 +231,13 @@ namespace DravoNia.Modeling
 		{
 			IModel model = null;
 
-			// The table is cached from the first type asked for and is kept until Remove clears
-			// it. A later call with a different type still searches that first type's table.
-			if (featureHashTableCached == null)
+			// The table is cached for the last type asked for and is kept until Remove clears
+			// it or a call with a different type replaces it.
+			if (featureHashTableCached == null || featureTypeCached != type)
+			{
 				featureHashTableCached = objects[type] as Hashtable;
+				featureTypeCached = type;
+			}
 
 			try
 			{
