@@ -551,6 +551,10 @@ namespace DravoNia.Modeling.Storage.SQLite
 			loader.Disposed -= HandleLoaderDisposed;
 			loader.Disposed += HandleLoaderDisposed;
 			
+			ResourceLoader previous;
+			if (loaders.TryGetValue(id, out previous) && previous != loader) {
+				previous.Disposed -= HandleLoaderDisposed;
+			}
 			this.loaders[id] = loader;
 		}
 		

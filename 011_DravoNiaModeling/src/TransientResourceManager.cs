@@ -147,6 +147,8 @@ namespace DravoNia.Modeling
 			loader.Disposed -= HandleLoaderDisposed;
 			loader.Disposed += HandleLoaderDisposed;
 
+			ResourceLoader previous;
+			if ( loaders.TryGetValue(id, out previous) && previous != loader ) { previous.Disposed -= HandleLoaderDisposed; }
 			loaders[id] = loader;
 		}
 
@@ -471,9 +473,9 @@ namespace DravoNia.Modeling
 
 			for ( int i = 0; i < map.Length; i++ )
 			{
-				// Identity entries are skipped, but an existing map entry for that index is left
-				// as it is.
+				// Identity entries clear any existing map entry for that index.
 				if ( map[i] != i ) { mapBlock(id, i, map[i]); }
+				else { Dictionary<int,int> blockMap; if ( blockMaps.TryGetValue(id, out blockMap) ) { blockMap.Remove(i); } }
 			}
 		}
 
