@@ -315,11 +315,11 @@ namespace MotilityTracking_m {
 
         /// <summary>
         /// Computes 2D path measures from successive points; the z sums are set only for a single
-        /// point, and trackPts must be non-null with at least one element.
+        /// point or when trackPts is null.
         /// </summary>
         public void calculateTrajectoryMeasurement()
         {
-            if (trackPts.Length == 1)
+            if (trackPts == null || trackPts.Length == 1)
             {// single point
                 sumVx = 0.0;
                 sumVy = 0.0;

@@ -258,7 +258,7 @@ namespace ObjectTracking_m
             Measurements =  new Dictionary<string, double>();
 
 			// With size 0 no array is created, so trajPoints stays null and
-			// calculateTrajectoryMeasurement and Directedness would throw on an empty trajectory.
+			// Directedness would throw on an empty trajectory.
 			allocate(0);
 		}
 		#endregion Constructors and Destructors
@@ -273,7 +273,7 @@ namespace ObjectTracking_m
         public void calculateTrajectoryMeasurement()
         {
             // handle trajectory point but there were no velocities computed yet
-            if (trajPoints.Length == 1)
+            if (trajPoints == null || trajPoints.Length == 1)
             {
                 // intialize all of them to 0
                 this.sumVx      = 0;
