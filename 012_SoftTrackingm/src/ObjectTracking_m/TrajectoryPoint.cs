@@ -240,16 +240,21 @@ namespace ObjectTracking_m
         }
         
         /// <summary>
-        /// The setter copies into the existing array rather than replacing it, so histPctIntensity
-        /// must already be allocated and at least as long as the new value.
+        /// The setter copies into the existing array rather than replacing it, allocating a new
+        /// array first when histPctIntensity is missing or shorter than the new value.
         /// </summary>
         [System.ComponentModel.Category("Component")]
         public double[] HistPctIntensity
         {
             get			{ return histPctIntensity;			 }
-            // Nothing in this class allocates histPctIntensity, so on a fresh point this copy has
-            // no target until setFrom has supplied an array.
-            set			{ System.Array.Copy(value, histPctIntensity, value.Length);			 }
+            // On a fresh point, or when the stored array is too short, a new target is allocated.
+            set
+            {
+                if ( histPctIntensity == null || histPctIntensity.Length < value.Length ) {
+                    histPctIntensity = new double[value.Length];
+                }
+                System.Array.Copy(value, histPctIntensity, value.Length);
+            }
         }
 #endregion  // intensity props
 
