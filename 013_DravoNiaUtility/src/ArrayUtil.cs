@@ -554,10 +554,8 @@ namespace DravoNia.Utility
             if (typeof(T).IsPrimitive)
             {
                 // The per-element byte size comes from dividing the total byte length by the
-                // count. a.Length is nonzero here because index <= a.Length and a shorter array
-                // would have... an empty a still reaches this with index 0, so this divides by
-                // zero for an empty primitive array.
-                stepLength = Buffer.ByteLength(a) / a.Length;
+                // count. newA is measured because it always holds at least one element.
+                stepLength = Buffer.ByteLength(newA) / newA.Length;
                 Buffer.BlockCopy(a, 0, newA, 0, index * stepLength);
                 newA[index] = item;
                 // When appending at the end there is no tail to shift.
@@ -1276,10 +1274,9 @@ namespace DravoNia.Utility
             }
 
             int absStep = Math.Abs(effectiveStep);
-            // The slice length is the ceiling of dist / |step| only when step divides dist or
-            // exceeds it. For example, with length 10, start 0, stop 10 and step 3, dist / step is
-            // 3 while the loop visits 0, 3, 6 and 9.
-            T[] slice = new T[absStep > dist ? 1 : dist / absStep];
+            // The slice length is the ceiling of dist / |step|. For example, with length 10,
+            // start 0, stop 10 and step 3, the length is 4 and the loop visits 0, 3, 6 and 9.
+            T[] slice = new T[absStep > dist ? 1 : (dist + absStep - 1) / absStep];
 
             if (effectiveStep < 0)
             {
@@ -1458,9 +1455,9 @@ namespace DravoNia.Utility
 
             offset = MathUtil.Clamp(offset, 0, array.GetLength(0) - 1);
             interval = MathUtil.Clamp(interval, 0, array.GetLength(0) - offset);
-            // count is capped at (rows - offset) / interval. An interval clamped to 0 makes this
-            // divide by zero.
-            count = MathUtil.Clamp(count, (array.GetLength(0) - offset) / interval);
+            // count is capped at the ceiling of (rows - offset) / interval. An interval clamped
+            // to 0 makes this divide by zero.
+            count = MathUtil.Clamp(count, (array.GetLength(0) - offset + interval - 1) / interval);
 
             T[] slice = new T[count];
 
