@@ -177,6 +177,7 @@ namespace DravoNia.Utility
     /// <summary> 
     /// Replace a value, or do not add it if it is missing from cache - ignore the call.  Use <see cref="Insert(K,V,int)"/> to do such.
     /// </summary>
+    [MethodImpl( MethodImplOptions.Synchronized )]
     public void Replace( K key, V value, int cost )
     {
       // Disabling turns Replace into removal so stale values are not served after re-enabling.
