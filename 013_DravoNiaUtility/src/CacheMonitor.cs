@@ -107,8 +107,8 @@ namespace DravoNia.Utility
 			{
 				countValLabel.Text = cache.Count.ToString();
 				costValLabel.Text = cache.TotalCost.ToString();
-				freshnessValLabel.Text = cache.GetFreshness().Seconds.ToString();
-				stalenessValLabel.Text = cache.GetStaleness().Seconds.ToString();
+				freshnessValLabel.Text = ((long) cache.GetFreshness().TotalSeconds).ToString();
+				stalenessValLabel.Text = ((long) cache.GetStaleness().TotalSeconds).ToString();
 
 				suspendedLabel.Visible = cache.IsTrimSuspended;
 			
@@ -122,7 +122,7 @@ namespace DravoNia.Utility
 					history.Replaced, history.ReplacedCostDifference > 0 ? "+" : "", 
 					history.ReplacedCostDifference);
 				removedLabel.Text = string.Format("Removed {0}, avg age {2}s, total cost {1}", 
-					history.Removed, history.RemovedCosts, history.AverageRemovedAge.Seconds);
+					history.Removed, history.RemovedCosts, (long) history.AverageRemovedAge.TotalSeconds);
 
 				maxCountValLabel.Text = history.MaxCount.ToString();
 				maxSizeValLabel.Text = history.MaxSize.ToString();
