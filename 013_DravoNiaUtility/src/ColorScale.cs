@@ -602,7 +602,7 @@ namespace DravoNia.Utility
         {
           // Each row starts at the area's left edge, 4 bytes per pixel. The byte order is blue,
           // green, red, alpha, which is the in-memory order of 32-bit GDI+ pixels.
-          byte* p = (byte*) data.Scan0 + i * data.Stride + 4 * area.X;
+          byte* p = (byte*) data.Scan0 + i * data.Stride;
           for (int j = 0; j < area.Width; j++)
           {
             *p++ = b[j];
