@@ -520,7 +520,7 @@ namespace DravoNia.Utility {
 		}
 
 		public static bool IsMaxRectF(this RectangleF r) {
-			return float.IsNegativeInfinity(r.X) && float.IsNegativeInfinity(r.Y) && float.IsPositiveInfinity(r.Width) && float.IsPositiveInfinity(r.Height);
+			return r.X == MaxRectF.X && r.Y == MaxRectF.Y && float.IsPositiveInfinity(r.Width) && float.IsPositiveInfinity(r.Height);
 		}
 
 		/// <summary>
@@ -607,10 +607,11 @@ namespace DravoNia.Utility {
                 // Truncation moves toward zero, and the fraction is then measured from what was
                 // dropped. For example, 12.7 becomes 13, 12.4 becomes 12, -12.7 becomes -13, and
                 // 12.5 becomes 12, since exactly .5 does not round away.
+                int sign = Math.Sign(value);
                 value = Math.Truncate(value);
                 delta = delta - Math.Abs(value);
                 if (delta > 0.5) {
-                    value += Math.Sign(value);
+                    value += sign;
                 }
             }
             return value;
@@ -927,10 +928,9 @@ namespace DravoNia.Utility {
 		/// <param name="p">Point to test for centeredness.</param>
 		/// <returns>True if p is centered at a 1x1 pixel.</returns>
 		public static bool IsCentered(PointF p) {
-			// Each coordinate is compared with its own 3-decimal rounding. A value with a .5 part,
-			// such as 3.5, rounds to 4 under half-to-even rounding, so this test depends on
-			// Math.Round's midpoint rule.
-			return (p.X - Math.Round(p.X, 3) == 0.5) && (p.Y - Math.Round(p.Y, 3) == 0.5);
+			// Each coordinate's part above its floor is rounded to 3 decimals and compared with
+			// 0.5, so values such as 3.5 and -2.5 both count as centred.
+			return (Math.Round(p.X - Math.Floor(p.X), 3) == 0.5) && (Math.Round(p.Y - Math.Floor(p.Y), 3) == 0.5);
 		}
 
 		/// <summary>
