@@ -759,8 +759,8 @@ static string GetFileNameCore(string path)
 		var found = false;
 
 		// Components are checked left to right, cumulatively, and the walk stops at the first one
-		// that is neither a file nor a folder. The suffix is added only if some component was a
-		// folder.
+		// that is neither a file nor a folder. The suffix is added only if the last existing
+		// component was a folder.
 		foreach (var i in GetPathComponents(path, true, false)) {
 			if (Directory.Exists(i))
 				found = true;
@@ -768,6 +768,8 @@ static string GetFileNameCore(string path)
 				// nonexistant component found, return previous component.
 				break;
 			}
+			else
+				found = false;
 
 			r = i;
 		}
@@ -944,7 +946,7 @@ static string GetFileNameCore(string path)
 		}
 
 		if (s == null)
-			ThrowIfTooLong( (basePath == null ? 0 : (basePath.Length + 1)) + path.Length );
+			ThrowIfTooLong( (basePath == null ? 0 : (basePath.Length + 1)) + (path == null ? 0 : path.Length) );
 		return s;
 	}
 
@@ -1077,6 +1079,9 @@ static string GetFileNameCore(string path)
 
 	internal static char[] InvalidFileNameChars = Path.GetInvalidFileNameChars();
 
+	static char[] InvalidPathNameChars = InvalidFileNameChars
+		.Where(c => !IsDirSepChar(c) && c != Path.VolumeSeparatorChar).ToArray();
+
 	/// <summary> Returns a dot appended to <see cref="Path.GetInvalidFileNameChars()"/>. </summary>
 	public static char[] GetInvalidFileNameCharsPlusDot()
 	{
@@ -1203,7 +1208,7 @@ static string GetFileNameCore(string path)
 		if (path == null)
 			return false;
 
-		if ( path.Length > MaxPath || path.IndexOfAny(InvalidFileNameChars) != -1 ) {
+		if ( path.Length > MaxPath || path.IndexOfAny(InvalidPathNameChars) != -1 ) {
 			Msg.Debug(
 				path.Length > MaxPath
 				? "Path exceeds " + MaxPath + " characters."
@@ -1213,7 +1218,8 @@ static string GetFileNameCore(string path)
 		}
 
 		// A UNC path may not contain any volume separator. A local path may have at most one, and
-		// only after a single drive letter.
+		// only after a single drive letter. Where the volume separator is also a directory
+		// separator there are no drive letters to check.
 		if ( path.StartsWith(@"\\") ) {
 			path = path.Substring(2);
 			if (path.IndexOf(Path.VolumeSeparatorChar) != -1) {
@@ -1221,7 +1227,7 @@ static string GetFileNameCore(string path)
 				return false;
 			}
 		}
-		else {
+		else if ( !IsDirSepChar(Path.VolumeSeparatorChar) ) {
 			var volsplit = path.Split(Path.VolumeSeparatorChar);
 			if (volsplit.Length > 2) {
 				Msg.Debug("Path contains more than one volume separator.");
@@ -1236,9 +1242,9 @@ static string GetFileNameCore(string path)
 			}
 		}
 
-		// Every character in InvalidFileNameChars was rejected above, so its first entry cannot
-		// occur in the path. That makes it usable as a neutral split marker for both separator
-		// kinds.
+		// Every character in InvalidFileNameChars other than the separators was rejected above, so
+		// its first entry, which is not a separator, cannot occur in the path. That makes it usable
+		// as a neutral split marker for both separator kinds.
 		var sep = InvalidFileNameChars[0];
 		path = path.Trim(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 		path = path.Replace(Path.DirectorySeparatorChar, sep).Replace(Path.AltDirectorySeparatorChar, sep);
@@ -1295,7 +1301,7 @@ static string GetFileNameCore(string path)
 		// Surrounding whitespace and quotes are removed before any character is replaced, so a
 		// quoted path is fixed rather than having its quotes turned into underscores.
 		string fixPath = path.Trim().Trim('\'', '"');
-		path = fixPath.Replace( c => InvalidFileNameChars.Contains(c), '_', false );
+		path = fixPath.Replace( c => InvalidPathNameChars.Contains(c), '_', false );
 
 		if (path.Length > MaxPath)
 		{
@@ -1335,7 +1341,8 @@ static string GetFileNameCore(string path)
 				sb.Append(isUnc ? '\\' : Path.DirectorySeparatorChar);
 			}
 		}
-		sb.Remove(sb.Length - 1, 1);
+		if (sb.Length > 0)
+			sb.Remove(sb.Length - 1, 1);
 		if (isUnc)
 			sb.Insert(0, @"\\");
 		path = sb.ToString();
