@@ -5,6 +5,7 @@ using System.Reflection;
 using Dundas.Charting.WinControl;
 using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel;
+using System.Runtime.InteropServices;
 
 namespace DravoNia.Utility
 {
@@ -211,13 +212,17 @@ namespace DravoNia.Utility
 				// Release the resources we've grabbed, to prevent memory leaks!
 				// Release the Window DC
 				Native.ReleaseDC(control.Handle, controlDC);
+				// Release the Device Context
+				DeleteDC(bmpDC);
 				// Release the created Bitmap
 				Native.DeleteObject(bmpMem);
-				// Release the Device Context
-				Native.DeleteObject(bmpDC);
 			}
 
 		}
+
+		[DllImport("gdi32.dll")]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool DeleteDC(IntPtr hdc);
 
 		#endregion
 
