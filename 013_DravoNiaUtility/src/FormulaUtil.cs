@@ -16,6 +16,13 @@ namespace DravoNia.Utility
         /// this class.
         /// </summary>
         private static CalcQuickBase microCalc;
+
+        /// <summary>
+        /// Variable keys whose expressions are being evaluated on the current thread.
+        /// </summary>
+        [ThreadStatic]
+        private static HashSet<object> keysInProgress;
+
         public static CalcQuickBase MicroCalc
         {
             get
@@ -70,7 +77,23 @@ namespace DravoNia.Utility
                     if (expression.Contains("[" + key.ToString() + "]"))
                     {
                         string variableResult = string.Empty;
-                        flag &= FormulaUtil.ComputeLowerExpression(variables[key].ToString(), out variableResult, variables);
+                        if (keysInProgress == null)
+                        {
+                            keysInProgress = new HashSet<object>();
+                        }
+                        if (!keysInProgress.Add(key))
+                        {
+                            flag = false;
+                            continue;
+                        }
+                        try
+                        {
+                            flag &= FormulaUtil.ComputeLowerExpression(variables[key].ToString(), out variableResult, variables);
+                        }
+                        finally
+                        {
+                            keysInProgress.Remove(key);
+                        }
                         // Once any variable fails, flag stays false, so later substitutions and
                         // the second evaluation are skipped.
                         if (flag)
