@@ -144,9 +144,9 @@ namespace DravoNia.Utility
         public static void centerWindow(Control toCenter, WinWindow windowToCenter) {
             // Inactive windows are left where they are.
             if (windowToCenter.IsActive) {
-                // Left, Right, Top and Bottom are already in parent coordinates, so passing their
-                // midpoint to PointToScreen offsets it a second time.
-                Point clientCenter = toCenter.PointToScreen(new Point((toCenter.Left + toCenter.Right) / 2, (toCenter.Bottom + toCenter.Top) / 2));
+                // The midpoint is taken in the control's own client coordinates before
+                // PointToScreen converts it.
+                Point clientCenter = toCenter.PointToScreen(new Point(toCenter.Width / 2, toCenter.Height / 2));
                 WinPoint screenoff = GetCenteredPosition(windowToCenter.RestoreBounds, clientCenter, Screen.FromPoint(clientCenter));
                 windowToCenter.Left = screenoff.X;
                 windowToCenter.Top = screenoff.Y;
