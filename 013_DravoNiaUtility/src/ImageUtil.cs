@@ -775,9 +775,9 @@ namespace DravoNia.Utility
                 {
                     for (endPtr = ptr + rowSize; ptr < endPtr;)
                     {
-                        *ptr++ = rLut[*ptr];
-                        *ptr++ = gLut[*ptr];
-                        *ptr++ = bLut[*ptr];
+                        *ptr = bLut[*ptr]; ptr++;
+                        *ptr = gLut[*ptr]; ptr++;
+                        *ptr = rLut[*ptr]; ptr++;
                         ptr += Bpp - 3;
                     }
                     ptr += stride;
@@ -2416,6 +2416,8 @@ namespace DravoNia.Utility
                             val = (byte)y1;
                             for (n = x1; n <= x2; n++)
                                 lut[n] = val;
+                            x1 = x2;
+                            y1 = y2;
                         }
                         else
                         {
@@ -2424,9 +2426,9 @@ namespace DravoNia.Utility
                                 lut[n] = (byte)(MathUtil.Clamp((int)Math.Round(y), 0xFF));
                                 y += incline;
                             }
-                            // The segment start moves forward only after a sloped segment. After a
-                            // flat or vertical segment, the next segment still starts at the
-                            // earlier x1/y1.
+                            // The segment start moves forward after a sloped or flat segment. After
+                            // a vertical segment, the next segment still starts at the earlier
+                            // x1/y1.
                             x1 = x2;
                             y1 = y2;
                         }
@@ -2494,6 +2496,8 @@ namespace DravoNia.Utility
                         val = (ushort)y1;
                         for (n = x1; n <= x2; n++)
                             lut[n] = val;
+                        x1 = x2;
+                        y1 = y2;
                     }
                     else
                     {
@@ -2531,11 +2535,11 @@ namespace DravoNia.Utility
                 if (postMap != null && postMap.Length > 0)
                 {
                     // The first table outputs bytes, so the second table only needs 256 entries.
-                    maxIndex = Math.Min(maxIndex, 0xFF);
-                    byte[] lut2 = ImageUtil.GetLut(postMap, maxIndex, false);
+                    int postMax = Math.Min(maxIndex, 0xFF);
+                    byte[] lut2 = ImageUtil.GetLut(postMap, postMax, false);
                     // The bytes from the first table are fed through the second one to combine
                     // both mappings.
-                    for (int i = 0; i < maxIndex; i++)
+                    for (int i = 0; i <= maxIndex; i++)
                         lut[i] = lut2[lut[i]];
                 }
                 return lut;
@@ -3071,8 +3075,8 @@ namespace DravoNia.Utility
             bool retChanged = false;
             for (int ix = 0; ix < pat.Length; ix+=2)
             {
-                // A 16-bit pattern pixel counts only when both of its bytes are nonzero.
-                if ((pat[ix] != 0) && (pat[ix + 1] != 0))
+                // A 16-bit pattern pixel counts when either of its bytes is nonzero.
+                if ((pat[ix] != 0) || (pat[ix + 1] != 0))
                 {
                     bg[offset + ix] = catByte[0];
                     bg[offset + ix + 1] = catByte[1];
@@ -3597,7 +3601,7 @@ namespace DravoNia.Utility
 
                 // An entry counts as regular when its gray level equals its index, such as entry 7
                 // being (7,7,7). Any entry whose channels differ makes the whole palette Color.
-                regular = r == index++;
+                regular &= r == index++;
             }
             return regular ? PaletteType.Regular : PaletteType.Grayscale;
         }
