@@ -388,6 +388,7 @@ namespace DravoNia.Utility.Job {
         public void Reset() {
             this.TopBarProgress = 0.0;
             this.BottomBarProgress = 0.0;
+            this.jobScopes.Clear();
             // Clearing the abort flag here is what allows a new run to start after KillAllJobs.
             this.IsAborted = false;
         }
