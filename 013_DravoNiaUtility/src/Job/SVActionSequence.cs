@@ -44,6 +44,10 @@ namespace DravoNia.Utility.Job
             foreach (var action in this.sequence)
             {
                 action.Do();
+                if (action.Status == SVActionStatus.Failed)
+                {
+                    return false;
+                }
             }
             return true;
         }
@@ -51,11 +55,16 @@ namespace DravoNia.Utility.Job
         protected override bool OnUndo()
         {
             // Undone from last to first, the reverse of Do.
+            bool allUndone = true;
             for (int i = sequence.Count - 1; i >= 0; i--)
             {
                 sequence[i].Undo();
+                if (sequence[i].Status == SVActionStatus.Failed)
+                {
+                    allUndone = false;
+                }
             }
-            return true;
+            return allUndone;
         }
     }
 }
