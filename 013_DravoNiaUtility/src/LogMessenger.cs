@@ -115,7 +115,7 @@ namespace DravoNia.Utility
             printStream = Console.Out;
             verbosity = Logger.BaseVerbosity;
 
-            // Static event. It keeps a reference to every instance alive, and Cleanup never
+            // Static event. It keeps a reference to this instance alive until Cleanup
             // unsubscribes.
             Logger.VerbosityChanged += HandleLoggerVerbosityChanged;
         }
@@ -137,6 +137,7 @@ namespace DravoNia.Utility
         /// </summary>
         protected override void Cleanup()
         {
+            Logger.VerbosityChanged -= HandleLoggerVerbosityChanged;
             try
             {
                 // Console.Out is shared, so it is only flushed. Any other stream is closed, which
