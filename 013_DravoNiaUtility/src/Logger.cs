@@ -295,9 +295,9 @@ namespace DravoNia.Utility {
                     var f = GetPlots(null);
                     // On close, the user is offered a PNG save for each chart in turn. Cancelling
                     // one dialog skips all the remaining charts. The check looks only at the first
-                    // control, so the "No Data" label window ends up here with zero charts.
+                    // control, so the "No Data" label window returns without a dialog.
                     f.FormClosing += (sender, e) => {
-                        if (f.Controls.Count == 0) { return; }
+                        if (f.Controls.Count == 0 || !(f.Controls[0] is Chart)) { return; }
                         if (((Chart)f.Controls[0]).Series.Count == 0) { return; }
                         var sfd = new SaveFileDialog();
                         foreach (Chart c in f.Controls) {
