@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.Serialization;
 
 namespace DravoNia.Utility
 {
@@ -105,6 +106,12 @@ namespace DravoNia.Utility
         /// </summary>
         [NonSerialized]
         protected object syncObj = new object();
+
+        /// <summary>
+        /// Recreates the lock object, which is not serialized.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializingRestoreLock(StreamingContext context) => syncObj = new object();
         #endregion
     }
 }
