@@ -328,13 +328,15 @@ namespace DravoNia.Utility {
 		/// </summary>
 		[System.Diagnostics.DebuggerStepThrough]
 		public static int GCD( int a, int b ) {
-			// Putting the larger value first keeps the loop from dividing by zero when b is zero
-			// and a is not; GCD(0, 0) throws.
+			// Putting the larger value first orders the pair; a zero b returns a directly, so
+			// GCD(0, 0) returns 0.
 			if ( a < b ) {
 				int t = a;
 				a = b;
 				b = t;
 			}
+			if ( b == 0 )
+				return a;
 
 			int temp;
 			do {
@@ -511,7 +513,7 @@ namespace DravoNia.Utility {
 		public static bool IsRounded( this double val, double interval, double offset = 0d ) {
 			double n = ( val - offset ) / interval;
 			// Uses the absolute 1e-6 tolerance on the step count, not on the value.
-			return n.AlmostEquals( System.Math.Truncate( n ) );
+			return n.AlmostEquals( System.Math.Round( n ) );
 		}
 
 		public static bool IsRounded( this int val, int interval, int offset = 0 ) {
