@@ -304,6 +304,8 @@ namespace DravoNia.Utility
             #pragma warning disable
             catch
             {
+                stream = null;
+                throw;
             }
             #pragma warning restore
             // Cleared even if Close threw, so the next access always regenerates the stream.
@@ -456,10 +458,10 @@ namespace DravoNia.Utility
         /// </summary>
         public override void Close()
         {
-            // Closes regardless of KeepOpen; disposed is set afterwards so CheckInvalid can reject
-            // or revive later uses.
-            Done();
+            // Closes regardless of KeepOpen; disposed is set first, so CheckInvalid can reject or
+            // revive later uses even when closing throws.
             disposed = true;
+            Done();
         }
 
         /// <summary>
@@ -618,7 +620,12 @@ namespace DravoNia.Utility
             try
             {
                 if (stream != null)
+                {
                     copy.stream = GetStream();
+                    if (copy.stream != null && Statefullness > OfflineState.None &&
+                        copy.stream.CanSeek)
+                        copy.stream.Position = nextPos;
+                }
                 // Skipped when GetStream throws, so a copy that could not open is not marked as
                 // kept open.
                 copy.keepOpen = keepOpen;
