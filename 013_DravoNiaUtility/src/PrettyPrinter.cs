@@ -57,6 +57,9 @@ namespace DravoNia.Utility {
     public const string NullString = "<NULL>";
     public const string SelfString = "<SELF>";
 
+    // objects whose members are being formatted on this thread, outermost first.
+    [ThreadStatic] static List<object> formatting;
+
     public static TextWriter WriteLine(object data, TextWriter writer) {
       Write(data, 0, writer, true);
       return writer;
@@ -375,6 +378,8 @@ namespace DravoNia.Utility {
       Predicate<string> allow, int tabStop, 
       StringBuilder sb) {
 
+      List<object> active = formatting ?? (formatting = new List<object>());
+
       foreach (KeyValuePair<string, object> kvp in members) {
 
         if (allow != null && !allow(kvp.Key))
@@ -384,10 +389,16 @@ namespace DravoNia.Utility {
 
         string vs = SelfString;
 
-        // A member whose value equals the object itself prints as <SELF>, which avoids infinite
-        // recursion through self-references.
-        if (kvp.Value == null || !kvp.Value.Equals(instance))
-          vs = Format(kvp.Value);
+        // A member whose value equals the object itself, or an object still being formatted
+        // further out, prints as <SELF>, which avoids infinite recursion through cycles.
+        if (kvp.Value == null || !kvp.Value.Equals(instance) && !active.Contains(kvp.Value)) {
+          active.Add(instance);
+          try {
+            vs = Format(kvp.Value);
+          } finally {
+            active.RemoveAt(active.Count - 1);
+          }
+        }
 
         int linebreak = vs.IndexOf('\n');
 
