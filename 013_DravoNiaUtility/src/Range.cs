@@ -377,6 +377,11 @@ namespace DravoNia.Utility
             throw new InvalidOperationException();
          }
 
+        if (this.IsNotBounded)
+        {
+            return this.IsInfinite;
+        }
+
         // Only the bounds are compared and the interval is ignored.
         if (((valueMin >= this.min && valueMin <= this.max) || ((valueMax >= this.min && valueMax <= this.max)) || (this.min >= valueMin && this.min <= valueMax) || (this.max >= valueMin && this.max <= valueMax)))
         {
@@ -1263,10 +1268,10 @@ namespace DravoNia.Utility
       {
          int val = int.Parse(parts[pos]);
          // A dash right after a number acts as a separator, so "3-5" gives 3..5. It is a sign only
-         // when it ends a longer run of symbols or follows a non-digit run. A lone leading "-" at
-         // the start of the text is therefore not a sign.
+         // when it ends a longer run of symbols, starts the text, or follows a non-digit run. A lone
+         // leading "-" at the start of the text is therefore a sign.
          bool neg = pos > 0 && parts[pos - 1].EndsWith("-") &&
-                    (parts[pos - 1].Length > 1 || (pos > 1 && types[pos - 2] != CharType.Digit));
+                    (parts[pos - 1].Length > 1 || pos == 1 || types[pos - 2] != CharType.Digit);
          return neg ? -val : val;
       }
       /// <summary> Get the range as a formatted string. </summary>
@@ -1458,7 +1463,12 @@ namespace DravoNia.Utility
       public static unsafe Range Deserialize(byte* src)
       {
          // src must point to at least SerializedSize readable bytes.
-         return new Range(*(RangeSerializeStruct*)src);
+         RangeSerializeStruct rss = *(RangeSerializeStruct*)src;
+         if (rss.min > rss.max)
+         {
+            return rss.interval < 0 ? Invalid : rss.interval == 0 ? Infinite : Empty;
+         }
+         return new Range(rss);
       }
 
       /// <summary>Copy the range's content back into the streamable bytes</summary>
