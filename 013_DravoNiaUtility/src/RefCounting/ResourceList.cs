@@ -123,7 +123,7 @@ namespace DravoNia.Utility.RefCounting
             bool found = false;
             foreach (T res in resources)
             {
-                if (res.Equals(item))
+                if (object.Equals(res, item))
                 {
                     found = true;
                     break;
