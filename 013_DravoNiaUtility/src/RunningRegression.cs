@@ -33,9 +33,8 @@ namespace DravoNia.Utility
 
         public RunningRegression Clone()
         {
-            // Copies the references to X and Y, not the stats objects, so Push or Clear on the
-            // clone also changes the stats of the original.
-            return new RunningRegression() { X = X, Y = Y, S = S };
+            // Copies the stats objects, so Push or Clear on the clone leaves the original alone.
+            return new RunningRegression() { X = X.Clone(), Y = Y.Clone(), S = S };
         }
 
         public RunningRegression Clear()
