@@ -66,9 +66,10 @@ namespace DravoNia.Utility
             if ((object)x == (object)y)
                 return 0;
 
-            System.Collections.Generic.IEnumerator<T>
+            using (System.Collections.Generic.IEnumerator<T>
                 enmx = x.GetEnumerator(),
-                enmy = y.GetEnumerator();
+                enmy = y.GetEnumerator())
+            {
 
             bool hasNextx = (enmx != null && enmx.MoveNext()),
                 hasNexty = (enmy != null && enmy.MoveNext());
@@ -99,6 +100,7 @@ namespace DravoNia.Utility
                 return -1;
 
             return 0;
+            }
         }
     }
 
@@ -218,6 +220,10 @@ namespace DravoNia.Utility
                 enmx = x.GetEnumerator(),
                 enmy = y.GetEnumerator();
 
+            using (enmx as System.IDisposable)
+            using (enmy as System.IDisposable)
+            {
+
             bool hasNextx = (enmx != null && enmx.MoveNext()),
                 hasNexty = (enmy != null && enmy.MoveNext());
 
@@ -242,6 +248,7 @@ namespace DravoNia.Utility
                 return -1;
 
             return 0;
+            }
         }
     }
 }
