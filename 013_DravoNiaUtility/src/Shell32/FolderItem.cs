@@ -11,6 +11,8 @@ namespace Shell32
     [ComImport, DefaultMember("Name"), Guid("FAC32C80-CBE4-11CE-8350-444553540000"), TypeIdentifier]
     public interface FolderItem
     {
+        void _VtblGap1_5();
+
         object GetLink
         {
             [DispId(0x60020005)]
