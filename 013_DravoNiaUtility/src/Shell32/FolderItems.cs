@@ -7,6 +7,8 @@ namespace Shell32
     [ComImport, TypeIdentifier, Guid("744129E0-CBE5-11CE-8350-444553540000")]
     public interface FolderItems : IEnumerable
     {
+        void _VtblGap1_3();
+
         /// <summary>
         /// The index is passed as a VARIANT, so both a position and a name fit.
         /// </summary>
