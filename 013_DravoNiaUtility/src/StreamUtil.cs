@@ -274,6 +274,7 @@ namespace DravoNia.Utility {
 			else if (tryFirst == CompressionType.Any) return new ICSharpCode.SharpZipLib.GZip.GZipInputStream(input); // betting on GZip and dont want decoder to swallow stuff; also Pickled object streams are regularly passed through here as non-seekable... so default to GZip when failFast and Any
 #pragma warning restore 219
 			try {
+				Stream tested;
 				switch (tryFirst) {
 				case CompressionType.None: return input;
 				case CompressionType.Gzip:
@@ -282,9 +283,13 @@ namespace DravoNia.Utility {
 					if (input.CanSeek && !IsGzip(input, true)) break; // dont trust it, try all, return stream if fail; default seek position
 					return new ICSharpCode.SharpZipLib.GZip.GZipInputStream(input);
 				case CompressionType.Zlib:
-					return GetTested(new Ionic.Zlib.ZlibStream(input, Ionic.Zlib.CompressionMode.Decompress));
+					tested = GetTested(new Ionic.Zlib.ZlibStream(input, Ionic.Zlib.CompressionMode.Decompress));
+					if (tested != null) return tested;
+					throw new InvalidDataException("Input is not " + tryFirst + ".");
 				case CompressionType.Deflate:
-					return GetTested(new Ionic.Zlib.DeflateStream(input, Ionic.Zlib.CompressionMode.Decompress));
+					tested = GetTested(new Ionic.Zlib.DeflateStream(input, Ionic.Zlib.CompressionMode.Decompress));
+					if (tested != null) return tested;
+					throw new InvalidDataException("Input is not " + tryFirst + ".");
 				case CompressionType.Bzip2:
 					if (input.CanSeek && !IsBzip2(input, true)) break;
 					return new ICSharpCode.SharpZipLib.BZip2.BZip2InputStream(input);
@@ -292,7 +297,9 @@ namespace DravoNia.Utility {
 					if (input.CanSeek && !IsLz4(input, true)) break;
 					return K4os.Compression.LZ4.Streams.LZ4Stream.Decode(input);
 				case CompressionType.Lzma:
-					return DecodeLzma(input); //uses a MemoryStream internally
+					tested = DecodeLzma(input); //uses a MemoryStream internally
+					if (tested != null) return tested;
+					throw new InvalidDataException("Input is not " + tryFirst + ".");
 				case CompressionType.Any:
 					break;
 				default:
@@ -372,16 +379,15 @@ namespace DravoNia.Utility {
 
 		/// <summary>
 		/// Copies the decoded stream to output. Returns false when the input went through
-		/// undecoded, by comparing against the wrapped input.
+		/// undecoded, by checking for the undecoded wrapper.
 		/// </summary>
 		public static bool Decode(Stream input, Stream output, CompressionType tryFirst, bool failFast) {
 			if (output == null) throw new ArgumentNullException("output");
 			if (!output.CanWrite) throw new NotSupportedException("Unable to write to output.");
 			Stream source = GetDecoder(input, tryFirst, failFast);
 			Copy(source, output);
-			// GetDecoder always wraps input, so this is also true when it returns the undecoded
-			// wrapper.
-			return source != input; // did decode
+			// GetDecoder always wraps input, so an undecoded result is the wrapper itself.
+			return !(source is NonClosingStreamWrapper); // did decode
 		}
 
 		#endregion decoding
