@@ -726,6 +726,8 @@ namespace DravoNia.Utility
             IDictionaryEnumerator itr = d.GetEnumerator();
             while (itr.MoveNext())
             {
+                if (!(itr.Value is IDictionary) && Array.IndexOf(SkipValues, itr.Value) > -1) continue;
+
                 sb.Append(itr.Key.ToString()).Append("=");
 
                 // Nested dictionaries are wrapped in the markers so ParsePropsTable can
@@ -738,8 +740,6 @@ namespace DravoNia.Utility
                 }
                 else
                 {
-                    if (Array.IndexOf(SkipValues, itr.Value) > -1) continue;
-
                     object val = itr.Value ?? (object)StringUtil.NullString;
                     if (val != null) sb.Append(val);
                 }
@@ -880,10 +880,13 @@ namespace DravoNia.Utility
             Hashtable result = new Hashtable();
             bool finished = false;
 
-            // An immediately closing marker means an empty nested table. The marker itself is not
-            // removed on this path.
+            // An immediately closing marker means an empty nested table. The marker is consumed
+            // on this path as well.
             if (list.StartsWith(StringUtil.DictValueEndMarker))
+            {
+                list = list.Remove(0, StringUtil.DictValueEndMarker.Length);
                 finished = true;
+            }
 
             while (finished == false)
             {
@@ -898,10 +901,8 @@ namespace DravoNia.Utility
                 list = list.Substring(index + 1);
 
                 object val;
-                // Compares the old '=' position against the shortened remainder's last index, so
-                // this branch depends on the relative lengths of key and remainder, not only on
-                // whether the value is empty.
-                if (index == list.Length - 1)
+                // An '=' at the very end leaves no value text, which is stored as null.
+                if (list.Length == 0)
                 {
                     val = null;
                 }
