@@ -233,7 +233,7 @@ namespace DravoNia.Utility
 						{
 							string output = table [i, j].ToString();
 							string escaped = output.Replace( "\"", "\"\"" );
-							stream.Write( output.IndexOf( "," ) != -1 || output.IndexOf( "\"" ) != -1 ? "\"" + escaped + "\"" : output );
+							stream.Write( output.IndexOf( "," ) != -1 || output.IndexOf( "\"" ) != -1 || output.IndexOf( "\n" ) != -1 || output.IndexOf( "\r" ) != -1 ? "\"" + escaped + "\"" : output );
 						}
 					}
 					stream.WriteLine();
