@@ -662,7 +662,7 @@ namespace DravoNia.Utility
 								Type[ ] types = assemb.GetTypes();
 								foreach( Type t2 in types )
 								{
-									if( t2.FullName.EndsWith( typeName ) )
+									if( t2.FullName == typeName || t2.FullName.EndsWith( "." + typeName ) || t2.FullName.EndsWith( "+" + typeName ) )
 									{
 										AppDomain.Unload( bindingDomain );
 										Runtime.GCFullCollect();
@@ -747,7 +747,7 @@ namespace DravoNia.Utility
                         Type[ ] types = assemb.GetTypes();
                         foreach( Type t in types )
                         {
-                            if( t.FullName.EndsWith( typeName ) )
+                            if( t.FullName == typeName || t.FullName.EndsWith( "." + typeName ) || t.FullName.EndsWith( "+" + typeName ) )
                             {
                                 lock( typeHash )
                                 {
@@ -1467,8 +1467,8 @@ namespace DravoNia.Utility
             // get the object:
             object obj = info.GetValue( name, typeof( object ) );
 
-            // when we reload, we'll encode zero values as nulls:
-            if( obj.Equals( 0 ) || obj.Equals( "NULL" ) )
+            // when we reload, we'll decode the null marker as null:
+            if( obj.Equals( "NULL" ) )
             {
                 obj = null;
             }
@@ -1906,7 +1906,7 @@ namespace DravoNia.Utility
                         }
                         else
                         {
-                            Msg.Error( "Deserialization error: {1}", e.Message );
+                            Msg.Error( "Deserialization error: {0}", e.Message );
                         }
                         break;
 
