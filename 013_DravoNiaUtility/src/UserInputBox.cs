@@ -150,8 +150,10 @@ namespace DravoNia.Utility
             if (init != null)
             {
                 // SelectedItem is set by the string form of init. If the string is not in the
-                // list, no item is selected and GetInputs throws later on SelectedItem.
+                // list, the first item is selected instead.
                 box.SelectedItem = init.ToString();
+                if (box.SelectedIndex < 0 && box.Items.Count > 0)
+                    box.SelectedIndex = 0;
             }
             else
             {
