@@ -350,6 +350,7 @@ namespace DravoNia.Utility
             sb.Append(rootName);
             sb.Append(dictTypeName);
             sb.Append(entryTypeName);
+            sb.Append(caps);
             if (!ArrayUtil.IsNullOrEmpty(expect))
                 foreach (Type t in expect)
                     sb.Append(t.ToString());
