@@ -736,6 +736,8 @@ namespace SVCell.CyriRex
 					return false;
 				}
 			}
+			if( fovMeasurements == null || fovMeasurements.Length == 0 )
+				fovMeasurements = recipe.Tree.TrainingDataSet.GetFeatureNames();
 			bool[] fovSelMeasurements = getSelectedMeasurements( recipe, fovMeasurements );
 			
 			DravoNia.Mining.RTree.Objects.RTreeDataSample[] dataSampleArray =
@@ -2173,10 +2175,17 @@ namespace SVCell.CyriRex
 										// a point's state is chosen from the set allowed after the
 										// previous point's state, so the track is classified in
 										// order from its head.
-										int[] legal = legalTransitions[previousPointState];
+										int[] legal = ( previousPointState < legalTransitions.Count ) ?
+											legalTransitions[previousPointState] : null;
+										// A previous state outside the listed states, such as the
+										// bypass state, places no limit on this point.
+										if( legal == null )
+										{
+											classifiedTrackPts[i] = samples[i].ClassifiedCategory;
+										}
 										// An empty legal set keeps the previous state, so a track
 										// can never leave a state that has no listed transitions.
-										if( legal.Length == 0 )
+										else if( legal.Length == 0 )
 										{
 											classifiedTrackPts[i] = classifiedTrackPts[i - 1];
 										}
@@ -4008,7 +4017,7 @@ namespace SVCell.CyriRex
 					newLabelMgr.Assign( newTrajHead, newLabel );
 				}
 
-				Feature featPos = trajHead;
+				Feature featPos = newTrajHead;
 				Feature featNeg = trajHead.Successor;
 				while( featNeg != null )
 				{
