@@ -234,6 +234,7 @@ namespace SVCell.CyriRex.Recipes
 				// in the template.
 				bestCatIndex = 0;
 				maxPriority = -1;
+				ruleAvgProb = 0;
 
 				// For each category
 				for( ci = 0; ci < numCategories; ci++ )
@@ -293,17 +294,18 @@ namespace SVCell.CyriRex.Recipes
 					{
 						bestCatIndex = ci;
 						maxProb = maxCatProb;
+						maxPriority = bestPriority;
 						ruleAvgProb = ruleFeatureCnt == 0 ? 0 : ruleTotProb / ruleFeatureCnt;
 					}
 					else if( maxCatProb == maxProb )
 					{
-						// maxPriority is reset for each sample but never raised when a category
-						// wins, so this compares against -1 rather than against the current
-						// leader's priority.
+						// maxPriority is reset for each sample and holds the current leader's
+						// priority.
 						if( bestPriority > maxPriority )
 						{
 							bestCatIndex = ci;
 							maxProb = maxCatProb;
+							maxPriority = bestPriority;
 							ruleAvgProb = ruleFeatureCnt == 0 ? 0 : ruleTotProb / ruleFeatureCnt;
 						}
 
@@ -528,7 +530,10 @@ namespace SVCell.CyriRex.Recipes
 
 		public object Clone()
 		{
-			return this;
+			FuzzyLogicRecipe recipe = (FuzzyLogicRecipe) this.MemberwiseClone();
+			recipe.rules = rules.ConvertAll(rule => (FuzzyLogicRule)rule.Clone());
+			recipe.availableFeatures = availableFeatures.ConvertAll(feature => (FuzzyLogicFeature)feature.Clone());
+			return recipe;
 		}
 
 		#endregion
