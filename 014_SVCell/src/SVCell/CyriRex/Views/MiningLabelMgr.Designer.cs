@@ -65,12 +65,22 @@ namespace SVCell.CyriRex.Views
 		/// <param name="mgr">A label template manager.</param>
 		public MiningLabelMgrForm(MiningLabelMgr mgr)
 		{
+			LabelTemplate template = mgr.Template;
 			this.miningLabelMgr = mgr;
 
 			InitializeComponent();
 
-			this.Text = "Label Template " + MiningLabelMgrForm.templateCounter++;
-			this.miningLabelMgr.Template.Name = this.Text;
+			if (template != null)
+			{
+				this.miningLabelMgr.Template = template;
+				this.miningLabelMgr.RenderGridView(true);
+				this.Text = template.Name;
+			}
+			else
+			{
+				this.Text = "Label Template " + MiningLabelMgrForm.templateCounter++;
+				this.miningLabelMgr.Template.Name = this.Text;
+			}
 		}
 
 		protected MiningLabelMgr miningLabelMgr = new MiningLabelMgr();
