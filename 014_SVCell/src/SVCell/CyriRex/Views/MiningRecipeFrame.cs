@@ -553,8 +553,9 @@ namespace SVCell.CyriRex.Views
                     SelectAllFovsInDataControl();
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Msg.Error("Failed to load training data: " + ex.Message);
                 }
                 finally
                 {
@@ -1516,6 +1517,12 @@ namespace SVCell.CyriRex.Views
         
         private void MiningRecipeFrame_FormClosed(object sender, FormClosedEventArgs e)
         {
+            BaseItem decisionContextMenu = MainGUI.DotNetBar.ToolBarAndMenuManager.Instance.GetContextMenu("RTreeContextMenu") as BaseItem;
+            if (decisionContextMenu != null)
+            {
+                decisionContextMenu.SubItems["DisplayContingencyTable#Enable:i#Handle:e{CyriRex}"].Click -= OnDisplayContingencyClick;
+                decisionContextMenu.SubItems["DisplayNodeSamples#Enable:i#Handle:e{CyriRex}"].Click -= OnDisplayParallelPlotClick;
+            }
             ValbeVio.MainGUI.MainForm.Instance.SVCellObjectExplorer.ResetControlTab(this);
         }
         public override void UpdateTitle()
