@@ -1034,7 +1034,7 @@ namespace SVCell.CyriRex.Views
 
 		/// <summary>
 		/// On a right click inside a density bar, converts the clicked Y back into a raw feature
-		/// value (mean + y·stdDev). It then selects the training sample whose value at that level
+		/// value (mean + y·stdDev). It then selects the node sample whose value at that level
 		/// is closest.
 		/// </summary>
 		private bool sampleSelectionInsideHistogram(int x, int y)
@@ -1071,11 +1071,10 @@ namespace SVCell.CyriRex.Views
 				double featDiff				= double.MaxValue;
 				double tmpDiff				= 0.0;
 				int tmpIdx					= 0;
-				// The search covers all training samples, and tmpIdx is an index into that full
-				// set, not into this node's samples.
-				for (int sampleIdx = 0; sampleIdx < this.totalNumSamples; sampleIdx++)
+				// The search covers this node's samples, and tmpIdx is a position within them.
+				for (int sampleIdx = 0; sampleIdx < this.numNodeSamples; sampleIdx++)
 				{
-					tmpDiff					= this.allSamplesFeats[sampleIdx, levelIndex] - realFeatVal;
+					tmpDiff					= this.featureMatrix[sampleIdx, levelIndex] - realFeatVal;
 					if (tmpDiff < 0)
 					{
 						tmpDiff				= - tmpDiff;
@@ -1202,7 +1201,7 @@ namespace SVCell.CyriRex.Views
 
 		/// <summary>
 		/// Bins every training sample, not just this node's, in normalized units per layer, and
-		/// copies the raw values into allSamplesFeats for right-click lookup. Values beyond
+		/// copies the raw values into allSamplesFeats. Values beyond
 		/// ±histNormalRange are counted as outliers and kept out of the bins.
 		/// </summary>
 		private bool getFeatureHistogram(DataTable featureTable, int numLayers, int[] usedFeatureIdx,
@@ -1438,12 +1437,12 @@ namespace SVCell.CyriRex.Views
 			{
 				DataRow rule						= ruleTable.Rows[i];
 				RTreeNode curNode					= (RTreeNode)branchNodes[(numLayers - i - 1)];
-				// The rule values are read by the grid's current row, not by cmIndex. The two
-				// agree only while the grid is unsorted.
-				val									= featureMatrix[this.sampleInfoDataGrid.CurrentRowIndex, i];
+				// The rule values are read by cmIndex, the sample's position in this node, so
+				// they hold whatever the grid's sort order.
+				val									= featureMatrix[cmIndex, i];
 				
 				rule["Value"]						= val.ToString("0.000000");
-				rule["Normalized"]					= normFeatureMatrix[this.sampleInfoDataGrid.CurrentRowIndex, i].ToString("0.000000");
+				rule["Normalized"]					= normFeatureMatrix[cmIndex, i].ToString("0.000000");
 				if (val < curNode.Threshold)
 				{
 					rule["Rule"]						= ">";
