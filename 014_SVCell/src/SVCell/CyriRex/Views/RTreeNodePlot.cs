@@ -285,6 +285,8 @@ namespace SVCell.CyriRex.Views
         public bool PlotLikelihood(Graphics g, RTreeNode theNode,
                                   RTreeNode parentNode, RTreeNodePlot parentNodePlot)
         {
+            // If not in visible mode, there is no need to continue.
+            if (!visible) return false;
 
             // 1. Plotting border and color fill-up
             this.plotNodeSymbol(g, theNode);
@@ -459,7 +461,7 @@ namespace SVCell.CyriRex.Views
                 cumulWidth += squareWidth + 6;
 
                 categoryLocations[i].Width += squareWidth;
-                categoryLocations[i].Height += fontHeight;
+                categoryLocations[i].Height = fontHeight;
 
                 // Keep track of the highest x
                 this.xMax = Math.Max(this.xMax, categoryLocations[i].X +
