@@ -17,7 +17,7 @@ namespace SVCell.CyriRex.Views
     {
         #region Variables
 
-        private bool canceled;
+        private bool canceled = true;
 
         private bool needToCheckRTDPath;
 
@@ -231,8 +231,21 @@ namespace SVCell.CyriRex.Views
                 return;
             }
 
-            // canceled stays false on this path, so IsCanceled tells an OK close from a Cancel
-            // close.
+            if (eventFrameCheckBox.Checked && eventFrameMeasComboBox.SelectedItem == null)
+            {
+                MessageBox.Show("Please select an FOV with track measurements for the event frame.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            if (firstFrameCheckBox.Checked && firstFrameMeasComboBox.SelectedItem == null)
+            {
+                MessageBox.Show("No first frame measurement is available.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            // canceled is cleared only on this path, so IsCanceled tells an OK close from any
+            // other close.
+            canceled = false;
             this.Close();
         }
 
@@ -273,7 +286,7 @@ namespace SVCell.CyriRex.Views
         private void cancelButton_Click(object sender, System.EventArgs e)
         {
             // The form is closed without a DialogResult, so callers read IsCanceled; closing from
-            // the title bar leaves it false.
+            // the title bar also leaves it true.
             canceled = true;
             this.Close();
         }
