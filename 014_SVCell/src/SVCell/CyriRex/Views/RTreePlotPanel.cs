@@ -216,7 +216,7 @@ namespace SVCell.CyriRex.Views
             this.confidenceParameters = new double[4];
             this.reliabilityParameters = new double[4];
 
-            // The panel registers for data link events on the training data set. OnClosing removes
+            // The panel registers for data link events on the training data set. Dispose removes
             // it again.
             DataLinker.Instance.AddListener(this, data.TrainingDataSet);
         }
@@ -1202,6 +1202,11 @@ namespace SVCell.CyriRex.Views
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                DataLinker.Instance.Remove(this);
+            }
+
             if (disposing && components != null)
             {
                 components.Dispose();
