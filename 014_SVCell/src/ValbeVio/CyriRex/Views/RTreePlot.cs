@@ -25,6 +25,7 @@ namespace SVCell.CyriRex.Views
 
         private RTree rtree = null; // the rtree object that is to be plotted.
         private RTreeNodePlot[] rtreeNodePlot = null; // the array of node plot object.
+        private Color[] nodeLabelColors = null; // the label colours given to each node plot object.
 
         // Rectangles that represent the location of the category names in the title bar.
         private Rectangle[] categoryLocations = null;
@@ -36,7 +37,7 @@ namespace SVCell.CyriRex.Views
         public RTree Rtree
         {
             get { return rtree; }
-            set { rtree = value; }
+            set { rtree = value; rtreeNodePlot = null; Init(value, nodeLabelColors); }
         }
 
         public RTreeNodePlot this[int index]
@@ -94,6 +95,7 @@ namespace SVCell.CyriRex.Views
 
         private void Init(RTree theRtree, Color[] labelColors)
         {
+            nodeLabelColors = labelColors;
             // With a null tree no plot array is made, and the other plot methods except PlotRTree
             // use it without checking.
             if (theRtree != null)
