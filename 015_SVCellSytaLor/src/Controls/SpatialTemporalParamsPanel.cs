@@ -111,8 +111,8 @@ namespace SVCell.SytaLor.Controls
          // If we are initializing this control with a different object, reset
          if (this.currentChannelImage != channelImage)
          {
-            // Stored before the frame check, so a second call with the same image skips the layout
-            // rebuild even if the first one stopped early.
+            // Stored before the frame check and cleared again if no frame is found, so a later call
+            // with the same image still builds the layout.
             this.currentChannelImage = channelImage;
 
             this.SuspendLayout();
@@ -122,6 +122,7 @@ namespace SVCell.SytaLor.Controls
             this.frame = MainGUI.MainForm.GetParentForm(this) as RecognitionFrame;
             if (this.frame == null)
             {
+               this.currentChannelImage = null;
                this.ResumeLayout();
                return;
             }
