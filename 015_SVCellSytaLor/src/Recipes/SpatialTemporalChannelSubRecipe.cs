@@ -153,8 +153,7 @@ namespace SVCell.SytaLor.Recipes
          clone.ApplyThresholding = this.ApplyThresholding;
          clone.SaveConfidenceImage = this.SaveConfidenceImage;
          clone.ConfidenceImageChannel = this.ConfidenceImageChannel;
-         // The pre-processing step is not copied; the clone keeps the fresh one from the
-         // constructor.
+         clone.PreProcessingRecipe = this.PreProcessingRecipe.Clone();
          clone.PostProcessingRecipe = this.PostProcessingRecipe.Clone();
          clone.SingleFrameOffset = (this.SingleFrameOffset != null) ? (OffsetInfo)this.SingleFrameOffset.Clone() : null;
 
