@@ -577,7 +577,7 @@ namespace SVCell.SytaLor
                                 {
                                     // Post-processing runs here on one field at a time with a flag
                                     // of true. The second pass after the loop runs the same recipe
-                                    // over all fields with a flag of false.
+                                    // over this field with a flag of false.
                                     this.postProcessingModule.ApplyRecipe(
                                         singletonField, channelIndex, i,
                                         postProcessingRecipe, ztRange, true, new DummyJobController());
@@ -623,10 +623,10 @@ namespace SVCell.SytaLor
                                 continue;
                             }
                                                                       
-                            // This call passes the whole fields array rather than the single
-                            // field, and it uses the ztRange of the current field.
+                            // This call passes the single current field, and it uses the
+                            // ztRange of that field.
                             this.postProcessingModule.ApplyRecipe(
-                                fields, channelIndex, i,
+                                singletonField, channelIndex, i,
                                 guidedPartitionRecipe, ztRange, false, new DummyJobController());
                         }
                     }
@@ -683,7 +683,7 @@ namespace SVCell.SytaLor
                     AlgInterface_m.SVCellAlgInterfaceWrapper.SpatialDownsample5x5
                         (srcImage, dstImage);
 
-                    FENDEVOManagedInterface.ConvertFromSVImage(dstImage, outputImage, 0, s);
+                    FENDEVOManagedInterface.ConvertFromSVImage(dstImage, outputImage, 0, t);
                 }
             }
 
