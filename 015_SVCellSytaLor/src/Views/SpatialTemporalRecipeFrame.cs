@@ -241,6 +241,7 @@ namespace SVCell.SytaLor.Views
         {
             List<IModel> tabItems = new List<IModel>();
             // get the currently selected tag (the SpatialTemporalChannelRecipe for the selected channel)
+            if (((TabStrip)chanTabStrip).SelectedTab == null) return tabItems;
             SpatialTemporalChannelRecipe channelRecipe = ((TabStrip)chanTabStrip).SelectedTab.Tag as SpatialTemporalChannelRecipe;
             if (channelRecipe == null)
             { // may be null if the channel recipe is null or there is no channel recipe

@@ -523,6 +523,7 @@ namespace ValbeVio.SVRecognition.Views
         {
             List<IModel> ret = new List<IModel>();
 
+            if (chanTabStrip.SelectedChanTab == null) return ret;
             RecognitionChannelRecipe chanRecipe = chanTabStrip.SelectedChanTab.Tag as RecognitionChannelRecipe;
             if (chanRecipe == null)
             {
