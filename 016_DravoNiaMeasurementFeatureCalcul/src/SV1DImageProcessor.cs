@@ -6,12 +6,13 @@ namespace DravoNia.Measurement.FeatureCalculation
     {
         /// <summary>
         /// Moving average of width kernelSize whose window shrinks at the borders, so each border
-        /// output averages only the samples that exist. Returns null for a null input, a
-        /// non-positive kernel or an input shorter than the kernel.
+        /// output averages only the samples that exist. An even kernelSize uses a window of
+        /// kernelSize + 1. Returns null for a null input, a non-positive kernel or an input
+        /// shorter than the window.
         /// </summary>
         public static float[] AverageFilter1D(float[] input, int kernelSize)
         {
-            if (kernelSize <= 0 || input == null || input.Length < kernelSize)
+            if (kernelSize <= 0 || input == null || input.Length < (kernelSize / 2) * 2 + 1)
                 return null;
 
             int Row = input.Length;
@@ -42,8 +43,8 @@ namespace DravoNia.Measurement.FeatureCalculation
             // Example: kernelSize 5, norm 2, Row 10 fills dest[2..6] in the loop and dest[7]
             // below.
             src_i1 = 0;
-            src_i2 = kernelSize;
-            coef = kernelSize;
+            src_i2 = 2 * norm + 1;
+            coef = 2 * norm + 1;
             for (n = norm; n < Row - norm - 1; ++n)
             {
                 dest[n] = sum / coef;
@@ -57,7 +58,7 @@ namespace DravoNia.Measurement.FeatureCalculation
             dest[n] = sum / coef;
 
 
-            src_i1 = (int)(Row) - kernelSize;
+            src_i1 = (int)(Row) - (2 * norm + 1);
             // Right border: the window shrinks by one sample per step, mirroring the left border.
             for (n = Row - norm; n < Row; ++n)
             {
@@ -129,29 +130,9 @@ namespace DravoNia.Measurement.FeatureCalculation
         }
 
         /// <summary>
-        /// Erosion followed by dilation with the same kernel size.
+        /// Dilation followed by erosion with the same kernel size.
         /// </summary>
         public static float[] Morph_Close1D(float[] input, int kernelSize)
-        {
-            if (kernelSize <= 0 || input == null || input.Length < kernelSize)
-                return null;
-
-            float[] erode = Morph_Erode1D(input, kernelSize);
-            if (erode == null)
-                return null;
-
-            float[] dest = new  float[input.Length];
-
-            SVImageProcessor.Default.Dilate1D(erode, kernelSize, ref dest);
-
-            return dest;
-        }
-
-        /// <summary>
-        /// Dilation followed by erosion with the same kernel size; returns null under the same
-        /// conditions as the other filters.
-        /// </summary>
-        public static float[] Morph_Open1D(float[] input, int kernelSize)
         {
             if (kernelSize <= 0 || input == null || input.Length < kernelSize)
                 return null;
@@ -161,6 +142,26 @@ namespace DravoNia.Measurement.FeatureCalculation
             SVImageProcessor.Default.Dilate1D(input, kernelSize, ref dilate);
 
             float[] dest = Morph_Erode1D(dilate, kernelSize);
+
+            return dest;
+        }
+
+        /// <summary>
+        /// Erosion followed by dilation with the same kernel size; returns null under the same
+        /// conditions as the other filters.
+        /// </summary>
+        public static float[] Morph_Open1D(float[] input, int kernelSize)
+        {
+            if (kernelSize <= 0 || input == null || input.Length < kernelSize)
+                return null;
+
+            float[] erode = Morph_Erode1D(input, kernelSize);
+            if (erode == null)
+                return null;
+
+            float[] dest = new float[input.Length];
+
+            SVImageProcessor.Default.Dilate1D(erode, kernelSize, ref dest);
             return dest;
         }
     }
