@@ -255,7 +255,8 @@ namespace ValbeVio.SVRecognition
             }
 
             radialPoint = gallery.MapToFov(mouseLocation, downLocale);
-            composed.RadialPoint = radialPoint;
+            if (!DrawUtil.IsNaPoint(radialPoint) && DrawUtil.GetDist(centerPoint, radialPoint) >= MIN_CIRCLE_RADIUS)
+                composed.RadialPoint = radialPoint;
             centerPoint = DrawUtil.NaPointF;
             OnCircleCreated(new DrawingEventArgs(composed));
             composed = null;
