@@ -190,9 +190,9 @@ namespace ValbeVio.SVRecognition.Commands
             }
 
             //Try and get the masks
-            Image regionSeedMask = field.GetMask(regionSeedMaskIndex);
-            Image mediumSeedMask = field.GetMask(mediumSeedMaskIndex);
-            Image adaptiveSeedMask = field.GetMask(adaptiveSeedMaskIndex);
+            Image regionSeedMask = ImagingUtility.GetMask(field, 1, ref regionSeedMaskIndex, false);
+            Image mediumSeedMask = ImagingUtility.GetMask(field, 1, ref mediumSeedMaskIndex, false);
+            Image adaptiveSeedMask = ImagingUtility.GetMask(field, 1, ref adaptiveSeedMaskIndex, false);
 
             //Make sure all masks are not null or empty, or don't process!
             if (regionSeedMask == null || mediumSeedMask == null || adaptiveSeedMask == null
