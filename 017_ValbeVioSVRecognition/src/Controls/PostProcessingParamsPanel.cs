@@ -478,6 +478,7 @@ namespace ValbeVio.SVRecognition.Controls
                 }
                 chEntry.Name = name;
                 chEntry.Text = text;
+                chEntry.Enabled = true;
 
                 int chId = chRecipe.ChannelID;
 
