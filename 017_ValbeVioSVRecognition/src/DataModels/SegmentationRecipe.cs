@@ -348,11 +348,14 @@ namespace ValbeVio.SVRecognition.DataModels
             this.ApplicationName = sfRevertRecipe.ApplicationName;
             this.isConfidenceImageSaved = sfRevertRecipe.isConfidenceImageSaved;
 
-            // When the source has no learned data, this recipe keeps whatever learned data it
-            // already held.
+            // When the source has no learned data, this recipe's learned data is cleared as well.
             if (sfRevertRecipe.learnedData != null)
             {
                 this.learnedData = new SoftMatchingLearnedData(sfRevertRecipe.LearnedData);
+            }
+            else
+            {
+                this.learnedData = null;
             }
 
             this.isFluorescent = sfRevertRecipe.isFluorescent;
