@@ -21,12 +21,13 @@ namespace ValbeVio.SVRecognition.DataModels
         }
 
         /// <summary>
-        /// The copy passes the source's algType to the base, but this instance's own algType field
-        /// keeps its default of 1.
+        /// The copy passes the source's algType to the base and also keeps it in this instance's
+        /// own algType field.
         /// </summary>
         public SoftMatchingLearnedData(SoftMatchingLearnedData copy)
             : base(copy, copy.algType)
         {
+            this.algType = copy.algType;
         }
 
         public SoftMatchingLearnedData(SoftMatching_m.MultiTypeLearnedDataWrapper parentTemplate, int algType)
