@@ -45,6 +45,7 @@ namespace ValbeVio.SVRecognition.ImageConditioning
         private Image icOutput;
         private Rectangle m_regionFilter = Rectangle.Empty;
         private int m_OldFilterSize = -1;
+        private ImageConditioningOperation? m_OldOperation = null;
         
         public ImageConditioning() { instance = this; }
 
@@ -140,6 +141,7 @@ namespace ValbeVio.SVRecognition.ImageConditioning
                     // step above runs again for it.
                     m_regionFilter = roiSelection;
                     svRegionInput = null;
+                    m_OldFilterSize = -1;
                 }
 
                 int channelIndex = viewer.ActiveChannelIndex;
@@ -163,11 +165,10 @@ namespace ValbeVio.SVRecognition.ImageConditioning
                 if (icInput == null)
                     icInput = viewer.ActiveFov.GetChannel(viewer.ActiveChannelIndex);
 
-                // The op runs only when the filter size differs from the last run, so changing
-                // only the operation or the region with an unchanged size reuses the previous
-                // output; Reset and HandleProfileCreated clear the cached state that forces a
-                // rerun.
-                if (panel.FilterSize != m_OldFilterSize) // did execute the op 
+                // The op runs only when the filter size, the operation or the region differs
+                // from the last run; Reset and HandleProfileCreated clear the cached state that
+                // forces a rerun.
+                if (panel.FilterSize != m_OldFilterSize || panel.SelectedOperation != m_OldOperation) // did execute the op 
                 {
                     // Widening happens only when the cached region copy was dropped, which keeps a
                     // region from growing again on each rerun within the same selection.
@@ -206,15 +207,17 @@ namespace ValbeVio.SVRecognition.ImageConditioning
                     for (int depthIndex = 0; depthIndex < icInput.Depth; depthIndex++) {
                         for (int spanIndex = 0; spanIndex < icInput.Span; spanIndex++) {
                             /* get rowwise copy of ROI */
+                            if (svRegionInput != null)
+                                svRegionInput.Dispose();
                             svRegionInput = FENDEVOManagedInterface.ConvertToSVRowWiseImage(icInput, m_regionFilter, depthIndex, spanIndex);
-                            // The full input block is copied into the output first, so pixels
-                            // outside the processed region keep their original values and only the
-                            // region is replaced by the conditioned result.
-                            icOutput.SetPixels(depthIndex, spanIndex, icInput.GetPixels(depthIndex, spanIndex, false));
                             if (icOutput == null || icOutput.Extent != icInput.Extent) {
                                 /* make sure output is prepped properly */
                                 FENDEVOManagedInterface.PrepOutput(icInput, ref icOutput);
                             }
+                            // The full input block is copied into the output first, so pixels
+                            // outside the processed region keep their original values and only the
+                            // region is replaced by the conditioned result.
+                            icOutput.SetPixels(depthIndex, spanIndex, icInput.GetPixels(depthIndex, spanIndex, false));
                             //HACK: Temporary - making editor line profile yellow
                             icOutput.Tags["LineProfileColor~"] = Color.Yellow;
 
@@ -229,6 +232,7 @@ namespace ValbeVio.SVRecognition.ImageConditioning
                     }
 
                     m_OldFilterSize = panel.FilterSize;
+                    m_OldOperation = panel.SelectedOperation;
                 }
 
                 //update image display
