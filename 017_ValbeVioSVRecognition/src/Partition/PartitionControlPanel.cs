@@ -212,15 +212,23 @@ namespace ValbeVio.SVRecognition.Partition
                 switch (value)
                 {
                     case (ToolType.Pointer):
+                        cutRegionButton.Checked = false;
+                        keepRegionButton.Checked = false;
                         pointerButton.Checked = true;
                         break;
                     case (ToolType.CutRegion):
+                        pointerButton.Checked = false;
+                        keepRegionButton.Checked = false;
                         cutRegionButton.Checked = true;
                         break;
                     case (ToolType.KeepRegion):
+                        pointerButton.Checked = false;
+                        cutRegionButton.Checked = false;
                         keepRegionButton.Checked = true;
                         break;
                     default:
+                        cutRegionButton.Checked = false;
+                        keepRegionButton.Checked = false;
                         pointerButton.Checked = true;
                         break;
                 }
@@ -246,6 +254,7 @@ namespace ValbeVio.SVRecognition.Partition
                 return;
             RegionToolActions rtm = ((RegionTool)RecogFrame.Viewer.ActiveTool).Actions;
             rtm.RegionCollectionChanged += new RegionCommitHandler(CommitUndoRedo);
+            regionActions = rtm;
             // Attaches to the tool so regions drawn, deleted, undone or redone are mirrored in the
             // grid. Calling this again adds the handler a second time.
             settingUp = false;
@@ -536,6 +545,9 @@ namespace ValbeVio.SVRecognition.Partition
         private System.ComponentModel.BindingList<RegionDataConverter> polygonRegions;
         private int buttonColIndex = 0;
 
+        // Region tool actions the panel attached its handlers to in InitializeRegions
+        private RegionToolActions regionActions;
+
 
         public PartitionControlPanel()
         {
@@ -628,6 +640,12 @@ namespace ValbeVio.SVRecognition.Partition
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && regionActions != null)
+            {
+                regionActions.RegionCollectionChanged -= new RegionCommitHandler(CommitUndoRedo);
+                regionActions.SelectionChanged -= new EventHandler(this.SelectionChangedFromTool);
+                regionActions = null;
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
