@@ -142,7 +142,12 @@ namespace ValbeVio.SVRecognition.Partition
         bool TeachNeeded
         {
             get { return teachNeeded; }
-            set { teachNeeded = value; }
+            set
+            {
+                teachNeeded = value;
+                if (value)
+                    seedNeeded = true;
+            }
         }
 
         /// <summary>
@@ -1067,9 +1072,11 @@ namespace ValbeVio.SVRecognition.Partition
                 MessageBox.Show(this, "Please select an image to delete.");
                 return;
             }
-            // Removes the selected fields from the viewer only; fieldView.List keeps them, so
-            // saving still writes their samples.
-            viewer.FList = new FieldList(viewer.FList.Fields.Except(fovs).ToList());
+            // Removes the selected fields from both the viewer and fieldView.List, so saving and
+            // reordering no longer see them.
+            var remainingFields = new FieldList(viewer.FList.Fields.Except(fovs).ToList());
+            fieldView.List = remainingFields;
+            viewer.FList = remainingFields;
             BeginUpdate();
             viewer.UpdateImages();
             viewer.RefreshPixels();
