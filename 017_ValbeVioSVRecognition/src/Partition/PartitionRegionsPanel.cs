@@ -82,22 +82,30 @@ namespace ValbeVio.SVRecognition.Partition
                 // With nothing checked, this reports Pointer.
                 return ToolType.Pointer;
             }
-            // Setting a button checked does not uncheck the others; exclusivity only comes from
-            // toolStripClick.
+            // Setting a button checked first unchecks the other buttons, so the tools stay
+            // mutually exclusive.
             set
             {
                 switch (value)
                 {
                     case ToolType.Pointer:
+                        cutRegionButton.Checked = false;
+                        keepRegionButton.Checked = false;
                         pointerButton.Checked = true;
                         break;
                     case ToolType.CutRegion:
+                        pointerButton.Checked = false;
+                        keepRegionButton.Checked = false;
                         cutRegionButton.Checked = true;
                         break;
                     case ToolType.KeepRegion:
+                        pointerButton.Checked = false;
+                        cutRegionButton.Checked = false;
                         keepRegionButton.Checked = true;
                         break;
                     default:
+                        cutRegionButton.Checked = false;
+                        keepRegionButton.Checked = false;
                         pointerButton.Checked = true;
                         break;
                 }
