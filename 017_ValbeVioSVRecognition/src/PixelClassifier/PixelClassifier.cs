@@ -233,6 +233,25 @@ namespace ValbeVio.SVRecognition.PixelClassifier
                     {
                         Hashtable classes = new Hashtable();
 
+                        // Create the classes in set order first, so class IDs follow the set index.
+                        int maxSets = 0;
+                        foreach (var sample in recipe.Samples)
+                            if (sample != null)
+                                maxSets = Math.Max(maxSets, sample.Sets.Length);
+                        for (int j = 0; j < maxSets; j++)
+                        {
+                            foreach (var sample in recipe.Samples)
+                            {
+                                if (sample != null && j < sample.Sets.Length && sample.Sets[j].Regions.Length > 0)
+                                {
+                                    var orderedClass = new PixelClassifierWrapper.Class(string.Format("Class {0}", j + 1));
+                                    classes.Add(j, orderedClass);
+                                    learnedData.AddClass(orderedClass);
+                                    break;
+                                }
+                            }
+                        }
+
                         // Compute features for each sample.
                         for (int i = 0; i < recipe.Samples.Length; i++)
                         {
@@ -282,10 +301,9 @@ namespace ValbeVio.SVRecognition.PixelClassifier
                                     for (int l = 0; l < recipe.Samples[i].TeachingImage.Channels.Count; l++)
                                     {
                                         Image c = recipe.Samples[i].TeachingImage.Channels[l] as Image;
-                                        // Leaves out a channel only when its tag matches its own
-                                        // position l; a probability channel in any other position
-                                        // is still passed in.
-                                        if (!isProbabilityImage(c, l))
+                                        // Leaves out any channel tagged as a probability channel,
+                                        // whatever its position.
+                                        if (c == null || c.Tags[ProbImageTag] == null)
                                         {
                                             im.Add(FENDEVOManagedInterface.ConvertToSVImage(
                                                 c, 0, 0));
@@ -355,7 +373,7 @@ namespace ValbeVio.SVRecognition.PixelClassifier
                                 for (int l = 0; l < recipe.Samples[i].TeachingImage.Channels.Count; l++)
                                 {
                                     Image c = recipe.Samples[i].TeachingImage.Channels[l] as Image;
-                                    if (!isProbabilityImage(c, l))
+                                    if (c == null || c.Tags[ProbImageTag] == null)
                                     {
                                         im.Add(FENDEVOManagedInterface.ConvertToSVImage(
                                             c, 0, 0));
