@@ -325,11 +325,17 @@ namespace ValbeVio.SVRecognition.PixelClassifier
       this.customAnnotation = copyRecipe.customAnnotation;
       this.ApplicationName = copyRecipe.ApplicationName;
       this.isConfidenceImageSaved = copyRecipe.isConfidenceImageSaved;
+      this.isColor = copyRecipe.isColor;
+      this.outputProbabilityImages = copyRecipe.outputProbabilityImages;
 
-      // When the source has no learned data, this keeps whatever learned data it had before.
+      // When the source has no learned data, this recipe's learned data is cleared.
       if (copyRecipe.learnedData != null)
       {
         this.learnedData = new PixelClassifierLearnedData(copyRecipe.learnedData);
+      }
+      else
+      {
+        this.learnedData = null;
       }
       this.doSoftMatching = copyRecipe.doSoftMatching;
     }
