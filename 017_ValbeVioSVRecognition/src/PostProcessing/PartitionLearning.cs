@@ -367,6 +367,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
                     {
                         // Planes with no data in the background channel are skipped entirely.
                         if ((imageChannelBckgrnd != null) && imageChannelBckgrnd.IsEmptyBlock(z, t)) continue;
+                        if (svinputBckgrnd != null) { svinputBckgrnd.Dispose(); svinputBckgrnd = null; }
 
                         if (channelIndex < 0)
                         {
@@ -381,8 +382,8 @@ namespace ValbeVio.SVRecognition.PostProcessing
 
                                 byte[] abTemp = ImageUtil.GetGrayscale(imageUnary, GrayscaleMethod.ITU);
                                 // The grayscale buffer is assumed to match the field extent. A new
-                                // background wrapper is created per plane, but only the last one
-                                // is disposed in the finally block.
+                                // background wrapper is created per plane, and the previous one
+                                // is disposed before it.
                                 svinputBckgrnd = new SVRowWiseImage(abTemp, (int)field.Extent.Width, (int)field.Extent.Height);
                             }
                         }
@@ -399,13 +400,13 @@ namespace ValbeVio.SVRecognition.PostProcessing
                                 using (SVRowWiseImage svoutputF = new SVRowWiseImage(imageOriginal.Width, imageOriginal.Height, imageOriginal.Precision))
                                 {
 
-                                    // A failed apply is only logged. The loop continues, the
-                                    // outputs are still copied back, and the method still returns
-                                    // true.
+                                    // A failed apply is logged, nothing is copied back, and the
+                                    // method returns false.
                                     if (!InteractiveSegWrapper.ApplyPartition(svinputBckgrnd, svOriginal,
                                         recipe, svoutput, svoutputC, svoutputF))
                                     {
                                         Msg.Error("Failed to execute SF partition apply.");
+                                        return false;
                                     }
                                     if ((svoutput != null) && (imageOutputConfidence != null))
                                     {
