@@ -857,7 +857,7 @@ namespace ValbeVio.SVRecognition.PostProcessing
             {
                 int thresholdMax;
                 RecognitionFrame activeForm = MainForm.Instance.ActiveMdiChild as RecognitionFrame;
-                if (activeForm == null)
+                if (activeForm == null || activeForm.ActiveFov == null)
                     thresholdMax = this.softRefinementSizeTrackBar.Maximum;
                 else
                     thresholdMax = (int)(0.25 * (activeForm.ActiveFov.Extent.Width * activeForm.ActiveFov.Extent.Height)); 
