@@ -155,6 +155,7 @@ namespace ValbeVio.SVRecognition.PreProcessing
             // AddImage uses frame.Z and frame.T, so it can only be called once the frame guard has
             // passed.
             inputPanel = AddImage(source, "Original Image");
+            outputPanel = AddImage(dest, "Output Image");
 
             // A new track bar is made on each Init because reset drops all panel controls. The
             // range is 1 to 255.
@@ -318,14 +319,15 @@ namespace ValbeVio.SVRecognition.PreProcessing
 
             try
             {
+                Image target = output;
                 if (finalOutput)
                 {
                     RecognitionFrame activeFrame = MainGUI.MainForm.Instance.ActiveMdiChild as RecognitionFrame;
-                    // For the final result, output is replaced by the active channel of the active
+                    // For the final result, the target is the active channel of the active
                     // window, so the correction is written into that channel instead of the
                     // preview image. activeFrame is not checked for null; a failure there ends up
                     // in the catch below.
-                    output = ImagingUtility.GetChannel(activeFrame.ActiveFov, activeFrame.Viewer.ActiveChannelIndex);
+                    target = ImagingUtility.GetChannel(activeFrame.ActiveFov, activeFrame.Viewer.ActiveChannelIndex);
                 }
 
                 int size = trackBar.Value;
@@ -333,10 +335,10 @@ namespace ValbeVio.SVRecognition.PreProcessing
                 // Both row-wise buffers are disposed once the result has been copied back into
                 // output.
                 using (SVRowWiseImage svrwSource = FENDEVOManagedInterface.ConvertToSVRowWiseImage(source, frame.Z, frame.T))
-                using (SVRowWiseImage svrwDest = new SVRowWiseImage(output.Width, output.Height, output.Precision))
+                using (SVRowWiseImage svrwDest = new SVRowWiseImage(target.Width, target.Height, target.Precision))
                 {
                     InteractiveSegWrapper.ApplyBackgroundCorrection(svrwSource, size, svrwDest);
-                    FENDEVOManagedInterface.ConvertFromSVRowWiseImage(svrwDest, output, frame.Z, frame.T);
+                    FENDEVOManagedInterface.ConvertFromSVRowWiseImage(svrwDest, target, frame.Z, frame.T);
                 }
 
                 if (outputPanel != null)
