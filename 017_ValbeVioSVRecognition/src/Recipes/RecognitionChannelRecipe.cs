@@ -177,12 +177,13 @@ namespace ValbeVio.SVRecognition.Recipes
             return new RecognitionChannelRecipe(this);
         }
         /// <summary>
-        /// The parent argument is ignored, so the copy keeps the parent of the source, as Clone
-        /// does.
+        /// The copy takes the given parent recipe instead of the parent of the source.
         /// </summary>
         public object CloneWithParent(RecognitionRecipe parent)
         {
-            return new RecognitionChannelRecipe(this);
+            RecognitionChannelRecipe copy = new RecognitionChannelRecipe(this);
+            copy.parentRecipe = parent;
+            return copy;
         }
         #endregion
 
@@ -191,7 +192,7 @@ namespace ValbeVio.SVRecognition.Recipes
             parentRecipe = other.parentRecipe;
             IsDerived = other.IsDerived;
             skipIfBlankImage = other.skipIfBlankImage;
-            ChannelID = other.ChannelID;
+            channelID = other.channelID;
             if (other.subRecipes != null)
             {
                 subRecipes = new List<RecognitionChannelSubRecipe>();
