@@ -116,13 +116,12 @@ namespace ValbeVio.SVRecognition.Recipes
 
 				if (PreProcessingRecipes != null)
 				{
-					// Only the first entry of the list is checked. Both branches break, so a later
-					// active entry is ignored.
+					// Inactive entries are skipped, and the first active entry ends the search.
 					foreach (var preRecipe in PreProcessingRecipes)
 					{
 						if (!preRecipe.IsActive)
 						{
-							break;
+							continue;
 						}
 						isActive = true;
 						break;
@@ -442,10 +441,10 @@ namespace ValbeVio.SVRecognition.Recipes
 
 		public RecognitionChannelSubRecipe CloneWithParent(RecognitionChannelRecipe parent)
 		{
-			// The clone keeps the current parent. The parent passed in is assigned to this
-			// instance, not to the clone.
+			// The parent passed in is assigned to the clone. This instance keeps its current
+			// parent.
 			var clone = Clone();
-			ParentRecipe = parent;
+			clone.ParentRecipe = parent;
 			return clone;
 		}
 
