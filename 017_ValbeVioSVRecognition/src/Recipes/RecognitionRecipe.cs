@@ -606,11 +606,12 @@ namespace ValbeVio.SVRecognition.Recipes
             {
                 // Pads the sub-recipe array so WizardMaskIndex is valid: e.g. with mask 2 and one
                 // sub-recipe, the array becomes {null, null, old[0]}.
-                if (this.WizardMaskIndex >= this.ChannelRecipes[WizardChannelIndex].SubRecipes.Length)
+                var wizardChannel = this[WizardChannelIndex];
+                if (wizardChannel != null && this.WizardMaskIndex >= wizardChannel.SubRecipes.Length)
                 {
                     var remedialSubrecipes = new RecognitionChannelSubRecipe[WizardMaskIndex + 1];
-                    remedialSubrecipes[WizardMaskIndex] = this.ChannelRecipes[WizardChannelIndex].SubRecipes[0];
-                    this.ChannelRecipes[WizardChannelIndex].SubRecipes = remedialSubrecipes;
+                    remedialSubrecipes[WizardMaskIndex] = wizardChannel.SubRecipes[0];
+                    wizardChannel.SubRecipes = remedialSubrecipes;
                 }
             }
         }
