@@ -78,7 +78,7 @@ namespace ValbeVio.SVRecognition
 
             // The undo entry is recorded against the active field index, not the field the region
             // was drawn on; it is skipped when that index is out of range.
-            if (gallery != null && drawings.Count > 0 && drawings.Count > gallery.ActiveFovIndex)
+            if (gallery != null && drawings.Count > 0 && gallery.ActiveFovIndex >= 0 && drawings.Count > gallery.ActiveFovIndex)
             {
                 var fg = drawings[gallery.ActiveFovIndex];
                 var args = new RegionUndoRedoArgs();
@@ -856,9 +856,10 @@ namespace ValbeVio.SVRecognition
                 SetEditSelection(overlay.Poly, overlay);
                 overlay.Selected = true;
             }
-            else if (CurrentlySelectedIDrawing == overlay)
+            else
             {
-                ClearEditSelection();
+                if (CurrentlySelectedIDrawing == overlay)
+                    ClearEditSelection();
                 overlay.Selected = false;
             }
 
@@ -1416,15 +1417,15 @@ namespace ValbeVio.SVRecognition
             {
                 // Only the current 3D selection is searched; a drawing belonging to another volume
                 // region leaves every slot unchanged.
-                if (curSelection.DrawingXY == r)
+                if (curSelection != null && curSelection.DrawingXY == r)
                 {
                     Remove(Viewports.XY);
                 }
-                else if (curSelection.DrawingYZ == r)
+                else if (curSelection != null && curSelection.DrawingYZ == r)
                 {
                     Remove(Viewports.YZ);
                 }
-                else if (curSelection.DrawingXZ == r)
+                else if (curSelection != null && curSelection.DrawingXZ == r)
                 {
                     Remove(Viewports.XZ);
                 }
