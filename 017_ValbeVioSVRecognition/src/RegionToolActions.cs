@@ -151,11 +151,12 @@ namespace ValbeVio.SVRecognition
         }
 
         /// <summary>
-        /// Every committed edit becomes undoable; the redo stack is left as it is.
+        /// Every committed edit becomes undoable; the redo stack is cleared.
         /// </summary>
         public void OnCommit(EventArgs e)
         {
             undoStack.Push(e as RegionUndoRedoArgs);
+            redoStack.Clear();
             if (RegionCollectionChanged != null)
             {
                 RegionCollectionChanged(this, e as RegionUndoRedoArgs);
