@@ -134,11 +134,13 @@ namespace SVCell.TelmeRen.Wpf
         }
 
         /// <summary>
-        /// Every call builds a new window and overwrites LUTWindow, so closing the wizard only
-        /// closes the latest one.
+        /// Every call closes any earlier window held in LUTWindow and then builds a new one.
         /// </summary>
         private void OpenLUT(bool toggleOn = false)
         {
+            if (LUTWindow != null)
+                LUTWindow.Close();
+
             LUTWindow = new Window
             {
                 Width = 250,
