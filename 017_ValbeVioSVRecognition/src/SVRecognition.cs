@@ -990,6 +990,7 @@ namespace ValbeVio.SVRecognition
 		static void applyChannelRecipes(Recipes.RecognitionRecipe recipe, DravoNia.Imaging.Field[] fields, List<DravoNia.Imaging.Field> qualifiedFields, DravoNia.Utility.IJobController jobController, DravoNia.Imaging.ZTRange applyRange)
 		{
 			var totalNumChannelRecipe = 0;
+			DravoNia.Imaging.Field[] allFields = fields;
 			using (DravoNia.Utility.IJob subJob = jobController.StartNestedJob(recipe.ChannelRecipes.Length, recipe.Name))
 			{
 				foreach (var chanRecipe in recipe.ChannelRecipes)
@@ -997,6 +998,7 @@ namespace ValbeVio.SVRecognition
 					if (chanRecipe != null)
 					{
 						totalNumChannelRecipe++;
+						fields = allFields;
 						if (ArrayUtil.IsNullOrEmpty(chanRecipe.SubRecipes))
 						{
 							continue;
@@ -1004,8 +1006,8 @@ namespace ValbeVio.SVRecognition
 						int frontChan = recipe.WizardCreatedRecipe ? recipe.WizardChannelIndex : chanRecipe.ChannelID;
 						#region Check to see if the selected fields, if any, are blank and should be skipped
 						// The blank-image check only runs for a single-frame range, or when there
-						// is no range. The field list it filters carries over to every later
-						// channel recipe in this loop.
+						// is no range. The field list it filters applies only to this channel
+						// recipe.
 						if (chanRecipe.SkipIfBlankImage)
 						{
 							if (applyRange == null || (applyRange.Z.Extent * applyRange.T.Extent == 1))
@@ -1248,7 +1250,7 @@ namespace ValbeVio.SVRecognition
 							{
 								continue;
 							}
-							int frontChan = channelRecipe.ChannelID;
+							int frontChan = recipe.WizardCreatedRecipe ? recipe.WizardChannelIndex : channelRecipe.ChannelID;
 							using (DravoNia.Utility.IJob subJob3 = jobController.StartNestedJob(channelRecipe.SubRecipes.Length))
 							{
 								for (int j = 0; j < channelRecipe.SubRecipes.Length; ++j)
