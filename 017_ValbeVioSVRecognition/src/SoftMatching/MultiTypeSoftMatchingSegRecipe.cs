@@ -41,7 +41,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
 
         /// <summary>
         /// Set only through the constructor or through deserialization. The constructor that takes
-        /// no arguments passes 0 to the base but keeps this field at 1.
+        /// no arguments passes 0 to the base and sets this field to 0.
         /// </summary>
         [OptionalField]
         protected int algType = 1;
@@ -129,6 +129,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
         public MultiTypeSoftMatchingSegRecipe() : base(0, false)
         {
             RawMultiChannelSoftmatch = true;
+            algType = 0;
         }
 
         /// <summary>
@@ -233,12 +234,11 @@ namespace ValbeVio.SVRecognition.SoftMatching
         }
 
         /// <summary>
-        /// The clone uses the constructor without arguments, so its algType and 3D setup are not
-        /// copied from this recipe.
+        /// The clone is built with this recipe's algType and 3D setup.
         /// </summary>
         public ISegmentationRecipe Clone()
         {
-            MultiTypeSoftMatchingSegRecipe clone = new MultiTypeSoftMatchingSegRecipe();
+            MultiTypeSoftMatchingSegRecipe clone = new MultiTypeSoftMatchingSegRecipe(Has3DRecipe(), algType);
             clone.name = name;
             clone.parentRecipe = parentRecipe;
             clone.WrappedData = WrappedData;
