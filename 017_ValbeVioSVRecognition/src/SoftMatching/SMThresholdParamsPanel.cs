@@ -618,7 +618,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
             try
             {
                 // Renders with recentParams, the snapshot taken in previewOp, not the live Params.
-                // When called from the worker this runs off the UI thread.
+                // When requested by the worker this is marshalled to the UI thread.
                 Thresholding.Render(recentParams, source, viewer.Z, viewer.T, null, output, false);
 
                 if (UpdateOutputPanel)
@@ -637,13 +637,18 @@ namespace ValbeVio.SVRecognition.SoftMatching
 
         private void ProcessExecuteOp()
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new MethodInvoker(ProcessExecuteOp));
+                return;
+            }
             this.ExecuteOp(false);
             if (viewer != null)
             {
                 Bitmap bm = this.GetOutputBitmap();
                 // The overlay is only replaced when a bitmap could be built. An empty or oversized
                 // output leaves the previous overlay in place.
-                if (bm != null)
+                if (bm != null && this.Preview)
                     viewer.ActiveOverlay = new OverlayImageDrawing(bm);
             }
         }
