@@ -623,7 +623,7 @@ namespace ValbeVio.SVRecognition.SoftMatching {
         /// <param name="selectedRegionsOnly">whether to assign only selected regions or all</param>
         protected void AssignRegions( Enum regionType, bool selectedRegionsOnly ) {
             if( !( MainForm.Instance.ActiveMdiChild is IViewerForm ) ) return;
-            FieldViewer viewer = ( (IViewerForm)MainForm.Instance.ActiveControl ).Viewer;
+            FieldViewer viewer = ( (IViewerForm)MainForm.Instance.ActiveMdiChild ).Viewer;
 
             AssignRegionType( regionType, selectedRegionsOnly, viewer );
         }
@@ -1104,9 +1104,10 @@ namespace ValbeVio.SVRecognition.SoftMatching {
 
             // The learn runs at most twice. A successful pass leaves the loop through the break.
             // An exception on the first pass is swallowed and the loop runs again, as the catch
-            // block explains. The finally block disposes the converted images and polygons after
-            // each pass, whether it succeeded or failed.
+            // block explains. An exception on the second pass returns false. The finally block
+            // disposes the converted images and polygons once no further pass will run.
             for( int i = 0; i < 2; i++ ) {
+                bool retry = false;
                 try {
                     if( update25D ) {
                         if( !InteractiveSegWrapper.MultiChannelSMLearn25D( multiFrameImages.ToArray(),
@@ -1137,12 +1138,19 @@ namespace ValbeVio.SVRecognition.SoftMatching {
                 } catch {
                     // On first time through and an exception, try again. This is
                     // a workaround for disposed polygons in FENDEVO upon initial learn.
+                    if( i > 0 ) return false;
+                    retry = true;
                 } finally {
-                    // Free up resources
-                    foreach( FENDEVO.SVRowWiseImage wrapper in singleFrameImages ) {
-                        if( wrapper != null ) wrapper.Dispose();
+                    if( !retry ) {
+                        // Free up resources
+                        foreach( FENDEVO.SVRowWiseImage wrapper in singleFrameImages ) {
+                            if( wrapper != null ) wrapper.Dispose();
+                        }
+                        foreach( FENDEVO.SVRowWiseImageStack stack in multiFrameImages ) {
+                            if( stack != null ) stack.Dispose();
+                        }
+                        disposePolygons( allWantRegions, allDontWantRegions, allBackgroundRegions );
                     }
-                    disposePolygons( allWantRegions, allDontWantRegions, allBackgroundRegions );
                 }
             }
             return true;
@@ -1567,7 +1575,7 @@ namespace ValbeVio.SVRecognition.SoftMatching {
             }
             for( int i = 0; i < wantRegions.Length; i++ ) {
                 result[i].AddRange( wantRegions[i] );
-                result[i].AddRange( dontWantRegions[i] );
+                if( i < dontWantRegions.Length ) result[i].AddRange( dontWantRegions[i] );
             }
             // Background regions are always grouped under key 0, because their tag is a
             // SoftMatchingRegionType, so they all sit in backgroundRegions[0].
@@ -1599,10 +1607,10 @@ namespace ValbeVio.SVRecognition.SoftMatching {
                 result[tagInt].Add( newRegion );
             }
             // The output array has one entry per distinct tag and is filled by key 0, 1, 2 and so
-            // on. This assumes the tag values used form a run starting at 0.
-            List<SoftMatchingTeachingRegion>[] resultArray = new List<SoftMatchingTeachingRegion>[result.Keys.Count];
+            // on. Tag values that are not used get an empty list.
+            List<SoftMatchingTeachingRegion>[] resultArray = new List<SoftMatchingTeachingRegion>[result.Count == 0 ? 0 : result.Keys.Max() + 1];
             for( int i = 0; i < resultArray.Length; i++ ) {
-                resultArray[i] = result[i];
+                resultArray[i] = result.ContainsKey( i ) ? result[i] : new List<SoftMatchingTeachingRegion>();
             }
             return resultArray;
         }
@@ -2184,8 +2192,8 @@ namespace ValbeVio.SVRecognition.SoftMatching {
                 for( int zIndex = 0; zIndex < numZ; zIndex++ ) {
                     for( int tIndex = 0; tIndex < numT; tIndex++ ) {
                         if( inputImage != null && channelIndex >= 0 ) {
-                            // A new wrapper is made for each plane, but only the last one is
-                            // disposed in the finally block.
+                            // A new wrapper is made for each plane and disposed when the plane
+                            // is done. The finally block frees it on an early exit.
                             wrapperImage = FENDEVOManagedInterface.ConvertToSVRowWiseImage( inputImage, zIndex, tIndex );
                         }
                         else {
@@ -2218,6 +2226,8 @@ namespace ValbeVio.SVRecognition.SoftMatching {
                             }
                             FENDEVOManagedInterface.ConvertFromSVRowWiseImage( newImageWrapper, result, zIndex, tIndex );
                         }
+                        wrapperImage.Dispose();
+                        wrapperImage = null;
                     }
                 }
             }
