@@ -52,6 +52,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
         /// Raised last in OnDeserialized, after setData, so handlers see the rebuilt image and
         /// regions.
         /// </summary>
+        [NonSerialized]
         private System.EventHandler serializeSupplement;
 
         [OptionalField]
