@@ -242,6 +242,8 @@ namespace ValbeVio.SVRecognition.SoftMatching
             clone.name = name;
             clone.parentRecipe = parentRecipe;
             clone.WrappedData = WrappedData;
+            clone.RawMultiChannelSoftmatch = RawMultiChannelSoftmatch;
+            clone.IsTurboModeLearned = IsTurboModeLearned;
             SoftMatchingLearnDataSample sample;
             foreach (var img in learnedImages)
             {

@@ -232,6 +232,8 @@ namespace ValbeVio.SVRecognition.SoftMatching
             clone.name = name;
             clone.parentRecipe = parentRecipe;
             clone.WrappedData = WrappedData;
+            clone.RawMultiChannelSoftmatch = RawMultiChannelSoftmatch;
+            clone.IsTurboModeLearned = IsTurboModeLearned;
             SoftMatchingLearnDataSample sample;
             foreach (var img in learnedImages)
             {
@@ -354,16 +356,22 @@ namespace ValbeVio.SVRecognition.SoftMatching
             base.SetObjectData(info, context);
             serializedLearnSamples = info.GetValue("learnedSamples", typeof(ArrayList)) as ArrayList;
 
-            // Data saved without these two flags lands in the catch, and both flags become false
-            // instead of the field defaults.
+            // Data saved without one of these flags lands in that flag's catch, and the flag gets
+            // its field default.
             try
             {
                 RawMultiChannelSoftmatch = (bool)info.GetValue("RawMultiChannelSoftmatch", typeof(bool));
+            }
+            catch
+            {
+                RawMultiChannelSoftmatch = true;
+            }
+            try
+            {
                 IsTurboModeLearned = (bool)info.GetValue("IsTurboModeLearned", typeof(bool));
             }
             catch
             {
-                RawMultiChannelSoftmatch = false;
                 IsTurboModeLearned = false;
             }
         }
