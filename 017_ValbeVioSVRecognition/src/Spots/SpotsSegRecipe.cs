@@ -189,6 +189,7 @@ namespace ValbeVio.SVRecognition.Spots
 		public void RemoveLearnedImage(IModel learnedImage)
 		{
 			learnedImages.Remove(learnedImage);
+			learnedSamples.Remove(learnedImage);
 		}
 
 		/// <summary>
@@ -319,6 +320,7 @@ namespace ValbeVio.SVRecognition.Spots
 			info.AddValue("learnedSamples", serializedLearnSamples);
 			info.AddValue("saveCorrectedImage", saveCorrectedImage);
 			info.AddValue("invertImage", invertImage);
+			info.AddValue("parameterized", parameterized);
 		}
 
 		/// <summary>
@@ -339,6 +341,15 @@ namespace ValbeVio.SVRecognition.Spots
 			catch
 			{
 				invertImage = false;
+			}
+			// Streams written before parameterized was stored lack the entry, and those load as false.
+			try
+			{
+				parameterized = (bool)info.GetValue("parameterized", typeof(bool));
+			}
+			catch
+			{
+				parameterized = false;
 			}
 		}
 
