@@ -251,8 +251,8 @@ namespace ValbeVio.SVRecognition.TemplateMatching
             // the base property setters.
             base.name = copyingRecipe.Name;
             base.modified = copyingRecipe.Modified;
-            // The teaching image and the matching algorithm are not copied here, so a copy keeps
-            // its default algorithm (BestFit) and a null image.
+            // The teaching image is not copied here, so a copy keeps a null image.
+            this.algorithm = copyingRecipe.algorithm;
             this.floatsUpParams = copyingRecipe.floatsUpParams;
             this.annotation = copyingRecipe.annotation;
             this.applicationName = copyingRecipe.applicationName;
