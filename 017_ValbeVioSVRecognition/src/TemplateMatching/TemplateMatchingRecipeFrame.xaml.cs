@@ -31,6 +31,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
         float tempFloatManip;
         int tempIntManip;
         bool teachNeeded = true;
+        bool closeOnLoad;
         private bool TeachNeeded
         {
             get { return teachNeeded; }
@@ -127,12 +128,13 @@ namespace ValbeVio.SVRecognition.TemplateMatching
             {
                 //Load dataset
                 FieldList fields = LoadUserDataset();
-                // After OnClose the code goes on to fields.Fields[0]. The caller also has to deal
+                // After OnClose nothing more is loaded. The caller also has to deal
                 // with a list that could be empty.
                 if (fields == null)
                 {
                     MainForm.Instance.Show();
                     OnClose();
+                    return;
                 }
                 InitViewer(fields.Fields[0]);
             }
@@ -323,6 +325,9 @@ namespace ValbeVio.SVRecognition.TemplateMatching
         /// </summary>
         private void InitFrame()
         {
+            //No viewer exists when the wizard closes without a field.
+            if (viewer == null)
+                return;
             //Focus on ROI tool onto Gallery UI
             ToolViewModel roiToolViewModel = viewer.ToolBar.GetTool(UIItemID.SelectROITool);
             roiTool = roiToolViewModel.Tool as ValbeVio.RalnoTec.RoiTool;
@@ -383,6 +388,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
             // model.
             System.Drawing.RectangleF rect = e.Drawing.GetBounds(0, 0, viewer.Gallery.ScaleFactor);
             viewModel.SetRectangle(new Rectangle((int)rect.Left, (int)rect.Top, (int)rect.Width, (int)rect.Height));
+            TeachNeeded = true;
         }
        /// <summary>
         /// Adds a ROI overlay on the viewer instance.
@@ -414,7 +420,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
                 this.Cursor = Cursors.Wait;
                 if (teach())
                 {
-                    // Changing a parameter later does not set teachNeeded back to true.
+                    // Changing a parameter later sets teachNeeded back to true.
                     teachNeeded = false;
                 }
             }
@@ -485,6 +491,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
         {
             //Set the algorithm to use 
             viewModel.SetAlg((TemplateMatchingRecipe.algorithms)((ComboBox)sender).SelectedIndex);
+            TeachNeeded = true;
         }
 
         /// <summary>
@@ -496,9 +503,9 @@ namespace ValbeVio.SVRecognition.TemplateMatching
             // The state is saved before teaching and naming, so later changes are not part of what
             // Cancel would restore.
             viewModel.SaveState();
-            // The result of teachIfNeeded is ignored, and the recipe is imported even if teaching
-            // failed.
-            teachIfNeeded();
+            // If teaching fails, the recipe is not imported and the wizard stays open.
+            if (!teachIfNeeded())
+                return;
             // The name number is one more than the current count. With 2 existing procedures, the
             // new one is "Template Matching Procedure 3".
             int templatematchingCount = ObjectManager.Instance.GetObjectCount(viewModel.RecipeModel.GetType());
@@ -514,6 +521,10 @@ namespace ValbeVio.SVRecognition.TemplateMatching
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             ((Window)this.Parent).Closing += new System.ComponentModel.CancelEventHandler(TemplateMatchingRecipeFrame_Closing);
+            if (closeOnLoad)
+            {
+                OnClose();
+            }
         }
         /// <summary>
         /// Changes the in wizard mode static variable in CoreModule and closes the wizard
@@ -524,7 +535,13 @@ namespace ValbeVio.SVRecognition.TemplateMatching
             // The wizard-mode flag is cleared before Close, and the Closing handler clears it
             // again.
             CoreModule.InWizardMode = false;
-            ((Window)this.Parent).Close();
+            Window window = this.Parent as Window;
+            if (window == null)
+            {
+                closeOnLoad = true;
+                return;
+            }
+            window.Close();
         }
         /// <summary>
         /// Rotation Range PreviewMouseUpEvent.
@@ -536,6 +553,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
             //reset the ViewModels values
             viewModel.MinRotation = (int)((ValbeVio.Presentation.Controls.RangeSlider)sender).LowerValue;
             viewModel.MaxRotation = (int)((ValbeVio.Presentation.Controls.RangeSlider)sender).UpperValue;
+            TeachNeeded = true;
             minRotationLabel.Content = viewModel.MinRotation.ToString();
             maxRotationLabel.Content = viewModel.MaxRotation.ToString();
         }
@@ -550,6 +568,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
 
             viewModel.MinScale =(float) ((ValbeVio.Presentation.Controls.RangeSlider)sender).LowerValue;
             viewModel.MaxScale =(float) ((ValbeVio.Presentation.Controls.RangeSlider)sender).UpperValue;
+            TeachNeeded = true;
             minScaleLabel.Content = viewModel.MinScale.ToString();
             maxScaleLabel.Content = viewModel.MaxScale.ToString();
         }
@@ -564,6 +583,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
         {
             //reset the viewmodels values
             viewModel.MinScore = (float)((Slider)sender).Value;
+            TeachNeeded = true;
             minScoreSliderLabel.Content = viewModel.MinScore.ToString();
 
         }
@@ -578,6 +598,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
             // The snap-to-tick setting keeps this value a whole number from 1 to 100, so the cast
             // loses nothing.
             viewModel.MaxNumberOfResults = (int)((System.Windows.Controls.Slider)sender).Value;
+            TeachNeeded = true;
             maxResultsSliderLabel.Content = viewModel.MaxNumberOfResults.ToString();
         }
     }
