@@ -323,6 +323,7 @@ namespace SVCell.SytaLor.Views
                             {
                                 HandleSelectedMaskTabChanged(maskTabStrip, new TabStripTabChangedEventArgs(maskTabStrip.SelectedTab, toTabItem, eEventSource.Mouse));
                             }
+                            ObjectManager.Instance.Update(recipe);
                             break;
                         }
                     }

@@ -312,9 +312,10 @@ namespace ValbeVio.SVRecognition.Views
 
         protected virtual void addFovChannelMap(OriginalFOV fov)
         {
-            if (fov != null)
+            if (fov != null && recipe != null)
+            foreach (RecognitionChannelRecipe chanRecipe in recipe.ChannelRecipes)
             {
-                RecognitionChannelRecipe chanRecipe = Model as RecognitionChannelRecipe;
+                if (chanRecipe == null) continue;
                 // The map is keyed by channel recipe, and each channel recipe holds a table from
                 // field of view to channel field.
                 Hashtable map = (Hashtable)channelFovs[chanRecipe];
@@ -452,6 +453,8 @@ namespace ValbeVio.SVRecognition.Views
                             {
                                 HandleSelectedMaskTabChanged(maskTabStrip, new TabStripTabChangedEventArgs(maskTabStrip.SelectedTab, dropTabItem, eEventSource.Keyboard));
                             }
+                            ObjectManager.Instance.Update(recipe as IModel);
+                            Init();
                             break;
                         }
                     }

@@ -341,6 +341,7 @@ namespace ValbeVio.SVTracking.Views
 								maskTabStrip.SelectedTab = destTabItem;
 							else
 								HandleSelectedMaskTabChanged(maskTabStrip, new TabStripTabChangedEventArgs(maskTabStrip.SelectedTab, destTabItem, eEventSource.Code));
+							ObjectManager.Instance.Update(recipe);
 							break;
 						}
 					}
