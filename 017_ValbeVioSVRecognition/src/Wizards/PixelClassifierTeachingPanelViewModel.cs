@@ -214,6 +214,7 @@ namespace ValbeVio.SVRecognition.Wizards
                     RegionTool.FieldGroup fGroup = new RegionTool.FieldGroup(ac.TeachingImage);
                     freeHandLineTool.Add(fGroup);
                     lineRegionTool.Add(fGroup);
+                    freeHandRegionTool.Add(fGroup);
 
                     // Overlay regions are only rebuilt from the stored sample when the image holds
                     // none, so reopening the panel does not add duplicates. Set index i is the
@@ -244,7 +245,7 @@ namespace ValbeVio.SVRecognition.Wizards
 
                 recipe.AddSample(ac);
 
-                UpdateActiveFovIndex(0);
+                UpdateActiveFovIndex(teachingSets.Count - 1);
                 OnPropertyChanged("EnableControl");
             }
 
@@ -547,12 +548,12 @@ namespace ValbeVio.SVRecognition.Wizards
 
         /// <summary>
         /// Keeps activeTeachingSample pointing at the same sample after a removal at or before it.
-        /// Index 0 never lowers it, so it cannot drop below zero. Only the view-model list is
+        /// An active index of 0 is never lowered, so it cannot drop below zero. Only the view-model list is
         /// changed here, not recipe.Samples.
         /// </summary>
         public void RemoveTeachingIndex(int index)
         {
-            if (index <= activeTeachingSample && index != 0)
+            if (index <= activeTeachingSample && activeTeachingSample != 0)
             {
                 --activeTeachingSample;
             }

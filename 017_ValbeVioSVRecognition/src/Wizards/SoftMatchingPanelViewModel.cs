@@ -150,7 +150,7 @@ namespace ValbeVio.SVRecognition.Wizards
 		/// </summary>
 		public void RemoveTeachingIndex(int index)
 		{
-			if (index <= activeTeachingSample && index != 0)
+			if (index <= activeTeachingSample && activeTeachingSample != 0)
 				activeTeachingSample--;
 
 			// Only the view model list is trimmed here. The recipe sample is left in place.
