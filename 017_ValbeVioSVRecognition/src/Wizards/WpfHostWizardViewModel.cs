@@ -268,7 +268,10 @@ namespace ValbeVio.SVRecognition.Wizards
 
                     case ViewTypes.Single:
                         ObservableCollection<FieldViewModel> temp = new ObservableCollection<FieldViewModel>();
-                        temp.Add(inputFields.First());
+                        if (inputFields.Count > 0)
+                        {
+                            temp.Add(inputFields.First());
+                        }
                         return temp;
                     
                     case ViewTypes.Selected:
@@ -394,9 +397,9 @@ namespace ValbeVio.SVRecognition.Wizards
             else //its an input'ed field, not existing
             {
                 inputFields.Remove(selectedField);
-                // The removed input's combined index would be removedIndex plus the existing
-                // count. This passes one less, floored at zero.
-                RemoveTeachingSampleFromControls(Math.Max(removedIndex + existingFields.Count() - 1, 0));
+                // The removed input's combined index is removedIndex plus the existing
+                // count, floored at zero.
+                RemoveTeachingSampleFromControls(Math.Max(removedIndex + existingFields.Count(), 0));
                 if (inputFields.Count > 0)
                 {
                     SelectedField = inputFields[MathUtil.Clamp(removedIndex, inputFields.Count - 1)];
