@@ -117,10 +117,12 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
                 for (int i = 1; i <= outputResult.numCC; i++)
                 {
-                    // The track labels are read from both masks at the corner of the component's
-                    // bounding box (min X, Y, Z).
-                    int label1 = cellBodyMask1.GetPixel((int)outputResult.CCXMin[i], (int)outputResult.CCYMin[i], (int)outputResult.CCZMin[i], t);
-                    int label2 = cellBodyMask2.GetPixel((int)outputResult.CCXMin[i], (int)outputResult.CCYMin[i], (int)outputResult.CCZMin[i], t);
+                    List<DravoNia.Utility.Point3F> labelPoints = ImagingUtility.GetLabelPoints(labeledContactStack, i, (int)outputResult.CCXMin[i],
+                        (int)outputResult.CCXMax[i], (int)outputResult.CCYMin[i], (int)outputResult.CCYMax[i], (int)outputResult.CCZMin[i], (int)outputResult.CCZMax[i]);
+                    // The track labels are read from both masks at a voxel that belongs to the
+                    // component.
+                    int label1 = cellBodyMask1.GetPixel((int)labelPoints[0].X, (int)labelPoints[0].Y, (int)labelPoints[0].Z, t);
+                    int label2 = cellBodyMask2.GetPixel((int)labelPoints[0].X, (int)labelPoints[0].Y, (int)labelPoints[0].Z, t);
                     // Overlaps whose labels belong to no track in either channel are ignored.
                     if (FirstTrackFeatDictionary.ContainsKey(label1) && SecondTrackFeatDictionary.ContainsKey(label2))
                     {
@@ -132,8 +134,6 @@ namespace ValbeVio.SVTracking.MotilityTracking
                         // The starting extent has width and height fixed at 3; depth is taken from
                         // the component's Z range.
                         FourSpace span = new FourSpace(3, 3, outputResult.CCZMax[i] - outputResult.CCZMin[i], 1);
-                        List<DravoNia.Utility.Point3F> labelPoints = ImagingUtility.GetLabelPoints(labeledContactStack, i, (int)outputResult.CCXMin[i],
-                            (int)outputResult.CCXMax[i], (int)outputResult.CCYMin[i], (int)outputResult.CCYMax[i], (int)outputResult.CCZMin[i], (int)outputResult.CCZMax[i]);
 
                         ContactPoint currentPoint = new ContactPoint(labelPoints);
                         FourCoord location = new FourCoord(currentPoint.Location.X, currentPoint.Location.Y, currentPoint.Location.Z, t);
@@ -206,9 +206,9 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
                             activeFeatures[currContactTuple].Add(feat);
 
-                            // The post-increment means each new feature takes the next number
+                            // The pre-increment means each new feature takes the next number
                             // after the previous one.
-                            feat.Label = label++;
+                            feat.Label = ++label;
 
                             TrackDescriptor firstTrack = DataManager.Instance.GetTrackByLabel(field.ID, feat.TrackID1);
                             TrackDescriptor secondTrack = DataManager.Instance.GetTrackByLabel(field.ID, feat.TrackID2);
