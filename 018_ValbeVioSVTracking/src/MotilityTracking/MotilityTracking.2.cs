@@ -226,6 +226,11 @@ namespace ValbeVio.SVTracking.MotilityTracking
 						}
 					}
 
+					if (resultMasks == null)
+					{
+						return false;
+					}
+
 					// Frames the tracker never wrote, such as those skipped by tFreq or left after
 					// an early break, are filled from the input mask so the stored sequence has no
 					// empty blocks.
@@ -263,7 +268,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 			// post-processing set hasError.
 			ImagingUtility.SetChannelMaskTagObject(field, channelIndex, maskIndex, "ColorByLUT", bool.TrueString);
 
-			return true;
+			return !hasError;
 		}
 
 		private static void SetupPreviousMotilityData(int channelIndex, int maskIndex, MotilityTrackingDataWrapper trackingData, Dictionary<int, Feature> tracksToFeatures, Field field, int tStart, int tStop)
@@ -589,11 +594,13 @@ namespace ValbeVio.SVTracking.MotilityTracking
 					finally
 					{
 						// The finally block flushes the seed masks still held in the pipeline: the
-						// one two steps back, the one a step back, and the current one at tStop.
-						// The range guards skip slots that never held a frame.
-						if (tStop - 2 * tFreq >= tStart)
+						// one two steps back, the one a step back, and the current one at the last
+						// sampled frame. The range guards skip slots that never held a frame.
+						int tLast = tStart + (tStop - tStart) / tFreq * tFreq;
+
+						if (tLast - 2 * tFreq >= tStart)
 						{
-							int sequenceIndexOut = tStop - 2 * tFreq;
+							int sequenceIndexOut = tLast - 2 * tFreq;
 
 							nextSeedMask.ConvertFromSVImage(seedMaskSequence, sequenceIndex, sequenceIndexOut);
 						}
@@ -608,9 +615,9 @@ namespace ValbeVio.SVTracking.MotilityTracking
 							trackingMask.Dispose();
 						}
 
-						if (tStop - tFreq >= tStart)
+						if (tLast - tFreq >= tStart)
 						{
-							int sequenceIndexOut = tStop - tFreq;
+							int sequenceIndexOut = tLast - tFreq;
 
 							f0.ConvertFromSVImage(seedMaskSequence, sequenceIndex, sequenceIndexOut);
 						}
@@ -625,7 +632,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 							f1.Dispose();
 						}
 
-						int sO = tStop;
+						int sO = tLast;
 						seedMask.ConvertFromSVImage(seedMaskSequence, sequenceIndex, sO);
 
 						if (seedMask != null)
@@ -712,6 +719,8 @@ namespace ValbeVio.SVTracking.MotilityTracking
 							catch (Exception dataE)
 							{
 								Msg.Debug(dataE);
+
+								return false;
 							}
 						}
 

@@ -723,9 +723,8 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                     flag6 = MotilityTracking.processTrackedObjects(field, channelIndex, maskIndex, motilityTrackingDataWrapper.Trajectories, recipe, tStart, tStop, tFreq, controller);
                                 }
 
-                                // A false result from object processing is reported to the caller.
-                                // An exception thrown there is only logged, and the method still
-                                // returns true.
+                                // A false result from object processing, or an exception thrown
+                                // there, is reported to the caller.
                                 if (!flag6)
                                 {
                                     result = false;
@@ -735,6 +734,8 @@ namespace ValbeVio.SVTracking.MotilityTracking
                             catch (Exception ex3)
                             {
                                 MotilityTracking.Msg.Debug(ex3, new object[0]);
+                                result = false;
+                                return result;
                             }
                         }
                     }
@@ -746,7 +747,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                 displaySettings.IsOverlayShowing = true;
                 maskSequence.DisplaySettings = displaySettings;
                 maskSequence.IsColorByLabel = true;
-                result = true;
+                result = !flag;
             }
 
             return result;

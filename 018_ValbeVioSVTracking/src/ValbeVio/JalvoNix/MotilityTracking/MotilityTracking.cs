@@ -192,9 +192,10 @@ namespace ValbeVio.SVTracking.MotilityTracking
                         //
                         //  Put final seed mask back into the sequence
                         //
-                        if (tStop - 2 * tFreq >= tStart)
+                        int tLast = tStart + (tStop - tStart) / tFreq * tFreq;
+                        if (tLast - 2 * tFreq >= tStart)
                         {
-                            int prevPrevTF = tStop - 2 * tFreq;
+                            int prevPrevTF = tLast - 2 * tFreq;
 
                             FENDEVOManagedInterface.ConvertFromSVImage(prevSeedMask2, seedMaskSequence, contour, prevPrevTF);
                         }
@@ -206,9 +207,9 @@ namespace ValbeVio.SVTracking.MotilityTracking
                             prevConfidenceImage2.Dispose();
 
 
-                        if (tStop - tFreq >= tStart)
+                        if (tLast - tFreq >= tStart)
                         {
-                            int prevTF = tStop - tFreq;
+                            int prevTF = tLast - tFreq;
 
                             FENDEVOManagedInterface.ConvertFromSVImage(prevSeedMask, seedMaskSequence, contour, prevTF);
                         }
@@ -220,7 +221,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                             prevConfidenceImage.Dispose();
 
                         //  Put last seed mask into the sequence
-                        FENDEVOManagedInterface.ConvertFromSVImage(nextSeedMask, seedMaskSequence, contour, tStop);
+                        FENDEVOManagedInterface.ConvertFromSVImage(nextSeedMask, seedMaskSequence, contour, tLast);
                         if (nextSeedMask != null)
                             nextSeedMask.Dispose();
                         if (currSeedCandidateMask != null)
@@ -313,9 +314,10 @@ namespace ValbeVio.SVTracking.MotilityTracking
                         }
                         catch (Exception e)
                         {
-                            // An exception here is only logged. The method goes on to tag the mask
-                            // and returns true.
+                            // An exception here fails the run like a false result.
                             Msg.Debug(e);
+
+                            return false;
                         }
                     }
                     job.Advance();
