@@ -279,7 +279,7 @@ namespace ValbeVio.SVTracking.MotilityTracking {
 								trajPoint.Measurements.Keys.CopyTo(allexpValNames, 0);
 								expValMat = new double[numTrajPoints, numMeasurements];
 							}
-							for (int expindex = 0; expindex < trajPoint.Measurements.Keys.Count; ++expindex) {
+							for (int expindex = 0; expindex < allexpValNames.Length; ++expindex) {
 								if (trajPoint.Measurements.ContainsKey(allexpValNames[expindex])) {
 									expValMat[trajPointIndex, expindex] = trajPoint.Measurements[allexpValNames[expindex]];
 								}
