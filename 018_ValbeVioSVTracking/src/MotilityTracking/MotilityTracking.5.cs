@@ -214,6 +214,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
             int channelIndex = recipe.ChannelIndex;
             int maskIndex = recipe.MaskIndex;
 
+            bool allFieldsTracked = true;
             using (IJob tempJob = controller.StartNestedJob(fields.Length))
             {
                 // Go through all the fields.
@@ -258,11 +259,12 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
                     Range currentTrange = new Range(tStart, tStop, tFreq, true);
                     // Fields with too few frames in range stop processing of all later fields,
-                    // because break leaves the loop, yet the method can still return true.
+                    // because break leaves the loop, and the method then returns false.
                     if (currentTrange.Count < SVTracking.MIN_NUM_TRACK_FRAMES)
                     {
                         MainForm.Error(String.Format("This selected procedure requires at least {0} frames.",
                             SVTracking.MIN_NUM_TRACK_FRAMES));
+                        allFieldsTracked = false;
                         break;
                     }
 
@@ -271,6 +273,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                     if (!TrackFramesPlugin(field, channelIndex, maskIndex, image, mask, recipe, tStart, tStop, tFreq, controller))
                     {
                         MainForm.Error("Failed to perform tracking on FOV {0} channel {1}.", field.Name, channelIndex);
+                        allFieldsTracked = false;
                         break;
                     }
                     MainForm.Debug("Finished performing plug-in tracking");
@@ -293,7 +296,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                 ViewManager.Instance.GetTopView(field);
             }
 
-            return true;
+            return allFieldsTracked;
         }
 
         /// <summary>
@@ -464,9 +467,11 @@ namespace ValbeVio.SVTracking.MotilityTracking
                     }
                     catch (Exception ex)
                     {
-                        // Exceptions while building objects are only logged at debug level, and
-                        // the method still goes on to report success.
+                        // Exceptions while building objects are reported and the method
+                        // returns false.
                         Msg.Debug(ex);
+                        MainForm.Error("Exception encountered while processing tracked objects: {0}", ex.Message);
+                        return false;
                     }
                 }
             }
@@ -847,7 +852,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
             // An out-of-range index returns the all-NaN row instead of throwing, so one bad point
             // does not stop the whole series from being written.
-            if (traj == null || index < 0 || index >= traj.FrameCount)
+            if (traj == null || index < 0 || index >= traj.StartIndex + traj.FrameCount)
             {
                 return ret;
             }
@@ -945,9 +950,9 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
         private static double GetDirectionChangeAngle(MotilityTrajectory traj, int i, FourRes baseRes)
         {
-            // The end point has no successor and index 0 has no predecessor, so both are given an
-            // angle of 0 to keep traj[i + 1] and traj[i - 1] inside the trajectory.
-            if (i == traj.EndIndex || i == 0)
+            // The end point has no successor and the start point and index 0 have no predecessor,
+            // so all are given an angle of 0 to keep traj[i + 1] and traj[i - 1] inside the trajectory.
+            if (i == traj.EndIndex || i == traj.StartIndex || i == 0)
             {
                 return 0;
             }
