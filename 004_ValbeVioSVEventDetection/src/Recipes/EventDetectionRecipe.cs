@@ -86,21 +86,10 @@ namespace ValbeVio.SVEventDetection.Recipes
             }
             set
             {
-                // Clamped to -1..highest key; -1 means none, and ActiveChannelRecipe then returns
-                // null. The value is then used as a dictionary key.
-                activeChannelRecipeIndex = Math.Max(Math.Min(value, MaxChannelKey()), -1);
+                // A channel ID without a recipe becomes -1; -1 means none, and ActiveChannelRecipe
+                // then returns null. The value is then used as a dictionary key.
+                activeChannelRecipeIndex = channelRecipes.ContainsKey(value) ? value : -1;
             }
-        }
-
-        private int MaxChannelKey()
-        {
-            int max = -1;
-            foreach (int key in channelRecipes.Keys)
-            {
-                if (key > max)
-                    max = key;
-            }
-            return max;
         }
 
         public EventDetectionChannelRecipe ActiveChannelRecipe

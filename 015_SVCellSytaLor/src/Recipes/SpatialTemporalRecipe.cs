@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.Serialization;
 using DravoNia;
 using DravoNia.Imaging;
@@ -77,8 +76,8 @@ namespace SVCell.SytaLor.Recipes
 		public int ActiveChannelRecipeIndex
 		{
 			get { return activeChannelRecipeIndex; }
-			// Held between -1 and the highest key; with no channel recipes it becomes -1.
-			set { activeChannelRecipeIndex = Math.Max(Math.Min(value, channelRecipes.Keys.DefaultIfEmpty(-1).Max()), -1); }
+			// Holds a channel ID that has a recipe; any other value, or no channel recipes, gives -1.
+			set { activeChannelRecipeIndex = channelRecipes.ContainsKey(value) ? value : -1; }
 		}
 		#endregion
 		

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.Serialization;
 
 using DravoNia.Modeling;
@@ -148,9 +147,9 @@ namespace ValbeVio.SVTracking.Recipes
             get { return activeChannelRecipeIndex; }
             set 
             {
-                // Clamped to the range -1 to the highest key. For example, with channels at keys
-                // 0 and 2 a value of 7 becomes 2, and with 0 channels any value becomes -1.
-                activeChannelRecipeIndex = Math.Max(Math.Min(value, channelRecipes.Keys.DefaultIfEmpty(-1).Max()),-1);
+                // Holds a channel ID that has a recipe. For example, with channels at keys 0 and 2
+                // a value of 7 becomes -1, and with 0 channels any value becomes -1.
+                activeChannelRecipeIndex = channelRecipes.ContainsKey(value) ? value : -1;
             }
         }
 
