@@ -8,7 +8,9 @@ using DravoNia.Modeling;
 using DravoNia.Utility;
 using ValbeVio.SVRecognition;
 using ValbeVio.SVRecognition.DataModels;
+using ValbeVio.SVRecognition.Recipes;
 using ValbeVio.SVRecognition.SoftMatching;
+using ValbeVio.SVRecognition.Spots;
 using ValbeVio.SVRecognition.TemplateMatching;
 using Xunit;
 using Image = DravoNia.Imaging.Image;
@@ -51,5 +53,25 @@ namespace ValbeVio.Tests.SVRecognition
             var ex = Assert.Throws<Exception>(() => new MultiTypeSoftMatchingSegRecipe().SetObjectData(info, new StreamingContext()));
             Assert.Equal("Unknown parameter serialized.", ex.Message);
         }
+
+        [Fact]
+        public void WizardRecipePaddingFindsTheWizardChannelByItsKey()
+        {
+            // a wizard recipe whose wizard channel was never chosen (-2) and one whose only channel has key 1
+            var unset = new RecognitionRecipe { WizardCreatedRecipe = true };
+            unset.AddChannelRecipe(new RecognitionChannelRecipe(), 0);
+            unset[0].AddSubRecipe(new RecognitionChannelSubRecipe(), true);
+            unset.FixDerp();
+            Assert.Single(unset[0].SubRecipes);
+
+            var keyed = new RecognitionRecipe { WizardCreatedRecipe = true, WizardChannelIndex = 1, WizardMaskIndex = 2 };
+            keyed.AddChannelRecipe(new RecognitionChannelRecipe(), 1);
+            var sub = new RecognitionChannelSubRecipe();
+            keyed[1].AddSubRecipe(sub, true);
+            keyed.FixDerp();
+            Assert.Equal(3, keyed[1].SubRecipes.Length);
+            Assert.Same(sub, keyed[1].SubRecipes[2]);
+        }
+
     }
 }
