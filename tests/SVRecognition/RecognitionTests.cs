@@ -73,5 +73,20 @@ namespace ValbeVio.Tests.SVRecognition
             Assert.Same(sub, keyed[1].SubRecipes[2]);
         }
 
+        [Fact]
+        public void SpotsRecipeSaveKeepsParameterizedAndDropsRemovedImages()
+        {
+            var recipe = new SpotsSegRecipe { Parameterized = true };
+            SoftMatchingLearnDataSample sample = recipe.AddLearnedImage(Plane(null, 2, new byte[4]), new System.Collections.ArrayList(),
+                new System.Collections.ArrayList(), new System.Collections.ArrayList());
+            recipe.RemoveLearnedImage(sample.LearnedImage);
+            Assert.Null(recipe.GetLearnedSampleData(sample.LearnedImage));
+
+            var info = new SerializationInfo(typeof(SpotsSegRecipe), new FormatterConverter());
+            recipe.GetObjectData(info, new StreamingContext());
+            Assert.Empty((System.Collections.ArrayList)info.GetValue("learnedSamples", typeof(System.Collections.ArrayList)));
+            Assert.True(new SpotsSegRecipe(info, new StreamingContext()).Parameterized);
+        }
+
     }
 }
