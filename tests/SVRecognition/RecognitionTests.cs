@@ -88,5 +88,12 @@ namespace ValbeVio.Tests.SVRecognition
             Assert.True(new SpotsSegRecipe(info, new StreamingContext()).Parameterized);
         }
 
+        [Fact]
+        public void TemplateMatchingCopyKeepsTheAlgorithm()
+        {
+            var recipe = new TemplateMatchingRecipe();
+            recipe.SetAlg(TemplateMatchingRecipe.algorithms.NoScale);
+            Assert.Equal(TemplateMatchingRecipe.algorithms.NoScale, ((TemplateMatchingRecipe)recipe.Clone()).GetAlg());
+        }
     }
 }
