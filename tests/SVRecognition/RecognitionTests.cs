@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.Serialization;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Processors;
 using DravoNia.Modeling;
+using DravoNia.Recipe;
 using DravoNia.Utility;
 using ValbeVio.SVRecognition;
 using ValbeVio.SVRecognition.DataModels;
+using ValbeVio.SVRecognition.PixelClassifier;
+using ValbeVio.SVRecognition.PreProcessing;
 using ValbeVio.SVRecognition.Recipes;
 using ValbeVio.SVRecognition.SoftMatching;
 using ValbeVio.SVRecognition.Spots;
@@ -94,6 +98,47 @@ namespace ValbeVio.Tests.SVRecognition
             var recipe = new TemplateMatchingRecipe();
             recipe.SetAlg(TemplateMatchingRecipe.algorithms.NoScale);
             Assert.Equal(TemplateMatchingRecipe.algorithms.NoScale, ((TemplateMatchingRecipe)recipe.Clone()).GetAlg());
+        }
+
+        [Fact]
+        public void RecipeCopyKeepsClassifierModeAndDropsStaleTraining()
+        {
+            var grey = new PixelClassifierRecipe { IsColor = false, OutputProbabilityImages = true };
+            var copy = (PixelClassifierRecipe)grey.Clone();
+            Assert.False(copy.IsColor);
+            Assert.True(copy.OutputProbabilityImages);
+
+            // reverting a trained recipe to an untrained one leaves it untrained
+            var trained = new PixelClassifierRecipe { LearnedData = new PixelClassifierLearnedData() };
+            trained.CopyFrom(new PixelClassifierRecipe());
+            Assert.False(trained.IsTrained);
+            var segmentation = new SegmentationRecipe { LearnedData = new SoftMatchingLearnedData(1) };
+            segmentation.CopyFrom(new SegmentationRecipe());
+            Assert.False(segmentation.IsSoftMatchingTrained);
+        }
+
+        [Fact]
+        public void ChannelRecipeCloneWithParentLinksOnlyTheCopy()
+        {
+            var oldParent = new RecognitionRecipe();
+            var newParent = new RecognitionRecipe();
+            var channel = new RecognitionChannelRecipe { ParentRecipe = oldParent };
+            var sub = new RecognitionChannelSubRecipe();
+            channel.AddSubRecipe(sub, true);
+
+            var copy = (RecognitionChannelRecipe)channel.CloneWithParent(newParent);
+            Assert.Same(newParent, copy.ParentRecipe);
+            Assert.Same(copy, copy.SubRecipes[0].ParentRecipe);
+            Assert.Same(oldParent, channel.ParentRecipe);
+            Assert.Same(channel, sub.ParentRecipe);
+        }
+
+        [Fact]
+        public void SubRecipeIsActiveWhenALaterPreProcessingStepIsActive()
+        {
+            var sub = new RecognitionChannelSubRecipe { ApplyThresholding = false };
+            sub.PreProcessingRecipes = new List<ISubRecipe> { new PreProcessingRecipe(), new PreProcessingRecipe { DoBackgroundCorrection = true } };
+            Assert.True(sub.IsActive);
         }
     }
 }
