@@ -50,6 +50,21 @@ namespace ValbeVio.Tests.Storage
         }
 
         [Fact]
+        public void DeletingAShiftedBlockRemovesThatBlockAndKeepsTheOthers()
+        {
+            using (var rm = new SQLiteResourceManager(path))
+            {
+                Guid id = rm.CreateHandle(3).ID;
+                rm.Write(id, 0, "a");
+                rm.Write(id, 1, "b");
+                rm.Shift(id, 0, 2, 1);
+
+                rm.Delete(id, 1);
+                Assert.Equal(new object[] { null, null, "b" }, rm.Read(id, 0, 3));
+            }
+        }
+
+        [Fact]
         public void MissingHandleAndShortReadGiveNulls()
         {
             using (var rm = new SQLiteResourceManager(path))
