@@ -64,6 +64,22 @@ namespace ValbeVio.Tests.RTree
         }
 
         [Fact]
+        public void CrispLikelihoodMarksThePathToTheSamplesLeaf()
+        {
+            RTree tree = Build();
+            Assert.True(tree.ComputeLikelihood(4));
+            Assert.Equal(1.0, tree[0].Probability);
+            int leaves = 0;
+            for (int i = 0; i < tree.NumNodesInTree; i++)
+                if (tree[i].IsTerminalNode && tree[i].Probability == 1.0)
+                {
+                    leaves++;
+                    Assert.Equal(Labels[4], tree[i].NodeLabel);
+                }
+            Assert.Equal(1, leaves);
+        }
+
+        [Fact]
         public void SerializedTreeDeserializesAndClassifiesTheSame()
         {
             RTree tree = Build();
