@@ -16,5 +16,16 @@ namespace ValbeVio.Tests.SVAnalysis
             Assert.True(between.CriteriaMet(2) && between.CriteriaMet(5));
             Assert.False(between.CriteriaMet(1) || between.CriteriaMet(6));
         }
+
+        [Fact]
+        public void ACloneKeepsTheRuleTimeFrameAndTheRecipeTrackSettings()
+        {
+            var recipe = new GatingRecipe { Measurements = new[] { "Speed" }, DeleteTrackOnRuleFail = true, SaveCropTrackDuringApply = true, DeleteAllObjects = true };
+            recipe.GatingRules.Add(new GatingRule { MeasureName = "Speed", Criteria = GatingFilterCriteria.IsGreaterThan, LowerValue = 2, timeFrame = 3 });
+
+            var copy = (GatingRecipe)recipe.Clone();
+            Assert.Equal(3, copy.GatingRules[0].timeFrame);
+            Assert.True(copy.DeleteTrackOnRuleFail && copy.SaveCropTrackDuringApply && copy.DeleteAllObjects);
+        }
     }
 }
