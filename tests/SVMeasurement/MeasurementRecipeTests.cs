@@ -7,6 +7,7 @@ using System.Resources;
 using DravoNia.Imaging;
 using ValbeVio.SVMeasurement.Configuration;
 using ValbeVio.SVMeasurement.Recipes;
+using ValbeVio.SVMeasurement.WizardRecipes;
 using Xunit;
 
 namespace ValbeVio.Tests.SVMeasurement
@@ -81,6 +82,33 @@ namespace ValbeVio.Tests.SVMeasurement
             Assert.Contains("Gaussian Mean X", template.GetSelectedFullNames("Track Point Measurements", "GAUSSIAN FITTING"));
             Assert.Contains("Avg Match Score", template.GetSelectedFullNames("Trajectory Measurements", "CONFIDENCE"));
             Assert.Contains("X", template.GetSelectedFullNames("Track Point Measurements", "DEFAULT"));
+        }
+
+        // A wizard soft tracking procedure has no object config; it exports its name without one.
+        [Fact]
+        public void SoftTrackingProcedureExportsWithoutObjectConfig()
+        {
+            var recipe = new WizardMeasurementRecipe { Name = "Soft" };
+            recipe.ChangeRecipeType(MeasurementRecipeType.SoftTrackingTrajectory);
+
+            Assert.StartsWith("Soft", recipe.ToExportString());
+        }
+
+        // A config set up from another (as MeasConfigUtil does) owns the copied advanced measurements, so
+        // removing one through its parent (as the advanced measurement panel does) removes it from that config.
+        [Fact]
+        public void ReconfiguredConfigOwnsTheCopiedAdvancedMeasurements()
+        {
+            var source = new WizardMeasurementConfig();
+            source.DerivedMeasurements.Add(new WizardDerivedMeasurement { Name = "Adv. Measurement 1", Parent = source });
+            var config = new WizardMeasurementConfig();
+
+            config.Reconfigure(source);
+            WizardDerivedMeasurement copied = config.DerivedMeasurements.Single();
+            copied.Parent.RemoveDerivedMeasurement(copied);
+
+            Assert.Empty(config.DerivedMeasurements);
+            Assert.Single(source.DerivedMeasurements);
         }
     }
 }
