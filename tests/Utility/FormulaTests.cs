@@ -22,5 +22,13 @@ namespace ValbeVio.Tests.Utility
 			Assert.Equal("", result);
 			Assert.False(FormulaUtil.IsValidExpression("(a+"));
 		}
+
+		[Fact]
+		public void VariablesThatReferToEachOtherAreRejected()
+		{
+			var vars = new Hashtable { { "a", "[b]+1" }, { "b", "[a]*2" } };
+			Assert.False(FormulaUtil.TryParseAndCompute("[a]-1", out string result, vars));
+			Assert.Equal("", result);
+		}
 	}
 }
