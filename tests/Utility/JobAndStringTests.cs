@@ -55,5 +55,18 @@ namespace ValbeVio.Tests.Utility
 			Assert.Equal(4, sd.LongestCommonSubsequence("ABCBDAB", "BDCABA"));
 			Assert.Equal("channel", "chanel".FindNearest(new[] { "mask", "channel", "field" }));
 		}
+
+		[Fact]
+		public void ArraySlicesAndInsertsKeepEveryElement()
+		{
+			var five = new[] { 0, 1, 2, 3, 4 };
+			Assert.Equal(new[] { 0, 2, 4 }, ArrayUtil.Slice(five, null, null, 2));
+			Assert.Equal(new[] { 4, 2, 0 }, ArrayUtil.Slice(five, null, null, -2));
+			Assert.Equal(new[] { 7 }, ArrayUtil.Insert(new int[0], 0, 7));
+
+			var rows = new int[10, 1];
+			for (int i = 0; i < 10; i++) rows[i, 0] = i;
+			Assert.Equal(new[] { 0, 3, 6, 9 }, ArrayUtil.CopyCol(rows, 0, 0, 3, -1));
+		}
 	}
 }
