@@ -63,6 +63,19 @@ namespace ValbeVio.Tests.Utility
 		}
 
 		[Fact]
+		public void ToneMapRisesFromTheEndOfAFlatFirstSegment()
+		{
+			var map = new[] { 0, 0, 100, 0, 200, 200 };
+			byte[] lut = ImageUtil.GetLut(map, 255, false);
+			ushort[] lut16 = ImageUtil.GetLut16(map, 255, false);
+			Assert.Equal(0, lut[100]);
+			Assert.Equal(100, lut[150]);
+			Assert.Equal(200, lut[200]);
+			Assert.Equal(0, lut16[100]);
+			Assert.Equal(100, lut16[150]);
+		}
+
+		[Fact]
 		public void UnknownColorFileGivesNoScale()
 		{
 			string path = Path.Combine(dir, "empty.lut");
