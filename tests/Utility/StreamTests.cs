@@ -95,6 +95,19 @@ namespace ValbeVio.Tests.Utility
 		}
 
 		[Fact]
+		public void RangeArrayWithEmptyAndInfiniteRoundTrips()
+		{
+			var ms = new MemoryStream();
+			var w = new BinaryWriter(ms);
+			Range.Serialize(w, new[] { Range.Empty, new Range(2, 8, 3), Range.Infinite });
+			ms.Position = 0;
+			Range[] back = Range.Deserialize(new BinaryReader(ms));
+			Assert.Same(Range.Empty, back[0]);
+			Assert.Equal(new Range(2, 8, 3), back[1]);
+			Assert.Same(Range.Infinite, back[2]);
+		}
+
+		[Fact]
 		public void TryReadRewindsWhenTheRecordIsInvalid()
 		{
 			var ms = new MemoryStream();
