@@ -47,6 +47,20 @@ namespace ValbeVio.Tests.Utility
 		}
 
 		[Fact]
+		public void PropsTextKeepsEveryPairThroughFormatAndParse()
+		{
+			var d = new System.Collections.SortedList { { "a", new System.Collections.Hashtable() }, { "b", "1" } };
+			var back = StringUtil.ParsePropsTable(StringUtil.FormatProps(d));
+			Assert.Empty((System.Collections.Hashtable)back["a"]);
+			Assert.Equal("1", back["b"]);
+			Assert.Equal("xyz", StringUtil.ParsePropsTable("ab=xyz")["ab"]);
+
+			var skipped = new System.Collections.SortedList { { "a", null }, { "b", "1" } };
+			using (new StringUtil.FormatSkipValues(new object[] { null }))
+				Assert.Equal("b=1", StringUtil.FormatProps(skipped));
+		}
+
+		[Fact]
 		public void StringDistancesMeasureEditsAndCommonParts()
 		{
 			var sd = new StringDistance();
