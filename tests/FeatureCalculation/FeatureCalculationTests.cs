@@ -15,11 +15,20 @@ namespace ValbeVio.Tests.FeatureCalculation
         }
 
         [Fact]
-        public void ErodeTakesTheWindowMinimumAndCloseRemovesANarrowPeak()
+        public void AverageFilterWithAnEvenKernelAveragesTheOddWindowAroundEachSample()
+        {
+            float[] avg = SV1DImageProcessor.AverageFilter1D(new float[] { 3, 6, 9, 12, 15 }, 2);
+            Assert.Equal(new float[] { 4.5f, 6, 9, 12, 13.5f }, avg);
+        }
+
+        [Fact]
+        public void ErodeTakesTheWindowMinimumOpenRemovesANarrowPeakAndCloseFillsADip()
         {
             Assert.Equal(new float[] { 0, 0, 0, 0, 0, 0, 5, 0, 0, 0 }, SV1DImageProcessor.Morph_Erode1D(Profile, 3));
             // erosion then dilation: the one-sample peak goes, the three-sample plateau stays
-            Assert.Equal(new float[] { 0, 0, 0, 0, 0, 5, 5, 5, 0, 0 }, SV1DImageProcessor.Morph_Close1D(Profile, 3));
+            Assert.Equal(new float[] { 0, 0, 0, 0, 0, 5, 5, 5, 0, 0 }, SV1DImageProcessor.Morph_Open1D(Profile, 3));
+            // dilation then erosion: the two-sample dip between the peak and the plateau is filled
+            Assert.Equal(new float[] { 0, 0, 9, 5, 5, 5, 5, 5, 0, 0 }, SV1DImageProcessor.Morph_Close1D(Profile, 3));
         }
 
         [Fact]
