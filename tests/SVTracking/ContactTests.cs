@@ -33,5 +33,21 @@ namespace ValbeVio.Tests.SVTracking
 
             Assert.Equal(new[] { 1.0, 5.0 }, contacts.Select(f => Math.Floor(f.Points[0].Location.X)).OrderBy(x => x));
         }
+
+        [Fact]
+        public void AnLShapedOverlapWhoseBoxCornerIsBackgroundIsStillAContact()
+        {
+            var field = new Field { ID = Guid.NewGuid() };
+            for (int c = 0; c < 3; c++) field.AddChannel(new Image(field, 8, 2, 1, 1, 8) { ID = Guid.NewGuid() });
+            // The first cell is an L: x 3 on row 0 and x 1-3 on row 1, so its box corner (1, 0) is background.
+            Image first = LabelledMask(field, 0, x => 0, 3);
+            first.SetPixels(0, 0, Enumerable.Range(0, 16).Select(i => (byte)(i == 3 || (i >= 9 && i <= 11) ? 1 : 0)).ToArray());
+            LabelledMask(field, 1, x => (byte)(x <= 4 ? 1 : 0), 2);
+            LabelledMask(field, 2, x => 0);
+
+            List<ContactFeature> contacts = ContactUtil.createContactChannelFeatures(field, 0, 1, 0, 0, 0, 1, 0, 0);
+
+            Assert.Single(contacts);
+        }
     }
 }
