@@ -61,6 +61,18 @@ namespace ValbeVio.Tests.Modeling
         }
 
         [Fact]
+        public void APinReadBackFromAStreamStillKnowsItsType()
+        {
+            var stream = new System.IO.MemoryStream();
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            formatter.Serialize(stream, new DoubleOperator().GetInput(0));
+            stream.Position = 0;
+            var pin = (OperatorPin)formatter.Deserialize(stream);
+            Assert.Equal(typeof(int), pin.Type);
+            Assert.Equal("Int32", pin.TypeName);
+        }
+
+        [Fact]
         public void ResourceBlocksAreWrittenAndReadBack()
         {
             using (var rm = new TransientResourceManager())
