@@ -1,14 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.Serialization;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Processors;
 using DravoNia.Modeling;
+using DravoNia.Recipe;
 using DravoNia.Utility;
 using ValbeVio.SVRecognition;
 using ValbeVio.SVRecognition.DataModels;
+using ValbeVio.SVRecognition.PixelClassifier;
+using ValbeVio.SVRecognition.PreProcessing;
+using ValbeVio.SVRecognition.Recipes;
 using ValbeVio.SVRecognition.SoftMatching;
+using ValbeVio.SVRecognition.Spots;
 using ValbeVio.SVRecognition.TemplateMatching;
 using Xunit;
 using Image = DravoNia.Imaging.Image;
@@ -50,6 +56,89 @@ namespace ValbeVio.Tests.SVRecognition
             info.AddValue("somethingElse", 3);
             var ex = Assert.Throws<Exception>(() => new MultiTypeSoftMatchingSegRecipe().SetObjectData(info, new StreamingContext()));
             Assert.Equal("Unknown parameter serialized.", ex.Message);
+        }
+
+        [Fact]
+        public void WizardRecipePaddingFindsTheWizardChannelByItsKey()
+        {
+            // a wizard recipe whose wizard channel was never chosen (-2) and one whose only channel has key 1
+            var unset = new RecognitionRecipe { WizardCreatedRecipe = true };
+            unset.AddChannelRecipe(new RecognitionChannelRecipe(), 0);
+            unset[0].AddSubRecipe(new RecognitionChannelSubRecipe(), true);
+            unset.FixDerp();
+            Assert.Single(unset[0].SubRecipes);
+
+            var keyed = new RecognitionRecipe { WizardCreatedRecipe = true, WizardChannelIndex = 1, WizardMaskIndex = 2 };
+            keyed.AddChannelRecipe(new RecognitionChannelRecipe(), 1);
+            var sub = new RecognitionChannelSubRecipe();
+            keyed[1].AddSubRecipe(sub, true);
+            keyed.FixDerp();
+            Assert.Equal(3, keyed[1].SubRecipes.Length);
+            Assert.Same(sub, keyed[1].SubRecipes[2]);
+        }
+
+        [Fact]
+        public void SpotsRecipeSaveKeepsParameterizedAndDropsRemovedImages()
+        {
+            var recipe = new SpotsSegRecipe { Parameterized = true };
+            SoftMatchingLearnDataSample sample = recipe.AddLearnedImage(Plane(null, 2, new byte[4]), new System.Collections.ArrayList(),
+                new System.Collections.ArrayList(), new System.Collections.ArrayList());
+            recipe.RemoveLearnedImage(sample.LearnedImage);
+            Assert.Null(recipe.GetLearnedSampleData(sample.LearnedImage));
+
+            var info = new SerializationInfo(typeof(SpotsSegRecipe), new FormatterConverter());
+            recipe.GetObjectData(info, new StreamingContext());
+            Assert.Empty((System.Collections.ArrayList)info.GetValue("learnedSamples", typeof(System.Collections.ArrayList)));
+            Assert.True(new SpotsSegRecipe(info, new StreamingContext()).Parameterized);
+        }
+
+        [Fact]
+        public void TemplateMatchingCopyKeepsTheAlgorithm()
+        {
+            var recipe = new TemplateMatchingRecipe();
+            recipe.SetAlg(TemplateMatchingRecipe.algorithms.NoScale);
+            Assert.Equal(TemplateMatchingRecipe.algorithms.NoScale, ((TemplateMatchingRecipe)recipe.Clone()).GetAlg());
+        }
+
+        [Fact]
+        public void RecipeCopyKeepsClassifierModeAndDropsStaleTraining()
+        {
+            var grey = new PixelClassifierRecipe { IsColor = false, OutputProbabilityImages = true };
+            var copy = (PixelClassifierRecipe)grey.Clone();
+            Assert.False(copy.IsColor);
+            Assert.True(copy.OutputProbabilityImages);
+
+            // reverting a trained recipe to an untrained one leaves it untrained
+            var trained = new PixelClassifierRecipe { LearnedData = new PixelClassifierLearnedData() };
+            trained.CopyFrom(new PixelClassifierRecipe());
+            Assert.False(trained.IsTrained);
+            var segmentation = new SegmentationRecipe { LearnedData = new SoftMatchingLearnedData(1) };
+            segmentation.CopyFrom(new SegmentationRecipe());
+            Assert.False(segmentation.IsSoftMatchingTrained);
+        }
+
+        [Fact]
+        public void ChannelRecipeCloneWithParentLinksOnlyTheCopy()
+        {
+            var oldParent = new RecognitionRecipe();
+            var newParent = new RecognitionRecipe();
+            var channel = new RecognitionChannelRecipe { ParentRecipe = oldParent };
+            var sub = new RecognitionChannelSubRecipe();
+            channel.AddSubRecipe(sub, true);
+
+            var copy = (RecognitionChannelRecipe)channel.CloneWithParent(newParent);
+            Assert.Same(newParent, copy.ParentRecipe);
+            Assert.Same(copy, copy.SubRecipes[0].ParentRecipe);
+            Assert.Same(oldParent, channel.ParentRecipe);
+            Assert.Same(channel, sub.ParentRecipe);
+        }
+
+        [Fact]
+        public void SubRecipeIsActiveWhenALaterPreProcessingStepIsActive()
+        {
+            var sub = new RecognitionChannelSubRecipe { ApplyThresholding = false };
+            sub.PreProcessingRecipes = new List<ISubRecipe> { new PreProcessingRecipe(), new PreProcessingRecipe { DoBackgroundCorrection = true } };
+            Assert.True(sub.IsActive);
         }
     }
 }

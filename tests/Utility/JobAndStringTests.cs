@@ -47,6 +47,20 @@ namespace ValbeVio.Tests.Utility
 		}
 
 		[Fact]
+		public void PropsTextKeepsEveryPairThroughFormatAndParse()
+		{
+			var d = new System.Collections.SortedList { { "a", new System.Collections.Hashtable() }, { "b", "1" } };
+			var back = StringUtil.ParsePropsTable(StringUtil.FormatProps(d));
+			Assert.Empty((System.Collections.Hashtable)back["a"]);
+			Assert.Equal("1", back["b"]);
+			Assert.Equal("xyz", StringUtil.ParsePropsTable("ab=xyz")["ab"]);
+
+			var skipped = new System.Collections.SortedList { { "a", null }, { "b", "1" } };
+			using (new StringUtil.FormatSkipValues(new object[] { null }))
+				Assert.Equal("b=1", StringUtil.FormatProps(skipped));
+		}
+
+		[Fact]
 		public void StringDistancesMeasureEditsAndCommonParts()
 		{
 			var sd = new StringDistance();
@@ -54,6 +68,19 @@ namespace ValbeVio.Tests.Utility
 			Assert.Equal(4, sd.LongestCommonSubstring("xabcdy", "zabcdw"));
 			Assert.Equal(4, sd.LongestCommonSubsequence("ABCBDAB", "BDCABA"));
 			Assert.Equal("channel", "chanel".FindNearest(new[] { "mask", "channel", "field" }));
+		}
+
+		[Fact]
+		public void ArraySlicesAndInsertsKeepEveryElement()
+		{
+			var five = new[] { 0, 1, 2, 3, 4 };
+			Assert.Equal(new[] { 0, 2, 4 }, ArrayUtil.Slice(five, null, null, 2));
+			Assert.Equal(new[] { 4, 2, 0 }, ArrayUtil.Slice(five, null, null, -2));
+			Assert.Equal(new[] { 7 }, ArrayUtil.Insert(new int[0], 0, 7));
+
+			var rows = new int[10, 1];
+			for (int i = 0; i < 10; i++) rows[i, 0] = i;
+			Assert.Equal(new[] { 0, 3, 6, 9 }, ArrayUtil.CopyCol(rows, 0, 0, 3, -1));
 		}
 	}
 }

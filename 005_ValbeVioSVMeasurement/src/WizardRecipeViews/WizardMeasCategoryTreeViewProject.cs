@@ -28,12 +28,12 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
         }
 
         /// <summary>
-        /// Sets the label and read-only state first, then rebuilds the tree. theCategory is
-        /// dereferenced for the label before the null check in ShowFeatureTree.
+        /// Sets the label and read-only state first, then rebuilds the tree. A null theCategory
+        /// gives an empty label, and ShowFeatureTree then clears the tree.
         /// </summary>
         public bool UpdateCategory(WizardMeasurementCategory theCategory, bool readOnlyFlag)
         {
-            this.categoryLabel.Text = theCategory.CategoryName;
+            this.categoryLabel.Text = theCategory != null ? theCategory.CategoryName : String.Empty;
             this.isReadOnly = readOnlyFlag;
             return this.ShowFeatureTree(theCategory);
         }
@@ -441,9 +441,9 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
                 return;
             }
 
-            // Cache the right mouse down node, since TreeView.RMouseDownNode 
-            // will be cleared once the context menu pops up on the scene.
-            this.rightMouseDownNodeCached = this.featureTreeView.RMouseDownNode;
+            // Cache the node the menu was checked for, since the click handlers
+            // run after the context menu has closed.
+            this.rightMouseDownNodeCached = this.featureTreeView.SelectedNode;
         }
     }
 }
