@@ -552,7 +552,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                             // come from stored frame tStart - 1, not the blank
                                             // buffers. This gives the tracker a real earlier frame
                                             // to match against.
-                                            if (reTracking && i == tStart)
+                                            if (reTracking && i == tStart && tStart != 0)
                                             {
                                                 Image mask = ImagingUtility.GetMask(field, recipe.ChannelIndex, recipe.MaskIndex);
                                                 svimage3.SetData(mask.GetPixels(0, tStart - 1, true));
@@ -707,6 +707,12 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                 MotilityTracking.Msg.Debug(ex2, new object[0]);
                             }
 
+                            if (flag)
+                            {
+                                result = false;
+                                return result;
+                            }
+
                             try
                             {
                                 MotilityTracking.Msg.Debug("Processing tracked objects...", new object[0]);
@@ -848,15 +854,15 @@ namespace ValbeVio.SVTracking.MotilityTracking
                         num4 = recipeTRange.T.Interval;
                     }
 
-                    // Too few frames stops the loop with "break", not with "return false". Later
-                    // fields are skipped and the method still returns true.
+                    // Too few frames stops the run with "return false". Later fields are
+                    // skipped.
                     if (new Range(num2, num3, num4, true).Count < SVTracking.MIN_NUM_TRACK_FRAMES)
                     {
                         MainForm.Error("This selected procedure requires at least {0} frames.", new object[]
                         {
                             SVTracking.MIN_NUM_TRACK_FRAMES
                         });
-                        break;
+                        return false;
                     }
 
                     // Stacks deeper than one plane take the 3D path, which comes before the
@@ -872,7 +878,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                 field.Name,
                                 channelIndex
                             });
-                            break;
+                            return false;
                         }
                     }
                     else if (recipe.TrackWtihConfidenceImageEnabled)
@@ -885,7 +891,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                 field.Name,
                                 channelIndex
                             });
-                            break;
+                            return false;
                         }
 
                         MainForm.Debug("Finished performing 2D motility tracking", new object[0]);
@@ -903,7 +909,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                 field.Name,
                                 channelIndex
                             });
-                            break;
+                            return false;
                         }
 
                         MainForm.Debug("Finished performing 2D motility tracking", new object[0]);
@@ -913,8 +919,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                 }
             }
 
-            // Returns true once the loop ends, including when it stopped early with "break" after
-            // a failure that was logged.
+            // Returns true once the loop has tracked every field.
             return true;
         }
 
