@@ -288,7 +288,7 @@
                   {
                     if ( trackFrameNum <= track.EndFrame )
                     {
-                      MotilityTracking_m.MotilityTracking_TrackPointWrapper trackObj = track[trackFrameNum];
+                      MotilityTracking_m.MotilityTracking_TrackPointWrapper trackObj = track[trackFrameNum - track.StartFrame];
                       frameNum = trackObj.FrameNum;
                     }
                     else
