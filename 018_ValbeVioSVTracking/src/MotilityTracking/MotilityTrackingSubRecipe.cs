@@ -218,7 +218,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
         /// <summary>
         /// Copies into an existing instance so subclasses can reuse it for their own type. Fields
-        /// not listed here, such as Parameterized and RunPolorMeasOnMIP, keep the target's own
+        /// not listed here, such as Parameterized, keep the target's own
         /// values.
         /// </summary>
         public ISubRecipe Clone(MotilityTrackingSubRecipe clone)
@@ -247,6 +247,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
             clone.Track3D = this.Track3D;
             clone.Detect3DCrossChannelContacts = this.Detect3DCrossChannelContacts;
             clone.Detect3DSingleChannelContacts = this.Detect3DSingleChannelContacts;
+            clone.RunPolorMeasOnMIP = this.RunPolorMeasOnMIP;
             clone.SizeConstraintPct = this.SizeConstraintPct;
             if (this.measurementConfig != null)
                 clone.measurementConfig = this.measurementConfig.Clone();
@@ -357,9 +358,9 @@ namespace ValbeVio.SVTracking.MotilityTracking
             sb.AppendLine();
 
             sb.AppendLine("Measurements");
-            // Reads the field directly, not MeasurementConfig, so no default is created here. The
-            // template must already exist.
-            var names = this.measurementConfig.GetSelectedNames();
+            // Reads through MeasurementConfig, so the default template is created here if none
+            // exists yet.
+            var names = this.MeasurementConfig.GetSelectedNames();
             sb.Append(names.Count.ToString());
             sb.AppendLine(DELIM + CMT + "Number of measurements");
             foreach (string name in names)
