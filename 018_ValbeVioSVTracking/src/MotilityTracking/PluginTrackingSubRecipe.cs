@@ -10,7 +10,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
     /// </summary>
     [System.Serializable]
     [ModelValue]
-    public class PluginTrackingSubRecipe : MotilityTrackingSubRecipe
+    public class PluginTrackingSubRecipe : MotilityTrackingSubRecipe, ISubRecipe
     {
         // File path to the parameter file
         public string ParameterFilePath { get; set; }
