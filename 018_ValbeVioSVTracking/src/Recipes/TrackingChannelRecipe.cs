@@ -117,9 +117,9 @@ namespace ValbeVio.SVTracking.Recipes
             if (index < 0 || index >= subRecipes.Count)
                 return false;
             var subRecipe = subRecipes[index];
-            // These removals leave activeSubRecipeIndex as it was, so it can point past the end of
-            // the list.
+            // These removals clamp activeSubRecipeIndex to the remaining range of the list.
             subRecipes.Remove(subRecipe);
+            ActiveSubRecipeIndex = activeSubRecipeIndex;
             return true;
         }
         public bool RemoveSubRecipe(TrackingChannelSubRecipe subRecipe)
@@ -127,6 +127,7 @@ namespace ValbeVio.SVTracking.Recipes
             if (subRecipe == null || !subRecipes.Contains(subRecipe))
                 return false;
             subRecipes.Remove(subRecipe);
+            ActiveSubRecipeIndex = activeSubRecipeIndex;
             return true;
         }
 		/// <summary>
