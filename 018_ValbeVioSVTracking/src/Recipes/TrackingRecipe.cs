@@ -528,7 +528,9 @@ namespace ValbeVio.SVTracking.Recipes
             StringBuilder buf = new StringBuilder();
             buf.Append(base.ToExportString());
             // Only the active sub-recipe's type-specific text is appended. Other types add
-            // nothing. This throws when no active sub-recipe exists.
+            // nothing. Nothing is appended when there is no active channel recipe.
+            if (this.ActiveChannelRecipe == null)
+                return buf.ToString();
             if (this.ActiveSubRecipe.TrackingRecipe is PluginTrackingSubRecipe)
             {
                 buf.Append(((PluginTrackingSubRecipe)this.ActiveSubRecipe.TrackingRecipe).ToExportString());
