@@ -1395,6 +1395,7 @@ namespace ValbeVio.SVTracking.SoftTracking
 			SVImage currConfImg = null;
 			SVImage currIntensityImg = null;
 			SVImage prevConfImg = null;
+			bool learningCompleted = false;
 
 			try
 			{
@@ -1456,10 +1457,13 @@ namespace ValbeVio.SVTracking.SoftTracking
 
 					index++;
 				}
+
+				learningCompleted = true;
 			}
 			catch
 			{
 				MainForm.Error("Failed to finish the soft-track learning.");
+				throw;
 			}
 			finally
 			{
@@ -1481,7 +1485,8 @@ namespace ValbeVio.SVTracking.SoftTracking
 					softParams.Display();
 				}
 
-				subRecip.Taught = true;
+				if (learningCompleted)
+					subRecip.Taught = true;
 
 				if (tracks != null)
 					tracks.Dispose();
@@ -1761,7 +1766,7 @@ namespace ValbeVio.SVTracking.SoftTracking
 					recipe.MeasurementConfig, recipe.LearnedParams.TrackPointRadius, recipe.SampleWindowSize, controller) == false)
 				{
 					trackingData.Dispose();
-					new ApplicationException("Tracking completed, but failed to create tracking data.");
+					throw new ApplicationException("Tracking completed, but failed to create tracking data.");
 				}
 
 				trackingData.Dispose();
@@ -3922,8 +3927,8 @@ namespace ValbeVio.SVTracking.SoftTracking
 					//
 					int startFrame = 0;
 					int endFrame = 0;
-					int[] xLocations = new int[FOVFrameNO];
-					int[] yLocations = new int[FOVFrameNO];
+					double[] xLocations = new double[FOVFrameNO];
+					double[] yLocations = new double[FOVFrameNO];
 					string name = csvData[j, 0];
 					int k = 0;
 					int p = 0;
@@ -3933,13 +3938,15 @@ namespace ValbeVio.SVTracking.SoftTracking
 
 						try
 						{
-							// Cells that fail to parse are ignored and keep the array's default
-							// value.
-							xLocations[k] = Convert.ToInt32(csvData[j, p]);
-							yLocations[k] = Convert.ToInt32(csvData[j, p + 1]);
+							// Cells that fail to parse, such as empty gap cells, are marked as
+							// no point.
+							xLocations[k] = Convert.ToDouble(csvData[j, p]);
+							yLocations[k] = Convert.ToDouble(csvData[j, p + 1]);
 						}
 						catch
 						{
+							xLocations[k] = -1;
+							yLocations[k] = -1;
 						}
 					}
 
