@@ -494,6 +494,9 @@ namespace ValbeVio.SVTracking.SoftTracking
 
 			// general properties
 			clone.sampleWindowSize = this.sampleWindowSize;
+			clone.diffusionWindowSize = this.diffusionWindowSize;
+			clone.referenceDirectionAngle = this.referenceDirectionAngle;
+			clone.parameterized = this.parameterized;
 			clone.minMeanIntensity = this.minMeanIntensity;
 			clone.maxMomentantSkippedFrames = this.maxMomentantSkippedFrames;
 			clone.newObjConfThreshold = this.newObjConfThreshold;
@@ -557,6 +560,7 @@ namespace ValbeVio.SVTracking.SoftTracking
 			// General wexplorer options
 			clone.useModeledBasedTracking = this.useModeledBasedTracking;
 			clone.useGlobalNewObjects = this.useGlobalNewObjects;
+			clone.removeUnfinishedTrajectories = this.removeUnfinishedTrajectories;
 
 			return clone;
 		}
@@ -609,37 +613,37 @@ namespace ValbeVio.SVTracking.SoftTracking
 				return false;
 			}
 
-			// Copies in the reverse direction, reading from learnedParams. The int cast truncates
+			// Copies in the reverse direction, reading from paramaters. The int cast truncates
 			// toward zero, e.g. 49.9 becomes 49.
-			minMeanIntensity = (int)learnedParams.MinMeanIntensity;
-			maxMomentantSkippedFrames = learnedParams.MaxMomentantSkippedFrames;
-			newObjConfThreshold = learnedParams.NewObjConfThreshold;
-			potentialObjConfThreshold = learnedParams.PotentialObjConfThreshold;
-			useGlobalNewObjects = learnedParams.UseGlobalNewObjectsFlag;
+			minMeanIntensity = (int)paramaters.MinMeanIntensity;
+			maxMomentantSkippedFrames = paramaters.MaxMomentantSkippedFrames;
+			newObjConfThreshold = paramaters.NewObjConfThreshold;
+			potentialObjConfThreshold = paramaters.PotentialObjConfThreshold;
+			useGlobalNewObjects = paramaters.UseGlobalNewObjectsFlag;
 
-			appendEnabled = learnedParams.AppendEnabled;
-			appendMinorAxisFactor = learnedParams.AppendMinorAxisFactor;
-			appendMajorAxisFactor = learnedParams.AppendMajorAxisFactor;
-			appendUpperLimit = learnedParams.AppendUpperLimit;
-			appendLowerLimit = learnedParams.AppendLowerLimit;
+			appendEnabled = paramaters.AppendEnabled;
+			appendMinorAxisFactor = paramaters.AppendMinorAxisFactor;
+			appendMajorAxisFactor = paramaters.AppendMajorAxisFactor;
+			appendUpperLimit = paramaters.AppendUpperLimit;
+			appendLowerLimit = paramaters.AppendLowerLimit;
 
-			associationEnabled = learnedParams.AssociationEnabled;
-			associationMinorAxisFactor = learnedParams.AssociationMinorAxisFactor;
-			associationMajorAxisFactor = learnedParams.AssociationMajorAxisFactor;
-			associationUpperLimit = learnedParams.AssociationUpperLimit;
-			associationLowerLimit = learnedParams.AssociationLowerLimit;
+			associationEnabled = paramaters.AssociationEnabled;
+			associationMinorAxisFactor = paramaters.AssociationMinorAxisFactor;
+			associationMajorAxisFactor = paramaters.AssociationMajorAxisFactor;
+			associationUpperLimit = paramaters.AssociationUpperLimit;
+			associationLowerLimit = paramaters.AssociationLowerLimit;
 
-			disassociationEnabled = learnedParams.DisassociationEnabled;
-			disassociationMinorAxisFactor = learnedParams.DisassociationMinorAxisFactor;
-			disassociationMajorAxisFactor = learnedParams.DisassociationMajorAxisFactor;
-			disassociationUpperLimit = learnedParams.DisassociationUpperLimit;
-			disassociationLowerLimit = learnedParams.DisassociationLowerLimit;
-			divisionEnabled = learnedParams.DivisionEnabled;
+			disassociationEnabled = paramaters.DisassociationEnabled;
+			disassociationMinorAxisFactor = paramaters.DisassociationMinorAxisFactor;
+			disassociationMajorAxisFactor = paramaters.DisassociationMajorAxisFactor;
+			disassociationUpperLimit = paramaters.DisassociationUpperLimit;
+			disassociationLowerLimit = paramaters.DisassociationLowerLimit;
+			divisionEnabled = paramaters.DivisionEnabled;
 			
-			divisionMinorAxisFactor = learnedParams.DivisionMinorAxisFactor;
-			divisionMajorAxisFactor = learnedParams.DivisionMajorAxisFactor;
-			divisionUpperLimit = learnedParams.DivisionUpperLimit;
-			divisionLowerLimit = learnedParams.DivisionLowerLimit;
+			divisionMinorAxisFactor = paramaters.DivisionMinorAxisFactor;
+			divisionMajorAxisFactor = paramaters.DivisionMajorAxisFactor;
+			divisionUpperLimit = paramaters.DivisionUpperLimit;
+			divisionLowerLimit = paramaters.DivisionLowerLimit;
 				
 			return true;
 		}
@@ -698,8 +702,7 @@ namespace ValbeVio.SVTracking.SoftTracking
 		private void OnSerializing(System.Runtime.Serialization.StreamingContext context)
 		{
 			// The tree is not serializable by the formatter, so it is flattened to bytes just
-			// before the object is written. When the tree is null, serializedTree is left as it
-			// is.
+			// before the object is written. When the tree is null, serializedTree is cleared.
 			if (stateDecisionTree != null)
 			{
 				using (MemoryStream memStream = new MemoryStream())
@@ -710,6 +713,10 @@ namespace ValbeVio.SVTracking.SoftTracking
 						serializedTree = memStream.ToArray();
 					}
 				}
+			}
+			else
+			{
+				serializedTree = null;
 			}
 		}
 
