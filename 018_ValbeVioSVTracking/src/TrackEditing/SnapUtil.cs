@@ -117,15 +117,15 @@ namespace ValbeVio.SVTracking.TrackEditing
             toReturn.X = Math.Max(0, (int)areaToCenterAround.X - (smallerImageWidth / 2));
             toReturn.Y = Math.Max(0, (int)areaToCenterAround.Y - (smallerImageHeight / 2));
 
-            // Near the far edge the window is only halved once, not clipped to the image.
-            if (smallerImageHeight / 2 + toReturn.Y > parentImageHeight)
+            // Near the far edge the window is clipped to the image.
+            if (smallerImageHeight + toReturn.Y > parentImageHeight)
             {
-                smallerImageHeight = smallerImageHeight / 2;
+                smallerImageHeight = parentImageHeight - toReturn.Y;
             }
 
-            if (smallerImageWidth / 2 + toReturn.X > parentImageWidth)
+            if (smallerImageWidth + toReturn.X > parentImageWidth)
             {
-                smallerImageWidth = smallerImageWidth / 2;
+                smallerImageWidth = parentImageWidth - toReturn.X;
             }
 
 
