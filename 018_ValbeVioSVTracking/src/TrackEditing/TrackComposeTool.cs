@@ -1723,6 +1723,7 @@ When commiting actions such as delete, create, connect, the grid should be updat
                 toMove = mouseClickLocation;
             }
 			if (this.trajEditData.LastHoveredTrackView != null && (Control.ModifierKeys & Keys.Alt) != Keys.Alt &&
+                        this.trajEditData.LastHoveredTrackView.Feature.TrajectoryHead != trajEditData.LastFeatureMoved.TrajectoryHead &&
                         TrackEditUtil.trajectoryVisibleInFOV(gallery.TracksController,trajEditData.LastFeatureHovered)) {
 						Feature currentFeature = null;
 						// For a connect, the junction is taken from the original trajectory, not
