@@ -259,8 +259,8 @@ namespace ValbeVio.SVTracking.TrackEditing
                 foreach (FourCoord loc in origAddRemoveComand.snappedLocs)
                 {
                     // The prior mask value is read before the pixel is painted at 100, in the same
-                    // order as snappedLocs. Loc.Y is passed twice, as the fourth argument too.
-                    origAddRemoveComand.origSnapLocColor.Add(mask.GetPixel((int)loc.X, (int)loc.Y, (int)loc.Z, (int)loc.Y));
+                    // order as snappedLocs. Loc.T is passed as the fourth argument.
+                    origAddRemoveComand.origSnapLocColor.Add(mask.GetPixel((int)loc.X, (int)loc.Y, (int)loc.Z, (int)loc.T));
                     MaskEditUtil.SetOnePixelMask(activeGallery, loc, 100, true);
                 }
             }
