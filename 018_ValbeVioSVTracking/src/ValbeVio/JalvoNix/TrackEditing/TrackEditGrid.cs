@@ -782,7 +782,7 @@ namespace ValbeVio.SVTracking.TrackEditing
                     // baseCell becomes the previous frame's cell. Any other click cuts the link to
                     // the next frame, so baseCell is this cell. Either way unlinkTracks splits
                     // after baseCell.Col.
-                    if (ValidTrackCell(e.RowIndex - 1, e.ColIndex - 2) && e.MouseEventArgs.X < this.getCellCenter(e.RowIndex - 1, e.ColIndex - 1).X)
+                    if (ValidTrackCell(e.RowIndex - 1, e.ColIndex - 2) && e.MouseEventArgs.X < this.getCellCenterVisibleLocation(e.RowIndex - 1, e.ColIndex - 1).X)
                     {
                         //cutting the previous segment
                         baseCell = plotManaging.plotLines[e.RowIndex - 1].getCol(e.ColIndex - 2);
@@ -1253,6 +1253,9 @@ namespace ValbeVio.SVTracking.TrackEditing
             if (!mouseDown && plotManaging.plotLines.Count > featureCol && plotManaging.plotLines[featureCol].hasCol(featureRow))
             {
                 baseCell = plotManaging.plotLines[featureCol].getCol(featureRow);
+                cellToConnectTo = null;
+                lastRowHovered = featureCol;
+                lastColHovered = featureRow;
 
                 mouseDownTimer = new Timer();
                 mouseDownTimer.Interval = 250;
