@@ -1242,9 +1242,8 @@ namespace ValbeVio.SVInterface {
 				}
 			}
 
-			// Nothing is written when no member sits before a non-member. A subset whose members
-			// all run to the end of set is left out too.
-			if (membership.Length == 0)
+			// Nothing is written when no object of set is a member of the subset.
+			if (membership.Length == 0 && memberStart == -1)
 				return;
 
 			if (memberStart != -1) {
