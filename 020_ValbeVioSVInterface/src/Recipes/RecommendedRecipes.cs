@@ -208,6 +208,7 @@ namespace ValbeVio.SVInterface.Recipes
             }
 
             int[] ch = GetChannelIndices();
+            if (ch.Length == 0 || channelIndex > ch[ch.Length - 1]) { return false; }
             // Each entry from channelIndex onward takes its successor's table, and the last key is
             // removed. With keys 0,1,2 and a delete at 1, key 1 takes 2's table and key 2 is
             // dropped.
@@ -225,7 +226,7 @@ namespace ValbeVio.SVInterface.Recipes
             // A missing channel counts as success, with nothing inserted.
             if (chanTable == null) { return true; }
             int[] ma = GetMaskIndices(channelIndex);
-            if (insertIndex < 0 || insertIndex > ma[ma.Length - 1]) { return false; }
+            if (insertIndex < 0 || (ma.Length > 0 && insertIndex > ma[ma.Length - 1])) { return false; }
             for (int i = ma.Length - 1; i >= 0; i--)
             {
                 if (ma[i] >= insertIndex) { chanTable[ma[i] + 1] = chanTable[ma[i]]; }
@@ -241,6 +242,7 @@ namespace ValbeVio.SVInterface.Recipes
             // Unlike DeleteChannel, negative mask indices are rejected here rather than removed.
             if (maskIndex < 0) { return false; }
             int[] ma = GetMaskIndices(channelIndex);
+            if (ma.Length == 0 || maskIndex > ma[ma.Length - 1]) { return false; }
             for (int i = 0; i < ma.Length - 1; i++)
             {
                 if (ma[i] >= maskIndex) { chanTable[ma[i]] = chanTable[ma[i + 1]]; }
