@@ -850,10 +850,9 @@ namespace ValbeVio.SVInterface
 								// The generated intensity channel is the only writable one. The
 								// undo step uses that to tell it from the read-only original
 								// channels before deleting it.
-								intensityImage.ReadOnly = false;
-
 								if (intensityImage != null)
 								{
+									intensityImage.ReadOnly = false;
 									ImagingUtility.AddChannel(field, intensityImage, 0);
 
 									if (modifiedFields == null)
@@ -1595,7 +1594,7 @@ namespace ValbeVio.SVInterface
 				Msg.Info("Done.");
 				Msg.Timing("...Save took {0:N}s", (Environment.TickCount - ticks2) / 1000d);
 				int ticks3 = Environment.TickCount;
-				if (!ArrayUtil.IsNullOrEmpty(autoSavedFields))
+				if (!ArrayUtil.IsNullOrEmpty(selectedFields))
 				{
 					if (autoSavedFields == null)
 					{
@@ -1629,6 +1628,15 @@ namespace ValbeVio.SVInterface
 						// prompts again, and each retry adds one level of recursion.
 						AutoSaveFOV(selectedFields, ref autoSavedFields, currentField, Path.GetDirectoryName(savePath), saveName, controller);
 					}
+					else
+					{
+						throw new AbortException();
+					}
+				}
+				else
+				{
+					Msg.Debug(ex);
+					Msg.Error("Failed to save result to {0}.", savePath);
 				}
 			}
 			catch (Exception e)
@@ -1781,10 +1789,8 @@ namespace ValbeVio.SVInterface
 				Msg.Info("Saving {0} ...", currentField.Name);
 				Msg.Debug(savePath);
 				int ticks2 = Environment.TickCount;
-				// Every selected field is written to the same path in turn, not only the current
-				// field.
-				foreach (var field in selectedFields)
-					ExportUtility.ExportTrackMeasurementsCsv(field, savePath);
+				// Only the current field is written to this path.
+				ExportUtility.ExportTrackMeasurementsCsv(currentField, savePath);
 				Msg.Info("Done.");
 				Msg.Timing("...Save took {0:N}s", (Environment.TickCount - ticks2) / 1000d);
 			}
