@@ -120,7 +120,7 @@ namespace ValbeVio.SVInterface.Stitching
                 bool matches = fov0reader != null;
                 if (matches)
                     foreach (Image chan in fov.Channels)
-                        matches &= GetReader(chan).Grid == fov0reader.Grid
+                        matches &= GetReader(chan) != null && GetReader(chan).Grid == fov0reader.Grid
                                 && chan.Size == fov.BaseGrid
                                 && chan.Precision == 8;
                 if (matches)
