@@ -531,8 +531,11 @@ namespace ValbeVio.SVInterface.Stitching
 		{
 			// Copies control values into fields only on OK or Apply To All, so a cancelled dialog
 			// keeps the previous OverlapPixels.
-			this.z = this.zComboTrackBar.Value;
-			this.t = this.tComboTrackBar.Value;
+			if (this.zTRangeGroupBox.Enabled)
+			{
+				this.z = this.zComboTrackBar.Value;
+				this.t = this.tComboTrackBar.Value;
+			}
 			this.overlapPixels = (int)this.overlapPixelsNumericUpDown.Value;
 		}
 
