@@ -425,6 +425,9 @@ namespace ValbeVio.SVInterface.Utility
                     }
                 }
 
+                if (numFOVsToImport == int.MaxValue)
+                    numFOVsToImport = 0;
+
                 // A mismatch occurs only if paths' counts are differrent.  When a mismatch occurs, MC uses fewer paths to import FOVs.
                 // So, prompt users to allow or disallow doing it.
                 if (mismatch)
@@ -462,7 +465,7 @@ namespace ValbeVio.SVInterface.Utility
                                     // use folder names
                                     string fullPath = paths[imgIndex];
                                     var path = FileUtil.UrlToPath(fullPath);
-                                    string nameFolder = GetNameOfParentFolder(paths[0], "\\", false);
+                                    string nameFolder = GetNameOfParentFolder(path, "\\", false);
                                     if (nameFolder.Length > 0)
                                         field.Name = nameFolder;
                                 }
@@ -589,7 +592,7 @@ namespace ValbeVio.SVInterface.Utility
                                     {
                                         // One file stands for the whole mask, so only the first
                                         // path is read. The Image depth is then taken from channel
-                                        // 0's span instead of the reader.
+                                        // 0's depth instead of the reader.
                                         numSourceFiles = 1;
                                         paths = new string[] { paths[0] }; // use first image
                                     }
@@ -603,7 +606,7 @@ namespace ValbeVio.SVInterface.Utility
                                     if (reader.Info.Width != movie.Extent.Width || reader.Info.Height != movie.Extent.Height)
                                         throw new DravoNiaException("Cannot import channels or masks with mismatched dimensions.", true);
 
-                                mask = new Image(movie, applyToAllTFrames, false, FourCoord.Origin, new FourSpace(reader.Info.Width, reader.Info.Height, applyToAllTFrames ? channel0.Span : reader.Info.Depth, reader.Info.Span), FourRes.Default, reader.Info.Precision,
+                                mask = new Image(movie, applyToAllTFrames, false, FourCoord.Origin, new FourSpace(reader.Info.Width, reader.Info.Height, applyToAllTFrames ? channel0.Depth : reader.Info.Depth, reader.Info.Span), FourRes.Default, reader.Info.Precision,
                                                                 ImageType.FieldChannel);
                                 mask.Name = (string) recipe[channelIndex, maskIndex, FovIOParam.Name] ?? string.Format("Channel {0}", channelIndex);
                                 mask.Tags["source"] = reader;
@@ -718,8 +721,8 @@ namespace ValbeVio.SVInterface.Utility
                                                     if (reader.Info.Width != movie.Extent.Width || reader.Info.Height != movie.Extent.Height)
                                                         throw new DravoNiaException("Cannot import channels or masks with mismatched dimensions.", true);
 
-                                                mask = new Image(movie, false, applyToAllTFrames, FourCoord.Origin,
-                                                                                new FourSpace(reader.Info.Width, reader.Info.Height, applyToAllTFrames ? channel.Span : reader.Info.Depth, reader.Info.Span),
+                                                mask = new Image(movie, applyToAllTFrames, false, FourCoord.Origin,
+                                                                                new FourSpace(reader.Info.Width, reader.Info.Height, applyToAllTFrames ? channel.Depth : reader.Info.Depth, reader.Info.Span),
                                                                                 FourRes.Default, reader.Info.Precision, ImageType.FieldChannel);
                                                 mask.Name = (string) recipe[channelIndex, maskIndex, FovIOParam.Name] ?? string.Format("Channel {0}", channelIndex);
                                                 mask.Tags["source"] = reader;
@@ -1063,9 +1066,9 @@ namespace ValbeVio.SVInterface.Utility
                                                 paths = ResolvePaths(recipe, channelIndex, maskIndex, ref numSkipped, tRange, false) ?? new string[0];
                                                 int numMaskSourceFiles = paths.Length;
 
-                                                // A mask with more files than Z × T is reported and
+                                                // A mask with fewer files than Z × T is reported and
                                                 // skipped, while the channel stays loaded.
-                                                if ((zDimensionEntry * tDimensionEntry) < numMaskSourceFiles)
+                                                if (numMaskSourceFiles < (zDimensionEntry * tDimensionEntry))
                                                 {
                                                     Msg.Error("Specified mask images is fewer than Z/T dimensions.");
                                                     continue;
