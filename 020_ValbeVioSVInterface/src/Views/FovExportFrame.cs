@@ -457,7 +457,7 @@ namespace ValbeVio.SVInterface.Views
 				contextMenu.SubItems.Add( saveItem );
 			}
 
-			if( renameItem != null )
+			if( saveItem != null && renameItem != null )
 			{
 				contextMenu.SubItems.Add( renameItem );	
 			}
