@@ -116,7 +116,7 @@ namespace SVCell.TelmeRen
 
             // Column 0 gets no width until PrepareASidePanel puts a control there and widens it.
             MetaLayoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 0));
-            MetaLayoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, layoutPanel.Width));
+            MetaLayoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, WIZARD_SIZE.Width));
             MetaLayoutPanel.Dock = DockStyle.Fill;
             MetaLayoutPanel.Controls.Add(layoutPanel, 1, 0);
 
