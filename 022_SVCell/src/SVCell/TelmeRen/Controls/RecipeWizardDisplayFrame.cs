@@ -241,7 +241,7 @@ namespace SVCell.TelmeRen.Controls
             // Intensity mappings are read from the list that is still displayed, keyed by image
             // name. RestoreMapping can then reapply them to images of the same name in the
             // incoming list.
-            var possibleLut = MapIDToLut(DisplayFrame.FList);
+            var possibleLut = DisplayFrame.FList != null ? MapIDToLut(DisplayFrame.FList) : new Dictionary<object, IntensityMap>();
 
             // The gallery selection is taken as indexes rather than objects because the field
             // objects change with the list. The same positions are reselected after the swap.
