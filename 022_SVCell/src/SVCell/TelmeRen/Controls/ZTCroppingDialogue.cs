@@ -22,13 +22,16 @@ namespace SVCell.TelmeRen.Controls
         private SingleComboTrackBar zBar;
         private ZTRangeControl ztRangeControl1;
 
+        private bool singleFrame;
+
         public bool SingleFrame
         {
-            // Single-frame mode is identified by the frame-selection table being visible; the
-            // range control is shown only in the other mode.
-            get { return ztFrameSelectionTable.Visible; }
+            // Single-frame mode is kept in its own flag, since Visible reads false while the
+            // dialog is hidden; the range control is shown only in the other mode.
+            get { return singleFrame; }
             set 
             {
+                this.singleFrame = value;
                 this.ztFrameSelectionTable.Visible = value;
                 this.ztRangeControl1.Visible = !value;
             }
@@ -40,7 +43,7 @@ namespace SVCell.TelmeRen.Controls
             {
                 // In single-frame mode the full extent runs from zero to each bar's maximum with
                 // step 1, e.g. a 5-slice, 3-timepoint field gives Z 0..4 and T 0..2.
-                if (this.ztFrameSelectionTable.Visible)
+                if (this.singleFrame)
                     return new ZTRange(0, 0, this.zBar.Maximum, this.tBar.Maximum, 1, 1);
                 return new ZTRange(this.ztRangeControl1.ZMin, this.ztRangeControl1.TMin, this.ztRangeControl1.ZMax, this.ztRangeControl1.TMax, this.ztRangeControl1.ZRange.Interval, this.ztRangeControl1.TRange.Interval);
             }
@@ -67,7 +70,7 @@ namespace SVCell.TelmeRen.Controls
         {
             get 
             {
-                if (this.ztFrameSelectionTable.Visible)
+                if (this.singleFrame)
                     return new ZTRange(this.zBar.Value, this.tBar.Value, this.zBar.Value, this.tBar.Value, 1, 1);
                 return this.ztRangeControl1.Ranges;
             }
