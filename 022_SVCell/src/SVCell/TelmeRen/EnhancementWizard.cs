@@ -526,10 +526,20 @@ namespace SVCell.TelmeRen
             // Set the current active Viewer
             activeViewer = singleViewer;
 
-            // The closing prompt is hooked only if the control already sits on a form when this
-            // runs.
+            // The closing prompt is hooked now if the control already sits on a form, otherwise
+            // once its handle is created.
             if (this.ParentForm != null)
                 this.ParentForm.FormClosing += new FormClosingEventHandler(ParentForm_FormClosing);
+            else
+                this.HandleCreated += HookParentFormClosing;
+        }
+
+        private void HookParentFormClosing(object sender, EventArgs e)
+        {
+            if (this.ParentForm == null)
+                return;
+            this.HandleCreated -= HookParentFormClosing;
+            this.ParentForm.FormClosing += new FormClosingEventHandler(ParentForm_FormClosing);
         }
 
         private void singleViewer_FListSet(object sender, EventArgs e)
@@ -711,9 +721,9 @@ namespace SVCell.TelmeRen
             PageEnd.SuspendLayout();
             try
             {
-                // Cleared on every load so that coming back to this page never stacks a second
-                // result viewer.
-                PageEnd.Controls.Clear();
+                // The previous result viewer is removed on every load so that coming back to this
+                // page never stacks a second result viewer.
+                PageEnd.Controls.Remove(resultViewer);
 
                 if (eRecipeFrame != null)
                 {

@@ -221,10 +221,12 @@ namespace SVCell.TelmeRen
 
             zoomBar.ShowImageClick += HandleShowOrigImageClick;
 
-            // ParentForm is null if the control is not hosted yet. In that case closing the form
-            // is not routed through the cancel prompt.
+            // The closing prompt is hooked now if the control already sits on a form, otherwise
+            // once its handle is created.
             if (this.ParentForm != null)
                 this.ParentForm.FormClosing += ParentForm_FormClosing;
+            else
+                this.HandleCreated += HookParentFormClosing;
 
             wizardControl1.SelectedWizardPage = this.PageSelectImage;
             // Clear the flag last. The setup steps above may mark the recipe as modified, and only
@@ -305,6 +307,14 @@ namespace SVCell.TelmeRen
         private void ParentForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             wizardControl1_Cancel(sender, e);
+        }
+
+        private void HookParentFormClosing(object sender, EventArgs e)
+        {
+            if (this.ParentForm == null)
+                return;
+            this.HandleCreated -= HookParentFormClosing;
+            this.ParentForm.FormClosing += ParentForm_FormClosing;
         }
 
         #region Wizard Controls
