@@ -2498,7 +2498,8 @@ namespace SVCell.TelmeRen
                     PageSelectImage_ValidatePage(null, cancelPageSelectImgValidation);
                     if (cancelPageSelectImgValidation.Cancel)
                     {
-                        wizardControl1.SelectedWizardPage = PageWelcome;
+                        if (!IsDisposed)
+                            wizardControl1.SelectedWizardPage = PageWelcome;
                         return;
                     }
 
@@ -2512,8 +2513,8 @@ namespace SVCell.TelmeRen
             {
                 // Update mode when loaded TP has teaching image, other modes when loaded TP doesn't have 
                 // teaching image, but has input channels
-                if ( (mRecipe.Fov == null && model.InputImageSet.Fields.Count > 0 && !FieldList.IsEmptyFieldList(model.InputImageSet) )
-                    || ValbeVio.MainGUI.GlobalInfo.ProductConfiguration == ValbeVio.MainGUI.ProductConfig.CellVision )
+                if ( mRecipe.Fov == null && model.InputImageSet.Fields.Count > 0 && ( !FieldList.IsEmptyFieldList(model.InputImageSet)
+                    || ValbeVio.MainGUI.GlobalInfo.ProductConfiguration == ValbeVio.MainGUI.ProductConfig.CellVision ) )
                 {
                     Field field = model.InputImageSet.Fields[0]; // Pick the first field as the teaching field
                     // The clone keeps only the middle plane of the first field. For example, a
@@ -2663,6 +2664,7 @@ namespace SVCell.TelmeRen
                             MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.Update((IModel)mRecipe);
                         }
 
+                        e.Cancel = true;
                         ClosingOperation();
                     }
                     return;
