@@ -152,7 +152,8 @@ namespace SVCell.TelmeRen.Models
             trackingPanel = trackingFrame.TrackingPanel;
             // The snapshot records the state at the time the wizard opened. RevertWizard restores
             // it.
-            WizRecipe.TakeSnapshot(trackingPanel.Recipe);
+            if (WizRecipe != null)
+                WizRecipe.TakeSnapshot(trackingPanel.Recipe);
         }
 
         #region Property updaters
