@@ -26,7 +26,7 @@ namespace SVCell.TelmeRen.PartitionWizard.PartitionPages
 				// Any failing check sets the flag, so the page is valid only when a field is
 				// active and the current Z, T and channel lie inside it.
 				valid |= ImageViewer.ActiveFov == null;
-				valid |= !isValidImageLocation();
+				valid = valid || !isValidImageLocation();
 
 				return !valid;
 			}
