@@ -134,6 +134,8 @@ namespace SVCell.TelmeRen
             // 
             // trackingWizard
             // 
+            if (this.trackingWizard == null)
+                this.trackingWizard = new TrackingWizard();
             this.trackingWizard.Dock = System.Windows.Forms.DockStyle.Fill;
             this.trackingWizard.Location = new System.Drawing.Point(0, 0);
             this.trackingWizard.Name = "trackingWizard";
