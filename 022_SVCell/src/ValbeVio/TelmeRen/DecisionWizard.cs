@@ -180,7 +180,7 @@ namespace ValbeVio.TelmeRen
                 }                           
                 epAdjLabelWeight.Expanded = false;
             }
-            epAdjLabelWeight.Visible = this.Model.Recipe.Tree != null && this.adjustLabelWeightsControl.AdjustWeightsDataGridView.Rows.Count == 0;
+            epAdjLabelWeight.Visible = this.Model.Recipe.Tree != null && this.adjustLabelWeightsControl.AdjustWeightsDataGridView.Rows.Count > 0;
             
             // The handlers are attached again after filling, so only user edits reach the tree.
             this.adjustLabelWeightsControl.AdjustWeightsDataGridView.CellEndEdit += adjustWeightsDataGridView_CellEndEdit;
@@ -1016,16 +1016,18 @@ namespace ValbeVio.TelmeRen
                      ((FormClosingEventArgs)e).Cancel = true;
                 }
                 
-                // The frame handlers are detached here as well. The FormClosing handlers attach
-                // them again once they see e.Cancel set.
+                // The frame handlers are attached again here, each exactly once, so a later
+                // close still prompts.
                 if (null != this.dRecipeFrame)
                 {
                     this.dRecipeFrame.FormClosing -= new System.Windows.Forms.FormClosingEventHandler(this.HandleRecipeFrameClosing);
+                    this.dRecipeFrame.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.HandleRecipeFrameClosing);
                 }
 
                 if (null != this.userFovFrame)
                 {
                     this.userFovFrame.FormClosing -= new System.Windows.Forms.FormClosingEventHandler(this.activeFOVFrame_FormClosing);
+                    this.userFovFrame.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.activeFOVFrame_FormClosing);
                 }
             }
         }
@@ -1443,6 +1445,7 @@ namespace ValbeVio.TelmeRen
             this.HandleCancelClick(sender, e);
             if (e.Cancel == true)
             {
+                this.dRecipeFrame.FormClosing -= new System.Windows.Forms.FormClosingEventHandler(this.HandleRecipeFrameClosing);
                 this.dRecipeFrame.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.HandleRecipeFrameClosing);
             }
         }
@@ -1453,6 +1456,7 @@ namespace ValbeVio.TelmeRen
             this.HandleCancelClick(sender, e);
             if (e.Cancel == true)
             {
+                this.userFovFrame.FormClosing -= new System.Windows.Forms.FormClosingEventHandler(this.activeFOVFrame_FormClosing);
                 this.userFovFrame.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.activeFOVFrame_FormClosing);
             }
         }
