@@ -68,8 +68,8 @@ namespace ValbeVio.TelmeRen
                 return false;
             }
 
-            // Equals is overridden but GetHashCode is not, so equal locations may still hash apart
-            // in a dictionary or hash set.
+            // GetHashCode is overridden to match, so equal locations hash alike in a dictionary or
+            // hash set.
             FovLocation other = (FovLocation)obj;
             if(other == null)
             {
@@ -86,6 +86,15 @@ namespace ValbeVio.TelmeRen
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Override GetHashCode to be consistent with Equals: based on viewerId and flistIndex only
+        /// </summary>
+        public override int GetHashCode()
+        {
+            int hash = viewerId == null ? 0 : viewerId.GetHashCode();
+            return unchecked(hash * 31 + flistIndex);
         }
 
         /// <summary>
