@@ -53,7 +53,7 @@ namespace ValbeVio.TelmeRen.PartitionWizard
 
         public override FieldViewer Viewer
         {
-            get { return this.activePageControl.ImageViewer; }
+            get { return this.HasActivePageControl ? this.activePageControl.ImageViewer : null; }
         }
 
         private WizardMode viewMode = WizardMode.TeachingMode;
@@ -290,8 +290,7 @@ namespace ValbeVio.TelmeRen.PartitionWizard
 
         private void OnCancelButtonClicked(object sender, EventArgs e)
         {
-            if (CancelWizard())
-                OnCancelClick(e);
+            CancelWizard();
         }
 
         private void OnFinishButtonClicked(object sender, EventArgs e)
@@ -332,8 +331,6 @@ namespace ValbeVio.TelmeRen.PartitionWizard
             // form open.
             bool doCancel = this.CancelWizard();
             e.Cancel = !doCancel;
-            if (doCancel)
-                this.OnCancelClick(EventArgs.Empty);
         }
 
         private void forceUpdateFromScratchCheckBox_Click(object sender, EventArgs e)
