@@ -624,6 +624,7 @@ namespace ValbeVio.SVEnhancement.Controls
                 // An unsupported pin type stops the build part way, leaving the rows created so
                 // far and no buttons.
                 if (fendevoControl == null) {
+                    this.ResumeLayout();
                     FormsUtil.AllowPaint(this, true);
                     this.Refresh();
                     Msg.Error("Unhandled input: {0}.", input.Name);
@@ -1286,10 +1287,10 @@ namespace ValbeVio.SVEnhancement.Controls
             // A stored int or a float truncated to int wins. The attribute default is only applied
             // when nothing was stored.
             if (fendevoOp.OperandsInfo[input.Name] is int || fendevoOp.OperandsInfo[input.Name] is float) {
-                trackbar.Value = (int)(fendevoOp.OperandsInfo[input.Name]);
+                trackbar.Value = (int)Convert.ToSingle(fendevoOp.OperandsInfo[input.Name]);
                 valueSet = true;
             } else {
-                trackbar.Value = 0;
+                trackbar.Value = double.IsNaN(attr.DefaultValue) ? 0 : (int)attr.DefaultValue;
 
                 if (!fendevoOp.IsVariable(input)) {
                     fendevoOp.OperandsInfo[input.Name] = trackbar.Value;
@@ -2086,7 +2087,9 @@ namespace ValbeVio.SVEnhancement.Controls
 				}
 
 				//Update the preview
-				ShowOp(fendevoOp);
+				if (finalOutput) {
+					ShowOp(fendevoOp);
+				}
 			} catch (Exception ex) {
 				Msg.Debug(ex);
 				Msg.Error("Failed to execute {0} operation.", fendevoOp.op.Name);
