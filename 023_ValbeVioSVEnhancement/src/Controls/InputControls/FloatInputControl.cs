@@ -59,15 +59,15 @@ namespace ValbeVio.SVEnhancement.Controls.InputControls {
             }
 
             if (!Double.IsNaN(ia.MinValue)) {
-                // Limits are truncated to whole numbers even though the bar holds floats, e.g. a
-                // maximum of 2.7 becomes 2.
-                this.valueBar.Minimum = (int)ia.MinValue;
+                // Limits keep their fractional part since the bar holds floats, e.g. a
+                // maximum of 2.7 stays 2.7.
+                this.valueBar.Minimum = (float)ia.MinValue;
             }
             if (!Double.IsNaN(ia.MaxValue)) {
-                this.valueBar.Maximum = (int)ia.MaxValue;
+                this.valueBar.Maximum = (float)ia.MaxValue;
             }
             if (!isDef && !Double.IsNaN(ia.DefaultValue)) {
-                this.valueBar.Value = (int)ia.DefaultValue;
+                this.valueBar.Value = (float)ia.DefaultValue;
             }
             // Caps the slider at 1000 steps; e.g. range 0 to 65535 with increment 1 gives an
             // increment of about 65.5.
