@@ -91,7 +91,7 @@ namespace ValbeVio.SVEnhancement.Controls.InputControls
         {
             // True when the operation already stores a value for this parameter; that stored value
             // then wins over the constraint default.
-            bool Capture = parentPanel.OpInfo.IsParameterEmpty(ioSpecifier);
+            bool Capture = !parentPanel.OpInfo.IsParameterEmpty(ioSpecifier);
             InputAttribute constraints = ioSpecifier.GetInputAttributes();
             // A parameter whose constraints depend on other inputs is registered once with the
             // panel so it can be re-resolved; the ContainsValue test stops a second Add from
