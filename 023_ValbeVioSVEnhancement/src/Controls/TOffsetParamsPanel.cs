@@ -203,12 +203,18 @@ namespace ValbeVio.SVEnhancement.Controls
         private void HandleVariableListOpened(object sender, EventArgs e)
         {
             // The list is rebuilt on every opening so it reflects the current variable names.
+            object previousVariable = selectedVariable;
             variableSelectDropdown.Items.Clear();
             variableSelectDropdown.Items.Add(VAR_NONE);
             variableSelectDropdown.Items.Add(VAR_EXP);
             // Depends on this panel sitting three levels below an FendevoOpParamsPanel; any other
             // nesting gives a null and throws here.
             variableSelectDropdown.Items.AddRange((this.Parent.Parent.Parent as FendevoOpParamsPanel).VariableNames.ToArray());
+            // Keep the previously chosen variable selected so closing without a pick retains it.
+            selectedVariable = previousVariable;
+            int previousIndex = variableSelectDropdown.Items.IndexOf(previousVariable);
+            if (previousIndex > 1)
+                variableSelectDropdown.SelectedIndex = previousIndex;
             variableSelectDropdown.Width = VAR_SIZE_EXPANDED;
         }
 
