@@ -353,7 +353,9 @@ namespace ValbeVio.SVEnhancement.Controls.UserFunctionCreation
             {
                 // The edited parameter replaces the old one at the same index, so the parameter
                 // order is kept.
-                this.newFunc.paramList[this.newFunc.paramList.IndexOf(selectedParam)] = editor.Parameter;
+                int paramIdx = this.newFunc.paramList.IndexOf(selectedParam);
+                if (paramIdx >= 0)
+                    this.newFunc.paramList[paramIdx] = editor.Parameter;
                 row.Tag = editor.Parameter;
                 UpdateGridFromList();
             }
