@@ -47,9 +47,9 @@ namespace ValbeVio.SVEnhancement.Deconvolution
                         
             Deconvolution_m.DeconvolutionWrapper.Deconvolve3DImage( inputStack, psfStack, algType, iterations, outputStack );
 
-            FENDEVOManagedInterface.ConvertFromSVRowWiseImageStack( inputStack, inputImage, 0 );
+            FENDEVOManagedInterface.ConvertFromSVRowWiseImageStack( inputStack, inputImage, t );
             FENDEVOManagedInterface.ConvertFromSVRowWiseImageStack( psfStack, psfImage, 0 );
-            FENDEVOManagedInterface.ConvertFromSVRowWiseImageStack( outputStack, outputImage, 0 );
+            FENDEVOManagedInterface.ConvertFromSVRowWiseImageStack( outputStack, outputImage, t );
         }
 
         public static void ApplyRecipe( DeconvolutionRecipe recipe, Field[] fields )
