@@ -60,7 +60,7 @@ namespace ValbeVio.SVEnhancement.ExternalFunctions.Operators
 
                 // The pin named outputImage is left out of the arguments; its result comes back
                 // through the file path returned by ImageJ.
-                if (true == op.IsOutput && op.Type.Name == typeof(Image).ToString())
+                if (true == op.IsOutput && (op.Type == typeof(Image) || op.Type == typeof(Image).MakeByRefType()))
                 {
                     Image img = operands[inputs[i]] as Image;
                     if (null != img)
