@@ -143,9 +143,9 @@ namespace ValbeVio.SVEnhancement.ExternalFunctions.Operators
             FENDEVO.SVImage inputImg1 = imageInput1 == null ? null : FENDEVOManagedInterface.GetSVImage(imageInput1, imageInput1.Z, imageInput1.T);
             FENDEVO.SVImage inputImg2 = imageInput2 == null ? null : FENDEVOManagedInterface.GetSVImage(imageInput2, imageInput2.Z, imageInput2.T);
             FENDEVO.SVImage inputImg3 = imageInput3 == null ? null : FENDEVOManagedInterface.GetSVImage(imageInput3, imageInput3.Z, imageInput3.T);
-            // The first output image is required. Unlike the other images, it has no null guard
+            // The first output image is required. Like the other images, it is null-guarded
             // before conversion.
-            FENDEVO.SVImage outputImg1 = FENDEVOManagedInterface.GetSVImage(outputImage1, outputImage1.Z, outputImage1.T);
+            FENDEVO.SVImage outputImg1 = outputImage1 == null ? null : FENDEVOManagedInterface.GetSVImage(outputImage1, outputImage1.Z, outputImage1.T);
             FENDEVO.SVImage outputImg2 = outputImage2 == null ? null : FENDEVOManagedInterface.GetSVImage(outputImage2, outputImage2.Z, outputImage2.T);
             FENDEVO.SVImage outputImg3 = outputImage3 == null ? null : FENDEVOManagedInterface.GetSVImage(outputImage3, outputImage3.Z, outputImage3.T);
             
