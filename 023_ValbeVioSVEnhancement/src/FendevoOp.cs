@@ -672,9 +672,9 @@ namespace ValbeVio.SVEnhancement
             {
                 bool bothContainSameParam = otherInfo.Contains(param);
 
-                // otherInfo[param].Equals throws when the other value is null.
+                // Null values are compared without calling Equals on them.
                 if (!bothContainSameParam ||
-                    !otherInfo[param].Equals(OperandsInfo[param]))
+                    !object.Equals(otherInfo[param], OperandsInfo[param]))
                 {
                     // Image operands are compared with their typed Equals in case the object
                     // overload does not match them.
