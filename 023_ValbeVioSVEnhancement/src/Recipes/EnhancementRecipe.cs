@@ -221,7 +221,7 @@ namespace ValbeVio.SVEnhancement.Recipes
             singleFrameOffset = (toCopy.singleFrameOffset == null) ? null : (OffsetInfo)toCopy.singleFrameOffset.Clone();
 
             // CRITICAL: This must make deep copies of the lists (with references to the same objects)
-            operations = new List<FendevoOp>(toCopy.OpsSequence.Select(op => new FendevoOp(op)));
+            operations.AddRange(toCopy.OpsSequence.Select(op => new FendevoOp(op)));
 
             altOpsSequence = new System.Collections.ArrayList();
             // Alternatives may hold FendevoOp items, raw IOperator items, or other objects. FendevoOp
