@@ -307,13 +307,19 @@ namespace ValbeVio.SVEnhancement.Recipes
                                                 try
                                                 {
                                                     // Property-change handling in the display controller
-                                                    // is paused while the op runs. Restoring it is not
-                                                    // in a finally block, so if Invoke throws, the flag
-                                                    // stays true.
+                                                    // is paused while the op runs. Restoring it is in a
+                                                    // finally block, so the flag is restored even if
+                                                    // Invoke throws.
                                                     var OnTheFlyLoader = ChannelMaskDisplayController.IgnorePropertyChanges;
                                                     ChannelMaskDisplayController.IgnorePropertyChanges = true;
-                                                    fendevoOp.op.Invoke(operandsInfo);
-                                                    ChannelMaskDisplayController.IgnorePropertyChanges = OnTheFlyLoader;
+                                                    try
+                                                    {
+                                                        fendevoOp.op.Invoke(operandsInfo);
+                                                    }
+                                                    finally
+                                                    {
+                                                        ChannelMaskDisplayController.IgnorePropertyChanges = OnTheFlyLoader;
+                                                    }
                                                     if (fendevoOp.op.Group == "Variables")
                                                     {
                                                         performUserVariableOp(recipe, fendevoOp, operandsInfo, variableTable, t, z);
@@ -671,6 +677,11 @@ namespace ValbeVio.SVEnhancement.Recipes
                             if (operation is FendevoOp)
                             {
                                 FendevoOp fendevoOp = (FendevoOp)operation;
+                                if (fendevoOp.op == null)
+                                {
+                                    Msg.Warning("Enhancement operation " + operation.ToString() + " is not defined completely (operator is null)");
+                                    continue;
+                                }
 
 
                                 if (fendevoOp.op.ClearCache)
