@@ -223,8 +223,8 @@ namespace ValbeVio.SVEnhancement.ViewModels
                         DefaultValue = 0
                     };
                     var parameterViewModel = ParameterViewModelFactory.SelectViewModel(parameterPin, operation, parameterConstraint);
-                    // Unlike the readonly branch, a null result from the factory is skipped here
-                    // instead of being added to the list.
+                    // A null result from the factory is skipped instead of being added to the
+                    // list.
                     if (parameterViewModel != null)
                     {
                         parameterViewModel.IsReadonly = false;
@@ -241,9 +241,12 @@ namespace ValbeVio.SVEnhancement.ViewModels
                             MaxValue = 65535,
                             DefaultValue = 0
                         };
-                        // A null returned here would be stored in the array and fail when the
-                        // handlers are attached below.
-                        parameterViewModels.Add(ParameterViewModelFactory.SelectViewModel(parameterPin, operation, parameterConstraint));
+                        // A null result from the factory is skipped, as in the editable branch.
+                        var parameterViewModel = ParameterViewModelFactory.SelectViewModel(parameterPin, operation, parameterConstraint);
+                        if (parameterViewModel != null)
+                        {
+                            parameterViewModels.Add(parameterViewModel);
+                        }
                     }
                 }
             }
