@@ -74,7 +74,7 @@ namespace ValbeVio.SVEnhancement.ViewModels
                 {
                     // An operation not yet in the list is added here. Through
                     // operations_CollectionChanged, that also adds it to the recipe.
-                    if( !this.operations.Contains( value ) )
+                    if( value != null && !this.operations.Contains( value ) )
                         this.operations.Add( value );
 
                     var prev = this.currentOperation;
@@ -198,8 +198,8 @@ namespace ValbeVio.SVEnhancement.ViewModels
         {
             if( !this.operations.Contains( add ) )
             {
+                // operations_CollectionChanged adds the operation to the recipe.
                 this.operations.Add( add );
-                this.recipe.AddOp( add.Operation );
             }
         }
 
