@@ -303,7 +303,12 @@ namespace ValbeVio.SVEnhancement.ViewModels
         {
             
             // The list is cleared before the recipe is restored and is then rebuilt from the
-            // restored ops. The old selection's PropertyChanged handler is never removed.
+            // restored ops. The old selection's PropertyChanged handler is removed first.
+            if (SelectedOperation != null)
+            {
+                SelectedOperation.DisplaySettings = null;
+                SelectedOperation.PropertyChanged -= SelectedOperation_PropertyChanged;
+            }
             operations.Clear();
             recipe.CopyFrom(savedState);
             foreach (var item in initOperations(recipe))
@@ -311,9 +316,15 @@ namespace ValbeVio.SVEnhancement.ViewModels
                 operations.Add(item);
                 item.TargetImage = TargetImage ;
             }
-            // Set through the field, so the recipe op at sourceOpIndex is not rewritten and the
-            // display settings are not reattached.
+            // Set through the field, so the recipe op at sourceOpIndex is not rewritten; the
+            // display settings and handler are reattached here.
             selectedOperationIndex = 0;
+            if (SelectedOperation != null)
+            {
+                SelectedOperation.DisplaySettings = DisplaySettings;
+                IsModifiable = updateIsModifiable(operations);
+                SelectedOperation.PropertyChanged += SelectedOperation_PropertyChanged;
+            }
             NotifyCacheDependentPropertyChanged();
 
         }
