@@ -25,6 +25,7 @@ namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
             // The stored value must be a boxed float, otherwise this cast throws. Because the
             // field starts at 0, a stored 0 does not raise any notification here.
             this.Value = (float)this.StoredValue;
+            this.MaxValue = Math.Max(this.MaxValue, this.Value);
         }
 
         public float MinValue
@@ -88,7 +89,7 @@ namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
         {
             // The maximum is widened so the current value is never out of range. For example, a
             // constraint maximum of 10 with a value of 12 gives a maximum of 12. This runs from
-            // the base constructor, before Value is assigned, so at that point Value is still 0.
+            // the base constructor before Value is assigned, so the constructor widens it again.
             this.MaxValue = (float)Math.Max(constraint.MaxValue, (double)this.Value);
             this.MinValue = (float)constraint.MinValue;
             // An empty or inverted range is forced to be one unit wide. For example, a minimum of
