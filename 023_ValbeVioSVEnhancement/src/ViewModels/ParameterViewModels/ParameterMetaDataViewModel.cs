@@ -129,7 +129,7 @@ namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
                 if (model.ExpressionMax != value)
                 {
                     model.ExpressionMax = value;
-                    OnPropertyChanged(MaxKey);
+                    OnPropertyChanged(MaxKey, HasMaximumKey);
                 }
             }
         }
@@ -166,7 +166,7 @@ namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
                 if (model.ExpressionMin != value)
                 {
                     model.ExpressionMin = value;
-                    OnPropertyChanged(MinKey);
+                    OnPropertyChanged(MinKey, HasMinimumKey);
                 }
             }
         }
