@@ -6,6 +6,7 @@ namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
     using DravoNia.Recipe.Models;
     using DravoNia.Utility;
     using System;
+    using System.Linq;
     using System.Windows.Controls;
 
     /// <summary>
@@ -164,8 +165,8 @@ namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
 
         /// <summary>
         /// Comparable values are compared with CompareTo, so a re-boxed equal value such as 2.5f
-        /// against 2.5f is not reported as modified. Other values use Equals, which throws if
-        /// StoredValue is null.
+        /// against 2.5f is not reported as modified. Other values use Equals, which treats two
+        /// null values as equal.
         /// </summary>
         public bool IsModified
         {
@@ -175,7 +176,7 @@ namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
                 {
                     return !((this.originalValue as IComparable).CompareTo(this.StoredValue) == 0);
                 }
-                return !this.StoredValue.Equals(this.originalValue);
+                return !object.Equals(this.StoredValue, this.originalValue);
             }
         }
 
@@ -223,10 +224,10 @@ namespace ValbeVio.SVEnhancement.ViewModels.ParameterViewModels
                         ParameterViewModelBase.FieldSourceKey
                     });
                     // Derived editors get the change notice first. After that, the constraints are
-                    // recomputed from the channels and masks of the first field, which needs the
-                    // list to have at least one field.
+                    // recomputed from the channels and masks of the first field, when the list
+                    // has at least one field.
                     this.OnFieldSourceChanged(this.FieldSource);
-                    if (this.fieldSource != null && this.fieldSource.List != null)
+                    if (this.fieldSource != null && this.fieldSource.List != null && this.fieldSource.List.Fields.Any())
                     {
                         this.updateConstraints(SVEnhancement.ParseParameterConstraints(this.operation.op,
                             this.pin, this.fieldSource.List.Fields[0].ChannelsAndMasks));
