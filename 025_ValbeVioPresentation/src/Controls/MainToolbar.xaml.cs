@@ -91,7 +91,12 @@ namespace ValbeVio.Presentation.Controls
                     newMask.Click += delegate(object o, RoutedEventArgs e)
                     { maskKvp.Value((Int32)countCopy, e); };
 
-                    menu.Add(newMask);
+                    MenuItem flatMask = new MenuItem();
+                    flatMask.Header = maskKvp.Key;
+                    flatMask.Click += delegate(object o, RoutedEventArgs e)
+                    { maskKvp.Value((Int32)countCopy, e); };
+
+                    menu.Add(flatMask);
                     newChanHeading.Items.Add(newMask);
                     count++;
                 }
