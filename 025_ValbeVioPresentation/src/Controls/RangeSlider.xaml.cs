@@ -122,14 +122,14 @@ namespace ValbeVio.Presentation.Controls
         }
 
         /// <summary>
-        /// The +20 matches the 20 pixels subtracted from the track width in updateRangeDisplay, two
-        /// margins of MARGIN_WIDTH.
+        /// The width used here matches the 20 pixels subtracted from the track width in
+        /// updateRangeDisplay, two margins of MARGIN_WIDTH.
         /// </summary>
         private double ValuePerPixel
         {
             get
             {
-                return (Maximum - Minimum + 20) / this.ActualWidth;
+                return (Maximum - Minimum) / (this.ActualWidth - 2 * MARGIN_WIDTH);
             }
         }
 
