@@ -74,7 +74,10 @@ namespace ValbeVio.Presentation.Controls
                                            // boxed as an int.
                                            maskCopy.Value.Invoke (countCopy, e);
                                        };
-                    imageList.Add(maskItem);
+                    var flatItem = new MenuItem();
+                    flatItem.Header = maskKvp.Key;
+                    flatItem.Click += delegate (object o, RoutedEventArgs e) { maskCopy.Value.Invoke (countCopy, e); };
+                    imageList.Add(flatItem);
                     categoryMenu.Items.Add(maskItem);
                     count++;
                 }
