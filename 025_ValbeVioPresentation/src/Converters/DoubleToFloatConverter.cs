@@ -32,7 +32,7 @@ namespace ValbeVio.Presentation.Converters
 
             // The value coming back must be a boxed float.
             float fltBoxed = (float)value;
-            float retval = (float)fltBoxed;
+            double retval = (double)fltBoxed;
             return retval;
         }
     }
