@@ -28,9 +28,11 @@ namespace ValbeVio.Presentation.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Returns the parameter whatever the check state is, including false, so unchecking
-            // also writes back that value.
-            return parameter; 
+            // Returns the parameter only when the check state means a match; otherwise nothing
+            // is written back.
+            if (value is bool && (bool)value != IsInverted)
+                return parameter;
+            return Binding.DoNothing;
         }
 
         #endregion
