@@ -84,6 +84,8 @@ namespace ValbeVio.Presentation.Converters
             // Reversing the replacement cannot restore text that already contained
             // ReplacingString, as the existing note says.
             var str = value as string;
+            if (str == null || string.IsNullOrEmpty(this.ReplacingString))
+                return str;
             return str.Replace(this.ReplacingString, this.FromString); //not symetrical for two string to one string
         }
 
