@@ -85,6 +85,14 @@ namespace ValbeVio.Presentation.ViewModels
             get { return this.channelColor; }
             set
             {
+                // Assigning a colour leaves bright-field mode and raises the IsBrightField
+                // notification first, so the channel image leaves bright-field mode (restoring
+                // its old colour) before it takes the new colour.
+                if (this.isBrightField)
+                {
+                    this.isBrightField = false;
+                    this.OnPropertyChanged(IsBrightFieldKey);
+                }
                 if (!value.Equals(this.channelColor))
                 {
                     this.channelColor = value;
@@ -96,11 +104,6 @@ namespace ValbeVio.Presentation.ViewModels
                     Synchronizer.Invoke(new System.Action(() => this.FillColorBrush.SetValue(SolidColorBrush.ColorProperty, this.channelColor)));
                 else
                     this.FillColorBrush.SetValue(SolidColorBrush.ColorProperty, this.channelColor);
-
-                // Assigning a colour leaves bright-field mode by writing the field directly, so no
-                // IsBrightField notification is raised and the channel image's IsBrightField is
-                // not updated.
-                this.isBrightField = false;
             }
         }
 
@@ -382,9 +385,8 @@ namespace ValbeVio.Presentation.ViewModels
 
             foreach (var item in this.Masks)
             {
-                // An item is dropped only when its mask has left the Field entirely, not when it
-                // merely stops belonging to this channel.
-                if (!this.fsField.Masks.Contains(item.MaskImage))
+                // An item is dropped when its mask no longer belongs to this channel of the Field.
+                if (!fieldMasks.Contains(item.MaskImage))
                     toRemove.Add(item);
                 else
                     alreadyHadDictionary.Add(item.MaskImage, item);
