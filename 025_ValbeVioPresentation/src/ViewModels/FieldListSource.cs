@@ -58,12 +58,14 @@ namespace ValbeVio.Presentation.ViewModels
 
         public FieldListSource() { }
         /// <summary>
-        /// Sets the field directly, so no change handler is attached and no change is raised; later
-        /// edits to this list go unnoticed until List is assigned.
+        /// Sets the field directly and attaches the change handler; no change is raised at
+        /// construction.
         /// </summary>
         public FieldListSource(FieldList sourceList)
         {
             this.list = sourceList;
+            if (list != null)
+                list.PropertyChanged += list_PropertyChanged;
         }
 
         /// <summary>
