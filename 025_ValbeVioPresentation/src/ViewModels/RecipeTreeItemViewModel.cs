@@ -92,6 +92,8 @@ namespace ValbeVio.Presentation.ViewModels
             if (IsCollection)
             {
                 children.Insert(index, add);
+                add.Parent = this;
+                collectionModel.Add(add.model);
             }
         }
 
