@@ -179,10 +179,10 @@ namespace ValbeVio.Presentation.ViewModels
             // raises Maximum to Default.
             if (this.Minimum > visibility) { this.Minimum = visibility; }
             if (this.Maximum < visibility) { this.Maximum = visibility; }
-            // Writes the field directly, so no HasOptions change is raised here. Options need two
+            // Sets the property, so a HasOptions change is raised when it differs. Options need two
             // distinct levels: registering only Default leaves Minimum equal to Maximum, so the
             // result is false.
-            this.hasOptions = (this.Minimum != this.Maximum && this.Maximum != ParameterVisibility.None);
+            this.HasOptions = (this.Minimum != this.Maximum && this.Maximum != ParameterVisibility.None);
         }
         /// <summary>
         /// Tests to see if the passed value is within the scope defined by 
