@@ -140,12 +140,13 @@ namespace ValbeVio.Presentation.ViewModels
             CreatePercentItemList(stockList);
             for (int i = 0; i < stockList.Count; i++)
             {
-                if (stockList[i] > this.currentItem.Percent)
+                if (percentItems[i].Percent > this.currentItem.Percent)
                 {
                     this.currentIndex = i;
                     break;
                 }
             }
+            this.currentItem = percentItems[currentIndex];
             ChangeScale(percentItems[currentIndex].Percent);
             if (notify != null)
             {
@@ -162,12 +163,13 @@ namespace ValbeVio.Presentation.ViewModels
             CreatePercentItemList(stockList);
             for (int i = stockList.Count - 1; i >= 0 ; i--)
             {
-                if (stockList[i] < this.currentItem.Percent)
+                if (percentItems[i].Percent < this.currentItem.Percent)
                 {
                     this.currentIndex = i;
                     break;
                 }
             }
+            this.currentItem = percentItems[currentIndex];
             ChangeScale(percentItems[currentIndex].Percent);
             if (notify != null)
             {
