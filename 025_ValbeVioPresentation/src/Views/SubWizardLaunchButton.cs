@@ -11,7 +11,7 @@ namespace ValbeVio.Presentation.Views
         /// <summary>
         /// Bubble routing lets any ancestor element handle a launch from a nested button.
         /// </summary>
-        public static readonly RoutedEvent LaunchEvent = EventManager.RegisterRoutedEvent("Launch", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(SubWizardLaunchButton));
+        public static readonly RoutedEvent LaunchEvent = EventManager.RegisterRoutedEvent("Launch", RoutingStrategy.Bubble, typeof(RecipeEventHandler), typeof(SubWizardLaunchButton));
         public event RecipeEventHandler Launch
         {
             add { AddHandler(LaunchEvent, value); }
