@@ -109,6 +109,7 @@ namespace ValbeVio.Presentation.Views
                 var sourceItemVM = e.Data.GetData(key) as RecipeTreeItemViewModel;
                 var targetItemVM = (sender as FrameworkElement).DataContext as RecipeTreeItemViewModel;
                 ViewModel.Move(sourceItemVM, targetItemVM);
+                e.Handled = true;
             }
         }
 
