@@ -55,7 +55,7 @@ using System.Runtime.InteropServices;
 			[Category("Info")]
 			public  unsafe float  Slope
 			{
-				get { return Module1.GetLineLength(line); }
+				get { return -A / B; }
 			}
 
 
