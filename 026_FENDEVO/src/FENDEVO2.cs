@@ -922,6 +922,12 @@ public partial class SVRowWiseImage : WrapperType, IDisposable, IPixelRowSource
         if (image.IsAllocated == false) {
             throw new ArgumentException("Image to copy is not allocated.");
         }
+        // A wrapping instance lets go of the owner's native object, so the copy below gets a
+        // native object of its own instead of reusing the owner's.
+        if (isWrapping == true) {
+            ipImage = null;
+            isWrapping = false;
+        }
         // Allocate must run before the copy so the destination buffer has the source dimensions
         // and precision.
         Allocate(image.Width, image.Height, image.Precision);
