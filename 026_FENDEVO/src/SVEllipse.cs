@@ -127,10 +127,10 @@ namespace FENDEVO
 
 			PointF[] pts = new PointF[numPoints];
 
-			// Half the semi-axes are used as radii, so the outline drawn has half the stored axis
+			// The semi-axes are used as radii, so the outline drawn has the stored axis
 			// lengths.
-			float h = semiMajorAxis * 0.5f;
-			float k = semiMinorAxis * 0.5f;
+			float h = semiMajorAxis;
+			float k = semiMinorAxis;
 
 			float angle = this.angle;
 
