@@ -36,9 +36,9 @@ namespace FENDEVO
 				Point p_bottomRight = new Point((int)(Math.Ceiling(p2.X) - 1), (int)(Math.Ceiling(p2.Y) - 1));
 				Point p_bottomLeft = new Point((int)(Math.Floor(p3.X)), (int)(Math.Ceiling(p3.Y) - 1));
 
-				// This compares the top-left x with the bottom-right x, not with the bottom-left
-				// x. A quad with width greater than one pixel therefore returns null.
-				if (p_topLeft.X == p_bottomRight.X && p_topRight.X == p_bottomLeft.X
+				// Left corners share an x, right corners share an x, top corners share a y and
+				// bottom corners share a y.
+				if (p_topLeft.X == p_bottomLeft.X && p_topRight.X == p_bottomRight.X
 					&& p_topLeft.Y == p_topRight.Y && p_bottomRight.Y == p_bottomLeft.Y)
 				{
 					return new SVRoi(p_topLeft.X, p_topLeft.Y, p_bottomRight.X, p_bottomRight.Y);
