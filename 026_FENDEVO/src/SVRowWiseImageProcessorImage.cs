@@ -418,8 +418,7 @@ namespace FENDEVO
             GrayConnComponentsResult* cr = crMemory != null ? Module1.CreateGrayConnComponentsResult(crMemory) : null;
             do
             {
-                // Here "result" is set when the native call fails, so the loop below only
-                // continues after a failure.
+                // Here "result" is set when the native call fails; a failed pass ends the loop.
                 if (!processorHandle->CCLabelGray(connectType,
                                      pmask, pbackground,
                                      pCCLabeling,
@@ -432,9 +431,8 @@ namespace FENDEVO
                                      limitLabelObjects))
                     result = true;
                 // With limitLabelObjects set, the first pass is final whatever its outcome.
-                if (limitLabelObjects==true)
+                if (limitLabelObjects==true || result || cr == null || *(int*)(cr) != 1)
                     break;
-                if (result)
                 {
                     // The later passes label the binary mask of the previous labelling (label
                     // greater than 0) instead of the original mask.
@@ -442,7 +440,7 @@ namespace FENDEVO
                     processorHandle->GreaterThan(pCCLabeling, 0, bufLabeling);                    
                     loops++;
                 }
-            } while (loops < 10 && result);
+            } while (loops < 10);
             
             // Native buffers are released before the failure is reported, so they do not leak when
             // the method throws.
