@@ -245,7 +245,11 @@ namespace DravoNia.Recipe
         public void Replace( IRecipe old, IRecipe newRecipe )
         {
             if ( Contains( old ) )
-                recipes[ recipes.IndexOf( old ) ] = newRecipe;
+            {
+                int index = recipes.IndexOf( old );
+                if ( index >= 0 )
+                    recipes[ index ] = newRecipe;
+            }
         }
 
         public bool Any( Func< IRecipe, bool > func )
