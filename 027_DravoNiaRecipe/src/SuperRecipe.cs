@@ -262,7 +262,7 @@ namespace DravoNia.Recipe
 
         public void Replace(IRecipe recipe, IRecipe replacement)
         {
-            promotedRecipe.Replace(recipe, replacement);
+            PromotedRecipe.Replace(recipe, replacement);
         }
 
         public void Clear()
@@ -297,6 +297,7 @@ namespace DravoNia.Recipe
                 return false;
 
             PromotedRecipe = snapshot.PromotedRecipe;
+            previewed = new Hashtable();
             snapshot = null;
             return true;
         }
@@ -553,7 +554,7 @@ namespace DravoNia.Recipe
             {
                 if (value)
                 {
-                    loadPath = disabledLoadPath;
+                    loadPath = disabledLoadPath ?? loadPath;
                     disabledLoadPath = null;
                 }
                 else
