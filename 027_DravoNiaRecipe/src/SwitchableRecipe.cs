@@ -70,7 +70,7 @@ namespace DravoNia.Recipe
             RecipeList current = SelectedRecipe;
             lists.Remove(recipe);
             if (recipe == current)
-                selectedListIndex--;
+                selectedListIndex = Math.Min(Math.Max(selectedListIndex - 1, 0), lists.Count - 1);
             else
                 selectedListIndex = lists.IndexOf(current);
         }
