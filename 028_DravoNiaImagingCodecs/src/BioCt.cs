@@ -1384,6 +1384,7 @@ namespace DravoNia.Imaging.Codecs
                             System.Threading.Thread.Sleep(1000);
                             throw new AbortException("Load canceled.");
                         }
+                        checks = true;
                     }
                     else if (checks && (((total / frameCount) * Range.Count) > 1000))
                     {
