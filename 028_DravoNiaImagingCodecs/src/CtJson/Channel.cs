@@ -222,7 +222,7 @@ namespace DravoNia.Imaging.Codecs.CtJson
 		public bool IsMissing(int z, int t)
 		{
 			return (t < 0 || t >= Stamps.Length) ||
-			       (ZExists && (z < 0 || z >= Z[t].Length));
+			       (ZExists && (Z[t] == null || z < 0 || z >= Z[t].Length));
 		}
 	}
 }
