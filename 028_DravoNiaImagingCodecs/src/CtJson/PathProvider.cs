@@ -35,9 +35,9 @@ namespace DravoNia.Imaging.Codecs.CtJson
 			// directory separators.
 			PathPattern = Template.Parse(FileUtil.NormalizeDirSeps(text));
 
-			// A pattern with no inputs yields no per-frame paths; an empty table makes GetPath
+			// An empty pattern yields no per-frame paths; an empty table makes GetPath
 			// return null.
-			if (PathPattern.Inputs.Count == 0)
+			if (PathPattern.Inputs.Count == 0 && string.IsNullOrEmpty(text))
 			{
 				Pregen = new string[0, 0, 0, 0];
 				BasePath = null;
