@@ -582,7 +582,7 @@ namespace DravoNia.Imaging.Codecs.CtJson
                             MacroPath = strVal;
                             return;
                         }
-                    case "stage mode":
+                    case "stagemode":
                         {
                             StageMode = strVal;
                             return;
