@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Drawing;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.XPath;
@@ -30,6 +31,8 @@ namespace DravoNia.Utility
 
         public static bool TryParse(System.Xml.XmlNode node, string attr, ref double val)
         {
+            if (node != null && node.Attributes[attr] != null)
+                try { val = double.Parse(node.Attributes[attr].Value, NumberStyles.Float, CultureInfo.InvariantCulture); return true; } catch { }
             if (node != null && node.Attributes[attr] != null)
                 try { val = double.Parse(node.Attributes[attr].Value); return true; } catch { }
             return false;

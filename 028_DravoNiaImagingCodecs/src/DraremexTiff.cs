@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security;
@@ -385,12 +386,12 @@ namespace DravoNia.Imaging.Codecs{
 				GetPixelType(layers[0].Precision), dims.Width, dims.Height, dims.Depth, dims.Span, layers.Length, bigendian.ToString().ToLower(), lsidBase, PixelsID);
 			if(phys != null){
 				if(phys.XYUnit != DistanceUnit.None)
-					formatvars += String.Format(" PhysicalSizeX=\"{0}\" PhysicalSizeY=\"{1}\"",
+					formatvars += String.Format(CultureInfo.InvariantCulture, " PhysicalSizeX=\"{0}\" PhysicalSizeY=\"{1}\"",
 						FourRes.Convert(phys.XRes, phys.XYUnit, DistanceUnit.Micron), FourRes.Convert(phys.YRes, phys.XYUnit, DistanceUnit.Micron));
 				if(phys.ZUnit != DistanceUnit.None)
-					formatvars += String.Format(" PhysicalSizeZ=\"{0}\"", FourRes.Convert(phys.ZRes, phys.ZUnit, DistanceUnit.Micron));
+					formatvars += String.Format(CultureInfo.InvariantCulture, " PhysicalSizeZ=\"{0}\"", FourRes.Convert(phys.ZRes, phys.ZUnit, DistanceUnit.Micron));
 				if(phys.TUnit != TimeUnit.None)
-					formatvars += String.Format(" TimeIncrement=\"{0}\"", FourRes.Convert(phys.TRes, phys.TUnit, TimeUnit.Second));
+					formatvars += String.Format(CultureInfo.InvariantCulture, " TimeIncrement=\"{0}\"", FourRes.Convert(phys.TRes, phys.TUnit, TimeUnit.Second));
 			}
 			sb.AppendFormat("\t\t<Pixels {0}>\n", formatvars);
 			sb.AppendFormat("\t\t\t<TiffData IFD=\"{0}\" NumPlanes=\"{1}\"/>\n\t\t</Pixels>\n", pageOffset, pageCount);
