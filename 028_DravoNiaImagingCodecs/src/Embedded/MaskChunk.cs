@@ -106,7 +106,7 @@ namespace DravoNia.Imaging.Codecs.Embedded
 			else if (Compression == MaskCompression.NoCompression)
 			{
 				// Reads a full dst; success only if that matches the stored Size.
-				n = stream.Read(dst, 0, dst.Length);
+				n = stream.Read(dst, 0, Math.Min(Size, dst.Length));
 				if (n == Size)
 					return n;
 			}
@@ -136,9 +136,9 @@ namespace DravoNia.Imaging.Codecs.Embedded
 			dstBounds = dstBounds.ToBytes(bs);
 			// Coordinates become relative to the block origin, making roi.Y and roi.X offsets into
 			// its planes.
-			roi.Offset(-X0, -Y0);
-			bounds.Offset(-X0, -Y0);
-			dstBounds.Offset(-X0, -Y0);
+			roi.Offset(-X0 * bs, -Y0);
+			bounds.Offset(-X0 * bs, -Y0);
+			dstBounds.Offset(-X0 * bs, -Y0);
 
 			var srcIndex = GetOffset(z, t) + roi.Y * bounds.Width + roi.X;
 			var dstIndex = (roi.Y - dstBounds.Y) * dstBounds.Width + (roi.X - dstBounds.X);
