@@ -537,14 +537,14 @@ namespace DravoNia.Imaging.Codecs.Embedded
 			int ci = GetChunkIndex(z, t);
 			if (ci == -1)
 				return -1;
-			if (ChunkDims.Area != 0 || (x == 0 && y == 0))
+			if (ChunkDims.Area != 0)
 			{
 				// regular mask -- just divvy up the quotient
 				int cols = MathUtil.DivUp(Dims.Width, ChunkDims.Width);
 				int ci0 = (y / ChunkDims.Height) * cols + x / ChunkDims.Width;
 				ci += ci0;
 			}
-			else
+			else if (x != 0 || y != 0)
 			{
 				// irregular mask -- binary search in this plane then work back to get lowest
 				ci = FindFirstChunk(ci, x, y, z, t);
@@ -589,7 +589,7 @@ namespace DravoNia.Imaging.Codecs.Embedded
 			{
 				if (ChunkMap.Length == 0)
 				{
-					int div = (int)MathUtil.DivUp(Dims.Area, ChunkDims.Area);
+					int div = (int)(MathUtil.DivUp(Dims.Width, ChunkDims.Width) * MathUtil.DivUp(Dims.Height, ChunkDims.Height));
 					ci = (t * iz + z) * div;
 				}
 				else
