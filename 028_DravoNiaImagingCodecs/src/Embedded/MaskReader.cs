@@ -110,8 +110,8 @@ namespace DravoNia.Imaging.Codecs.Embedded {
                 // each row is 200 bytes.
                 var rowsize = Info.Width * (Info.Precision / 8);
                 // The chunk can extend past the image bottom, so the count is clipped to the rows
-                // left below y.
-                int count = Math.Min(bounds.Height, Info.Height - y);
+                // left below the chunk start.
+                int count = Math.Min(bounds.Height, Info.Height - bounds.Y);
                 int dy = bounds.Y;
 
                 for (int r = 0; r < count; r++) {
