@@ -159,7 +159,7 @@ namespace DravoNia.Imaging.Codecs.Embedded {
     public bool IsEmpty { get { return StatNames.IsNullOrEmpty() && SeriesNames.IsNullOrEmpty(); } }
 
     public DataDump2 Upgrade() {
-      DataDump2 d = new DataDump2() { Index=Index, StatNames=StatNames, StatVals=StatVals, SeriesNames=SeriesNames, SeriesVals=SeriesVals };
+      DataDump2 d = new DataDump2() { Index=Index, T=-1, StatNames=StatNames, StatVals=StatVals, SeriesNames=SeriesNames, SeriesVals=SeriesVals };
       if (SeriesOffsets!=null) {
         d.SeriesSampling=new Range[SeriesOffsets.Length][];
         for (int i = 0; i<SeriesOffsets.Length; ++i)
