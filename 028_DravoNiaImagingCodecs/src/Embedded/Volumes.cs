@@ -97,11 +97,11 @@ namespace DravoNia.Imaging.Codecs.Embedded
                 var r = new VolumeObject(stack);
 
                 r.ID = this.Id;
-                // Position is stored as float but rounded down to an integer when loaded, and T is
-                // not restored.
+                // Position, including T, is saved from whole samples and restored as saved.
                 r.X = (int)this.X;
                 r.Y = (int)this.Y;
                 r.Z = (int)this.Z;
+                r.T = (int)this.T;
                 r.Width = this.Width;
                 r.Height = this.Height;
                 r.Depth = this.Depth;
