@@ -233,10 +233,10 @@ namespace DravoNia.Imaging.Codecs {
             // If a stitched copy of this plane exists, just use that.  It doesn't need to fit
             // exactly to stitched image bounds, just to aligned shot points.
             string accelPath = GetStitchingPath(z, t, c);
-            // The acceleration file is read from offset 0 without seeking, so a start y above zero
-            // still gets the file's first rows labelled from y.
+            // The acceleration file is read from the row at y, so rows keep their own labels.
             if (accelPath != null && Background == null && File.Exists(accelPath)) {
                 using (FileStream accel = new FileStream(accelPath, FileMode.Open, FileAccess.Read, FileShare.Read)) {
+                    accel.Position = (long)y * total.WidthInBytes;
                     while (y < total.Height) {
                         var data = new byte[total.WidthInBytes];
                         accel.Read(data, 0, data.Length);
@@ -434,9 +434,10 @@ namespace DravoNia.Imaging.Codecs {
             } else {
                 byte[] row2 = new byte[count * Bpp];
                 System.Windows.Int32Rect region = new System.Windows.Int32Rect(src, 0, count, 1);
-                // WIC multi-byte pixels are stored as BGR(A), so the requested component is
-                // reversed before it is picked; component 0 reads byte 2.
-                component = 2 - component; // flip component.
+                // WIC multi-byte pixels are stored as BGR(A), so a colour component is
+                // reversed before it is picked; component 0 reads byte 2, alpha stays at 3.
+                if (component < 3)
+                    component = 2 - component; // flip component.
                 while (dst0 < dst1) {
                     region.Y = src0++;
                     bf.CopyPixels(region, row2, row2.Length, 0);
