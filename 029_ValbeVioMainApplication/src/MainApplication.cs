@@ -590,8 +590,9 @@ namespace ValbeVio.MainApplication
             // Only get here if MainForm has not been shown.
             if (MainGUI.MainForm.Instance == null || !MainGUI.MainForm.Instance.Visible)
             {
-                args.Cancel = true;
-                MainGUI.MainForm.Instance.Shown += Instance_Shown;
+                args.Cancel = MainGUI.MainForm.Instance != null;
+                if (args.Cancel)
+                    MainGUI.MainForm.Instance.Shown += Instance_Shown;
             }
             else
             {
