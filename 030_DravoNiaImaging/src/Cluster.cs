@@ -181,6 +181,8 @@ namespace DravoNia.Imaging
             Y0 *= y;
             X1 *= x;
             Y1 *= y;
+            if (X0 > X1) { double t = X0; X0 = X1; X1 = t; }
+            if (Y0 > Y1) { double t = Y0; Y0 = Y1; Y1 = t; }
 
             if (Children != null)
             {
@@ -410,6 +412,10 @@ namespace DravoNia.Imaging
             for (int i = 0; i < Components.Length; i++)
             {
                 Components[i].Scale(x, y);
+            }
+            if (x < 0 || y < 0)
+            {
+                UpdateBounds();
             }
         }
 
