@@ -105,7 +105,9 @@ namespace DravoNia.Imaging
 					}
 
 					byte[] dstData = new byte[Roi.Width];
-					Buffer.BlockCopy(srcData, Roi.X, dstData, 0, dstData.Length);
+					// Rows too short to contain the crop are left as zeros, as in ReadFrame.
+					if (srcData.Length >= Roi.X + Roi.Width)
+						Buffer.BlockCopy(srcData, Roi.X, dstData, 0, dstData.Length);
 					yield return dstData;
 				}
 		}
