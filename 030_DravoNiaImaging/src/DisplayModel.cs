@@ -246,7 +246,7 @@ namespace DravoNia.Imaging {
       var img        = GetEffectiveChannel( ActiveFov, C, out blank );
       if ( ActiveFov == null )
         return Size3.Empty;
-      if ( blank )
+      if ( blank && C >= 0 && C < ActiveFov.Channels.Count )
         img          = ActiveFov.Channels[C];
       if ( C < 0 || C >= ActiveFov.Channels.Count )
         return new Size3( ActiveFov.Extent.GetWidthCount(), ActiveFov.Extent.GetHeightCount(), ActiveFov.Extent.GetDepthCount() );
@@ -458,7 +458,8 @@ namespace DravoNia.Imaging {
     }
 
     public void AddSelectedTrackSampleID( bool clearSampleIDs, int[] sampleIDsToSelect ) {
-      SetSampleIDHandler( clearSampleIDs, sampleIDsToSelect );
+      if ( SetSampleIDHandler != null )
+        SetSampleIDHandler( clearSampleIDs, sampleIDsToSelect );
     }
 
 
@@ -471,7 +472,8 @@ namespace DravoNia.Imaging {
     }
 
     public void AddSelectedMaskSampleID( bool clearSampleIDs,int[] sampleIDsToSelect) {
-      SetSampleIDHandler( clearSampleIDs, sampleIDsToSelect );
+      if ( SetSampleIDHandler != null )
+        SetSampleIDHandler( clearSampleIDs, sampleIDsToSelect );
     }
     public void PushVolumeHotkeyPressed( SharedHotkeys key) {
       if ( VolumeHotkeyPressed != null )
