@@ -556,13 +556,15 @@ namespace DravoNia.Imaging
             byte[] imgDataUpscaled = new byte[image.Width * image.Height];
             int currIdx = 0;
 
-            for (int col = 0; col < image.Width; col += 2)
+            for (int row = 0; row < svImage.Height * 2; row += 2)
             {
-                int currColIdx = col * image.Width;
-                for (int row = 0; row < image.Height; row += 2)
+                int currRowIdx = row * image.Width;
+                for (int col = 0; col < svImage.Width * 2; col += 2)
                 {
-                    imgDataUpscaled[currColIdx++] = svImageData[currIdx];
-                    imgDataUpscaled[currColIdx++] = svImageData[currIdx];
+                    imgDataUpscaled[currRowIdx + col] = svImageData[currIdx];
+                    imgDataUpscaled[currRowIdx + col + 1] = svImageData[currIdx];
+                    imgDataUpscaled[currRowIdx + image.Width + col] = svImageData[currIdx];
+                    imgDataUpscaled[currRowIdx + image.Width + col + 1] = svImageData[currIdx];
                     currIdx++;
                 }
             }
