@@ -578,9 +578,12 @@ namespace DravoNia.Imaging {
             if (range.IsEmpty) return null;
 
             Feature point, clone;
-            // Assumes a point exists at range.Min; GetTrajectoryPointAt returns null on gaps, and
-            // Clone on null would throw.
-            point = this.GetTrajectoryPointAt(range.Min);
+            // The copy starts at the first step of the range that has a point; steps without a
+            // point are skipped.
+            int t0 = range.Min;
+            point = this.GetTrajectoryPointAt(t0);
+            while (point == null && (t0 += range.Interval) <= range.Max) point = this.GetTrajectoryPointAt(t0);
+            if (point == null) return null;
             clone = point.Clone(ZTRange.Infinite, includeTags);
             clone.Field = owner;
             owner.Objects.Add(clone);
@@ -588,8 +591,9 @@ namespace DravoNia.Imaging {
 
             // For example, with Min=2, Max=8 and Interval=3, this copies the points at T=2, 5 and
             // 8 and links them into one new chain.
-            for (int t = range.Min + range.Interval; t <= range.Max; t += range.Interval) {
+            for (int t = t0 + range.Interval; t <= range.Max; t += range.Interval) {
                 point = this.GetTrajectoryPointAt(t);
+                if (point == null) continue;
                 Feature next = point.Clone(ZTRange.Infinite, includeTags);
                 next.Field = owner;
                 owner.Objects.Add(next);
@@ -718,9 +722,10 @@ namespace DravoNia.Imaging {
             }
             else if (z1 > z0 || t1 > t0) {
                 // Top/Right slice removed - shift remaining slices
-                for (int row = 0; row < rows; row++) {
-                    for (int col = 0; col < cols; col++) {
+                for (int row = t1 - t0; row < rows; row++) {
+                    for (int col = z1 - z0; col < cols; col++) {
                         slices[row - t1 + t0, col - z1 + z0] = slices[row, col];
+                        slices[row, col] = null;
                     }
                 }
             }
@@ -821,8 +826,8 @@ namespace DravoNia.Imaging {
             if (this.slices != null) {
                 for (int row = 0; row < this.slices.GetLength(0); row++) {
                     for (int col = 0; col < this.slices.GetLength(1); col++) {
-                        // Assumes every slice cell is filled; a null cell would throw here.
-                        this.slices[row, col].Location += shift;
+                        // Empty slice cells are skipped.
+                        if (this.slices[row, col] != null) this.slices[row, col].Location += shift;
                     }
                 }
             }
@@ -836,7 +841,7 @@ namespace DravoNia.Imaging {
             if (this.slices != null) {
                 for (int row = 0; row < this.slices.GetLength(0); row++) {
                     for (int col = 0; col < this.slices.GetLength(1); col++) {
-                        this.slices[row, col].Scale(x, y);
+                        if (this.slices[row, col] != null) this.slices[row, col].Scale(x, y);
                     }
                 }
                 UpdateExtent();
@@ -905,6 +910,7 @@ namespace DravoNia.Imaging {
             }
             // Z and T are counts of slices, hence +1. For example, clusters at Z=2..4 give a depth
             // of 3.
+            this.location = new FourCoord(minX, minY, minZ, minT);
             this.extent = new FourSpace(maxX - minX, maxY - minY, maxZ - minZ + 1, maxT - minT + 1);
         }
 
@@ -1008,7 +1014,7 @@ namespace DravoNia.Imaging {
                     // Index i gives the direction: i%4==0 means no X change, and i/4 chooses +X or
                     // -X. Y is the same pattern shifted by 2, giving 0=up... through diagonals.
                     int xDiff = i % 4 == 0 ? 0 : i / 4 % 2 == 0 ? diff : -diff;
-                    int yDiff = (i - 2) % 4 == 0 ? 0 : (i - 2) / 4 % 2 == 0 ? diff : -diff;
+                    int yDiff = (i + 2) % 4 == 0 ? 0 : (i + 2) / 4 % 2 == 0 ? diff : -diff;
                     if ((int)point.X + xDiff < 0 || (int)point.X + xDiff >= mask.Width || (int)point.Y + yDiff < 0 || (int)point.Y + yDiff >= mask.Height)
                         distances[i] = diff - 1;
                     else if (mask.GetPixel((int)point.X + xDiff, (int)point.Y + yDiff, this.Z, this.T) == 0)
@@ -1071,19 +1077,19 @@ namespace DravoNia.Imaging {
             string nameStr = null;
 
             try {
-                nameStr = this.name;
+                nameStr = inputFeature.name;
                 // A name with a dash gets a derived label: up to the first 4 digits plus the name
                 // length, plus a seeded random 0..99 and 10000. The label is repeatable for the
                 // same name.
                 if (nameStr.Contains('-')) {
                     string aposGuidStr = Regex.Replace(nameStr, @"\D*", "");
-                    label = Convert.ToInt32(aposGuidStr.Substring(0, Math.Min(aposGuidStr.Length, 4))) + name.Length;
+                    label = Convert.ToInt32(aposGuidStr.Substring(0, Math.Min(aposGuidStr.Length, 4))) + nameStr.Length;
                     Random random = new Random(label);
                     label += random.Next(100) + 10000;
                 }
                 else if (nameStr.Contains("Track New ")) {
-                    // These branches parse the input feature's name, while the check above reads
-                    // this feature's name. Parse failures are logged and return 0.
+                    // These branches parse the input feature's name, as does the check above.
+                    // Parse failures are logged and return 0.
                     label = Convert.ToInt32(inputFeature.name.Replace("Track New ", ""));
                 }
                 else if (nameStr.Contains("Track ")) {
