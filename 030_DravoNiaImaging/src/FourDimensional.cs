@@ -383,9 +383,9 @@ namespace DravoNia.Imaging
       /// <seealso cref="IsFixedZ"/>
       public bool CoversZ( int z )
       {
-         // Compares a sample index with Location.Z in physical units, so the two agree only when
-         // ZRes is 1. Depth is in samples; e.g. Z 2 with depth 3 covers 2, 3 and 4.
-         return IsFixedZ || ( z >= Location.Z && z < Location.Z + Depth );
+         // Compares a sample index with the Z sample location.
+         // Depth is in samples; e.g. Z 2 with depth 3 covers 2, 3 and 4.
+         return IsFixedZ || ( z >= Z && z < Z + Depth );
       }
 
       /// <summary>
@@ -399,7 +399,7 @@ namespace DravoNia.Imaging
       {
          // A zero or negative zLen gives an end before z, so it passes whenever z itself lies in
          // or just past the range.
-         return IsFixedZ || ( z >= Location.Z && z + zLen - 1 < Location.Z + Depth );
+         return IsFixedZ || ( z >= Z && z + zLen - 1 < Z + Depth );
       }
 
       /// <summary>
@@ -410,9 +410,9 @@ namespace DravoNia.Imaging
       /// <returns>True if covered, including partial covering within Z.</returns>
       public bool CoversPartOfZ( int z, int zLen )
       {
-         // Only the two end samples are tested, so a query range that fully contains this object
-         // without either end falling inside returns false.
-         return CoversZ( z ) || CoversZ( z + zLen - 1 );
+         // The two end samples are tested, and also whether the query range contains this
+         // object's first sample.
+         return CoversZ( z ) || CoversZ( z + zLen - 1 ) || ( z <= Z && z + zLen - 1 >= Z && CoversZ( Z ) );
       }
       
       /// <summary>
@@ -423,7 +423,7 @@ namespace DravoNia.Imaging
       /// <seealso cref="IsFixedZ"/>
       public bool CoversT( int t )
       {
-         return IsFixedT || ( t >= Location.T && t < Location.T + Span );
+         return IsFixedT || ( t >= T && t < T + Span );
       }
 
       /// <summary>
@@ -435,7 +435,7 @@ namespace DravoNia.Imaging
       /// <seealso cref="IsFixedZ"/>
       public bool CoversT( int t, int tLen )
       {
-         return IsFixedT || ( t >= Location.T && t + tLen - 1 < Location.T + Span );
+         return IsFixedT || ( t >= T && t + tLen - 1 < T + Span );
       }
 
       /// <summary>
@@ -446,8 +446,8 @@ namespace DravoNia.Imaging
       /// <returns>True if covered, including partial covering within T.</returns>
       public bool CoversPartOfT( int t, int tLen )
       {
-         // Like CoversPartOfZ, only the first and last T samples are tested.
-         return CoversT( t ) || CoversT( t + tLen - 1 );
+         // Like CoversPartOfZ, the first and last T samples and this object's first T are tested.
+         return CoversT( t ) || CoversT( t + tLen - 1 ) || ( t <= T && t + tLen - 1 >= T && CoversT( T ) );
       }
 
       /// <summary>
