@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using DravoNia.Utility;
 using System.Linq;
 using DravoNia.Modeling;
@@ -290,7 +291,7 @@ namespace DravoNia.Imaging
         {
             // The x and y values are both written with the xy unit ({4}), giving four "value unit"
             // pairs separated by commas. FromString expects exactly this shape.
-            return string.Format("{0} {4}, {1} {4}, {2} {5}, {3} {6}", 
+            return string.Format(CultureInfo.InvariantCulture, "{0} {4}, {1} {4}, {2} {5}, {3} {6}", 
                 xRes, yRes, zRes, tRes, xyUnit, zUnit, tUnit);
         }
 
@@ -308,8 +309,8 @@ namespace DravoNia.Imaging
             try
             {
                 char[] delim1 = new char[] { ',' }, delim2 = new char[] { ' ' };
-                // A decimal comma in the current culture would produce more than four parts, so
-                // parsing can fail for strings written by ToString under such a culture.
+                // Numbers are written and parsed with the invariant culture, so a decimal comma
+                // never adds extra parts.
                 string[] parts = text.Split(delim1, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length != 4) {
                     throw new Exception("Invalid string.");
@@ -320,7 +321,7 @@ namespace DravoNia.Imaging
                 if (bits.Length != 2) {
                     throw new Exception("Invalid string.");
                 }
-                double xRes = double.Parse(bits[0]);
+                double xRes = double.Parse(bits[0], CultureInfo.InvariantCulture);
                 // Only x carries the xy unit. The unit after y is checked for presence but never
                 // parsed.
                 var xyUnit = (DistanceUnit)Enum.Parse(typeof(DistanceUnit), bits[1], true);
@@ -329,19 +330,19 @@ namespace DravoNia.Imaging
                 if (bits.Length != 2) {
                     throw new Exception("Invalid string.");
                 }
-                double yRes = double.Parse(bits[0]);
+                double yRes = double.Parse(bits[0], CultureInfo.InvariantCulture);
                 bits = parts[i++].Split(delim2, StringSplitOptions.RemoveEmptyEntries);
                 if (bits.Length != 2) {
                     throw new Exception("Invalid string.");
                 }
-                double zRes = double.Parse(bits[0]);
+                double zRes = double.Parse(bits[0], CultureInfo.InvariantCulture);
                 var zUnit = (DistanceUnit)Enum.Parse(typeof(DistanceUnit), bits[1], true);
 
                 bits = parts[i++].Split(delim2, StringSplitOptions.RemoveEmptyEntries);
                 if (bits.Length != 2) {
                     throw new Exception("Invalid string.");
                 }
-                double tRes = double.Parse(bits[0]);
+                double tRes = double.Parse(bits[0], CultureInfo.InvariantCulture);
                 var tUnit = (TimeUnit)Enum.Parse(typeof(TimeUnit), bits[1], true);
                 var p = new FourRes(xRes, yRes, zRes, tRes, xyUnit, zUnit, tUnit);
                 return p;
