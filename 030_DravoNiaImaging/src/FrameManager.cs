@@ -241,12 +241,17 @@ namespace DravoNia.Imaging
             // Unused addresses in the block are left unused.
             var addr = GetNextAddress(dims.Planes);
             var ids = new List<long>();
+            var planes = new long[dims.Planes];
+            var p = 0;
             for (int s = 0; s < dims.Span; s++)
-                for (int d = 0; d < dims.Depth; d++)
+                for (int d = 0; d < dims.Depth; d++, p++)
                     if (exists(d, s))
+                    {
+                        planes[p] = addr;
                         ids.Add(addr++);
+                    }
 
-            return AddExisting(dims, ids, new SimpleFrameStore(path, dims.SizeXY, ids));
+            return AddExisting(dims, planes, new SimpleFrameStore(path, dims.SizeXY, ids));
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
