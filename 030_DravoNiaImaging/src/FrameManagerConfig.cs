@@ -113,9 +113,9 @@ namespace DravoNia.Imaging {
             // Regions already in memory pass against the full volume. The area check applies only
             // to fast operations.
             if (isResult) return dims.Volume < volume && (!isFast || dims.Area <= CopyAreaHint);
-            // Regions read from storage must stay under half the volume. The condition `!isFast`
-            // means only slow requests can return true here.
-            return dims.Volume < volume / 2 && (!isFast && dims.Area <= CopyAreaHint / 2);
+            // Regions read from storage must stay under half the volume. The area check applies
+            // only to fast operations.
+            return dims.Volume < volume / 2 && (!isFast || dims.Area <= CopyAreaHint / 2);
         }
 
         /// <summary>
