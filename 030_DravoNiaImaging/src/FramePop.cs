@@ -240,6 +240,7 @@ namespace DravoNia.Imaging
                         VersionState = (f == image.Current) ? Versions.Active : Versions.Inactive,
                     };
                     foreach (var b in f.Map) {
+                        shared.Storage = 0;
                         if (b == null) {
                             shared.BindingState = Bindings.Unbound;
                         } else if (!b.IsAlias) {
