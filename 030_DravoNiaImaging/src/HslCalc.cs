@@ -41,6 +41,7 @@ namespace DravoNia.Imaging {
             // Saturations stay complete and sorted.
             if (hues.Length > 4) {
                 Array.Sort(saturations, hues);
+                Array.Reverse(hues);
                 hues = ArrayUtil.Copy(hues, 0, hues.Length - hues.Length / 4);
             }
             
