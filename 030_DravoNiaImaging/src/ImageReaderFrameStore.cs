@@ -120,6 +120,9 @@ namespace DravoNia.Imaging
             // Rows behind curIndex have already been yielded and are dropped.
             if(data.Index == curIndex)
             {
+              if(curIndex >= end)
+                yield break;
+
               yield return data.Data;
               curIndex += 1;
             }
