@@ -1510,7 +1510,7 @@ namespace DravoNia.Imaging {
 				}
 			}
 			else if (target.Channels.Count > template.Channels.Count) {
-				for (int c = template.Channels.Count; c < target.Channels.Count; c++) {
+				for (int c = template.Channels.Count, count = target.Channels.Count; c < count; c++) {
 					DeleteChannel(target, target.Channels.Count - 1, true);
 				}
 			}
@@ -1541,7 +1541,7 @@ namespace DravoNia.Imaging {
 				}
 			}
 			else if (target.Masks.Count > template.Masks.Count) {
-				for (int c = template.Masks.Count; c < target.Masks.Count; c++) {
+				for (int c = template.Masks.Count, count = target.Masks.Count; c < count; c++) {
 					EventUtil.ClearEventSubscribers(target.Masks[target.Masks.Count - 1]);
 					target.Masks.RemoveAt(target.Masks.Count - 1);
 				}
@@ -1722,8 +1722,8 @@ namespace DravoNia.Imaging {
 								log.Add(
 									string.Format(
 										"Removing assignment of mask {0}:\"{1}\" from channel {2}:\"{3}\" @{4} (superceded by {5} @{6}).",
-										maskFovIx, assignment.Mask.Name, matchedChanMaskIx,
-										((Image)fov.Channels[matchedChanMaskIx]).Name, d2, assigneeKind, d1));
+										maskFovIx, assignment.Mask.Name, assignedMaskIndices[maskFovIx],
+										((Image)fov.Channels[assignedMaskIndices[maskFovIx]]).Name, d2, assigneeKind, d1));
 								matchedChannelAssignments.RemoveAt(matchedChanMaskIx);
 								assignedMaskIndices[maskFovIx] = chanIx;
 								assigneesFov.Add(assignment);
@@ -1733,7 +1733,7 @@ namespace DravoNia.Imaging {
 									string.Format(
 										"Removing assignment of mask {0}:\"{1}\" from {2} @{3} (superceded by channel {4}:\"{5}\" @{6}).",
 										assignment.Index, assignment.Mask.Name, assigneeKind, d1,
-										matchedChanMaskIx, ((Image)fov.Channels[matchedChanMaskIx]).Name, d2));
+										assignedMaskIndices[maskFovIx], ((Image)fov.Channels[assignedMaskIndices[maskFovIx]]).Name, d2));
 							}
 						}
 						else {
@@ -2724,7 +2724,7 @@ namespace DravoNia.Imaging {
 		/// tables. Unparsable or unknown references are left as strings.
 		/// </summary>
 		public static bool DecodeChannelAndMaskTags(Field fov, IDictionary tags) {
-			foreach (object key in tags.Keys) {
+			foreach (object key in new ArrayList(tags.Keys)) {
 				if (tags[key] is IDictionary) {
 					ImagingUtility.DecodeChannelAndMaskTags(fov, (IDictionary)tags[key]);
 				}
@@ -3308,8 +3308,7 @@ namespace DravoNia.Imaging {
 		public static List<ContactFeature> GetContacts(Field fov, Guid? id = null) {
 			id = id ?? Guid.Empty;
 			List<ContactFeature> retval = new List<ContactFeature>();
-			// An empty id selects every mask. The loop stops at the first mask whose contact list
-			// is null, so later masks are not visited.
+			// An empty id selects every mask. Masks whose contact list is null are skipped.
 			if (fov == null || fov.Masks == null || fov.Masks.Count == 0 || fov.Owner == null) {
 				return retval;
 			}
@@ -3319,7 +3318,7 @@ namespace DravoNia.Imaging {
 				}
 				var contactIDs = DataManager.Instance.GetContactIDsByMask(m.ID, fov.ID);
 				if (contactIDs == null) {
-					return retval;
+					continue;
 				}
 				foreach (var contactID in contactIDs) {
 					ContactFeature contact = DataManager.Instance.GetTrackByLabel(fov.ID, contactID) as ContactFeature;
