@@ -306,12 +306,14 @@ namespace DravoNia.Imaging
                 XmlDocument doc = new XmlDocument();
 
                 // Load the file.
-                XmlTextReader reader = new XmlTextReader(xmlPath);
-                // Clearing both resolvers stops external entities and DTD references in the file
-                // from being fetched while it loads.
-                doc.XmlResolver = null;
-                reader.XmlResolver = null;
-                doc.Load(reader);
+                using (XmlTextReader reader = new XmlTextReader(xmlPath))
+                {
+                    // Clearing both resolvers stops external entities and DTD references in the file
+                    // from being fetched while it loads.
+                    doc.XmlResolver = null;
+                    reader.XmlResolver = null;
+                    doc.Load(reader);
+                }
 
                 // Create a navigator to query within.
                 XPathNavigator myXPathNavigator = doc.CreateNavigator();
