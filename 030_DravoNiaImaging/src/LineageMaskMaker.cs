@@ -232,9 +232,9 @@ namespace DravoNia.Imaging
         {
             this.overrides = null;
             this.layersOn = false;
-            // This sets layers to null, bypassing the setter's replacement with an empty list.
-            // Layers and AnyLayerVisible then see null until a new list is assigned.
-            this.layers = null;
+            // This sets layers to an empty list, as the setter does for a null assignment.
+            // Layers and AnyLayerVisible then see an empty list until a new list is assigned.
+            this.layers = new List<ChannelMaskPair>();
             if (ModelChanged != null)
             {
                 ModelChanged(this);
