@@ -215,9 +215,9 @@ namespace DravoNia.Imaging
           rows=new byte[FrameLen/RowLen][];
         for(int i=0; i<rows.Length; i++)
         {
-          // Stored rows may be compressed and shorter than RowLen, so a fresh uncompressed buffer
-          // replaces them before the copy.
-          if(rows[i]==null || rows[i].Length<RowLen)
+          // Stored rows may be compressed and differ in length from RowLen, so a fresh uncompressed
+          // buffer replaces them before the copy.
+          if(rows[i]==null || rows[i].Length!=RowLen)
             rows[i]=new byte[RowLen];
           // data must hold at least a full frame. Each row is copied from offset i*RowLen.
           Buffer.BlockCopy(data, i*RowLen, rows[i], 0, RowLen);
