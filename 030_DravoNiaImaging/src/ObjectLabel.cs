@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Xml;
 using System.Xml.XPath;
 using System.Runtime.Serialization;
+using System.Globalization;
 
 namespace DravoNia.Imaging
 {
@@ -137,7 +138,7 @@ namespace DravoNia.Imaging
             str += Color.R.ToString() + ",";
             str += Color.G.ToString() + ",";
             str += Color.B.ToString() + ",";
-            str += Value + ",";
+            str += Value.ToString(CultureInfo.InvariantCulture) + ",";
             str += Description + ",";
             return str;
         }
@@ -156,7 +157,7 @@ namespace DravoNia.Imaging
                 int G = Convert.ToInt32(line[2]);
                 int B = Convert.ToInt32(line[3]);
                 Color labColor = Color.FromArgb(R, G, B);
-                double labVal = double.Parse(line[4]);
+                double labVal = double.Parse(line[4], CultureInfo.InvariantCulture);
                 string labDesc = line[5];
                 ObjectLabel ol = new ObjectLabel(labName, labColor, labVal, labDesc);
                 return ol;
