@@ -81,11 +81,13 @@ namespace DravoNia.Imaging
         }
 
         /// <summary>
-        /// Value and Variable are both mixed into the hash, though Equals ignores Value when both
-        /// sides have a Variable.
+        /// Value is left out of the hash when Variable is set, since Equals then compares only the
+        /// names.
         /// </summary>
         public override int GetHashCode()
         {
+            if (Variable != String.Empty)
+                return Type.GetHashCode() ^ Variable.GetHashCode();
             return Type.GetHashCode() ^ Value.GetHashCode() ^ Variable.GetHashCode();
         }
 
