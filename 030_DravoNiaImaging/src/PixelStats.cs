@@ -361,7 +361,7 @@ namespace DravoNia.Imaging
 
             Update(i, z, t);
 
-            return FrameHist[i];
+            return FrameHist[i] ?? new uint[MaxLevel + 1];
         }
         public int GetMax(int z, int t)
         {
