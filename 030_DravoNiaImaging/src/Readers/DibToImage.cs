@@ -107,14 +107,16 @@ namespace DravoNia.Imaging.Readers
 			if (info.biClrUsed == 0 && info.biBitCount < 16)
 				info.biClrUsed = 1 << info.biBitCount;
 
-			// bmpDataLength is the header, plus 4 bytes per palette entry, plus the pixels, and is
-			// exactly what is copied from dibPtr. CheckDibLength has already required at least
-			// that many bytes.
+			// bmpDataLength is the header, plus any bit-field masks, plus 4 bytes per palette entry,
+			// plus the pixels, and is exactly what is copied from dibPtr. CheckDibLength has already
+			// required at least that many bytes.
 			int 
 				bmpFileHeaderLen = 
 				Marshal.SizeOf(typeof(Win32.BITMAPFILEHEADER)), 
+				maskLen = 
+				(info.biCompression == 3 && info.biSize == 40) ? 12 : 0, 
 				bmpDataLength = 
-				info.biSize+info.biClrUsed*4+info.biSizeImage;
+				info.biSize+maskLen+info.biClrUsed*4+info.biSizeImage;
 
 			// Pack=1 with one-byte ANSI chars gives the 14-byte BMP file header, so prefixing it
 			// turns the packed DIB into a complete BMP file in memory.
@@ -124,7 +126,7 @@ namespace DravoNia.Imaging.Readers
 			bmfHeader.Size = bmpFileHeaderLen + bmpDataLength;
 			// Example: an 8-bit image with a 40-byte header and a default palette gives 14 + 40 +
 			// 256*4 = 1078.
-			bmfHeader.OffBits = bmpFileHeaderLen + info.biSize + info.biClrUsed * 4;
+			bmfHeader.OffBits = bmpFileHeaderLen + info.biSize + maskLen + info.biClrUsed * 4;
 
 			byte[] bmpDataArray = new byte[bmfHeader.Size];
 
@@ -179,7 +181,7 @@ namespace DravoNia.Imaging.Readers
 					"Unsupported pixel depth for requested operation (must be 16 bit RGB or greater).");
 
 			int headerLen = info.biSize + info.biClrUsed * 4;
-			int dibScan0 = (int)dibPtr + headerLen;
+			long dibScan0 = dibPtr.ToInt64() + headerLen;
 			// Rows pad to 4 bytes. Width 100 at 24 bits is 2400 bits, which rounds to 2432, giving
 			// 304 bytes.
 			int scanLineLength = (((info.biWidth * info.biBitCount) + 31) & ~31) >> 3;
@@ -217,11 +219,11 @@ namespace DravoNia.Imaging.Readers
 				info.biClrUsed = 1 << info.biBitCount;
 
 			IntPtr 
-				dibDataPtr = new IntPtr((int)dibPtr + info.biSize + info.biClrUsed * 4), 
+				dibDataPtr = new IntPtr(dibPtr.ToInt64() + info.biSize + ((info.biCompression == 3 && info.biSize == 40) ? 12 : 0) + info.biClrUsed * 4), 
 				bitmapPtr = IntPtr.Zero;
 
 			// GDI+ reads the header at dibPtr and the pixels at dibDataPtr. That pointer skips
-			// header and palette using the same defaults as WithStreamCtor.
+			// header, any bit-field masks and palette using the same defaults as WithStreamCtor.
 			Win32.GdiStatus status = 
 				Win32.GdipCreateBitmapFromGdiDib(dibPtr, dibDataPtr, ref bitmapPtr);
 
@@ -290,7 +292,10 @@ namespace DravoNia.Imaging.Readers
 				throw new ArgumentException("Invalid DIB header");
 
 			long colors = (biClrUsed == 0 && biBitCount < 16) ? (1L << (int)biBitCount) : biClrUsed;
-			long image = (((biWidth * biBitCount + 31) & ~31L) >> 3) * Math.Abs(biHeight);
+			long masks = (biCompression == 3 && biSize == 40) ? 12 : 0;
+			long row = ((biWidth * biBitCount + 31) & ~31L) >> 3;
+			// A row longer than the data is capped just above data.Length, which still fails below.
+			long image = (row <= data.Length || biHeight == 0) ? row * Math.Abs(biHeight) : data.Length + 1L;
 			// For uncompressed (0) and bitfield (3) data, the larger of the computed and stated
 			// sizes is required. For other compressions the stated size wins, since stride
 			// arithmetic does not describe compressed data.
@@ -300,7 +305,7 @@ namespace DravoNia.Imaging.Readers
 
 			// Example: a 100×100 24-bit image with no palette needs 40 + 0 + 304*100 = 30,440
 			// bytes.
-			if (biSize + colors * 4 + pixels > data.Length)
+			if (biSize + masks + colors * 4 + pixels > data.Length)
 				throw new ArgumentException("Insufficient DIB data");
 		}
 
