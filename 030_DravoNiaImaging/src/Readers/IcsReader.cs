@@ -198,9 +198,9 @@ namespace DravoNia.Imaging.Readers
 			if (info.Channels == 1 || !cfolded)
 				return data;
 
-			// Output is sized for a full plane, so this is only exact when data holds a whole
+			// Output holds one component for each pixel in data, whether a row or a whole
 			// plane.
-			var result = new byte[info.Width * info.Height * Bpc];
+			var result = new byte[data.Length / pixelWidth * Bpc];
 
 			if (Bpc == 1)
 			{
@@ -534,8 +534,12 @@ namespace DravoNia.Imaging.Readers
 								{
 									r.Read();
 
-									while (!r.IsStartElement("filename"))
+									while (!r.IsStartElement("filename") &&
+										r.NodeType != XmlNodeType.EndElement && !r.EOF)
 										r.Skip();
+
+									if (!r.IsStartElement("filename"))
+										continue;
 
 									r.Read();
 
