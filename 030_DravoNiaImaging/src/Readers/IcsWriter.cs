@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Globalization;
 using System.Collections.Generic;
 using DravoNia.Utility;
 
@@ -122,8 +123,8 @@ namespace DravoNia.Imaging.Readers
       if (args.Length > 0)
       {
 
-        builder.Append(args[0]);
-        for (int i = 1; i < args.Length; i++) builder.Append('\t').Append(args[i].ToString("0.000000"));
+        builder.Append(args[0].ToString(CultureInfo.InvariantCulture));
+        for (int i = 1; i < args.Length; i++) builder.Append('\t').Append(args[i].ToString("0.000000", CultureInfo.InvariantCulture));
       }
       builder.Append('\n');
       writer.Write(builder.ToString());
