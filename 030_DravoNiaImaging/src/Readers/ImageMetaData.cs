@@ -442,9 +442,8 @@ namespace DravoNia.Imaging.Readers
             if (LayerColors != null) clone.LayerColors = new List<Color>(LayerColors);
             if (LayerFovs != null) clone.LayerFovs = new List<int>(LayerFovs);
 
-            // Only the first FOV sheet is carried over: the setter builds a new one-element array
-            // on the clone, so FovTagSheets entries beyond index 0 are not copied.
-            if (FovTagSheet != null) clone.FovTagSheet = FovTagSheet;
+            // All FOV sheet names are carried over in a copied array.
+            if (FovTagSheets != null) clone.FovTagSheets = (string[])FovTagSheets.Clone();
 
             if (LayerTags != null)
             {
