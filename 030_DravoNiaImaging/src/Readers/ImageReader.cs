@@ -119,9 +119,9 @@ namespace DravoNia.Imaging.Readers
             // Frames of up to 16 MiB are read whole; larger ones are read row by row to limit
             // memory.
             if (fd.AreaInBytes <= 16L * 1024 * 1024) { src = GetFrame(z, t, c);  ImageUtil.Copy(src, fd.WidthInBytes, fd.Height, roi, dst, roi.Width, roi.Height); }
-            else if (IsRowBundled(c)) { for (int r = 0;  r < roi.Height;  r++)
+            else if (IsRowBundled(c)) { for (int r = roi.Y;  r < roi.Y + roi.Height;  r++)
                 foreach (RowData rb in GetRowBundleIter(r, z, t, c))
-                    if (rb.Index >= r) { if (rb.Data == null) return null;  r = rb.Index;  Buffer.BlockCopy(rb.Data, roi.X, dst, r * roi.Width, roi.Width); } }
+                    if (rb.Index >= r && rb.Index < roi.Y + roi.Height) { if (rb.Data == null) return null;  r = rb.Index;  Buffer.BlockCopy(rb.Data, roi.X, dst, (r - roi.Y) * roi.Width, roi.Width); } }
             else for (int r = 0;  r < roi.Height;  r++) { if ((src = GetRow(roi.Y + r, z, t, c)) == null) return null;  Buffer.BlockCopy(src, roi.X, dst, r * roi.Width, roi.Width); }
             return dst;
         }
