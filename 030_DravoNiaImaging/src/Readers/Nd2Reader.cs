@@ -873,7 +873,7 @@ namespace DravoNia.Imaging.Readers
             }
 
             var unpack = new byte[barlen / scancount];
-            int offset = (read - barlen) / info.Height;
+            int offset = (data.Length - barlen) / info.Height;
 
             var w = c;
             int pi = 0;
