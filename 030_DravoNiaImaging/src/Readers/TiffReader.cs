@@ -2065,6 +2065,8 @@ public partial class TiffReader : ImageReader
 		clone.palDst16 = palDst16;
 		clone.fp = fp;
 		clone.inverted = inverted;
+		clone.alpha = alpha;
+		if (blocks != null) { clone.blocks = new Dictionary<TiffTag, long[]>(blocks); }
 		if (info != null) { clone.info = info.Clone(); }
 
 		if (disconnectedReader != null) {
