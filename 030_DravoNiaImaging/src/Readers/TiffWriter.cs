@@ -402,6 +402,8 @@ namespace DravoNia.Imaging.Readers
 				new TagEntry(TiffTag.StripByteCounts, TiffDataType.Long, stripByteCounts),
 				new TagEntry(TiffTag.WriterVersion, TiffDataType.Long, tf8 ? 4 : 3),
 			});
+			if (compression == TiffCompression.Lzw && predictor == TiffPredictor.HorizontalDifferencing)
+				entries.Add(new TagEntry(TiffTag.Predictor, TiffDataType.Short, (int)predictor));
 
 			if (customEntries != null)
 				for (int i = 0; i < customEntries.Length; i++)
@@ -449,7 +451,7 @@ namespace DravoNia.Imaging.Readers
 
 		private void LinkIfd(long ifdPtr, int ifdSize, long ifdPtr64, int ifdSize64)
 		{
-			if (lastIfdPtr != -1)
+			if (lastIfdPtr != -1 && !(tf8 && lastIfdPtr == begin + 4))
 			{
 				stream.Position = lastIfdPtr;
 				ByteUtil.Write32(stream, (int)ifdPtr);
@@ -693,6 +695,7 @@ namespace DravoNia.Imaging.Readers
 			{
 				Func<byte[], int, int, Stream, int> encode = compression == TiffCompression.Lzw ? TiffLzw.Encode : (Func<byte[], int, int, Stream, int>)EncodeLZ4;
 				if (data == null) data = Assemble(rowData, rowSize, imageSize);
+				else if (predictor == TiffPredictor.HorizontalDifferencing) data = (byte[])data.Clone();
 				if (predictor == TiffPredictor.HorizontalDifferencing)
 					ImageUtil.EncodeHorizontalDifference(data, width * components, height, precInBytes * 8);
 				// Extra capacity of up to half a strip (capped at 1 MiB) allows for LZW output
@@ -756,6 +759,7 @@ namespace DravoNia.Imaging.Readers
 							stream.Write(data, 0, data.Length);
 						}
 					}
+					stream.Seek(pos + imageSize, SeekOrigin.Begin);
 				}
 				stripOffsets[0] = pos;
 				stripByteCounts[0] = rowBytes;
