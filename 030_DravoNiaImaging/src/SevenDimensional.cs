@@ -309,9 +309,9 @@ namespace DravoNia.Imaging
 		/// <returns><c>true</c> if the section represents a part of this IMAGE or MASK's volume, <c>false</c> otherwise.</returns>
 		public bool CoversZ(int z)
 		{
-			// A fixed Z covers every index. Otherwise the range is half-open: with Location.Z 2
+			// A fixed Z covers every index. Otherwise the range is half-open: with Z 2
 			// and Depth 3, indices 2, 3 and 4 are covered and 5 is not.
-			return this.IsFixedZ || (z >= this.Location.Z && z < this.Location.Z + this.Depth);
+			return this.IsFixedZ || (z >= this.Z && z < this.Z + this.Depth);
 		}
 
 		/// <summary>
@@ -323,9 +323,9 @@ namespace DravoNia.Imaging
 		public bool CoversZ(int z, int zLen)
 		{
 			// The whole section must fit, so its last index z + zLen - 1 is tested against the
-			// end. With Location.Z 2 and Depth 3, z 3 with zLen 2 passes (last index 4), and zLen
+			// end. With Z 2 and Depth 3, z 3 with zLen 2 passes (last index 4), and zLen
 			// 3 fails (last index 5).
-			return this.IsFixedZ || (z >= this.Location.Z && z + zLen - 1 < this.Location.Z + this.Depth);
+			return this.IsFixedZ || (z >= this.Z && z + zLen - 1 < this.Z + this.Depth);
 		}
 
 		/// <summary>
@@ -336,9 +336,9 @@ namespace DravoNia.Imaging
 		/// <returns><c>true</c> if the section represents a part of this IMAGE or MASK, <c>false</c> otherwise.</returns>
 		public bool CoversPartOfZ(int z, int zLen)
 		{
-			// True when either end index of the section falls inside. The indices between the two
-			// ends are not tested.
-			return CoversZ(z) || CoversZ(z + zLen - 1);
+			// True when either end index of the section falls inside, or when the section
+			// encloses the first index of the volume.
+			return CoversZ(z) || CoversZ(z + zLen - 1) || (z < this.Z && z + zLen > this.Z && this.Depth > 0);
 		}
 
 		/// <summary>
@@ -348,9 +348,9 @@ namespace DravoNia.Imaging
 		/// <returns><c>true</c> if the section represents a part of this IMAGE or MASK's volume, <c>false</c> otherwise.</returns>
 		public bool CoversT(int t)
 		{
-			// Same half-open rule as CoversZ, using Location.T and Span. A fixed T covers every
+			// Same half-open rule as CoversZ, using T and Span. A fixed T covers every
 			// index.
-			return this.IsFixedT || (t >= this.Location.T && t < this.Location.T + this.Span);
+			return this.IsFixedT || (t >= this.T && t < this.T + this.Span);
 		}
 
 		/// <summary>
@@ -361,8 +361,8 @@ namespace DravoNia.Imaging
 		/// <returns><c>true</c> if the section represents a part of this IMAGE or MASK's volume, <c>false</c> otherwise.</returns>
 		public bool CoversT(int t, int tLen)
 		{
-			// Same whole-section rule as CoversZ(int, int), using Location.T and Span.
-			return this.IsFixedT || (t >= this.Location.T && t + tLen - 1 < this.Location.T + this.Span);
+			// Same whole-section rule as CoversZ(int, int), using T and Span.
+			return this.IsFixedT || (t >= this.T && t + tLen - 1 < this.T + this.Span);
 		}
 
 		/// <summary>
@@ -373,8 +373,8 @@ namespace DravoNia.Imaging
 		/// <returns><c>true</c> if the section represents a part of this IMAGE or MASK, <c>false</c> otherwise.</returns>
 		public bool CoversPartOfT(int t, int tLen)
 		{
-			// As with CoversPartOfZ, only the first and last index of the section are tested.
-			return CoversT(t) || CoversT(t + tLen - 1);
+			// As with CoversPartOfZ, the ends of the section and an enclosed first index are tested.
+			return CoversT(t) || CoversT(t + tLen - 1) || (t < this.T && t + tLen > this.T && this.Span > 0);
 		}
 
 		/// <summary>
