@@ -449,7 +449,9 @@ namespace DravoNia.Imaging
             {
                 // The containing folder is created first, because FileStream does not create
                 // missing folders.
-                Directory.CreateDirectory(Path.GetDirectoryName(this.path));
+                string dir = Path.GetDirectoryName(this.path);
+                if( !string.IsNullOrEmpty(dir) )
+                    Directory.CreateDirectory(dir);
                 this.fs = new FileStream(this.path, FileMode.OpenOrCreate);
             }
         }
