@@ -89,7 +89,7 @@ namespace DravoNia.Imaging
 
         internal bool ContainsFrame(long addr)
         {
-            return !IsPending && Store.Contains(addr);
+            return !IsPending && (Frames != null ? Frames.Contains(addr) : Store.Contains(addr));
         }
 
         internal byte[] ReadFrame(long addr)
@@ -173,7 +173,7 @@ namespace DravoNia.Imaging
 
         internal bool Contains(long frame)
         {
-            return Store != null && Store.Contains(frame);
+            return ContainsFrame(frame);
         }
 
         internal long GetBytes(long frame)
