@@ -317,9 +317,9 @@ namespace DravoNia.Imaging
                                                                  ContactDisplayMode showContactsModeInput,
                                                                  ContactDisplayShape contactDisplayShapeInput, bool showGatedOnly)
             {   
-                // Fields are set directly, so no ModelChanged is raised. visibleTrackLengthInput
-                // is accepted but never stored.
+                // Fields are set directly, so no ModelChanged is raised.
                 hideAnchors = hideAnchorsInput;
+                visibleTrackLength = visibleTrackLengthInput;
                 showActiveOnly = showActiveOnlyInput;
                 coloringMode = coloringModeInput;
                 showThinTrack = showThinTrackInput;
