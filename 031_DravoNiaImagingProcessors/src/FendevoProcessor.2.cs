@@ -427,9 +427,9 @@ namespace DravoNia.Imaging.Processors
                             if (!sixteenBitIn)
                             {
                                 Console.WriteLine("PropagateZoi8Labels: Converted {0} to 16-bit", input.Name);
-                                Force16UpTo(input, i, j, inZ, inT);
-                                // Precision is set after Force16UpTo has widened the earlier
-                                // planes, so every stored plane matches the new precision.
+                                Force16UpTo(input, i, j, tLen, inZ, inT);
+                                // Force16UpTo has already set the precision and widened the
+                                // earlier planes, so every stored plane matches it.
                                 input.Precision = 16;
                                 sixteenBitIn = true;
                             }
@@ -452,7 +452,7 @@ namespace DravoNia.Imaging.Processors
                             if (!sixteenBitOut)
                             {
                                 Console.WriteLine("PropagateZoi8Labels: Converted {0} to 16-bit", output.Name);
-                                Force16UpTo(output, i, j, outZ, outT);
+                                Force16UpTo(output, i, j, tLen, outZ, outT);
                                 output.Precision = 16;
                                 sixteenBitOut = true;
                             }
@@ -521,7 +521,7 @@ namespace DravoNia.Imaging.Processors
                                 // Planes written before this one were stored as 8-bit. They are
                                 // widened here so the whole output matches once Precision becomes
                                 // 16.
-                                Force16UpTo(output, i, j, outZ, outT);
+                                Force16UpTo(output, i, j, tLen, outZ, outT);
                                 output.Precision = 16;
                                 sixteenBitOut = true;
                             }
@@ -583,7 +583,7 @@ namespace DravoNia.Imaging.Processors
                             if (!sixteenBitOut)
                             {
                                 Console.WriteLine("ComputeZoi8: Converted {0} to 16-bit", output.Name);
-                                Force16UpTo(output, i, j, outZ, outT);
+                                Force16UpTo(output, i, j, tLen, outZ, outT);
                                 output.Precision = 16;
                                 sixteenBitOut = true;
                             }
@@ -622,6 +622,25 @@ namespace DravoNia.Imaging.Processors
                     );
                 }
             }
+        }
+
+        /// <summary>
+        /// Sets the image to 16 bits and converts every plane written before plane (z, t) in loop
+        /// order (z outer, t inner over tLen planes) to two bytes per pixel. The planes are read
+        /// first, because setting Precision discards the stored pixels.
+        /// </summary>
+        private void Force16UpTo(Image image, int z, int t, int tLen, int zOff, int tOff)
+        {
+            var planes = new System.Collections.Generic.List<byte[]>();
+            for (int i = 0; i <= z; i++)
+            {
+                int jEnd = i < z ? tLen : t;
+                for (int j = 0; j < jEnd; j++)
+                    planes.Add(image.GetPixels(zOff + i, tOff + j, true));
+            }
+            image.Precision = 16;
+            for (int k = 0; k < planes.Count; k++)
+                image.SetPixels(zOff + k / tLen, tOff + k % tLen, ByteUtil.SpliceInNullMsb(planes[k]));
         }
 
         [Operator("ab1dc94f-43b1-11db-af13-001111211d25", Name="Compute ZOI (Euclidian)", Group="ZOI")]
@@ -667,7 +686,7 @@ namespace DravoNia.Imaging.Processors
                         {
                             if (!sixteenBitOut)
                             {
-                                Force16UpTo(output, i, j, outZ, outT);
+                                Force16UpTo(output, i, j, tLen, outZ, outT);
                                 output.Precision = 16;
                                 sixteenBitOut = true;
                             }
@@ -738,7 +757,7 @@ namespace DravoNia.Imaging.Processors
                         {
                             if (!sixteenBitOut)
                             {
-                                Force16UpTo(output, i, j, outZ, outT);
+                                Force16UpTo(output, i, j, tLen, outZ, outT);
                                 output.Precision = 16;
                                 sixteenBitOut = true;
                             }
@@ -805,7 +824,7 @@ namespace DravoNia.Imaging.Processors
                         {
                             if (!sixteenBitOut)
                             {
-                                Force16UpTo(output, i, j, outZ, outT);
+                                Force16UpTo(output, i, j, tLen, outZ, outT);
                                 output.Precision = 16;
                                 sixteenBitOut = true;
                             }
