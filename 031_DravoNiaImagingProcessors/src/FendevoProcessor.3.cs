@@ -18,6 +18,7 @@ namespace DravoNia.Imaging.Processors
 			// Only plane z=0, t=0 of each image is used; any other planes are ignored.
 			FENDEVO.SVRowWiseImage rwInput = FENDEVOManagedInterface.GetSVRowWiseImage(input, 0, 0); 
 			FENDEVO.SVRowWiseImage rwSeed = FENDEVOManagedInterface.GetSVRowWiseImage(seed, 0, 0); 
+			FENDEVOManagedInterface.PrepOutput(input, ref output);
 			FENDEVO.SVRowWiseImage rwOutput = FENDEVOManagedInterface.GetSVRowWiseImage(output, 0, 0); 
 			// The seed image is the first argument and the image to split is the second.
 			AlgInterface_m.SVCellAlgInterfaceWrapper.AZOIPartition(rwSeed, rwInput, method, rwOutput);
