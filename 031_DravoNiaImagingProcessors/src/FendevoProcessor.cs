@@ -909,6 +909,7 @@ namespace DravoNia.Imaging.Processors
                         for (int t2 = 0; t2 < tLen; ++t2)
                         {
                             inpimage.SetData(input.GetPixels(iz + z2, it + t2, true));
+                            ip.CopyImage(inpimage, outimage);
                             ip.SetRoi(outimage, roi, c);
                             output.SetPixels(oz + z2, ot + t2, outimage.GetData());
                         }
