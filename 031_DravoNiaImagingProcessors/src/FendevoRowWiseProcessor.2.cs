@@ -288,7 +288,7 @@ namespace DravoNia.Imaging.Processors
                 {
                     SVImage svInput = FENDEVOManagedInterface.GetSVImage(input, d, s);
                     SVImage svOutput = FENDEVOManagedInterface.GetSVImage(output, d, s);
-                    SVRowWiseImageProcessor.Default.Scale(svInput, xScale, yScale, InterpolationType.Nearest, svOutput);
+                    SVRowWiseImageProcessor.Default.Scale(svInput, xScale, yScale, interpolation, svOutput);
                 }
             }
 
