@@ -149,6 +149,17 @@ namespace DravoNia.Imaging.Processors
             image.SetPixels(zOff, tOff, ByteUtil.SpliceInNullMsb(image.GetPixels(zOff, tOff, true)));
         }
 
+        /// <summary>
+        /// Returns the widest depth that OutputImageDepth offers.
+        /// </summary>
+        private static int WidestOutputDepth()
+        {
+            int widest = 0;
+            foreach (object depth in Enum.GetValues(typeof(OutputImageDepth)))
+                widest = Math.Max(widest, Convert.ToInt32(depth));
+            return widest;
+        }
+
         [
         OperatorAttribute
         (
@@ -439,10 +450,10 @@ namespace DravoNia.Imaging.Processors
             SVRowWiseImage a = input.GetSVRowWiseImage();
             SVRowWiseImage b = output.GetSVRowWiseImage();
 
-            // The distance is computed into a scratch image at the requested depth instead of
+            // The distance is computed into a scratch image at the widest output depth instead of
             // straight into the output, so it can be clamped before it reaches the output. The
             // using block disposes the scratch image even if a later call throws.
-            using (SVRowWiseImage temp = new SVRowWiseImage(a.Width, a.Height, (int)outputDepth))
+            using (SVRowWiseImage temp = new SVRowWiseImage(a.Width, a.Height, WidestOutputDepth()))
             {
                 // The native call takes the opposite sense of the operator's flag, so unbounded =
                 // true is passed as false. The trailing -1 matches the older overloads of this
@@ -477,7 +488,7 @@ namespace DravoNia.Imaging.Processors
 
             // Same scratch-then-clamp sequence as the 4-connected overload. The clamp keeps
             // distances that go past the output depth from overflowing it.
-            using (SVRowWiseImage temp = new SVRowWiseImage(a.Width, a.Height, (int)outputDepth))
+            using (SVRowWiseImage temp = new SVRowWiseImage(a.Width, a.Height, WidestOutputDepth()))
             {
                 ip.DistanceXform8(a, temp, !unbounded, -1);
                 b.Allocate(a.Width, a.Height, (int)outputDepth);
