@@ -337,7 +337,7 @@ namespace DravoNia.Imaging.Processors
             FENDEVO.SVConnComponentsResult3D ccRes = new FENDEVO.SVConnComponentsResult3D();
             // minSize and maxSize are passed straight through. Their defaults, 0 and int.MaxValue,
             // do not restrict object size.
-            ip.Labeling3D(vol, labeled, 0, 0f, 0f, ccRes, getMoments, getBestFitEllipsoidFeatures, 999, minSize, maxSize, false);
+            ip.Labeling3D(vol, labeled, useDiagonal ? 26 : 6, 0f, 0f, ccRes, getMoments, getBestFitEllipsoidFeatures, 999, minSize, maxSize, false);
             FENDEVOManagedInterface.ConvertFromSVImageStack(labeled, output, 0);
         }
 
