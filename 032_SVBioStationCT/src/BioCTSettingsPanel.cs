@@ -369,6 +369,7 @@ namespace SVBioStationCT
             // BioCTSettingsPanel
             // 
             this.Controls.Add(this.cbxEnableBioCT);
+            this.Controls.Add(this.cbxFullScanFineMode);
             this.Controls.Add(this.cbxSaveFOVResult);
             this.Controls.Add(this.cbxSaveMeasureResult);
             this.Controls.Add(this.gbxExcelFormat);
