@@ -1088,9 +1088,12 @@ namespace SVBioStationCT
 						bioCTState.CurrentMode = ProcessingMode.ProcessingPreMerge;
 						if (MainForm.Instance.BeginTask(HandleApplyRecipeStart, new object[] { preMergeRecipe, image }, 0, null, HandleApplyRecipeDone) == false)
 						{
-							// BeginTask returns false if another task is running. The exception
-							// leaves the mode at Processing*, so later ticks do nothing.
-							throw new ApplicationException("Please wait for the current task to be completed before applying the recipe.");
+							// BeginTask returns false if another task is running. The mode goes
+							// back to LoadedNewFrame so a later tick tries again.
+							if (currentTrackingRecipe != null)
+								currentTrackingRecipe.MinimumTrajLength = currentMinTrajLength;
+							bioCTState.CurrentMode = ProcessingMode.LoadedNewFrame;
+							displayAndLog("Please wait for the current task to be completed before applying the recipe.");
 						}
 					}
 					else
@@ -1104,7 +1107,8 @@ namespace SVBioStationCT
 					bioCTState.CurrentMode = ProcessingMode.ProcessingNewFrame;
 					if (MainForm.Instance.BeginTask(HandleApplyRecipeStart, new object[] { recipe, image }, 0, null, HandleApplyRecipeDone) == false)
 					{
-						throw new ApplicationException("Please wait for the current task to be completed before applying the recipe.");
+						bioCTState.CurrentMode = ProcessingMode.LoadedNewFrame;
+						displayAndLog("Please wait for the current task to be completed before applying the recipe.");
 					}
 				}
 			}
@@ -1119,6 +1123,8 @@ namespace SVBioStationCT
 				if (FullScanFineMode)
 				{
 					doProcessedNewFrameFullscan();
+					fov = null;
+					image = null;
 				}
                 // Back to Idle so the next tick reads the next trigger line.
                 bioCTState.CurrentMode = ProcessingMode.Idle;
@@ -1136,7 +1142,8 @@ namespace SVBioStationCT
 					// Post-merge runs on the merged fov, not on the raw image.
 					if (MainForm.Instance.BeginTask(HandleApplyRecipeStart, new object[] { postMergeRecipe, fov }, 0, null, HandleApplyRecipeDone) == false)
 					{
-						throw new ApplicationException("Please wait for the current task to be completed before applying the recipe.");
+						bioCTState.CurrentMode = ProcessingMode.ProcessedPreMerge;
+						displayAndLog("Please wait for the current task to be completed before applying the recipe.");
 					}
 				}
 				else
@@ -1263,8 +1270,12 @@ namespace SVBioStationCT
 				FinishProcessing(fov, tempCurrentTriggerEntry);
 				// The ProcessedPreMerge branch can also call FinishProcessing. Clearing fov makes
 				// a second call return at once.
-				fov = null;	// Make sure not to re-enter FinishProcessing
-				image = null;
+				// In fullscan mode they are cleared after the fullscan step instead.
+				if (!FullScanFineMode)
+				{
+					fov = null;	// Make sure not to re-enter FinishProcessing
+					image = null;
+				}
 				bioCTState.CurrentMode = ProcessingMode.ProcessedNewFrame;
 			}
         }
