@@ -60,6 +60,8 @@ namespace ValbeVio.SVTracking.MotilityTracking
             // 3.67 gives 4 frames. tFreq must be positive, otherwise the division and the loop
             // step fail.
             int numFrames = (int)Math.Ceiling((double)(tStop - tStart + 1) / (double)tFreq);
+            //  Frame held by nextSeedMask; prevSeedMask and prevSeedMask2 hold the frames one and two steps earlier
+            int tLast = tStart - tFreq;
 
             //  Current images and their history of up to two previous frames
             SVImage nextSeedMask = null;
@@ -133,6 +135,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
                                     //	Set corrected mask tile and its corresponding image tile
                                     nextSeedMask = new SVImage(seedMaskSequence.GetPixels(contour, tF, true), seedMaskSequence.Width, seedMaskSequence.Height);
+                                    tLast = tF;
                                     nextConfidenceImage = new SVImage(confidenceImageSequence.GetPixels(contour, tF, true), confidenceImageSequence.Width, confidenceImageSequence.Height);
                                     nextMask = new SVImage(maskSequence.GetPixels(contour, tF, true), seedMaskSequence.Width, seedMaskSequence.Height);
 
@@ -192,7 +195,6 @@ namespace ValbeVio.SVTracking.MotilityTracking
                         //
                         //  Put final seed mask back into the sequence
                         //
-                        int tLast = tStart + (tStop - tStart) / tFreq * tFreq;
                         if (tLast - 2 * tFreq >= tStart)
                         {
                             int prevPrevTF = tLast - 2 * tFreq;
@@ -221,7 +223,8 @@ namespace ValbeVio.SVTracking.MotilityTracking
                             prevConfidenceImage.Dispose();
 
                         //  Put last seed mask into the sequence
-                        FENDEVOManagedInterface.ConvertFromSVImage(nextSeedMask, seedMaskSequence, contour, tLast);
+                        if (tLast >= tStart)
+                            FENDEVOManagedInterface.ConvertFromSVImage(nextSeedMask, seedMaskSequence, contour, tLast);
                         if (nextSeedMask != null)
                             nextSeedMask.Dispose();
                         if (currSeedCandidateMask != null)
