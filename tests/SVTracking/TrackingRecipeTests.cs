@@ -1,6 +1,7 @@
 using DravoNia.Imaging;
 using ValbeVio.SVTracking.MotilityTracking;
 using ValbeVio.SVTracking.Recipes;
+using ValbeVio.SVTracking.SoftTracking;
 using Xunit;
 
 namespace ValbeVio.Tests.SVTracking
@@ -52,5 +53,26 @@ namespace ValbeVio.Tests.SVTracking
             Assert.Equal(7, ((MotilityTrackingSubRecipe)sub.TrackingRecipe).MaxSearchRange);
             Assert.Equal(9, cloned.MinimumTrajLength);
         }
+
+        [Fact]
+        public void CloneKeepsEachTrackerTypeAndItsSettings()
+        {
+            var recipe = new TrackingRecipe();
+            recipe.ConfigureBasedOn(TwoChannels());
+            recipe[0].AddSubRecipe(new TrackingChannelSubRecipe { TrackingRecipe = new PluginTrackingSubRecipe { ParameterFilePath = "cells.par" } }, true);
+            recipe[1].AddSubRecipe(new TrackingChannelSubRecipe { TrackingRecipe = new MotilityTrackingSubRecipe { RunPolorMeasOnMIP = true } }, false);
+            recipe[1].AddSubRecipe(new TrackingChannelSubRecipe { TrackingRecipe = new SoftTrackingSubRecipe { DiffusionWindowSize = 4, ReferenceDirectionAngle = 30, RemoveUnfinishedTrajectories = true } }, true);
+
+            var clone = (TrackingRecipe)recipe.Clone();
+
+            var plugin = Assert.IsType<PluginTrackingSubRecipe>(clone[0].SubRecipes[0].TrackingRecipe);
+            Assert.Equal("cells.par", plugin.ParameterFilePath);
+            Assert.True(((MotilityTrackingSubRecipe)clone[1].SubRecipes[0].TrackingRecipe).RunPolorMeasOnMIP);
+            var soft = (SoftTrackingSubRecipe)clone[1].SubRecipes[1].TrackingRecipe;
+            Assert.Equal(4, soft.DiffusionWindowSize);
+            Assert.Equal(30, soft.ReferenceDirectionAngle);
+            Assert.True(soft.RemoveUnfinishedTrajectories);
+        }
+
     }
 }
