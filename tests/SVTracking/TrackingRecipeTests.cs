@@ -74,5 +74,20 @@ namespace ValbeVio.Tests.SVTracking
             Assert.True(soft.RemoveUnfinishedTrajectories);
         }
 
+        [Fact]
+        public void RemovingTheLastActiveProcedureMakesThePreviousOneActive()
+        {
+            var recipe = new TrackingRecipe();
+            recipe.ConfigureBasedOn(TwoChannels());
+            var first = new TrackingChannelSubRecipe();
+            var second = new TrackingChannelSubRecipe();
+            recipe[0].AddSubRecipe(first, false);
+            recipe[0].AddSubRecipe(second, true);
+
+            Assert.True(recipe[0].RemoveSubRecipe(second));
+
+            Assert.Same(first, recipe.ActiveSubRecipe);
+        }
+
     }
 }
