@@ -89,5 +89,18 @@ namespace ValbeVio.Tests.SVTracking
             Assert.Same(first, recipe.ActiveSubRecipe);
         }
 
+        [Fact]
+        public void ExportWorksForANewRecipeAndANewMotilityProcedure()
+        {
+            string fresh = new TrackingRecipe().ToExportString();
+            Assert.Contains("Procedure Type", fresh);
+
+            var recipe = new TrackingRecipe();
+            recipe.ConfigureBasedOn(TwoChannels());
+            recipe[0].AddSubRecipe(new TrackingChannelSubRecipe { TrackingRecipe = new MotilityTrackingSubRecipe() }, true);
+            string text = recipe.ToExportString();
+            Assert.Contains("Motility", text);
+            Assert.Contains("Number of measurements", text);
+        }
     }
 }
