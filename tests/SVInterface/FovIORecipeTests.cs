@@ -47,5 +47,20 @@ namespace ValbeVio.Tests.SVInterface
             Assert.Single((ArrayList)recipe[0, -1, FovIOParam.UserSpecifiedPaths]);
             Assert.Empty((ArrayList)copy[0, -1, FovIOParam.UserSpecifiedPaths]);
         }
+
+        [Fact]
+        public void DeletingATabWithNoSettingsKeepsTheOtherSettings()
+        {
+            FovImportRecipe recipe = new FovImportRecipe();
+            recipe[0, -1, FovIOParam.Name] = "DAPI";
+            recipe[1, -1, FovIOParam.Name] = "GFP";
+            recipe[1, 0, FovIOParam.Name] = "Nuclei";
+
+            recipe.DeleteChannel(2);
+            recipe.DeleteMask(1, 1);
+
+            Assert.Equal("GFP", recipe[1, -1, FovIOParam.Name]);
+            Assert.Equal("Nuclei", recipe[1, 0, FovIOParam.Name]);
+        }
     }
 }
