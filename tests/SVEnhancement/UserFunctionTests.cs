@@ -4,7 +4,10 @@ using DravoNia.Imaging;
 using DravoNia.Utility;
 using PluginInterface_m;
 using ValbeVio.MainGUI;
+using ValbeVio.SVEnhancement;
 using ValbeVio.SVEnhancement.ExternalFunctions;
+using ValbeVio.SVEnhancement.ExternalFunctions.Operators;
+using ValbeVio.SVEnhancement.Recipes;
 using Xunit;
 
 namespace ValbeVio.Tests.SVEnhancement
@@ -33,6 +36,22 @@ namespace ValbeVio.Tests.SVEnhancement
             io.ExtractOps();
             Assert.Equal(DegreeCombo.Area, DataManager.GetDegreeHint("UF Area Ratio"));
             Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// A recipe holding a user function step, whose steps were read before it is restored from a
+        /// saved copy (as the recipe view model's SaveState and RevertState do), still shows its step.
+        /// </summary>
+        [Fact]
+        public void RestoredRecipeStillShowsItsUserFunctionStep()
+        {
+            var recipe = new EnhancementRecipe();
+            recipe.AddOp(new FendevoOp(new UserFunctionOperator(new ExternalUserFunction { Name = "UF Smooth" })));
+            var saved = (EnhancementRecipe)recipe.Clone();
+            Assert.Single(recipe.OpsSequence);
+
+            recipe.CopyFrom(saved);
+            Assert.Single(recipe.OpsSequence);
         }
     }
 }
