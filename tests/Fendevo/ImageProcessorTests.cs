@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Linq;
 using FENDEVO;
 using Xunit;
 
@@ -90,6 +92,20 @@ namespace ValbeVio.Tests.Fendevo
         public void InputsOfDifferentSizesAreRejected()
         {
             Assert.Throws<ArgumentException>(() => SVImageProcessor.Default.Add(Image(2, 1, 2), Image(3, 1, 2, 3), new SVImage()));
+        }
+
+        [Fact]
+        public void CopyIntoAStackImageLeavesTheStackUntouched()
+        {
+            SVRowWiseImageStack stack = new SVRowWiseImageStack();
+            stack.Allocate(2, 1, 8, 1);
+            stack.GetRowWiseImage(0).SetData(new byte[] { 1, 2 });
+            SVRowWiseImage copy = stack.GetRowWiseImage(0);
+            copy.SetFrom(new SVRowWiseImage(new byte[] { 7, 8, 9 }, 3, 1));
+            Assert.Equal(new byte[] { 1, 2 }, stack.GetRowWiseImage(0).GetData());
+            Assert.Equal(new byte[] { 7, 8, 9 }, copy.GetData());
+            copy.Dispose();
+            Assert.Equal(new byte[] { 1, 2 }, stack.GetRowWiseImage(0).GetData());
         }
     }
 }
