@@ -107,5 +107,15 @@ namespace ValbeVio.Tests.Fendevo
             copy.Dispose();
             Assert.Equal(new byte[] { 1, 2 }, stack.GetRowWiseImage(0).GetData());
         }
+
+        [Fact]
+        public void RectangularQuadReadsBackAsItsRoi()
+        {
+            SVQuad quad = new SVQuad();
+            quad.AsROI = new SVRoi(2, 3, 10, 8);
+            SVRoi roi = quad.AsROI;
+            Assert.NotNull(roi);
+            Assert.Equal(new[] { 2, 3, 10, 8 }, new[] { roi.X0, roi.Y0, roi.X1, roi.Y1 });
+        }
     }
 }
