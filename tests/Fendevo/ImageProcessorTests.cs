@@ -117,5 +117,15 @@ namespace ValbeVio.Tests.Fendevo
             Assert.NotNull(roi);
             Assert.Equal(new[] { 2, 3, 10, 8 }, new[] { roi.X0, roi.Y0, roi.X1, roi.Y1 });
         }
+
+        [Fact]
+        public void EllipseOutlineReachesItsSemiAxes()
+        {
+            SVEllipse ellipse = new SVEllipse();
+            ellipse.SetParameters(20, 30, 10, 4, 0);
+            PointF[] points = ellipse.Points;
+            Assert.Equal(30f, points.Max(p => p.X), 3);
+            Assert.Equal(34f, points.Max(p => p.Y), 1);
+        }
     }
 }
