@@ -99,6 +99,27 @@ namespace ValbeVio.Tests.Codecs
 		}
 
 		[Fact]
+		public void CalibrationSavedOnACommaLocaleIsStandardOmeAndComesBack()
+		{
+			var f = MakeField(16, 12);
+			f.SetBaseRes(DistanceUnit.Micron, 0.5, 0.25);
+			string path = Path.Combine(dir, "calibrated.tif");
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			Field back;
+			try
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				using (var writer = new TiffWriter(path))
+					DraremexTiff.Write(f, writer, false, 0, false, true, true, false, false, new DummyModelManager(), new DummyJobController());
+				back = DraremexTiff.Load(path, new DummyModelManager(), new DummyJobController(), false).Fov;
+			}
+			finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+
+			Assert.Contains("PhysicalSizeX=\"0.5\" PhysicalSizeY=\"0.25\"", System.Text.Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(path)));
+			Assert.Equal(new[] { 0.5, 0.25 }, new[] { back.BaseRes.XRes, back.BaseRes.YRes });
+		}
+
+		[Fact]
 		public void CompressedImagesComeBack()
 		{
 			var f = MakeField(16, 12);
