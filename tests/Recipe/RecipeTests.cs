@@ -20,6 +20,17 @@ namespace ValbeVio.Tests.Recipe
         }
 
         [Fact]
+        public void SuperRecipeNameRevertsToItsSnapshot()
+        {
+            var recipe = new SuperRecipe(new RecipeList("A"));
+            Assert.True(recipe.TakeSnapshot(null));
+            recipe.Name = "B";
+
+            Assert.True(recipe.RestoreSnapshot());
+            Assert.Equal("A", recipe.Name);
+        }
+
+        [Fact]
         public void VariableStoreResolvesByNameAndTimeAndZ()
         {
             var store = new RecipeVariableStore();
