@@ -31,6 +31,18 @@ namespace ValbeVio.Tests.Recipe
         }
 
         [Fact]
+        public void RemovingTheSelectedFirstAlternativeSelectsTheNextOne()
+        {
+            var recipe = new SwitchableRecipe();
+            var first = recipe.SelectedRecipe;
+            var second = new RecipeList("B");
+            recipe.AddList(second);
+
+            recipe.RemoveList(first);
+            Assert.Same(second, recipe.SelectedRecipe);
+        }
+
+        [Fact]
         public void VariableStoreResolvesByNameAndTimeAndZ()
         {
             var store = new RecipeVariableStore();
