@@ -48,5 +48,26 @@ namespace ValbeVio.Tests.Imaging
 			var only = Assert.Single(copy.Objects);
 			Assert.Equal(kept.XY, only.XY);
 		}
+
+		[Fact]
+		public void CopyKeepsATrackThatMissesAFrame()
+		{
+			// A track found at T=0, lost at T=1 and found again at T=2.
+			var field = new Field { Name = "fov", BasePrecision = 8, ID = Guid.NewGuid() };
+			field.AddChannel(new Image(field, 4, 3, 1, 3, 8) { ID = Guid.NewGuid() });
+			var p0 = new Feature(field, null, new System.Drawing.RectangleF(0, 0, 1, 1)) { Type = FeatureType.Trajectory };
+			var p2 = new Feature(field, null, new System.Drawing.RectangleF(2, 1, 1, 1)) { Type = FeatureType.Trajectory, Predecessor = p0, T = 2 };
+			p0.Successor = p2;
+			field.AddObject(p0);
+			field.AddObject(p2);
+
+			Feature head = Assert.Single(field.Crop(ZTRange.Infinite, true).GetTrajectories());
+			Assert.Equal(new[] { 0, 2 }, new[] { head.T, head.Successor.T });
+
+			// From T=1 on, the copy starts with the point of T=2, which is T=1 of the copy.
+			head = Assert.Single(field.Crop(new ZTRange(1, 2), true).GetTrajectories());
+			Assert.Equal(1, head.T);
+			Assert.Null(head.Successor);
+		}
 	}
 }
