@@ -118,6 +118,21 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void FieldMatchedToATemplateWithFewerChannelsKeepsAsMany()
+		{
+			// RecognitionFrame matches a field to a template field this way.
+			var template = new Field();
+			template.AddChannel(Plane(template, 4, 3, i => 0));
+			var target = new Field();
+			for (int c = 0; c < 4; c++)
+				target.AddChannel(Plane(target, 4, 3, i => (byte)c));
+
+			ImagingUtility.ConfigureFieldToMatch(target, template);
+
+			Assert.Single(target.Channels);
+		}
+
+		[Fact]
 		public void CropToAnAreaKeepsOnlyTheObjectsInIt()
 		{
 			var field = new Field();
