@@ -79,6 +79,25 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void ResolutionTagReadsBackUnderADecimalCommaCulture()
+		{
+			// The field's BaseRes tag is written with ToString and read back with FromString.
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				var res = new FourRes(0.65, 0.65, 2.5, 1, DistanceUnit.Micron, DistanceUnit.Micron, TimeUnit.Seconds);
+				FourRes back = FourRes.FromString(res.ToString());
+				Assert.Equal(0.65, back.XRes);
+				Assert.Equal(2.5, back.ZRes);
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void SavedFramesComeBackOnUndo()
 		{
 			using (var scope = new FrameManagerConfigScope())
