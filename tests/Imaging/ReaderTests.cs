@@ -56,6 +56,23 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void CropOfALargeLzwFrameTakesTheRowsAtItsOffset()
+		{
+			// 2900 x 2900 at 16 bits is over 16 MiB, so Crop reads the frame strip by strip.
+			int w = 2900, h = 2900, rowBytes = w * 2;
+			var page = new byte[rowBytes * h];
+			for (int i = 0; i < page.Length; i++) page[i] = (byte)(i / rowBytes % 251);
+			string path = WriteTiff("large.tif", new[] { page }, w, h, TiffCompression.Lzw);
+
+			using (ImageReader reader = ImagingUtility.Load(path))
+			{
+				byte[] crop = reader.Crop(new Rectangle(10, 2000, 4, 3), 0, 0, 0);
+				Assert.Equal(3 * 4 * 2, crop.Length);
+				for (int i = 0; i < crop.Length; i++) Assert.Equal((2000 + i / 8) % 251, crop[i]);
+			}
+		}
+
+		[Fact]
 		public void IcsIdsRoundTrip()
 		{
 			var meta = new ImageMetaData(5, 4, 2, 1, 1, 16);
