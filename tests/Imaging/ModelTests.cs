@@ -29,6 +29,18 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void PercentilesOfAPlaneNotYetWrittenAreFound()
+		{
+			var img = new Image(null, 4, 2, 2, 1, 8);
+			img.SetPixels(0, 0, new byte[] { 0, 1, 1, 2, 2, 2, 200, 3 });
+			var stats = new PixelStats(img);
+			int lower = -1, upper = -1;
+			stats.FindPercentiles(1, 0, 0, 255, 10, 90, ref lower, ref upper);
+			Assert.InRange(lower, 0, 255);
+			Assert.InRange(upper, lower, 255);
+		}
+
+		[Fact]
 		public void FieldHoldsChannelAndMaskAsTheLoadersBuildIt()
 		{
 			var field = new Field { Name = "fov", BasePrecision = 8 };
