@@ -74,6 +74,14 @@ namespace ValbeVio.Tests.Processors
         }
 
         [Fact]
+        public void SetRoiKeepsTheInputOutsideTheRegion()
+        {
+            Image input = Plane(3, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+            Image output = Run(typeof(FendevoProcessor), "a8c50c40-43b1-11db-9505-001111211d25", 1, input, Plane(3, new byte[9]), new SVRoi(1, 1, 1, 1), 0);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 0, 6, 7, 8, 9 }, Pixels(output));
+        }
+
+        [Fact]
         public void HSEDFProjectionTakesTheSharpestPlane()
         {
             // A 6x6 checkerboard around 100 whose contrast is 10, 30, 60, 20, 5 in planes 0-4: plane 2 is the sharpest.
