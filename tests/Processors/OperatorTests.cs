@@ -82,6 +82,15 @@ namespace ValbeVio.Tests.Processors
         }
 
         [Fact]
+        public void ScaleUsesTheChosenInterpolation()
+        {
+            Image output = Run(typeof(FendevoRowWiseProcessor), "A91F47C6-A38B-4173-BA8F-59C8FCFBE451", 4, Plane(2, 0, 200), 2f, 1f, InterpolationType.Linear, Plane(2, 0, 0));
+            byte[] p = Pixels(output);
+            Assert.Equal(4, p.Length);
+            Assert.InRange(p[1], 1, 199);
+        }
+
+        [Fact]
         public void HSEDFProjectionTakesTheSharpestPlane()
         {
             // A 6x6 checkerboard around 100 whose contrast is 10, 30, 60, 20, 5 in planes 0-4: plane 2 is the sharpest.
