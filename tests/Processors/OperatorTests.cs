@@ -91,6 +91,21 @@ namespace ValbeVio.Tests.Processors
         }
 
         [Fact]
+        public void Labeling3DJoinsDiagonalVoxelsOnlyWhenAsked()
+        {
+            // Two voxels that touch only at a corner: (0, 0) of plane 0 and (1, 1) of plane 1.
+            Func<bool, Image> label = useDiagonal => {
+                var stack = new Image(null, 2, 2, 2, 1, 8);
+                stack.SetPixels(0, 0, new byte[] { 255, 0, 0, 0 });
+                stack.SetPixels(1, 0, new byte[] { 0, 0, 0, 255 });
+                return Run(typeof(Sv3D), "64777816-71F5-405C-8352-AEFBD7FAF9A3", 1, stack, new Image(null, 2, 2, 2, 1, 8), useDiagonal, false, false, 0, int.MaxValue);
+            };
+            Image apart = label(false), joined = label(true);
+            Assert.NotEqual(apart.GetPixels(0, 0)[0], apart.GetPixels(1, 0)[3]);
+            Assert.Equal(joined.GetPixels(0, 0)[0], joined.GetPixels(1, 0)[3]);
+        }
+
+        [Fact]
         public void HSEDFProjectionTakesTheSharpestPlane()
         {
             // A 6x6 checkerboard around 100 whose contrast is 10, 30, 60, 20, 5 in planes 0-4: plane 2 is the sharpest.
