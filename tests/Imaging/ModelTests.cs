@@ -29,6 +29,18 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void PercentilesOfAPlaneNotYetWrittenAreFound()
+		{
+			var img = new Image(null, 4, 2, 2, 1, 8);
+			img.SetPixels(0, 0, new byte[] { 0, 1, 1, 2, 2, 2, 200, 3 });
+			var stats = new PixelStats(img);
+			int lower = -1, upper = -1;
+			stats.FindPercentiles(1, 0, 0, 255, 10, 90, ref lower, ref upper);
+			Assert.InRange(lower, 0, 255);
+			Assert.InRange(upper, lower, 255);
+		}
+
+		[Fact]
 		public void FieldHoldsChannelAndMaskAsTheLoadersBuildIt()
 		{
 			var field = new Field { Name = "fov", BasePrecision = 8 };
@@ -76,6 +88,25 @@ namespace ValbeVio.Tests.Imaging
 			dm.Remove(owner);
 			Assert.Equal(-1, dm.GetSampleID(owner));
 			Assert.Null(dm.GetSeries("Area", id));
+		}
+
+		[Fact]
+		public void ResolutionTagReadsBackUnderADecimalCommaCulture()
+		{
+			// The field's BaseRes tag is written with ToString and read back with FromString.
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				var res = new FourRes(0.65, 0.65, 2.5, 1, DistanceUnit.Micron, DistanceUnit.Micron, TimeUnit.Seconds);
+				FourRes back = FourRes.FromString(res.ToString());
+				Assert.Equal(0.65, back.XRes);
+				Assert.Equal(2.5, back.ZRes);
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -74,6 +74,38 @@ namespace ValbeVio.Tests.Processors
         }
 
         [Fact]
+        public void SetRoiKeepsTheInputOutsideTheRegion()
+        {
+            Image input = Plane(3, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+            Image output = Run(typeof(FendevoProcessor), "a8c50c40-43b1-11db-9505-001111211d25", 1, input, Plane(3, new byte[9]), new SVRoi(1, 1, 1, 1), 0);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 0, 6, 7, 8, 9 }, Pixels(output));
+        }
+
+        [Fact]
+        public void ScaleUsesTheChosenInterpolation()
+        {
+            Image output = Run(typeof(FendevoRowWiseProcessor), "A91F47C6-A38B-4173-BA8F-59C8FCFBE451", 4, Plane(2, 0, 200), 2f, 1f, InterpolationType.Linear, Plane(2, 0, 0));
+            byte[] p = Pixels(output);
+            Assert.Equal(4, p.Length);
+            Assert.InRange(p[1], 1, 199);
+        }
+
+        [Fact]
+        public void Labeling3DJoinsDiagonalVoxelsOnlyWhenAsked()
+        {
+            // Two voxels that touch only at a corner: (0, 0) of plane 0 and (1, 1) of plane 1.
+            Func<bool, Image> label = useDiagonal => {
+                var stack = new Image(null, 2, 2, 2, 1, 8);
+                stack.SetPixels(0, 0, new byte[] { 255, 0, 0, 0 });
+                stack.SetPixels(1, 0, new byte[] { 0, 0, 0, 255 });
+                return Run(typeof(Sv3D), "64777816-71F5-405C-8352-AEFBD7FAF9A3", 1, stack, new Image(null, 2, 2, 2, 1, 8), useDiagonal, false, false, 0, int.MaxValue);
+            };
+            Image apart = label(false), joined = label(true);
+            Assert.NotEqual(apart.GetPixels(0, 0)[0], apart.GetPixels(1, 0)[3]);
+            Assert.Equal(joined.GetPixels(0, 0)[0], joined.GetPixels(1, 0)[3]);
+        }
+
+        [Fact]
         public void HSEDFProjectionTakesTheSharpestPlane()
         {
             // A 6x6 checkerboard around 100 whose contrast is 10, 30, 60, 20, 5 in planes 0-4: plane 2 is the sharpest.

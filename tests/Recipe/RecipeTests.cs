@@ -20,6 +20,29 @@ namespace ValbeVio.Tests.Recipe
         }
 
         [Fact]
+        public void SuperRecipeNameRevertsToItsSnapshot()
+        {
+            var recipe = new SuperRecipe(new RecipeList("A"));
+            Assert.True(recipe.TakeSnapshot(null));
+            recipe.Name = "B";
+
+            Assert.True(recipe.RestoreSnapshot());
+            Assert.Equal("A", recipe.Name);
+        }
+
+        [Fact]
+        public void RemovingTheSelectedFirstAlternativeSelectsTheNextOne()
+        {
+            var recipe = new SwitchableRecipe();
+            var first = recipe.SelectedRecipe;
+            var second = new RecipeList("B");
+            recipe.AddList(second);
+
+            recipe.RemoveList(first);
+            Assert.Same(second, recipe.SelectedRecipe);
+        }
+
+        [Fact]
         public void VariableStoreResolvesByNameAndTimeAndZ()
         {
             var store = new RecipeVariableStore();
