@@ -1346,8 +1346,7 @@ namespace DravoNia.Mining.RTree.Objects
         #region get1 get2 get3
         public DataTable GetSampleTable()
         {
-            DataTable dataTable = trainingDataSet.ExportSampleTable();
-            return dataTable;
+            return trainingDataSet.ExportSampleTable();
         }
 
         public bool ApplyRTree(int sample, ref int result, double[] confidence)

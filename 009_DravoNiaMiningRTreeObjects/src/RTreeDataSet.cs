@@ -88,8 +88,7 @@ namespace DravoNia.Mining.RTree.Objects
             get
             {
                 // An unknown name gives a null entry, and casting it to int throws.
-                int retIntObj = (int)indexOfFeature[featureName];
-                return retIntObj;
+                return (int)indexOfFeature[featureName];
             }
         }
 
@@ -106,8 +105,7 @@ namespace DravoNia.Mining.RTree.Objects
         {
             get
             {
-                RTreeDataSample data = (RTreeDataSample)sampleDataList[index];
-                return data;
+                return (RTreeDataSample)sampleDataList[index];
             }
         }
 

@@ -2678,8 +2678,7 @@ static string GetFileNameCore(string path)
 		Type type)
 	{
 		using ( FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read) ) {
-			object result = TypeUtil.Deserialize(fs, method, type, ErrorPolicy.Throw);
-			return result;
+			return TypeUtil.Deserialize(fs, method, type, ErrorPolicy.Throw);
 		}
 	}
 

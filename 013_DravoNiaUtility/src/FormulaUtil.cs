@@ -145,8 +145,7 @@ namespace DravoNia.Utility
                     }
                 }
             }
-            bool isValid = FormulaUtil.ComputeLowerExpression(expression, out whocares, variables);
-            return isValid;
+            return FormulaUtil.ComputeLowerExpression(expression, out whocares, variables);
         }
 
         public static bool TryFormatNoMath(string expression, out string result)

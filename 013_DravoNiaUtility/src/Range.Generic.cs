@@ -165,7 +165,7 @@ namespace DravoNia.Utility
         public static Range<T> GetUnitRange()
         {
             // Builds 0..1 with interval 1.
-            return new Range<T>((T)Convert.ChangeType((int)1, typeof(T)));
+            return new Range<T>((T)Convert.ChangeType(1, typeof(T)));
         }
 
         [DebuggerStepThrough]
@@ -173,7 +173,7 @@ namespace DravoNia.Utility
         {
             // The ends are 1 and 0, so min is greater than max and IsValid is false. The interval
             // is 0.
-            return new Range<T>((T)Convert.ChangeType((int)1, typeof(T)), (T)Convert.ChangeType((int)0, typeof(T)), (T)Convert.ChangeType((int)0, typeof(T)));
+            return new Range<T>((T)Convert.ChangeType(1, typeof(T)), (T)Convert.ChangeType(0, typeof(T)), (T)Convert.ChangeType(0, typeof(T)));
         }
 
         public override string ToString()
