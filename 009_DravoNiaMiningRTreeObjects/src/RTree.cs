@@ -3059,23 +3059,23 @@ namespace DravoNia.Mining.RTree.Objects
 
             int i, j;
 
-            int temp = 0;
+            int candidateCount = 0;
 
             for (i = treeDepth - 1; i > 0; i--)
             {
-                temp = 0;
+                candidateCount = 0;
 
                 for (j = 0; j < numNodesInTree; j++)
                 {
                     if ((!rtreeNodes[j].IsTerminalNode) && (rtreeNodes[j].NodeDepth == i) &&
                         (rtreeNodes[j].LeftChild.IsTerminalNode) && (rtreeNodes[j].RightChild.IsTerminalNode))
                     {
-                        curRTreeN[temp] = j;
-                        temp++;
+                        curRTreeN[candidateCount] = j;
+                        candidateCount++;
                     }
                 }
 
-                for (j = 0; j < temp; j++)
+                for (j = 0; j < candidateCount; j++)
                 {
                     prunedRTree.PruneRTreeNode(curRTreeN[j], false);
 

@@ -1109,17 +1109,17 @@ namespace DravoNia.Mining.RTree.Objects
 		public double FeatureMean(int feat)
 		{
 			double sum = 0;
-			int num = 0;
+			int validCount = 0;
 			for (int i = 0; i < NumSamples; i++)
 			{
 				if (IsValid(i, feat))
 				{
 					sum += this[i, feat];
-					num++;
+					validCount++;
 				}
 			}
-			// With no valid values, num is 0 and the result is NaN.
-			return sum/num;
+			// With no valid values, validCount is 0 and the result is NaN.
+			return sum/validCount;
 		}
 
 		public bool IsValid(int sample, int feat)

@@ -33,7 +33,7 @@ namespace DravoNia.Modeling
         /// <summary>
         /// Temporary read-only switch. See <see cref="ReadOnly"/>.
         /// </summary>
-        protected bool tmpreadOnly;
+        protected bool temporaryReadOnly;
 
         #region Extension/Hack ====
         /// <summary>
@@ -57,10 +57,10 @@ namespace DravoNia.Modeling
         public bool ReadOnly {
             // A loader built read-only stays read-only. Clearing the temporary switch never
             // overrides the constructor flag.
-            get { return readOnly || tmpreadOnly; }
+            get { return readOnly || temporaryReadOnly; }
             // Only the temporary switch changes. Setting false on a loader created read-only still
             // leaves ReadOnly true.
-            set { tmpreadOnly = value; }
+            set { temporaryReadOnly = value; }
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace DravoNia.Utility
                 variables = new Hashtable();
             }
             result = string.Empty;
-            bool flag = true;
+            bool succeeded = true;
             try
             {
                 result = MicroCalc.ParseAndCompute(expression);
@@ -83,20 +83,20 @@ namespace DravoNia.Utility
                         }
                         if (!keysInProgress.Add(key))
                         {
-                            flag = false;
+                            succeeded = false;
                             continue;
                         }
                         try
                         {
-                            flag &= FormulaUtil.ComputeLowerExpression(variables[key].ToString(), out variableResult, variables);
+                            succeeded &= FormulaUtil.ComputeLowerExpression(variables[key].ToString(), out variableResult, variables);
                         }
                         finally
                         {
                             keysInProgress.Remove(key);
                         }
-                        // Once any variable fails, flag stays false, so later substitutions and
+                        // Once any variable fails, succeeded stays false, so later substitutions and
                         // the second evaluation are skipped.
-                        if (flag)
+                        if (succeeded)
                         {
                             // The value is wrapped in parentheses so it keeps its own precedence.
                             // Example: with a = "1+2", "[a]*3" becomes "(3)*3" rather than "3*3"
@@ -107,17 +107,17 @@ namespace DravoNia.Utility
                 }
                 try
                 {
-                    if (flag)
+                    if (succeeded)
                     {
                         result = MicroCalc.ParseAndCompute(expression);
                     }
                 }
                 catch
                 {
-                    flag = false;
+                    succeeded = false;
                 }
             }
-            return flag;
+            return succeeded;
         }
 
         public static bool IsSyntaxValid(string expression)
@@ -220,14 +220,14 @@ namespace DravoNia.Utility
 
         public static bool IsBracketed(string variableName)
         {
-            bool flag = !string.IsNullOrWhiteSpace(variableName) && !char.IsDigit(variableName[0]);
-            if (flag)
+            bool bracketed = !string.IsNullOrWhiteSpace(variableName) && !char.IsDigit(variableName[0]);
+            if (bracketed)
             {
                 // The length check rules out "[]", so there is always at least one character
                 // between the brackets.
-                flag = (variableName[0] == '[' && variableName[variableName.Length - 1] == ']' && variableName.Length > 2);
+                bracketed = (variableName[0] == '[' && variableName[variableName.Length - 1] == ']' && variableName.Length > 2);
             }
-            return flag;
+            return bracketed;
         }
 
         /// <summary>
