@@ -8,7 +8,7 @@ namespace ValbeVio.SVMeasurement.Configuration
 {
     /// <summary>
     /// Builds a measurement wizard recipe's configuration for a teaching image (written from the
-    /// measurement wizard of 022, its caller), with mask and channel information gathered as
+    /// measurement wizard of TelmeRen, its caller), with mask and channel information gathered as
     /// SVMeasurement.BuildWizardMeasurementRecipe does; maps a measurement recipe onto a field.
     /// </summary>
     public static class MeasConfigUtil

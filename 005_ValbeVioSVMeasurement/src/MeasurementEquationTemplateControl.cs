@@ -7,7 +7,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
 {
     /// <summary>
     /// The derived measurement template dialog of the measurement wizard (written from its caller in
-    /// 022): the measurements picked in the configuration panel, one equation applied to each of them,
+    /// TelmeRen): the measurements picked in the configuration panel, one equation applied to each of them,
     /// and the name the new measurements start with. OK and Cancel close the owning form.
     /// </summary>
     public class MeasurementEquationTemplateControl : UserControl

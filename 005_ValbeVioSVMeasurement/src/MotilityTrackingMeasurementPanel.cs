@@ -7,7 +7,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
 {
     /// <summary>
     /// The tracking measurement page of the measurement and tracking wizards (written from its callers in
-    /// 022): the measurement groups of a tracking template as a checked tree; checking a measurement
+    /// TelmeRen): the measurement groups of a tracking template as a checked tree; checking a measurement
     /// selects it in its group.
     /// </summary>
     public class MotilityTrackingMeasurementPanel : UserControl

@@ -150,7 +150,7 @@ namespace DravoNia.Measurement.FeatureCalculation
         ByStdDev, // Array
 
         /// <summary>
-        /// Measures the measurement module (005) names that the feature manager does not calculate.
+        /// Measures the measurement module (SVMeasurement) names that the feature manager does not calculate.
         /// </summary>
         Undef,
         GOR,
@@ -170,7 +170,7 @@ namespace DravoNia.Measurement.FeatureCalculation
         OFC_SD_SKEWNESS,
 
         /// <summary>
-        /// Other names 005 uses: the "no such feature" markers it compares GetFeatureType with are None;
+        /// Other names SVMeasurement uses: the "no such feature" markers it compares GetFeatureType with are None;
         /// the OFC_ names of its wizard lists are the measures above.
         /// </summary>
         FT_NONE = None,

@@ -19,7 +19,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
             Objects,
             Field,
             Tracks,
-            Full = Field // the whole field, its mask as primary mask (023's user measurements)
+            Full = Field // the whole field, its mask as primary mask (SVEnhancement's user measurements)
         }
 
         Feature[] measureObjects;
