@@ -717,8 +717,7 @@ namespace DravoNia.Modeling.Storage.SQLite
 
 			// delete any cached items if cache is enabled
 			if (cacheEnabled) {
-				Block block2 = new Block(id, block);
-				cache.Remove(block2);
+				cache.Remove(new Block(id, block));
 			}
 
 			// delete the block data

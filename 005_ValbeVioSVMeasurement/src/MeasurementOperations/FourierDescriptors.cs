@@ -54,7 +54,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
             while (num < this.descriptorMeasurements.Length)
             {
                 fourierDescriptors[num2++] = this.descriptorMeasurements[num];
-                num += 20;
+                num += NUM_SERIES_PER_OBJECT;
             }
         }
 
@@ -86,7 +86,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         {
             if (!this.hasMeaured)
             {
-                AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierDescriptors(mask, objectCount, 20, out this.descriptorMeasurements);
+                AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierDescriptors(mask, objectCount, NUM_SERIES_PER_OBJECT, out this.descriptorMeasurements);
                 this.hasMeaured = true;
             }
         }
@@ -113,12 +113,12 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         private int GetMaxBinInObject(int objectIdx)
         {
             // Block start: object 2 begins at index 40.
-            int num = objectIdx * 20;
+            int num = objectIdx * NUM_SERIES_PER_OBJECT;
             double negativeInfinity = double.NegativeInfinity;
             int num3 = 0;
             // Bin 0 is included here, unlike the static helpers; on ties the first bin wins, and a
             // block of NaN values returns 0.
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < NUM_SERIES_PER_OBJECT; i++)
             {
                 if (this.descriptorMeasurements[num + i] > negativeInfinity)
                 {
@@ -137,10 +137,10 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         {
             AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierComplex(measurements, numDescriptors, out real, out imaginary);
             maxBin = 1;
-            double num = Math.Sqrt(Math.Pow((double) real[1], 2.0) + Math.Pow((double) imaginary[1], 2.0));
+            double num = Math.Sqrt(Math.Pow(real[1], 2.0) + Math.Pow(imaginary[1], 2.0));
             for (int i = 2; i < numDescriptors; i++)
             {
-                double num3 = Math.Sqrt(Math.Pow((double) real[i], 2.0) + Math.Pow((double) imaginary[i], 2.0));
+                double num3 = Math.Sqrt(Math.Pow(real[i], 2.0) + Math.Pow(imaginary[i], 2.0));
                 if (num3 > num)
                 {
                     num = num3;
