@@ -49,12 +49,12 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         public void getFourierDescriptors(MeasurementArguments args, int iterationIndex, double[] fourierDescriptors)
         {
             this.ensureMeasured(args.MaskSVRowWiseImage, args.ObjectCount);
-            int num = iterationIndex;
-            int num2 = 0;
-            while (num < this.descriptorMeasurements.Length)
+            int srcIdx = iterationIndex;
+            int objIdx = 0;
+            while (srcIdx < this.descriptorMeasurements.Length)
             {
-                fourierDescriptors[num2++] = this.descriptorMeasurements[num];
-                num += NUM_SERIES_PER_OBJECT;
+                fourierDescriptors[objIdx++] = this.descriptorMeasurements[srcIdx];
+                srcIdx += NUM_SERIES_PER_OBJECT;
             }
         }
 
@@ -64,11 +64,11 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         public void getMaxFourierDescriptorBin(MeasurementArguments args, double[] measurements)
         {
             this.ensureMeasured(args.MaskSVRowWiseImage, args.ObjectCount);
-            int num = 0;
+            int slot = 0;
             for (int i = 0; i < args.ObjectCount; i++)
             {
                 int maxBinInObject = this.GetMaxBinInObject(i);
-                measurements[num++] = maxBinInObject;
+                measurements[slot++] = maxBinInObject;
             }
         }
 
@@ -113,20 +113,20 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         private int GetMaxBinInObject(int objectIdx)
         {
             // Block start: object 2 begins at index 40.
-            int num = objectIdx * NUM_SERIES_PER_OBJECT;
-            double negativeInfinity = double.NegativeInfinity;
-            int num3 = 0;
+            int blockStart = objectIdx * NUM_SERIES_PER_OBJECT;
+            double maxValue = double.NegativeInfinity;
+            int maxBin = 0;
             // Bin 0 is included here, unlike the static helpers; on ties the first bin wins, and a
             // block of NaN values returns 0.
             for (int i = 0; i < NUM_SERIES_PER_OBJECT; i++)
             {
-                if (this.descriptorMeasurements[num + i] > negativeInfinity)
+                if (this.descriptorMeasurements[blockStart + i] > maxValue)
                 {
-                    negativeInfinity = this.descriptorMeasurements[num + i];
-                    num3 = i;
+                    maxValue = this.descriptorMeasurements[blockStart + i];
+                    maxBin = i;
                 }
             }
-            return num3;
+            return maxBin;
         }
 
         /// <summary>
@@ -137,13 +137,13 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
         {
             AlgInterface_m.SVCellAlgInterfaceWrapper.GetFourierComplex(measurements, numDescriptors, out real, out imaginary);
             maxBin = 1;
-            double num = Math.Sqrt(Math.Pow(real[1], 2.0) + Math.Pow(imaginary[1], 2.0));
+            double maxModulus = Math.Sqrt(Math.Pow(real[1], 2.0) + Math.Pow(imaginary[1], 2.0));
             for (int i = 2; i < numDescriptors; i++)
             {
-                double num3 = Math.Sqrt(Math.Pow(real[i], 2.0) + Math.Pow(imaginary[i], 2.0));
-                if (num3 > num)
+                double modulus = Math.Sqrt(Math.Pow(real[i], 2.0) + Math.Pow(imaginary[i], 2.0));
+                if (modulus > maxModulus)
                 {
-                    num = num3;
+                    maxModulus = modulus;
                     maxBin = i;
                 }
             }

@@ -236,8 +236,7 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
             }
         }
         /// <summary>
-        /// Per entry, the smallest of the five direction values. The local keeps the name max but
-        /// holds the running minimum. A NaN in any direction gives NaN.
+        /// Per entry, the smallest of the five direction values. A NaN in any direction gives NaN.
         /// </summary>
         public void MeasureEnergyMin(MeasurementArguments measArgs, double[] measurements)
         {
@@ -245,14 +244,14 @@ namespace ValbeVio.SVMeasurement.MeasurementOperations
 
             for (int i = 0; i < measurements.Length; i++)
             {
-                double max = macroMeasurements.EnergyEast[i];
+                double min = macroMeasurements.EnergyEast[i];
 
-                max = Math.Min(max, macroMeasurements.Energy2East[i]);
-                max = Math.Min(max, macroMeasurements.EnergySouthEast[i]);
-                max = Math.Min(max, macroMeasurements.EnergySouth[i]);
-                max = Math.Min(max, macroMeasurements.EnergySouthWest[i]);
+                min = Math.Min(min, macroMeasurements.Energy2East[i]);
+                min = Math.Min(min, macroMeasurements.EnergySouthEast[i]);
+                min = Math.Min(min, macroMeasurements.EnergySouth[i]);
+                min = Math.Min(min, macroMeasurements.EnergySouthWest[i]);
 
-                measurements[i] = max;
+                measurements[i] = min;
             }
         }
         /// <summary>

@@ -2557,16 +2557,16 @@ namespace ValbeVio.SVMeasurement.Recipes
 
             a1 = Math.Log((aa - avgStart) / (bb - avgStart)) / Math.Log(2.718281828459044);
 
-            int num = 2; // sizeFall2 and sizeFall3 share the following code
-            if (a1 * sizeeFall < 0.5 && num < 4)
+            int spacing = 2; // sizeFall2 and sizeFall3 share the following code
+            if (a1 * sizeeFall < 0.5 && spacing < 4)
             {
                 bb = 0;
-                if (maxLoc + num < lengg)
-                    bb = value[maxLoc + num];
+                if (maxLoc + spacing < lengg)
+                    bb = value[maxLoc + spacing];
 
                 cc = 0;
-                if (maxLoc + 2 * num < lengg)
-                    cc = value[maxLoc + 2 * num];
+                if (maxLoc + 2 * spacing < lengg)
+                    cc = value[maxLoc + 2 * spacing];
 
                 if (bb - cc <= (aa - cc) / 8.0)
                     bb = (7 * cc + aa) / 8.0;
@@ -2580,8 +2580,8 @@ namespace ValbeVio.SVMeasurement.Recipes
                 if (bb - avgStart <= (aa - avgStart) / 8.0)
                     bb = (7 * avgStart + aa) / 8.0;
 
-                a1 = Math.Log((aa - avgStart) / (bb - avgStart)) / (Math.Log(2.718281828459044) * num);
-                ++num;
+                a1 = Math.Log((aa - avgStart) / (bb - avgStart)) / (Math.Log(2.718281828459044) * spacing);
+                ++spacing;
             }
 
             int ceil = min;

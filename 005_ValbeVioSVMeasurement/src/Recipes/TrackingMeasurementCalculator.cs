@@ -364,8 +364,8 @@ namespace ValbeVio.SVMeasurement.Recipes
             // Lookups are turned off only while values are read, and turned back on right after
             // the loop.
             DataManager.PreventLookups = true;
-            int i2 = 0;
-            while (tmp != null && i2 < numFrames)
+            int frameIdx = 0;
+            while (tmp != null && frameIdx < numFrames)
             {
                 // The label value read for the frame selects the column group; values outside 0 to
                 // the number of known labels are skipped but still take up a row.
@@ -409,10 +409,10 @@ namespace ValbeVio.SVMeasurement.Recipes
 
                     // Each label owns four columns in StateSummaryStats order; e.g. label 2 uses
                     // columns 8 to 11.
-                    statsData[i2, labVal * 4 + 0] = durTime;
-                    statsData[i2, labVal * 4 + 1] = Statistics.CalcSum(allDists);
-                    statsData[i2, labVal * 4 + 2] = Statistics.CalcMean(allVelocitys);
-                    statsData[i2, labVal * 4 + 3] = Statistics.CalcMean(allAccs);
+                    statsData[frameIdx, labVal * 4 + 0] = durTime;
+                    statsData[frameIdx, labVal * 4 + 1] = Statistics.CalcSum(allDists);
+                    statsData[frameIdx, labVal * 4 + 2] = Statistics.CalcMean(allVelocitys);
+                    statsData[frameIdx, labVal * 4 + 3] = Statistics.CalcMean(allAccs);
                     for (int j = 0; j < objectLabelEntries.Count; j++)
                     {
                         if (j != labVal)
@@ -422,21 +422,21 @@ namespace ValbeVio.SVMeasurement.Recipes
                             {
                                 // Labels not active this frame carry forward their last values, so
                                 // each column holds its latest run summary.
-                                statsData[i2, j * 4 + 0] = ((i2 > 0) ? statsData[i2 - 1, j * 4 + 0] : 0);
-                                statsData[i2, j * 4 + 1] = ((i2 > 0) ? statsData[i2 - 1, j * 4 + 1] : 0);
-                                statsData[i2, j * 4 + 2] = ((i2 > 0) ? statsData[i2 - 1, j * 4 + 2] : 0);
-                                statsData[i2, j * 4 + 3] = ((i2 > 0) ? statsData[i2 - 1, j * 4 + 3] : 0);
+                                statsData[frameIdx, j * 4 + 0] = ((frameIdx > 0) ? statsData[frameIdx - 1, j * 4 + 0] : 0);
+                                statsData[frameIdx, j * 4 + 1] = ((frameIdx > 0) ? statsData[frameIdx - 1, j * 4 + 1] : 0);
+                                statsData[frameIdx, j * 4 + 2] = ((frameIdx > 0) ? statsData[frameIdx - 1, j * 4 + 2] : 0);
+                                statsData[frameIdx, j * 4 + 3] = ((frameIdx > 0) ? statsData[frameIdx - 1, j * 4 + 3] : 0);
                             }
                         }
                     }
                     tmp = tmp.Successor;
                     currLabVal = labVal;
-                    i2++;
+                    frameIdx++;
                 }
                 else
                 {
                     tmp = tmp.Successor;
-                    i2++;
+                    frameIdx++;
                 }
             }
             DataManager.PreventLookups = false;

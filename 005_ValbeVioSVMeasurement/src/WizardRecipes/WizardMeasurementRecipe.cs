@@ -732,13 +732,12 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
 
             List<Feature> trajectories = new List<Feature>(fov.GetTrajectories());
             int startingFrame = range.T.Min;
-            // The end frame is passed as range.T.Max itself, whatever the name says.
-            int endingFramePlusOne = range.T.Max;
+            int endingFrame = range.T.Max;
 
             switch (recipeType)
             {
               case MeasurementRecipeType.SoftTrackingTrajectory:
-                SoftTrackingMeasurementsCalculator.UpdateTrajectoryMeasurements(fov, startingFrame, endingFramePlusOne, trajectories,
+                SoftTrackingMeasurementsCalculator.UpdateTrajectoryMeasurements(fov, startingFrame, endingFrame, trajectories,
                   this.TrackingMeasures, this.SampleWindowSize, this.softTrackingParams.DiffusionWindowSize, this.softTrackingParams.RefDirectionAngle,
                   this.softTrackingParams.OutsideRingRadius, this.softTrackingParams.TrackPointRadius,
                   this.softTrackingParams.FirstIntensityChannelIdx, jobController, this.softTrackingParams.SecondIntensityChannelIdx, 
@@ -749,7 +748,7 @@ namespace ValbeVio.SVMeasurement.WizardRecipes
                 ChannelMaskPair[] picked = ImagingUtility.GetChannelMasks(fov, 0);
                 bool somethingWasDerived = false;
                 TrackingMeasurementCalculator.UpdateMeasurementsOnTracks(fov, 0 /*FOV channel should always be 0, use first channel*/, picked[0].Mask, startingFrame,
-                  endingFramePlusOne, trajectories.ToArray(), this.TrackingMeasures, this.SampleWindowSize, this.RefDirectionAngle, out somethingWasDerived);
+                  endingFrame, trajectories.ToArray(), this.TrackingMeasures, this.SampleWindowSize, this.RefDirectionAngle, out somethingWasDerived);
                 break;
             }
           }
