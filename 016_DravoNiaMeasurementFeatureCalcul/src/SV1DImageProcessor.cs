@@ -58,7 +58,7 @@ namespace DravoNia.Measurement.FeatureCalculation
             dest[n] = sum / coef;
 
 
-            src_i1 = (int)(Row) - (2 * norm + 1);
+            src_i1 = Row - (2 * norm + 1);
             // Right border: the window shrinks by one sample per step, mirroring the left border.
             for (n = Row - norm; n < Row; ++n)
             {
