@@ -559,47 +559,47 @@ namespace ValbeVio.SVMeasurement.Recipes
 
             target.Template = (MeasurementTemplate)template.Clone();
 
-            Hashtable naal1 = new Hashtable();
+            Hashtable maskMappingCopy = new Hashtable();
             foreach (DictionaryEntry dictionaryEntry in maskMapping)
             {
-                naal1[(string)dictionaryEntry.Key] = ((String[])dictionaryEntry.Value).Clone();
+                maskMappingCopy[(string)dictionaryEntry.Key] = ((String[])dictionaryEntry.Value).Clone();
             }
-            target.MaskMapping = naal1;
+            target.MaskMapping = maskMappingCopy;
 
-            Hashtable naal1a = new Hashtable();
+            Hashtable maskIndexMappingCopy = new Hashtable();
             if (this.maskIndexMapping != null)
             {
             	foreach (DictionaryEntry dictionaryEntry in maskIndexMapping)
             	{
-            		naal1a[(string) dictionaryEntry.Key] = ((int[]) dictionaryEntry.Value).Clone();
+            		maskIndexMappingCopy[(string) dictionaryEntry.Key] = ((int[]) dictionaryEntry.Value).Clone();
             	}
             }
-            target.MaskIndexMapping = naal1a;
+            target.MaskIndexMapping = maskIndexMappingCopy;
 
-            Hashtable naal2 = new Hashtable();
+            Hashtable channelMappingCopy = new Hashtable();
             foreach (DictionaryEntry dictionaryEntry in channelMapping)
             {
-                naal2[(string)dictionaryEntry.Key] = (dictionaryEntry.Value as ArrayList).Clone() as ArrayList;
+                channelMappingCopy[(string)dictionaryEntry.Key] = (dictionaryEntry.Value as ArrayList).Clone() as ArrayList;
             }
-            target.ChannelMapping = naal2;
+            target.ChannelMapping = channelMappingCopy;
 
-            Hashtable naal2a = new Hashtable();
+            Hashtable channelIndexMappingCopy = new Hashtable();
 			if (this.channelIndexMapping != null)
 			{
 				foreach (DictionaryEntry dictionaryEntry in this.channelIndexMapping)
 				{
-					naal2a[(string) dictionaryEntry.Key] = (dictionaryEntry.Value as ArrayList).Clone() as ArrayList;
+					channelIndexMappingCopy[(string) dictionaryEntry.Key] = (dictionaryEntry.Value as ArrayList).Clone() as ArrayList;
 				}
 			}
-			target.ChannelIndexMapping = naal2a;
+			target.ChannelIndexMapping = channelIndexMappingCopy;
 
-            Hashtable naal3 = new Hashtable();
+            Hashtable roiSettingsCopy = new Hashtable();
             foreach (DictionaryEntry dictionaryEntry in roiSettings)
             {
-                naal3[(string)dictionaryEntry.Key] = (dictionaryEntry.Value as ValbeVio.MainGUI.Views.Imaging.FeatureOverlaySettings).Clone()
+                roiSettingsCopy[(string)dictionaryEntry.Key] = (dictionaryEntry.Value as ValbeVio.MainGUI.Views.Imaging.FeatureOverlaySettings).Clone()
                     as ValbeVio.MainGUI.Views.Imaging.FeatureOverlaySettings;
             }
-            target.RoiSettings = naal3;
+            target.RoiSettings = roiSettingsCopy;
             target.PrimaryMask = primaryMask;
             target.PrimaryChannel = primaryChannel;
 
