@@ -1,4 +1,4 @@
-// Types of this namespace that 031's FendevoRowWiseProcessor.7.cs names in using aliases only;
+// Types of this namespace that 031's FendevoRowWiseProcessor.GroupsMasksVariables.cs names in using aliases only;
 // no code reaches a member of them, so they are declared without members.
 namespace GarraNor
 {
