@@ -120,8 +120,8 @@ namespace FENDEVO {
             get {
                 // Only the getter checks disposal; the setter still rebinds the pointer on a
                 // disposed instance.
-                if ((bool)isDisposed) {
-                    throw new System.ObjectDisposedException((string)null);
+                if (isDisposed) {
+                    throw new System.ObjectDisposedException(null);
                 }
                 System.IntPtr a = new System.IntPtr((void*)polygon);
                 return a;
@@ -145,10 +145,10 @@ namespace FENDEVO {
                     // Elements are boxed one by one into a fresh list, so later edits to the
                     // caller's array do not reach this polygon.
                     System.Collections.ArrayList b = new System.Collections.ArrayList(value.Length);
-                    int i = (int)0;
+                    int i = 0;
                     if (0 < value.Length) {
                         do {
-                            b.Add((object)value[i]);
+                            b.Add(value[i]);
                             ++i;
                         } while (i < value.Length);
                     }
@@ -161,18 +161,18 @@ namespace FENDEVO {
         /// second call from freeing it twice.
         /// </summary>
         protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
-            if ((bool)isDisposed == false) {
+            if (isDisposed == false) {
                 IpPolygon* a = polygon;
                 if (a != null) {
                     Module1.ReleasePolygon(a);
-                    Module1.delete((void*)a);
+                    Module1.delete(a);
                 }
                 if (disposing) {
                     // Suppressing finalization only on the explicit path keeps a finalizer-driven
                     // call from touching the GC for an object already being collected.
-                    System.GC.SuppressFinalize((object)this);
+                    System.GC.SuppressFinalize(this);
                 }
-                isDisposed = (bool)true;
+                isDisposed = true;
             }
         }
         public virtual void Dispose() {
