@@ -920,11 +920,11 @@ namespace ValbeVio.SVAnalysis
                 if (rf != null)
                 {
                     // Both sub-items are assumed to exist in the Miscellaneous menu.
-                    ButtonItem item1 = ToolBarAndMenuManager.Instance.GetSubItem(menu, "HideMinMax") as ButtonItem;
-                    item1.Checked = rf.TrajectoryHideMinamaMaxima;
+                    ButtonItem hideMinMaxItem = ToolBarAndMenuManager.Instance.GetSubItem(menu, "HideMinMax") as ButtonItem;
+                    hideMinMaxItem.Checked = rf.TrajectoryHideMinamaMaxima;
 
-                    ButtonItem item2 = ToolBarAndMenuManager.Instance.GetSubItem(menu, "ColorFeaturesByLabel") as ButtonItem;
-                    item2.Checked = rf.FeatureColoring == FeatureColoringMode.ByLabel;
+                    ButtonItem colorByLabelItem = ToolBarAndMenuManager.Instance.GetSubItem(menu, "ColorFeaturesByLabel") as ButtonItem;
+                    colorByLabelItem.Checked = rf.FeatureColoring == FeatureColoringMode.ByLabel;
                 }
             }
         }
@@ -1942,9 +1942,9 @@ namespace ValbeVio.SVAnalysis
                                 if (andRule.timeFrame != -1)
                                 {
                                     // Check based on time offset
-                                    List<string> list1 = new List<string>();
-                                    list1.Add(andRule.MeasureName);
-                                    double tempVal = DataManager.Instance.GetValuesAt(list1, sampleId, 0, andRule.timeFrame + trajectoryHead.T)[0];
+                                    List<string> measureNames = new List<string>();
+                                    measureNames.Add(andRule.MeasureName);
+                                    double tempVal = DataManager.Instance.GetValuesAt(measureNames, sampleId, 0, andRule.timeFrame + trajectoryHead.T)[0];
                                     andRuleResult &= andRule.CriteriaMet(tempVal);
                                 }
                                 else
@@ -2271,9 +2271,9 @@ namespace ValbeVio.SVAnalysis
 
                                 foreach (GatingRule andRule in andGroup)
                                 {
-                                    List<string> list1 = new List<string>();
-                                    list1.Add(andRule.MeasureName);
-                                    double tempVal = DataManager.Instance.GetValuesAt(list1, sampleId, 0, t + (andRule.timeFrame != -1 ? andRule.timeFrame : 0))[0];
+                                    List<string> measureNames = new List<string>();
+                                    measureNames.Add(andRule.MeasureName);
+                                    double tempVal = DataManager.Instance.GetValuesAt(measureNames, sampleId, 0, t + (andRule.timeFrame != -1 ? andRule.timeFrame : 0))[0];
                                     andRuleResult &= andRule.CriteriaMet(tempVal);
 
                                     if (!andRuleResult)

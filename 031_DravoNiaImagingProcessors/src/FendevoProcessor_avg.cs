@@ -22,15 +22,15 @@ namespace DravoNia.Imaging.Processors
 			// PrepOutput runs before the output offsets are read, since it may create or resize
 			// output and so change where the range is stored.
 			PrepOutput(input, ref output, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
-			int t3, z3;
-			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
+			int inT, inZ;
+			GetOffsets(input, t, tLen, z, zLen, out inT, out inZ);
+			int outT, outZ;
+			GetOffsets(output, t, tLen, z, zLen, out outT, out outZ);
 			// One native buffer per image is created before the loops and reused for every slice,
 			// so all slices of an image must share its width, height and precision.
-			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
+			using (SVImage inputImg = new SVImage(input.Width, input.Height, input.Precision))
 			{
-				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
+				using (SVImage outputImg = new SVImage(output.Width, output.Height, output.Precision))
 				{
 					for (int i = 0; i < zLen; i++)
 					{
@@ -39,11 +39,11 @@ namespace DravoNia.Imaging.Processors
 							// The outer loop walks depth planes and the inner loop walks time
 							// points, so each plane is finished for all time points before the
 							// next plane starts.
-							sVImage.SetData(input.GetPixels(z2 + i, t2 + j, true));
-							FendevoProcessor.ip.BinomialFilter(sVImage, kernelSize, sVImage2);
+							inputImg.SetData(input.GetPixels(inZ + i, inT + j, true));
+							FendevoProcessor.ip.BinomialFilter(inputImg, kernelSize, outputImg);
 							// The result is copied back right after each native call because
-							// sVImage2 is overwritten by the next slice.
-							output.SetPixels(z3 + i, t3 + j, sVImage2.GetData());
+							// outputImg is overwritten by the next slice.
+							output.SetPixels(outZ + i, outT + j, outputImg.GetData());
 						}
 					}
 				}
@@ -63,19 +63,19 @@ namespace DravoNia.Imaging.Processors
 		public void Histogram(Image input, SVRoi roi, ref SVHistogram result, int minVal, int maxVal, float lower, float upper, int t, int tLen, int z, int zLen)
 		{
 			CheckImage(input, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
-			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
+			int inT, inZ;
+			GetOffsets(input, t, tLen, z, zLen, out inT, out inZ);
+			using (SVImage inputImg = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				for (int i = 0; i < zLen; i++)
 				{
 					for (int j = 0; j < tLen; j++)
 					{
-						sVImage.SetData(input.GetPixels(z2 + i, t2 + j, true));
+						inputImg.SetData(input.GetPixels(inZ + i, inT + j, true));
 						// The same result histogram is passed for every slice, so the native call
 						// sees all planes and time points of the range in turn; whether counts add
 						// up across slices or each call replaces them depends on that call.
-						FendevoProcessor.ip.Histogram(sVImage, roi, result, minVal, maxVal, lower, upper);
+						FendevoProcessor.ip.Histogram(inputImg, roi, result, minVal, maxVal, lower, upper);
 					}
 				}
 			}
@@ -91,16 +91,16 @@ namespace DravoNia.Imaging.Processors
 		public void Histogram(Image input, ref SVHistogram result, int minVal, int maxVal, float lower, float upper, int t, int tLen, int z, int zLen)
 		{
 			CheckImage(input, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
-			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
+			int inT, inZ;
+			GetOffsets(input, t, tLen, z, zLen, out inT, out inZ);
+			using (SVImage inputImg = new SVImage(input.Width, input.Height, input.Precision))
 			{
 				for (int i = 0; i < zLen; i++)
 				{
 					for (int j = 0; j < tLen; j++)
 					{
-						sVImage.SetData(input.GetPixels(z2 + i, t2 + j, true));
-						FendevoProcessor.ip.Histogram(sVImage, result, minVal, maxVal, lower, upper);
+						inputImg.SetData(input.GetPixels(inZ + i, inT + j, true));
+						FendevoProcessor.ip.Histogram(inputImg, result, minVal, maxVal, lower, upper);
 					}
 				}
 			}
@@ -118,25 +118,25 @@ namespace DravoNia.Imaging.Processors
 			// CheckImages covers both input and mask over the same range, so the mask must have at
 			// least as many planes and time points as are read from the input.
 			CheckImages(input, mask, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
-			int t3, z3;
+			int inT, inZ;
+			GetOffsets(input, t, tLen, z, zLen, out inT, out inZ);
+			int maskT, maskZ;
 			// The mask gets its own offsets because it is read slice by slice alongside the input
 			// and may store the range at other positions.
-			GetOffsets(mask, t, tLen, z, zLen, out t3, out z3);
-			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
+			GetOffsets(mask, t, tLen, z, zLen, out maskT, out maskZ);
+			using (SVImage inputImg = new SVImage(input.Width, input.Height, input.Precision))
 			{
-				using (SVImage sVImage2 = new SVImage(mask.Width, mask.Height, mask.Precision))
+				using (SVImage maskImg = new SVImage(mask.Width, mask.Height, mask.Precision))
 				{
 					for (int i = 0; i < zLen; i++)
 					{
 						for (int j = 0; j < tLen; j++)
 						{
-							sVImage.SetData(input.GetPixels(z2 + i, t2 + j, true));
+							inputImg.SetData(input.GetPixels(inZ + i, inT + j, true));
 							// The mask slice at the same i and j as the input slice is loaded,
 							// pairing each input plane and time point with its own mask.
-							sVImage2.SetData(mask.GetPixels(z3 + i, t3 + j, true));
-							FendevoProcessor.ip.Histogram(sVImage, roi, sVImage2, result, minVal, maxVal, lower, upper, weighted);
+							maskImg.SetData(mask.GetPixels(maskZ + i, maskT + j, true));
+							FendevoProcessor.ip.Histogram(inputImg, roi, maskImg, result, minVal, maxVal, lower, upper, weighted);
 						}
 					}
 				}
@@ -153,21 +153,21 @@ namespace DravoNia.Imaging.Processors
 		public void Histogram(Image input, Image mask, ref SVHistogram result, int minVal, int maxVal, float lower, float upper, bool weighted, int t, int tLen, int z, int zLen)
 		{
 			CheckImages(input, mask, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
-			int t3, z3;
-			GetOffsets(mask, t, tLen, z, zLen, out t3, out z3);
-			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
+			int inT, inZ;
+			GetOffsets(input, t, tLen, z, zLen, out inT, out inZ);
+			int maskT, maskZ;
+			GetOffsets(mask, t, tLen, z, zLen, out maskT, out maskZ);
+			using (SVImage inputImg = new SVImage(input.Width, input.Height, input.Precision))
 			{
-				using (SVImage sVImage2 = new SVImage(mask.Width, mask.Height, mask.Precision))
+				using (SVImage maskImg = new SVImage(mask.Width, mask.Height, mask.Precision))
 				{
 					for (int i = 0; i < zLen; i++)
 					{
 						for (int j = 0; j < tLen; j++)
 						{
-							sVImage.SetData(input.GetPixels(z2 + i, t2 + j, true));
-							sVImage2.SetData(mask.GetPixels(z3 + i, t3 + j, true));
-							FendevoProcessor.ip.Histogram(sVImage, sVImage2, result, minVal, maxVal, lower, upper, weighted);
+							inputImg.SetData(input.GetPixels(inZ + i, inT + j, true));
+							maskImg.SetData(mask.GetPixels(maskZ + i, maskT + j, true));
+							FendevoProcessor.ip.Histogram(inputImg, maskImg, result, minVal, maxVal, lower, upper, weighted);
 						}
 					}
 				}
@@ -189,21 +189,21 @@ namespace DravoNia.Imaging.Processors
 		{
 			CheckImage(input, t, tLen, z, zLen);
 			PrepOutput(input, ref output, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
-			int t3, z3;
-			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
-			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
+			int inT, inZ;
+			GetOffsets(input, t, tLen, z, zLen, out inT, out inZ);
+			int outT, outZ;
+			GetOffsets(output, t, tLen, z, zLen, out outT, out outZ);
+			using (SVImage inputImg = new SVImage(input.Width, input.Height, input.Precision))
 			{
-				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
+				using (SVImage outputImg = new SVImage(output.Width, output.Height, output.Precision))
 				{
 					for (int i = 0; i < zLen; i++)
 					{
 						for (int j = 0; j < tLen; j++)
 						{
-							sVImage.SetData(input.GetPixels(z2 + i, t2 + j, true));
-							FendevoProcessor.ip.HistogramEqualize(sVImage, sVImage2);
-							output.SetPixels(z3 + i, t3 + j, sVImage2.GetData());
+							inputImg.SetData(input.GetPixels(inZ + i, inT + j, true));
+							FendevoProcessor.ip.HistogramEqualize(inputImg, outputImg);
+							output.SetPixels(outZ + i, outT + j, outputImg.GetData());
 						}
 					}
 				}
@@ -221,21 +221,21 @@ namespace DravoNia.Imaging.Processors
 		{
 			CheckImage(input, t, tLen, z, zLen);
 			PrepOutput(input, ref output, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
-			int t3, z3;
-			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
-			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
+			int inT, inZ;
+			GetOffsets(input, t, tLen, z, zLen, out inT, out inZ);
+			int outT, outZ;
+			GetOffsets(output, t, tLen, z, zLen, out outT, out outZ);
+			using (SVImage inputImg = new SVImage(input.Width, input.Height, input.Precision))
 			{
-				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
+				using (SVImage outputImg = new SVImage(output.Width, output.Height, output.Precision))
 				{
 					for (int i = 0; i < zLen; i++)
 					{
 						for (int j = 0; j < tLen; j++)
 						{
-							sVImage.SetData(input.GetPixels(z2 + i, t2 + j, true));
-							FendevoProcessor.ip.HistogramEqualize(sVImage, numDataPoints, sVImage2);
-							output.SetPixels(z3 + i, t3 + j, sVImage2.GetData());
+							inputImg.SetData(input.GetPixels(inZ + i, inT + j, true));
+							FendevoProcessor.ip.HistogramEqualize(inputImg, numDataPoints, outputImg);
+							output.SetPixels(outZ + i, outT + j, outputImg.GetData());
 						}
 					}
 				}
@@ -253,21 +253,21 @@ namespace DravoNia.Imaging.Processors
 		{
 			CheckImage(input, t, tLen, z, zLen);
 			PrepOutput(input, ref output, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
-			int t3, z3;
-			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
-			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
+			int inT, inZ;
+			GetOffsets(input, t, tLen, z, zLen, out inT, out inZ);
+			int outT, outZ;
+			GetOffsets(output, t, tLen, z, zLen, out outT, out outZ);
+			using (SVImage inputImg = new SVImage(input.Width, input.Height, input.Precision))
 			{
-				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
+				using (SVImage outputImg = new SVImage(output.Width, output.Height, output.Precision))
 				{
 					for (int i = 0; i < zLen; i++)
 					{
 						for (int j = 0; j < tLen; j++)
 						{
-							sVImage.SetData(input.GetPixels(z2 + i, t2 + j, true));
-							FendevoProcessor.ip.HistogramNormalization2nd(sVImage, sVImage2);
-							output.SetPixels(z3 + i, t3 + j, sVImage2.GetData());
+							inputImg.SetData(input.GetPixels(inZ + i, inT + j, true));
+							FendevoProcessor.ip.HistogramNormalization2nd(inputImg, outputImg);
+							output.SetPixels(outZ + i, outT + j, outputImg.GetData());
 						}
 					}
 				}
@@ -290,21 +290,21 @@ namespace DravoNia.Imaging.Processors
 		{
 			CheckImage(input, t, tLen, z, zLen);
 			PrepOutput(input, ref output, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input, t, tLen, z, zLen, out t2, out z2);
-			int t3, z3;
-			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
-			using (SVImage sVImage = new SVImage(input.Width, input.Height, input.Precision))
+			int inT, inZ;
+			GetOffsets(input, t, tLen, z, zLen, out inT, out inZ);
+			int outT, outZ;
+			GetOffsets(output, t, tLen, z, zLen, out outT, out outZ);
+			using (SVImage inputImg = new SVImage(input.Width, input.Height, input.Precision))
 			{
-				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
+				using (SVImage outputImg = new SVImage(output.Width, output.Height, output.Precision))
 				{
 					for (int i = 0; i < zLen; i++)
 					{
 						for (int j = 0; j < tLen; j++)
 						{
-							sVImage.SetData(input.GetPixels(z2 + i, t2 + j, true));
-							FendevoProcessor.ip.AddGaussianNoise(sVImage, mean, stddev, sVImage2);
-							output.SetPixels(z3 + i, t3 + j, sVImage2.GetData());
+							inputImg.SetData(input.GetPixels(inZ + i, inT + j, true));
+							FendevoProcessor.ip.AddGaussianNoise(inputImg, mean, stddev, outputImg);
+							output.SetPixels(outZ + i, outT + j, outputImg.GetData());
 						}
 					}
 				}
@@ -319,21 +319,21 @@ namespace DravoNia.Imaging.Processors
 		{
 			CheckImages(input1, input2, t, tLen, z, zLen);
 			PrepOutput(input1, ref output, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input1, t, tLen, z, zLen, out t2, out z2);
-			int t3, z3;
+			int in1T, in1Z;
+			GetOffsets(input1, t, tLen, z, zLen, out in1T, out in1Z);
+			int in2T, in2Z;
 			// Offsets are taken separately for each image because input1, input2 and output may
 			// each map the same t and z range to different stored positions.
-			GetOffsets(input2, t, tLen, z, zLen, out t3, out z3);
-			int t4, z4;
+			GetOffsets(input2, t, tLen, z, zLen, out in2T, out in2Z);
+			int outT, outZ;
 			// The output offsets come from output itself, after PrepOutput, since PrepOutput may
 			// have sized output to the requested range only.
-			GetOffsets(output, t, tLen, z, zLen, out t4, out z4);
-			using (SVImage sVImage = new SVImage(input1.Width, input1.Height, input1.Precision))
+			GetOffsets(output, t, tLen, z, zLen, out outT, out outZ);
+			using (SVImage input1Img = new SVImage(input1.Width, input1.Height, input1.Precision))
 			{
-				using (SVImage sVImage2 = new SVImage(input2.Width, input2.Height, input2.Precision))
+				using (SVImage input2Img = new SVImage(input2.Width, input2.Height, input2.Precision))
 				{
-					using (SVImage sVImage3 = new SVImage(output.Width, output.Height, output.Precision))
+					using (SVImage outputImg = new SVImage(output.Width, output.Height, output.Precision))
 					{
 						// The loops step by zFreq and tFreq, so only every zFreq-th plane and
 						// every tFreq-th time point is processed; with zLen 10 and zFreq 3 the
@@ -346,18 +346,18 @@ namespace DravoNia.Imaging.Processors
 								// Pixels are fetched with false here, unlike the filter methods
 								// that pass true; a slice that comes back null is skipped and its
 								// output slice is left as PrepOutput made it.
-								byte[] pixels = input1.GetPixels(z2 + i, t2 + j, false);
-								if (pixels != null)
+								byte[] input1Pixels = input1.GetPixels(in1Z + i, in1T + j, false);
+								if (input1Pixels != null)
 								{
 									// Both inputs must yield data for the slice to be subtracted;
 									// if either is null nothing is written for that position.
-									byte[] pixels2 = input2.GetPixels(z3 + i, t3 + j, false);
-									if (pixels2 != null)
+									byte[] input2Pixels = input2.GetPixels(in2Z + i, in2T + j, false);
+									if (input2Pixels != null)
 									{
-										sVImage.SetData(pixels);
-										sVImage2.SetData(pixels2);
-										FendevoProcessor.ip.Subtract(sVImage, sVImage2, sVImage3, scheme);
-										output.SetPixels(z4 + i, t4 + j, sVImage3.GetData());
+										input1Img.SetData(input1Pixels);
+										input2Img.SetData(input2Pixels);
+										FendevoProcessor.ip.Subtract(input1Img, input2Img, outputImg, scheme);
+										output.SetPixels(outZ + i, outT + j, outputImg.GetData());
 									}
 								}
 							}
@@ -375,27 +375,27 @@ namespace DravoNia.Imaging.Processors
 		{
 			CheckImage(input1, t, tLen, z, zLen);
 			PrepOutput(input1, ref output, t, tLen, z, zLen);
-			int t2, z2;
-			GetOffsets(input1, t, tLen, z, zLen, out t2, out z2);
-			int t3, z3;
-			GetOffsets(output, t, tLen, z, zLen, out t3, out z3);
-			using (SVImage sVImage = new SVImage(input1.Width, input1.Height, input1.Precision))
+			int in1T, in1Z;
+			GetOffsets(input1, t, tLen, z, zLen, out in1T, out in1Z);
+			int outT, outZ;
+			GetOffsets(output, t, tLen, z, zLen, out outT, out outZ);
+			using (SVImage input1Img = new SVImage(input1.Width, input1.Height, input1.Precision))
 			{
-				using (SVImage sVImage2 = new SVImage(output.Width, output.Height, output.Precision))
+				using (SVImage outputImg = new SVImage(output.Width, output.Height, output.Precision))
 				{
 					for (int i = 0; i < zLen; i += zFreq)
 					{
 						for (int j = 0; j < tLen; j += tFreq)
 						{
-							byte[] pixels = input1.GetPixels(z2 + i, t2 + j, false);
+							byte[] pixels = input1.GetPixels(in1Z + i, in1T + j, false);
 							if (pixels != null)
 							{
-								sVImage.SetData(pixels);
+								input1Img.SetData(pixels);
 								// Only the low bits that fit the image precision can take part in
 								// the AND, so c beyond that range depends on how the native call
 								// treats it.
-								FendevoProcessor.ip.PixelAnd(sVImage, c, sVImage2);
-								output.SetPixels(z3 + i, t3 + j, sVImage2.GetData());
+								FendevoProcessor.ip.PixelAnd(input1Img, c, outputImg);
+								output.SetPixels(outZ + i, outT + j, outputImg.GetData());
 							}
 						}
 					}

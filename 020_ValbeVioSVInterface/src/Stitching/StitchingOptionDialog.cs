@@ -544,18 +544,18 @@ namespace ValbeVio.SVInterface.Stitching
 			// The count is frames in the current range times paths per frame. For example, 12
 			// frames at 10 paths gives 120, which shows ">100". A count of zero or less leaves the
 			// plain label.
-			int num = this.range.Count * this.pathsPerFrame;
-			if (num > 1000)
+			int pathCount = this.range.Count * this.pathsPerFrame;
+			if (pathCount > 1000)
 			{
 				this.verifyCheckbox.Text = "Verify paths (>1000)";
 				return;
 			}
-			if (num > 100)
+			if (pathCount > 100)
 			{
 				this.verifyCheckbox.Text = "Verify paths (>100)";
 				return;
 			}
-			if (num > 0)
+			if (pathCount > 0)
 			{
 				this.verifyCheckbox.Text = "Verify paths (<100)";
 				return;

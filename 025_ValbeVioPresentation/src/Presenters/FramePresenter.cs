@@ -125,12 +125,12 @@ namespace ValbeVio.Presentation.Presenters
             statPan.DataContext = statVM;
 
             // Create a Delegate that allows outside objects to invoke a method in our created status panel
-            setSomeText wModeFunc = (string str1, string str2, string str3, string str4) =>
+            setSomeText wModeFunc = (string indexText, string sizeText, string nameText, string otherText) =>
             {
-                statVM.IndexText = str1;
-                statVM.SizeText = str2;
-                statVM.NameText = str3;
-                statVM.OtherText = str4;
+                statVM.IndexText = indexText;
+                statVM.SizeText = sizeText;
+                statVM.NameText = nameText;
+                statVM.OtherText = otherText;
             };
 
             // Callers must invoke this with exactly four strings in order index, size, name and
@@ -181,11 +181,11 @@ namespace ValbeVio.Presentation.Presenters
         /// <summary>
         /// Delegate for external sources to invoke within the StatusPanel.
         /// </summary>
-        /// <param name="str1">Index text.</param>
-        /// <param name="str2">Size text.</param>
-        /// <param name="str3">Name text.</param>
-        /// <param name="str4">Other text.</param>
-        private delegate void setSomeText(string str1, string str2, string str3, string str4);
+        /// <param name="indexText">Index text.</param>
+        /// <param name="sizeText">Size text.</param>
+        /// <param name="nameText">Name text.</param>
+        /// <param name="otherText">Other text.</param>
+        private delegate void setSomeText(string indexText, string sizeText, string nameText, string otherText);
 
         #endregion
     }
