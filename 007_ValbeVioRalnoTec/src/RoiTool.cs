@@ -852,8 +852,8 @@ Properties are brought up through the right click context menu.  From here you c
         [Spec(379)]
         private void HandlePasteRoiAtTheSamePoint(object sender, EventArgs e)
         {
-            ToolStripMenuItem pasteROIMenuItem1 = sender as ToolStripMenuItem;
-            if (pasteROIMenuItem1 == null)
+            ToolStripMenuItem pasteAtSamePointMenuItem = sender as ToolStripMenuItem;
+            if (pasteAtSamePointMenuItem == null)
                 return;
 
             PasteROI(true);

@@ -195,63 +195,63 @@ namespace ValbeVio.SVInterface {
 			}
 
 			//row 2 data
-			int i2 = 0;
+			int measureIndex = 0;
 			table[2, 0] = "LocX";
 			table[2, 1] = "LocY";
 			table[2, 2] = "Width";
 			table[2, 3] = "Height";
 
-			i2 = 0;
-			for (; i2 < Measures.Length; i2++)
-				table[2, i2 + TableMeasureCol] = Measures[i2];
+			measureIndex = 0;
+			for (; measureIndex < Measures.Length; measureIndex++)
+				table[2, measureIndex + TableMeasureCol] = Measures[measureIndex];
 
 			if (TrajMeasuresOffset == 1)
 				//tracking state come last
 				table[2, table.GetLength(1) - 1] = "State";
 
 			//remaining rows data
-			int i3 = 3;
-			for (int i1 = 0; i1 < objs.Length; i1++, i3++) {
+			int row = 3;
+			for (int objIndex = 0; objIndex < objs.Length; objIndex++, row++) {
 				double[] values = null;
 				// Tracked objects read their value at plane (z, t). Untracked objects read their
 				// single stored value set.
-				if (objs[i1].Predecessor != null || objs[i1].Successor != null)
-					values = DataManager.Instance.GetValuesAt(Measures, SampleIDs[i1], z, t);
+				if (objs[objIndex].Predecessor != null || objs[objIndex].Successor != null)
+					values = DataManager.Instance.GetValuesAt(Measures, SampleIDs[objIndex], z, t);
 				else
-					values = DataManager.Instance.GetValues(Measures, SampleIDs[i1]);
+					values = DataManager.Instance.GetValues(Measures, SampleIDs[objIndex]);
 
 				// A row with no values keeps "missing" in its geometry columns and leaves its
 				// measure cells empty.
 				if (values == null) {
-					table[i3, 0] = "missing";
-					table[i3, 1] = "missing";
-					table[i3, 2] = "missing";
-					table[i3, 3] = "missing";
+					table[row, 0] = "missing";
+					table[row, 1] = "missing";
+					table[row, 2] = "missing";
+					table[row, 3] = "missing";
 					continue;
 				}
 
-				Cluster slice = objs[i1].GetSlice(z, t);
+				Cluster slice = objs[objIndex].GetSlice(z, t);
 				if (slice == null) {
-					table[i3, 0] = "Unknown";
-					table[i3, 1] = "Unknown";
-					table[i3, 2] = "Unknown";
-					table[i3, 3] = "Unknown";
+					table[row, 0] = "Unknown";
+					table[row, 1] = "Unknown";
+					table[row, 2] = "Unknown";
+					table[row, 3] = "Unknown";
 				}
 				else {
-					table[i3, 0] = ((int) slice.UpperLeftX).ToString();
-					table[i3, 1] = ((int) slice.UpperLeftY).ToString();
-					table[i3, 2] = ((int) slice.Width  ).ToString();
-					table[i3, 3] = ((int) slice.Height ).ToString();
+					table[row, 0] = ((int) slice.UpperLeftX).ToString();
+					table[row, 1] = ((int) slice.UpperLeftY).ToString();
+					table[row, 2] = ((int) slice.Width  ).ToString();
+					table[row, 3] = ((int) slice.Height ).ToString();
 				}
 
-				i2 = 0;
-				for (; i2 < values.Length; i2++)
+				measureIndex = 0;
+				for (; measureIndex < values.Length; measureIndex++)
 					//'r' writes to full precision
-					table[i3, i2 + TableMeasureCol] = values[i2].ToString("r");
+					table[row, measureIndex + TableMeasureCol] = values[measureIndex].ToString("r");
 
 				if (TrajMeasuresOffset == 1)
 					//tracking state come last
-					table[i3, table.GetLength(1) -1] = objs[i1].TrackingState.ToString();
+					table[row, table.GetLength(1) -1] = objs[objIndex].TrackingState.ToString();
 			}
 
 			if (!Path.HasExtension(path)) path += ".csv";

@@ -2210,16 +2210,16 @@ namespace ValbeVio.SVInterface
 					}
 				}
 
-				string patt1 = "{0}c{1}";
+				string namePattern = "{0}c{1}";
 				if (range.T.Count > 1)
 				{
-					patt1 += "_t{2:000}";
+					namePattern += "_t{2:000}";
 				}
 				if (range.Z.Count > 1)
 				{
-					patt1 += "_z{3:00}";
+					namePattern += "_z{3:00}";
 				}
-				patt1 += "{4}";
+				namePattern += "{4}";
 				int t, z;
 				using (IJob jobProgress = controller.StartNestedJob(fov.Channels.Count * range.Count))
 				{
@@ -2241,7 +2241,7 @@ namespace ValbeVio.SVInterface
 							z = 0;
 							for (int zi = range.Z.Min; zi <= range.Z.Max; zi += range.Z.Interval)
 							{
-								string path = string.Format(patt1, firstPart, c, t, z, ext);
+								string path = string.Format(namePattern, firstPart, c, t, z, ext);
 								using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Write))
 								{
 									QuickTiff.Write(chan.GetPixels(zi, ti, true), chan.Width, chan.Height, chan.Precision, stream);
@@ -2259,16 +2259,16 @@ namespace ValbeVio.SVInterface
 
 				//============= MASK ==============
 				{
-					patt1 = "{0}m{1}";
+					namePattern = "{0}m{1}";
 					if (range.T.Count > 1)
 					{
-						patt1 += "_t{2:000}";
+						namePattern += "_t{2:000}";
 					}
 					if (range.Z.Count > 1)
 					{
-						patt1 += "_z{3:00}";
+						namePattern += "_z{3:00}";
 					}
-					patt1 += ".c{4}{5}";
+					namePattern += ".c{4}{5}";
 					if (fov.Masks.Count * range.Count > 0)
 					{
 						using (IJob jobProgress = controller.StartNestedJob(fov.Masks.Count * range.Count))
@@ -2295,7 +2295,7 @@ namespace ValbeVio.SVInterface
 									z = 0;
 									for (int zi = range.Z.Min; zi <= range.Z.Max; zi += range.Z.Interval)
 									{
-										string path = string.Format(patt1, firstPart, c, t, z, cIdx, ext);
+										string path = string.Format(namePattern, firstPart, c, t, z, cIdx, ext);
 										using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Write))
 										{
 											QuickTiff.Write(chan.GetPixels(zi, ti, true), chan.Width, chan.Height, chan.Precision, stream);

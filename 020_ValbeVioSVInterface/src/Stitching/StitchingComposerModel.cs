@@ -136,13 +136,13 @@ namespace ValbeVio.SVInterface.Stitching
             // The template is chosen by priority: in the active frame and selected, then in the
             // active frame, then shown in a RecognitionFrame and selected, then shown, then
             // selected, then any valid field.
-            List<Field> matches0 = frame == null || frame.FList == null ? new List<Field>() : validInputs.Intersect(frame.FList.Fields).ToList();
-            List<Field> matches1 = validInputs.Intersect(MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.GetSelected<Field>()).ToList();
-            Field template = matches0.Intersect(matches1).FirstOrDefault()
-                ?? matches0.FirstOrDefault()
-                ?? rasterInputs.Intersect(matches1).FirstOrDefault()
+            List<Field> inActiveFrame = frame == null || frame.FList == null ? new List<Field>() : validInputs.Intersect(frame.FList.Fields).ToList();
+            List<Field> selectedInputs = validInputs.Intersect(MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.GetSelected<Field>()).ToList();
+            Field template = inActiveFrame.Intersect(selectedInputs).FirstOrDefault()
+                ?? inActiveFrame.FirstOrDefault()
+                ?? rasterInputs.Intersect(selectedInputs).FirstOrDefault()
                 ?? rasterInputs.FirstOrDefault()
-                ?? matches1.FirstOrDefault()
+                ?? selectedInputs.FirstOrDefault()
                 ?? validInputs.FirstOrDefault();
 
             //3rd order: make definite which fovs can actually be stitched
