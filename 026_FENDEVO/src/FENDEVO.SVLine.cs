@@ -16,7 +16,7 @@ using System.Runtime.InteropServices;
 
 			public override unsafe System.IntPtr Native
 			{
-				get { System.IntPtr ptr = new  System.IntPtr((void*)line); return ptr; }	
+				get { return new  System.IntPtr((void*)line); }	
 				set { line = (Line*)(value).ToPointer(); }
 			}
 
@@ -76,8 +76,7 @@ using System.Runtime.InteropServices;
 
 			public  unsafe bool  Intersects(SVLine ln)
 			{
-				IntPtr ln_native = ln.Native;
-				return Module1.LineIntersects(line, (Line*)ln_native.ToPointer());
+				return Module1.LineIntersects(line, (Line*)ln.Native.ToPointer());
 			}
 
 			public static  PointF  GetIntersection(SVLine ln1, SVLine ln2)
@@ -91,9 +90,7 @@ using System.Runtime.InteropServices;
 
 			public  unsafe bool  GetIntersection(SVLine ln, SVPoint intersection)
 			{
-				IntPtr pt_native = intersection.Native;
-				IntPtr ln_native = ln.Native;
-				return Module1.LineGetIntersection(line, (Line*)ln_native.ToPointer(), (Point*)pt_native.ToPointer());
+				return Module1.LineGetIntersection(line, (Line*)ln.Native.ToPointer(), (Point*)intersection.Native.ToPointer());
 			}
 
 			public  void  Dispose()

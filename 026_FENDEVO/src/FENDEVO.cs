@@ -23,8 +23,7 @@ namespace FENDEVO {
         protected unsafe Point* point;
         public override unsafe System.IntPtr Native {
             get {
-                System.IntPtr a = new System.IntPtr((void*)point);
-                return a;
+                return new System.IntPtr((void*)point);
             }
             set {
                 // Assigning only rebinds the pointer; the previous native point is neither copied
@@ -123,11 +122,10 @@ namespace FENDEVO {
                 if (isDisposed) {
                     throw new System.ObjectDisposedException(null);
                 }
-                System.IntPtr a = new System.IntPtr((void*)polygon);
-                return a;
+                return new System.IntPtr((void*)polygon);
             }
             set {
-                polygon = (IpPolygon*)((System.IntPtr)value).ToPointer();
+                polygon = (IpPolygon*)value.ToPointer();
             }
         }
         [System.ComponentModel.Category("Components")]
