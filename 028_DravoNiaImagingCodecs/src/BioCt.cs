@@ -2512,7 +2512,7 @@ namespace DravoNia.Imaging.Codecs
             {
                 Color overriden;
                 // Names are upper-cased first, so "Ph" or "ch1" match as well.
-                if (overrides.TryGetValue(((Image)fov.Channels[i]).Name.ToUpper(), out overriden))
+                if (overrides.TryGetValue(fov.Channels[i].Name.ToUpper(), out overriden))
                 {
                     ImagingUtility.GetChannelMaskOverlaySettings(fov, i).Color = overriden;
                     ImagingUtility.SetChannelMaskTagObject(fov, i, -1, "Color", overriden);

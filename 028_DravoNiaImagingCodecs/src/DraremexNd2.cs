@@ -227,7 +227,7 @@ namespace DravoNia.Imaging.Codecs
 									for (int o = 0; o < informal2; o++)
 										for (int n = 0; n < informal; n++)
 										{//for some supreme reason non NIS masks that are passed through will be written to NIS files interleaved'y rather than not interleaved'y like images
-											writer.WriteMaskData(((Image)fov.Masks[j]).GetPixels(n, o, false), b - 1);
+											writer.WriteMaskData(fov.Masks[j].GetPixels(n, o, false), b - 1);
 											job.AbortThrow();
 											job.Advance();
 											b++;

@@ -1114,7 +1114,7 @@ namespace DravoNia.Imaging {
 			int channels = Math.Min(fov.Channels.Count, 3);
 			int[] pixels = new int[channels];
 			for (int i = 0; i < pixels.Length; i++) {
-				pixels[i] = ((Image)fov.Channels[i]).GetPixel(x, y, z, t);
+				pixels[i] = fov.Channels[i].GetPixel(x, y, z, t);
 			}
 			return pixels;
 		}
@@ -1200,7 +1200,7 @@ namespace DravoNia.Imaging {
 			if (fov == null) {
 				throw new ArgumentNullException("fov");
 			}
-			return (channelIndex >= 0 && channelIndex < fov.Channels.Count) ? (Image)fov.Channels[channelIndex] : null;
+			return (channelIndex >= 0 && channelIndex < fov.Channels.Count) ? fov.Channels[channelIndex] : null;
 		}
 
 		public static string GetChannelGuid(Field fov, int channelIndex) {
@@ -1217,7 +1217,7 @@ namespace DravoNia.Imaging {
 				throw new ArgumentException("No channel specified");
 			}
 			if (channelIndex < fov.Channels.Count) {
-				return (Image)fov.Channels[channelIndex];
+				return fov.Channels[channelIndex];
 			}
 			if (!create) {
 				return null;
@@ -1240,7 +1240,7 @@ namespace DravoNia.Imaging {
 			if (maskIndex > -1 && maskIndex < GetMaskCount(fov, channelIndex)) {
 				return GetMask(fov, channelIndex, maskIndex);
 			}
-			return (Image)fov.Channels[channelIndex];
+			return fov.Channels[channelIndex];
 		}
 
 		// Add a new channel whose dims are a copy of channel 0.
@@ -1277,7 +1277,7 @@ namespace DravoNia.Imaging {
 				}
 				// The new channel takes its dimensions from channel 0 and starts with an empty
 				// name.
-				FENDEVOManagedInterface.PrepOutput((Image)fov.Channels[0], ref newChannel);
+				FENDEVOManagedInterface.PrepOutput(fov.Channels[0], ref newChannel);
 				newChannel.Name = string.Empty;
 			}
 			if (newChannel != null) {
@@ -1663,8 +1663,8 @@ namespace DravoNia.Imaging {
 				var assignments1 = fov.Tags["Masks"] as List<MaskAssignment>;
 				if (chanIx < fov.Channels.Count) {
 					assigneeKind = string.Format(
-						"channel {0}:\"{1}\"", chanIx, ((Image)fov.Channels[chanIx]).Name);
-					assignments1 = ((Image)fov.Channels[chanIx]).Tags["Masks"] as List<MaskAssignment>;
+						"channel {0}:\"{1}\"", chanIx, fov.Channels[chanIx].Name);
+					assignments1 = fov.Channels[chanIx].Tags["Masks"] as List<MaskAssignment>;
 				}
 				if (assignments1 != null) {
 					for (int assignmentIx = 0; assignmentIx < assignments1.Count; assignmentIx++) {
@@ -1678,7 +1678,7 @@ namespace DravoNia.Imaging {
 								maskFovIx = assignment.Index;
 							}
 							if (maskFovIx >= fov.Masks.Count || assignedMaskIndices.ContainsKey(maskFovIx) ||
-							    ((Image)fov.Masks[maskFovIx]).Name != assignment.Mask.Name) {
+							    fov.Masks[maskFovIx].Name != assignment.Mask.Name) {
 								log.Add(string.Format(
 									"Removing assignment of mask {0}:\"{1}\" from {2}.",
 									assignment.Index, assignment.Mask.Name, assigneeKind));
@@ -1697,7 +1697,7 @@ namespace DravoNia.Imaging {
 								}
 								assignedMaskIndices[maskFovIx] = chanIx;
 								assigneesFov.Add(
-									new MaskAssignment((Image)fov.Masks[maskFovIx], maskFovIx,
+									new MaskAssignment(fov.Masks[maskFovIx], maskFovIx,
 									                   DateTime.MinValue));
 							}
 						}
@@ -1723,7 +1723,7 @@ namespace DravoNia.Imaging {
 									string.Format(
 										"Removing assignment of mask {0}:\"{1}\" from channel {2}:\"{3}\" @{4} (superceded by {5} @{6}).",
 										maskFovIx, assignment.Mask.Name, assignedMaskIndices[maskFovIx],
-										((Image)fov.Channels[assignedMaskIndices[maskFovIx]]).Name, d2, assigneeKind, d1));
+										fov.Channels[assignedMaskIndices[maskFovIx]].Name, d2, assigneeKind, d1));
 								matchedChannelAssignments.RemoveAt(matchedChanMaskIx);
 								assignedMaskIndices[maskFovIx] = chanIx;
 								assigneesFov.Add(assignment);
@@ -1733,7 +1733,7 @@ namespace DravoNia.Imaging {
 									string.Format(
 										"Removing assignment of mask {0}:\"{1}\" from {2} @{3} (superceded by channel {4}:\"{5}\" @{6}).",
 										assignment.Index, assignment.Mask.Name, assigneeKind, d1,
-										assignedMaskIndices[maskFovIx], ((Image)fov.Channels[assignedMaskIndices[maskFovIx]]).Name, d2));
+										assignedMaskIndices[maskFovIx], fov.Channels[assignedMaskIndices[maskFovIx]].Name, d2));
 							}
 						}
 						else {
@@ -1763,7 +1763,7 @@ namespace DravoNia.Imaging {
 				// Only the channel slots are written in this loop. The last slot goes to the field
 				// itself.
 				for (int i = 0; i < assignments.Length - 1; i++) {
-					((Image)fov.Channels[i]).Tags["Masks"] = assignments[i];
+					fov.Channels[i].Tags["Masks"] = assignments[i];
 				}
 				fov.Tags["Masks"] = assignments[fov.Channels.Count];
 
@@ -1818,7 +1818,7 @@ namespace DravoNia.Imaging {
 				// resolve to nothing are skipped without taking a channel-local number.
 				Image maskImage = a.Mask ??
 				                  ((a.Index >= 0 && a.Index < fov.Masks.Count)
-				                   	? (Image)fov.Masks[a.Index]
+				                   	? fov.Masks[a.Index]
 				                   	: null);
 				if (maskImage != null) {
 					masks.Add(new ChannelMaskPair(cmIndex, index++, chIndex, maskImage.Name));
@@ -1841,7 +1841,7 @@ namespace DravoNia.Imaging {
 			int index = 0;
 			foreach (MaskAssignment a in GetMaskAssignments(fov, -1, false)) {
 				Image maskImage = a.Mask ??
-				                  ((a.Index >= 0 && a.Index < fov.Masks.Count) ? (Image)fov.Masks[a.Index] : null);
+				                  ((a.Index >= 0 && a.Index < fov.Masks.Count) ? fov.Masks[a.Index] : null);
 				if (maskImage != null) {
 					masks.Add(new ChannelMaskPair(-1, index++, "Combined", maskImage.Name));
 				}
@@ -1852,7 +1852,7 @@ namespace DravoNia.Imaging {
 				index = 0;
 				foreach (MaskAssignment a in GetMaskAssignments(fov, chIndex, false)) {
 					Image maskImage = a.Mask ??
-					                  ((a.Index >= 0 && a.Index < fov.Masks.Count) ? (Image)fov.Masks[a.Index] : null);
+					                  ((a.Index >= 0 && a.Index < fov.Masks.Count) ? fov.Masks[a.Index] : null);
 					if (maskImage != null) {
 						masks.Add(new ChannelMaskPair(chIndex, index++, chan.Name, maskImage.Name));
 					}
@@ -1923,7 +1923,7 @@ namespace DravoNia.Imaging {
 			if (maskIndex >= 0 && maskIndex < assignments.Count) {
 				fovMaskIndex = assignments[maskIndex].Index;
 				if (fovMaskIndex >= 0 && fovMaskIndex < fov.Masks.Count) {
-					return (Image)fov.Masks[assignments[maskIndex].Index];
+					return fov.Masks[assignments[maskIndex].Index];
 				}
 			}
 			if (!create) {
@@ -2290,7 +2290,7 @@ namespace DravoNia.Imaging {
 				return false;
 			}
 			for (int i = -1; i < fov.Channels.Count; i++) {
-				if (i >= 0 && ((Image)fov.Channels[i]).ID == imageID) {
+				if (i >= 0 && fov.Channels[i].ID == imageID) {
 					channelIndex = i;
 					channelMaskIndex = -1;
 					return true;

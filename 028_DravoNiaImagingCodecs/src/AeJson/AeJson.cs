@@ -173,7 +173,7 @@ namespace DravoNia.Imaging.Codecs.AeJson {
 
                 // set close, take ownership of reader, and wire-up fill
                 for (int ch = 0; ch < nch; ++ch) {
-                    var img = (Image)fov.Channels[ch];
+                    var img = fov.Channels[ch];
                     img.TransientTags["stitching reader"] = psr;
                     img.Fill(psr, ch, delayLoading, null as IJobController);
                 }
