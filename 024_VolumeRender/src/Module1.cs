@@ -37,7 +37,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static unsafe void DestroyTrackData2(std.NativeCppStruct08* allocator, TrackData* _Ptr)
+    internal static unsafe void DestroyTrackData(std.NativeCppStruct08* allocator, TrackData* _Ptr)
     {
         dae(_Ptr);
     }

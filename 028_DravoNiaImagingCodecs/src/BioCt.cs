@@ -2371,7 +2371,7 @@ namespace DravoNia.Imaging.Codecs
             var f = 0;
             var numShots = numCols * numRows * numChannels;
             var index = 0;
-            var numRows2 = table.GetLength(0) - 1;
+            var numDataRows = table.GetLength(0) - 1;
             var times = new DateTime[numFrames];
             if (timeCol != -1)
             {
@@ -2382,7 +2382,7 @@ namespace DravoNia.Imaging.Codecs
                         // Row of the first shot of frame i, with +1 for the header. Example: 3×2
                         // tiles × 2 channels = 12 shots, so frame 2 is at row 25.
                         index = numShots * i + 1;
-                        if (index < numRows2)
+                        if (index < numDataRows)
                         {
                             times[f] = DateTime.Parse("20" + table[index, timeCol].Replace('_', 'T'));
                             f++;

@@ -170,10 +170,10 @@ namespace DravoNia.Imaging.Codecs
 					text.Add(ImagingUtility.EncodeTags(map));
 				}
 			}
-			using (var writer2 = new MemoryStream())
+			using (var stream = new MemoryStream())
 			{
-				TypeUtil.Serialize(text.ToArray(), writer2);
-				writer.WriteCustomData("tag_block", writer2.ToArray());
+				TypeUtil.Serialize(text.ToArray(), stream);
+				writer.WriteCustomData("tag_block", stream.ToArray());
 			}
 		}
 
@@ -186,9 +186,9 @@ namespace DravoNia.Imaging.Codecs
 			if (flist.Fields.Any(f => f.Channels.Count != chans))
 				throw new DravoNiaException("The ND2 cannot be saved because the channels are not uniform accross all FOVs.", true);
 
-			var informal = flist.BaseDepth;
-			var informal2 = flist.BaseSpan;
-			var count = informal * informal2 * flist.Fields.Count;
+			var depth = flist.BaseDepth;
+			var span = flist.BaseSpan;
+			var count = depth * span * flist.Fields.Count;
 			if (writer.TemplateReader.ChannelsArePlanar)
 				count *= chans;
 
@@ -222,10 +222,10 @@ namespace DravoNia.Imaging.Codecs
 						for (int i = 0; i < flist.Fields.Count; i++)
 						{
 							var fov = flist.Fields[i];
-							using (var job = jc.StartNestedJob(fov.Masks.Count * informal2 * informal))
+							using (var job = jc.StartNestedJob(fov.Masks.Count * span * depth))
 								for (int j = 0; j < fov.Masks.Count; j++)
-									for (int o = 0; o < informal2; o++)
-										for (int n = 0; n < informal; n++)
+									for (int o = 0; o < span; o++)
+										for (int n = 0; n < depth; n++)
 										{//for some supreme reason non NIS masks that are passed through will be written to NIS files interleaved'y rather than not interleaved'y like images
 											writer.WriteMaskData(fov.Masks[j].GetPixels(n, o, false), b - 1);
 											job.AbortThrow();
@@ -269,14 +269,14 @@ namespace DravoNia.Imaging.Codecs
 			{
 				var fov = flist.Fields[i];
 				fov.extractObjectSets(out var rois, out var analysisSet, out var trajs, out var masks);
-				var rois2 = new List<Feature>();
+				var standaloneRois = new List<Feature>();
 				for (int b = 0; b < rois.Length; b++)
 					if (!rois[b].IsTrajectory && rois[b].Type != FeatureType.Observation && rois[b].Successor == null && rois[b].Predecessor == null && !rois[b].Name.Contains("Track")) //if it has a predecessor, we can assume it has a successor
-					rois2.Add(rois[b]);
+					standaloneRois.Add(rois[b]);
 
 				mem.Position = 0;
 				mem.SetLength(0);
-				Rois.EncodeWithTracks(mem, null, rois2.ToArray(), masks, analysisSet.ToArray());
+				Rois.EncodeWithTracks(mem, null, standaloneRois.ToArray(), masks, analysisSet.ToArray());
 				writer.WriteCustomData(TalridorReader.GetObjectsKeyFor(i), mem.ToArray());
 			}
 			#pragma warning restore

@@ -738,19 +738,19 @@ namespace DravoNia.Imaging.Codecs{
                     if (mData is DataDump2[])
                         mData = new[] {(DataDump2[])mData};
                     if (mData is DataDump2[][]) {
-                        var mData2 = (DataDump2[][])mData;
-                        for (int j = 0; j < mData2.Length; j++) {
-                            for (int k = 0; k < mData2[j].Length; k++)
-                                dst.Add(mData2[j][k]);
+                        var nested = (DataDump2[][])mData;
+                        for (int j = 0; j < nested.Length; j++) {
+                            for (int k = 0; k < nested[j].Length; k++)
+                                dst.Add(nested[j][k]);
                         }
                     }
                     if (mData is DataDump[])
                         mData = new[] {(DataDump[])mData};
                     if (mData is DataDump[][]) {
-                        var mData2 = (DataDump[][])mData;
-                        for (int j = 0; j < mData2.Length; j++) {
-                            for (int k = 0; k < mData2[j].Length; k++)
-                                dst.Add(mData2[j][k].Upgrade());
+                        var nested = (DataDump[][])mData;
+                        for (int j = 0; j < nested.Length; j++) {
+                            for (int k = 0; k < nested[j].Length; k++)
+                                dst.Add(nested[j][k].Upgrade());
                         }
                     }
                 }

@@ -1441,29 +1441,29 @@ namespace ValbeVio.MainApplication
                         string[] parts = arg.Split(':');
                         bool removeAfter = parts[0].Contains("-remove");
                         bool isRunList = parts[0].Contains("--runlist");
-                        string[] args2 = arg.Substring(parts[0].Length + 1).Split('|');
+                        string[] paths = arg.Substring(parts[0].Length + 1).Split('|');
 
                         // Load the recipe, falling back to the selected one
-                        recipe = ObjectManager.Instance.FindOrLoad(args2[0]) as IRecipe;
+                        recipe = ObjectManager.Instance.FindOrLoad(paths[0]) as IRecipe;
                         if (recipe == null) {
                             recipe = MainForm.Instance.SVCellObjectExplorer.RecipesTreeView.SelectedObject as IRecipe;
                         }
                         if (recipe == null) {
-                            Msg.Error("Failed to load recipe from first argument: {0}", args2[0]);
+                            Msg.Error("Failed to load recipe from first argument: {0}", paths[0]);
                             throw new Exception();
                         }
 
                         // The second item names a file listing the images to process
-                        if (isRunList && args2.Length > 1) {
+                        if (isRunList && paths.Length > 1) {
                             List<string> listed = new List<string>();
-                            listed.Add(args2[0]);
-                            listed.AddRange(FileUtil.ReadLines(args2[1]));
-                            args2 = listed.ToArray();
+                            listed.Add(paths[0]);
+                            listed.AddRange(FileUtil.ReadLines(paths[1]));
+                            paths = listed.ToArray();
                         }
 
-                        if (recipe != null && args2.Length > 1) {
-                            for (int i = 1; i < args2.Length; i++) {
-                                IModel item = ObjectManager.Instance.FindOrLoad(args2[i]);
+                        if (recipe != null && paths.Length > 1) {
+                            for (int i = 1; i < paths.Length; i++) {
+                                IModel item = ObjectManager.Instance.FindOrLoad(paths[i]);
                                 if (item != null) {
                                     if (MainGUI.Settings.MultiLoadDisplayMode != MultiLoadDisplay.ShowFirstOnly) {
                                         MainGUI.ViewManager.Instance.Display(item, ErrorPolicy.Log);
@@ -1516,20 +1516,20 @@ namespace ValbeVio.MainApplication
                 }
                 else if( arg.StartsWith( "--runmerge:" ) ) {
                     try {
-                        string[] args2 = arg.Substring("--runmerge:".Length).Split('|');
+                        string[] paths = arg.Substring("--runmerge:".Length).Split('|');
 
                         // Load the recipe
-                        recipe = ObjectManager.Instance.FindOrLoad(args2[0]) as IRecipe;
+                        recipe = ObjectManager.Instance.FindOrLoad(paths[0]) as IRecipe;
 
                         // We ignored the setting because we want at most one fov for a series of images.
                         MultiLoadDisplay displayMode = MainGUI.Settings.MultiLoadDisplayMode;
                         MainGUI.Settings.MultiLoadDisplayMode = MultiLoadDisplay.ShowFirstOnly;
 
-                        Field resultFov = ObjectManager.Instance.FindOrLoad(args2[1]) as Field;
+                        Field resultFov = ObjectManager.Instance.FindOrLoad(paths[1]) as Field;
                         fovs.Clear();
 
-                        for (int i = 2; i < args2.Length; i++) {
-                            Field f = ObjectManager.Instance.Load(args2[i]) as Field;
+                        for (int i = 2; i < paths.Length; i++) {
+                            Field f = ObjectManager.Instance.Load(paths[i]) as Field;
                             if(f != null) {
                                 fovs.Add(f);
                             }

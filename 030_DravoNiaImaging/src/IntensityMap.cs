@@ -226,13 +226,13 @@ namespace DravoNia.Imaging {
 			if (a == b) return new PointD[] { new PointD(window.Min, pts[0].Y), new PointD(window.Max, pts[pts.Length - 1].Y) };
 
 			// rescale the existing series of points to fit the (current) curve domain
-			var pts2 = new PointD[pts.Length];
+			var scaled = new PointD[pts.Length];
 			// The rounded x span is stretched to the window and y is kept. Example: points at x 0
 			// and 100 with window 50 to 250 give m = 2, and x 100 goes to 250.
 			var m = (window.Max - window.Min) / (double)(b - a);
 			for (int i = 0; i < pts.Length; ++i)
-				pts2[i] = new PointD(window.Min + (Math.Round(pts[i].X) - a) * m, pts[i].Y);
-			return pts2;
+				scaled[i] = new PointD(window.Min + (Math.Round(pts[i].X) - a) * m, pts[i].Y);
+			return scaled;
 		}
 		/// <summary>
 		/// Sets the set of points that define this mapping.

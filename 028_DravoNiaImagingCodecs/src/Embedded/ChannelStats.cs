@@ -66,22 +66,22 @@ namespace DravoNia.Imaging.Codecs.Embedded
 				return stats.ToArray();
 			int hlen = reader.ReadInt32();
 			stream.Position += hlen;
-			int num = reader.ReadInt32();
-			if (num < 1)
+			int channelCount = reader.ReadInt32();
+			if (channelCount < 1)
 				return stats.ToArray();
 			// each index entry is a pair of 64-bit values
-			if (num > (stream.Length - stream.Position) / (2 * sizeof(long)))
+			if (channelCount > (stream.Length - stream.Position) / (2 * sizeof(long)))
 				return stats.ToArray();
-			var seek = new long[num];
-			var leng = new long[num];
-			for (int i = 0; i < num; ++i) {
+			var seek = new long[channelCount];
+			var leng = new long[channelCount];
+			for (int i = 0; i < channelCount; ++i) {
 				seek[i] = reader.ReadInt64();
 				leng[i] = reader.ReadInt64();
 			}
 			long flen = reader.ReadInt64();
 			int nerr = 0;
 			PixelStats ps = default(PixelStats);
-			for (int i = 0; i < num; ++i) {
+			for (int i = 0; i < channelCount; ++i) {
 				stream.Position = seek[i];
 				if (BinarySerializationUtil.TryRead(reader, out ps))
 					stats.Add(ps);
@@ -89,7 +89,7 @@ namespace DravoNia.Imaging.Codecs.Embedded
 					++nerr;
 			}
 			if (nerr > 0)
-				DraremexTiff.Msg.Debug("Unable to read stats of {0} out of {1} channels", nerr, num);
+				DraremexTiff.Msg.Debug("Unable to read stats of {0} out of {1} channels", nerr, channelCount);
 			stream.Position = at0 + flen;
 			return stats.ToArray();
 		}

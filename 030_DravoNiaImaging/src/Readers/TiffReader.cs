@@ -2586,11 +2586,11 @@ public partial class TiffReader : ImageReader
 				byte[] arr = new byte[(strips + 1) * f.width * f.bpc];
 				
 				size = (int)f.stripByteCounts[strip];
-				byte[] buf2 = new byte[size];
-				Read(stream, f.StripAddr(strip), size, ref buf2);
+				byte[] compressed = new byte[size];
+				Read(stream, f.StripAddr(strip), size, ref compressed);
 				
 				try {
-					f.decode(buf2, 0, size, arr, 0, arr.Length);
+					f.decode(compressed, 0, size, arr, 0, arr.Length);
 				}
 				catch (Exception x) {
 					throw new ApplicationException("Error during TIFF image data decompression.", x);
