@@ -1660,15 +1660,15 @@ namespace DravoNia.Imaging {
 			for (int chanIx = 0; chanIx <= fov.Channels.Count; chanIx++) {
 				var assigneesFov = assignments[chanIx] = new List<MaskAssignment>();
 				string assigneeKind = "the combined channel";
-				var assignments1 = fov.Tags["Masks"] as List<MaskAssignment>;
+				var storedAssignments = fov.Tags["Masks"] as List<MaskAssignment>;
 				if (chanIx < fov.Channels.Count) {
 					assigneeKind = string.Format(
 						"channel {0}:\"{1}\"", chanIx, fov.Channels[chanIx].Name);
-					assignments1 = fov.Channels[chanIx].Tags["Masks"] as List<MaskAssignment>;
+					storedAssignments = fov.Channels[chanIx].Tags["Masks"] as List<MaskAssignment>;
 				}
-				if (assignments1 != null) {
-					for (int assignmentIx = 0; assignmentIx < assignments1.Count; assignmentIx++) {
-						var assignment = assignments1[assignmentIx];
+				if (storedAssignments != null) {
+					for (int assignmentIx = 0; assignmentIx < storedAssignments.Count; assignmentIx++) {
+						var assignment = storedAssignments[assignmentIx];
 						int maskFovIx = fov.Masks.IndexOf(assignment.Mask);
 						// The assignment's stored index no longer matches where its mask is. It is
 						// kept only if the index is free and the mask at that index has the same

@@ -80,10 +80,10 @@ namespace DravoNia.Imaging.Codecs.AeJson {
                 // determine how many pixels are allowed
                 const long defMax = 4 * 100 * 1000 * 1000; // 400 Mp
                 long lim = defMax;
-                long lim2;
+                long maxDimension;
                 var maxSetting = Runtime.GetGlobalProp("MaxImageDimension");
-                if (long.TryParse(maxSetting, out lim2) && MathUtil.Between(lim2, 1, gssh))
-                    lim = lim2 * lim2;
+                if (long.TryParse(maxSetting, out maxDimension) && MathUtil.Between(maxDimension, 1, gssh))
+                    lim = maxDimension * maxDimension;
                 if (lim < stchSize.AreaInBytes)
                     throw new DravoNiaException(
                         StringUtil.With("The stitched image size is not supported ({0:0,0} > {1:0,0}).",

@@ -952,8 +952,8 @@ namespace DravoNia.Imaging.Codecs.CtJson
 
         private static double[][] IgnoreDefaultZ(double[][] array)
         {
-            var rank1 = array.CountElements();
-            for(var i = 0; i < rank1; i++)
+            var rowCount = array.CountElements();
+            for(var i = 0; i < rowCount; i++)
             {
                 var iarr = array[i].CountElements();
                 // non-default positions may be array or single element:
@@ -967,17 +967,17 @@ namespace DravoNia.Imaging.Codecs.CtJson
 
         private static double[][] IgnoreDefaultOffsets(double[][] array)
         {
-            var rank1 = array.CountElements();
+            var count = array.CountElements();
             // More than one row falls back to the Z rule. A single row is kept if any of its
             // values is non-zero.
-            if(rank1 > 1)
+            if(count > 1)
             {
                 return IgnoreDefaultZ(array);
             }
-            if(rank1 == 1)
+            if(count == 1)
             {
-                rank1 = array[0].CountElements();
-                for(var i = 0; i < rank1; i++)
+                count = array[0].CountElements();
+                for(var i = 0; i < count; i++)
                 {
                     if(array[0][i] != 0)
                     {
