@@ -487,7 +487,7 @@ namespace ValbeVio.SVEnhancement
                 }
 
                 // A leading '*' marks a parameterized pin.
-                paraBuilder.Append(IsParameterized(pin) ? "*" : "");    //***Augmentation 2: add parametrized flag.***
+                paraBuilder.Append(IsParameterized(pin) ? "*" : "");
                 paraBuilder.Append(pin.Name);
                 if (value is string)
                 {
