@@ -64,7 +64,7 @@ namespace SVCell.ZenreRo.Neuron {
 			pieces = new List<NeuronPiece>();
 			somas = new List<Soma>();
 			Rectangle rect = new Rectangle(1, 1, 1, 1);
-			this.location = new FourCoord(rect.X, rect.Y, (double)0, (double)0);
+			this.location = new FourCoord(rect.X, rect.Y, 0, 0);
 			this.extent = new FourSpace(rect.Width, rect.Height, 1, 1);
 		}
 		

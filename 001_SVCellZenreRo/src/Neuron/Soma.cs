@@ -36,7 +36,7 @@ namespace SVCell.ZenreRo.Neuron
 			childDendrites = new List<Dendrite>();
 			// Fixed 1x1 extent at (1, 1), z 0, t 0.
 			Rectangle rect = new Rectangle(1, 1, 1, 1);
-			this.location = new FourCoord(rect.X, rect.Y, (double)0, (double)0);
+			this.location = new FourCoord(rect.X, rect.Y, 0, 0);
 			this.extent = new FourSpace(rect.Width, rect.Height, 1, 1);
 		}		
 		#endregion

@@ -377,11 +377,11 @@ namespace SVCell.TelmeRen
                 // cancelable event, setting Cancel keeps the wizard open.
                 if (e is System.ComponentModel.CancelEventArgs)
                 {
-                    ((System.ComponentModel.CancelEventArgs)(object)e).Cancel = true;
+                    ((System.ComponentModel.CancelEventArgs)e).Cancel = true;
                 }
                 if (e is FormClosingEventArgs)
                 {
-                    ((FormClosingEventArgs)(object)e).Cancel = true;
+                    ((FormClosingEventArgs)e).Cancel = true;
                 }
 
             }

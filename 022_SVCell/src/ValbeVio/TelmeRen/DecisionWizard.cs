@@ -1097,7 +1097,7 @@ namespace ValbeVio.TelmeRen
                 bool sloppyValue = true;
                 try
                 {
-                    double val = Double.Parse((string)row.Cells[1].Value.ToString());
+                    double val = Double.Parse(row.Cells[1].Value.ToString());
                     // Weights must be in 1 to 100. For example, 0.5 and 150 are rejected and
                     // reverted, while 1 and 100 are accepted.
                     if (val < 1 || val > 100)
