@@ -1011,16 +1011,16 @@ namespace ValbeVio.SVEnhancement.Controls
             if (fendevoOp.OperandsInfo[input.Name] is bool) {
                 flagCheckbox.Checked = (bool)(fendevoOp.OperandsInfo[input.Name]);
             } else {
-                bool flag = false;
+                bool isChecked = false;
 
                 // With no stored bool, a pin default that rounds to 1 means checked; any other
                 // default means unchecked.
                 if ((int)Math.Round(input.DefaultValue) == 1) {
-                    flag = true;
+                    isChecked = true;
                 }
 
-                flagCheckbox.Checked = flag;
-                fendevoOp.OperandsInfo[input.Name] = flag;
+                flagCheckbox.Checked = isChecked;
+                fendevoOp.OperandsInfo[input.Name] = isChecked;
             }
             flagCheckbox.CheckedChanged += new EventHandler(checkBox_CheckedChanged);
 
@@ -1102,11 +1102,11 @@ namespace ValbeVio.SVEnhancement.Controls
 
 			for (int ip = 0; ip < split.Length; ip++) {
 				int index = split[ip].IndexOf('"', 0);
-				// num is the length between the first and second quote. A line with fewer than two
-				// quotes gives num <= 0 and is skipped.
-				int num = split[ip].IndexOf('"', index + 1) - index - 1;
-				if (index >= 0 && num > 0) {
-					words.Add(split[ip].Substring(index + 1, num));
+				// quotedLength is the length between the first and second quote. A line with fewer than two
+				// quotes gives quotedLength <= 0 and is skipped.
+				int quotedLength = split[ip].IndexOf('"', index + 1) - index - 1;
+				if (index >= 0 && quotedLength > 0) {
+					words.Add(split[ip].Substring(index + 1, quotedLength));
 				}
 			}
 

@@ -2205,8 +2205,8 @@ namespace SVCell.TelmeRen
                 recipe = ValbeVio.SVMeasurement.SVMeasurement.CreateWizardMeasurementRecipe<WizardMeasurementRecipe>();
                 // The new name is numbered from the count of existing wizard recipes. For example,
                 // with 3 existing recipes the new one is "Wizard Measurement Procedure 4".
-                int num = ObjectManager.Instance.GetObjectCount(typeof(WizardMeasurementRecipe)) + 1;
-                recipe.Name = "Wizard Measurement Procedure " + num;
+                int recipeNumber = ObjectManager.Instance.GetObjectCount(typeof(WizardMeasurementRecipe)) + 1;
+                recipe.Name = "Wizard Measurement Procedure " + recipeNumber;
                 recipe.WizardCreatedRecipe = true;
                 ObjectManager.Instance.Import((IModel)recipe);
 
