@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using MainGUI = ValbeVio.MainGUI;
 namespace SVCell.CyriRex.Views
 {
-    public class RTreeSelectionEventArgs1 : EventArgs
+    public class RTreeSelectionEventArgs : EventArgs
     {
         private int[] m_selIDs;
 
@@ -19,7 +19,7 @@ namespace SVCell.CyriRex.Views
             get { return this.m_selIDs; }
         }
 
-        public RTreeSelectionEventArgs1(int[] ids)
+        public RTreeSelectionEventArgs(int[] ids)
         {
             this.m_selIDs = ids;
         }

@@ -23,7 +23,7 @@ namespace SVCell.CyriRex.Views
     [Spec(2654)]
     public class RTreePlotPanel : UserControl, IDataLinkListener
     {
-        public event RTreeSelectionEventHandler1 DisplayMontageButtonClicked;
+        public event RTreeSelectionEventHandler DisplayMontageButtonClicked;
 
         public bool DataLinkListeningEnabled
         {

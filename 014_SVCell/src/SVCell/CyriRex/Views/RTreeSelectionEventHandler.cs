@@ -9,5 +9,5 @@ namespace SVCell.CyriRex.Views
     /// <summary>
     /// Signature for handlers raised when a tree selection changes.
     /// </summary>
-    public delegate void RTreeSelectionEventHandler1(object sender, RTreeSelectionEventArgs1 e);
+    public delegate void RTreeSelectionEventHandler(object sender, RTreeSelectionEventArgs e);
 }
