@@ -385,21 +385,21 @@ namespace SVCell.ZenreRo
 			
 			using (SVRowWiseImage file1_tempImg = new SVRowWiseImage (activeZoneImg.Width, activeZoneImg.Height, activeZoneImg.Precision))
 			using (SVRowWiseImage file2_tempImg = new SVRowWiseImage (junctionImg.Width, junctionImg.Height, junctionImg.Precision))
-			using (SVRowWiseImage file1_tempRW_1bit = new SVRowWiseImage (junctionImg.Width, junctionImg.Height, 8))
-			using (SVRowWiseImage file2_tempRW_1bit = new SVRowWiseImage (activeZoneImg.Width, activeZoneImg.Height, 8))
+			using (SVRowWiseImage file2_tempRW_1bit = new SVRowWiseImage (junctionImg.Width, junctionImg.Height, 8))
+			using (SVRowWiseImage file1_tempRW_1bit = new SVRowWiseImage (activeZoneImg.Width, activeZoneImg.Height, 8))
 			{
 				// Each plane is culled down to 8 bits through a temporary row-wise image. The
-				// active-zone plane goes through file2_tempRW_1bit and the junction plane through
-				// file1_tempRW_1bit, so each buffer must match the size of the image it carries.
-				for (int NumPlanes = 0; NumPlanes < activeZoneImg.ZLen; NumPlanes++)
+				// active-zone plane goes through file1_tempRW_1bit and the junction plane through
+				// file2_tempRW_1bit, so each buffer must match the size of the image it carries.
+				for (int plane = 0; plane < activeZoneImg.ZLen; plane++)
 				{
-					file1_tempImg.SetData(activeZoneImg.GetPixels(NumPlanes, 0));
-					ip.ConvertImageDepths(file1_tempImg,FENDEVO.ImageMappingType.Culling, file2_tempRW_1bit);
-					file1_outOneByte.SetPixels(NumPlanes, 0, file2_tempRW_1bit.GetData ());
+					file1_tempImg.SetData(activeZoneImg.GetPixels(plane, 0));
+					ip.ConvertImageDepths(file1_tempImg,FENDEVO.ImageMappingType.Culling, file1_tempRW_1bit);
+					file1_outOneByte.SetPixels(plane, 0, file1_tempRW_1bit.GetData ());
 					
-					file2_tempImg.SetData(junctionImg.GetPixels(NumPlanes, 0));
-					ip.ConvertImageDepths(file2_tempImg,FENDEVO.ImageMappingType.Culling, file1_tempRW_1bit);
-					file2_outOneByte.SetPixels(NumPlanes, 0, file1_tempRW_1bit.GetData ());			
+					file2_tempImg.SetData(junctionImg.GetPixels(plane, 0));
+					ip.ConvertImageDepths(file2_tempImg,FENDEVO.ImageMappingType.Culling, file2_tempRW_1bit);
+					file2_outOneByte.SetPixels(plane, 0, file2_tempRW_1bit.GetData ());			
 				}
 			}
 		
