@@ -311,13 +311,13 @@ namespace SVCell.CyriRex.Recipes
 
 						else if( bestPriority == maxPriority )
 						{
-							double tmp = ruleFeatureCnt == 0 ? 0 : ruleTotProb / ruleFeatureCnt;
+							double avgProb = ruleFeatureCnt == 0 ? 0 : ruleTotProb / ruleFeatureCnt;
 
-							if( tmp > ruleAvgProb )
+							if( avgProb > ruleAvgProb )
 							{
 								bestCatIndex = ci;
 								maxProb = maxCatProb;
-								ruleAvgProb = tmp;
+								ruleAvgProb = avgProb;
 							}
 						}
 					}

@@ -671,8 +671,8 @@ namespace SVCell.CyriRex.Views
             for (int i = 0; i < theNode.WeightStats.Length; i++)
             {
                 // Weights are truncated toward zero for display, so 2.9 shows as 2.
-                int tmp = (int)theNode.WeightStats[i];
-                this.plotTextAndBox(g, tmp.ToString(), cFont, genBrush, Brushes.White, Pens.SeaGreen, orgX + width, orgY, theNode.IsPruned, ref squareWidth);
+                int weight = (int)theNode.WeightStats[i];
+                this.plotTextAndBox(g, weight.ToString(), cFont, genBrush, Brushes.White, Pens.SeaGreen, orgX + width, orgY, theNode.IsPruned, ref squareWidth);
                 width += squareWidth;
             }
 
