@@ -174,9 +174,9 @@ namespace SVCell.TelmeRen
 			}
 
 			// If there are wizard user controls active then exit:
-			foreach (Control obj in _mainForm.WizardPanel.Controls)
+			foreach (Control control in _mainForm.WizardPanel.Controls)
 			{
-				if (obj is ApplicationWizard &&	(ApplicationWizard)obj != null && !((ApplicationWizard)obj).IsDisposed)
+				if (control is ApplicationWizard &&	(ApplicationWizard)control != null && !((ApplicationWizard)control).IsDisposed)
 				{
 					Msg.Error("Cannot start a new Wizard session because there is already an active teaching session.");
 					return true;
@@ -212,12 +212,12 @@ namespace SVCell.TelmeRen
 		public static void CloseActiveWizardSession()
 		{
 			MainForm _mainForm = MainForm.Instance;
-			foreach (Control obj in _mainForm.WizardPanel.Controls)
+			foreach (Control control in _mainForm.WizardPanel.Controls)
 			{
-				if (obj is ApplicationWizard &&
-					(ApplicationWizard)obj != null && !((ApplicationWizard)obj).IsDisposed)
+				if (control is ApplicationWizard &&
+					(ApplicationWizard)control != null && !((ApplicationWizard)control).IsDisposed)
 				{
-					((ApplicationWizard)obj).CloseWizard();
+					((ApplicationWizard)control).CloseWizard();
 				}
 			}
 		}
@@ -444,16 +444,16 @@ namespace SVCell.TelmeRen
 
 			WizardMode wizardMode = editing ? WizardMode.EditMode : WizardMode.UpdateMode;
 
-			TelmeRenForm obj = null;
+			TelmeRenForm wizardForm = null;
 
 			if (recipe is ValbeVio.SVMeasurement.WizardRecipes.WizardMeasurementRecipe)
 			{
-				obj = new MeasurementWizardForm((ValbeVio.SVMeasurement.WizardRecipes.WizardMeasurementRecipe)recipe,	FieldList.GetEmptyFieldList());
+				wizardForm = new MeasurementWizardForm((ValbeVio.SVMeasurement.WizardRecipes.WizardMeasurementRecipe)recipe,	FieldList.GetEmptyFieldList());
 			}
 			
 			else if (recipe is ValbeVio.SVRecognition.Recipes.RecognitionRecipe)
 			{
-				obj = new SegmentationWizardForm((ValbeVio.SVRecognition.Recipes.RecognitionRecipe)recipe, wizardMode);
+				wizardForm = new SegmentationWizardForm((ValbeVio.SVRecognition.Recipes.RecognitionRecipe)recipe, wizardMode);
 			}
 			else if (recipe is ValbeVio.SVEnhancement.Recipes.EnhancementRecipe)
 			{
@@ -461,7 +461,7 @@ namespace SVCell.TelmeRen
 				// displayed, and the method returns null.
 				if (Settings.IsDeveloper)
 				{
-					obj = new EnhancementWizardForm((ValbeVio.SVEnhancement.Recipes.EnhancementRecipe)recipe, getLoadedImages(), WizardMode.UpdateMode);
+					wizardForm = new EnhancementWizardForm((ValbeVio.SVEnhancement.Recipes.EnhancementRecipe)recipe, getLoadedImages(), WizardMode.UpdateMode);
 				}
 				else
 				{
@@ -470,7 +470,7 @@ namespace SVCell.TelmeRen
 			}
 			else if (recipe is ValbeVio.SVRecognition.Partition.NewPartitionRecipe)
 			{
-				obj = new PartitionWizard.PartitionWizardForm(recipe as ValbeVio.SVRecognition.Partition.NewPartitionRecipe, getLoadedImages(), WizardMode.UpdateMode);
+				wizardForm = new PartitionWizard.PartitionWizardForm(recipe as ValbeVio.SVRecognition.Partition.NewPartitionRecipe, getLoadedImages(), WizardMode.UpdateMode);
 			}
 			else if (recipe is ValbeVio.SVRecognition.DataModels.SegmentationRecipe)
 			{
@@ -480,7 +480,7 @@ namespace SVCell.TelmeRen
 			{
 				ValbeVio.SVRecognition.SVRecognition.LaunchPixelClassifierWizard(recipe as ValbeVio.SVRecognition.PixelClassifier.PixelClassifierRecipe, null, false, false);
 			}
-			return obj;
+			return wizardForm;
 		}
 
 		/// <summary>
