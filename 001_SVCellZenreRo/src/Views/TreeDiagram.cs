@@ -573,9 +573,9 @@ namespace SVCell.ZenreRo.Views
             info.Add("");
             if (SelectedNode != null)
             {
-                int d = DataManager.Instance.AcquireSampleID(SelectedNode.Data);
-                var measures = DataManager.Instance.GetAllMeasures(d, false);
-                var values = DataManager.Instance.GetValues(new List<string>(measures), d);
+                int sampleId = DataManager.Instance.AcquireSampleID(SelectedNode.Data);
+                var measures = DataManager.Instance.GetAllMeasures(sampleId, false);
+                var values = DataManager.Instance.GetValues(new List<string>(measures), sampleId);
                 // values is indexed in parallel with measures, since it is requested with the same
                 // list in the same order.
                 for (int i = 0; i < measures.Length; ++i)

@@ -1591,15 +1591,15 @@ namespace ValbeVio.SVEnhancement.Controls
 				if (opList[j] != null)
 				{
 					FendevoOp enhancementOp = opList[j];
-					object[] array = new object[enhancementOp.OperandsInfo.Keys.Count];
-					enhancementOp.OperandsInfo.Keys.CopyTo(array, 0);
-					for (int k = 0; k < array.Length; k++)
+					object[] operandKeys = new object[enhancementOp.OperandsInfo.Keys.Count];
+					enhancementOp.OperandsInfo.Keys.CopyTo(operandKeys, 0);
+					for (int k = 0; k < operandKeys.Length; k++)
 					{
 						// Operands that hold the variable name as a string are renamed. The table
 						// entry moves only when its value is not null.
-						if (enhancementOp.OperandsInfo[array[k]] is string && enhancementOp.OperandsInfo[array[k]].Equals(originalName))
+						if (enhancementOp.OperandsInfo[operandKeys[k]] is string && enhancementOp.OperandsInfo[operandKeys[k]].Equals(originalName))
 						{
-							enhancementOp.OperandsInfo[array[k]] = newName;
+							enhancementOp.OperandsInfo[operandKeys[k]] = newName;
 						}
 					}
 				}
@@ -1620,14 +1620,14 @@ namespace ValbeVio.SVEnhancement.Controls
 				if (opList[j] != null)
 				{
 					FendevoOp enhancementOp = opList[j];
-					object[] array = new object[enhancementOp.OperandsInfo.Keys.Count];
-					enhancementOp.OperandsInfo.Keys.CopyTo(array, 0);
-					for (int k = 0; k < array.Length; k++)
+					object[] operandKeys = new object[enhancementOp.OperandsInfo.Keys.Count];
+					enhancementOp.OperandsInfo.Keys.CopyTo(operandKeys, 0);
+					for (int k = 0; k < operandKeys.Length; k++)
 					{
-						if (enhancementOp.OperandsInfo[array[k]] is string && enhancementOp.OperandsInfo[array[k]].Equals(deletedVariable))
+						if (enhancementOp.OperandsInfo[operandKeys[k]] is string && enhancementOp.OperandsInfo[operandKeys[k]].Equals(deletedVariable))
 						{
 							// Operands that named the deleted variable are set to 0.
-							enhancementOp.OperandsInfo[array[k]] = 0;
+							enhancementOp.OperandsInfo[operandKeys[k]] = 0;
 						}
 					}
 				}
