@@ -41,15 +41,15 @@ namespace ValbeVio.SVTracking.MotilityTracking
         /// </summary>
         public static double[] CalcStandardObjectFeatures(ObjectTracking_m.Trajectory traj, int index, string[] featureNames)
         {
-            double[] array = new double[featureNames.Length];
+            double[] values = new double[featureNames.Length];
             for (int i = 0; i < featureNames.Length; i++)
             {
-                array[i] = double.NaN;
+                values[i] = double.NaN;
             }
 
             if (traj == null || index < 0 || index >= traj.FrameCount)
             {
-                return array;
+                return values;
             }
 
             ObjectTracking_m.TrajectoryPoint trajectoryPoint = traj[index];
@@ -58,75 +58,75 @@ namespace ValbeVio.SVTracking.MotilityTracking
                 switch (featureNames[j])
                 {
                     case "Match Score":
-                        array[j] = trajectoryPoint.MatchScore;
+                        values[j] = trajectoryPoint.MatchScore;
                         break;
                     case "Mean Intensity":
-                        array[j] = trajectoryPoint.MeanIntensity;
+                        values[j] = trajectoryPoint.MeanIntensity;
                         break;
                     case "Mean Intensity Center":
-                        array[j] = trajectoryPoint.TrackPointMeanIntensity;
+                        values[j] = trajectoryPoint.TrackPointMeanIntensity;
                         break;
                     case "Mean Intensity Boundary":
-                        array[j] = trajectoryPoint.OutsideRingMeanIntensity;
+                        values[j] = trajectoryPoint.OutsideRingMeanIntensity;
                         break;
                     case "Maximum Confidence":
-                        array[j] = trajectoryPoint.MaxConfidence;
+                        values[j] = trajectoryPoint.MaxConfidence;
                         break;
                     case "Average Confidence":
-                        array[j] = trajectoryPoint.AvgConfidence;
+                        values[j] = trajectoryPoint.AvgConfidence;
                         break;
                     case "Velocity Magnitude":
-                        array[j] = trajectoryPoint.VelocityMag;
+                        values[j] = trajectoryPoint.VelocityMag;
                         break;
                     case "Velocity Angle":
-                        array[j] = trajectoryPoint.VelocityAngle;
+                        values[j] = trajectoryPoint.VelocityAngle;
                         break;
                     // Change in speed per frame compared with the previous point. Example: speeds
                     // 4 then 10, three frames apart, give (10 - 4) / 3 = 2. The first point, or
                     // two points on the same frame, give 0.
                     case "Acceleration":
                     {
-                        double num = 0.0;
+                        double acceleration = 0.0;
                         if (index > 0)
                         {
-                            ObjectTracking_m.TrajectoryPoint trajectoryPoint2 = traj[index - 1];
-                            double num2 = (double)(trajectoryPoint.FrameNum - trajectoryPoint2.FrameNum);
-                            if (num2 != 0.0)
+                            ObjectTracking_m.TrajectoryPoint previousPoint = traj[index - 1];
+                            double frameGap = (double)(trajectoryPoint.FrameNum - previousPoint.FrameNum);
+                            if (frameGap != 0.0)
                             {
-                                num = (trajectoryPoint.VelocityMag - trajectoryPoint2.VelocityMag) / num2;
+                                acceleration = (trajectoryPoint.VelocityMag - previousPoint.VelocityMag) / frameGap;
                             }
                         }
 
-                        array[j] = num;
+                        values[j] = acceleration;
                         break;
                     }
 
                     case "Straight Line Length":
-                        array[j] = trajectoryPoint.LinearDistance;
+                        values[j] = trajectoryPoint.LinearDistance;
                         break;
                     case "Straight Line Velocity":
-                        array[j] = trajectoryPoint.AvgLinearDistance;
+                        values[j] = trajectoryPoint.AvgLinearDistance;
                         break;
                     case "Total Length":
-                        array[j] = trajectoryPoint.CurvatureDistance;
+                        values[j] = trajectoryPoint.CurvatureDistance;
                         break;
                     case "Curvilinear Velocity":
-                        array[j] = trajectoryPoint.AvgCurvatureDistance;
+                        values[j] = trajectoryPoint.AvgCurvatureDistance;
                         break;
                     case "Curvature Rate":
-                        array[j] = trajectoryPoint.CurvatureRate;
+                        values[j] = trajectoryPoint.CurvatureRate;
                         break;
                     case "Track Linearity Pct":
-                        array[j] = trajectoryPoint.LCDistanceRatio;
+                        values[j] = trajectoryPoint.LCDistanceRatio;
                         break;
                     case "Tracking State":
-                        array[j] = trajectoryPoint.State;
+                        values[j] = trajectoryPoint.State;
                         break;
                     case "Model-based Tracking State":
-                        array[j] = (double)trajectoryPoint.ModeledState;
+                        values[j] = (double)trajectoryPoint.ModeledState;
                         break;
                     default:
-                        array[j] = SVMeasurement.Recipes.TrackingMeasurementCalculator.CalcStandardObjectFeatures(traj, index, new string[]
+                        values[j] = SVMeasurement.Recipes.TrackingMeasurementCalculator.CalcStandardObjectFeatures(traj, index, new string[]
                         {
                             featureNames[j]
                         })[0];
@@ -134,7 +134,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                     }
                 }
 
-            return array;
+            return values;
         }
 
         /// <summary>
@@ -143,15 +143,15 @@ namespace ValbeVio.SVTracking.MotilityTracking
         /// </summary>
         public static double[] CalcStandardObjectFeatures(MotilityTracking_m.MotilityTracking_TrajectoryWrapper traj, int index, string[] featureNames)
         {
-            double[] array = new double[featureNames.Length];
+            double[] values = new double[featureNames.Length];
             for (int i = 0; i < featureNames.Length; i++)
             {
-                array[i] = double.NaN;
+                values[i] = double.NaN;
             }
 
             if (traj == null || index < 0 || index >= traj.FrameCount)
             {
-                return array;
+                return values;
             }
 
             MotilityTracking_m.MotilityTracking_TrackPointWrapper motilityTracking_TrackPointWrapper = traj[index];
@@ -160,57 +160,57 @@ namespace ValbeVio.SVTracking.MotilityTracking
                 switch (featureNames[j])
                 {
                     case "Match Score":
-                        array[j] = 0.0;
+                        values[j] = 0.0;
                         break;
                     case "Mean Intensity":
-                        array[j] = motilityTracking_TrackPointWrapper.MeanIntensity;
+                        values[j] = motilityTracking_TrackPointWrapper.MeanIntensity;
                         break;
                     case "Velocity Magnitude":
-                        array[j] = motilityTracking_TrackPointWrapper.VelocityMag;
+                        values[j] = motilityTracking_TrackPointWrapper.VelocityMag;
                         break;
                     case "Velocity Angle":
-                        array[j] = motilityTracking_TrackPointWrapper.VelocityAngle;
+                        values[j] = motilityTracking_TrackPointWrapper.VelocityAngle;
                         break;
                     case "Acceleration":
                     {
-                        double num = 0.0;
+                        double acceleration = 0.0;
                         if (index > 0)
                         {
-                            MotilityTracking_m.MotilityTracking_TrackPointWrapper motilityTracking_TrackPointWrapper2 = traj[index - 1];
-                            double num2 = (double)(motilityTracking_TrackPointWrapper.FrameNum - motilityTracking_TrackPointWrapper2.FrameNum);
-                            if (num2 != 0.0)
+                            MotilityTracking_m.MotilityTracking_TrackPointWrapper previousPoint = traj[index - 1];
+                            double frameGap = (double)(motilityTracking_TrackPointWrapper.FrameNum - previousPoint.FrameNum);
+                            if (frameGap != 0.0)
                             {
-                                num = (motilityTracking_TrackPointWrapper.VelocityMag - motilityTracking_TrackPointWrapper2.VelocityMag) / num2;
+                                acceleration = (motilityTracking_TrackPointWrapper.VelocityMag - previousPoint.VelocityMag) / frameGap;
                             }
                         }
 
-                        array[j] = num;
+                        values[j] = acceleration;
                         break;
                     }
 
                     case "Straight Line Length":
-                        array[j] = motilityTracking_TrackPointWrapper.LinearDistance;
+                        values[j] = motilityTracking_TrackPointWrapper.LinearDistance;
                         break;
                     case "Straight Line Velocity":
-                        array[j] = motilityTracking_TrackPointWrapper.AvgLinearDistance;
+                        values[j] = motilityTracking_TrackPointWrapper.AvgLinearDistance;
                         break;
                     case "Total Length":
-                        array[j] = motilityTracking_TrackPointWrapper.CurvatureDistance;
+                        values[j] = motilityTracking_TrackPointWrapper.CurvatureDistance;
                         break;
                     case "Curvilinear Velocity":
-                        array[j] = motilityTracking_TrackPointWrapper.AvgCurvatureDistance;
+                        values[j] = motilityTracking_TrackPointWrapper.AvgCurvatureDistance;
                         break;
                     case "Curvature Rate":
-                        array[j] = motilityTracking_TrackPointWrapper.CurvatureRate;
+                        values[j] = motilityTracking_TrackPointWrapper.CurvatureRate;
                         break;
                     case "Track Linearity Pct":
-                        array[j] = motilityTracking_TrackPointWrapper.LCDistanceRatio;
+                        values[j] = motilityTracking_TrackPointWrapper.LCDistanceRatio;
                         break;
                     case "Tracking State":
-                        array[j] = motilityTracking_TrackPointWrapper.State;
+                        values[j] = motilityTracking_TrackPointWrapper.State;
                         break;
                     default:
-                        array[j] = SVMeasurement.Recipes.TrackingMeasurementCalculator.CalcStandardObjectFeatures(traj, index, new string[]
+                        values[j] = SVMeasurement.Recipes.TrackingMeasurementCalculator.CalcStandardObjectFeatures(traj, index, new string[]
                         {
                             featureNames[j]
                         })[0];
@@ -218,7 +218,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                     }
                 }
 
-            return array;
+            return values;
         }
 
         /// <summary>
@@ -228,28 +228,28 @@ namespace ValbeVio.SVTracking.MotilityTracking
         /// </summary>
         public static double[] calcObjectFeatures(MotilityTracking_m.MotilityTrajectory traj, int index, int refDirectionAngle, string[] featureNames)
         {
-            double[] array = new double[featureNames.Length];
+            double[] values = new double[featureNames.Length];
             for (int i = 0; i < featureNames.Length; i++)
             {
-                array[i] = double.NaN;
+                values[i] = double.NaN;
             }
 
             if (traj == null || index < 0 || index >= traj.FrameCount)
             {
-                return array;
+                return values;
             }
 
             MotilityTracking_m.PolarFeaturesWrapper[] polarFeaturesList = traj.PolarFeaturesList;
             if (polarFeaturesList == null)
             {
-                return array;
+                return values;
             }
 
             // The polar list can be shorter than the frame count, so the index is checked again
             // against the list's length.
             if (index < 0 || index >= polarFeaturesList.Length)
             {
-                return array;
+                return values;
             }
 
             MotilityTracking_m.PolarFeaturesWrapper polarFeaturesWrapper = polarFeaturesList[index];
@@ -258,67 +258,67 @@ namespace ValbeVio.SVTracking.MotilityTracking
                 switch (featureNames[j])
                 {
                     case "Compactness":
-                        array[j] = polarFeaturesWrapper.compactness;
+                        values[j] = polarFeaturesWrapper.compactness;
                         break;
                     case "Major-to-minor Ratio":
-                        array[j] = polarFeaturesWrapper.major2minorRatio;
+                        values[j] = polarFeaturesWrapper.major2minorRatio;
                         break;
                     case "Ellipse Fitting Angle":
-                        array[j] = polarFeaturesWrapper.ellipseFittingAngle;
+                        values[j] = polarFeaturesWrapper.ellipseFittingAngle;
                         break;
                     case "Norm Mean Radius":
-                        array[j] = polarFeaturesWrapper.norMeanRadius;
+                        values[j] = polarFeaturesWrapper.norMeanRadius;
                         break;
                     case "Process Count":
-                        array[j] = polarFeaturesWrapper.processCount;
+                        values[j] = polarFeaturesWrapper.processCount;
                         break;
                     case "Norm Process Mean Radius":
-                        array[j] = polarFeaturesWrapper.norProcessMeanRadius;
+                        values[j] = polarFeaturesWrapper.norProcessMeanRadius;
                         break;
                     case "Relative Process Angle Mean":
-                        array[j] = polarFeaturesWrapper.relativeProcessAngleMean;
+                        values[j] = polarFeaturesWrapper.relativeProcessAngleMean;
                         break;
                     case "Relative Process Angle Std":
-                        array[j] = polarFeaturesWrapper.relativeProcessAngleStd;
+                        values[j] = polarFeaturesWrapper.relativeProcessAngleStd;
                         break;
                     case "Max Polar Radius":
-                        array[j] = polarFeaturesWrapper.maxPolarRadius;
+                        values[j] = polarFeaturesWrapper.maxPolarRadius;
                         break;
                     case "Min Polar Radius":
-                        array[j] = polarFeaturesWrapper.minPolarRadius;
+                        values[j] = polarFeaturesWrapper.minPolarRadius;
                         break;
                     case "Polar Local Max Radii":
-                        array[j] = polarFeaturesWrapper.localMaxRadiusCnt;
+                        values[j] = polarFeaturesWrapper.localMaxRadiusCnt;
                         break;
                     case "Polar Local Min Radii":
-                        array[j] = polarFeaturesWrapper.localMinRadiusCnt;
+                        values[j] = polarFeaturesWrapper.localMinRadiusCnt;
                         break;
                     case "Polar Average Intensity":
-                        array[j] = polarFeaturesWrapper.avgIntensity;
+                        values[j] = polarFeaturesWrapper.avgIntensity;
                         break;
                     case "Polar Maximum Intensity":
-                        array[j] = polarFeaturesWrapper.maxIntensity;
+                        values[j] = polarFeaturesWrapper.maxIntensity;
                         break;
                     case "Polar Minimum Intensity":
-                        array[j] = polarFeaturesWrapper.minIntensity;
+                        values[j] = polarFeaturesWrapper.minIntensity;
                         break;
                     case "Polar Maximum Intensity Angle":
-                        array[j] = polarFeaturesWrapper.maxIntensityAngle;
+                        values[j] = polarFeaturesWrapper.maxIntensityAngle;
                         break;
                     case "Polar Minimum Intensity Angle":
-                        array[j] = polarFeaturesWrapper.minIntensityAngle;
+                        values[j] = polarFeaturesWrapper.minIntensityAngle;
                         break;
                     case "Polar Intensity StdDev":
-                        array[j] = polarFeaturesWrapper.intensityStdDev;
+                        values[j] = polarFeaturesWrapper.intensityStdDev;
                         break;
                     case "Directedness":
                         // Directedness is measured against the given reference angle.
-                        array[j] = traj.Directedness(index, refDirectionAngle);
+                        values[j] = traj.Directedness(index, refDirectionAngle);
                         break;
                     // Names that are not polar features fall back to the standard motility feature
                     // lookup.
                     default:
-                        array[j] = MotilityTracking.CalcStandardObjectFeatures(traj, index, new string[]
+                        values[j] = MotilityTracking.CalcStandardObjectFeatures(traj, index, new string[]
                         {
                             featureNames[j]
                         })[0];
@@ -326,7 +326,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                     }
                 }
 
-            return array;
+            return values;
         }
 
         /// <summary>
@@ -335,21 +335,21 @@ namespace ValbeVio.SVTracking.MotilityTracking
         /// </summary>
         public static double[] calcObjectFeatures(MotilityTracking_m.MotilityTracking_TrajectoryWrapper traj, int index, int refDirectionAngle, string[] featureNames)
         {
-            double[] array = new double[featureNames.Length];
+            double[] values = new double[featureNames.Length];
             for (int i = 0; i < featureNames.Length; i++)
             {
-                array[i] = double.NaN;
+                values[i] = double.NaN;
             }
 
             if (traj == null || index < 0 || index >= traj.FrameCount)
             {
-                return array;
+                return values;
             }
 
             MotilityTracking_m.MotilityTracking_TrackPointWrapper motilityTracking_TrackPointWrapper = traj[index];
             if (motilityTracking_TrackPointWrapper == null)
             {
-                return array;
+                return values;
             }
 
             for (int j = 0; j < featureNames.Length; j++)
@@ -357,79 +357,79 @@ namespace ValbeVio.SVTracking.MotilityTracking
                 switch (featureNames[j])
                 {
                     case "X":
-                        array[j] = motilityTracking_TrackPointWrapper.XLoc;
+                        values[j] = motilityTracking_TrackPointWrapper.XLoc;
                         break;
                     case "Y":
-                        array[j] = motilityTracking_TrackPointWrapper.YLoc;
+                        values[j] = motilityTracking_TrackPointWrapper.YLoc;
                         break;
                     case "Z":
-                        array[j] = motilityTracking_TrackPointWrapper.ZLoc;
+                        values[j] = motilityTracking_TrackPointWrapper.ZLoc;
                         break;
                     case "Object Size":
-                        array[j] = motilityTracking_TrackPointWrapper.ObjectSize;
+                        values[j] = motilityTracking_TrackPointWrapper.ObjectSize;
                         break;
                     case "State":
-                        array[j] = motilityTracking_TrackPointWrapper.State;
+                        values[j] = motilityTracking_TrackPointWrapper.State;
                         break;
                     case "Compactness":
-                        array[j] = motilityTracking_TrackPointWrapper.compactness;
+                        values[j] = motilityTracking_TrackPointWrapper.compactness;
                         break;
                     case "Major-to-minor Ratio":
-                        array[j] = motilityTracking_TrackPointWrapper.major2minorRatio;
+                        values[j] = motilityTracking_TrackPointWrapper.major2minorRatio;
                         break;
                     case "Ellipse Fitting Angle":
-                        array[j] = motilityTracking_TrackPointWrapper.ellipseFittingAngle;
+                        values[j] = motilityTracking_TrackPointWrapper.ellipseFittingAngle;
                         break;
                     case "Norm Mean Radius":
-                        array[j] = motilityTracking_TrackPointWrapper.norMeanRadius;
+                        values[j] = motilityTracking_TrackPointWrapper.norMeanRadius;
                         break;
                     case "Process Count":
-                        array[j] = (double)motilityTracking_TrackPointWrapper.processCount;
+                        values[j] = (double)motilityTracking_TrackPointWrapper.processCount;
                         break;
                     case "Norm Process Mean Radius":
-                        array[j] = motilityTracking_TrackPointWrapper.norProcessMeanRadius;
+                        values[j] = motilityTracking_TrackPointWrapper.norProcessMeanRadius;
                         break;
                     case "Relative Process Angle Mean":
-                        array[j] = motilityTracking_TrackPointWrapper.relativeProcessAngleMean;
+                        values[j] = motilityTracking_TrackPointWrapper.relativeProcessAngleMean;
                         break;
                     case "Relative Process Angle Std":
-                        array[j] = motilityTracking_TrackPointWrapper.relativeProcessAngleStd;
+                        values[j] = motilityTracking_TrackPointWrapper.relativeProcessAngleStd;
                         break;
                     case "Max Polar Radius":
-                        array[j] = motilityTracking_TrackPointWrapper.maxPolarRadius;
+                        values[j] = motilityTracking_TrackPointWrapper.maxPolarRadius;
                         break;
                     case "Min Polar Radius":
-                        array[j] = motilityTracking_TrackPointWrapper.minPolarRadius;
+                        values[j] = motilityTracking_TrackPointWrapper.minPolarRadius;
                         break;
                     case "Polar Local Max Radii":
-                        array[j] = (double)motilityTracking_TrackPointWrapper.localMaxRadiusCnt;
+                        values[j] = (double)motilityTracking_TrackPointWrapper.localMaxRadiusCnt;
                         break;
                     case "Polar Local Min Radii":
-                        array[j] = (double)motilityTracking_TrackPointWrapper.localMinRadiusCnt;
+                        values[j] = (double)motilityTracking_TrackPointWrapper.localMinRadiusCnt;
                         break;
                     case "Polar Average Intensity":
-                        array[j] = motilityTracking_TrackPointWrapper.avgIntensity;
+                        values[j] = motilityTracking_TrackPointWrapper.avgIntensity;
                         break;
                     case "Polar Maximum Intensity":
-                        array[j] = motilityTracking_TrackPointWrapper.maxIntensity;
+                        values[j] = motilityTracking_TrackPointWrapper.maxIntensity;
                         break;
                     case "Polar Minimum Intensity":
-                        array[j] = motilityTracking_TrackPointWrapper.minIntensity;
+                        values[j] = motilityTracking_TrackPointWrapper.minIntensity;
                         break;
                     case "Polar Maximum Intensity Angle":
-                        array[j] = motilityTracking_TrackPointWrapper.maxIntensityAngle;
+                        values[j] = motilityTracking_TrackPointWrapper.maxIntensityAngle;
                         break;
                     case "Polar Minimum Intensity Angle":
-                        array[j] = motilityTracking_TrackPointWrapper.minIntensityAngle;
+                        values[j] = motilityTracking_TrackPointWrapper.minIntensityAngle;
                         break;
                     case "Polar Intensity StdDev":
-                        array[j] = motilityTracking_TrackPointWrapper.intensityStdDev;
+                        values[j] = motilityTracking_TrackPointWrapper.intensityStdDev;
                         break;
                     case "Directedness":
-                        array[j] = traj.Directedness(index, refDirectionAngle);
+                        values[j] = traj.Directedness(index, refDirectionAngle);
                         break;
                     default:
-                        array[j] = MotilityTracking.CalcStandardObjectFeatures(traj, index, new string[]
+                        values[j] = MotilityTracking.CalcStandardObjectFeatures(traj, index, new string[]
                         {
                             featureNames[j]
                         })[0];
@@ -437,7 +437,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                     }
                 }
 
-            return array;
+            return values;
         }
 
         /// <summary>
@@ -486,67 +486,67 @@ namespace ValbeVio.SVTracking.MotilityTracking
             }
             else
             {
-                int num = 0;
+                int zIndex = 0;
                 MotilityTracking_m.MotilityTrackingParamsWrapper motilityTrackingParamsWrapper = new MotilityTracking_m.MotilityTrackingParamsWrapper();
                 MotilityTracking.SetMotilityTrackingParams(recipe, motilityTrackingParamsWrapper);
-                bool flag = false;
-                int num2 = 0;
+                bool failed = false;
+                int frameCount = 0;
                 // Number of sampled frames, used to size the progress jobs. Example: tStart 0,
                 // tStop 9, tFreq 2 gives ceil(10 / 2) = 5 frames (0, 2, 4, 6, 8).
-                int num3 = (int)Math.Ceiling((double)(tStop - tStart + 1) / (double)tFreq);
-                FENDEVO.SVImage svimage = null;
-                FENDEVO.SVImage svimage2 = null;
+                int sampledFrameCount = (int)Math.Ceiling((double)(tStop - tStart + 1) / (double)tFreq);
+                FENDEVO.SVImage currentMask = null;
+                FENDEVO.SVImage currentImage = null;
                 // The outer job has three steps: tracking, optional robust measurement and
                 // optional post-processing. It advances once after each stage that runs.
                 using (DravoNia.Utility.IJob job = controller.StartNestedJob(3.0))
                 {
                     using (MotilityTracking_m.MotilityTrackingDataWrapper motilityTrackingDataWrapper = new MotilityTracking_m.MotilityTrackingDataWrapper())
                     {
-                        Dictionary<int, Feature> dictionary = new Dictionary<int, Feature>();
+                        Dictionary<int, Feature> tracksToFeatures = new Dictionary<int, Feature>();
                         // When re-tracking from a frame after the first, earlier trajectories are
                         // loaded into the data wrapper and the feature dictionary. This lets new
                         // frames continue existing tracks instead of starting fresh ones.
                         if (reTracking && tStart != 0)
                         {
                             MainForm.Debug("Setting up previous motility data", new object[0]);
-                            MotilityTracking.SetupPreviousMotilityData(recipe.ChannelIndex, recipe.MaskIndex, motilityTrackingDataWrapper, dictionary, field, tStart, tStop);
+                            MotilityTracking.SetupPreviousMotilityData(recipe.ChannelIndex, recipe.MaskIndex, motilityTrackingDataWrapper, tracksToFeatures, field, tStart, tStop);
                             MainForm.Debug("Finished setting up previous motility data", new object[0]);
                         }
 
                         try
                         {
-                            bool flag2 = false;
-                            bool flag3 = false;
-                            MotilityTracking.SetMotilityPolarState(recipe, ref flag2, ref flag3);
+                            bool doPolar = false;
+                            bool doPolarLocal = false;
+                            MotilityTracking.SetMotilityPolarState(recipe, ref doPolar, ref doPolarLocal);
                             // These two buffers hold the previous frame's mask and image. On each
                             // pass the buffers from the last pass become the "previous" images,
                             // and new ones are made for the current frame.
-                            svimage = new FENDEVO.SVImage(maskSequence.Width, maskSequence.Height, maskSequence.Precision);
-                            svimage2 = new FENDEVO.SVImage(maskSequence.Width, maskSequence.Height, maskSequence.Precision);
-                            using (DravoNia.Utility.IJob job2 = controller.StartNestedJob((double)num3, string.Format("Tracking frames...", new object[0])))
+                            currentMask = new FENDEVO.SVImage(maskSequence.Width, maskSequence.Height, maskSequence.Precision);
+                            currentImage = new FENDEVO.SVImage(maskSequence.Width, maskSequence.Height, maskSequence.Precision);
+                            using (DravoNia.Utility.IJob job2 = controller.StartNestedJob((double)sampledFrameCount, string.Format("Tracking frames...", new object[0])))
                             {
                                 for (int i = tStart; i <= tStop; i += tFreq)
                                 {
                                     // Both the mask and the image must hold data at every sampled
                                     // frame. One empty block ends the whole run with false, and
                                     // masks already written for earlier frames stay as written.
-                                    if (maskSequence.IsEmptyBlock(num, i) || imageSequence.IsEmptyBlock(num, i))
+                                    if (maskSequence.IsEmptyBlock(zIndex, i) || imageSequence.IsEmptyBlock(zIndex, i))
                                     {
                                         MainForm.Error("The image or mask is empty at frame {0}/{1}.", new object[]
                                         {
                                             i,
-                                            num
+                                            zIndex
                                         });
                                         return false;
                                     }
 
                                     // The using blocks dispose the previous-frame buffers at the
-                                    // end of each pass. Before that, svimage and svimage2 are
+                                    // end of each pass. Before that, currentMask and currentImage are
                                     // pointed at new current-frame images, so the finally block
                                     // only disposes the newest pair.
-                                    using (FENDEVO.SVImage svimage3 = svimage)
+                                    using (FENDEVO.SVImage previousMask = currentMask)
                                     {
-                                        using (FENDEVO.SVImage svimage4 = svimage2)
+                                        using (FENDEVO.SVImage previousImage = currentImage)
                                         {
                                             // On the first re-tracked frame the previous images
                                             // come from stored frame tStart - 1, not the blank
@@ -555,32 +555,32 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                             if (reTracking && i == tStart && tStart != 0)
                                             {
                                                 Image mask = ImagingUtility.GetMask(field, recipe.ChannelIndex, recipe.MaskIndex);
-                                                svimage3.SetData(mask.GetPixels(0, tStart - 1, true));
+                                                previousMask.SetData(mask.GetPixels(0, tStart - 1, true));
                                                 Image image = field.Channels[recipe.ChannelIndex] as Image;
-                                                svimage4.SetData(image.GetPixels(0, tStart - 1, true));
+                                                previousImage.SetData(image.GetPixels(0, tStart - 1, true));
                                             }
 
                                             MainForm.Debug("Processing frame {0} (t = {1})", new object[]
                                             {
-                                                num2,
+                                                frameCount,
                                                 i
                                             });
-                                            svimage = new FENDEVO.SVImage(maskSequence.GetPixels(num, i, true), maskSequence.Width, maskSequence.Height);
-                                            svimage2 = new FENDEVO.SVImage(imageSequence.GetPixels(num, i, true), imageSequence.Width, imageSequence.Height);
+                                            currentMask = new FENDEVO.SVImage(maskSequence.GetPixels(zIndex, i, true), maskSequence.Width, maskSequence.Height);
+                                            currentImage = new FENDEVO.SVImage(imageSequence.GetPixels(zIndex, i, true), imageSequence.Width, imageSequence.Height);
                                             // Marks the first frame of a fresh run. A re-tracking
                                             // run is never treated as a first frame, because it
                                             // continues from stored data.
-                                            bool flag4 = !reTracking && i == tStart;
+                                            bool isFirstFrame = !reTracking && i == tStart;
                                             // True only on the last sampled frame: the next step,
                                             // i + tFreq, would pass tStop.
-                                            bool flag5 = tStop - i < tFreq;
+                                            bool isLastFrame = tStop - i < tFreq;
                                             // The current mask is passed as both the input and the
                                             // output mask. ConvertFromSVImage then writes the
                                             // labelled result back into the mask sequence at this
                                             // frame.
-                                            if (!SVCellAlgInterfaceWrapper.MotilityTrackApply(i, svimage4, svimage3, svimage2, svimage, svimage, motilityTrackingParamsWrapper, motilityTrackingDataWrapper, flag4, flag5, flag2, flag3, recipe.ConsiderOpticalFlow, ApplicationStateModel.IsBioCTIncrementalMode))
+                                            if (!SVCellAlgInterfaceWrapper.MotilityTrackApply(i, previousImage, previousMask, currentImage, currentMask, currentMask, motilityTrackingParamsWrapper, motilityTrackingDataWrapper, isFirstFrame, isLastFrame, doPolar, doPolarLocal, recipe.ConsiderOpticalFlow, ApplicationStateModel.IsBioCTIncrementalMode))
                                             {
-                                                flag = true;
+                                                failed = true;
                                                 MainForm.Error("Error encountered on frame {0}.", new object[]
                                                 {
                                                     i
@@ -593,14 +593,14 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
                                             MainForm.Debug("Finished processing frame {0} (t = {1})", new object[]
                                             {
-                                                num2,
+                                                frameCount,
                                                 i
                                             });
-                                            FENDEVOManagedInterface.ConvertFromSVImage(svimage, maskSequence, num, i);
+                                            FENDEVOManagedInterface.ConvertFromSVImage(currentMask, maskSequence, zIndex, i);
                                         }
                                     }
 
-                                    num2++;
+                                    frameCount++;
                                     job2.Advance();
                                 }
                             }
@@ -610,15 +610,15 @@ namespace ValbeVio.SVTracking.MotilityTracking
                             // finished tracking data and writes it back, using overlap state.
                             if (recipe.EnableRobustMeasurement)
                             {
-                                using (DravoNia.Utility.IJob job3 = controller.StartNestedJob((double)num3, "Calculating Measurements"))
+                                using (DravoNia.Utility.IJob job3 = controller.StartNestedJob((double)sampledFrameCount, "Calculating Measurements"))
                                 {
                                     for (int j = tStart; j <= tStop; j += tFreq)
                                     {
-                                        using (FENDEVO.SVImage svimage5 = new FENDEVO.SVImage(maskSequence.GetPixels(num, j, true), maskSequence.Width, maskSequence.Height))
+                                        using (FENDEVO.SVImage frameMask = new FENDEVO.SVImage(maskSequence.GetPixels(zIndex, j, true), maskSequence.Width, maskSequence.Height))
                                         {
-                                            if (!SVCellAlgInterfaceWrapper.labelMaskWithOverlapState(j, svimage5, motilityTrackingDataWrapper))
+                                            if (!SVCellAlgInterfaceWrapper.labelMaskWithOverlapState(j, frameMask, motilityTrackingDataWrapper))
                                             {
-                                                flag = true;
+                                                failed = true;
                                                 MainForm.Error("Error encountered on frame {0}.", new object[]
                                                 {
                                                     j
@@ -626,10 +626,10 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                                 break;
                                             }
 
-                                            FENDEVOManagedInterface.ConvertFromSVImage(svimage5, maskSequence, num, j);
+                                            FENDEVOManagedInterface.ConvertFromSVImage(frameMask, maskSequence, zIndex, j);
                                         }
 
-                                        num2++;
+                                        frameCount++;
                                         job3.Advance();
                                     }
                                 }
@@ -648,18 +648,18 @@ namespace ValbeVio.SVTracking.MotilityTracking
                         }
                         finally
                         {
-                            if (svimage != null)
+                            if (currentMask != null)
                             {
-                                svimage.Dispose();
+                                currentMask.Dispose();
                             }
 
-                            if (svimage2 != null)
+                            if (currentImage != null)
                             {
-                                svimage2.Dispose();
+                                currentImage.Dispose();
                             }
                         }
 
-                        if (flag)
+                        if (failed)
                         {
                             result = false;
                             return result;
@@ -674,16 +674,16 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                 int minimumTrajLength = ((TrackingChannelSubRecipe)recipe.ParentRecipe).MinimumTrajLength;
                                 if (minimumTrajLength > 1 && field.BaseSpan > minimumTrajLength)
                                 {
-                                    using (DravoNia.Utility.IJob job4 = controller.StartNestedJob((double)num3, "Post-processing..."))
+                                    using (DravoNia.Utility.IJob job4 = controller.StartNestedJob((double)sampledFrameCount, "Post-processing..."))
                                     {
                                         for (int k = tStart; k <= tStop; k += tFreq)
                                         {
-                                            using (svimage = new FENDEVO.SVImage(maskSequence.GetPixels(num, k, true), maskSequence.Width, maskSequence.Height))
+                                            using (currentMask = new FENDEVO.SVImage(maskSequence.GetPixels(zIndex, k, true), maskSequence.Width, maskSequence.Height))
                                             {
                                                 MotilityTracking.Msg.Debug("Removing short trajectory masks...", new object[0]);
-                                                if (!SVCellAlgInterfaceWrapper.RemoveShortTrajectoryMasks(k, svimage, motilityTrackingDataWrapper, minimumTrajLength))
+                                                if (!SVCellAlgInterfaceWrapper.RemoveShortTrajectoryMasks(k, currentMask, motilityTrackingDataWrapper, minimumTrajLength))
                                                 {
-                                                    flag = true;
+                                                    failed = true;
                                                     MainForm.Error("Error encountered on frame {0}.", new object[]
                                                     {
                                                         k
@@ -691,10 +691,10 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                                     break;
                                                 }
 
-                                                FENDEVOManagedInterface.ConvertFromSVImage(svimage, maskSequence, num, k);
+                                                FENDEVOManagedInterface.ConvertFromSVImage(currentMask, maskSequence, zIndex, k);
                                             }
 
-                                            num2++;
+                                            frameCount++;
                                             job4.Advance();
                                         }
                                     }
@@ -707,7 +707,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                                 MotilityTracking.Msg.Debug(ex2, new object[0]);
                             }
 
-                            if (flag)
+                            if (failed)
                             {
                                 result = false;
                                 return result;
@@ -716,22 +716,22 @@ namespace ValbeVio.SVTracking.MotilityTracking
                             try
                             {
                                 MotilityTracking.Msg.Debug("Processing tracked objects...", new object[0]);
-                                bool flag6 = true;
+                                bool processed = true;
                                 // Re-tracking merges results through the dictionary of earlier
                                 // features. A fresh run builds the tracked objects only from the
                                 // trajectories in the data wrapper.
                                 if (reTracking)
                                 {
-                                    flag6 = MotilityTracking.processTrackedObjectsIncremental(field, channelIndex, maskIndex, motilityTrackingDataWrapper, dictionary, recipe, tStart, tStop, tFreq, controller);
+                                    processed = MotilityTracking.processTrackedObjectsIncremental(field, channelIndex, maskIndex, motilityTrackingDataWrapper, tracksToFeatures, recipe, tStart, tStop, tFreq, controller);
                                 }
                                 else
                                 {
-                                    flag6 = MotilityTracking.processTrackedObjects(field, channelIndex, maskIndex, motilityTrackingDataWrapper.Trajectories, recipe, tStart, tStop, tFreq, controller);
+                                    processed = MotilityTracking.processTrackedObjects(field, channelIndex, maskIndex, motilityTrackingDataWrapper.Trajectories, recipe, tStart, tStop, tFreq, controller);
                                 }
 
                                 // A false result from object processing, or an exception thrown
                                 // there, is reported to the caller.
-                                if (!flag6)
+                                if (!processed)
                                 {
                                     result = false;
                                     return result;
@@ -753,7 +753,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                 displaySettings.IsOverlayShowing = true;
                 maskSequence.DisplaySettings = displaySettings;
                 maskSequence.IsColorByLabel = true;
-                result = !flag;
+                result = !failed;
             }
 
             return result;
@@ -769,7 +769,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
             }
 
             int channelIndex = recipe.ChannelIndex;
-            int num = recipe.MaskIndex;
+            int maskIndex = recipe.MaskIndex;
             using (IJob job = controller.StartNestedJob((double)fields.Length))
             {
                 foreach (Field field in fields)
@@ -786,7 +786,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
 
                     // The mask index is passed by ref and can be updated by GetMask. The updated
                     // value is then used for every later field and for all tracking calls.
-                    Image mask = DravoNia.Imaging.ImagingUtility.GetMask(field, channelIndex, ref num, false);
+                    Image mask = DravoNia.Imaging.ImagingUtility.GetMask(field, channelIndex, ref maskIndex, false);
                     if (mask == null)
                     {
                         MainForm.Error("Failed to get segmentation mask for field {0}.", new object[]
@@ -807,15 +807,15 @@ namespace ValbeVio.SVTracking.MotilityTracking
                         return false;
                     }
 
-                    Image image = null;
-                    Image image2 = null;
-                    // image3 is never assigned, so the confidence tracker always receives null for
+                    Image confidenceImage = null;
+                    Image seedMask = null;
+                    // seedCandidateMask is never assigned, so the confidence tracker always receives null for
                     // it.
-                    Image image3 = null;
+                    Image seedCandidateMask = null;
                     if (recipe.TrackWtihConfidenceImageEnabled)
                     {
-                        image = DravoNia.Imaging.ImagingUtility.GetChannel(field, recipe.ConfidenceChannelIndex);
-                        if (image == null)
+                        confidenceImage = DravoNia.Imaging.ImagingUtility.GetChannel(field, recipe.ConfidenceChannelIndex);
+                        if (confidenceImage == null)
                         {
                             MainForm.Error("Confidence image not available for field {0}.", new object[]
                             {
@@ -824,8 +824,8 @@ namespace ValbeVio.SVTracking.MotilityTracking
                             return false;
                         }
 
-                        image2 = DravoNia.Imaging.ImagingUtility.AddMask(field, recipe.ConfidenceChannelIndex);
-                        if (image2 == null)
+                        seedMask = DravoNia.Imaging.ImagingUtility.AddMask(field, recipe.ConfidenceChannelIndex);
+                        if (seedMask == null)
                         {
                             MainForm.Error("Failed to create seed mask for field {0}.", new object[]
                             {
@@ -839,24 +839,24 @@ namespace ValbeVio.SVTracking.MotilityTracking
                     // parent is a tracking channel recipe that asks for it.
                     if (recipe.ParentRecipe is TrackingChannelSubRecipe && ((TrackingChannelSubRecipe)recipe.ParentRecipe).RemoveExistingTrackData)
                     {
-                        DravoNia.Imaging.ImagingUtility.SetChannelMaskTagObject(field, channelIndex, num, "Trajectories", null, false);
+                        DravoNia.Imaging.ImagingUtility.SetChannelMaskTagObject(field, channelIndex, maskIndex, "Trajectories", null, false);
                     }
 
                     // By default all base frames are used with step 1. A finite range narrows this
                     // to its overlap with the field and uses the range's own interval.
-                    int num2 = 0;
-                    int num3 = field.BaseSpan - 1;
-                    int num4 = 1;
+                    int tStart = 0;
+                    int tStop = field.BaseSpan - 1;
+                    int tFreq = 1;
                     if (recipeTRange != null && !recipeTRange.T.IsInfinite)
                     {
-                        num2 = Math.Max(num2, recipeTRange.T.Min);
-                        num3 = Math.Min(num3, recipeTRange.T.Max);
-                        num4 = recipeTRange.T.Interval;
+                        tStart = Math.Max(tStart, recipeTRange.T.Min);
+                        tStop = Math.Min(tStop, recipeTRange.T.Max);
+                        tFreq = recipeTRange.T.Interval;
                     }
 
                     // Too few frames stops the run with "return false". Later fields are
                     // skipped.
-                    if (new Range(num2, num3, num4, true).Count < SVTracking.MIN_NUM_TRACK_FRAMES)
+                    if (new Range(tStart, tStop, tFreq, true).Count < SVTracking.MIN_NUM_TRACK_FRAMES)
                     {
                         MainForm.Error("This selected procedure requires at least {0} frames.", new object[]
                         {
@@ -871,7 +871,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                     if (channel.Depth > 1)
                     {
                         MainForm.Debug("Performing 3D motility tracking", new object[0]);
-                        if (!MotilityTracking.TrackFrames3D(field, channelIndex, num, channel, mask, recipe, num2, num3, num4, controller))
+                        if (!MotilityTracking.TrackFrames3D(field, channelIndex, maskIndex, channel, mask, recipe, tStart, tStop, tFreq, controller))
                         {
                             MainForm.Error("Failed to perform 3D tracking on FOV {0} channel {1}.", new object[]
                             {
@@ -884,7 +884,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                     else if (recipe.TrackWtihConfidenceImageEnabled)
                     {
                         MainForm.Debug("Performing 2D motility tracking with confidence image", new object[0]);
-                        if (!MotilityTracking.TrackFramesOnConfidence(field, channelIndex, num, channel, mask, image, image2, image3, recipe, num2, num3, num4, controller))
+                        if (!MotilityTracking.TrackFramesOnConfidence(field, channelIndex, maskIndex, channel, mask, confidenceImage, seedMask, seedCandidateMask, recipe, tStart, tStop, tFreq, controller))
                         {
                             MainForm.Error("Failed to perform tracking on FOV {0} channel {1}.", new object[]
                             {
@@ -902,7 +902,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
                         // The incremental-mode setting is passed in as reTracking, so in that mode
                         // 2D tracking continues from data already stored.
                         bool isBioCTIncrementalMode = ApplicationStateModel.IsBioCTIncrementalMode;
-                        if (!MotilityTracking.TrackFrames(field, channelIndex, num, channel, mask, recipe, num2, num3, num4, controller, isBioCTIncrementalMode))
+                        if (!MotilityTracking.TrackFrames(field, channelIndex, maskIndex, channel, mask, recipe, tStart, tStop, tFreq, controller, isBioCTIncrementalMode))
                         {
                             MainForm.Error("Failed to perform tracking on FOV {0} channel {1}.", new object[]
                             {
