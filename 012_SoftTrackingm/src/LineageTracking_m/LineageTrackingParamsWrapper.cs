@@ -11,9 +11,7 @@ namespace LineageTracking_m
 		{
 			get
 			{
-				nint result;
-				nint intPtr = (result = new IntPtr(trackingParams));
-				return result;
+				return new IntPtr(trackingParams);
 			}
 		}
 

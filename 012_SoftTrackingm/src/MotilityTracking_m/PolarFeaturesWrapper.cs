@@ -13,9 +13,7 @@ namespace MotilityTracking_m
 		{
 			get
 			{
-				nint result;
-				nint intPtr = (result = new IntPtr(polarFeatures));
-				return result;
+				return new IntPtr(polarFeatures);
 			}
 		}
 

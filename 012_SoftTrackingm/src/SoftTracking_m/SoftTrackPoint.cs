@@ -108,9 +108,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int trackID2;
-				int trackID = (trackID2 = this.trackId);
-				return trackID2;
+				return this.trackId;
 			}
 			set
 			{
@@ -123,9 +121,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int iD2;
-				int iD = (iD2 = id);
-				return iD2;
+				return id;
 			}
 			set
 			{
@@ -138,9 +134,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int gID2;
-				int gID = (gID2 = groupid);
-				return gID2;
+				return groupid;
 			}
 			set
 			{
@@ -153,9 +147,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int trajPos2;
-				int val = (trajPos2 = trajPos);
-				return trajPos2;
+				return trajPos;
 			}
 			set
 			{
@@ -168,9 +160,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = xLoc);
-				return result;
+				return xLoc;
 			}
 			set
 			{
@@ -183,9 +173,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = yLoc);
-				return result;
+				return yLoc;
 			}
 			set
 			{
@@ -198,9 +186,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = zLoc);
-				return result;
+				return zLoc;
 			}
 			set
 			{
@@ -213,9 +199,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int result;
-				int val = (result = frameNum);
-				return result;
+				return frameNum;
 			}
 			set
 			{
@@ -228,9 +212,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int result;
-				int num = (result = state);
-				return result;
+				return state;
 			}
 			set
 			{
@@ -243,9 +225,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int result;
-				int num = (result = modeledState);
-				return result;
+				return modeledState;
 			}
 			set
 			{
@@ -258,9 +238,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = matchScore);
-				return result;
+				return matchScore;
 			}
 			set
 			{
@@ -273,9 +251,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int result;
-				int val = (result = objectSize);
-				return result;
+				return objectSize;
 			}
 			set
 			{
@@ -288,9 +264,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int result;
-				int num = (result = sharingTindex);
-				return result;
+				return sharingTindex;
 			}
 			set
 			{
@@ -303,9 +277,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int result;
-				int val = (result = maxConfidence);
-				return result;
+				return maxConfidence;
 			}
 			set
 			{
@@ -318,9 +290,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = avgConfidence);
-				return result;
+				return avgConfidence;
 			}
 			set
 			{
@@ -338,9 +308,7 @@ namespace SoftTracking_m
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result;
-				bool val = (result = hasEvent);
-				return result;
+				return hasEvent;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
@@ -354,9 +322,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = meanIntensity);
-				return result;
+				return meanIntensity;
 			}
 			set
 			{
@@ -369,9 +335,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = trackPointMeanIntensity);
-				return result;
+				return trackPointMeanIntensity;
 			}
 			set
 			{
@@ -384,9 +348,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = outsideRingMeanIntensity);
-				return result;
+				return outsideRingMeanIntensity;
 			}
 			set
 			{
@@ -399,9 +361,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = trackPointAreaRatio);
-				return result;
+				return trackPointAreaRatio;
 			}
 			set
 			{
@@ -414,9 +374,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = outsideRingAreaRatio);
-				return result;
+				return outsideRingAreaRatio;
 			}
 			set
 			{
@@ -429,9 +387,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = medianIntensity);
-				return result;
+				return medianIntensity;
 			}
 			set
 			{
@@ -444,9 +400,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = avgIntensity);
-				return result;
+				return avgIntensity;
 			}
 			set
 			{
@@ -459,9 +413,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = gaussian2dX);
-				return result;
+				return gaussian2dX;
 			}
 			set
 			{
@@ -474,9 +426,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = gaussian2dY);
-				return result;
+				return gaussian2dY;
 			}
 			set
 			{
@@ -489,9 +439,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = gaussian2dCovariance11);
-				return result;
+				return gaussian2dCovariance11;
 			}
 			set
 			{
@@ -504,9 +452,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = gaussian2dCovariance22);
-				return result;
+				return gaussian2dCovariance22;
 			}
 			set
 			{
@@ -519,9 +465,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = gaussian2dCovariance12);
-				return result;
+				return gaussian2dCovariance12;
 			}
 			set
 			{
@@ -534,9 +478,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = velocityMag);
-				return result;
+				return velocityMag;
 			}
 			set
 			{
@@ -549,9 +491,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = velocityAngle);
-				return result;
+				return velocityAngle;
 			}
 			set
 			{
@@ -564,9 +504,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = linearDistance);
-				return result;
+				return linearDistance;
 			}
 			set
 			{
@@ -579,9 +517,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = avgLinearDistance);
-				return result;
+				return avgLinearDistance;
 			}
 			set
 			{
@@ -594,9 +530,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = curvatureDistance);
-				return result;
+				return curvatureDistance;
 			}
 			set
 			{
@@ -609,9 +543,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = avgCurvatureDistance);
-				return result;
+				return avgCurvatureDistance;
 			}
 			set
 			{
@@ -624,9 +556,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = curvatureRate);
-				return result;
+				return curvatureRate;
 			}
 			set
 			{
@@ -639,9 +569,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = lcDistanceRatio);
-				return result;
+				return lcDistanceRatio;
 			}
 			set
 			{
@@ -654,9 +582,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = centroidX);
-				return result;
+				return centroidX;
 			}
 			set
 			{
@@ -669,9 +595,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = centroidY);
-				return result;
+				return centroidY;
 			}
 			set
 			{
@@ -684,9 +608,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = majorAxis);
-				return result;
+				return majorAxis;
 			}
 			set
 			{
@@ -699,9 +621,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = minorAxis);
-				return result;
+				return minorAxis;
 			}
 			set
 			{
@@ -714,9 +634,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = majorAxisAngle);
-				return result;
+				return majorAxisAngle;
 			}
 			set
 			{
@@ -729,9 +647,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = diffusionConstant);
-				return result;
+				return diffusionConstant;
 			}
 			set
 			{
@@ -744,9 +660,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = diffusionFitErr);
-				return result;
+				return diffusionFitErr;
 			}
 			set
 			{
@@ -759,9 +673,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = randomWalk);
-				return result;
+				return randomWalk;
 			}
 			set
 			{
@@ -774,9 +686,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = totalPersistence);
-				return result;
+				return totalPersistence;
 			}
 			set
 			{
@@ -789,9 +699,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = dirMoveVelocity);
-				return result;
+				return dirMoveVelocity;
 			}
 			set
 			{
@@ -804,9 +712,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = dirMoveVelocityFitErr);
-				return result;
+				return dirMoveVelocityFitErr;
 			}
 			set
 			{
@@ -819,9 +725,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double num = (result = augDiffusionConstant);
-				return result;
+				return augDiffusionConstant;
 			}
 			set
 			{
@@ -834,9 +738,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = augDiffusionFitErr);
-				return result;
+				return augDiffusionFitErr;
 			}
 			set
 			{
@@ -849,9 +751,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = persistentTime);
-				return result;
+				return persistentTime;
 			}
 			set
 			{
@@ -864,9 +764,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = meanSqureDisplacement);
-				return result;
+				return meanSqureDisplacement;
 			}
 			set
 			{
@@ -879,9 +777,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = diffusionCoefficient);
-				return result;
+				return diffusionCoefficient;
 			}
 			set
 			{
@@ -898,9 +794,7 @@ namespace SoftTracking_m
 			get
 			{
 				SoftTrackPoint result;
-				SoftTrackPoint nextTrackPoint;
-				SoftTrackPoint val = (nextTrackPoint = (result = this.nextTrackPoint));
-				return nextTrackPoint;
+				return (result = this.nextTrackPoint);
 			}
 			set
 			{
@@ -917,9 +811,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				SoftTrackPoint prevTrackPoint;
-				SoftTrackPoint val = (prevTrackPoint = this.prevTrackPoint);
-				return prevTrackPoint;
+				return this.prevTrackPoint;
 			}
 			set
 			{

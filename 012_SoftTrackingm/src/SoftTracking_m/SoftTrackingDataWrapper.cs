@@ -23,9 +23,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				nint result;
-				nint val = (result = new IntPtr(trackingData));
-				return result;
+				return new IntPtr(trackingData);
 			}
 		}
 
@@ -34,9 +32,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				Resource result;
-				Resource val = (result = resource);
-				return result;
+				return resource;
 			}
 		}
 

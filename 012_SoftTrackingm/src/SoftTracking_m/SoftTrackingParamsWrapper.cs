@@ -15,9 +15,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				nint result;
-				nint val = (result = new IntPtr(trackingParams));
-				return result;
+				return new IntPtr(trackingParams);
 			}
 		}
 
@@ -29,9 +27,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int result;
-				int num = (result = *(int*)trackingParams);
-				return result;
+				return *(int*)trackingParams;
 			}
 			set
 			{

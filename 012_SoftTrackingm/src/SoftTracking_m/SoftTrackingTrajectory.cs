@@ -48,9 +48,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int iD2;
-				int val = (iD2 = id);
-				return iD2;
+				return id;
 			}
 			set
 			{
@@ -63,9 +61,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int frameCount2;
-				int val = (frameCount2 = frameCount);
-				return frameCount2;
+				return frameCount;
 			}
 			set
 			{
@@ -78,9 +74,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int startFrame2;
-				int val = (startFrame2 = startFrame);
-				return startFrame2;
+				return startFrame;
 			}
 			set
 			{
@@ -93,9 +87,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int endFrame2;
-				int val = (endFrame2 = endFrame);
-				return endFrame2;
+				return endFrame;
 			}
 			set
 			{
@@ -132,9 +124,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int arrayOffset2;
-				int num = (arrayOffset2 = arrayOffset);
-				return arrayOffset2;
+				return arrayOffset;
 			}
 		}
 
@@ -143,9 +133,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = sumVx);
-				return result;
+				return sumVx;
 			}
 			set
 			{
@@ -158,9 +146,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = sumVy);
-				return result;
+				return sumVy;
 			}
 			set
 			{
@@ -173,9 +159,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = sumVz);
-				return result;
+				return sumVz;
 			}
 			set
 			{
@@ -188,9 +172,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = sqSumVx);
-				return result;
+				return sqSumVx;
 			}
 			set
 			{
@@ -203,9 +185,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double num = (result = sqSumVy);
-				return result;
+				return sqSumVy;
 			}
 			set
 			{
@@ -218,9 +198,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = sqSumVz);
-				return result;
+				return sqSumVz;
 			}
 			set
 			{
@@ -233,9 +211,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = linearDistance);
-				return result;
+				return linearDistance;
 			}
 			set
 			{
@@ -248,9 +224,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = avgLinearDistance);
-				return result;
+				return avgLinearDistance;
 			}
 			set
 			{
@@ -263,9 +237,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = curvatureDistance);
-				return result;
+				return curvatureDistance;
 			}
 			set
 			{
@@ -278,9 +250,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = avgCurvatureDistance);
-				return result;
+				return avgCurvatureDistance;
 			}
 			set
 			{
@@ -293,9 +263,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = curvatureRate);
-				return result;
+				return curvatureRate;
 			}
 			set
 			{
@@ -308,9 +276,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = lcDistanceRatio);
-				return result;
+				return lcDistanceRatio;
 			}
 			set
 			{
@@ -323,9 +289,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double result;
-				double val = (result = confidence);
-				return result;
+				return confidence;
 			}
 			set
 			{
@@ -338,9 +302,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				double[] result;
-				double[] val = (result = confMeas);
-				return result;
+				return confMeas;
 			}
 		}
 
@@ -377,9 +339,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				SoftTrackPoint firstTrackPoint2;
-				SoftTrackPoint val = (firstTrackPoint2 = firstTrackPoint);
-				return firstTrackPoint2;
+				return firstTrackPoint;
 			}
 		}
 
@@ -387,9 +347,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				SoftTrackPoint lastTrackPoint2;
-				SoftTrackPoint val = (lastTrackPoint2 = lastTrackPoint);
-				return lastTrackPoint2;
+				return lastTrackPoint;
 			}
 		}
 

@@ -35,9 +35,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int result;
-				int val = (result = startFrame);
-				return result;
+				return startFrame;
 			}
 			set
 			{
@@ -49,9 +47,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				int result;
-				int frame2 = (result = endFrame);
-				return result;
+				return endFrame;
 			}
 			set
 			{
@@ -63,9 +59,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = centroidX);
-				return result;
+				return centroidX;
 			}
 			set
 			{
@@ -77,9 +71,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float centroid2 = (result = centroidY);
-				return result;
+				return centroidY;
 			}
 			set
 			{
@@ -91,9 +83,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = majorAxis);
-				return result;
+				return majorAxis;
 			}
 			set
 			{
@@ -105,9 +95,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float axis2 = (result = minorAxis);
-				return result;
+				return minorAxis;
 			}
 			set
 			{
@@ -119,9 +107,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = majorAxisAngle);
-				return result;
+				return majorAxisAngle;
 			}
 			set
 			{
@@ -133,9 +119,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = diffusionConstant);
-				return result;
+				return diffusionConstant;
 			}
 			set
 			{
@@ -147,9 +131,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = diffusionFitErr);
-				return result;
+				return diffusionFitErr;
 			}
 			set
 			{
@@ -161,9 +143,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = randomWalk);
-				return result;
+				return randomWalk;
 			}
 			set
 			{
@@ -175,9 +155,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = totalPersistence);
-				return result;
+				return totalPersistence;
 			}
 			set
 			{
@@ -189,9 +167,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = dirMoveVelocity);
-				return result;
+				return dirMoveVelocity;
 			}
 			set
 			{
@@ -203,9 +179,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = dirMoveVelocityFitErr);
-				return result;
+				return dirMoveVelocityFitErr;
 			}
 			set
 			{
@@ -217,9 +191,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = augDiffusionConstant);
-				return result;
+				return augDiffusionConstant;
 			}
 			set
 			{
@@ -231,9 +203,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float num = (result = augDiffusionFitErr);
-				return result;
+				return augDiffusionFitErr;
 			}
 			set
 			{
@@ -245,9 +215,7 @@ namespace SoftTracking_m
 		{
 			get
 			{
-				float result;
-				float val = (result = persistentTime);
-				return result;
+				return persistentTime;
 			}
 			set
 			{
