@@ -320,12 +320,12 @@ namespace SoftTracking_m
 				{
 					return null;
 				}
-				int num = index + startFrame;
+				int frameNum = index + startFrame;
 				softTrackPoint = firstTrackPoint;
 				// Walks the chain linearly, so each lookup costs O(n).
 				for (; softTrackPoint != null; softTrackPoint = softTrackPoint.NextTrackPoint)
 				{
-					if (softTrackPoint.FrameNum == num)
+					if (softTrackPoint.FrameNum == frameNum)
 					{
 						return softTrackPoint;
 					}
@@ -365,74 +365,74 @@ namespace SoftTracking_m
 			// fixed at 100.
 			if (frameCount != 1)
 			{
-				double num5 = default(double);
-				double num4 = default(double);
-				double num7 = (num5 = 0.0);
+				double sumDy = default(double);
+				double sumDySquared = default(double);
+				double sumDx = (sumDy = 0.0);
 				double num6;
 				double num12;
-				double num13;
-				double num2;
-				double num3 = (num2 = (num4 = 0.0));
-				double num8 = (num12 = 0.0);
-				double num9;
-				double num10;
-				double num14 = (num9 = (num10 = 0.0));
+				double endToEndSquared;
+				double sumDxSquared;
+				double num3 = (sumDxSquared = (sumDySquared = 0.0));
+				double pathLength = (num12 = 0.0);
+				double dy;
+				double dx;
+				double endDelta = (dy = (dx = 0.0));
 				// Starts at the second point because each step is taken against its predecessor;
 				// firstTrackPoint must not be null here.
 				softTrackPoint = firstTrackPoint.NextTrackPoint;
 				while (softTrackPoint != null)
 				{
-					num10 = softTrackPoint.XLoc - softTrackPoint.PrevTrackPoint.XLoc;
-					num9 = softTrackPoint.YLoc - softTrackPoint.PrevTrackPoint.YLoc;
-					num7 += num10;
-					num5 += num9;
-					num10 *= num10;
-					num9 *= num9;
-					num2 += num10;
-					num4 += num9;
-					double num15;
+					dx = softTrackPoint.XLoc - softTrackPoint.PrevTrackPoint.XLoc;
+					dy = softTrackPoint.YLoc - softTrackPoint.PrevTrackPoint.YLoc;
+					sumDx += dx;
+					sumDy += dy;
+					dx *= dx;
+					dy *= dy;
+					sumDxSquared += dx;
+					sumDySquared += dy;
+					double stepLength;
 					// Avoids taking the square root of zero for a step with no movement.
-					if (num10 + num9 > 0.0)
+					if (dx + dy > 0.0)
 					{
-						num15 = Module1.sqrt(num10 + num9);
+						stepLength = Module1.sqrt(dx + dy);
 					}
 					else
 					{
-						num15 = 0.0;
+						stepLength = 0.0;
 					}
 					// Curvature distance is the summed step length, for example steps (3,4) and
 					// (0,5) give 10.
-					num8 += num15;
+					pathLength += stepLength;
 					softTrackPoint = softTrackPoint.NextTrackPoint;
 				}
-				sumVx = num7;
-				sumVy = num5;
+				sumVx = sumDx;
+				sumVy = sumDy;
 				double num11;
-				sqSumVx = (num11 = num2);
-				sqSumVy = (num11 = num4);
-				num13 = 0.0;
+				sqSumVx = (num11 = sumDxSquared);
+				sqSumVy = (num11 = sumDySquared);
+				endToEndSquared = 0.0;
 				// Linear distance is the straight line between the end points, for example (0,0)
 				// to (6,8) gives 10.
-				num14 = firstTrackPoint.XLoc - lastTrackPoint.XLoc;
-				num13 += num14 * num14;
-				num14 = firstTrackPoint.YLoc - lastTrackPoint.YLoc;
-				num13 += num14 * num14;
-				double num16;
-				if (num13 == 0.0)
+				endDelta = firstTrackPoint.XLoc - lastTrackPoint.XLoc;
+				endToEndSquared += endDelta * endDelta;
+				endDelta = firstTrackPoint.YLoc - lastTrackPoint.YLoc;
+				endToEndSquared += endDelta * endDelta;
+				double endToEndDistance;
+				if (endToEndSquared == 0.0)
 				{
-					num16 = 0.0;
+					endToEndDistance = 0.0;
 				}
 				else
 				{
-					num16 = Module1.sqrt(num13);
+					endToEndDistance = Module1.sqrt(endToEndSquared);
 				}
-				num6 = num16;
+				num6 = endToEndDistance;
 				linearDistance = num6;
 				// Averages divide by the inclusive frame span, for example frames 2 to 6 divide by
 				// 5.
 				avgLinearDistance = linearDistance / (double)(endFrame - startFrame + 1);
-				curvatureDistance = num8;
-				avgCurvatureDistance = num8 / (double)(endFrame - startFrame + 1);
+				curvatureDistance = pathLength;
+				avgCurvatureDistance = pathLength / (double)(endFrame - startFrame + 1);
 				lcDistanceRatio = 100.0;
 				// Guards the ratio against a zero or near-zero path length; a straight path gives
 				// 100.
@@ -461,17 +461,17 @@ namespace SoftTracking_m
 		public bool hasEvent()
 		{
 			SoftTrackPoint softTrackPoint = firstTrackPoint;
-			bool flag = false;
+			bool found = false;
 			while (softTrackPoint != null)
 			{
 				if (softTrackPoint.HasEvent)
 				{
-					flag = true;
+					found = true;
 					break;
 				}
 				softTrackPoint = softTrackPoint.NextTrackPoint;
 			}
-			return flag;
+			return found;
 		}
 
 		/// <summary>
@@ -480,7 +480,7 @@ namespace SoftTracking_m
 		/// </summary>
 		public double[] GetTrackPointEvents()
 		{
-			double[] array = null;
+			double[] events = null;
 			double[] result;
 			if (frameCount == 0)
 			{
@@ -488,31 +488,31 @@ namespace SoftTracking_m
 			}
 			else
 			{
-				array = new double[frameCount];
+				events = new double[frameCount];
 				SoftTrackPoint softTrackPoint = firstTrackPoint;
-				int num = 0;
+				int i = 0;
 				while (true)
 				{
-					if (num >= frameCount)
+					if (i >= frameCount)
 					{
-						result = array;
+						result = events;
 						break;
 					}
 					if (softTrackPoint != null)
 					{
-						int num2;
+						int eventValue;
 						if (softTrackPoint.HasEvent)
 						{
-							num2 = 1;
+							eventValue = 1;
 						}
 						else
 						{
-							num2 = 0;
+							eventValue = 0;
 						}
-						array[num] = num2;
+						events[i] = eventValue;
 						softTrackPoint = softTrackPoint.NextTrackPoint;
 					}
-					num++;
+					i++;
 				}
 			}
 			return result;
@@ -590,21 +590,21 @@ namespace SoftTracking_m
 				}
 				else
 				{
-					SoftTrackPoint softTrackPoint2 = this[0];
-					double num = softTrackPoint.XLoc - softTrackPoint2.XLoc;
-					double num2 = softTrackPoint.YLoc - softTrackPoint2.YLoc;
-					if (num == 0.0 && num2 == 0.0)
+					SoftTrackPoint firstPoint = this[0];
+					double dx = softTrackPoint.XLoc - firstPoint.XLoc;
+					double dy = softTrackPoint.YLoc - firstPoint.YLoc;
+					if (dx == 0.0 && dy == 0.0)
 					{
 						result = 0.0;
 					}
 					else
 					{
-						double num3 = Math.PI * (double)refDirectionAngle / 180.0;
+						double angleRadians = Math.PI * (double)refDirectionAngle / 180.0;
 						double num5;
-						double num4 = (num5 = Module1.cos(num3));
-						num5 = Module1.sin(num3);
+						double cosAngle = (num5 = Module1.cos(angleRadians));
+						num5 = Module1.sin(angleRadians);
 						double num6 = num5;
-						result = ((!(num4 == 0.0) || !(num6 == 0.0)) ? ((num * num4 + num2 * num6) / Module1.sqrt(num * num + num2 * num2)) : 0.0);
+						result = ((!(cosAngle == 0.0) || !(num6 == 0.0)) ? ((dx * cosAngle + dy * num6) / Module1.sqrt(dx * dx + dy * dy)) : 0.0);
 					}
 				}
 			}
@@ -626,14 +626,14 @@ namespace SoftTracking_m
 			{
 				return 0.0;
 			}
-			SoftTrackPoint softTrackPoint2 = this[0];
-			double num = softTrackPoint.XLoc - softTrackPoint2.XLoc;
-			double num2 = softTrackPoint.YLoc - softTrackPoint2.YLoc;
-			if (num == 0.0 && num2 == 0.0)
+			SoftTrackPoint firstPoint = this[0];
+			double dx = softTrackPoint.XLoc - firstPoint.XLoc;
+			double dy = softTrackPoint.YLoc - firstPoint.YLoc;
+			if (dx == 0.0 && dy == 0.0)
 			{
 				return 0.0;
 			}
-			return num / Module1.sqrt(num * num + num2 * num2);
+			return dx / Module1.sqrt(dx * dx + dy * dy);
 		}
 
 		protected virtual void allocate(int size)
