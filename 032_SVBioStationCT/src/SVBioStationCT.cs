@@ -2166,9 +2166,9 @@ namespace SVBioStationCT
             foreach (string p in paths)
             {
                 dirName = Path.GetFileName(p).Replace(experimentKey + '-', "");
-                int num;
-                if (int.TryParse(dirName, out num))
-                    suffixNum = Math.Max(num, suffixNum);
+                int dirNumber;
+                if (int.TryParse(dirName, out dirNumber))
+                    suffixNum = Math.Max(dirNumber, suffixNum);
             }
 
             dirName = string.Format("{0}-{1:0000}", experimentKey, suffixNum + 1);
