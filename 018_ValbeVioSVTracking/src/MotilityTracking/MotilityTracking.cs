@@ -449,15 +449,15 @@ namespace ValbeVio.SVTracking.MotilityTracking
         {
             MainForm.Debug("ApplyRecipe called with {0}", new object[]
             {
-                ((object)recipe).ToString()
+                recipe.ToString()
             });
             if (recipe is PluginTrackingSubRecipe)
             {
                 MainForm.Debug("Calling MotilityTrackingSubRecipe {0}", new object[]
                 {
-                    ((object)recipe).ToString()
+                    recipe.ToString()
                 });
-                return MotilityTracking.ApplyPluginTrackingRecipe(fields, (PluginTrackingSubRecipe)(object)recipe, recipeTRange, controller);
+                return MotilityTracking.ApplyPluginTrackingRecipe(fields, (PluginTrackingSubRecipe)recipe, recipeTRange, controller);
             }
             if (!(recipe is MotilityTrackingSubRecipe))
             {
@@ -466,9 +466,9 @@ namespace ValbeVio.SVTracking.MotilityTracking
             }
             MainForm.Debug("Calling MotilityTrackingSubRecipe {0}", new object[]
             {
-                ((object)recipe).ToString()
+                recipe.ToString()
             });
-            return MotilityTracking.ApplyMotilityTrackingRecipe(fields, (MotilityTrackingSubRecipe)(object)recipe, recipeTRange, controller);
+            return MotilityTracking.ApplyMotilityTrackingRecipe(fields, (MotilityTrackingSubRecipe)recipe, recipeTRange, controller);
         }
 
         public static bool TrackFrames(Field field, int channelIndex, int maskIndex, Image imageSequence, Image maskSequence, MotilityTrackingSubRecipe recipe, int tStart, int tStop, int tFreq, IJobController controller, bool reTracking = false)
