@@ -414,7 +414,7 @@ internal partial class Module1 {
             num = 0;
         }
 
-        bool result = (byte)((byte)((byte)((num != 0) ? 1u : 0u))) == 0;
+        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
         return result;
     }
 
@@ -544,7 +544,7 @@ internal partial class Module1 {
             num = 0;
         }
 
-        bool result = (byte)((byte)((byte)((num != 0) ? 1u : 0u))) == 0;
+        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
         return result;
     }
 
@@ -772,7 +772,7 @@ internal partial class Module1 {
             num = 0;
         }
 
-        bool result = (byte)((byte)((byte)((num != 0) ? 1u : 0u))) == 0;
+        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
         return result;
     }
 
@@ -794,7 +794,7 @@ internal partial class Module1 {
             num = 0;
         }
 
-        bool result = (byte)((byte)((byte)((num != 0) ? 1u : 0u))) == 0;
+        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
         return result;
     }
 
@@ -816,7 +816,7 @@ internal partial class Module1 {
             num = 0;
         }
 
-        bool result = (byte)((byte)((byte)((num != 0) ? 1u : 0u))) == 0;
+        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
         return result;
     }
 
@@ -1226,7 +1226,7 @@ internal partial class Module1 {
             num = 0;
         }
 
-        bool result = (byte)((byte)((byte)((num != 0) ? 1u : 0u))) == 0;
+        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
         return result;
     }
 
