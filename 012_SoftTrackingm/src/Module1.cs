@@ -259,12 +259,12 @@ internal partial class Module1 {
     internal static unsafe ulong MaxSkeletonNodeCount(std.SkeletonNodeVector* self) {
         // Largest element count for a vector of SkeletonNode pointers: 2305843009213693951 is 2^61
         // - 1, so count * 8 bytes of pointer stays below 2^64 and the byte size cannot wrap.
-        ulong num = 2305843009213693951uL;
+        ulong maxCount = 2305843009213693951uL;
         ulong returnValue;
         // The constant is never zero, so this always returns it; the 1 branch only keeps a zero
         // limit from being reported.
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -285,10 +285,10 @@ internal partial class Module1 {
     internal static unsafe ulong MaxIntCount(std.IntVector* self) {
         // Largest count for the int vector: 4611686018427387903 is 2^62 - 1, so count * 4 bytes
         // stays below 2^64.
-        ulong num = 4611686018427387903uL;
+        ulong maxCount = 4611686018427387903uL;
         ulong returnValue;
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -321,10 +321,10 @@ internal partial class Module1 {
     internal static unsafe ulong MaxSpineCount(std.NativeBlock* self) {
         // Same 2^61 - 1 bound as the skeleton node vector, since Spine entries are also 8-byte
         // pointers.
-        ulong num = 2305843009213693951uL;
+        ulong maxCount = 2305843009213693951uL;
         ulong returnValue;
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -353,10 +353,10 @@ internal partial class Module1 {
     internal static unsafe ulong MaxIpPointCount(std.IpPointVector* self) {
         // The IpPoint3D bound is smaller than the pointer bounds, so each point is wider than a
         // pointer; a count above it would make count * element size wrap.
-        ulong num = 1537228672809129301uL;
+        ulong maxCount = 1537228672809129301uL;
         ulong returnValue;
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -407,24 +407,24 @@ internal partial class Module1 {
     /// are not detected and simply compare unequal.
     /// </summary>
     internal static unsafe bool IsIpPointIteratorNotEqual(std.IpPointIterator* self, std.IpPointIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
+        bool result = (byte)((samePtr != 0) ? 1u : 0u) == 0;
         return result;
     }
 
     internal static unsafe ulong MaxSkeletonNodeAllocCount(std.NativeCursor* self) {
         // Allocator-side bound for skeleton node pointers; it must agree with MaxSkeletonNodeCount
         // or a vector could ask its allocator for more than it allows.
-        ulong num = 2305843009213693951uL;
+        ulong maxCount = 2305843009213693951uL;
         ulong returnValue;
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -435,10 +435,10 @@ internal partial class Module1 {
 
     internal static unsafe ulong MaxIntAllocCount(std.NativeCounter* self) {
         // Allocator-side bound for ints, matching MaxIntCount.
-        ulong num = 4611686018427387903uL;
+        ulong maxCount = 4611686018427387903uL;
         ulong returnValue;
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -474,10 +474,10 @@ internal partial class Module1 {
 
     internal static unsafe ulong MaxSpineAllocCount(std.NativeIterator* self) {
         // Allocator-side bound for spine pointers, matching MaxSpineCount.
-        ulong num = 2305843009213693951uL;
+        ulong maxCount = 2305843009213693951uL;
         ulong returnValue;
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -488,10 +488,10 @@ internal partial class Module1 {
 
     internal static unsafe ulong MaxIpPointAllocCount(std.NativeQueue* self) {
         // Allocator-side bound for IpPoint3D, matching MaxIpPointCount.
-        ulong num = 1537228672809129301uL;
+        ulong maxCount = 1537228672809129301uL;
         ulong returnValue;
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -504,14 +504,14 @@ internal partial class Module1 {
     /// Equality is address identity only; it never compares the IpPoint3D values.
     /// </summary>
     internal static unsafe bool IsIpPointIteratorEqual(std.IpPointIterator* self, std.IpPointIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)num != 0;
+        bool result = (byte)samePtr != 0;
         return result;
     }
 
@@ -525,26 +525,26 @@ internal partial class Module1 {
     /// share its head node.
     /// </summary>
     internal static unsafe bool IsListIteratorEqual(std.ListIterator* self, std.ListIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)num != 0;
+        bool result = (byte)samePtr != 0;
         return result;
     }
 
     internal static unsafe bool IsListIteratorNotEqual(std.ListIterator* self, std.ListIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
+        bool result = (byte)((samePtr != 0) ? 1u : 0u) == 0;
         return result;
     }
 
@@ -765,14 +765,14 @@ internal partial class Module1 {
     }
 
     internal static unsafe bool IsSkeletonNodeIteratorNotEqual(std.SkeletonNodeIterator* self, std.SkeletonNodeIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
+        bool result = (byte)((samePtr != 0) ? 1u : 0u) == 0;
         return result;
     }
 
@@ -787,14 +787,14 @@ internal partial class Module1 {
     }
 
     internal static unsafe bool IsIntIteratorNotEqual(std.IntIterator* self, std.IntIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
+        bool result = (byte)((samePtr != 0) ? 1u : 0u) == 0;
         return result;
     }
 
@@ -809,14 +809,14 @@ internal partial class Module1 {
     }
 
     internal static unsafe bool IsSpineIteratorNotEqual(std.SpineIterator* self, std.SpineIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
+        bool result = (byte)((samePtr != 0) ? 1u : 0u) == 0;
         return result;
     }
 
@@ -832,38 +832,38 @@ internal partial class Module1 {
     }
 
     internal static unsafe bool IsSkeletonNodeIteratorEqual(std.SkeletonNodeIterator* self, std.SkeletonNodeIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)num != 0;
+        bool result = (byte)samePtr != 0;
         return result;
     }
 
     internal static unsafe bool IsIntIteratorEqual(std.IntIterator* self, std.IntIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)num != 0;
+        bool result = (byte)samePtr != 0;
         return result;
     }
 
     internal static unsafe bool IsSpineIteratorEqual(std.SpineIterator* self, std.SpineIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)num != 0;
+        bool result = (byte)samePtr != 0;
         return result;
     }
 
@@ -1099,10 +1099,10 @@ internal partial class Module1 {
 
     internal static unsafe ulong MaxActiveZoneCount(std.ActiveZoneVector* self) {
         // Same 2^61 - 1 bound as the other pointer vectors, since ActiveZone entries are pointers.
-        ulong num = 2305843009213693951uL;
+        ulong maxCount = 2305843009213693951uL;
         ulong returnValue;
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -1150,10 +1150,10 @@ internal partial class Module1 {
 
     internal static unsafe ulong MaxActiveZoneAllocCount(std.NativeHolder* self) {
         // Allocator-side bound for active zone pointers, matching MaxActiveZoneCount.
-        ulong num = 2305843009213693951uL;
+        ulong maxCount = 2305843009213693951uL;
         ulong returnValue;
-        if (0uL < num) {
-            returnValue = num;
+        if (0uL < maxCount) {
+            returnValue = maxCount;
         } else {
             returnValue = 1uL;
         }
@@ -1219,26 +1219,26 @@ internal partial class Module1 {
     }
 
     internal static unsafe bool IsActiveZoneIteratorNotEqual(std.ActiveZoneIterator* self, std.ActiveZoneIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)((num != 0) ? 1u : 0u) == 0;
+        bool result = (byte)((samePtr != 0) ? 1u : 0u) == 0;
         return result;
     }
 
     internal static unsafe bool IsActiveZoneIteratorEqual(std.ActiveZoneIterator* self, std.ActiveZoneIterator* _Right) {
-        int num;
+        int samePtr;
         if (self->_Ptr == _Right->_Ptr) {
-            num = 1;
+            samePtr = 1;
         } else {
-            num = 0;
+            samePtr = 0;
         }
 
-        bool result = (byte)num != 0;
+        bool result = (byte)samePtr != 0;
         return result;
     }
 
