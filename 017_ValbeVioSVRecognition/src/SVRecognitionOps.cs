@@ -360,7 +360,7 @@ namespace ValbeVio.SVRecognition
             // three turn protection off, use a disc structuring element, leave the width, height
             // and size filters at -1, and use a 0.5 downsample fraction.
             ApplyFlattenBGProtect(false, (int)inputImage.MaxPixelValue, -1, -1, 0, -1, -1, true, inputImage,
-                        (int)7, -1, -1, bgValue, ref outputImage, 0.5f); }
+                        7, -1, -1, bgValue, ref outputImage, 0.5f); }
 
         [Help(HelpLocationImageEnhancementDefinitions)]
         [Operator("6C3AD673-84F8-4DC2-A4D9-A43D68341BAC", Name = "Flatten BG, Medium", Category = "PreProcessingCategory", Group = ImageConditioningGroup, Ignore = false)]
@@ -371,7 +371,7 @@ namespace ValbeVio.SVRecognition
             )
         {
             ApplyFlattenBGProtect(false, (int)inputImage.MaxPixelValue, -1, -1, 0, -1, -1, true, inputImage,
-                        (int)65, -1, -1, bgValue, ref outputImage, 0.5f);
+                        65, -1, -1, bgValue, ref outputImage, 0.5f);
         }
 
         [Help(HelpLocationImageEnhancementDefinitions)]
@@ -382,7 +382,7 @@ namespace ValbeVio.SVRecognition
             ref Image outputImage)    
         {
             ApplyFlattenBGProtect(false, (int)inputImage.MaxPixelValue, -1, -1, 0, -1, -1, true, inputImage,
-                        (int)255, -1, -1, bgValue, ref outputImage, 0.5f);
+                        255, -1, -1, bgValue, ref outputImage, 0.5f);
         }
 
         [Operator("4C323430-E8EB-41e2-B07F-CD25DD25BB75", Name = "Flatten Background DS", Category = "PreProcessingCategory", Group = ImageConditioningGroup, Ignore = true)]

@@ -527,7 +527,7 @@ namespace ValbeVio.SVEventDetection.EventSoftMatching
                 // The SVImage is disposed once its pixels have been copied into the managed Image.
                 using (FENDEVO.SVImage svChannel = (FENDEVO.SVImage)serializedChannels[0])
                 {
-                    Image channel = new Image((Field)null, svChannel.Width, svChannel.Height, 1, 1, svChannel.Precision);
+                    Image channel = new Image(null, svChannel.Width, svChannel.Height, 1, 1, svChannel.Precision);
                     FENDEVOManagedInterface.ConvertFromSVImage(svChannel, channel, 0, 0);
                     model = channel;
                     // A null name falls back to "default" and a null tag to an empty string.

@@ -431,7 +431,7 @@ namespace ValbeVio.SVRecognition.SoftFitting
                 // managed image.
                 using (FENDEVO.SVImage svImage = (FENDEVO.SVImage)serializedChannels[0])
                 {
-                    Image channel = new Image((Field)null, svImage.Width, svImage.Height, 1, 1, svImage.Precision);
+                    Image channel = new Image(null, svImage.Width, svImage.Height, 1, 1, svImage.Precision);
                     FENDEVOManagedInterface.ConvertFromSVImage(svImage, channel, 0, 0);
                     model = channel;
                     model.Name = serializedChannelNames[0] != null ? serializedChannelNames[0].ToString() : "default";
