@@ -662,9 +662,9 @@ namespace ValbeVio.SVRecognition
 
 		public Recipes.RecognitionChannelSubRecipe SelectRecognitionChannelSubRecipe<T>(FieldViewer viewer, bool create) where T : Recipes.RecognitionRecipe
 		{
-			int dummy = 0;
-			bool dummy2 = false;
-			return SelectRecognitionChannelSubRecipe<T>(viewer, ref dummy, create, ref dummy2);
+			int activeSubRecipeIndex = 0;
+			bool taggedRecipe = false;
+			return SelectRecognitionChannelSubRecipe<T>(viewer, ref activeSubRecipeIndex, create, ref taggedRecipe);
 		}
 
 		/// <summary>
@@ -1239,7 +1239,7 @@ namespace ValbeVio.SVRecognition
 			using (var subJob = jobController.StartJob(recipe.Name + " guided partition"))
 			{
 				int channeOrder = 0;
-				using (DravoNia.Utility.IJob subJob2 = jobController.StartNestedJob(recipe.ChannelRecipes.Length))
+				using (DravoNia.Utility.IJob channelsJob = jobController.StartNestedJob(recipe.ChannelRecipes.Length))
 				{
 					foreach (var channelRecipe in recipe.ChannelRecipes)
 					{
@@ -1251,7 +1251,7 @@ namespace ValbeVio.SVRecognition
 								continue;
 							}
 							int frontChan = recipe.WizardCreatedRecipe ? recipe.WizardChannelIndex : channelRecipe.ChannelID;
-							using (DravoNia.Utility.IJob subJob3 = jobController.StartNestedJob(channelRecipe.SubRecipes.Length))
+							using (DravoNia.Utility.IJob subRecipesJob = jobController.StartNestedJob(channelRecipe.SubRecipes.Length))
 							{
 								for (int j = 0; j < channelRecipe.SubRecipes.Length; ++j)
 								{
@@ -1289,12 +1289,12 @@ namespace ValbeVio.SVRecognition
 
 										// Progress advances only when a post-processing recipe is
 										// defined and of a supported type.
-										subJob3.Advance();
+										subRecipesJob.Advance();
 									}
 									#endregion
 								}
 							}
-							subJob2.Advance();
+							channelsJob.Advance();
 						}
 					}
 				}

@@ -803,23 +803,21 @@ namespace ValbeVio.SVRecognition
             [Input(Name = "High Detection - Red Cell Centers", Description = "Red cell location using high detection settings")] ref Image high_redCells,
             [Input(Name = "Output Cell Centroids", Description = "Output cell centroids instead of masks")] bool outputCentroids)
         {
-            // The local names do not match the images they hold. The arguments are passed in
-            // parameter order: the three class probabilities first, then the low, medium and high
-            // detection outputs, each blue before red.
-            SVImage srcImage = FENDEVOManagedInterface.GetSVImage(class_0_prob, 0, 0);
-            SVImage srcMask = FENDEVOManagedInterface.GetSVImage(class_1_prob, 0, 0);
-            SVImage classificationMask = FENDEVOManagedInterface.GetSVImage(class_2_prob, 0, 0);
-            SVImage srcMask1 = FENDEVOManagedInterface.GetSVImage(low_blueCells, 0, 0);
-            SVImage classificationMask1 = FENDEVOManagedInterface.GetSVImage(low_redCells, 0, 0);
-            SVImage outMask = FENDEVOManagedInterface.GetSVImage(medium_blueCells, 0, 0);
-            SVImage srcMask2 = FENDEVOManagedInterface.GetSVImage(medium_redCells, 0, 0);
-            SVImage classificationMask2 = FENDEVOManagedInterface.GetSVImage(high_blueCells, 0, 0);
-            SVImage outMask1= FENDEVOManagedInterface.GetSVImage(high_redCells, 0, 0);
+            // The arguments are passed in parameter order: the three class probabilities first,
+            // then the low, medium and high detection outputs, each blue before red.
+            SVImage class0Prob = FENDEVOManagedInterface.GetSVImage(class_0_prob, 0, 0);
+            SVImage class1Prob = FENDEVOManagedInterface.GetSVImage(class_1_prob, 0, 0);
+            SVImage class2Prob = FENDEVOManagedInterface.GetSVImage(class_2_prob, 0, 0);
+            SVImage lowBlueCells = FENDEVOManagedInterface.GetSVImage(low_blueCells, 0, 0);
+            SVImage lowRedCells = FENDEVOManagedInterface.GetSVImage(low_redCells, 0, 0);
+            SVImage mediumBlueCells = FENDEVOManagedInterface.GetSVImage(medium_blueCells, 0, 0);
+            SVImage mediumRedCells = FENDEVOManagedInterface.GetSVImage(medium_redCells, 0, 0);
+            SVImage highBlueCells = FENDEVOManagedInterface.GetSVImage(high_blueCells, 0, 0);
+            SVImage highRedCells= FENDEVOManagedInterface.GetSVImage(high_redCells, 0, 0);
             
             // The argument order must match the parameter order of the native partitioning
-            // routine. Reordering the local variables above would swap class inputs or detection
-            // outputs.
-            AlgPartitionWrapper.ApplyCalnoLorPartitioning(srcImage, srcMask, classificationMask, srcMask1, classificationMask1, outMask, srcMask2, classificationMask2, outMask1, outputCentroids);
+            // routine.
+            AlgPartitionWrapper.ApplyCalnoLorPartitioning(class0Prob, class1Prob, class2Prob, lowBlueCells, lowRedCells, mediumBlueCells, mediumRedCells, highBlueCells, highRedCells, outputCentroids);
         }
 
         #endregion

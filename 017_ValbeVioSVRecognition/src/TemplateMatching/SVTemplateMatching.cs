@@ -219,9 +219,9 @@ namespace ValbeVio.SVRecognition.TemplateMatching {
         public override void Apply(IRecipe model, Field[] inputs, bool asyncMode, IJobController jobController, CancelEventArgs cea) {
             if (model is TemplateMatchingRecipe) {
                 // if a template matching recipe is passed in, apply it
-                TemplateMatchingRecipe temp = model as TemplateMatchingRecipe;
+                TemplateMatchingRecipe recipe = model as TemplateMatchingRecipe;
 
-                ApplyRecipe(temp, inputs, jobController);
+                ApplyRecipe(recipe, inputs, jobController);
             }
         }
 

@@ -415,20 +415,20 @@ namespace ValbeVio.SVRecognition.Wizards
 
         void lineRegionTool_RegionCreated(object sender, DrawingEventArgs e)
         {
-            RegionDrawing temp = (RegionDrawing)e.Drawing;
+            RegionDrawing drawing = (RegionDrawing)e.Drawing;
 
             // The pen colour marks the region type, and the dash colour marks the want type it is
             // taught as.
-            temp.Color = GetRegionPenColor(selectedRegionType);
+            drawing.Color = GetRegionPenColor(selectedRegionType);
 
-            temp.DashColor = GetRegionDashColor(selectedWantType);
+            drawing.DashColor = GetRegionDashColor(selectedWantType);
 
 			// we need This regionTpe so that we can add it to the 
 			// view model and thereafter to the Recipe.
 			SoftMatchingTeachingRegion region = new SoftMatchingTeachingRegion();
 
 			// Pool the constituent Points
-			region.Points = temp.Poly.Points;
+			region.Points = drawing.Poly.Points;
 
 			region.RegionType = this.SelectedRegionType;
 
@@ -441,7 +441,7 @@ namespace ValbeVio.SVRecognition.Wizards
 
             // The region goes into the active sample's set for the selected want type. That sample
             // must already have a set at this want index, or indexing throws.
-            teachingSets[activeTeachingSample].Sets[selectedWantType].AddRegion(new SoftMatchingTeachingRegionViewModel(region, temp));
+            teachingSets[activeTeachingSample].Sets[selectedWantType].AddRegion(new SoftMatchingTeachingRegionViewModel(region, drawing));
         }
 
         void freeHandRegionTool_RegionsDeleted(object sender, DrawingEventArgs e)
