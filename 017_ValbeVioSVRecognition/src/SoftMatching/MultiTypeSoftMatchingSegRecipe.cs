@@ -455,7 +455,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
             return learnedImage;
         }
 
-        public DravoNia.Utility.Values.ParameterVisibility Visibility { get => unchecked((DravoNia.Utility.Values.ParameterVisibility)(-1)); set { } }
+        public DravoNia.Utility.Values.ParameterVisibility Visibility { get => (DravoNia.Utility.Values.ParameterVisibility)(-1); set { } }
 
         bool IRecipe.Saved => Saved;
     }

@@ -459,7 +459,7 @@ namespace ValbeVio.SVRecognition.SoftMatching
         /// <summary>
         /// The cast sets every flag bit of ParameterVisibility. Assignments are ignored.
         /// </summary>
-        public DravoNia.Utility.Values.ParameterVisibility Visibility { get => unchecked((DravoNia.Utility.Values.ParameterVisibility)(-1)); set { } }
+        public DravoNia.Utility.Values.ParameterVisibility Visibility { get => (DravoNia.Utility.Values.ParameterVisibility)(-1); set { } }
 
         bool IRecipe.Saved => Saved;        
     }
