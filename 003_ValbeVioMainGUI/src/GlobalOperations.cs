@@ -76,7 +76,7 @@ namespace ValbeVio.MainGUI
                 dialog.Show();
         }
 
-        /// <summary>As above, the dialog owned by a WPF window (017's wizards).</summary>
+        /// <summary>As above, the dialog owned by a WPF window (SVRecognition's wizards).</summary>
         public static void CreateAndLinkProgressDialog(ProgressJobController controller, int fovCount, int recipeCount, string title, System.Windows.Window owner)
         {
             IntPtr handle = owner == null ? IntPtr.Zero : new System.Windows.Interop.WindowInteropHelper(owner).Handle;

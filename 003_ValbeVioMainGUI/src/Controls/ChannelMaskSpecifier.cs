@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace ValbeVio.MainGUI.Controls
 {
     /// <summary>
-    /// Picks a channel index and a mask index (017's partition panel, written from its callers);
+    /// Picks a channel index and a mask index (SVRecognition's partition panel, written from its callers);
     /// ChannelOnly hides the mask choice.
     /// </summary>
     public class ChannelMaskSpecifier : UserControl

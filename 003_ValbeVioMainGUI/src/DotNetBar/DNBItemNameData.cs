@@ -6,7 +6,7 @@ namespace ValbeVio.MainGUI.DotNetBar
     /// One enable or handle part of a bar item name (Base#Enable:&lt;flag&gt;#Handle:&lt;flag&gt;, see
     /// ToolBarAndMenuManager.GetItemNameParts). The flag is a letter, optionally followed by a list in
     /// braces: a (always), g, Global or i (global: every module's Enable method, and a click raises
-    /// GlobalItemClicked, where 022 serves the object tree's WizardUpdate/WizardConvert#Handle:i items),
+    /// GlobalItemClicked, where TelmeRen serves the object tree's WizardUpdate/WizardConvert#Handle:i items),
     /// c (owner module of the object selected in the object explorer), e{Module,...} (the named modules),
     /// o{Type,...} (owner modules of the named data types), d{Type,...} or d{*} (enabled while such data
     /// is selected), n (ignored by the menu update).

@@ -66,7 +66,7 @@ namespace ValbeVio.MainGUI.Utility
             return image != null && Draw(g, Rectangle.Round(new RectangleF(0, 0, image.Width * scale, image.Height * scale)));
         }
 
-        /// <summary>Draws the whole bitmap into dst (005's measurement configuration panels draw their mask so).</summary>
+        /// <summary>Draws the whole bitmap into dst (SVMeasurement's configuration panels draw their mask so).</summary>
         public bool Draw(Graphics g, Rectangle dst)
         {
             if (!Visible || image == null)

@@ -35,7 +35,7 @@ namespace ValbeVio.MainGUI.Utility
         /// </summary>
         Circle,
 
-        // Names 017 uses for the shapes above, and filled shapes (drawn filled into masks).
+        // Names SVRecognition uses for the shapes above, and filled shapes (drawn filled into masks).
         Rect = Rectangle, HLine = Line, Poly = Freehand, Polygon = Freehand, PolyLine = FreehandLine, InnerCircle = Circle,
         Filled, RectangleFilled, CircleFilled
     }

@@ -115,7 +115,7 @@ namespace ValbeVio.MainGUI.ViewModels
         public IFieldListSource FieldSource { get { return fieldSource; } }
         public ToolBarSetViewModel ToolBar { get { return toolBar; } }
 
-        /// <summary>Mask frames edited in the gallery that are to be measured again (007's mask edit tool).</summary>
+        /// <summary>Mask frames edited in the gallery that are to be measured again (RalnoTec's mask edit tool).</summary>
         public List<EditedTimeframe> EditedTimeframes { get; set; } = new List<EditedTimeframe>();
 
         public ChannelMaskDisplayController ChannelMaskController

@@ -11,7 +11,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
         Projection,
         Homotopic,
 
-        // Names 017 uses for the direct (global, luminance-level) mode.
+        // Names SVRecognition uses for the direct (global, luminance-level) mode.
         Global = Direct, Luminance = Direct
     }
 }

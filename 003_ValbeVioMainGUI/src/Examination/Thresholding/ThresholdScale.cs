@@ -11,7 +11,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
 		ImageMax = 3,
 		NormalizedProjection = 4,
 
-		// Names 017 uses; Percentage is per cent of the device maximum.
+		// Names SVRecognition uses; Percentage is per cent of the device maximum.
 		AbsoluteIntensity = Absolute, Raw = Absolute, PercentHistogram = Percentile,
 		Percentage = 5
 	}

@@ -15,7 +15,7 @@ namespace ValbeVio.MainGUI.Examination.Thresholding
         HorizontalProjection,
         VerticalProjection,
 
-        // Names 017 uses: Upper keeps levels from the lower bound up, Lower those up to it.
+        // Names SVRecognition uses: Upper keeps levels from the lower bound up, Lower those up to it.
         ArbitraryRange = Range, None = Range, Relative = Range,
         Bimodal = BimodalOffset, DarkBimodal = DarkBimodalOffset, BrightBimodal = BrightBimodalOffset,
         Upper, Lower

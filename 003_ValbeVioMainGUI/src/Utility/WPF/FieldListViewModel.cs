@@ -8,7 +8,7 @@ using ValbeVio.Presentation.Interfaces;
 namespace ValbeVio.MainGUI.Utility.WPF
 {
     /// <summary>
-    /// View model of a list of fields shown together (005, 010, 017, 022 create it): one FieldViewModel
+    /// View model of a list of fields shown together (SVMeasurement, SVRecipeExecutor, SVRecognition and TelmeRen create it): one FieldViewModel
     /// per field, the frame shown (M, T, Z), the selected field, the order of the fields, and a preview
     /// list shown in place of the fields until DisplayImages.
     /// </summary>

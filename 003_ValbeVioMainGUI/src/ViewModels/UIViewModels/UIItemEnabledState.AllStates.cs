@@ -22,7 +22,7 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         MipView = 8,
         HasZ = 16,
         HasT = 32,
-        // Product and selection conditions 017 names; IsEnabled checks view modes and Z/T only.
+        // Product and selection conditions SVRecognition names; IsEnabled checks view modes and Z/T only.
         Always = 0, SVPlus = 0x200, Professional = 0x400, Basic = 0x800, Reviewer = 0x1000,
         FieldSelected = 0x2000, MaskSelected = 0x4000, BeforeSelectionOrNoDefect = 0x8000,
         /// <summary>
@@ -33,11 +33,11 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         NonGallery = DXRenderer + VolumeView + MipView,
         AllViewModes = DXRenderer + VolumeView + GalleryView + MipView,
 
-        // What an item shows (005's tool buttons): its image, its text, its tool tip.
+        // What an item shows (SVMeasurement's tool buttons): its image, its text, its tool tip.
         Image = 64,
         Text = 128,
         ToolTip = 256,
-        // Data states named by 008; they carry no view-mode flag, so such items are enabled in every mode.
+        // Data states named by SVAnalysis; they carry no view-mode flag, so such items are enabled in every mode.
         DataOn = 512,
         DataOnDataOnImageReady = 1024,
         DataLoaded = 2048

@@ -62,7 +62,7 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         ConfocalToolBar,
         MeasureNeruonFromMaskButtton,
         SpineEditTool,
-        // Items of the recognition module (017); the aliases name the items above.
+        // Items of the recognition module (SVRecognition); the aliases name the items above.
         SelectROITool = RoiTool, LineRegion = StrightLineTool, FreeHandRegion = FreehandRegionTool,
         FreeHandLineRegion = FreehandLineRegionTool, BarRegion = RegionToolBar, BtnSaveThreshold = SaveThresholdButton,
         BarSegmentation = SpineEditTool + 1, TbtnThresholdToSegMask, Recognition, PixelClassifierPanelToolBar,
@@ -73,7 +73,7 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         /// </summary>
         SubItem,
 
-        // Items of the measurement module (005).
+        // Items of the measurement module (SVMeasurement).
         ToolBarMeasurementTools,
         MeasurementTool,
         CreateAnnotations,
@@ -91,15 +91,15 @@ namespace ValbeVio.MainGUI.ViewModels.UIViewModels
         Annotation_LineTool,
         Annotation_FreehandTool,
         Annotation_AngleTool,
-        // Items of the mining (decision tree) frame, 014.
+        // Items of the mining (decision tree) frame, CyriRex.
         PerformLabeling, Measurements, Classification_CyriRex, Tracking, MiningReports, AlgBook,
         FeatureSelection, RTreeDesign, ContingencyTable, ParallelPlot, SiftTable,
-        // Items of the analysis tool bar, 008.
+        // Items of the analysis tool bar, SVAnalysis.
         MM_PopupContainer, MM_ShowThresholdOverlay, MM_ToggleObjectBoundary, MM_ToggleSelectedObjectBoundary,
         MM_Gate, MM_GateByRules, MM_ShowLabeling, MM_BurnDownflistToPixels, MM_NukeAllMeasurements,
 
         /// <summary>
-        /// Face, file, recipe-application and mask items the wizards (022) and the recipe executor (010) name.
+        /// Face, file, recipe-application and mask items the wizards (TelmeRen) and the recipe executor (SVRecipeExecutor) name.
         /// </summary>
         FileBar, FileOpen, FaceMenu, SelectInspectionScope, ApplyConfirmationBar, ApplyRecipe,
         ApplyRecipeAllFovs, ApplyRecipeThisFov, ApplyRecipeThisTime, ApplyRecipeAllTimes, ApplyRecipeTuning,

@@ -195,7 +195,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             RefreshPixels();
         }
 
-        /// <summary>Zooms to fit the union of the drawings' bounds (drawings without bounds are skipped; 018's track editor zooms to tracks).</summary>
+        /// <summary>Zooms to fit the union of the drawings' bounds (drawings without bounds are skipped; SVTracking's track editor zooms to tracks).</summary>
         public void ZoomTo(List<IDrawing> drawings)
         {
             RectangleF union = RectangleF.Empty;
@@ -207,7 +207,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (!union.IsEmpty) ZoomTo(Rectangle.Round(union));
         }
 
-        /// <summary>The channel and mask shown as the active mask (null when none); 007's mask edit tool edits it.</summary>
+        /// <summary>The channel and mask shown as the active mask (null when none); RalnoTec's mask edit tool edits it.</summary>
         public ChannelMaskPair ActiveChannelMask
         {
             get { return model.ActiveChannelMask; }
@@ -577,7 +577,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
             return tools.FirstOrDefault(t => t.Name == name);
         }
 
-        /// <summary>The gallery's tool of type T, or null (005 and 007 find their tools so).</summary>
+        /// <summary>The gallery's tool of type T, or null (SVMeasurement and RalnoTec find their tools so).</summary>
         public T GetTool<T>() where T : class, IGalleryTool
         {
             return tools.OfType<T>().FirstOrDefault();

@@ -4050,7 +4050,7 @@ namespace ValbeVio.MainGUI.Views.Imaging {
             Auto,
             Enabled,
             Disabled,
-            // Names 017 uses for showing the combined channel.
+            // Names SVRecognition uses for showing the combined channel.
             Mix = Enabled, Linear = Enabled, Combined = Enabled, CombineFalseColor = Enabled
         }
     }

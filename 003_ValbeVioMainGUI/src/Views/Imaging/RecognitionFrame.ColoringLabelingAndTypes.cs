@@ -900,11 +900,11 @@ namespace ValbeVio.MainGUI.Views.Imaging
         {
             None = 0,
             RecipeApplyPanel, LUT, Charts, AnnotationsPanel, MeasurementAnnotationPanel, MaskEditPanel, EnhancementTool,
-            // Corners and panels the measurement (005) and examination (007) modules name.
+            // Corners and panels the measurement (SVMeasurement) and examination (RalnoTec) modules name.
             Annotations, LayerControls, Plot, Invisible, Home, UpperLeft, UpperRight, OverviewMap,
-            // The partition frame (017) shows only its channel toggle: neither LUT nor charts.
+            // The partition frame (SVRecognition) shows only its channel toggle: neither LUT nor charts.
             AllChannelToggle,
-            // Named by the tracking module (018) after tracking; no control is added under it, so the
+            // Named by the tracking module (SVTracking) after tracking; no control is added under it, so the
             // corner panel stays as it is.
             View
         }
@@ -920,7 +920,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
         public enum MainTab
         {
             None, List, Data, Config, AnnotationsTab,
-            // The tracking module (018) shows the mask on the images tab.
+            // The tracking module (SVTracking) shows the mask on the images tab.
             Images = List, Graph = Data, Mask = List
         }
 

@@ -13,6 +13,6 @@ namespace ValbeVio.MainGUI.Views.Imaging
         XZ = 0x2,
         YZ = 0x4,
         All = XY | XZ | YZ,
-        Full = None // no single slice view (017)
+        Full = None // no single slice view (SVRecognition)
     }
 }
