@@ -658,21 +658,21 @@ namespace ValbeVio.MainGUI.Utility
             {
                 return;
             }
-            int num = shape.Width;
+            int columns = shape.Width;
             int height = shape.Height;
             Size size = FitGrid(grid.Width);
             if (useWidth)
             {
-                shape = FitGrid(num);
+                shape = FitGrid(columns);
             }
             else if (height != size.Height)
             {
-                num = size.Width;
+                columns = size.Width;
                 if (height > size.Height)
                 {
                     do
                     {
-                        shape = FitGrid(num = num - 1);
+                        shape = FitGrid(columns = columns - 1);
                         if (shape.Height >= height)
                         {
                             break;
@@ -684,7 +684,7 @@ namespace ValbeVio.MainGUI.Utility
                 {
                     do
                     {
-                        shape = FitGrid(num = num + 1);
+                        shape = FitGrid(columns = columns + 1);
                     }
                     while (shape.Height > height && shape.Height > 1);
                 }
@@ -710,12 +710,12 @@ namespace ValbeVio.MainGUI.Utility
         {
             locations.Clear();
             sqsz = Size.Empty;
-            List<Size> list = new List<Size>();
+            List<Size> sizes = new List<Size>();
             for (int i = 0; i < items.Count; i++)
             {
-                list.Add(DrawUtil.Scale(GetSize(i), targetScale, Rounding.Expand));
-                sqsz.Width = Math.Max(sqsz.Width, list[i].Width);
-                sqsz.Height = Math.Max(sqsz.Height, list[i].Height);
+                sizes.Add(DrawUtil.Scale(GetSize(i), targetScale, Rounding.Expand));
+                sqsz.Width = Math.Max(sqsz.Width, sizes[i].Width);
+                sqsz.Height = Math.Max(sqsz.Height, sizes[i].Height);
             }
             int num = (int)padding;
             if (!invariantPadding)
@@ -725,18 +725,18 @@ namespace ValbeVio.MainGUI.Utility
             EffectivePadding = new Size(num, num);
             cell = new Size(sqsz.Width + 2 * EffectivePadding.Width, sqsz.Height + 2 * EffectivePadding.Height);
             Size size = FitGrid(grid.Width);
-            Size size2 = marginWhenOne || items.Count > 1 ? minMargin : Size.Empty;
+            Size outerMargin = marginWhenOne || items.Count > 1 ? minMargin : Size.Empty;
             Size a = Size;
-            Size size3;
+            Size gridExtent;
             if (reflowMode)
             {
-                if (cell.Height > a.Height - 2 * size2.Height || cell.Width * cell.Height * items.Count > (a.Width - 2 * size2.Width) * (a.Height - 2 * size2.Height))
+                if (cell.Height > a.Height - 2 * outerMargin.Height || cell.Width * cell.Height * items.Count > (a.Width - 2 * outerMargin.Width) * (a.Height - 2 * outerMargin.Height))
                 {
                     a.Width -= vs.Width;
                 }
                 num = Math.Max(1, Math.Min(items.Count, a.Width / cell.Width));
                 size = FitGrid(num);
-                size3 = new Size(cell.Width * size.Width, cell.Height * size.Height);
+                gridExtent = new Size(cell.Width * size.Width, cell.Height * size.Height);
             }
             else
             {
@@ -756,34 +756,34 @@ namespace ValbeVio.MainGUI.Utility
                         size = FitGrid(num);
                     }
                 }
-                size3 = new Size(cell.Width * size.Width, cell.Height * size.Height);
-                if (size3.Height > a.Height - 2 * size2.Height)
+                gridExtent = new Size(cell.Width * size.Width, cell.Height * size.Height);
+                if (gridExtent.Height > a.Height - 2 * outerMargin.Height)
                 {
                     a.Width -= vs.Width;
                 }
             }
-            if (size3.Width > a.Width - 2 * size2.Width)
+            if (gridExtent.Width > a.Width - 2 * outerMargin.Width)
             {
                 a.Height -= hs.Height;
-                if (a.Width == Width && size3.Height > a.Height - 2 * size2.Height)
+                if (a.Width == Width && gridExtent.Height > a.Height - 2 * outerMargin.Height)
                 {
                     a.Width -= vs.Width;
                 }
             }
-            Size margin = (EffectiveMargin = new Size(Math.Max(size2.Width, (a.Width - size3.Width) / 2), Math.Max(size2.Height, (a.Height - size3.Height) / 2)));
-            sz = size3 + new Size(2 * margin.Width, 2 * margin.Height);
+            Size margin = (EffectiveMargin = new Size(Math.Max(outerMargin.Width, (a.Width - gridExtent.Width) / 2), Math.Max(outerMargin.Height, (a.Height - gridExtent.Height) / 2)));
+            sz = gridExtent + new Size(2 * margin.Width, 2 * margin.Height);
             Point point = new Point(margin.Width, margin.Height);
-            int num2 = 0;
+            int itemIndex = 0;
             int j;
             for (j = 0; j < size.Height; j++)
             {
                 int k;
-                for (k = 0; k < size.Width && num2 < items.Count; k++)
+                for (k = 0; k < size.Width && itemIndex < items.Count; k++)
                 {
-                    Point point2 = new Point((int)Math.Round((float)(cell.Width - list[num2].Width) / 2f), (int)Math.Round((float)(cell.Height - list[num2].Height) / 2f));
-                    locations.Add(DrawUtil.ScaleBack(new PointF(point.X + point2.X, point.Y + point2.Y), scale));
+                    Point centering = new Point((int)Math.Round((float)(cell.Width - sizes[itemIndex].Width) / 2f), (int)Math.Round((float)(cell.Height - sizes[itemIndex].Height) / 2f));
+                    locations.Add(DrawUtil.ScaleBack(new PointF(point.X + centering.X, point.Y + centering.Y), scale));
                     point.X += cell.Width;
-                    num2++;
+                    itemIndex++;
                 }
                 point.X = margin.Width;
                 point.Y += cell.Height;
@@ -804,12 +804,12 @@ namespace ValbeVio.MainGUI.Utility
                 vs.SetBounds(ClientRectangle.Right - vs.Width, 0, vs.Width, ClientRectangle.Height - hs.Height);
                 corner.Size = new Size(vs.Width, hs.Height);
                 corner.Location = new Point(vs.Left, hs.Top);
-                Size size = EffectiveMargin;
-                Size size2 = new Size(sz.Width - (EffectivePadding.Width + size.Width), sz.Height - (EffectivePadding.Height + size.Height));
-                if (base.Width < size2.Width)
+                Size margin = EffectiveMargin;
+                Size extent = new Size(sz.Width - (EffectivePadding.Width + margin.Width), sz.Height - (EffectivePadding.Height + margin.Height));
+                if (base.Width < extent.Width)
                 {
                     hs.Visible = true;
-                    if (base.Height - hs.Height < size2.Height)
+                    if (base.Height - hs.Height < extent.Height)
                     {
                         vs.Visible = true;
                         corner.Visible = true;
@@ -819,10 +819,10 @@ namespace ValbeVio.MainGUI.Utility
                         hs.Width += corner.Width;
                     }
                 }
-                else if (base.Height < size2.Height)
+                else if (base.Height < extent.Height)
                 {
                     vs.Visible = true;
-                    if (base.Width - vs.Width < size2.Width)
+                    if (base.Width - vs.Width < extent.Width)
                     {
                         hs.Visible = true;
                         corner.Visible = true;
@@ -990,38 +990,38 @@ namespace ValbeVio.MainGUI.Utility
             {
                 return;
             }
-            Size size = EffectiveMargin;
-            Point point = new Point(Math.Min(x + ScrollX - size.Width, sz.Width - 2 * size.Width - EffectivePadding.Width - 1), Math.Min(y + ScrollY - size.Height, sz.Height - 2 * size.Height - EffectivePadding.Height - 1));
-            int num = Math.Max(0, point.Y / cell.Height) * grid.Width + Math.Max(0, point.X / cell.Width);
-            if (num >= items.Count)
+            Size margin = EffectiveMargin;
+            Point pos = new Point(Math.Min(x + ScrollX - margin.Width, sz.Width - 2 * margin.Width - EffectivePadding.Width - 1), Math.Min(y + ScrollY - margin.Height, sz.Height - 2 * margin.Height - EffectivePadding.Height - 1));
+            int view = Math.Max(0, pos.Y / cell.Height) * grid.Width + Math.Max(0, pos.X / cell.Width);
+            if (view >= items.Count)
             {
                 if (grid.Width == 0)
                 {
                     return;
                 }
-                int num2 = point.X - items.Count % grid.Width * cell.Width;
-                int num3 = point.Y - grid.Height * cell.Height;
-                if (num3 <= num2)
+                int dx = pos.X - items.Count % grid.Width * cell.Width;
+                int dy = pos.Y - grid.Height * cell.Height;
+                if (dy <= dx)
                 {
-                    num = (point.Y - num3 - 1) / cell.Height * grid.Width + point.X / cell.Width;
+                    view = (pos.Y - dy - 1) / cell.Height * grid.Width + pos.X / cell.Width;
                 }
-                if (num >= items.Count)
+                if (view >= items.Count)
                 {
-                    num = items.Count - 1;
+                    view = items.Count - 1;
                 }
             }
-            if (num < 0)
+            if (view < 0)
             {
                 return;
             }
-            PointF add = DrawUtil.Add(DrawUtil.ScaleBack(DrawUtil.Add(point, size.Width, size.Height), scale), 0f - locations[num].X, 0f - locations[num].Y);
+            PointF add = DrawUtil.Add(DrawUtil.ScaleBack(DrawUtil.Add(pos, margin.Width, margin.Height), scale), 0f - locations[view].X, 0f - locations[view].Y);
             SizeF sizeF = new SizeF(-x, -y);
             scale = value;
             BeginScroll();
             Relayout(refresh: false, scale);
             sizeF = DrawUtil.ScaleBack(sizeF, scale);
             add = DrawUtil.Add(add, sizeF);
-            ScrollTo(locations[num], DrawUtil.Round(DrawUtil.Scale(add, scale)));
+            ScrollTo(locations[view], DrawUtil.Round(DrawUtil.Scale(add, scale)));
             EndScroll();
             OnScaleFactorChanged();
         }
@@ -1030,13 +1030,13 @@ namespace ValbeVio.MainGUI.Utility
         {
             if (rect.Width != 0 && rect.Height != 0 && cell.Height != 0 && cell.Width != 0)
             {
-                float num = Math.Min(scale * (float)Width / (float)rect.Width, scale * (float)Height / (float)rect.Height);
-                num = Math.Min(num, 700f);
-                if (num != 0f)
+                float newScale = Math.Min(scale * (float)Width / (float)rect.Width, scale * (float)Height / (float)rect.Height);
+                newScale = Math.Min(newScale, 700f);
+                if (newScale != 0f)
                 {
                     Size effectivePadding = EffectivePadding;
                     EffectivePadding = new Size(0, 0);
-                    ZoomTo(num, rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
+                    ZoomTo(newScale, rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
                     EffectivePadding = effectivePadding;
                 }
             }
@@ -1052,19 +1052,19 @@ namespace ValbeVio.MainGUI.Utility
             if (index >= 0 && index < items.Count && Width != 0 && Height != 0)
             {
                 Size fitPadding = GetFitPadding(index, !exactFit);
-                Size size = new Size(Width - fitPadding.Width, Height - fitPadding.Height);
-                SizeF size2 = GetSize(index);
-                if (size2.IsEmpty)
+                Size avail = new Size(Width - fitPadding.Width, Height - fitPadding.Height);
+                SizeF itemSize = GetSize(index);
+                if (itemSize.IsEmpty)
                 {
                     scale = 1f;
                 }
                 else if (exactFit)
                 {
-                    scale = Math.Min((float)size.Width / size2.Width, (float)size.Height / size2.Height);
+                    scale = Math.Min((float)avail.Width / itemSize.Width, (float)avail.Height / itemSize.Height);
                 }
                 else
                 {
-                    scale = Math.Max((float)size.Width / size2.Width, (float)size.Height / size2.Height);
+                    scale = Math.Max((float)avail.Width / itemSize.Width, (float)avail.Height / itemSize.Height);
                 }
                 scrolltoIndex = index;
                 if (!SuppressScrollOnZoom)
@@ -1077,34 +1077,34 @@ namespace ValbeVio.MainGUI.Utility
 
         internal Size GetFitPadding(int index, bool includeScroll)
         {
-            Size size = marginWhenOne || items.Count > 1 ? minMargin : Size.Empty;
-            int num = size.Width + ViewPadding.Width * 2;
+            Size margin = marginWhenOne || items.Count > 1 ? minMargin : Size.Empty;
+            int padWidth = margin.Width + ViewPadding.Width * 2;
             Size size2;
-            int num2 = (size2 = ViewPadding).Height * 2;
+            int padHeight = (size2 = ViewPadding).Height * 2;
             if (items.Count > 1)
             {
-                num += vs.Width;
-                num += ViewPadding.Width;
-                num2 += ViewPadding.Height;
+                padWidth += vs.Width;
+                padWidth += ViewPadding.Width;
+                padHeight += ViewPadding.Height;
                 if (includeScroll)
                 {
-                    num2 += hs.Height;
+                    padHeight += hs.Height;
                 }
             }
             else if (includeScroll)
             {
-                num += vs.Width;
-                num2 += hs.Height;
+                padWidth += vs.Width;
+                padHeight += hs.Height;
             }
             if (index == 0)
             {
-                num2 += size.Height;
+                padHeight += margin.Height;
             }
             if (index == items.Count - 1)
             {
-                num2 += size.Height;
+                padHeight += margin.Height;
             }
-            return new Size(num, num2);
+            return new Size(padWidth, padHeight);
         }
 
         public void ZoomToAll(bool exactFit = true)
@@ -1114,23 +1114,23 @@ namespace ValbeVio.MainGUI.Utility
                 ZoomTo(0, exactFit: true);
                 return;
             }
-            Size size = Size.Empty;
-            SizeF size2 = GetSize(0);
+            Size padSum = Size.Empty;
+            SizeF maxSize = GetSize(0);
             for (int i = 1; i < items.Count; i++)
             {
-                size += GetFitPadding(i, !exactFit);
-                SizeF size3 = GetSize(i);
-                size2.Width = Math.Max(size2.Width, size3.Width);
-                size2.Height = Math.Max(size2.Height, size3.Height);
+                padSum += GetFitPadding(i, !exactFit);
+                SizeF itemSize = GetSize(i);
+                maxSize.Width = Math.Max(maxSize.Width, itemSize.Width);
+                maxSize.Height = Math.Max(maxSize.Height, itemSize.Height);
             }
             scale = -1f;
             int width = GridSize.Width;
             int height = GridSize.Height;
-            int num = 2 * (minMargin.Width + (int)Math.Round((float)(double)Width * (double)(invariantPadding ? EffectivePadding.Width : padding) * (float)width));
-            int num2 = 2 * (minMargin.Height + (int)Math.Round((float)(double)Height * (double)(invariantPadding ? EffectivePadding.Height : padding) * (float)height));
-            float num3 = (float)(Width - num) / (size2.Width * (float)width);
-            float num4 = (float)(Height - num2) / (size2.Height * (float)height);
-            scale = (exactFit ? Math.Min(num3, num4) : Math.Max(num3, num4));
+            int marginWidth = 2 * (minMargin.Width + (int)Math.Round((float)(double)Width * (double)(invariantPadding ? EffectivePadding.Width : padding) * (float)width));
+            int marginHeight = 2 * (minMargin.Height + (int)Math.Round((float)(double)Height * (double)(invariantPadding ? EffectivePadding.Height : padding) * (float)height));
+            float scaleX = (float)(Width - marginWidth) / (maxSize.Width * (float)width);
+            float scaleY = (float)(Height - marginHeight) / (maxSize.Height * (float)height);
+            scale = (exactFit ? Math.Min(scaleX, scaleY) : Math.Max(scaleX, scaleY));
             Relayout();
             OnScaleFactorChanged();
         }
@@ -1285,53 +1285,53 @@ namespace ValbeVio.MainGUI.Utility
         protected TileEntry InitTile(Rectangle bnds, ref List<int> noContent)
         {
             Bitmap bitmap = new Bitmap(bnds.Width, bnds.Height, PixelFormat.Format32bppPArgb);
-            List<int> list = null;
+            List<int> tileNoContent = null;
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
                 graphics.PixelOffsetMode = PixelOffsetMode.Half;
                 graphics.InterpolationMode = Interpolation;
                 graphics.SmoothingMode = (Smoothing ? SmoothingMode.AntiAlias : SmoothingMode.None);
                 Size margin = EffectiveMargin;
-                int val = MathUtil.Clamp((bnds.X - margin.Width) / cell.Width, 0, grid.Width - 1);
-                int val2 = MathUtil.Clamp((bnds.Right - margin.Width - 1) / cell.Width, 0, grid.Width - 1);
-                int val3 = MathUtil.Clamp((bnds.Y - margin.Height) / cell.Height, 0, grid.Height - 1);
-                int num = MathUtil.Clamp((bnds.Bottom - margin.Height - 1) / cell.Height, 0, grid.Height - 1);
-                if (val != val2 || val3 != num || !GetImgBounds(val3 * grid.Width + val).Contains(bnds))
+                int col0 = MathUtil.Clamp((bnds.X - margin.Width) / cell.Width, 0, grid.Width - 1);
+                int col1 = MathUtil.Clamp((bnds.Right - margin.Width - 1) / cell.Width, 0, grid.Width - 1);
+                int row0 = MathUtil.Clamp((bnds.Y - margin.Height) / cell.Height, 0, grid.Height - 1);
+                int row1 = MathUtil.Clamp((bnds.Bottom - margin.Height - 1) / cell.Height, 0, grid.Height - 1);
+                if (col0 != col1 || row0 != row1 || !GetImgBounds(row0 * grid.Width + col0).Contains(bnds))
                 {
                     graphics.FillRectangle(Brushes.Transparent, 0, 0, bnds.Width, bnds.Height);
                 }
                 graphics.TranslateTransform(-bnds.X, -bnds.Y, MatrixOrder.Append);
                 RectangleF wclip = DrawUtil.ScaleBack(bnds, scale);
-                for (int i = val3; i <= num; i++)
+                for (int i = row0; i <= row1; i++)
                 {
-                    int num2 = i * grid.Width + val;
-                    for (int j = val; j <= val2; j++)
+                    int view = i * grid.Width + col0;
+                    for (int j = col0; j <= col1; j++)
                     {
-                        if (num2 >= items.Count)
+                        if (view >= items.Count)
                         {
                             break;
                         }
-                        if (!DrawCacheable(num2, graphics, wclip, scale))
+                        if (!DrawCacheable(view, graphics, wclip, scale))
                         {
                             if (noContent == null)
                             {
                                 noContent = new List<int>();
                             }
-                            if (noContent.IndexOf(num2) == -1)
+                            if (noContent.IndexOf(view) == -1)
                             {
-                                noContent.Add(num2);
+                                noContent.Add(view);
                             }
-                            if (list == null)
+                            if (tileNoContent == null)
                             {
-                                list = new List<int>();
+                                tileNoContent = new List<int>();
                             }
-                            list.Add(num2);
+                            tileNoContent.Add(view);
                         }
-                        num2++;
+                        view++;
                     }
                 }
             }
-            return new TileEntry(bitmap, (list == null) ? null : list.ToArray());
+            return new TileEntry(bitmap, (tileNoContent == null) ? null : tileNoContent.ToArray());
         }
 
         protected Bitmap GetBackBuffer(int width, int height)
@@ -1398,73 +1398,73 @@ namespace ValbeVio.MainGUI.Utility
             cxg.PixelOffsetMode = PixelOffsetMode.Half;
             cxg.InterpolationMode = Interpolation;
             cxg.SmoothingMode = (Smoothing ? SmoothingMode.AntiAlias : SmoothingMode.None);
-            int num = 0;
-            int num2 = 0;
+            int right = 0;
+            int bottom = 0;
             if (!isPreview)
             {
-                num = Math.Min(rectangle.Right, sz.Width) - 1;
-                num2 = Math.Min(rectangle.Bottom, sz.Height) - 1;
+                right = Math.Min(rectangle.Right, sz.Width) - 1;
+                bottom = Math.Min(rectangle.Bottom, sz.Height) - 1;
             }
             else
             {
-                num = Math.Min(rectangle.Right, (int)((float)sz.Width * (targetScale / scale))) - 1;
-                num2 = Math.Min(rectangle.Bottom, (int)((float)sz.Height * (targetScale / scale))) - 1;
+                right = Math.Min(rectangle.Right, (int)((float)sz.Width * (targetScale / scale))) - 1;
+                bottom = Math.Min(rectangle.Bottom, (int)((float)sz.Height * (targetScale / scale))) - 1;
             }
             Size margin = EffectiveMargin;
-            int num3 = MathUtil.Clamp((rectangle.X - margin.Width) / cell.Width, 0, grid.Width - 1);
-            int num4 = MathUtil.Clamp((num - margin.Width) / cell.Width, 0, grid.Width - 1);
-            int num5 = MathUtil.Clamp((rectangle.Y - margin.Height) / cell.Height, 0, grid.Height - 1);
-            int num6 = MathUtil.Clamp((num2 - margin.Height) / cell.Height, 0, grid.Height - 1);
-            int num7 = num5 * grid.Width + num3;
-            int num10;
-            int num11;
-            int num12;
-            int num13;
+            int vx0 = MathUtil.Clamp((rectangle.X - margin.Width) / cell.Width, 0, grid.Width - 1);
+            int vx1 = MathUtil.Clamp((right - margin.Width) / cell.Width, 0, grid.Width - 1);
+            int vy0 = MathUtil.Clamp((rectangle.Y - margin.Height) / cell.Height, 0, grid.Height - 1);
+            int vy1 = MathUtil.Clamp((bottom - margin.Height) / cell.Height, 0, grid.Height - 1);
+            int view = vy0 * grid.Width + vx0;
+            int tileCol0;
+            int tileCol1;
+            int tileRow0;
+            int tileRow1;
             if (isPreview)
             {
-                double num8 = (double)(tgrid.Width * tsz.Width) * (double)(targetScale / scale) / (double)(tgrid.Width * tsz.Width);
-                double num9 = (double)(tgrid.Height * tsz.Height) * (double)(targetScale / scale) / (double)(tgrid.Height * tsz.Height);
-                num11 = (int)((double)num / (double)tsz.Width * num8);
-                num10 = ((num11 > num8) ? ((int)(num11 - num8)) : 0);
-                if ((double)num11 <= num8)
+                double previewScaleX = (double)(tgrid.Width * tsz.Width) * (double)(targetScale / scale) / (double)(tgrid.Width * tsz.Width);
+                double previewScaleY = (double)(tgrid.Height * tsz.Height) * (double)(targetScale / scale) / (double)(tgrid.Height * tsz.Height);
+                tileCol1 = (int)((double)right / (double)tsz.Width * previewScaleX);
+                tileCol0 = ((tileCol1 > previewScaleX) ? ((int)(tileCol1 - previewScaleX)) : 0);
+                if ((double)tileCol1 <= previewScaleX)
                 {
-                    num11 = (int)(num8 + 1.0);
+                    tileCol1 = (int)(previewScaleX + 1.0);
                 }
-                num13 = (int)((double)num2 / (double)tsz.Height * num9);
-                num12 = ((num13 > num9) ? ((int)(num13 - num9)) : 0);
-                if ((double)num13 <= num9)
+                tileRow1 = (int)((double)bottom / (double)tsz.Height * previewScaleY);
+                tileRow0 = ((tileRow1 > previewScaleY) ? ((int)(tileRow1 - previewScaleY)) : 0);
+                if ((double)tileRow1 <= previewScaleY)
                 {
-                    num13 = (int)(num9 + 1.0);
+                    tileRow1 = (int)(previewScaleY + 1.0);
                 }
             }
             else
             {
-                num10 = rectangle.X / tsz.Width;
-                num11 = num / tsz.Width;
-                num12 = rectangle.Y / tsz.Height;
-                num13 = num2 / tsz.Height;
+                tileCol0 = rectangle.X / tsz.Width;
+                tileCol1 = right / tsz.Width;
+                tileRow0 = rectangle.Y / tsz.Height;
+                tileRow1 = bottom / tsz.Height;
             }
-            bool flag = num3 == num4 && num5 == num6 && GetImgBounds(num7).Contains(rectangle) && !isPreview;
-            bool flag2 = !tileCacheEnabled || (num10 == num11 && num12 == num13);
+            bool insideImg = vx0 == vx1 && vy0 == vy1 && GetImgBounds(view).Contains(rectangle) && !isPreview;
+            bool singleTile = !tileCacheEnabled || (tileCol0 == tileCol1 && tileRow0 == tileRow1);
             Rectangle bnds;
             Rectangle subclip;
             List<int> noContent = null;
-            if (flag && flag2 && !CheckNonCacheablesVisible(num7))
+            if (insideImg && singleTile && !CheckNonCacheablesVisible(view))
             {
                 if (tileCacheEnabled)
                 {
-                    Bitmap tile = GetTile(num12, num10, rectangle, out bnds, out subclip, ref noContent);
+                    Bitmap tile = GetTile(tileRow0, tileCol0, rectangle, out bnds, out subclip, ref noContent);
                     DrawUtil.Blit(cxg, cxclip, tile, subclip.X - bnds.X, subclip.Y - bnds.Y);
                     if (noContent != null)
                     {
                         cxg.TranslateTransform(-ScrollX, -ScrollY);
-                        DrawCacheable(num7, cxg, wclip, targetScale);
+                        DrawCacheable(view, cxg, wclip, targetScale);
                     }
                 }
                 else
                 {
                     cxg.TranslateTransform(-ScrollX, -ScrollY);
-                    DrawCacheable(num7, cxg, wclip, targetScale);
+                    DrawCacheable(view, cxg, wclip, targetScale);
                 }
             }
             else
@@ -1476,7 +1476,7 @@ namespace ValbeVio.MainGUI.Utility
                     graphics.InterpolationMode = Interpolation;
                     graphics.SmoothingMode = (Smoothing ? SmoothingMode.AntiAlias : SmoothingMode.None);
                     graphics.TranslateTransform(-rectangle.X, -rectangle.Y, MatrixOrder.Append);
-                    if (!flag)
+                    if (!insideImg)
                     {
                         if (isPreview)
                         {
@@ -1493,13 +1493,13 @@ namespace ValbeVio.MainGUI.Utility
                     }
                     if (!isPreview)
                     {
-                        OnBeforeDraw(num3, num4, num5, num6, graphics, rectangle, flag);
+                        OnBeforeDraw(vx0, vx1, vy0, vy1, graphics, rectangle, insideImg);
                     }
                     if (tileCacheEnabled)
                     {
-                        for (int i = num12; i <= num13; i++)
+                        for (int i = tileRow0; i <= tileRow1; i++)
                         {
-                            for (int j = num10; j <= num11; j++)
+                            for (int j = tileCol0; j <= tileCol1; j++)
                             {
                                 Bitmap tile2 = GetTile(i, j, rectangle, out bnds, out subclip, ref noContent);
                                 DrawUtil.Blit(graphics, subclip, tile2, subclip.X - bnds.X, subclip.Y - bnds.Y);
@@ -1515,14 +1515,14 @@ namespace ValbeVio.MainGUI.Utility
                     }
                     if (tileCacheEnabled)
                     {
-                        for (int i = num5; i <= num6; i++)
+                        for (int i = vy0; i <= vy1; i++)
                         {
-                            for (int j = num3; j <= num4; j++)
+                            for (int j = vx0; j <= vx1; j++)
                             {
-                                num7 = i * grid.Width + j;
-                                if (num7 < items.Count)
+                                view = i * grid.Width + j;
+                                if (view < items.Count)
                                 {
-                                    DrawNonCacheable(num7, graphics, wclip, targetScale);
+                                    DrawNonCacheable(view, graphics, wclip, targetScale);
                                     continue;
                                 }
                                 break;
@@ -1531,22 +1531,22 @@ namespace ValbeVio.MainGUI.Utility
                     }
                     else
                     {
-                        for (int i = num5; i <= num6; i++)
+                        for (int i = vy0; i <= vy1; i++)
                         {
-                            for (int j = num3; j <= num4; j++)
+                            for (int j = vx0; j <= vx1; j++)
                             {
-                                num7 = i * grid.Width + j;
-                                if (num7 < items.Count)
+                                view = i * grid.Width + j;
+                                if (view < items.Count)
                                 {
-                                    DrawCacheable(num7, graphics, wclip, targetScale);
-                                    DrawNonCacheable(num7, graphics, wclip, targetScale);
+                                    DrawCacheable(view, graphics, wclip, targetScale);
+                                    DrawNonCacheable(view, graphics, wclip, targetScale);
                                     continue;
                                 }
                                 break;
                             }
                         }
                     }
-                    OnPostDraw(num3, num4, num5, num6, graphics, rectangle, flag);
+                    OnPostDraw(vx0, vx1, vy0, vy1, graphics, rectangle, insideImg);
                     DrawUtil.Blit(cxg, cxclip, backbuffer);
                 }
                 finally
@@ -1678,51 +1678,51 @@ namespace ValbeVio.MainGUI.Utility
             {
                 return -1;
             }
-            Size size = EffectiveMargin;
-            x = x + (ScrollX - size.Width);
-            y = y + (ScrollY - size.Height);
-            int num = MathUtil.Clamp(x, 0, sz.Width - size.Width * 2 - 1);
-            int num2 = MathUtil.Clamp(y, 0, sz.Height - size.Height * 2 - 1);
-            if (!nearest && (x != num || y != num2))
+            Size margin = EffectiveMargin;
+            x = x + (ScrollX - margin.Width);
+            y = y + (ScrollY - margin.Height);
+            int cx = MathUtil.Clamp(x, 0, sz.Width - margin.Width * 2 - 1);
+            int cy = MathUtil.Clamp(y, 0, sz.Height - margin.Height * 2 - 1);
+            if (!nearest && (x != cx || y != cy))
             {
                 return -1;
             }
-            x = num;
-            y = num2;
-            int num3 = y / cell.Height * grid.Width + x / cell.Width;
-            num = x % cell.Width;
-            num2 = y % cell.Height;
-            if (num3 >= items.Count)
+            x = cx;
+            y = cy;
+            int view = y / cell.Height * grid.Width + x / cell.Width;
+            cx = x % cell.Width;
+            cy = y % cell.Height;
+            if (view >= items.Count)
             {
                 if (!nearest)
                 {
                     return -1;
                 }
-                if (num <= num2)
+                if (cx <= cy)
                 {
-                    x = x - num - 1;
-                    num = cell.Width - 1;
+                    x = x - cx - 1;
+                    cx = cell.Width - 1;
                 }
                 else
                 {
-                    y = y - num2 - 1;
-                    num2 = cell.Height - 1;
+                    y = y - cy - 1;
+                    cy = cell.Height - 1;
                 }
-                num3 = y / cell.Height * grid.Width + x / cell.Width;
+                view = y / cell.Height * grid.Width + x / cell.Width;
             }
             if (includePadding)
             {
-                return num3;
+                return view;
             }
             x = EffectivePadding.Width;
             y = EffectivePadding.Height;
-            x = MathUtil.Clamp(num, x, Math.Max(cell.Width - x - 1, x));
-            y = MathUtil.Clamp(num2, y, Math.Max(cell.Height - y - 1, y));
-            if (!nearest && (x != num || y != num2))
+            x = MathUtil.Clamp(cx, x, Math.Max(cell.Width - x - 1, x));
+            y = MathUtil.Clamp(cy, y, Math.Max(cell.Height - y - 1, y));
+            if (!nearest && (x != cx || y != cy))
             {
                 return -1;
             }
-            return num3;
+            return view;
         }
 
         public Rectangle GetBounds(bool margins)
@@ -1731,8 +1731,8 @@ namespace ValbeVio.MainGUI.Utility
             {
                 return new Rectangle(Point.Empty, sz);
             }
-            Size size = EffectiveMargin;
-            return new Rectangle(size.Width, size.Height, sz.Width - 2 * size.Width, sz.Height - 2 * size.Height);
+            Size margin = EffectiveMargin;
+            return new Rectangle(margin.Width, margin.Height, sz.Width - 2 * margin.Width, sz.Height - 2 * margin.Height);
         }
 
         public Rectangle GetCellBounds(int view)
@@ -1741,8 +1741,8 @@ namespace ValbeVio.MainGUI.Utility
             {
                 return Rectangle.Empty;
             }
-            Size size = EffectiveMargin;
-            return new Rectangle(view % grid.Width * cell.Width + size.Width, view / grid.Width * cell.Height + size.Height, cell.Width, cell.Height);
+            Size margin = EffectiveMargin;
+            return new Rectangle(view % grid.Width * cell.Width + margin.Width, view / grid.Width * cell.Height + margin.Height, cell.Width, cell.Height);
         }
 
         protected Rectangle GetCellBounds(int view, int inset)
@@ -1767,9 +1767,9 @@ namespace ValbeVio.MainGUI.Utility
                 return Rectangle.Empty;
             }
             Rectangle cellBounds = GetCellBounds(i);
-            float num = (locations[i].X * targetScale - (float)cellBounds.X);
-            float num2 = (locations[i].Y * targetScale - (float)cellBounds.Y);
-            return DrawUtil.RoundOut(RectangleF.Inflate(cellBounds, 0f - num, 0f - num2));
+            float insetX = (locations[i].X * targetScale - (float)cellBounds.X);
+            float insetY = (locations[i].Y * targetScale - (float)cellBounds.Y);
+            return DrawUtil.RoundOut(RectangleF.Inflate(cellBounds, 0f - insetX, 0f - insetY));
         }
 
         public bool IsVisible(int i)
