@@ -650,7 +650,7 @@ namespace ValbeVio.MainGUI.Utility
             }
         }
 
-        protected Size ViewPadding => new Size((int)Math.Round((float)(double)Width * padding, 0), (int)Math.Round((float)(double)Height * padding, 0));
+        protected Size ViewPadding => new Size((int)Math.Round((float)Width * padding, 0), (int)Math.Round((float)Height * padding, 0));
 
         public void FitGrid(Size shape, bool useWidth = true)
         {
@@ -1079,8 +1079,7 @@ namespace ValbeVio.MainGUI.Utility
         {
             Size margin = marginWhenOne || items.Count > 1 ? minMargin : Size.Empty;
             int padWidth = margin.Width + ViewPadding.Width * 2;
-            Size size2;
-            int padHeight = (size2 = ViewPadding).Height * 2;
+            int padHeight = ViewPadding.Height * 2;
             if (items.Count > 1)
             {
                 padWidth += vs.Width;
@@ -1126,8 +1125,8 @@ namespace ValbeVio.MainGUI.Utility
             scale = -1f;
             int width = GridSize.Width;
             int height = GridSize.Height;
-            int marginWidth = 2 * (minMargin.Width + (int)Math.Round((float)(double)Width * (double)(invariantPadding ? EffectivePadding.Width : padding) * (float)width));
-            int marginHeight = 2 * (minMargin.Height + (int)Math.Round((float)(double)Height * (double)(invariantPadding ? EffectivePadding.Height : padding) * (float)height));
+            int marginWidth = 2 * (minMargin.Width + (int)Math.Round((float)Width * (double)(invariantPadding ? EffectivePadding.Width : padding) * (float)width));
+            int marginHeight = 2 * (minMargin.Height + (int)Math.Round((float)Height * (double)(invariantPadding ? EffectivePadding.Height : padding) * (float)height));
             float scaleX = (float)(Width - marginWidth) / (maxSize.Width * (float)width);
             float scaleY = (float)(Height - marginHeight) / (maxSize.Height * (float)height);
             scale = (exactFit ? Math.Min(scaleX, scaleY) : Math.Max(scaleX, scaleY));
