@@ -57,26 +57,26 @@ namespace ValbeVio.MainGUI.Configuration
                 return new TreeNode[0];
             }
             ArrayList arrayLists = new ArrayList();
-            int num = parent + 1;
+            int child = parent + 1;
             // Children must follow their parent directly in registration order. The scan stops at
             // the first path that does not start with the parent's path, so for "Display",
             // "Display:Colors", "Camera", Display gets one child and Camera none.
-            while (num < paths.Length && paths[num].StartsWith(paths[parent] + ":"))
+            while (child < paths.Length && paths[child].StartsWith(paths[parent] + ":"))
             {
-                if (paths[num].IndexOf(':', paths[parent].Length + 1) != -1)
+                if (paths[child].IndexOf(':', paths[parent].Length + 1) != -1)
                 {
-                    num++;
+                    child++;
                     continue;
                 }
-                string[] strArrays = paths[num].Split(new char[] { ':' });
+                string[] strArrays = paths[child].Split(new char[] { ':' });
                 // Only the text after the last ':' is shown, trimmed, so "Display: Colors" is
                 // labelled "Colors".
-                TreeNode treeNode = new TreeNode(strArrays[strArrays.Length - 1].Trim(), ConfigurationEditor.GetSubNodes(paths, num))
+                TreeNode treeNode = new TreeNode(strArrays[strArrays.Length - 1].Trim(), ConfigurationEditor.GetSubNodes(paths, child))
                 {
-                    Tag = paths[num]
+                    Tag = paths[child]
                 };
                 arrayLists.Add(treeNode);
-                num++;
+                child++;
             }
             TreeNode[] objArray = new TreeNode[arrayLists.Count];
             arrayLists.CopyTo(objArray);

@@ -222,7 +222,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             DNBItemNameData[] handlePart;
             // Every item except one whose first enable entry is an Always item is disabled unless
             // the active MDI child is a RecognitionFrame.
-            bool flag = MainForm.Instance.ActiveMdiChild is RecognitionFrame;
+            bool frameActive = MainForm.Instance.ActiveMdiChild is RecognitionFrame;
             foreach (BaseItem baseItem in items)
             {
                 if (!this.GetItemNameParts(baseItem.Name, out unfinished, out baseItemName, out enablePart, out handlePart))
@@ -372,7 +372,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                             break;
                     }
                     if (!enablePart[0].IsAlwaysItem)
-                        baseItem.Enabled &= flag;
+                        baseItem.Enabled &= frameActive;
                     // Submenus are refreshed only when the parent ends up enabled, so the children
                     // of a disabled item keep their last state.
                     if (baseItem.SubItems.Count > 0 && baseItem.Enabled)
@@ -812,14 +812,14 @@ namespace ValbeVio.MainGUI.DotNetBar
             if (item is ButtonItem)
             {
                 ButtonItem buttonItem = (ButtonItem)item;
-                bool flag1 = this.IsToggleItem((BaseItem)buttonItem);
+                bool isToggle = this.IsToggleItem((BaseItem)buttonItem);
                 // Toggle items flip their checked state. Other buttons keep it but are still
                 // re-synced with their copies, and ToggleItemCheckChanged is still raised.
-                bool flag2 = flag1 ? !buttonItem.Checked : buttonItem.Checked;
-                ButtonItem buttonItem1 = this.SetItemCheckedState(buttonItem, flag2, true);
+                bool isChecked = isToggle ? !buttonItem.Checked : buttonItem.Checked;
+                ButtonItem buttonItem1 = this.SetItemCheckedState(buttonItem, isChecked, true);
                 if (this.IsFloatToTopItem((BaseItem)buttonItem1))
                     this.OnFloatToTopItemClicked(buttonItem1);
-                if (flag1)
+                if (isToggle)
                 {
                     if (buttonItem1.Checked && this.IsOptionGroupItem((BaseItem)buttonItem1))
                         this.OnOptionGroupItemClicked(buttonItem1);

@@ -368,38 +368,38 @@ namespace ValbeVio.MainGUI.Views.Imaging
             // are mixed in. Mode uses bits 0-1, type bits 2-4, scale bits 5-7, and the three flags
             // bits 8-10. For example, mode 1 and type 2 with scale 0 and all flags false give 1 |
             // (2 << 2) = 9.
-            int num = (int)thrMode;
-            num |= (int)thrType << 2;
-            num |= (int)thrScale << 5;
-            num |= (thrExcludeZero ? 1 : 0) << 8;
-            num |= (thrInverted ? 1 : 0) << 9;
-            num |= (thrProtectLower ? 1 : 0) << 10;
+            int code = (int)thrMode;
+            code |= (int)thrType << 2;
+            code |= (int)thrScale << 5;
+            code |= (thrExcludeZero ? 1 : 0) << 8;
+            code |= (thrInverted ? 1 : 0) << 9;
+            code |= (thrProtectLower ? 1 : 0) << 10;
             // Each integer is rotated by a different amount so that equal values in different
             // fields do not cancel each other under XOR. The right shift is arithmetic, so
             // negative inputs fill the high bits with ones.
-            num ^= (thrHomotopicMinimum << 11 | thrHomotopicMinimum >> 21);
-            num ^= (thrAdaptiveKernelSize << 16 | thrAdaptiveKernelSize >> 16);
-            num ^= (thrHomotopicKernelSize << 24 | thrHomotopicKernelSize >> 8);
+            code ^= (thrHomotopicMinimum << 11 | thrHomotopicMinimum >> 21);
+            code ^= (thrAdaptiveKernelSize << 16 | thrAdaptiveKernelSize >> 16);
+            code ^= (thrHomotopicKernelSize << 24 | thrHomotopicKernelSize >> 8);
             // Each double is folded to 32 bits by XORing the high and low halves of its IEEE bit
             // pattern, then rotated by its own amount.
-            long num2 = BitConverter.DoubleToInt64Bits(thrLower);
-            int num3 = (int)num2 ^ (int)(num2 >> 32);
-            num ^= (num3 << 5 | num3 >> 27);
-            num2 = BitConverter.DoubleToInt64Bits(thrUpper);
-            num3 = ((int)num2 ^ (int)(num2 >> 32));
-            num ^= (num3 << 21 | num3 >> 11);
+            long bits = BitConverter.DoubleToInt64Bits(thrLower);
+            int folded = (int)bits ^ (int)(bits >> 32);
+            code ^= (folded << 5 | folded >> 27);
+            bits = BitConverter.DoubleToInt64Bits(thrUpper);
+            folded = ((int)bits ^ (int)(bits >> 32));
+            code ^= (folded << 21 | folded >> 11);
             // Limits are mixed in only when ProtectLower is set, matching equals. Otherwise keys
             // that compare equal could hash differently.
             if (thrProtectLower)
             {
-                num2 = BitConverter.DoubleToInt64Bits(thrLowerLimit);
-                num3 = ((int)num2 ^ (int)(num2 >> 32));
-                num ^= (num3 << 13 | num3 >> 19);
-                num2 = BitConverter.DoubleToInt64Bits(thrUpperLimit);
-                num3 = ((int)num2 ^ (int)(num2 >> 32));
-                num ^= (num3 << 29 | num3 >> 3);
+                bits = BitConverter.DoubleToInt64Bits(thrLowerLimit);
+                folded = ((int)bits ^ (int)(bits >> 32));
+                code ^= (folded << 13 | folded >> 19);
+                bits = BitConverter.DoubleToInt64Bits(thrUpperLimit);
+                folded = ((int)bits ^ (int)(bits >> 32));
+                code ^= (folded << 29 | folded >> 3);
             }
-            return num;
+            return code;
         }
 
         public static bool operator ==(ThrKey left, ThrKey right)
