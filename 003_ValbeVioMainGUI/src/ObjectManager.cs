@@ -532,12 +532,12 @@ namespace ValbeVio.MainGUI {
 				if (objsOfType == null) {
 					return GetValidName(name, tinf.Type);
 				}
-				int num; int id;
+				int usedSuffix; int id;
 				id = suffix;
 				foreach (IModel obj in objsOfType.Values) {
 					if (obj.Name != null && obj.Name.StartsWith(prefix)
-						&& int.TryParse(obj.Name.Substring(prefix.Length), out num)) {
-						id = Math.Max(id, num);
+						&& int.TryParse(obj.Name.Substring(prefix.Length), out usedSuffix)) {
+						id = Math.Max(id, usedSuffix);
 					}
 				}
 				tinf.NextSuffix = id + 1;

@@ -208,7 +208,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			// skipped.
 			for (int i = 0; i < stack.Count; i++)
 			{
-				bool flag = true;
+				bool allSelectedAbove = true;
 				FieldObjectsView fieldObjectsView = stack[i];
 				if (fieldObjectsView == null)
 				{
@@ -219,18 +219,18 @@ namespace ValbeVio.MainGUI.Views.Imaging
 				// they already sit on top and stay put. After the first unselected one, each
 				// selected item found is moved to the top, so all selected items end up above the
 				// unselected ones.
-				for (int num = drawingList.Count - 1; num >= 0; num--)
+				for (int pos = drawingList.Count - 1; pos >= 0; pos--)
 				{
-					if (drawingList[num].Selected)
+					if (drawingList[pos].Selected)
 					{
-						if (!flag)
+						if (!allSelectedAbove)
 						{
-							drawingList.MoveToTop(num);
+							drawingList.MoveToTop(pos);
 						}
 					}
 					else
 					{
-						flag = false;
+						allSelectedAbove = false;
 					}
 				}
 			}

@@ -3657,9 +3657,9 @@ namespace ValbeVio.MainGUI.Views.Imaging {
             if (this.mAnimationBar != null) {
                 this.mAnimationBar.BeginUpdate();
 
-                int num = this.Gallery.ItemCount;
-                if (num > 1) {
-                    this.mAnimationBar.FrameCount = num;
+                int itemCount = this.Gallery.ItemCount;
+                if (itemCount > 1) {
+                    this.mAnimationBar.FrameCount = itemCount;
                     this.mAnimationBar.FramePosition = (Gallery.ActiveFovIndex);
                     // The M bar selection is finished on the next idle, after layout. The handler
                     // is removed before being added so it runs once.

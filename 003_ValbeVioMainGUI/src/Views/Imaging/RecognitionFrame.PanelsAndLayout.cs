@@ -809,14 +809,14 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 {
                     // Field coordinates are multiplied by the base resolution per axis to give
                     // physical units; with an X of 100 and an XRes of 0.5 the result is 50.0.
-                    double num = point3f.X * field.BaseRes.XRes;
-                    double num2 = point3f.Y * field.BaseRes.YRes;
-                    double num3 = point3f.Z * field.BaseRes.ZRes;
-                    string str2 = field.BaseRes.AbbreviatedUnit(Axis.X);
+                    double physX = point3f.X * field.BaseRes.XRes;
+                    double physY = point3f.Y * field.BaseRes.YRes;
+                    double physZ = point3f.Z * field.BaseRes.ZRes;
+                    string unit = field.BaseRes.AbbreviatedUnit(Axis.X);
                     // A wider field width is used once any extent is above 999, so large images
                     // keep their columns aligned.
                     string format = (((int)field.Extent.Width > 999) || ((int)field.Extent.Height > 999) || field.Extent.GetDepthCount() > 999) ? @"X:{0,6:0.0} {4}  Y:{1,6:0.0} {4}  Z:{2,6:0.0}  T:{3}" : @"X:{0,5:0.0} {4}  Y:{1,5:0.0} {4}  Z:{2,5:0.0}  T:{3}";
-                    str = string.Format(format, num, num2, num3, T, str2);
+                    str = string.Format(format, physX, physY, physZ, T, unit);
                 }
             }
             catch
