@@ -459,7 +459,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                 if (this.GetItemBaseName(baseItem) == itemBaseName)
                     return baseItem;
             }
-            return (BaseItem)null;
+            return null;
         }
 
         public BaseItem GetFrameMenu(string menuName)
@@ -470,7 +470,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                 if (this.GetItemBaseName(baseItem) == itemBaseName)
                     return baseItem;
             }
-            return (BaseItem)null;
+            return null;
         }
 
         public BaseItem GetDefaultMenu(string menuName)
@@ -481,7 +481,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                 if (this.GetItemBaseName(baseItem) == itemBaseName)
                     return baseItem;
             }
-            return (BaseItem)null;
+            return null;
         }
 
         public bool GetItemModifierData(string name, string modifier, out string[] data)
@@ -600,7 +600,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             DNBItemNameData[] enablePart;
             DNBItemNameData[] handlePart;
             if (!this.GetItemNameParts(itemName, out unfinished, out baseItemName, out enablePart, out handlePart))
-                return (string)null;
+                return null;
             return baseItemName;
         }
 
@@ -616,7 +616,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             DNBItemNameData[] enablePart;
             DNBItemNameData[] handlePart;
             if (!this.GetItemNameParts(itemName, out unfinished, out baseItemName, out enablePart, out handlePart))
-                return (DNBItemNameData[])null;
+                return null;
             return enablePart;
         }
 
@@ -632,16 +632,16 @@ namespace ValbeVio.MainGUI.DotNetBar
             DNBItemNameData[] enablePart;
             DNBItemNameData[] handlePart;
             if (!this.GetItemNameParts(itemName, out unfinished, out baseItemName, out enablePart, out handlePart))
-                return (DNBItemNameData[])null;
+                return null;
             return handlePart;
         }
 
         public string GetItemOptionGroup(ButtonItem item)
         {
-            string[] data = (string[])null;
+            string[] data = null;
             // data[0] is the modifier word itself; the group name, when present, follows it.
             if (!this.GetItemModifierData(item.Name, "OptionGroup", out data) || ArrayUtil.IsNullOrEmpty((Array)data))
-                return (string)null;
+                return null;
             return data.Length > 1 ? data[1] : data[0];
         }
 
@@ -709,7 +709,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             item = this.FindRootBaseItem(item);
             if (item != null && item.ContainerControl is Control)
                 return ((Control)item.ContainerControl).FindForm();
-            return (Form)null;
+            return null;
         }
 
         /// <summary>
@@ -727,12 +727,12 @@ namespace ValbeVio.MainGUI.DotNetBar
         public ButtonItem SetItemCheckedState(ButtonItem item, bool isChecked, bool floatToTop = false)
         {
             if (item == null)
-                return (ButtonItem)null;
+                return null;
             // The same base name may exist in the menu, a toolbar and the active frame at once.
             // All copies are collected so their checked states stay in step.
-            ButtonItem buttonItem1 = this.GetMenuBarItem(((BaseItem)item).Name) as ButtonItem;
-            ButtonItem buttonItem2 = this.GetToolBarItem(((BaseItem)item).Name) as ButtonItem;
-            ButtonItem buttonItem3 = this.GetActiveContainerItem(((BaseItem)item).Name) as ButtonItem;
+            ButtonItem buttonItem1 = this.GetMenuBarItem(item.Name) as ButtonItem;
+            ButtonItem buttonItem2 = this.GetToolBarItem(item.Name) as ButtonItem;
+            ButtonItem buttonItem3 = this.GetActiveContainerItem(item.Name) as ButtonItem;
             List<ButtonItem> buttonItemList = new List<ButtonItem>();
             if (buttonItem1 != null)
                 buttonItemList.Add(buttonItem1);
@@ -747,9 +747,9 @@ namespace ValbeVio.MainGUI.DotNetBar
                 // For FloatToTop items inside a FloatToTop parent, the parent takes over the
                 // child's look and name. This makes the last chosen option show as the visible
                 // button. Later lookups by this name then find the parent.
-                if (floatToTop && isChecked && this.IsFloatToTopItem((BaseItem)buttonItem4) && this.IsFloatToTopItem(((BaseItem)buttonItem4).Parent))
+                if (floatToTop && isChecked && this.IsFloatToTopItem(buttonItem4) && this.IsFloatToTopItem(buttonItem4.Parent))
                 {
-                    ButtonItem parentItem = ((BaseItem)buttonItem4).Parent as ButtonItem;
+                    ButtonItem parentItem = buttonItem4.Parent as ButtonItem;
                     parentItem.Image = buttonItem4.Image;
                     parentItem.Icon = buttonItem4.Icon;
                     parentItem.Name = buttonItem4.Name;
@@ -812,16 +812,16 @@ namespace ValbeVio.MainGUI.DotNetBar
             if (item is ButtonItem)
             {
                 ButtonItem buttonItem = (ButtonItem)item;
-                bool isToggle = this.IsToggleItem((BaseItem)buttonItem);
+                bool isToggle = this.IsToggleItem(buttonItem);
                 // Toggle items flip their checked state. Other buttons keep it but are still
                 // re-synced with their copies, and ToggleItemCheckChanged is still raised.
                 bool isChecked = isToggle ? !buttonItem.Checked : buttonItem.Checked;
                 ButtonItem buttonItem1 = this.SetItemCheckedState(buttonItem, isChecked, true);
-                if (this.IsFloatToTopItem((BaseItem)buttonItem1))
+                if (this.IsFloatToTopItem(buttonItem1))
                     this.OnFloatToTopItemClicked(buttonItem1);
                 if (isToggle)
                 {
-                    if (buttonItem1.Checked && this.IsOptionGroupItem((BaseItem)buttonItem1))
+                    if (buttonItem1.Checked && this.IsOptionGroupItem(buttonItem1))
                         this.OnOptionGroupItemClicked(buttonItem1);
                     this.OnToggleItemClicked(buttonItem1);
                 }
@@ -880,7 +880,7 @@ namespace ValbeVio.MainGUI.DotNetBar
         public BaseItem GetContextMenu(string menuName)
         {
             if (!this.mainBarManager.ContextMenus.Contains(menuName))
-                return (BaseItem)null;
+                return null;
             BaseItem contextMenu = this.mainBarManager.ContextMenus[menuName];
             return contextMenu;
         }
@@ -892,7 +892,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             ButtonItem buttonItem = this.mainBarManager.ContextMenus[menuName] as ButtonItem;
             if (buttonItem == null)
                 return;
-            this.UpdateMenu((BaseItem)buttonItem, false);
+            this.UpdateMenu(buttonItem, false);
             this.mainBarManager.RegisterPopup((PopupItem)buttonItem);
             ((PopupItem)buttonItem).PopupMenu(Control.MousePosition);
         }
@@ -951,7 +951,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                 if (this.GetItemBaseName(bar.Name).ToUpper().Equals(baseName.ToUpper()))
                     return bar;
             }
-            return (Bar)null;
+            return null;
         }
 
         public BaseItem GetBarItem(BaseItem baseItem, string itemName)
@@ -969,7 +969,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                         return barItem;
                 }
             }
-            return (BaseItem)null;
+            return null;
         }
 
         public BaseItem GetMenuBarItem(string itemName)
@@ -981,7 +981,7 @@ namespace ValbeVio.MainGUI.DotNetBar
         {
             ButtonItem buttonItem = this.GetBarItem(this.mainMenuBar, itemName) as ButtonItem;
             if (buttonItem == null)
-                return (Image)null;
+                return null;
             if (buttonItem.Image != null)
                 return buttonItem.Image;
             if (buttonItem.Icon != null)
@@ -989,7 +989,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             // The image list is used only when the index is within range.
             if (this.mainBarManager.Images != null && buttonItem.ImageIndex >= 0 && buttonItem.ImageIndex < this.mainBarManager.Images.Images.Count)
                 return this.mainBarManager.Images.Images[buttonItem.ImageIndex];
-            return (Image)null;
+            return null;
         }
 
         public static void CreateColorIcon(ButtonItem item, Color color)
@@ -1017,7 +1017,7 @@ namespace ValbeVio.MainGUI.DotNetBar
         public BaseItem GetToolBarItem(string itemName)
         {
             if (this.mainBarManager == null || this.mainBarManager.Bars == null)
-                return (BaseItem)null;
+                return null;
             foreach (Bar bar in (BaseCollection)this.mainBarManager.Bars)
             {
                 if (!bar.MenuBar && bar.LayoutType == eLayoutType.Toolbar)
@@ -1027,20 +1027,20 @@ namespace ValbeVio.MainGUI.DotNetBar
                         return barItem;
                 }
             }
-            return (BaseItem)null;
+            return null;
         }
 
         public BaseItem GetActiveContainerItem(string itemName)
         {
             if (MainForm.Instance == null)
-                return (BaseItem)null;
+                return null;
             return this.GetBarItem((MainForm.Instance.ActiveMdiChild as IBarContainer), itemName);
         }
 
         public BaseItem GetBarItem(IBarContainer container, string itemName)
         {
             if (container == null)
-                return (BaseItem)null;
+                return null;
             return this.GetBarItem(container.Bars, itemName);
         }
 
@@ -1052,7 +1052,7 @@ namespace ValbeVio.MainGUI.DotNetBar
         public BaseItem GetBarItem(Bar bar, string itemName)
         {
             if (bar == null)
-                return (BaseItem)null;
+                return null;
             itemName = this.GetItemBaseName(itemName);
             foreach (BaseItem baseItem in (BaseCollection)bar.Items)
             {
@@ -1060,21 +1060,21 @@ namespace ValbeVio.MainGUI.DotNetBar
                 if (barItem != null)
                     return barItem;
             }
-            return (BaseItem)null;
+            return null;
         }
 
         public BaseItem GetBarItem(Bars bars, string itemName)
         {
             if (bars == null)
-                return (BaseItem)null;
+                return null;
             return this.GetBarItem(bars, itemName, false);
         }
 
         public BaseItem GetBarItem(Bars bars, string itemName, bool ignoreDisabledBars)
         {
             if (bars == null || itemName == null)
-                return (BaseItem)null;
-            BaseItem baseItem = (BaseItem)null;
+                return null;
+            BaseItem baseItem = null;
             foreach (Bar bar in (BaseCollection)bars)
             {
                 if (!ignoreDisabledBars || bar.Enabled)
@@ -1084,7 +1084,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                         return baseItem;
                 }
             }
-            return (BaseItem)null;
+            return null;
         }
 
         public BaseItem GetBarItem(string barName, string itemName)
@@ -1098,7 +1098,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                         return baseItem;
                 }
             }
-            return (BaseItem)null;
+            return null;
         }
 
         public BaseItem GetMenuItem(BaseItem menu, string itemName)
@@ -1114,19 +1114,19 @@ namespace ValbeVio.MainGUI.DotNetBar
         public BaseItem GetSubItem(BaseItem item, string subItemName)
         {
             if (item == null || subItemName == null)
-                return (BaseItem)null;
+                return null;
             foreach (BaseItem baseItem in (BaseCollection)item.SubItems)
             {
                 if (this.GetItemBaseName(baseItem.Name).ToUpper().Equals(subItemName.ToUpper()))
                     return baseItem;
             }
-            return (BaseItem)null;
+            return null;
         }
 
         public BaseItem[] GetSubItems(BaseItem item, params string[] subItemNames)
         {
             if (item == null)
-                return (BaseItem[])null;
+                return null;
             List<BaseItem> baseItemList = new List<BaseItem>(subItemNames.Length);
             foreach (string subItemName in subItemNames)
                 baseItemList.Add(this.GetSubItem(item, subItemName));
@@ -1142,7 +1142,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                 if (buttonItem != null && buttonItem.Checked)
                     return buttonItem;
             }
-            return (ButtonItem)null;
+            return null;
         }
 
         public void SetToolBarToggleItemState(string barName, string itemName, bool enabled)
@@ -1152,7 +1152,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             // item is already in the wanted state, or if it is disabled or ignored.
             if (buttonItem == null || buttonItem.Checked == enabled)
                 return;
-            this.Click((BaseItem)buttonItem, false);
+            this.Click(buttonItem, false);
         }
 
         public bool GetToolBarToggleItemState(string itemName)
@@ -1224,9 +1224,9 @@ namespace ValbeVio.MainGUI.DotNetBar
                     foreach (BaseItem barItemBase in (BaseCollection)bar.Items)
                     {
                         ButtonItem button = barItemBase as ButtonItem;
-                        if (button != null && this.IsToggleItem((BaseItem)button))
+                        if (button != null && this.IsToggleItem(button))
                         {
-                            ButtonItem buttonItem = this.GetToolBarItem(((BaseItem)button).Name) as ButtonItem;
+                            ButtonItem buttonItem = this.GetToolBarItem(button.Name) as ButtonItem;
                             if (buttonItem != null)
                                 buttonItem.Checked = button.Checked;
                         }
