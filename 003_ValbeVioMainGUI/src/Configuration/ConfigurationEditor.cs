@@ -56,7 +56,7 @@ namespace ValbeVio.MainGUI.Configuration
             {
                 return new TreeNode[0];
             }
-            ArrayList arrayLists = new ArrayList();
+            ArrayList nodes = new ArrayList();
             int child = parent + 1;
             // Children must follow their parent directly in registration order. The scan stops at
             // the first path that does not start with the parent's path, so for "Display",
@@ -68,19 +68,19 @@ namespace ValbeVio.MainGUI.Configuration
                     child++;
                     continue;
                 }
-                string[] strArrays = paths[child].Split(new char[] { ':' });
+                string[] parts = paths[child].Split(new char[] { ':' });
                 // Only the text after the last ':' is shown, trimmed, so "Display: Colors" is
                 // labelled "Colors".
-                TreeNode treeNode = new TreeNode(strArrays[strArrays.Length - 1].Trim(), ConfigurationEditor.GetSubNodes(paths, child))
+                TreeNode treeNode = new TreeNode(parts[parts.Length - 1].Trim(), ConfigurationEditor.GetSubNodes(paths, child))
                 {
                     Tag = paths[child]
                 };
-                arrayLists.Add(treeNode);
+                nodes.Add(treeNode);
                 child++;
             }
-            TreeNode[] objArray = new TreeNode[arrayLists.Count];
-            arrayLists.CopyTo(objArray);
-            return objArray;
+            TreeNode[] result = new TreeNode[nodes.Count];
+            nodes.CopyTo(result);
+            return result;
         }
 
         private void InitializeComponent()
@@ -188,22 +188,22 @@ namespace ValbeVio.MainGUI.Configuration
 
         private void categoryTreeView_AfterSelect(object sender, TreeViewEventArgs e)
         {
-            IConfigurationPanel tag;
+            IConfigurationPanel panel;
             Control control = ConfigurationEditor.panels[e.Node.Tag.ToString()] as Control;
-            IConfigurationPanel control1 = control as IConfigurationPanel;
+            IConfigurationPanel configPanel = control as IConfigurationPanel;
             // Reset scrolling before swapping pages so the new page starts at the top.
             this.scrollPanel.AutoScrollPosition = Point.Empty;
             this.scrollPanel.Controls.Clear();
-            if (control != null && control1 != null)
+            if (control != null && configPanel != null)
             {
                 this.label1.Text = e.Node.Text;
                 control.Location = new Point(3, 6);
-                tag = control as IConfigurationPanel;
+                panel = control as IConfigurationPanel;
                 // Tracking stays off while the page is parented, so anything it raises during Add
                 // happens untracked.
-                tag.TrackChanges = false;
+                panel.TrackChanges = false;
                 this.scrollPanel.Controls.Add(control);
-                tag.TrackChanges = true;
+                panel.TrackChanges = true;
             }
         }
 

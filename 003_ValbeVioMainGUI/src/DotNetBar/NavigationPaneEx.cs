@@ -20,28 +20,28 @@ namespace ValbeVio.MainGUI.DotNetBar
             // remove is lost.
             add
             {
-                EventHandler eventHandler = itemClick;
-                EventHandler eventHandler2;
+                EventHandler current = itemClick;
+                EventHandler expected;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange(ref itemClick, value2, eventHandler2);
+                    expected = current;
+                    EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref itemClick, updated, expected);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != expected);
             }
             // Same compare-and-swap loop as add, so removals from several threads stay consistent.
             remove
             {
-                EventHandler eventHandler = itemClick;
-                EventHandler eventHandler2;
+                EventHandler current = itemClick;
+                EventHandler expected;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange(ref itemClick, value2, eventHandler2);
+                    expected = current;
+                    EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref itemClick, updated, expected);
                 }
-                while ((object)eventHandler != eventHandler2);
+                while ((object)current != expected);
             }
         }
         private IContainer components;
