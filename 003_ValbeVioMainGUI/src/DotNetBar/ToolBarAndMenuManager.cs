@@ -730,41 +730,41 @@ namespace ValbeVio.MainGUI.DotNetBar
                 return null;
             // The same base name may exist in the menu, a toolbar and the active frame at once.
             // All copies are collected so their checked states stay in step.
-            ButtonItem buttonItem1 = this.GetMenuBarItem(item.Name) as ButtonItem;
-            ButtonItem buttonItem2 = this.GetToolBarItem(item.Name) as ButtonItem;
-            ButtonItem buttonItem3 = this.GetActiveContainerItem(item.Name) as ButtonItem;
+            ButtonItem menuCopy = this.GetMenuBarItem(item.Name) as ButtonItem;
+            ButtonItem toolBarCopy = this.GetToolBarItem(item.Name) as ButtonItem;
+            ButtonItem frameCopy = this.GetActiveContainerItem(item.Name) as ButtonItem;
             List<ButtonItem> buttonItemList = new List<ButtonItem>();
-            if (buttonItem1 != null)
-                buttonItemList.Add(buttonItem1);
-            if (buttonItem2 != null)
-                buttonItemList.Add(buttonItem2);
-            if (buttonItem3 != null)
-                buttonItemList.Add(buttonItem3);
+            if (menuCopy != null)
+                buttonItemList.Add(menuCopy);
+            if (toolBarCopy != null)
+                buttonItemList.Add(toolBarCopy);
+            if (frameCopy != null)
+                buttonItemList.Add(frameCopy);
             if (!buttonItemList.Contains(item))
                 buttonItemList.Add(item);
-            foreach (ButtonItem buttonItem4 in buttonItemList)
+            foreach (ButtonItem copy in buttonItemList)
             {
                 // For FloatToTop items inside a FloatToTop parent, the parent takes over the
                 // child's look and name. This makes the last chosen option show as the visible
                 // button. Later lookups by this name then find the parent.
-                if (floatToTop && isChecked && this.IsFloatToTopItem(buttonItem4) && this.IsFloatToTopItem(buttonItem4.Parent))
+                if (floatToTop && isChecked && this.IsFloatToTopItem(copy) && this.IsFloatToTopItem(copy.Parent))
                 {
-                    ButtonItem parentItem = buttonItem4.Parent as ButtonItem;
-                    parentItem.Image = buttonItem4.Image;
-                    parentItem.Icon = buttonItem4.Icon;
-                    parentItem.Name = buttonItem4.Name;
-                    parentItem.Text = buttonItem4.Text;
-                    parentItem.Tooltip = buttonItem4.Tooltip;
-                    parentItem.Checked = buttonItem4.Checked;
+                    ButtonItem parentItem = copy.Parent as ButtonItem;
+                    parentItem.Image = copy.Image;
+                    parentItem.Icon = copy.Icon;
+                    parentItem.Name = copy.Name;
+                    parentItem.Text = copy.Text;
+                    parentItem.Tooltip = copy.Tooltip;
+                    parentItem.Checked = copy.Checked;
                     parentItem.Checked = isChecked;
                 }
                 else
                 {
-                    buttonItem4.Checked = isChecked;
+                    copy.Checked = isChecked;
                 }
             }
             // The toolbar copy is preferred as the event sender and return value when one exists.
-            item = buttonItem2 ?? item;
+            item = toolBarCopy ?? item;
 
             if (this.ToggleItemCheckChanged != null)
                 this.ToggleItemCheckChanged((object)item, (EventArgs)null);
@@ -816,14 +816,14 @@ namespace ValbeVio.MainGUI.DotNetBar
                 // Toggle items flip their checked state. Other buttons keep it but are still
                 // re-synced with their copies, and ToggleItemCheckChanged is still raised.
                 bool isChecked = isToggle ? !buttonItem.Checked : buttonItem.Checked;
-                ButtonItem buttonItem1 = this.SetItemCheckedState(buttonItem, isChecked, true);
-                if (this.IsFloatToTopItem(buttonItem1))
-                    this.OnFloatToTopItemClicked(buttonItem1);
+                ButtonItem syncedItem = this.SetItemCheckedState(buttonItem, isChecked, true);
+                if (this.IsFloatToTopItem(syncedItem))
+                    this.OnFloatToTopItemClicked(syncedItem);
                 if (isToggle)
                 {
-                    if (buttonItem1.Checked && this.IsOptionGroupItem(buttonItem1))
-                        this.OnOptionGroupItemClicked(buttonItem1);
-                    this.OnToggleItemClicked(buttonItem1);
+                    if (syncedItem.Checked && this.IsOptionGroupItem(syncedItem))
+                        this.OnOptionGroupItemClicked(syncedItem);
+                    this.OnToggleItemClicked(syncedItem);
                 }
             }
 
@@ -915,7 +915,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             }
             else
             {
-                Bar bar1 = this.mainBarManager.Bars.Count > 0 ? this.mainBarManager.Bars[this.mainBarManager.Bars.Count - 1] : (Bar)null;
+                Bar lastBar = this.mainBarManager.Bars.Count > 0 ? this.mainBarManager.Bars[this.mainBarManager.Bars.Count - 1] : (Bar)null;
                 mainToolBar = new Bar();
                 this.mainBarManager.Bars.Add(mainToolBar);
                 try
@@ -923,8 +923,8 @@ namespace ValbeVio.MainGUI.DotNetBar
                     // Exceptions from loading the definition are logged. The half-built bar stays
                     // in the collection.
                     mainToolBar.Definition = bar.Definition;
-                    if (bar1 != null)
-                        mainToolBar.DockOffset = bar1.DockOffset + 10;
+                    if (lastBar != null)
+                        mainToolBar.DockOffset = lastBar.DockOffset + 10;
                     if (mainToolBar.DockLine == 0)
                         mainToolBar.DockLine = 1;
                     DNBItemNameData[] enablePart = this.GetEnablePart(mainToolBar.Name);
