@@ -25,8 +25,8 @@ namespace ValbeVio.MainGUI.Controls
         protected override void WndProc(ref Message m)
         {
             // Right-button messages are dropped so no right-click handling or menu runs.
-            if (m.Msg == 516/*WM_RBUTTONDOWN*/) return;
-            if (m.Msg == 517/*WM_RBUTTONUP*/) return;
+            if (m.Msg == DravoNia.Utility.GuiUtil.WINDOWS_MESSAGE_RIGHT_BUTTON_DOWN) return;
+            if (m.Msg == DravoNia.Utility.GuiUtil.WINDOWS_MESSAGE_RIGHT_BUTTON_UP) return;
             base.WndProc(ref m);
         }
 
