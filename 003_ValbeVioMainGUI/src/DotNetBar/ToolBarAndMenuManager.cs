@@ -508,12 +508,12 @@ namespace ValbeVio.MainGUI.DotNetBar
         public bool GetItemNameParts(string name, out bool unfinished, out string baseItemName, out DNBItemNameData[] enablePart, out DNBItemNameData[] handlePart)
         {
             baseItemName = "";
-            List<DNBItemNameData> dnbItemNameDataList1 = new List<DNBItemNameData>();
-            List<DNBItemNameData> dnbItemNameDataList2 = new List<DNBItemNameData>();
+            List<DNBItemNameData> enableList = new List<DNBItemNameData>();
+            List<DNBItemNameData> handleList = new List<DNBItemNameData>();
             // Item names are split on '#': the first part is the base name, and later parts are
             // modifiers. Example: "Crop#Enable:Global#Handle:Global#Toggle" gives base "Crop", one
             // enable entry and one handle entry. "Toggle" is dropped from the base name.
-            string[] strArray = name.Split(new char[1] { '#' });
+            string[] parts = name.Split(new char[1] { '#' });
             enablePart = new DNBItemNameData[1]
       {
         DNBItemNameData.Default
@@ -526,22 +526,22 @@ namespace ValbeVio.MainGUI.DotNetBar
             // A part that is not a known modifier is appended back onto the base name with its
             // '#'. Because of this, two items differ in base name only by their first part and any
             // unknown parts.
-            for (int index = 0; index < strArray.Length; ++index)
+            for (int index = 0; index < parts.Length; ++index)
             {
-                string lower = strArray[index].ToLower();
+                string lower = parts[index].ToLower();
                 if (index == 0)
-                    baseItemName = strArray[index];
-                else if (index == strArray.Length - 1 && lower == "unfinished")
+                    baseItemName = parts[index];
+                else if (index == parts.Length - 1 && lower == "unfinished")
                     unfinished = true;
                 else if (lower.StartsWith("handle") || lower.StartsWith("enable"))
                 {
-                    string[] strArray1 = strArray[index].Split(new char[1]
+                    string[] actionAndFlag = parts[index].Split(new char[1]
           {
             ':'
                     });
                     // An enable or handle part needs at least "action:flag". A bare "Enable" makes
                     // the whole name malformed, and the method returns false.
-                    if (strArray1.Length < 2)
+                    if (actionAndFlag.Length < 2)
                     {
                         ToolBarAndMenuManager.Msg.Error("Malformed item name: {0}.  Must have at least action type and flag.", new object[1]
                         {
@@ -549,42 +549,42 @@ namespace ValbeVio.MainGUI.DotNetBar
                         });
                         return false;
                     }
-                    DNBItemNameData dnbItemNameData = DNBItemNameData.Parse(strArray1[1]);
+                    DNBItemNameData dnbItemNameData = DNBItemNameData.Parse(actionAndFlag[1]);
                     if (dnbItemNameData == null)
                     {
                         ToolBarAndMenuManager.Msg.Error("Malformed item name: {0}.  Invalid data part: {1}.", new object[2]
                         {
               (object) name,
-              (object) strArray1[1]
+              (object) actionAndFlag[1]
                         });
                         return false;
                     }
-                    string str = strArray1[0].ToLower();
-                    if (str == "enable")
-                        dnbItemNameDataList1.Add(dnbItemNameData);
-                    else if (str == "handle")
-                        dnbItemNameDataList2.Add(dnbItemNameData);
+                    string action = actionAndFlag[0].ToLower();
+                    if (action == "enable")
+                        enableList.Add(dnbItemNameData);
+                    else if (action == "handle")
+                        handleList.Add(dnbItemNameData);
                     else
                     {
                         ToolBarAndMenuManager.Msg.Error("Malformed item name: {0}.  Invalid action type: {1}.", new object[2]
                         {
               (object) name,
-              (object) str
+              (object) action
                         });
                         return false;
                     }
                 }
                 else if (!(lower == "ignore") && !(lower == "flashing") && (!lower.StartsWith("optiongroup") && !(lower == "toggle")) && !(lower == "floattotop"))
                 {
-                    baseItemName = baseItemName + "#" + strArray[index];
+                    baseItemName = baseItemName + "#" + parts[index];
                 }
             }
             // When no enable or handle parts are found, the single-element Default array set above
             // stays in place. Callers can therefore index [0] whenever parsing succeeded.
-            if (dnbItemNameDataList1.Count > 0)
-                enablePart = dnbItemNameDataList1.ToArray();
-            if (dnbItemNameDataList2.Count > 0)
-                handlePart = dnbItemNameDataList2.ToArray();
+            if (enableList.Count > 0)
+                enablePart = enableList.ToArray();
+            if (handleList.Count > 0)
+                handlePart = handleList.ToArray();
             return true;
         }
 

@@ -1232,9 +1232,9 @@ namespace ValbeVio.MainGUI.Utility
                         }
                         else
                         {
-                            LinearGradientBrush graphics3 = new LinearGradientBrush(rectangle, backColor1, backColor2, gradient);
-                            graphics.FillRectangle(graphics3, rectangle);
-                            ((IDisposable)graphics3).Dispose();
+                            LinearGradientBrush brush = new LinearGradientBrush(rectangle, backColor1, backColor2, gradient);
+                            graphics.FillRectangle(brush, rectangle);
+                            brush.Dispose();
                         }
                         if (!bgImageRect.IsEmpty)
                         {

@@ -86,15 +86,15 @@ namespace ValbeVio.MainGUI.Views.Imaging
             {
                 using (GraphicsPath path = GetSliderPath(sliderBounds))
                 {
-                    ItemState default2 = ItemState.Default;
+                    ItemState sliderState = ItemState.Default;
                     // Pushed is checked before hover, so a pressed slider keeps the pushed colour
                     // even while the mouse is over it.
                     if (this.PushedItem == TrackBarEx.TrackBarExArea.Slider)
-                        default2 = ItemState.Pushed;
+                        sliderState = ItemState.Pushed;
                     else if (this.CurrentArea == TrackBarEx.TrackBarExArea.Slider)
-                        default2 = ItemState.Highlighted;
+                        sliderState = ItemState.Highlighted;
 
-                    color = GetButtonEndColor(default2);
+                    color = GetButtonEndColor(sliderState);
 
                     // The gradient rectangle is one pixel wide and runs vertically, so the colour
                     // depends only on height.
