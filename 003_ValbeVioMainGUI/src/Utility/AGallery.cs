@@ -1207,7 +1207,7 @@ namespace ValbeVio.MainGUI.Utility
                     {
                         LinearGradientBrush linearGradientBrush = new LinearGradientBrush(rectangle, backColor1, backColor2, gradient);
                         graphics.FillRectangle(linearGradientBrush, rectangle);
-                        ((IDisposable)linearGradientBrush).Dispose();
+                        linearGradientBrush.Dispose();
                     }
                 }
                 else if (tileBg)
@@ -1218,8 +1218,8 @@ namespace ValbeVio.MainGUI.Utility
                         Pen pen = new Pen(Color.Black);
                         graphics2.FillRectangle(textureBrush, rectangle);
                         graphics2.DrawRectangle(pen, rectangle);
-                        ((IDisposable)pen).Dispose();
-                        ((IDisposable)textureBrush).Dispose();
+                        pen.Dispose();
+                        textureBrush.Dispose();
                     }
                 }
                 else
@@ -1552,7 +1552,7 @@ namespace ValbeVio.MainGUI.Utility
                 {
                     if (graphics != null)
                     {
-                        ((IDisposable)graphics).Dispose();
+                        graphics.Dispose();
                     }
                 }
             }
