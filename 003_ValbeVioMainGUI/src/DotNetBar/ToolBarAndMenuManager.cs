@@ -200,7 +200,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             MainForm.Instance.MdiChildActivate += new EventHandler(this.HandleMdiFormActivate);
             // This runs once at startup so the menus reflect the current MDI state before any
             // frame activates.
-            this.HandleMdiFormActivate((object)null, (EventArgs)null);
+            this.HandleMdiFormActivate(null, null);
             return true;
         }
 
@@ -228,13 +228,13 @@ namespace ValbeVio.MainGUI.DotNetBar
                 if (!this.GetItemNameParts(baseItem.Name, out unfinished, out baseItemName, out enablePart, out handlePart))
                     ToolBarAndMenuManager.Msg.Error("Item name {0} is malformed; failed to get item name parts.  Ignored.", new object[1]
                     {
-            (object) baseItem.Name
+            baseItem.Name
                     });
                 else if (enablePart == null)
                 {
                     ToolBarAndMenuManager.Msg.Error("Item name {0} is malformed; failed to get enable data.  Ignored.", new object[1]
                     {
-            (object) baseItem.Name
+            baseItem.Name
                     });
                 }
                 else
@@ -256,7 +256,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                             foreach (ISVModule svModule in ModuleManager.Instance.Modules)
                             {
                                 MethodInfo method = svModule.GetType().GetMethod(name, bindingAttr);
-                                if (!(method == (MethodInfo)null) && (bool)method.Invoke((object)svModule, (object[])null))
+                                if (!(method == null) && (bool)method.Invoke(svModule, null))
                                 {
                                     baseItem.Enabled = enabled;
                                     break;
@@ -287,7 +287,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                             MethodInfo method = owner.GetType().GetMethod(name, bindingAttr);
                             // The owner's Enable<BaseName> must exist and return true. Otherwise
                             // the item stays disabled and the next entry is tried.
-                            if (!(method != (MethodInfo)null) || !(bool)method.Invoke((object)owner, (object[])null))
+                            if (!(method != null) || !(bool)method.Invoke(owner, null))
                                 continue;
                             baseItem.Enabled = enabled;
                             break;
@@ -304,13 +304,13 @@ namespace ValbeVio.MainGUI.DotNetBar
                                 if (owner == null)
                                     ToolBarAndMenuManager.Msg.Debug("Unable to find owner module of {0} type.", new object[1]
                                     {
-                    (object) typeString
+                    typeString
                                     });
                                 else
                                 {
                                     BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
                                     MethodInfo method = owner.GetType().GetMethod(name, bindingAttr);
-                                    if (!(method == (MethodInfo)null) && (bool)method.Invoke((object)owner, (object[])null))
+                                    if (!(method == null) && (bool)method.Invoke(owner, null))
                                     {
                                         baseItem.Enabled = enabled;
                                         break;
@@ -331,7 +331,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                                     return;
                                 BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
                                 MethodInfo method = moduleByClassName.GetType().GetMethod(name, bindingAttr);
-                                if (!(method == (MethodInfo)null) && (bool)method.Invoke((object)moduleByClassName, (object[])null))
+                                if (!(method == null) && (bool)method.Invoke(moduleByClassName, null))
                                 {
                                     baseItem.Enabled = enabled;
                                     break;
@@ -366,7 +366,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                         else
                             ToolBarAndMenuManager.Msg.Debug("Unknown enabling method: {0}", new object[1]
                             {
-                (object) dnbItemNameData.Flag
+                dnbItemNameData.Flag
                             });
                         if (baseItem.Enabled)
                             break;
@@ -545,7 +545,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                     {
                         ToolBarAndMenuManager.Msg.Error("Malformed item name: {0}.  Must have at least action type and flag.", new object[1]
                         {
-              (object) name
+              name
                         });
                         return false;
                     }
@@ -554,8 +554,8 @@ namespace ValbeVio.MainGUI.DotNetBar
                     {
                         ToolBarAndMenuManager.Msg.Error("Malformed item name: {0}.  Invalid data part: {1}.", new object[2]
                         {
-              (object) name,
-              (object) actionAndFlag[1]
+              name,
+              actionAndFlag[1]
                         });
                         return false;
                     }
@@ -568,8 +568,8 @@ namespace ValbeVio.MainGUI.DotNetBar
                     {
                         ToolBarAndMenuManager.Msg.Error("Malformed item name: {0}.  Invalid action type: {1}.", new object[2]
                         {
-              (object) name,
-              (object) action
+              name,
+              action
                         });
                         return false;
                     }
@@ -767,7 +767,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             item = toolBarCopy ?? item;
 
             if (this.ToggleItemCheckChanged != null)
-                this.ToggleItemCheckChanged((object)item, (EventArgs)null);
+                this.ToggleItemCheckChanged(item, null);
             return item;
         }
 
@@ -835,7 +835,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                 if (itemNameData.IsGlobalItem)
                 {
                     if (this.GlobalItemClicked != null)
-                        this.GlobalItemClicked((object)item, (EventArgs)null);
+                        this.GlobalItemClicked(item, null);
                 }
                 else if (itemNameData.IsSpecifiedDataOwnerItem)
                 {
@@ -867,7 +867,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                 else
                     ToolBarAndMenuManager.Msg.Debug("Unknown handling method: {0}", new object[1]
                     {
-            (object) itemNameData.Flag
+            itemNameData.Flag
                     });
             }
         }
@@ -933,7 +933,7 @@ namespace ValbeVio.MainGUI.DotNetBar
                 }
                 catch (Exception ex)
                 {
-                    ToolBarAndMenuManager.Msg.ErrorWithData(ex.Message, (object)ex);
+                    ToolBarAndMenuManager.Msg.ErrorWithData(ex.Message, ex);
                 }
             }
             // Visibility is always overridden by the main-toolbar setting, which also replaces the
@@ -1206,12 +1206,12 @@ namespace ValbeVio.MainGUI.DotNetBar
             foreach (Bar bar in (BaseCollection)this.mainBarManager.Bars)
                 ToolBarAndMenuManager.Msg.Debug("bar: {0} at {1},{2},{3} is {4},{5}", new object[6]
                 {
-          (object) bar.Name,
-          (object) bar.DockedSite.Name,
-          (object) bar.DockLine,
-          (object) bar.DockOffset,
-          (object) ((Control) bar).Width,
-          (object) ((Control) bar).Height
+          bar.Name,
+          bar.DockedSite.Name,
+          bar.DockLine,
+          bar.DockOffset,
+          ((Control) bar).Width,
+          ((Control) bar).Height
                 });
         }
 
@@ -1267,7 +1267,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             item.Enabled = enabled;
             if (this.ItemEnabledChanged == null)
                 return;
-            this.ItemEnabledChanged((object)item, (EventArgs)null);
+            this.ItemEnabledChanged(item, null);
         }
 
         public void SetItemGroupEnabled(string itemName, bool enabled)
@@ -1280,7 +1280,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             EventHandler eventHandler = this.ToggleItemClicked;
             if (eventHandler == null)
                 return;
-            eventHandler((object)item, EventArgs.Empty);
+            eventHandler(item, EventArgs.Empty);
         }
 
         private void OnOptionGroupItemClicked(ButtonItem item)
@@ -1288,7 +1288,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             EventHandler eventHandler = this.OptionGroupItemClicked;
             if (eventHandler == null)
                 return;
-            eventHandler((object)item, EventArgs.Empty);
+            eventHandler(item, EventArgs.Empty);
         }
 
         private void OnFloatToTopItemClicked(ButtonItem item)
@@ -1296,7 +1296,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             EventHandler eventHandler = this.FloatToTopItemClicked;
             if (eventHandler == null)
                 return;
-            eventHandler((object)item, EventArgs.Empty);
+            eventHandler(item, EventArgs.Empty);
         }
 
         private void HandleItemClick(object sender, EventArgs e)
@@ -1307,7 +1307,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             }
             catch (Exception ex)
             {
-                ToolBarAndMenuManager.Msg.Debug((object)ex);
+                ToolBarAndMenuManager.Msg.Debug(ex);
             }
         }
 
@@ -1332,7 +1332,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             EventHandler eventHandler = this.PopupContainerLoad;
             if (eventHandler == null)
                 return;
-            eventHandler((object)baseItem, EventArgs.Empty);
+            eventHandler(baseItem, EventArgs.Empty);
         }
 
         private void HandlePopupContainerUnload(object sender, EventArgs e)
@@ -1356,7 +1356,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             EventHandler eventHandler = this.PopupContainerUnload;
             if (eventHandler == null)
                 return;
-            eventHandler((object)baseItem, EventArgs.Empty);
+            eventHandler(baseItem, EventArgs.Empty);
         }
 
         private void HandlePopupShowing(object sender, EventArgs e)
@@ -1387,7 +1387,7 @@ namespace ValbeVio.MainGUI.DotNetBar
             EventHandler eventHandler = this.PopupShowing;
             if (eventHandler == null)
                 return;
-            eventHandler((object)baseItem, EventArgs.Empty);
+            eventHandler(baseItem, EventArgs.Empty);
         }
 
         private void HandleMdiFormActivate(object sender, EventArgs e)
@@ -1410,15 +1410,15 @@ namespace ValbeVio.MainGUI.DotNetBar
                     // Tag is never set before the first tick, so Equals on a null Tag throws. The
                     // flashing state toggles once per flashing item per tick, so with two checked
                     // items the phase alternates between them.
-                    if (this.flashingTimer.Tag.Equals((object)bool.TrueString))
+                    if (this.flashingTimer.Tag.Equals(bool.TrueString))
                     {
                         buttonItem.InternalMouseEnter();
-                        this.flashingTimer.Tag = (object)bool.FalseString;
+                        this.flashingTimer.Tag = bool.FalseString;
                     }
                     else
                     {
                         buttonItem.InternalMouseLeave();
-                        this.flashingTimer.Tag = (object)bool.TrueString;
+                        this.flashingTimer.Tag = bool.TrueString;
                     }
                 }
             }
