@@ -632,13 +632,13 @@ namespace ValbeVio.MainGUI.Utility
         {
             if (Parent != null)
             {
-                Size a = sz;
+                Size oldSize = sz;
                 BeginUpdate();
                 try
                 {
                     LayoutGrid(targetScale);
                     LayoutScrollControls();
-                    if (tileCacheEnabled && sz != a)
+                    if (tileCacheEnabled && sz != oldSize)
                     {
                         UpdateTiling();
                     }
@@ -660,15 +660,15 @@ namespace ValbeVio.MainGUI.Utility
             }
             int columns = shape.Width;
             int height = shape.Height;
-            Size size = FitGrid(grid.Width);
+            Size currentShape = FitGrid(grid.Width);
             if (useWidth)
             {
                 shape = FitGrid(columns);
             }
-            else if (height != size.Height)
+            else if (height != currentShape.Height)
             {
-                columns = size.Width;
-                if (height > size.Height)
+                columns = currentShape.Width;
+                if (height > currentShape.Height)
                 {
                     do
                     {
@@ -689,7 +689,7 @@ namespace ValbeVio.MainGUI.Utility
                     while (shape.Height > height && shape.Height > 1);
                 }
             }
-            if (shape != size || grid != size)
+            if (shape != currentShape || grid != currentShape)
             {
                 customGrid = shape;
                 RefreshPixels(layout: true);
@@ -724,19 +724,19 @@ namespace ValbeVio.MainGUI.Utility
             }
             EffectivePadding = new Size(num, num);
             cell = new Size(sqsz.Width + 2 * EffectivePadding.Width, sqsz.Height + 2 * EffectivePadding.Height);
-            Size size = FitGrid(grid.Width);
+            Size gridShape = FitGrid(grid.Width);
             Size outerMargin = marginWhenOne || items.Count > 1 ? minMargin : Size.Empty;
-            Size a = Size;
+            Size avail = Size;
             Size gridExtent;
             if (reflowMode)
             {
-                if (cell.Height > a.Height - 2 * outerMargin.Height || cell.Width * cell.Height * items.Count > (a.Width - 2 * outerMargin.Width) * (a.Height - 2 * outerMargin.Height))
+                if (cell.Height > avail.Height - 2 * outerMargin.Height || cell.Width * cell.Height * items.Count > (avail.Width - 2 * outerMargin.Width) * (avail.Height - 2 * outerMargin.Height))
                 {
-                    a.Width -= vs.Width;
+                    avail.Width -= vs.Width;
                 }
-                num = Math.Max(1, Math.Min(items.Count, a.Width / cell.Width));
-                size = FitGrid(num);
-                gridExtent = new Size(cell.Width * size.Width, cell.Height * size.Height);
+                num = Math.Max(1, Math.Min(items.Count, avail.Width / cell.Width));
+                gridShape = FitGrid(num);
+                gridExtent = new Size(cell.Width * gridShape.Width, cell.Height * gridShape.Height);
             }
             else
             {
@@ -744,7 +744,7 @@ namespace ValbeVio.MainGUI.Utility
                 {
                     if (!customGrid.IsEmpty && items.Count > 1)
                     {
-                        size = FitGrid(customGrid.Width);
+                        gridShape = FitGrid(customGrid.Width);
                     }
                     else
                     {
@@ -753,42 +753,42 @@ namespace ValbeVio.MainGUI.Utility
                         {
                             num++;
                         }
-                        size = FitGrid(num);
+                        gridShape = FitGrid(num);
                     }
                 }
-                gridExtent = new Size(cell.Width * size.Width, cell.Height * size.Height);
-                if (gridExtent.Height > a.Height - 2 * outerMargin.Height)
+                gridExtent = new Size(cell.Width * gridShape.Width, cell.Height * gridShape.Height);
+                if (gridExtent.Height > avail.Height - 2 * outerMargin.Height)
                 {
-                    a.Width -= vs.Width;
+                    avail.Width -= vs.Width;
                 }
             }
-            if (gridExtent.Width > a.Width - 2 * outerMargin.Width)
+            if (gridExtent.Width > avail.Width - 2 * outerMargin.Width)
             {
-                a.Height -= hs.Height;
-                if (a.Width == Width && gridExtent.Height > a.Height - 2 * outerMargin.Height)
+                avail.Height -= hs.Height;
+                if (avail.Width == Width && gridExtent.Height > avail.Height - 2 * outerMargin.Height)
                 {
-                    a.Width -= vs.Width;
+                    avail.Width -= vs.Width;
                 }
             }
-            Size margin = (EffectiveMargin = new Size(Math.Max(outerMargin.Width, (a.Width - gridExtent.Width) / 2), Math.Max(outerMargin.Height, (a.Height - gridExtent.Height) / 2)));
+            Size margin = (EffectiveMargin = new Size(Math.Max(outerMargin.Width, (avail.Width - gridExtent.Width) / 2), Math.Max(outerMargin.Height, (avail.Height - gridExtent.Height) / 2)));
             sz = gridExtent + new Size(2 * margin.Width, 2 * margin.Height);
-            Point point = new Point(margin.Width, margin.Height);
+            Point cellOrigin = new Point(margin.Width, margin.Height);
             int itemIndex = 0;
             int j;
-            for (j = 0; j < size.Height; j++)
+            for (j = 0; j < gridShape.Height; j++)
             {
                 int k;
-                for (k = 0; k < size.Width && itemIndex < items.Count; k++)
+                for (k = 0; k < gridShape.Width && itemIndex < items.Count; k++)
                 {
                     Point centering = new Point((int)Math.Round((float)(cell.Width - sizes[itemIndex].Width) / 2f), (int)Math.Round((float)(cell.Height - sizes[itemIndex].Height) / 2f));
-                    locations.Add(DrawUtil.ScaleBack(new PointF(point.X + centering.X, point.Y + centering.Y), scale));
-                    point.X += cell.Width;
+                    locations.Add(DrawUtil.ScaleBack(new PointF(cellOrigin.X + centering.X, cellOrigin.Y + centering.Y), scale));
+                    cellOrigin.X += cell.Width;
                     itemIndex++;
                 }
-                point.X = margin.Width;
-                point.Y += cell.Height;
+                cellOrigin.X = margin.Width;
+                cellOrigin.Y += cell.Height;
             }
-            GridSize = size;
+            GridSize = gridShape;
         }
 
         protected virtual void LayoutScrollControls()
@@ -1015,12 +1015,12 @@ namespace ValbeVio.MainGUI.Utility
                 return;
             }
             PointF add = DrawUtil.Add(DrawUtil.ScaleBack(DrawUtil.Add(pos, margin.Width, margin.Height), scale), 0f - locations[view].X, 0f - locations[view].Y);
-            SizeF sizeF = new SizeF(-x, -y);
+            SizeF mouseOffset = new SizeF(-x, -y);
             scale = value;
             BeginScroll();
             Relayout(refresh: false, scale);
-            sizeF = DrawUtil.ScaleBack(sizeF, scale);
-            add = DrawUtil.Add(add, sizeF);
+            mouseOffset = DrawUtil.ScaleBack(mouseOffset, scale);
+            add = DrawUtil.Add(add, mouseOffset);
             ScrollTo(locations[view], DrawUtil.Round(DrawUtil.Scale(add, scale)));
             EndScroll();
             OnScaleFactorChanged();
