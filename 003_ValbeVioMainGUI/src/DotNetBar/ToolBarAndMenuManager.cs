@@ -322,16 +322,16 @@ namespace ValbeVio.MainGUI.DotNetBar
                         {
                             baseItem.Enabled = false;
                             string name = "Enable" + baseItemName;
-                            foreach (string str in dnbItemNameData.DataTypes)
+                            foreach (string className in dnbItemNameData.DataTypes)
                             {
-                                ISVModule moduleByClassName = ModuleManager.Instance.GetModuleByClassName(str);
+                                ISVModule module = ModuleManager.Instance.GetModuleByClassName(className);
                                 // A missing module name returns from the whole update, not just
                                 // from this entry.
-                                if (moduleByClassName == null)
+                                if (module == null)
                                     return;
                                 BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-                                MethodInfo method = moduleByClassName.GetType().GetMethod(name, bindingAttr);
-                                if (!(method == null) && (bool)method.Invoke(moduleByClassName, null))
+                                MethodInfo method = module.GetType().GetMethod(name, bindingAttr);
+                                if (!(method == null) && (bool)method.Invoke(module, null))
                                 {
                                     baseItem.Enabled = enabled;
                                     break;
@@ -489,16 +489,16 @@ namespace ValbeVio.MainGUI.DotNetBar
             data = new string[0];
             modifier = modifier.ToLower();
             // Element 0 is the base name and is never treated as a modifier.
-            string[] strArray = name.Split(new char[1] { '#' });
-            for (int index = 0; index < strArray.Length; ++index)
+            string[] parts = name.Split(new char[1] { '#' });
+            for (int index = 0; index < parts.Length; ++index)
             {
-                string str = strArray[index].ToLower();
-                if (index != 0 && (str.Equals(modifier) || str.StartsWith(modifier + ":")))
+                string lowerPart = parts[index].ToLower();
+                if (index != 0 && (lowerPart.Equals(modifier) || lowerPart.StartsWith(modifier + ":")))
                 {
                     // The returned data includes the modifier word itself as element 0, because
                     // the whole matched part is split. A part matches when its text equals the
                     // modifier or is the modifier followed by ":"-data.
-                    data = strArray[index].Split(new char[1] { ':' });
+                    data = parts[index].Split(new char[1] { ':' });
                     return true;
                 }
             }
