@@ -42,12 +42,12 @@ namespace ValbeVio.MainGUI.Views.Imaging
             RecognitionFrame recFrame = MainForm.Instance.ActiveRecognitionFrame;
             if (!field.HasContactTrajectories || recFrame == null) { return; }
             
-            Int32 t = guide.C;
+            Int32 channel = guide.C;
             Int32 mask = recFrame.Viewer.ActiveMaskIndex;
             // If either the channel or the mask is unset, both are treated as unset, so contacts
             // are not looked up with a half-valid pair.
-            if (t == -1 || mask == -1)
-            { t = mask = -1; }
+            if (channel == -1 || mask == -1)
+            { channel = mask = -1; }
 
             // The first field becomes the active field when none is set, so the contact lookups
             // below have a field to use.
@@ -57,13 +57,13 @@ namespace ValbeVio.MainGUI.Views.Imaging
             if (ContactObjMeasures.Count > 0)
             {
                 string header = String.IsNullOrEmpty(field.Name) ? "Contact Objects" : field.Name + " - Contact Objects";
-                HashSet<Feature> contacts = new HashSet<Feature>(ImagingUtility.GetContacts(recFrame.ActiveFov, t, mask, this.t));
+                HashSet<Feature> contacts = new HashSet<Feature>(ImagingUtility.GetContacts(recFrame.ActiveFov, channel, mask, this.t));
                 AddGrid(header, field, delegate() { return new ContactPointGridSource(this, header, field, contacts); });
             }
             if (ContactTrackMeasures.Count > 0)
             {
                 string header = String.IsNullOrEmpty(field.Name) ? "Contact Tracks" : field.Name + " - Contact Tracks";
-                Image mImage = ImagingUtility.GetMask(recFrame.ActiveFov, t, mask);
+                Image mImage = ImagingUtility.GetMask(recFrame.ActiveFov, channel, mask);
                 // With no mask, tracks are looked up with Guid.Empty as the mask ID.
                 HashSet<Feature> contacts = new HashSet<Feature>(ImagingUtility.GetContacts(recFrame.ActiveFov, mImage == null ? Guid.Empty : mImage.ID));
                 AddGrid(header, field, delegate() { return new ContactTrackGridSource(this, header, field, contacts); });
