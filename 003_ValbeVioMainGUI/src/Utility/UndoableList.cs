@@ -42,25 +42,25 @@ namespace ValbeVio.MainGUI.Utility
 			// changed the delegate between the read and the write.
 			add
 			{
-				ListChangedEventHandler<T> click = listChanged;
+				ListChangedEventHandler<T> current = listChanged;
 				ListChangedEventHandler<T> cache;
 				do
 				{
-					cache = click;
+					cache = current;
 					ListChangedEventHandler<T> newval = (ListChangedEventHandler<T>)System.Delegate.Combine(cache, value);
-					click = System.Threading.Interlocked.CompareExchange<ListChangedEventHandler<T>>(ref listChanged, newval, cache);
-				} while (click != cache);
+					current = System.Threading.Interlocked.CompareExchange<ListChangedEventHandler<T>>(ref listChanged, newval, cache);
+				} while (current != cache);
 			}
 			remove
 			{
-				ListChangedEventHandler<T> click = listChanged;
+				ListChangedEventHandler<T> current = listChanged;
 				ListChangedEventHandler<T> cache;
 				do
 				{
-					cache = click;
+					cache = current;
 					ListChangedEventHandler<T> newval = (ListChangedEventHandler<T>)System.Delegate.Remove(cache, value);
-					click = System.Threading.Interlocked.CompareExchange<ListChangedEventHandler<T>>(ref listChanged, newval, cache);
-				} while (click != cache);
+					current = System.Threading.Interlocked.CompareExchange<ListChangedEventHandler<T>>(ref listChanged, newval, cache);
+				} while (current != cache);
 			}
 		}
 
@@ -69,25 +69,25 @@ namespace ValbeVio.MainGUI.Utility
 		{
 			add
 			{
-				EventHandler click = undoInvoked;
+				EventHandler current = undoInvoked;
 				EventHandler cache = null;
 				do
 				{
-					cache = click;
+					cache = current;
 					EventHandler newval = (EventHandler)System.Delegate.Combine(cache, value);
-					click = System.Threading.Interlocked.CompareExchange<EventHandler>(ref undoInvoked, newval, cache);
-				} while (click != cache);
+					current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref undoInvoked, newval, cache);
+				} while (current != cache);
 			}
 			remove
 			{
-				EventHandler click = undoInvoked;
+				EventHandler current = undoInvoked;
 				EventHandler cache;
 				do
 				{
-					cache = click;
+					cache = current;
 					EventHandler newval = (EventHandler)System.Delegate.Remove(cache, value);
-					click = System.Threading.Interlocked.CompareExchange<EventHandler>(ref undoInvoked, newval, cache);
-				} while (click != cache);
+					current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref undoInvoked, newval, cache);
+				} while (current != cache);
 			}
 		}
 
@@ -96,25 +96,25 @@ namespace ValbeVio.MainGUI.Utility
 		{
 			add
 			{
-				EventHandler click = redoInvoked;
+				EventHandler current = redoInvoked;
 				EventHandler cache;
 				do
 				{
-					cache = click;
+					cache = current;
 					EventHandler newval = (EventHandler)System.Delegate.Combine(cache, value);
-					click = System.Threading.Interlocked.CompareExchange<EventHandler>(ref redoInvoked, newval, cache);
-				} while (click != cache);
+					current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref redoInvoked, newval, cache);
+				} while (current != cache);
 			}
 			remove
 			{
-				EventHandler click = redoInvoked;
+				EventHandler current = redoInvoked;
 				EventHandler cache;
 				do
 				{
-					cache = click;
+					cache = current;
 					EventHandler newval = (EventHandler)System.Delegate.Remove(cache, value);
-					click = System.Threading.Interlocked.CompareExchange<EventHandler>(ref redoInvoked, newval, cache);
-				} while (click != cache);
+					current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref redoInvoked, newval, cache);
+				} while (current != cache);
 			}
 		}
 		#endregion
