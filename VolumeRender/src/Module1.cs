@@ -8,7 +8,7 @@ using VolumeRender;
 
 internal unsafe partial class Module1
 {
-    internal static unsafe void ConstructTrackData(std.NativeCppStruct08* allocator, TrackData* _Ptr, TrackData* _Val)
+    internal static unsafe void ConstructTrackData(std.TrackDataAllocator* allocator, TrackData* _Ptr, TrackData* _Val)
     {
         // The slot is captured before construction so the finally block can still release it if
         // the copy throws.
@@ -37,12 +37,12 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static unsafe void DestroyTrackData(std.NativeCppStruct08* allocator, TrackData* _Ptr)
+    internal static unsafe void DestroyTrackData(std.TrackDataAllocator* allocator, TrackData* _Ptr)
     {
         dae(_Ptr);
     }
 
-    internal static unsafe void DestroyContactData(std.NativeCppStruct09* allocator, ContactData* _Ptr)
+    internal static unsafe void DestroyContactData(std.ContactAllocator* allocator, ContactData* _Ptr)
     {
         dag(_Ptr);
     }
@@ -77,7 +77,7 @@ internal unsafe partial class Module1
     /// Same guarded-construction rule as ConstructTrackData: copy into the slot, and release it
     /// only if the copy throws.
     /// </summary>
-    internal static unsafe void ConstructContactDataAt(std.NativeCppStruct09* _Alval, ContactData* _Pdest, ContactData* _Src)
+    internal static unsafe void ConstructContactDataAt(std.ContactAllocator* _Alval, ContactData* _Pdest, ContactData* _Src)
     {
         ContactData* target = _Pdest;
         bool constructed = false;
@@ -102,14 +102,14 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static unsafe PARTICLE_VERTEX* UninitializedCopyParticles(std.ParticleCursor _First, std.ParticleCursor _Last, PARTICLE_VERTEX* _Dest, std.NativeCppStruct04* _Al)
+    internal static unsafe PARTICLE_VERTEX* UninitializedCopyParticles(std.ParticleCursor _First, std.ParticleCursor _Last, PARTICLE_VERTEX* _Dest, std.ParticleAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         // The tag only selects the overload of don. It carries no data.
         return don(_First, _Last, _Dest, _Al, tag);
     }
 
-    internal static unsafe D3DXVECTOR3* UninitializedCopyVectors(std.Vector3Iterator _First, std.Vector3Iterator _Last, D3DXVECTOR3* _Dest, std.NativeCppStruct05* _Al)
+    internal static unsafe D3DXVECTOR3* UninitializedCopyVectors(std.Vector3Iterator _First, std.Vector3Iterator _Last, D3DXVECTOR3* _Dest, std.Vector3Allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         return dop(_First, _Last, _Dest, _Al, tag);
@@ -178,7 +178,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Same guarded-construction rule as ConstructTrackData, applied to ContactData.
     /// </summary>
-    internal static unsafe void ConstructContactData(std.NativeCppStruct09* allocator, ContactData* _Ptr, ContactData* _Val)
+    internal static unsafe void ConstructContactData(std.ContactAllocator* allocator, ContactData* _Ptr, ContactData* _Val)
     {
         ContactData* target = _Ptr;
         bool constructed = false;
@@ -233,13 +233,13 @@ internal unsafe partial class Module1
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal static unsafe DRAW_VERTEX* UninitializedCopyDrawVertices(std.DrawCursor _First, std.DrawCursor _Last, DRAW_VERTEX* _Dest, std.NativeCppStruct06* _Al)
+    internal static unsafe DRAW_VERTEX* UninitializedCopyDrawVertices(std.DrawCursor _First, std.DrawCursor _Last, DRAW_VERTEX* _Dest, std.DrawVertexAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         return dpc(_First, _Last, _Dest, _Al, tag);
     }
 
-    internal static unsafe TrackNodeData* UninitializedCopyTrackNodes(std.TrackNodeCursor _First, std.TrackNodeCursor _Last, TrackNodeData* _Dest, std.NativeCppStruct07* _Al)
+    internal static unsafe TrackNodeData* UninitializedCopyTrackNodes(std.TrackNodeCursor _First, std.TrackNodeCursor _Last, TrackNodeData* _Dest, std.TrackNodeAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         return dpe(_First, _Last, _Dest, _Al, tag);
@@ -442,7 +442,7 @@ internal unsafe partial class Module1
         GetPanelFromGcHandle((GcHandleHolder*)(data))._UpdateSelectedEllipseFromInternal(newTransform);
     }
 
-    internal static unsafe std.pl* GetBegin(std.pk* vector, std.pl* result)
+    internal static unsafe std.RecoloringRegionCursor* GetBegin(std.RecoloringRegionVector* vector, std.RecoloringRegionCursor* result)
     {
         *(long*)(result) = *(long*)(vector);
         return (result);
@@ -452,7 +452,7 @@ internal unsafe partial class Module1
     /// The first word of the vector is the element base address. Element _Pos is _Pos*12 bytes past
     /// it, so _Pos 5 sits at base+60.
     /// </summary>
-    internal static unsafe Eigen.MatrixBase* ElementAt(std.ey* vector, ulong _Pos)
+    internal static unsafe Eigen.MatrixBase* ElementAt(std.MatrixBaseVector* vector, ulong _Pos)
     {
         return (Eigen.MatrixBase*)((long)(_Pos * 12uL) + *(long*)(vector));
     }
@@ -461,20 +461,20 @@ internal unsafe partial class Module1
     /// The pointer from AllocateNativeBuffer is kept in the first word of the buffer object. Free
     /// it through FreeNativeBuffer, or take it over through DetachNativeBuffer.
     /// </summary>
-    internal static unsafe msclr.interop.details.pq* InitNativeBuffer(msclr.interop.details.pq* buffer, ulong _size)
+    internal static unsafe msclr.interop.details.CharBuffer* InitNativeBuffer(msclr.interop.details.CharBuffer* buffer, ulong _size)
     {
         *(void**)(buffer) = AllocateNativeBuffer(_size);
         return (buffer);
     }
 
-    internal static unsafe void FreeNativeBuffer(msclr.interop.details.pq* buffer)
+    internal static unsafe void FreeNativeBuffer(msclr.interop.details.CharBuffer* buffer)
     {
         // Frees whatever the first word holds, so call this after DetachNativeBuffer or release
         // twice only on a slot that was zeroed in between.
         ReleaseNativeBuffer(*(void**)(buffer));
     }
 
-    internal static unsafe sbyte* GetNativeBuffer(msclr.interop.details.pq* buffer)
+    internal static unsafe sbyte* GetNativeBuffer(msclr.interop.details.CharBuffer* buffer)
     {
         return *(sbyte**)(buffer);
     }
@@ -483,7 +483,7 @@ internal unsafe partial class Module1
     /// The buffer slot is zeroed after the pointer is read. A later FreeNativeBuffer then releases
     /// null rather than memory the caller now owns.
     /// </summary>
-    internal static unsafe sbyte* DetachNativeBuffer(msclr.interop.details.pq* buffer)
+    internal static unsafe sbyte* DetachNativeBuffer(msclr.interop.details.CharBuffer* buffer)
     {
         sbyte* pointer = *(sbyte**)(buffer);
         *(long*)(buffer) = 0;
@@ -526,7 +526,7 @@ internal unsafe partial class Module1
         return (ScatterPlot3DPanel)(handle.Target);
     }
 
-    internal static unsafe std.NativeCppStruct02* Construct(std.NativeCppStruct02* allocator)
+    internal static unsafe std.WideStringAllocator* Construct(std.WideStringAllocator* allocator)
     {
         return allocator;
     }
@@ -542,22 +542,22 @@ internal unsafe partial class Module1
         return target;
     }
 
-    internal static unsafe void DestroyRange(std.pk* vector, RecoloringRegion* _First, RecoloringRegion* _Last)
+    internal static unsafe void DestroyRange(std.RecoloringRegionVector* vector, RecoloringRegion* _First, RecoloringRegion* _Last)
     {
     }
 
-    internal static unsafe ulong MaxSize(std.ey* vector)
+    internal static unsafe ulong MaxSize(std.MatrixBaseVector* vector)
     {
         // This equals ulong.MaxValue / 12, rounded down, so the byte count for any size up to it
         // cannot overflow.
         return 1537228672809129301uL;
     }
 
-    internal static unsafe void DestroyRange(std.ey* vector, Eigen.MatrixBase* _First, Eigen.MatrixBase* _Last)
+    internal static unsafe void DestroyRange(std.MatrixBaseVector* vector, Eigen.MatrixBase* _First, Eigen.MatrixBase* _Last)
     {
     }
 
-    internal static unsafe void OrphanRange(std.ey* vector, Eigen.MatrixBase* first, Eigen.MatrixBase* last)
+    internal static unsafe void OrphanRange(std.MatrixBaseVector* vector, Eigen.MatrixBase* first, Eigen.MatrixBase* last)
     {
     }
 
@@ -565,18 +565,18 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static unsafe std.NativeCppStruct13* Construct(std.NativeCppStruct13* allocator)
+    internal static unsafe std.MatrixBaseAllocator* Construct(std.MatrixBaseAllocator* allocator)
     {
         return allocator;
     }
 
     [SpecialName]
-    internal static unsafe std.NativeCppStruct13* Assign(std.NativeCppStruct13* target, std.NativeCppStruct13* source)
+    internal static unsafe std.MatrixBaseAllocator* Assign(std.MatrixBaseAllocator* target, std.MatrixBaseAllocator* source)
     {
         return target;
     }
 
-    internal static unsafe void Deallocate(std.NativeCppStruct13* allocator, Eigen.MatrixBase* _Ptr, ulong count)
+    internal static unsafe void Deallocate(std.MatrixBaseAllocator* allocator, Eigen.MatrixBase* _Ptr, ulong count)
     {
         // The count is not used. The whole block is released through the pointer alone.
         delete((void*)(_Ptr));
@@ -585,7 +585,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Only the element pointer is stored in the iterator. The container argument is not used.
     /// </summary>
-    internal static unsafe std.pl* InitIterator(std.pl* iterator, RecoloringRegion* _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.RecoloringRegionCursor* InitIterator(std.RecoloringRegionCursor* iterator, RecoloringRegion* _Parg, std._Container_base0* _Pvector)
     {
         *(RecoloringRegion**)(iterator) = _Parg;
         return iterator;
@@ -595,14 +595,14 @@ internal unsafe partial class Module1
     /// Advances by _Off elements of 84 bytes. _Off = 2 moves 168 bytes, and a negative _Off moves
     /// backwards.
     /// </summary>
-    internal static unsafe std.pl* AdvanceIterator(std.pl* iterator, long _Off)
+    internal static unsafe std.RecoloringRegionCursor* AdvanceIterator(std.RecoloringRegionCursor* iterator, long _Off)
     {
         *(long*)(iterator) = *(long*)(iterator) + _Off * 84;
         return iterator;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorNotEqual(std.pb* iterator, std.pb* _Right)
+    internal static unsafe bool IteratorNotEqual(std.RecoloringRegionIterator* iterator, std.RecoloringRegionIterator* _Right)
     {
         return *(long*)(iterator) != *(long*)(_Right);
     }
@@ -613,12 +613,12 @@ internal unsafe partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.NativeCppStruct14* Assign(std.NativeCppStruct14* target, std.NativeCppStruct14* source)
+    internal static unsafe std.RecoloringRegionAllocator* Assign(std.RecoloringRegionAllocator* target, std.RecoloringRegionAllocator* source)
     {
         return target;
     }
 
-    internal static unsafe ulong MaxSize(std.NativeCppStruct13* allocator)
+    internal static unsafe ulong MaxSize(std.MatrixBaseAllocator* allocator)
     {
         // Must match MaxSize for the matrix vector, because both limit 12-byte elements.
         return 1537228672809129301uL;
@@ -630,7 +630,7 @@ internal unsafe partial class Module1
         return target;
     }
 
-    internal static unsafe std.pb* InitIterator(std.pb* iterator, RecoloringRegion* _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.RecoloringRegionIterator* InitIterator(std.RecoloringRegionIterator* iterator, RecoloringRegion* _Parg, std._Container_base0* _Pvector)
     {
         *(RecoloringRegion**)(iterator) = _Parg;
         return iterator;
@@ -640,19 +640,19 @@ internal unsafe partial class Module1
     /// Uses the same 84-byte stride as the other region iterator. The two must agree with the
     /// region layout.
     /// </summary>
-    internal static unsafe std.pb* AdvanceIterator(std.pb* iterator, long _Off)
+    internal static unsafe std.RecoloringRegionIterator* AdvanceIterator(std.RecoloringRegionIterator* iterator, long _Off)
     {
         *(long*)(iterator) = *(long*)(iterator) + _Off * 84;
         return iterator;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorEqual(std.pb* iterator, std.pb* _Right)
+    internal static unsafe bool IteratorEqual(std.RecoloringRegionIterator* iterator, std.RecoloringRegionIterator* _Right)
     {
         return *(long*)(iterator) == *(long*)(_Right);
     }
 
-    internal static unsafe void CopyIterator(std.pb* target, std.pb* source)
+    internal static unsafe void CopyIterator(std.RecoloringRegionIterator* target, std.RecoloringRegionIterator* source)
     {
     }
 
@@ -666,11 +666,11 @@ internal unsafe partial class Module1
         return _Arg;
     }
 
-    internal static unsafe void DestroyElements(RecoloringRegion* _First, RecoloringRegion* _Last, std.NativeCppStruct14* _Al)
+    internal static unsafe void DestroyElements(RecoloringRegion* _First, RecoloringRegion* _Last, std.RecoloringRegionAllocator* _Al)
     {
     }
 
-    internal static unsafe void DestroyElements(Eigen.MatrixBase* _First, Eigen.MatrixBase* _Last, std.NativeCppStruct13* _Al)
+    internal static unsafe void DestroyElements(Eigen.MatrixBase* _First, Eigen.MatrixBase* _Last, std.MatrixBaseAllocator* _Al)
     {
     }
 
@@ -679,14 +679,14 @@ internal unsafe partial class Module1
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal static unsafe Eigen.MatrixBase* UninitializedCopyMatrices(Eigen.MatrixBase* _First, Eigen.MatrixBase* _Last, Eigen.MatrixBase* _Dest, std.NativeCppStruct13* _Al)
+    internal static unsafe Eigen.MatrixBase* UninitializedCopyMatrices(Eigen.MatrixBase* _First, Eigen.MatrixBase* _Last, Eigen.MatrixBase* _Dest, std.MatrixBaseAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         // The extra 0 argument goes through unchanged to dtw together with the iterator tag.
         return dtw(_First, _Last, _Dest, _Al, 0L, tag);
     }
 
-    internal static unsafe void DestroyElements(RecoloringRegion* _First, RecoloringRegion* _Last, std.NativeCppStruct14* _Al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static unsafe void DestroyElements(RecoloringRegion* _First, RecoloringRegion* _Last, std.RecoloringRegionAllocator* _Al, std._Nonscalar_ptr_iterator_tag tag)
     {
     }
 
@@ -695,7 +695,7 @@ internal unsafe partial class Module1
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal static unsafe void DestroyElements(Eigen.MatrixBase* _First, Eigen.MatrixBase* _Last, std.NativeCppStruct13* _Al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static unsafe void DestroyElements(Eigen.MatrixBase* _First, Eigen.MatrixBase* _Last, std.MatrixBaseAllocator* _Al, std._Nonscalar_ptr_iterator_tag tag)
     {
     }
 
@@ -712,19 +712,19 @@ internal unsafe partial class Module1
         return null;
     }
 
-    internal static unsafe void ConstructElement(std.NativeCppStruct14* _Alval, RecoloringRegion* _Pdest)
+    internal static unsafe void ConstructElement(std.RecoloringRegionAllocator* _Alval, RecoloringRegion* _Pdest)
     {
     }
 
-    internal static unsafe void ConstructElement(std.NativeCppStruct13* _Alval, Eigen.MatrixBase* _Pdest)
+    internal static unsafe void ConstructElement(std.MatrixBaseAllocator* _Alval, Eigen.MatrixBase* _Pdest)
     {
     }
 
-    internal static unsafe void DestroyElement(std.NativeCppStruct14* allocator, RecoloringRegion* _Ptr)
+    internal static unsafe void DestroyElement(std.RecoloringRegionAllocator* allocator, RecoloringRegion* _Ptr)
     {
     }
 
-    internal static unsafe void DestroyElement(std.NativeCppStruct13* allocator, Eigen.MatrixBase* _Ptr)
+    internal static unsafe void DestroyElement(std.MatrixBaseAllocator* allocator, Eigen.MatrixBase* _Ptr)
     {
     }
 
@@ -768,17 +768,17 @@ internal unsafe partial class Module1
     /// <summary>
     /// Elements are 4-byte ints. _Pos 10 sits at base+40.
     /// </summary>
-    internal static unsafe int* ElementAt(std.sj* vector, ulong _Pos)
+    internal static unsafe int* ElementAt(std.IntVector* vector, ulong _Pos)
     {
         return (int*)((long)(_Pos * 4uL) + *(long*)(vector));
     }
 
-    internal static unsafe void ClearTrackList(std.sk* list)
+    internal static unsafe void ClearTrackList(std.BranchDataVector* list)
     {
         dym(list);
     }
 
-    internal static unsafe std.sl* GetBegin(std.rd* vector, std.sl* result)
+    internal static unsafe std.ROMaskPtrCursor* GetBegin(std.ROMaskPtrVector* vector, std.ROMaskPtrCursor* result)
     {
         *(long*)(result) = *(long*)(vector);
         return (result);
@@ -787,7 +787,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Elements are 8-byte pointers. _Pos 2 sits at base+16.
     /// </summary>
-    internal static unsafe ROMask** ElementAt(std.rd* vector, ulong _Pos)
+    internal static unsafe ROMask** ElementAt(std.ROMaskPtrVector* vector, ulong _Pos)
     {
         return (ROMask**)((long)(_Pos * 8uL) + *(long*)(vector));
     }
@@ -818,7 +818,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Elements are 16 bytes, four floats each. _Pos 3 sits at base+48.
     /// </summary>
-    internal static unsafe D3DXVECTOR4* ElementAt(std.sr* vector, ulong _Pos)
+    internal static unsafe D3DXVECTOR4* ElementAt(std.Vector4Vector* vector, ulong _Pos)
     {
         return (D3DXVECTOR4*)((long)(_Pos * 16uL) + *(long*)(vector));
     }
@@ -828,23 +828,23 @@ internal unsafe partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.st* Assign(std.st* target, std.st* source)
+    internal static unsafe std.SkeletonNodePtrAllocator* Assign(std.SkeletonNodePtrAllocator* target, std.SkeletonNodePtrAllocator* source)
     {
         return target;
     }
 
-    internal static unsafe std.sw* Construct(std.sw* allocator)
+    internal static unsafe std.IntAllocator* Construct(std.IntAllocator* allocator)
     {
         return (allocator);
     }
 
     [SpecialName]
-    internal static unsafe std.sw* Assign(std.sw* target, std.sw* source)
+    internal static unsafe std.IntAllocator* Assign(std.IntAllocator* target, std.IntAllocator* source)
     {
         return target;
     }
 
-    internal static unsafe std.ri* GetBegin(std.si* vector, std.ri* result)
+    internal static unsafe std.SkeletonNodePtrIterator* GetBegin(std.SkeletonNodePtrVector* vector, std.SkeletonNodePtrIterator* result)
     {
         *(long*)(result) = *(long*)(vector);
         return (result);
@@ -854,7 +854,7 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static unsafe void OrphanRange(std.sj* vector, int* first, int* last)
+    internal static unsafe void OrphanRange(std.IntVector* vector, int* first, int* last)
     {
     }
 
@@ -862,13 +862,13 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static unsafe std.rj* GetBegin(std.sf* vector, std.rj* result)
+    internal static unsafe std.FloatIterator* GetBegin(std.FloatVector* vector, std.FloatIterator* result)
     {
         *(long*)(result) = *(long*)(vector);
         return (result);
     }
 
-    internal static unsafe void OrphanRange(std.sf* vector, float* first, float* last)
+    internal static unsafe void OrphanRange(std.FloatVector* vector, float* first, float* last)
     {
     }
 
@@ -876,18 +876,18 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static unsafe std.sz* Construct(std.sz* allocator)
+    internal static unsafe std.FloatAllocator* Construct(std.FloatAllocator* allocator)
     {
         return (allocator);
     }
 
     [SpecialName]
-    internal static unsafe std.sz* Assign(std.sz* target, std.sz* source)
+    internal static unsafe std.FloatAllocator* Assign(std.FloatAllocator* target, std.FloatAllocator* source)
     {
         return target;
     }
 
-    internal static unsafe void OrphanRange(std.sk* list, BranchData* first, BranchData* last)
+    internal static unsafe void OrphanRange(std.BranchDataVector* list, BranchData* first, BranchData* last)
     {
     }
 
@@ -895,28 +895,28 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static unsafe std.tb* Construct(std.tb* allocator)
+    internal static unsafe std.BranchDataAllocator* Construct(std.BranchDataAllocator* allocator)
     {
         return (allocator);
     }
 
     [SpecialName]
-    internal static unsafe std.tb* Assign(std.tb* target, std.tb* source)
+    internal static unsafe std.BranchDataAllocator* Assign(std.BranchDataAllocator* target, std.BranchDataAllocator* source)
     {
         return target;
     }
 
-    internal static unsafe std.rh* GetBegin(std.rd* vector, std.rh* result)
+    internal static unsafe std.ROMaskPtrIterator* GetBegin(std.ROMaskPtrVector* vector, std.ROMaskPtrIterator* result)
     {
         *(long*)(result) = *(long*)(vector);
         return (result);
     }
 
-    internal static unsafe void DestroyRange(std.rd* vector, ROMask** _First, ROMask** _Last)
+    internal static unsafe void DestroyRange(std.ROMaskPtrVector* vector, ROMask** _First, ROMask** _Last)
     {
     }
 
-    internal static unsafe void OrphanRange(std.rd* vector, ROMask** first, ROMask** last)
+    internal static unsafe void OrphanRange(std.ROMaskPtrVector* vector, ROMask** first, ROMask** last)
     {
     }
 
@@ -924,13 +924,13 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static unsafe std.td* Construct(std.td* allocator)
+    internal static unsafe std.ROMaskPtrAllocator* Construct(std.ROMaskPtrAllocator* allocator)
     {
         return (allocator);
     }
 
     [SpecialName]
-    internal static unsafe std.td* Assign(std.td* target, std.td* source)
+    internal static unsafe std.ROMaskPtrAllocator* Assign(std.ROMaskPtrAllocator* target, std.ROMaskPtrAllocator* source)
     {
         return target;
     }
@@ -950,7 +950,7 @@ internal unsafe partial class Module1
         return (value);
     }
 
-    internal static unsafe std.tx* Construct(std.tx* value)
+    internal static unsafe std.IntKeyComparer* Construct(std.IntKeyComparer* value)
     {
         return (value);
     }
@@ -1000,7 +1000,7 @@ internal unsafe partial class Module1
         return *(long*)(iterator) == *(long*)(_Right);
     }
 
-    internal static unsafe std.sl* InitIterator(std.sl* iterator, ROMask** _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.ROMaskPtrCursor* InitIterator(std.ROMaskPtrCursor* iterator, ROMask** _Parg, std._Container_base0* _Pvector)
     {
         *(ROMask***)(iterator) = _Parg;
         return (iterator);
@@ -1009,7 +1009,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The elements are pointers, so the step is 8 bytes. _Off = 3 moves 24 bytes.
     /// </summary>
-    internal static unsafe std.sl* AdvanceIterator(std.sl* iterator, long _Off)
+    internal static unsafe std.ROMaskPtrCursor* AdvanceIterator(std.ROMaskPtrCursor* iterator, long _Off)
     {
         *(long*)(iterator) = *(long*)(iterator) + _Off * 8;
         return iterator;
@@ -1024,7 +1024,7 @@ internal unsafe partial class Module1
         return (value);
     }
 
-    internal static unsafe std.NativeCppStruct01* GetAllocator(std.BasicString* text, std.NativeCppStruct01* result)
+    internal static unsafe std.BasicStringAllocator* GetAllocator(std.BasicString* text, std.BasicStringAllocator* result)
     {
         return (result);
     }
@@ -1036,80 +1036,80 @@ internal unsafe partial class Module1
         return dbu((target), (_Right), 0uL, (ulong.MaxValue));
     }
 
-    internal static unsafe std.NativeCppStruct02* GetAllocator(std.WideString* text, std.NativeCppStruct02* result)
+    internal static unsafe std.WideStringAllocator* GetAllocator(std.WideString* text, std.WideStringAllocator* result)
     {
         return (result);
     }
 
-    internal static unsafe std.qf* CopyVector3Pointer(std.Vector3Vector* vector, std.qf* result)
+    internal static unsafe std.Vector3Cursor* CopyVector3Pointer(std.Vector3Vector* vector, std.Vector3Cursor* result)
     {
         *(long*)(result) = *(long*)(vector);
         return (result);
     }
 
-    internal static unsafe std.uv* GetBegin(std.ContactVector* vector, std.uv* result)
+    internal static unsafe std.ContactIterator* GetBegin(std.ContactVector* vector, std.ContactIterator* result)
     {
         *(long*)(result) = *(long*)(vector);
         return (result);
     }
 
-    internal static unsafe std.NativeCppStruct09* GetAllocator(std.ContactVector* vector, std.NativeCppStruct09* result)
+    internal static unsafe std.ContactAllocator* GetAllocator(std.ContactVector* vector, std.ContactAllocator* result)
     {
         return (result);
     }
 
-    internal static unsafe void Deallocate(std.st* allocator, SkeletonNode** _Ptr, ulong count)
+    internal static unsafe void Deallocate(std.SkeletonNodePtrAllocator* allocator, SkeletonNode** _Ptr, ulong count)
     {
         delete((void*)(_Ptr));
     }
 
-    internal static unsafe void Deallocate(std.sw* allocator, int* _Ptr, ulong count)
+    internal static unsafe void Deallocate(std.IntAllocator* allocator, int* _Ptr, ulong count)
     {
         delete((void*)(_Ptr));
     }
 
-    internal static unsafe ulong MaxSize(std.si* vector)
+    internal static unsafe ulong MaxSize(std.SkeletonNodePtrVector* vector)
     {
         // This is ulong.MaxValue / 8 (2^61 - 1), the cap for 8-byte pointer elements.
         return (2305843009213693951uL);
     }
 
-    internal static unsafe void DestroyRange(std.si* vector, SkeletonNode** _First, SkeletonNode** _Last)
+    internal static unsafe void DestroyRange(std.SkeletonNodePtrVector* vector, SkeletonNode** _First, SkeletonNode** _Last)
     {
     }
 
-    internal static unsafe ulong MaxSize(std.sj* vector)
+    internal static unsafe ulong MaxSize(std.IntVector* vector)
     {
         // This is ulong.MaxValue / 4 (2^62 - 1), the cap for 4-byte ints.
         return (4611686018427387903uL);
     }
 
-    internal static unsafe void DestroyRange(std.sj* vector, int* _First, int* _Last)
+    internal static unsafe void DestroyRange(std.IntVector* vector, int* _First, int* _Last)
     {
     }
 
-    internal static unsafe ulong MaxSize(std.sf* vector)
+    internal static unsafe ulong MaxSize(std.FloatVector* vector)
     {
         // Also ulong.MaxValue / 4, because floats take 4 bytes.
         return (4611686018427387903uL);
     }
 
-    internal static unsafe void DestroyRange(std.sf* vector, float* _First, float* _Last)
+    internal static unsafe void DestroyRange(std.FloatVector* vector, float* _First, float* _Last)
     {
     }
 
-    internal static unsafe void Deallocate(std.sz* allocator, float* _Ptr, ulong count)
+    internal static unsafe void Deallocate(std.FloatAllocator* allocator, float* _Ptr, ulong count)
     {
         delete((void*)(_Ptr));
     }
 
-    internal static unsafe ulong MaxSize(std.sk* list)
+    internal static unsafe ulong MaxSize(std.BranchDataVector* list)
     {
         // This is ulong.MaxValue / 48, the cap for 48-byte list entries.
         return (384307168202282325uL);
     }
 
-    internal static unsafe void Deallocate(std.tb* allocator, BranchData* _Ptr, ulong count)
+    internal static unsafe void Deallocate(std.BranchDataAllocator* allocator, BranchData* _Ptr, ulong count)
     {
         delete((void*)(_Ptr));
     }
@@ -1117,12 +1117,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// This is ulong.MaxValue / 8, the cap for pointer elements.
     /// </summary>
-    internal static unsafe ulong MaxSize(std.rd* vector)
+    internal static unsafe ulong MaxSize(std.ROMaskPtrVector* vector)
     {
         return (2305843009213693951uL);
     }
 
-    internal static unsafe void Deallocate(std.td* allocator, ROMask** _Ptr, ulong count)
+    internal static unsafe void Deallocate(std.ROMaskPtrAllocator* allocator, ROMask** _Ptr, ulong count)
     {
         delete((void*)(_Ptr));
     }
@@ -1155,7 +1155,7 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool KeysDiffer(std.tx* comparer, int* _Keyval1, int* _Keyval2)
+    internal static unsafe bool KeysDiffer(std.IntKeyComparer* comparer, int* _Keyval1, int* _Keyval2)
     {
         // Keys are plain ints compared by value, so equal ints count as the same key.
         return *_Keyval1 != *_Keyval2;
@@ -1228,7 +1228,7 @@ internal unsafe partial class Module1
         return *(long*)(iterator) != *(long*)(_Right);
     }
 
-    internal static unsafe std.rh* InitIterator(std.rh* iterator, ROMask** _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.ROMaskPtrIterator* InitIterator(std.ROMaskPtrIterator* iterator, ROMask** _Parg, std._Container_base0* _Pvector)
     {
         *(ROMask***)(iterator) = _Parg;
         return (iterator);
@@ -1237,23 +1237,23 @@ internal unsafe partial class Module1
     /// <summary>
     /// Also steps by 8 bytes per element, because the elements are pointers.
     /// </summary>
-    internal static unsafe std.rh* AdvanceIterator(std.rh* iterator, long _Off)
+    internal static unsafe std.ROMaskPtrIterator* AdvanceIterator(std.ROMaskPtrIterator* iterator, long _Off)
     {
         *(long*)(iterator) = *(long*)(iterator) + _Off * 8;
         return iterator;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorNotEqual(std.rh* iterator, std.rh* _Right)
+    internal static unsafe bool IteratorNotEqual(std.ROMaskPtrIterator* iterator, std.ROMaskPtrIterator* _Right)
     {
         return *(long*)(iterator) != *(long*)(_Right);
     }
 
-    internal static unsafe void DestroyRange(std.sr* vector, D3DXVECTOR4* _First, D3DXVECTOR4* _Last)
+    internal static unsafe void DestroyRange(std.Vector4Vector* vector, D3DXVECTOR4* _First, D3DXVECTOR4* _Last)
     {
     }
 
-    internal static unsafe void Deallocate(std.vs* allocator, D3DXVECTOR4* _Ptr, ulong count)
+    internal static unsafe void Deallocate(std.Vector4Allocator* allocator, D3DXVECTOR4* _Ptr, ulong count)
     {
         delete((void*)(_Ptr));
     }
@@ -1268,19 +1268,19 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static unsafe std.ri* InitIterator(std.ri* iterator, SkeletonNode** _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.SkeletonNodePtrIterator* InitIterator(std.SkeletonNodePtrIterator* iterator, SkeletonNode** _Parg, std._Container_base0* _Pvector)
     {
         *(SkeletonNode***)(iterator) = _Parg;
         return (iterator);
     }
 
-    internal static unsafe std.rj* InitIterator(std.rj* iterator, float* _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.FloatIterator* InitIterator(std.FloatIterator* iterator, float* _Parg, std._Container_base0* _Pvector)
     {
         *(float**)(iterator) = _Parg;
         return (iterator);
     }
 
-    internal static unsafe ContactData* Dereference(std.uv* iterator)
+    internal static unsafe ContactData* Dereference(std.ContactIterator* iterator)
     {
         return *(ContactData**)(iterator);
     }
@@ -1288,7 +1288,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// ContactData elements are 192 bytes apart, so the second element starts at base+192.
     /// </summary>
-    internal static unsafe std.uv* Increment(std.uv* iterator)
+    internal static unsafe std.ContactIterator* Increment(std.ContactIterator* iterator)
     {
         *(long*)(iterator) = *(long*)(iterator) + 192;
         return iterator;
@@ -1309,7 +1309,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// This is the pointer-sized cap, ulong.MaxValue / 8.
     /// </summary>
-    internal static unsafe ulong MaxSize(std.st* allocator)
+    internal static unsafe ulong MaxSize(std.SkeletonNodePtrAllocator* allocator)
     {
         return (2305843009213693951uL);
     }
@@ -1317,7 +1317,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// This is the 4-byte cap, ulong.MaxValue / 4.
     /// </summary>
-    internal static unsafe ulong MaxSize(std.sw* allocator)
+    internal static unsafe ulong MaxSize(std.IntAllocator* allocator)
     {
         return (4611686018427387903uL);
     }
@@ -1325,7 +1325,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// This is the 4-byte cap used for floats.
     /// </summary>
-    internal static unsafe ulong MaxSize(std.sz* allocator)
+    internal static unsafe ulong MaxSize(std.FloatAllocator* allocator)
     {
         return (4611686018427387903uL);
     }

@@ -38,15 +38,15 @@ internal unsafe partial class Module1
     internal static void dae(TrackData* data) { }
     internal static void dag(ContactData* data) { }
 
-    internal static PARTICLE_VERTEX* don(std.ParticleCursor first, std.ParticleCursor last, PARTICLE_VERTEX* dest, std.NativeCppStruct04* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static PARTICLE_VERTEX* don(std.ParticleCursor first, std.ParticleCursor last, PARTICLE_VERTEX* dest, std.ParticleAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(*(PARTICLE_VERTEX**)&first, *(PARTICLE_VERTEX**)&last, dest);
-    internal static D3DXVECTOR3* dop(std.Vector3Iterator first, std.Vector3Iterator last, D3DXVECTOR3* dest, std.NativeCppStruct05* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static D3DXVECTOR3* dop(std.Vector3Iterator first, std.Vector3Iterator last, D3DXVECTOR3* dest, std.Vector3Allocator* al, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(*(D3DXVECTOR3**)&first, *(D3DXVECTOR3**)&last, dest);
-    internal static DRAW_VERTEX* dpc(std.DrawCursor first, std.DrawCursor last, DRAW_VERTEX* dest, std.NativeCppStruct06* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static DRAW_VERTEX* dpc(std.DrawCursor first, std.DrawCursor last, DRAW_VERTEX* dest, std.DrawVertexAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(*(DRAW_VERTEX**)&first, *(DRAW_VERTEX**)&last, dest);
-    internal static TrackNodeData* dpe(std.TrackNodeCursor first, std.TrackNodeCursor last, TrackNodeData* dest, std.NativeCppStruct07* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static TrackNodeData* dpe(std.TrackNodeCursor first, std.TrackNodeCursor last, TrackNodeData* dest, std.TrackNodeAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(*(TrackNodeData**)&first, *(TrackNodeData**)&last, dest);
-    internal static Eigen.MatrixBase* dtw(Eigen.MatrixBase* first, Eigen.MatrixBase* last, Eigen.MatrixBase* dest, std.NativeCppStruct13* al, long unused, std._Nonscalar_ptr_iterator_tag tag)
+    internal static Eigen.MatrixBase* dtw(Eigen.MatrixBase* first, Eigen.MatrixBase* last, Eigen.MatrixBase* dest, std.MatrixBaseAllocator* al, long unused, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(first, last, dest);
 
     // ---- strings: assignment copies the string object ----
@@ -66,7 +66,7 @@ internal unsafe partial class Module1
     internal static void dxd(std.ss* node) => delete(node);
 
     /// <summary>Empties the list (last = first); its storage stays.</summary>
-    internal static void dym(std.sk* list) => ((long*)list)[1] = ((long*)list)[0];
+    internal static void dym(std.BranchDataVector* list) => ((long*)list)[1] = ((long*)list)[0];
 
     /// <summary>Makes the container hold count copies of the 8-byte value.</summary>
     static void Fill(void* container, ulong count, long value)

@@ -10,17 +10,17 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ContactVector { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct DrawCursor { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct DrawVertexVector { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct01 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct02 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct04 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct05 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct06 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct07 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct08 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct09 { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct BasicStringAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct WideStringAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ParticleAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct Vector3Allocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct DrawVertexAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct TrackNodeAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct TrackDataAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ContactAllocator { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct12 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct13 { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct14 { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct MatrixBaseAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct RecoloringRegionAllocator { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct NativeCppStruct15 { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ParticleCursor { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct TrackNodeCursor { }
@@ -30,16 +30,16 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct WideString { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct _Container_base0 { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct _Nonscalar_ptr_iterator_tag { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ey { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct pb { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct pk { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct pl { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct MatrixBaseVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct RecoloringRegionIterator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct RecoloringRegionVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct RecoloringRegionCursor { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct px { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct qf { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct rd { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct rh { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ri { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct rj { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct Vector3Cursor { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ROMaskPtrVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ROMaskPtrIterator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct SkeletonNodePtrIterator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct FloatIterator { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct rl { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct rm { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct rn { }
@@ -47,19 +47,19 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct rp { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct rq { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct rr { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct sf { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct si { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct sj { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct sk { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct sl { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct FloatVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct SkeletonNodePtrVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct IntVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct BranchDataVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ROMaskPtrCursor { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct sp { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct sr { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct Vector4Vector { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ss { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct st { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct sw { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct sz { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct tb { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct td { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct SkeletonNodePtrAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct IntAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct FloatAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct BranchDataAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ROMaskPtrAllocator { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct tj { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct tk { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct tl { }
@@ -68,7 +68,7 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct tp { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct tq { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct tw { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct tx { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct IntKeyComparer { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ty { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ue { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct uf { }
@@ -77,13 +77,13 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct un { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct uo { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct up { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct uv { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct ContactIterator { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct vb { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct vc { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct vg { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct vo { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct vp { }
-    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct vs { }
+    [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct Vector4Allocator { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct vv { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct vy { }
     [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct va { [StructLayout(LayoutKind.Sequential, Size = 32)] public struct _Node { } }
@@ -92,7 +92,7 @@ namespace std
 }
 
 namespace std.tr1 { [StructLayout(LayoutKind.Sequential, Size = 32)] internal struct se { } }
-namespace msclr.interop.details { [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct pq { } }
+namespace msclr.interop.details { [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CharBuffer { } }
 
 namespace Eigen
 {
