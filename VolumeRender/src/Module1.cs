@@ -22,7 +22,7 @@ internal unsafe partial class Module1
             // it.
             if (_Ptr != null)
             {
-                dab(_Ptr, _Val);
+                CopyTrackData(_Ptr, _Val);
             }
             constructed = true;
         }
@@ -39,12 +39,12 @@ internal unsafe partial class Module1
 
     internal static unsafe void DestroyTrackData(std.TrackDataAllocator* allocator, TrackData* _Ptr)
     {
-        dae(_Ptr);
+        DestructTrackData(_Ptr);
     }
 
     internal static unsafe void DestroyContactData(std.ContactAllocator* allocator, ContactData* _Ptr)
     {
-        dag(_Ptr);
+        DestructContactData(_Ptr);
     }
 
     internal static unsafe std.DrawCursor* CopyDrawVertexIterator(std.DrawVertexVector* vector, std.DrawCursor* result)
@@ -85,7 +85,7 @@ internal unsafe partial class Module1
         {
             if (_Pdest != null)
             {
-                daa(_Pdest, _Src);
+                CopyContactData(_Pdest, _Src);
             }
             constructed = true;
         }
@@ -105,14 +105,14 @@ internal unsafe partial class Module1
     internal static unsafe PARTICLE_VERTEX* UninitializedCopyParticles(std.ParticleCursor _First, std.ParticleCursor _Last, PARTICLE_VERTEX* _Dest, std.ParticleAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        // The tag only selects the overload of don. It carries no data.
-        return don(_First, _Last, _Dest, _Al, tag);
+        // The tag only selects the overload of UninitializedCopy. It carries no data.
+        return UninitializedCopy(_First, _Last, _Dest, _Al, tag);
     }
 
     internal static unsafe D3DXVECTOR3* UninitializedCopyVectors(std.Vector3Iterator _First, std.Vector3Iterator _Last, D3DXVECTOR3* _Dest, std.Vector3Allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return dop(_First, _Last, _Dest, _Al, tag);
+        return UninitializedCopy(_First, _Last, _Dest, _Al, tag);
     }
 
     internal static unsafe void DestroyValue(PARTICLE_VERTEX* _Ptr)
@@ -133,12 +133,12 @@ internal unsafe partial class Module1
 
     internal static unsafe void DestroyValue(TrackData* _Ptr)
     {
-        dae(_Ptr);
+        DestructTrackData(_Ptr);
     }
 
     internal static unsafe void DestroyValue(ContactData* _Ptr)
     {
-        dag(_Ptr);
+        DestructContactData(_Ptr);
     }
 
     /// <summary>
@@ -147,7 +147,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe void* DeleteTrackData(TrackData* data, uint flags)
     {
-        dae(data);
+        DestructTrackData(data);
         // Bit 0 clear means the caller keeps the storage, so only cleanup happens. Other flag bits
         // are ignored.
         if ((flags & 1U) != 0U)
@@ -163,7 +163,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe void* DeleteContactData(ContactData* data, uint flags)
     {
-        dag(data);
+        DestructContactData(data);
         if ((flags & 1U) != 0U)
         {
             delete((void*)data);
@@ -186,7 +186,7 @@ internal unsafe partial class Module1
         {
             if (_Ptr != null)
             {
-                daa(_Ptr, _Val);
+                CopyContactData(_Ptr, _Val);
             }
             constructed = true;
         }
@@ -236,13 +236,13 @@ internal unsafe partial class Module1
     internal static unsafe DRAW_VERTEX* UninitializedCopyDrawVertices(std.DrawCursor _First, std.DrawCursor _Last, DRAW_VERTEX* _Dest, std.DrawVertexAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return dpc(_First, _Last, _Dest, _Al, tag);
+        return UninitializedCopy(_First, _Last, _Dest, _Al, tag);
     }
 
     internal static unsafe TrackNodeData* UninitializedCopyTrackNodes(std.TrackNodeCursor _First, std.TrackNodeCursor _Last, TrackNodeData* _Dest, std.TrackNodeAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return dpe(_First, _Last, _Dest, _Al, tag);
+        return UninitializedCopy(_First, _Last, _Dest, _Al, tag);
     }
 
     internal static unsafe PARTICLE_VERTEX* Dereference(std.ParticleCursor* iterator)
@@ -682,8 +682,9 @@ internal unsafe partial class Module1
     internal static unsafe Eigen.MatrixBase* UninitializedCopyMatrices(Eigen.MatrixBase* _First, Eigen.MatrixBase* _Last, Eigen.MatrixBase* _Dest, std.MatrixBaseAllocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        // The extra 0 argument goes through unchanged to dtw together with the iterator tag.
-        return dtw(_First, _Last, _Dest, _Al, 0L, tag);
+        // The extra 0 argument goes through unchanged to UninitializedCopy together with the
+        // iterator tag.
+        return UninitializedCopy(_First, _Last, _Dest, _Al, 0L, tag);
     }
 
     internal static unsafe void DestroyElements(RecoloringRegion* _First, RecoloringRegion* _Last, std.RecoloringRegionAllocator* _Al, std._Nonscalar_ptr_iterator_tag tag)
@@ -743,12 +744,12 @@ internal unsafe partial class Module1
 
     internal static unsafe void ReleaseSetNode(std.tr1.se* node)
     {
-        dxd((std.ss*)node);
+        DeleteNode((std.ss*)node);
     }
 
     internal static unsafe std.BasicString* AssignString(std.BasicString* target, std.BasicString* _Right)
     {
-        return gnq(target, _Right);
+        return AssignBasicString(target, _Right);
     }
 
     /// <summary>
@@ -775,7 +776,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void ClearTrackList(std.BranchDataVector* list)
     {
-        dym(list);
+        ClearBranchDataVector(list);
     }
 
     internal static unsafe std.ROMaskPtrCursor* GetBegin(std.ROMaskPtrVector* vector, std.ROMaskPtrCursor* result)
@@ -1033,7 +1034,7 @@ internal unsafe partial class Module1
     {
         // Offset 0 with count ulong.MaxValue takes the whole of _Right, because the count is
         // capped at the source length.
-        return dbu((target), (_Right), 0uL, (ulong.MaxValue));
+        return AssignWideSubstring((target), (_Right), 0uL, (ulong.MaxValue));
     }
 
     internal static unsafe std.WideStringAllocator* GetAllocator(std.WideString* text, std.WideStringAllocator* result)
@@ -1151,7 +1152,7 @@ internal unsafe partial class Module1
     {
         // Replaces the container's contents with _Count copies of *_Val. A count of 0 leaves it
         // empty.
-        egf(container, _Count, _Val);
+        FillWithCopies(container, _Count, _Val);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1214,7 +1215,7 @@ internal unsafe partial class Module1
     internal static unsafe void AssignCount(std.vp* container, ulong _Count, std.rp* _Val)
     {
         // Same fill rule as the other AssignCount: _Count copies of *_Val.
-        ehj(container, _Count, _Val);
+        FillWithCopies(container, _Count, _Val);
     }
 
     internal static unsafe std.un* GetNodeValue(std.rq* iterator)
@@ -1303,7 +1304,7 @@ internal unsafe partial class Module1
     internal static unsafe std.WideString* CopyWideString(std.WideString* target, std.WideString* _Right)
     {
         // This is the same whole-string copy as AssignWideString.
-        return dbu((target), (_Right), 0uL, (ulong.MaxValue));
+        return AssignWideSubstring((target), (_Right), 0uL, (ulong.MaxValue));
     }
 
     /// <summary>

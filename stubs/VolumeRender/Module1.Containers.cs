@@ -33,40 +33,40 @@ internal unsafe partial class Module1
         return dest;
     }
 
-    internal static void daa(ContactData* dest, ContactData* source) => *dest = *source;
-    internal static void dab(TrackData* dest, TrackData* source) => *dest = *source;
-    internal static void dae(TrackData* data) { }
-    internal static void dag(ContactData* data) { }
+    internal static void CopyContactData(ContactData* dest, ContactData* source) => *dest = *source;
+    internal static void CopyTrackData(TrackData* dest, TrackData* source) => *dest = *source;
+    internal static void DestructTrackData(TrackData* data) { }
+    internal static void DestructContactData(ContactData* data) { }
 
-    internal static PARTICLE_VERTEX* don(std.ParticleCursor first, std.ParticleCursor last, PARTICLE_VERTEX* dest, std.ParticleAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static PARTICLE_VERTEX* UninitializedCopy(std.ParticleCursor first, std.ParticleCursor last, PARTICLE_VERTEX* dest, std.ParticleAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(*(PARTICLE_VERTEX**)&first, *(PARTICLE_VERTEX**)&last, dest);
-    internal static D3DXVECTOR3* dop(std.Vector3Iterator first, std.Vector3Iterator last, D3DXVECTOR3* dest, std.Vector3Allocator* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static D3DXVECTOR3* UninitializedCopy(std.Vector3Iterator first, std.Vector3Iterator last, D3DXVECTOR3* dest, std.Vector3Allocator* al, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(*(D3DXVECTOR3**)&first, *(D3DXVECTOR3**)&last, dest);
-    internal static DRAW_VERTEX* dpc(std.DrawCursor first, std.DrawCursor last, DRAW_VERTEX* dest, std.DrawVertexAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static DRAW_VERTEX* UninitializedCopy(std.DrawCursor first, std.DrawCursor last, DRAW_VERTEX* dest, std.DrawVertexAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(*(DRAW_VERTEX**)&first, *(DRAW_VERTEX**)&last, dest);
-    internal static TrackNodeData* dpe(std.TrackNodeCursor first, std.TrackNodeCursor last, TrackNodeData* dest, std.TrackNodeAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static TrackNodeData* UninitializedCopy(std.TrackNodeCursor first, std.TrackNodeCursor last, TrackNodeData* dest, std.TrackNodeAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(*(TrackNodeData**)&first, *(TrackNodeData**)&last, dest);
-    internal static Eigen.MatrixBase* dtw(Eigen.MatrixBase* first, Eigen.MatrixBase* last, Eigen.MatrixBase* dest, std.MatrixBaseAllocator* al, long unused, std._Nonscalar_ptr_iterator_tag tag)
+    internal static Eigen.MatrixBase* UninitializedCopy(Eigen.MatrixBase* first, Eigen.MatrixBase* last, Eigen.MatrixBase* dest, std.MatrixBaseAllocator* al, long unused, std._Nonscalar_ptr_iterator_tag tag)
         => CopyRange(first, last, dest);
 
     // ---- strings: assignment copies the string object ----
-    internal static std.WideString* dbu(std.WideString* target, std.WideString* source, ulong offset, ulong count)
+    internal static std.WideString* AssignWideSubstring(std.WideString* target, std.WideString* source, ulong offset, ulong count)
     {
         if (target != source) *target = *source;
         return target;
     }
 
-    internal static std.BasicString* gnq(std.BasicString* target, std.BasicString* source)
+    internal static std.BasicString* AssignBasicString(std.BasicString* target, std.BasicString* source)
     {
         if (target != source) *target = *source;
         return target;
     }
 
     // ---- containers ----
-    internal static void dxd(std.ss* node) => delete(node);
+    internal static void DeleteNode(std.ss* node) => delete(node);
 
     /// <summary>Empties the list (last = first); its storage stays.</summary>
-    internal static void dym(std.BranchDataVector* list) => ((long*)list)[1] = ((long*)list)[0];
+    internal static void ClearBranchDataVector(std.BranchDataVector* list) => ((long*)list)[1] = ((long*)list)[0];
 
     /// <summary>Makes the container hold count copies of the 8-byte value.</summary>
     static void Fill(void* container, ulong count, long value)
@@ -78,8 +78,8 @@ internal unsafe partial class Module1
         c[0] = (long)data; c[1] = (long)(data + count); c[2] = c[1];
     }
 
-    internal static void egf(std.vc* container, ulong count, std.rl* value) => Fill(container, count, *(long*)value);
-    internal static void ehj(std.vp* container, ulong count, std.rp* value) => Fill(container, count, *(long*)value);
+    internal static void FillWithCopies(std.vc* container, ulong count, std.rl* value) => Fill(container, count, *(long*)value);
+    internal static void FillWithCopies(std.vp* container, ulong count, std.rp* value) => Fill(container, count, *(long*)value);
 
     // ---- critical sections: the block holds a handle to a lock object ----
     internal static void InitializeCriticalSection(_RTL_CRITICAL_SECTION* section)
