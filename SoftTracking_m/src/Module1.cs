@@ -121,12 +121,12 @@ internal partial class Module1 {
     }
 
     [SpecialName]
-    internal static unsafe std.NativeCursor* AssignDd(std.NativeCursor* self, std.NativeCursor* other) {
+    internal static unsafe std.SkeletonNodeAllocator* AssignDd(std.SkeletonNodeAllocator* self, std.SkeletonNodeAllocator* other) {
         return self;
     }
 
     [SpecialName]
-    internal static unsafe std.NativeCounter* AssignDg(std.NativeCounter* self, std.NativeCounter* other) {
+    internal static unsafe std.IntAllocator* AssignDg(std.IntAllocator* self, std.IntAllocator* other) {
         return self;
     }
 
@@ -165,19 +165,19 @@ internal partial class Module1 {
         return self;
     }
 
-    internal static unsafe std.NativeEntry* GetEd(std.NativeEntry* self) {
+    internal static unsafe std.ListElementAllocator* GetEd(std.ListElementAllocator* self) {
         return self;
     }
 
     internal static unsafe void DestroyEh(std.ListStorage* self) {
     }
 
-    internal static unsafe std.NativeMatrix* GetEdgeAllocator(std.NativeMatrix* self) {
+    internal static unsafe std.EdgeDataAllocator* GetEdgeAllocator(std.EdgeDataAllocator* self) {
         return self;
     }
 
     [SpecialName]
-    internal static unsafe std.NativeMatrix* AssignEdgeAllocator(std.NativeMatrix* self, std.NativeMatrix* other) {
+    internal static unsafe std.EdgeDataAllocator* AssignEdgeAllocator(std.EdgeDataAllocator* self, std.EdgeDataAllocator* other) {
         return self;
     }
 
@@ -185,7 +185,7 @@ internal partial class Module1 {
     /// Begin iterator over spine pointers. Dendrite storage is read through this type, see
     /// CastToSpineBase.
     /// </summary>
-    internal static unsafe std.SpineIterator* GetSpineBase(std.NativeBlock* self, std.SpineIterator* result) {
+    internal static unsafe std.SpineIterator* GetSpineBase(std.SpineVector* self, std.SpineIterator* result) {
         std.SpineIterator* returnValue;
         Spine** first = self->_Myfirst;
         result->_Ptr = first;
@@ -197,7 +197,7 @@ internal partial class Module1 {
     }
 
     [SpecialName]
-    internal static unsafe std.NativeIterator* AssignSpineAllocator(std.NativeIterator* self, std.NativeIterator* other) {
+    internal static unsafe std.SpineAllocator* AssignSpineAllocator(std.SpineAllocator* self, std.SpineAllocator* other) {
         return self;
     }
 
@@ -216,7 +216,7 @@ internal partial class Module1 {
     }
 
     [SpecialName]
-    internal static unsafe std.NativeQueue* AssignIpPointAllocator(std.NativeQueue* self, std.NativeQueue* other) {
+    internal static unsafe std.IpPointAllocator* AssignIpPointAllocator(std.IpPointAllocator* self, std.IpPointAllocator* other) {
         return self;
     }
 
@@ -229,14 +229,14 @@ internal partial class Module1 {
     /// Frees a buffer from AllocateSkeletonNodes. The count argument is unused, so the buffer must
     /// be one whole allocation and not a part of one.
     /// </summary>
-    internal static unsafe void DeallocateSkeletonNodes(std.NativeCursor* self, SkeletonNode** _Ptr, ulong __unnamed001) {
+    internal static unsafe void DeallocateSkeletonNodes(std.SkeletonNodeAllocator* self, SkeletonNode** _Ptr, ulong __unnamed001) {
         delete((void*)_Ptr);
     }
 
     /// <summary>
     /// Gets room for _Count pointers and does not construct them; the caller fills the slots.
     /// </summary>
-    internal static unsafe SkeletonNode** AllocateSkeletonNodes(std.NativeCursor* self, ulong _Count) {
+    internal static unsafe SkeletonNode** AllocateSkeletonNodes(std.SkeletonNodeAllocator* self, ulong _Count) {
         SkeletonNode** returnValue = AllocateSkeletonNodeBuffer(_Count, 0L);
         return returnValue;
     }
@@ -244,14 +244,14 @@ internal partial class Module1 {
     /// <summary>
     /// Frees an int buffer from AllocateInts; the count is ignored.
     /// </summary>
-    internal static unsafe void DeallocateInts(std.NativeCounter* self, int* _Ptr, ulong __unnamed001) {
+    internal static unsafe void DeallocateInts(std.IntAllocator* self, int* _Ptr, ulong __unnamed001) {
         delete((void*)_Ptr);
     }
 
     /// <summary>
     /// Uninitialized room for _Count ints.
     /// </summary>
-    internal static unsafe int* AllocateInts(std.NativeCounter* self, ulong _Count) {
+    internal static unsafe int* AllocateInts(std.IntAllocator* self, ulong _Count) {
         int* returnValue = AllocateIntBuffer(_Count, 0L);
         return returnValue;
     }
@@ -303,7 +303,7 @@ internal partial class Module1 {
     }
 
     [SpecialName]
-    internal static unsafe std.NativeEntry* AssignEd(std.NativeEntry* self, std.NativeEntry* other) {
+    internal static unsafe std.ListElementAllocator* AssignEd(std.ListElementAllocator* self, std.ListElementAllocator* other) {
         return self;
     }
 
@@ -314,11 +314,11 @@ internal partial class Module1 {
         delete((void*)_Ptr);
     }
 
-    internal static unsafe void DeallocateEdgeData(std.NativeMatrix* self, EdgeData* _Ptr, ulong __unnamed001) {
+    internal static unsafe void DeallocateEdgeData(std.EdgeDataAllocator* self, EdgeData* _Ptr, ulong __unnamed001) {
         delete((void*)_Ptr);
     }
 
-    internal static unsafe ulong MaxSpineCount(std.NativeBlock* self) {
+    internal static unsafe ulong MaxSpineCount(std.SpineVector* self) {
         // Same 2^61 - 1 bound as the skeleton node vector, since Spine entries are also 8-byte
         // pointers.
         ulong maxCount = 2305843009213693951uL;
@@ -333,19 +333,19 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe void FillSpineRange(std.NativeBlock* self, Spine** _First, Spine** _Last) {
+    internal static unsafe void FillSpineRange(std.SpineVector* self, Spine** _First, Spine** _Last) {
         std._Scalar_ptr_iterator_tag tag;
         std._Scalar_ptr_iterator_tag copy = tag;
     }
 
-    internal static unsafe void DeallocateSpines(std.NativeIterator* self, Spine** _Ptr, ulong __unnamed001) {
+    internal static unsafe void DeallocateSpines(std.SpineAllocator* self, Spine** _Ptr, ulong __unnamed001) {
         delete((void*)_Ptr);
     }
 
     /// <summary>
     /// Uninitialized room for _Count spine pointers; free it with DeallocateSpines.
     /// </summary>
-    internal static unsafe Spine** AllocateSpines(std.NativeIterator* self, ulong _Count) {
+    internal static unsafe Spine** AllocateSpines(std.SpineAllocator* self, ulong _Count) {
         Spine** returnValue = AllocateSpineBuffer(_Count, 0L);
         return returnValue;
     }
@@ -365,7 +365,7 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe void DeallocateIpPoints(std.NativeQueue* self, IpPoint3D* _Ptr, ulong __unnamed001) {
+    internal static unsafe void DeallocateIpPoints(std.IpPointAllocator* self, IpPoint3D* _Ptr, ulong __unnamed001) {
         delete((void*)_Ptr);
     }
 
@@ -373,7 +373,7 @@ internal partial class Module1 {
     /// Raw room for _Count points with no constructors run; only slots that have been built may be
     /// passed to DestroyIpPoint.
     /// </summary>
-    internal static unsafe IpPoint3D* AllocateIpPoints(std.NativeQueue* self, ulong _Count) {
+    internal static unsafe IpPoint3D* AllocateIpPoints(std.IpPointAllocator* self, ulong _Count) {
         IpPoint3D* returnValue = AllocateIpPointBuffer(_Count, 0L);
         return returnValue;
     }
@@ -418,7 +418,7 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe ulong MaxSkeletonNodeAllocCount(std.NativeCursor* self) {
+    internal static unsafe ulong MaxSkeletonNodeAllocCount(std.SkeletonNodeAllocator* self) {
         // Allocator-side bound for skeleton node pointers; it must agree with MaxSkeletonNodeCount
         // or a vector could ask its allocator for more than it allows.
         ulong maxCount = 2305843009213693951uL;
@@ -433,7 +433,7 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe ulong MaxIntAllocCount(std.NativeCounter* self) {
+    internal static unsafe ulong MaxIntAllocCount(std.IntAllocator* self) {
         // Allocator-side bound for ints, matching MaxIntCount.
         ulong maxCount = 4611686018427387903uL;
         ulong returnValue;
@@ -459,7 +459,7 @@ internal partial class Module1 {
     /// <summary>
     /// The value is read from _Parg but not kept, and the list header is returned unchanged.
     /// </summary>
-    internal static unsafe std.NodeList* InitNodeList(std.NodeList* self, std.ListValue* _Parg, std.NativeEntry* _Al) {
+    internal static unsafe std.NodeList* InitNodeList(std.NodeList* self, std.ListValue* _Parg, std.ListElementAllocator* _Al) {
         std.ListValue value = *_Parg;
         return self;
     }
@@ -472,7 +472,7 @@ internal partial class Module1 {
         return returnValue;
     }
 
-    internal static unsafe ulong MaxSpineAllocCount(std.NativeIterator* self) {
+    internal static unsafe ulong MaxSpineAllocCount(std.SpineAllocator* self) {
         // Allocator-side bound for spine pointers, matching MaxSpineCount.
         ulong maxCount = 2305843009213693951uL;
         ulong returnValue;
@@ -486,7 +486,7 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe ulong MaxIpPointAllocCount(std.NativeQueue* self) {
+    internal static unsafe ulong MaxIpPointAllocCount(std.IpPointAllocator* self) {
         // Allocator-side bound for IpPoint3D, matching MaxIpPointCount.
         ulong maxCount = 1537228672809129301uL;
         ulong returnValue;
@@ -580,17 +580,17 @@ internal partial class Module1 {
         return self;
     }
 
-    internal static unsafe void DestroySkeletonNodeRange(SkeletonNode** _First, SkeletonNode** _Last, std.NativeCursor* _Al) {
+    internal static unsafe void DestroySkeletonNodeRange(SkeletonNode** _First, SkeletonNode** _Last, std.SkeletonNodeAllocator* _Al) {
         std._Scalar_ptr_iterator_tag tag;
         std._Scalar_ptr_iterator_tag copy = tag;
     }
 
-    internal static unsafe void DestroyIntRange(int* _First, int* _Last, std.NativeCounter* _Al) {
+    internal static unsafe void DestroyIntRange(int* _First, int* _Last, std.IntAllocator* _Al) {
         std._Scalar_ptr_iterator_tag tag;
         std._Scalar_ptr_iterator_tag copy = tag;
     }
 
-    internal static unsafe void DestroySpineRange(Spine** _First, Spine** _Last, std.NativeIterator* _Al) {
+    internal static unsafe void DestroySpineRange(Spine** _First, Spine** _Last, std.SpineAllocator* _Al) {
         std._Scalar_ptr_iterator_tag tag;
         std._Scalar_ptr_iterator_tag copy = tag;
     }
@@ -613,21 +613,21 @@ internal partial class Module1 {
         return _Val;
     }
 
-    internal static unsafe void DestroyEtAt(std.NativeEntry* _Alval, std.ListElement* _Pdest) {
+    internal static unsafe void DestroyEtAt(std.ListElementAllocator* _Alval, std.ListElement* _Pdest) {
     }
 
-    internal static unsafe std.NodeAllocator* InitNodeAllocator(std.NodeAllocator* self, std.NativeEntry* other) {
+    internal static unsafe std.NodeAllocator* InitNodeAllocator(std.NodeAllocator* self, std.ListElementAllocator* other) {
         return self;
     }
 
-    internal static unsafe void DestroyEtObject(std.NativeEntry* self, std.ListElement* _Ptr) {
+    internal static unsafe void DestroyEtObject(std.ListElementAllocator* self, std.ListElement* _Ptr) {
     }
 
     /// <summary>
     /// Copies [_First, _Last) into raw storage at _Dest and returns one past the last written slot.
     /// The non-scalar tag sends it to the element-by-element copy in CopySkeletonNodesTagged.
     /// </summary>
-    internal static unsafe SkeletonNode** CopySkeletonNodes(std.SkeletonNodeIterator _First, std.SkeletonNodeIterator _Last, SkeletonNode** _Dest, std.NativeCursor* _Al) {
+    internal static unsafe SkeletonNode** CopySkeletonNodes(std.SkeletonNodeIterator _First, std.SkeletonNodeIterator _Last, SkeletonNode** _Dest, std.SkeletonNodeAllocator* _Al) {
         std._Nonscalar_ptr_iterator_tag tag;
         std._Nonscalar_ptr_iterator_tag copy = tag;
         SkeletonNode** returnValue = CopySkeletonNodesTagged(_First, _Last, _Dest, _Al, copy);
@@ -637,7 +637,7 @@ internal partial class Module1 {
     /// <summary>
     /// Copies ints into raw storage at _Dest and returns the new end.
     /// </summary>
-    internal static unsafe int* CopyInts(std.IntIterator _First, std.IntIterator _Last, int* _Dest, std.NativeCounter* _Al) {
+    internal static unsafe int* CopyInts(std.IntIterator _First, std.IntIterator _Last, int* _Dest, std.IntAllocator* _Al) {
         std._Nonscalar_ptr_iterator_tag tag;
         std._Nonscalar_ptr_iterator_tag copy = tag;
         int* returnValue = CopyIntsTagged(_First, _Last, _Dest, _Al, copy);
@@ -648,7 +648,7 @@ internal partial class Module1 {
     /// Copies spine pointers into _Dest and returns the new end; only the pointers are copied, not
     /// the spines.
     /// </summary>
-    internal static unsafe Spine** CopySpines(std.SpineIterator _First, std.SpineIterator _Last, Spine** _Dest, std.NativeIterator* _Al) {
+    internal static unsafe Spine** CopySpines(std.SpineIterator _First, std.SpineIterator _Last, Spine** _Dest, std.SpineAllocator* _Al) {
         std._Nonscalar_ptr_iterator_tag tag;
         std._Nonscalar_ptr_iterator_tag copy = tag;
         Spine** returnValue = CopySpinesTagged(_First, _Last, _Dest, _Al, copy);
@@ -663,7 +663,7 @@ internal partial class Module1 {
     /// Copies points into raw storage at _Dest and returns the new end; _Dest must have room for
     /// _Last - _First points.
     /// </summary>
-    internal static unsafe IpPoint3D* CopyIpPoints(std.IpPointIterator _First, std.IpPointIterator _Last, IpPoint3D* _Dest, std.NativeQueue* _Al) {
+    internal static unsafe IpPoint3D* CopyIpPoints(std.IpPointIterator _First, std.IpPointIterator _Last, IpPoint3D* _Dest, std.IpPointAllocator* _Al) {
         std._Nonscalar_ptr_iterator_tag tag;
         std._Nonscalar_ptr_iterator_tag copy = tag;
         IpPoint3D* returnValue = CopyIpPointsTagged(_First, _Last, _Dest, _Al, copy);
@@ -682,7 +682,7 @@ internal partial class Module1 {
         return copy;
     }
 
-    internal static unsafe void DestroySkeletonNodeRangeTagged(SkeletonNode** _First, SkeletonNode** _Last, std.NativeCursor* _Al, std._Scalar_ptr_iterator_tag __unnamed003) {
+    internal static unsafe void DestroySkeletonNodeRangeTagged(SkeletonNode** _First, SkeletonNode** _Last, std.SkeletonNodeAllocator* _Al, std._Scalar_ptr_iterator_tag __unnamed003) {
     }
 
     internal static unsafe std._Scalar_ptr_iterator_tag GetIntTag(int* first, int* last) {
@@ -691,7 +691,7 @@ internal partial class Module1 {
         return copy;
     }
 
-    internal static unsafe void DestroyIntRangeTagged(int* _First, int* _Last, std.NativeCounter* _Al, std._Scalar_ptr_iterator_tag __unnamed003) {
+    internal static unsafe void DestroyIntRangeTagged(int* _First, int* _Last, std.IntAllocator* _Al, std._Scalar_ptr_iterator_tag __unnamed003) {
     }
 
     internal static unsafe std._Nonscalar_ptr_iterator_tag GetEdgeDataTag(EdgeData* first, EdgeData* last) {
@@ -706,7 +706,7 @@ internal partial class Module1 {
         return copy;
     }
 
-    internal static unsafe void DestroySpineRangeTagged(Spine** _First, Spine** _Last, std.NativeIterator* _Al, std._Scalar_ptr_iterator_tag __unnamed003) {
+    internal static unsafe void DestroySpineRangeTagged(Spine** _First, Spine** _Last, std.SpineAllocator* _Al, std._Scalar_ptr_iterator_tag __unnamed003) {
     }
 
     internal static unsafe sbyte* GetSBytePointer(sbyte* _Arg) {
@@ -744,11 +744,11 @@ internal partial class Module1 {
     /// Points are the only elements here with real teardown, so destroying a slot calls
     /// ReleaseIpPoint; the storage stays allocated.
     /// </summary>
-    internal static unsafe void DestroyIpPointAt(std.NativeQueue* _Alval, IpPoint3D* _Pdest) {
+    internal static unsafe void DestroyIpPointAt(std.IpPointAllocator* _Alval, IpPoint3D* _Pdest) {
         ReleaseIpPoint(_Pdest);
     }
 
-    internal static unsafe void DestroyIpPoint(std.NativeQueue* self, IpPoint3D* _Ptr) {
+    internal static unsafe void DestroyIpPoint(std.IpPointAllocator* self, IpPoint3D* _Ptr) {
         ReleaseIpPoint(_Ptr);
     }
 
@@ -876,13 +876,13 @@ internal partial class Module1 {
     internal static unsafe void ReleaseSpineIterator(std.SpineIterator* self, std.SpineIterator* other) {
     }
 
-    internal static unsafe void DestroySkeletonNodeSlot(std.NativeCursor* _Alval, SkeletonNode** _Pdest) {
+    internal static unsafe void DestroySkeletonNodeSlot(std.SkeletonNodeAllocator* _Alval, SkeletonNode** _Pdest) {
     }
 
-    internal static unsafe void DestroyIntSlot(std.NativeCounter* _Alval, int* _Pdest) {
+    internal static unsafe void DestroyIntSlot(std.IntAllocator* _Alval, int* _Pdest) {
     }
 
-    internal static unsafe void DestroySpineSlot(std.NativeIterator* _Alval, Spine** _Pdest) {
+    internal static unsafe void DestroySpineSlot(std.SpineAllocator* _Alval, Spine** _Pdest) {
     }
 
     /// <summary>
@@ -907,13 +907,13 @@ internal partial class Module1 {
         return returnValue;
     }
 
-    internal static unsafe void ReleaseSkeletonNodes(std.NativeCursor* self, SkeletonNode** _Ptr) {
+    internal static unsafe void ReleaseSkeletonNodes(std.SkeletonNodeAllocator* self, SkeletonNode** _Ptr) {
     }
 
-    internal static unsafe void ReleaseInts(std.NativeCounter* self, int* _Ptr) {
+    internal static unsafe void ReleaseInts(std.IntAllocator* self, int* _Ptr) {
     }
 
-    internal static unsafe void ReleaseSpines(std.NativeIterator* self, Spine** _Ptr) {
+    internal static unsafe void ReleaseSpines(std.SpineAllocator* self, Spine** _Ptr) {
     }
 
     internal static unsafe SkeletonNode** GetSkeletonNodeArg(SkeletonNode** _Arg) {
@@ -941,8 +941,8 @@ internal partial class Module1 {
     /// Reinterprets the dendrite as its spine-pointer vector, so that vector must sit at offset
     /// zero in Dendrite.
     /// </summary>
-    internal static unsafe std.NativeBlock* CastToSpineBase(Dendrite* self) {
-        std.NativeBlock* result = (std.NativeBlock*)self;
+    internal static unsafe std.SpineVector* CastToSpineBase(Dendrite* self) {
+        std.SpineVector* result = (std.SpineVector*)self;
         return result;
     }
 
@@ -958,7 +958,7 @@ internal partial class Module1 {
     /// <summary>
     /// Unchecked element address in the spine pointer vector; position 3 is 24 bytes in.
     /// </summary>
-    internal static unsafe Spine** GetSpineAt(std.NativeBlock* self, ulong _Pos) {
+    internal static unsafe Spine** GetSpineAt(std.SpineVector* self, ulong _Pos) {
         Spine** result = self->_Myfirst + _Pos;
         return result;
     }
@@ -1090,7 +1090,7 @@ internal partial class Module1 {
     }
 
     [SpecialName]
-    internal static unsafe std.NativeHolder* AssignActiveZoneAllocator(std.NativeHolder* self, std.NativeHolder* other) {
+    internal static unsafe std.ActiveZoneAllocator* AssignActiveZoneAllocator(std.ActiveZoneAllocator* self, std.ActiveZoneAllocator* other) {
         return self;
     }
 
@@ -1119,14 +1119,14 @@ internal partial class Module1 {
     /// <summary>
     /// Frees the active zone pointer buffer; the zones are left alone.
     /// </summary>
-    internal static unsafe void DeallocateActiveZones(std.NativeHolder* self, ActiveZone** _Ptr, ulong __unnamed001) {
+    internal static unsafe void DeallocateActiveZones(std.ActiveZoneAllocator* self, ActiveZone** _Ptr, ulong __unnamed001) {
         delete((void*)_Ptr);
     }
 
     /// <summary>
     /// Uninitialized room for _Count active zone pointers, freed with DeallocateActiveZones.
     /// </summary>
-    internal static unsafe ActiveZone** AllocateActiveZones(std.NativeHolder* self, ulong _Count) {
+    internal static unsafe ActiveZone** AllocateActiveZones(std.ActiveZoneAllocator* self, ulong _Count) {
         ActiveZone** returnValue = AllocateActiveZoneBuffer(_Count, 0L);
         return returnValue;
     }
@@ -1148,7 +1148,7 @@ internal partial class Module1 {
         return self;
     }
 
-    internal static unsafe ulong MaxActiveZoneAllocCount(std.NativeHolder* self) {
+    internal static unsafe ulong MaxActiveZoneAllocCount(std.ActiveZoneAllocator* self) {
         // Allocator-side bound for active zone pointers, matching MaxActiveZoneCount.
         ulong maxCount = 2305843009213693951uL;
         ulong returnValue;
@@ -1162,7 +1162,7 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe void DestroyActiveZoneRange(ActiveZone** _First, ActiveZone** _Last, std.NativeHolder* _Al) {
+    internal static unsafe void DestroyActiveZoneRange(ActiveZone** _First, ActiveZone** _Last, std.ActiveZoneAllocator* _Al) {
         std._Scalar_ptr_iterator_tag tag;
         std._Scalar_ptr_iterator_tag copy = tag;
     }
@@ -1176,7 +1176,7 @@ internal partial class Module1 {
     /// Copies active zone pointers into _Dest and returns the new end; the zones are shared, not
     /// copied.
     /// </summary>
-    internal static unsafe ActiveZone** CopyActiveZones(std.ActiveZoneIterator _First, std.ActiveZoneIterator _Last, ActiveZone** _Dest, std.NativeHolder* _Al) {
+    internal static unsafe ActiveZone** CopyActiveZones(std.ActiveZoneIterator _First, std.ActiveZoneIterator _Last, ActiveZone** _Dest, std.ActiveZoneAllocator* _Al) {
         std._Nonscalar_ptr_iterator_tag tag;
         std._Nonscalar_ptr_iterator_tag copy = tag;
         ActiveZone** returnValue = CopyActiveZonesTagged(_First, _Last, _Dest, _Al, copy);
@@ -1189,7 +1189,7 @@ internal partial class Module1 {
         return copy;
     }
 
-    internal static unsafe void DestroyActiveZoneRangeTagged(ActiveZone** _First, ActiveZone** _Last, std.NativeHolder* _Al, std._Scalar_ptr_iterator_tag __unnamed003) {
+    internal static unsafe void DestroyActiveZoneRangeTagged(ActiveZone** _First, ActiveZone** _Last, std.ActiveZoneAllocator* _Al, std._Scalar_ptr_iterator_tag __unnamed003) {
     }
 
     internal static unsafe std._Scalar_ptr_iterator_tag GetBoutonTag(Bouton** first, Bouton** last) {
@@ -1245,10 +1245,10 @@ internal partial class Module1 {
     internal static unsafe void ReleaseActiveZoneIterator(std.ActiveZoneIterator* self, std.ActiveZoneIterator* other) {
     }
 
-    internal static unsafe void DestroyActiveZoneSlot(std.NativeHolder* _Alval, ActiveZone** _Pdest) {
+    internal static unsafe void DestroyActiveZoneSlot(std.ActiveZoneAllocator* _Alval, ActiveZone** _Pdest) {
     }
 
-    internal static unsafe void ReleaseActiveZones(std.NativeHolder* self, ActiveZone** _Ptr) {
+    internal static unsafe void ReleaseActiveZones(std.ActiveZoneAllocator* self, ActiveZone** _Ptr) {
     }
 
     internal static unsafe ActiveZone** GetActiveZoneArg(ActiveZone** _Arg) {

@@ -38,37 +38,37 @@ internal static unsafe partial class Module1
     internal static std.NodeList._Node* AllocateNodeBuffer(ulong count, long hint) => AllocateArray<std.NodeList._Node>(count);
 
     // ---- copies over iterator ranges ----
-    internal static SkeletonNode** CopySkeletonNodesTagged(std.SkeletonNodeIterator first, std.SkeletonNodeIterator last, SkeletonNode** dest, std.NativeCursor* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static SkeletonNode** CopySkeletonNodesTagged(std.SkeletonNodeIterator first, std.SkeletonNodeIterator last, SkeletonNode** dest, std.SkeletonNodeAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (SkeletonNode** p = first._Ptr; p != last._Ptr; p++) *dest++ = *p;
         return dest;
     }
 
-    internal static int* CopyIntsTagged(std.IntIterator first, std.IntIterator last, int* dest, std.NativeCounter* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static int* CopyIntsTagged(std.IntIterator first, std.IntIterator last, int* dest, std.IntAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (int* p = first._Ptr; p != last._Ptr; p++) *dest++ = *p;
         return dest;
     }
 
-    internal static Spine** CopySpinesTagged(std.SpineIterator first, std.SpineIterator last, Spine** dest, std.NativeIterator* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static Spine** CopySpinesTagged(std.SpineIterator first, std.SpineIterator last, Spine** dest, std.SpineAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (Spine** p = first._Ptr; p != last._Ptr; p++) *dest++ = *p;
         return dest;
     }
 
-    internal static IpPoint3D* CopyIpPointsTagged(std.IpPointIterator first, std.IpPointIterator last, IpPoint3D* dest, std.NativeQueue* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static IpPoint3D* CopyIpPointsTagged(std.IpPointIterator first, std.IpPointIterator last, IpPoint3D* dest, std.IpPointAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (IpPoint3D* p = first._Ptr; p != last._Ptr; p++) *dest++ = *p;
         return dest;
     }
 
-    internal static ActiveZone** CopyActiveZonesTagged(std.ActiveZoneIterator first, std.ActiveZoneIterator last, ActiveZone** dest, std.NativeHolder* al, std._Nonscalar_ptr_iterator_tag tag)
+    internal static ActiveZone** CopyActiveZonesTagged(std.ActiveZoneIterator first, std.ActiveZoneIterator last, ActiveZone** dest, std.ActiveZoneAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (ActiveZone** p = first._Ptr; p != last._Ptr; p++) *dest++ = *p;
         return dest;
     }
 
-    internal static void bws(std.NativeBlock* target, std.NativeBlock* source) => *target = *source;
+    internal static void bws(std.SpineVector* target, std.SpineVector* source) => *target = *source;
 
     // ---- std runtime pieces ----
     internal static void __ExceptionPtrCopy(void* target, void* source) => *(std._Exception_ptr*)target = *(std._Exception_ptr*)source;

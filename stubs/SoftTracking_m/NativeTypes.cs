@@ -21,7 +21,7 @@ namespace std
     internal unsafe struct locale { public void* _Ptr; }
     internal struct BasicFacet { public int _Refs; }
 
-    internal unsafe partial struct NativeBlock { public Spine** _Myfirst; }
+    internal unsafe partial struct SpineVector { public Spine** _Myfirst; }
     internal unsafe struct SkeletonNodeVector { public SkeletonNode** _Myfirst, _Mylast, _Myend; }
     internal unsafe struct IntVector { public int* _Myfirst, _Mylast, _Myend; }
     internal unsafe struct FloatVector { public float* _Myfirst, _Mylast, _Myend; }
@@ -79,8 +79,8 @@ internal struct EdgeData { public int from, to; public float weight; }
 internal struct ActiveZone { public int _priority; }
 internal struct Bouton { public int id; }
 /// <summary>The spine pointer vector sits at offset zero (see Module1.CastToSpineBase).</summary>
-internal struct Dendrite { public std.NativeBlock _spines; public float length, volume; }
-internal struct NueronDendrite { public std.NativeBlock _spines; }
+internal struct Dendrite { public std.SpineVector _spines; public float length, volume; }
+internal struct NueronDendrite { public std.SpineVector _spines; }
 
 public struct trackLearnedParams { public int threshold0; }
 public struct SpotsLearnedData { public int wantSizeP1, wantT, initialized, wantSizeP2; }

@@ -8,12 +8,12 @@ namespace std
     /// and the size must stay 32 for pointer arithmetic to line up.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal partial struct NativeBlock
+    internal partial struct SpineVector
     {
         private long data;
 
         [SpecialName]
-        public unsafe static void CopyFrom(NativeBlock* target, NativeBlock* source)
+        public unsafe static void CopyFrom(SpineVector* target, SpineVector* source)
         {
             // Copying is delegated to native code so the native copy semantics apply instead of a
             // raw byte copy.
@@ -32,18 +32,18 @@ namespace std
         }
     }
 
-    internal struct NativeCursor
+    internal struct SkeletonNodeAllocator
     {
         [SpecialName]
-        public unsafe static void AssignFrom(NativeCursor* target, NativeCursor* source)
+        public unsafe static void AssignFrom(SkeletonNodeAllocator* target, SkeletonNodeAllocator* source)
         {
         }
     }
 
-    internal struct NativeCounter
+    internal struct IntAllocator
     {
         [SpecialName]
-        public unsafe static void AssignFrom(NativeCounter* target, NativeCounter* source)
+        public unsafe static void AssignFrom(IntAllocator* target, IntAllocator* source)
         {
         }
     }
@@ -56,34 +56,34 @@ namespace std
         }
     }
 
-    internal struct NativeMatrix
+    internal struct EdgeDataAllocator
     {
         [SpecialName]
-        public unsafe static void AssignFrom(NativeMatrix* target, NativeMatrix* source)
+        public unsafe static void AssignFrom(EdgeDataAllocator* target, EdgeDataAllocator* source)
         {
         }
     }
 
-    internal struct NativeIterator
+    internal struct SpineAllocator
     {
         [SpecialName]
-        public unsafe static void AssignFrom(NativeIterator* target, NativeIterator* source)
+        public unsafe static void AssignFrom(SpineAllocator* target, SpineAllocator* source)
         {
         }
     }
 
-    internal struct NativeQueue
+    internal struct IpPointAllocator
     {
         [SpecialName]
-        public unsafe static void AssignFrom(NativeQueue* target, NativeQueue* source)
+        public unsafe static void AssignFrom(IpPointAllocator* target, IpPointAllocator* source)
         {
         }
     }
 
-    internal struct NativeEntry
+    internal struct ListElementAllocator
     {
         [SpecialName]
-        public unsafe static void AssignFrom(NativeEntry* target, NativeEntry* source)
+        public unsafe static void AssignFrom(ListElementAllocator* target, ListElementAllocator* source)
         {
         }
     }
@@ -96,10 +96,10 @@ namespace std
         }
     }
 
-    internal struct NativeHolder
+    internal struct ActiveZoneAllocator
     {
         [SpecialName]
-        public unsafe static void AssignFrom(NativeHolder* target, NativeHolder* source)
+        public unsafe static void AssignFrom(ActiveZoneAllocator* target, ActiveZoneAllocator* source)
         {
         }
     }
