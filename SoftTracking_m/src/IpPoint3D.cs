@@ -13,6 +13,6 @@ internal struct IpPoint3D
     public unsafe static void Destroy(IpPoint3D* point)
     {
         // Native teardown for a point the caller owns.
-        Module1.dfe(point);
+        Module1.DestroyIpPoint3D(point);
     }
 }

@@ -68,7 +68,7 @@ internal static unsafe partial class Module1
         return dest;
     }
 
-    internal static void bws(std.SpineVector* target, std.SpineVector* source) => *target = *source;
+    internal static void CopySpineVector(std.SpineVector* target, std.SpineVector* source) => *target = *source;
 
     // ---- std runtime pieces ----
     internal static void __ExceptionPtrCopy(void* target, void* source) => *(std._Exception_ptr*)target = *(std._Exception_ptr*)source;
@@ -93,7 +93,7 @@ internal static unsafe partial class Module1
     }
 
     internal static void ReleaseIpPoint(IpPoint3D* self) { }
-    internal static void dfe(IpPoint3D* self) => ReleaseIpPoint(self);
+    internal static void DestroyIpPoint3D(IpPoint3D* self) => ReleaseIpPoint(self);
 
     /// <summary>Frees the dendrite's spine pointer buffer (the spines belong to the engine).</summary>
     internal static void DestroyDendrite(Dendrite* self)
@@ -193,7 +193,7 @@ internal static unsafe partial class Module1
     internal static int GetTrajectoryEnd(MotilityTracking_Trajectory* t) => t->startFrame + t->length - 1;
 
     /// <summary>The point of absolute frame frameNum, or null outside the track's span.</summary>
-    internal static MotilityTracking_TrackPoint* dhk(MotilityTracking_Trajectory* t, int frameNum)
+    internal static MotilityTracking_TrackPoint* GetTrackPointAtFrame(MotilityTracking_Trajectory* t, int frameNum)
     {
         int i = frameNum - t->startFrame;
         return (t->points == null || i < 0 || i >= t->length) ? null : t->points + i;

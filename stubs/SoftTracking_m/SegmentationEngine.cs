@@ -10,8 +10,8 @@ using System;
 internal static unsafe partial class Module1
 {
     /// <summary>Engine instances the wrappers pass as first argument (the stand-in keeps no state in them).</summary>
-    internal static readonly void* qh = Allocate(16);
-    internal static readonly void* afr = Allocate(16);
+    internal static readonly void* AlgNeuronEngine = Allocate(16);
+    internal static readonly void* AlgSegmentationEngine = Allocate(16);
 
     // ---- pixel access on FENDEVO's native stacks ----
     internal static NativeImageStack* Stack(DataBlock* block) => (NativeImageStack*)block;
@@ -60,7 +60,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>Stand-in dendrite detection: a voxel is dendrite (max value) where the median image exceeds the threshold image.</summary>
-    internal static void dfm(void* engine, DataBlock* median, DataBlock* threshold, DataBlock* output)
+    internal static void ApplyDendriteDetection3D(void* engine, DataBlock* median, DataBlock* threshold, DataBlock* output)
     {
         CheckSameSize(median, threshold);
         CheckSameSize(median, output);
@@ -74,7 +74,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>Stand-in trace smoothing: the trace is written to the output unchanged.</summary>
-    internal static void dfn(void* engine, DataBlock* skeleton, DataBlock* output, float alpha, float beta, float tolerance, int zFactor)
+    internal static void SmoothTrace(void* engine, DataBlock* skeleton, DataBlock* output, float alpha, float beta, float tolerance, int zFactor)
     {
         CopyPlanes(skeleton, output);
     }
@@ -83,7 +83,7 @@ internal static unsafe partial class Module1
     /// Stand-in z-correction preprocessing: the confidence image is the input, and the background
     /// mask marks voxels below the background intensity threshold.
     /// </summary>
-    internal static bool dgu(void* engine, DataBlock* input, int backgroundRemovalFactor, int noiseFilterSize, int backgroundIntensityThreshold,
+    internal static bool ZCorrectionPreprocessing(void* engine, DataBlock* input, int backgroundRemovalFactor, int noiseFilterSize, int backgroundIntensityThreshold,
         int backgroundMaskEdgeSmoothingFactor, DataBlock* confidence, DataBlock* backgroundMasks)
     {
         CopyPlanes(input, confidence);
@@ -102,7 +102,7 @@ internal static unsafe partial class Module1
     /// Stand-in z-correction: every slice is scaled so that the mean of its foreground (voxels not
     /// in the background mask) equals that of the first slice; the masks are passed through.
     /// </summary>
-    internal static bool dgv(void* engine, DataBlock* input, DataBlock* confidence, DataBlock* backgroundMasks, DataBlock* corrected, DataBlock* correctedMasks)
+    internal static bool ZCorrection(void* engine, DataBlock* input, DataBlock* confidence, DataBlock* backgroundMasks, DataBlock* corrected, DataBlock* correctedMasks)
     {
         CheckSameSize(input, backgroundMasks);
         CheckSameSize(input, corrected);

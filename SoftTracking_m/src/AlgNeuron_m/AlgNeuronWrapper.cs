@@ -28,7 +28,7 @@ namespace AlgNeuron_m
             b_ptr = (DataBlock*)(thresholdImg.Native.ToPointer());
             // The output mask is passed last; the native call writes into it, so it must be
             // allocated by the caller beforehand.
-            Module1.dfm(Module1.qh, a_ptr, b_ptr, ret_ptr);
+            Module1.ApplyDendriteDetection3D(Module1.AlgNeuronEngine, a_ptr, b_ptr, ret_ptr);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace AlgNeuron_m
             {
                 // Exceptions are logged and swallowed, so callers get no signal of failure and
                 // should check outputMask themselves.
-                Module1.dfn(Module1.qh, a, ret, alpha, beta, tolerance, zFactor);
+                Module1.SmoothTrace(Module1.AlgNeuronEngine, a, ret, alpha, beta, tolerance, zFactor);
             }
 
             catch (Exception ex)

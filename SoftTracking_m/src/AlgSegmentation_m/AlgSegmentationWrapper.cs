@@ -40,7 +40,7 @@ namespace AlgSegmentation_m
             {
                 // Returns the native success flag directly; confidenceImage and backgroundMasks
                 // are written by the native side.
-                return Module1.dgu(Module1.afr, ip,
+                return Module1.ZCorrectionPreprocessing(Module1.AlgSegmentationEngine, ip,
                     backgroundRemovalFactor, noiseFilterSize, backgroundIntensityThreshold, 
                     backgroundMaskEdgeSmoothingFactor, cp, bp);
             }
@@ -86,9 +86,9 @@ namespace AlgSegmentation_m
             /* Apply transformation with error wrapping (rarely occurs unless memory is corrupted). */
             try
             {
-                // The same native handle afr is used as in preprocessing, so both steps run
+                // The same native handle AlgSegmentationEngine is used as in preprocessing, so both steps run
                 // against one native instance.
-                return Module1.dgv(Module1.afr, ip, cp, bp, zip, zmp);
+                return Module1.ZCorrection(Module1.AlgSegmentationEngine, ip, cp, bp, zip, zmp);
             }
             catch (Exception ex)
             {

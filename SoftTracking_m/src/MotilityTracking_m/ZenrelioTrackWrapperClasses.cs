@@ -172,7 +172,7 @@ namespace MotilityTracking_m {
                         allocate(length);
                         for (Int32 i = 0, j = start; i < length; ++i, ++j)
                         {
-                            trackPts[i].Native = new IntPtr(Module1.dhk(mtrackStruct, j));
+                            trackPts[i].Native = new IntPtr(Module1.GetTrackPointAtFrame(mtrackStruct, j));
                         }
                     }
                 }

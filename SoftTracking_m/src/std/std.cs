@@ -17,7 +17,7 @@ namespace std
         {
             // Copying is delegated to native code so the native copy semantics apply instead of a
             // raw byte copy.
-            Module1.bws(target, source);
+            Module1.CopySpineVector(target, source);
         }
     }
 
