@@ -121,12 +121,12 @@ internal partial class Module1 {
     }
 
     [SpecialName]
-    internal static unsafe std.SkeletonNodeAllocator* AssignDd(std.SkeletonNodeAllocator* self, std.SkeletonNodeAllocator* other) {
+    internal static unsafe std.SkeletonNodeAllocator* AssignSkeletonNodeAllocator(std.SkeletonNodeAllocator* self, std.SkeletonNodeAllocator* other) {
         return self;
     }
 
     [SpecialName]
-    internal static unsafe std.IntAllocator* AssignDg(std.IntAllocator* self, std.IntAllocator* other) {
+    internal static unsafe std.IntAllocator* AssignIntAllocator(std.IntAllocator* self, std.IntAllocator* other) {
         return self;
     }
 
@@ -142,7 +142,7 @@ internal partial class Module1 {
         return returnValue;
     }
 
-    internal static unsafe void DestroyDz(std.SkeletonNodeStorage* self) {
+    internal static unsafe void DestroySkeletonNodeStorage(std.SkeletonNodeStorage* self) {
     }
 
     /// <summary>
@@ -157,7 +157,7 @@ internal partial class Module1 {
         return returnValue;
     }
 
-    internal static unsafe void DestroyEa(std.IntStorage* self) {
+    internal static unsafe void DestroyIntStorage(std.IntStorage* self) {
     }
 
     [SpecialName]
@@ -165,11 +165,11 @@ internal partial class Module1 {
         return self;
     }
 
-    internal static unsafe std.ListElementAllocator* GetEd(std.ListElementAllocator* self) {
+    internal static unsafe std.ListElementAllocator* GetListElementAllocator(std.ListElementAllocator* self) {
         return self;
     }
 
-    internal static unsafe void DestroyEh(std.ListStorage* self) {
+    internal static unsafe void DestroyListStorage(std.ListStorage* self) {
     }
 
     internal static unsafe std.EdgeDataAllocator* GetEdgeAllocator(std.EdgeDataAllocator* self) {
@@ -193,7 +193,7 @@ internal partial class Module1 {
         return returnValue;
     }
 
-    internal static unsafe void DestroyEi(std.SpineStorage* self) {
+    internal static unsafe void DestroySpineStorage(std.SpineStorage* self) {
     }
 
     [SpecialName]
@@ -212,7 +212,7 @@ internal partial class Module1 {
         return returnValue;
     }
 
-    internal static unsafe void DestroyEk(std.IpPointStorage* self) {
+    internal static unsafe void DestroyIpPointStorage(std.IpPointStorage* self) {
     }
 
     [SpecialName]
@@ -303,7 +303,7 @@ internal partial class Module1 {
     }
 
     [SpecialName]
-    internal static unsafe std.ListElementAllocator* AssignEd(std.ListElementAllocator* self, std.ListElementAllocator* other) {
+    internal static unsafe std.ListElementAllocator* AssignListElementAllocator(std.ListElementAllocator* self, std.ListElementAllocator* other) {
         return self;
     }
 
@@ -609,18 +609,18 @@ internal partial class Module1 {
         *num2 = b3;
     }
 
-    internal static unsafe std.ListElement* GetEtPointer(std.ListElement* _Val) {
+    internal static unsafe std.ListElement* GetListElementPointer(std.ListElement* _Val) {
         return _Val;
     }
 
-    internal static unsafe void DestroyEtAt(std.ListElementAllocator* _Alval, std.ListElement* _Pdest) {
+    internal static unsafe void DestroyListElementAt(std.ListElementAllocator* _Alval, std.ListElement* _Pdest) {
     }
 
     internal static unsafe std.NodeAllocator* InitNodeAllocator(std.NodeAllocator* self, std.ListElementAllocator* other) {
         return self;
     }
 
-    internal static unsafe void DestroyEtObject(std.ListElementAllocator* self, std.ListElement* _Ptr) {
+    internal static unsafe void DestroyListElement(std.ListElementAllocator* self, std.ListElement* _Ptr) {
     }
 
     /// <summary>
@@ -713,7 +713,7 @@ internal partial class Module1 {
         return _Arg;
     }
 
-    internal static unsafe void DestroyEt(std.ListElement* _Ptr) {
+    internal static unsafe void DestroyListElementPtr(std.ListElement* _Ptr) {
     }
 
     internal static unsafe std._Nonscalar_ptr_iterator_tag GetSkeletonNodeIteratorTag(std.SkeletonNodeIterator* iterator, SkeletonNode*** pointer) {
@@ -995,10 +995,10 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe void DestroyGs(std.NeuronBranchStorage* self) {
+    internal static unsafe void DestroyNeuronBranchStorage(std.NeuronBranchStorage* self) {
     }
 
-    internal static unsafe void DestroyGt(std.NeuronSpineStorage* self) {
+    internal static unsafe void DestroyNeuronSpineStorage(std.NeuronSpineStorage* self) {
     }
 
     internal static unsafe void FillNeuronBranchRange(std.NeuronBranchVector* self, NeuronBranch** _First, NeuronBranch** _Last) {
@@ -1086,7 +1086,7 @@ internal partial class Module1 {
         return returnValue;
     }
 
-    internal static unsafe void DestroyHh(std.ActiveZoneStorage* self) {
+    internal static unsafe void DestroyActiveZoneStorage(std.ActiveZoneStorage* self) {
     }
 
     [SpecialName]
@@ -1094,7 +1094,7 @@ internal partial class Module1 {
         return self;
     }
 
-    internal static unsafe void DestroyHi(std.BoutonStorage* self) {
+    internal static unsafe void DestroyBoutonStorage(std.BoutonStorage* self) {
     }
 
     internal static unsafe ulong MaxActiveZoneCount(std.ActiveZoneVector* self) {
