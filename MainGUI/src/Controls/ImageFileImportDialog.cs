@@ -743,7 +743,7 @@ namespace ValbeVio.MainGUI.Controls
 			// If the earlier results still match the count and dimensions, they are only renamed
 			// and the files are not read again.
 			if ((results != null) && (results.Length == count) && ((Result.Extent.Depth == DimZ) &&
-				(Result.Channels.Count == DimW) && (Result.Channels.Count == DimW)))
+				(Result.Extent.Span == DimT) && (Result.Channels.Count == DimW)))
 			{
 				for (int n = 0; n < count; ++n)
 					results[n].Name = names[n];
