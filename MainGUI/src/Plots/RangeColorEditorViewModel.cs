@@ -111,9 +111,8 @@ namespace ValbeVio.MainGUI.Plots
 
         public void LoadTable()
         {
-            // A cancelled or failed load returns null, which clears the selection until
-            // AutoSelectTable runs on the next library change.
-            this.Selected.Table = LoadRangeColors();
+            // A cancelled or failed load returns null, which keeps the current table.
+            this.Selected.Table = LoadRangeColors() ?? this.Selected.Table;
         }
 
         public void SaveTable()
