@@ -143,17 +143,17 @@ How to access: [[File:Icon_MasksRenderingSettings.png]]
         }
 
         /// <summary>
-        /// For each GUID with a mask image on this channel, the node's grid is rebuilt from that
-        /// GUID's surface objects at the current frame; GUIDs without a mask image are skipped.
+        /// The node's grid is rebuilt from the surface objects at the current frame of every GUID
+        /// with a mask image on this channel; GUIDs without a mask image are skipped.
         /// </summary>
         public void RepopulateMaskNode(Field fov, SettingsNode node)
         {
+            List<VolumeObject> objectList = new List<VolumeObject>();
             foreach (KeyValuePair<System.Guid, List<VolumeObject>> kv in fov.VolumeObjects)
             {
                 Image maskImage = ImagingUtility.GetMaskImageByGUID(fov, channelIndex, kv.Key);
                 if (maskImage != null)
                 {
-                    List<VolumeObject> objectList = new List<VolumeObject>();
                     foreach (VolumeObject vo in kv.Value)
                     {
                         // Contains keeps a volume object from being added twice when it appears
@@ -163,9 +163,9 @@ How to access: [[File:Icon_MasksRenderingSettings.png]]
                             objectList.Add(vo);
                         }
                     }
-                    ((MaskRenderingSettingsPanel)node.Panel).RepopulateGrid(objectList, tFrame);
                 }
             }
+            ((MaskRenderingSettingsPanel)node.Panel).RepopulateGrid(objectList, tFrame);
         }
 
         public void ToggleMasks(bool on)
