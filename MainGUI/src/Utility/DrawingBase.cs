@@ -234,16 +234,16 @@ namespace ValbeVio.MainGUI.Utility
 		public virtual void EndUpdate(bool refresh)
 		{
 			if (updating == 0) return;
-			// Repaints only when the outermost block closes. invalidated is reset on every call,
-			// including inner ones, so a change marked before a nested block ends can be lost.
+			// Repaints only when the outermost block closes. invalidated is reset only there, so a
+			// change marked before a nested block ends is still repainted.
 			if (--updating == 0)
 			{
 				if (invalidated)
 					InvalidateControls();
 				if (refresh)
 					UpdateControls();
+				invalidated = false;
 			}
-			invalidated = false;
 		}
 
 		#endregion
