@@ -161,7 +161,7 @@ namespace ValbeVio.MainGUI.ViewModels.BioCT
                                 // so it can carry over to the new field.
                                 if (this.fieldView.SelectedField != null)
                                 {
-                                    index = this.fieldView.SelectedField.SelectedChannel.Index;
+                                    index = this.fieldView.SelectedField.SelectedChannelIndex;
                                 }
 
                                 // The list is rebuilt only if it holds any field other than the
