@@ -87,7 +87,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     // be restored in the wrap-up, which refills the grids only when something
                     // changed.
                     int origT = t, origZ = z;
-                    hideEmptyXSets = !frame.FList.Fields.Any(field => field.Objects.Count > 0);
+                    hideEmptyXSets = !fovs.Any(field => field.Objects.Count > 0);
                     t = 0; z = 0;
 
                     #endregion
@@ -116,8 +116,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
                     #region Add data sheets for each grid.
 
-                    string xAxisUnit = frame.FList.Fields[0].BaseRes.AbbreviatedUnit(DravoNia.Imaging.Axis.X);
-                    string tAxisUnit = frame.FList.Fields[0].BaseRes.AbbreviatedUnit(DravoNia.Imaging.Axis.Time);
+                    string xAxisUnit = fovs[0].BaseRes.AbbreviatedUnit(DravoNia.Imaging.Axis.X);
+                    string tAxisUnit = fovs[0].BaseRes.AbbreviatedUnit(DravoNia.Imaging.Axis.Time);
 
                     // Rows already written per displayed sheet; a negative entry means the sheet
                     // is full and is skipped.
@@ -310,7 +310,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     }
 
                     if (includeRecipeParams)
-                        exportRecipeParametersXlsx(frame.FList, pkg.Workbook, ref emptySheetCount);
+                        exportRecipeParametersXlsx(new FieldList(fovs), pkg.Workbook, ref emptySheetCount);
 
                     if (hideEmptyXSets != origHide || t != origT || z != origZ)
                     {
