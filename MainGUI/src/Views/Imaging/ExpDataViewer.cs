@@ -220,7 +220,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 					int oldZ = z;
 					// Empty subsets are hidden only when no field has objects. The earlier hide
 					// setting, Z and T are saved above and put back before saving.
-					hideEmptyXSets = !frame2.FList.Fields.Any(field => field.Objects.Count > 0);
+					hideEmptyXSets = !fovs.Any(field => field.Objects.Count > 0);
 					z = 0;
 					t = 0;
 					using (IJob jobP = controller.StartNestedJob(tabControl.TabBarPages.Count)) {
@@ -239,8 +239,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
 					operation.Advance(); operation.AbortThrow();
 
-					string xUnits = frame2.FList.Fields[0].BaseRes.AbbreviatedUnit(Axis.X);
-					string yUnits = frame2.FList.Fields[0].BaseRes.AbbreviatedUnit(Axis.Y);
+					string xUnits = fovs[0].BaseRes.AbbreviatedUnit(Axis.X);
+					string yUnits = fovs[0].BaseRes.AbbreviatedUnit(Axis.Y);
 					using (IJob job = controller.StartNestedJob((double)zt.Count)) { // Exporting each T and Z
 						List<int> offsets = Enumerable.ToList( new int[sheetGrids.Count] );
 						for (int ct = zt.T.Min; ct <= zt.T.Max; ct += zt.T.Interval) {
@@ -433,7 +433,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 
 							#region Recipe parameters
 							if (includeRecipeParams) {
-								exportRecipeParameters(frame2.FList, wkbook, ref reuse);
+								exportRecipeParameters(new FieldList(fovs), wkbook, ref reuse);
 							}
 							#endregion
 
