@@ -1183,7 +1183,7 @@ public unsafe static bool RenderResampledFrameExtended(byte[][][] pixels,
         return true;
 
      // Destination data.
-    BitmapData data = dst.LockBits(new Rectangle(0, 0, roi.Width, roi.Height),
+    BitmapData data = dst.LockBits(new Rectangle(0, 0, dst.Width, dst.Height),
         ImageLockMode.WriteOnly, dst.PixelFormat);
     int wid = roi.Width, srcStride = srcWidth * factor, dataStride = Math.Abs(data.Stride),
         y = 0, x;

@@ -1,0 +1,34 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using DravoNia.Imaging;
+using ValbeVio.MainGUI.Views.Imaging;
+using Xunit;
+
+namespace ValbeVio.Tests.MainGUI
+{
+	/// <summary>Rendering of image planes into display bitmaps.</summary>
+	public class ImageVisTests
+	{
+		/// <summary>
+		/// A 2×2 plane enlarged into a 4×4 bitmap and shrunk into a 1×1 bitmap: every destination pixel is written
+		/// (the bitmap's own size is what the rendering fills).
+		/// </summary>
+		[Fact]
+		public void ResampledFrameFillsTheWholeBitmap()
+		{
+			byte[][][] pixels = { new[] { new byte[] { 10, 20, 30, 40 } } };
+			var roi = new Rectangle(0, 0, 2, 2);
+			using (var dst = new Bitmap(4, 4, PixelFormat.Format32bppArgb))
+			{
+				Assert.True(ImageVis.RenderResampledFrameExtended(pixels, 2, 2, 0, 0, 0, 0, Axis.X, Axis.Y, roi, null, dst));
+				Assert.Equal(Color.FromArgb(255, 10, 10, 10), dst.GetPixel(0, 0));
+				Assert.Equal(Color.FromArgb(255, 40, 40, 40), dst.GetPixel(3, 3));
+			}
+			using (var dst = new Bitmap(1, 1, PixelFormat.Format32bppArgb))
+			{
+				Assert.True(ImageVis.RenderResampledFrameExtended(pixels, 2, 2, 0, 0, 0, 0, Axis.X, Axis.Y, roi, null, dst));
+				Assert.Equal(Color.FromArgb(255, 10, 10, 10), dst.GetPixel(0, 0));
+			}
+		}
+	}
+}
