@@ -762,14 +762,19 @@ namespace ValbeVio.SVEventDetection
 
             HashSet<Feature> objects = null;
 
-            // In Mask mode with extraction turned on, objects is left null, and the AddRange below
-            // would then dereference null.
+            // In Mask mode with extraction turned on, the objects are the connected regions of the
+            // mask at this frame.
             if (recipe.FilterType == SubregionProcessingRecipe.FilterType_e.None && recipe.ExtractObjectsFromMask)
             {
                 if (mask == null || mask.IsEmptyBlock(z, t))
                 {
                     Msg.Error("The specified mask does not exist or is empty.");
                     return false;
+                }
+
+                using (SVImage maskImage = FENDEVOManagedInterface.ConvertToSVImage(mask, z, t))
+                {
+                    objects = new HashSet<Feature>(ImagingUtility.ExtractObjectsFromImage(maskImage, z, t));
                 }
             }
             else
