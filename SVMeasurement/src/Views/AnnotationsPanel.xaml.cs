@@ -81,9 +81,8 @@ namespace ValbeVio.SVMeasurement.Views
                         vm.PropertyChanged += field_PropertyChanged;
                     }
 
-                    // On assignment only the XY unit is checked, while a later PixelResolution
-                    // change also requires a defined time unit, so the two paths can disagree for
-                    // a @field with XY calibration but no time unit.
+                    // Only the XY unit is checked, here and on a later PixelResolution change: the
+                    // display units are distances.
                     IsCalibrated = ViewModel.Fields.Any(@field => @field.PixelResolution.XYUnit != DravoNia.Imaging.DistanceUnit.Undefined);
                 }
             }
@@ -98,7 +97,7 @@ namespace ValbeVio.SVMeasurement.Views
             switch (e.PropertyName) {
                 case "PixelResolution":
                     if (ViewModel != null) {
-                        IsCalibrated = ViewModel.Fields.Any(field => field.PixelResolution.XYUnit != DravoNia.Imaging.DistanceUnit.Undefined && field.PixelResolution.TUnit != DravoNia.Imaging.TimeUnit.Undefined);
+                        IsCalibrated = ViewModel.Fields.Any(field => field.PixelResolution.XYUnit != DravoNia.Imaging.DistanceUnit.Undefined);
                         if (!IsCalibrated) {
                             // This raises SelectionChanged, which pushes Pixel to every field and
                             // refreshes the gallery.
