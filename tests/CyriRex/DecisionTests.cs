@@ -42,5 +42,20 @@ namespace ValbeVio.Tests.CyriRex
             objects.Add(new Feature { Field = field });
             Assert.Null(DecisionData.GetObjectMeasurements(objects, new[] { "Area", "Perimeter" }, new DecisionRecipe(template)));
         }
+
+        [Fact]
+        public void TreeSetOnRecipeKeepsTheTreesRequiredFeatures()
+        {
+            double[][] feats = { new[] { 1.0, 5.0 }, new[] { 2.0, 1.0 }, new[] { 8.0, 1.0 }, new[] { 9.0, 2.0 } };
+            var samples = feats.Select((f, i) => new RTreeDataSample(f, i / 2, 1.0, Guid.NewGuid())).ToArray();
+            var tree = new DravoNia.Mining.RTree.Objects.RTree(new RTreeDataSet(samples, new[] { "Area", "Perimeter" }, new[] { "A", "B" }) { DataSetName = "train" });
+            var recipe = new DecisionRecipe(new LabelTemplate());
+
+            // As CyriRex's regulation-tree creation hands its new tree to the recipe.
+            recipe.Tree = tree;
+
+            Assert.NotNull(tree.RequiredFeatures);
+            Assert.Equal(tree.RequiredFeatures, recipe.RequiredFeatures);
+        }
     }
 }

@@ -96,7 +96,6 @@ namespace SVCell.CyriRex.Recipes
                     // Synchronize ml classifier with the tree when tree is set.
                     this.requiredFeatures = tree.RequiredFeatures;
                     this.mlClassifier = null;
-                    this.requiredFeatures = null;
                 }
             }
         }
