@@ -93,6 +93,18 @@ namespace ValbeVio.Tests.SVRecognition
         }
 
         [Fact]
+        public void SoftFittingRecipeRelearningAnImageReplacesItsSample()
+        {
+            var recipe = new ValbeVio.SVRecognition.SoftFitting.SoftFittingRecipe();
+            Image image = Plane(null, 2, new byte[4]);
+            image.Name = "Field 1";
+            recipe.AddLearnedImage(image, null, null, null);
+            SoftMatchingLearnDataSample second = recipe.AddLearnedImage(image, null, null, null);
+            Assert.Single(recipe.LearnedImages);
+            Assert.Same(second, recipe.GetLearnedSampleData((IModel)recipe.LearnedImages[0]));
+        }
+
+        [Fact]
         public void TemplateMatchingCopyKeepsTheAlgorithm()
         {
             var recipe = new TemplateMatchingRecipe();

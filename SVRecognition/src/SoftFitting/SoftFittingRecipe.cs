@@ -158,11 +158,11 @@ namespace ValbeVio.SVRecognition.SoftFitting
 
             // delete the same image as input from learned data set first
             IModel deleteImage = null;
-            // Matches by reference against the caller's object. A previously cloned copy never
-            // equals the new argument, so for clonable images this lookup finds nothing.
+            // Matches by Name, not by reference, so a previously cloned copy of the same image is
+            // found. If several entries share the name, the last one wins.
             foreach (IModel learnData in learnedImages)
             {
-                if (learnData == learnedImage)
+                if (learnData.Name == learnedImage.Name)
                 {
                     deleteImage = learnData;
                 }
