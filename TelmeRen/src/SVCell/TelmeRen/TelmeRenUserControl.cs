@@ -56,9 +56,9 @@ namespace SVCell.TelmeRen
                     if (viewer.Gallery.ActiveFov != null)
                         setFovStatusText(viewer.Gallery.ActiveFov.Name);
 
+                    viewer.Gallery.ActiveFovChanged += HandleFovChanged;
+                    viewer.Gallery.Disposed += HandleGalleryDisposed;
                 }
-                viewer.Gallery.ActiveFovChanged += HandleFovChanged;
-                viewer.Gallery.Disposed += HandleGalleryDisposed;
                 if (activeViewerChanged && ActiveViewerChanged != null)
                 {
                     // The sender is the new viewer, not this control.
