@@ -136,10 +136,10 @@ You can get to it by right clicking a recipe in the context menu and selecting "
                 vm.TurnOnFirstMaskOverlay();
             }
 
-            // Records a single field against the recipe over the infinite Z/T range, so the whole
-            // stack of that field is covered.
+            // Records the selected field (none when no field is selected) against the recipe over
+            // the infinite Z/T range, so the whole stack of that field is covered.
             RecipeApplicator.RecordRecipeApply(
-                 new DravoNia.Imaging.Field[] { vm.Field },
+                 vm == null ? new DravoNia.Imaging.Field[0] : new DravoNia.Imaging.Field[] { vm.Field },
                  docked.Recipe,
                  DravoNia.Imaging.ZTRange.Infinite);
 
