@@ -440,17 +440,19 @@ namespace ValbeVio.MainGUI.Utility
         }
 
         /// <summary>
-        /// Rebuilds the object list for each object set whose mask belongs to the channel. The same
-        /// grid is repopulated once per matching set, so the last matching set is what stays shown.
+        /// Rebuilds the object list from every object set whose mask belongs to the channel, and
+        /// repopulates the grid once with it.
         /// </summary>
         public void UpdateMask(Field fov, TreeViewAdv tree, int channelIndex, int maskIndex, int tFrame)
         {
+            List<VolumeObject> channelObjects = new List<VolumeObject>();
+            bool hasMask = false;
             foreach (KeyValuePair<Guid, List<VolumeObject>> pair in fov.VolumeObjects)
             {
                 Image channelMask = ImagingUtility.GetMaskImageByGUID(fov, channelIndex, pair.Key);
                 if (channelMask != null)
                 {
-                    List<VolumeObject> channelObjects = new List<VolumeObject>();
+                    hasMask = true;
                     foreach (VolumeObject vo in pair.Value)
                     {
                         if (vo.T == tFrame && vo.Type == VolumeDisplayType.Mask && !channelObjects.Contains(vo))
@@ -458,23 +460,26 @@ namespace ValbeVio.MainGUI.Utility
                             channelObjects.Add(vo);
                         }
                     }
-                    SettingsNode maskNode = GetMasksNode(tree, channelIndex);
-                    // An empty group gets a new leaf whose grid is refreshed; otherwise the leaf
-                    // with the matching mask index gets the new objects.
-                    if (maskNode.Nodes.Count == 0)
+                }
+            }
+            if (hasMask)
+            {
+                SettingsNode maskNode = GetMasksNode(tree, channelIndex);
+                // An empty group gets a new leaf whose grid is refreshed; otherwise the leaf
+                // with the matching mask index gets the new objects.
+                if (maskNode.Nodes.Count == 0)
+                {
+                    SettingsNode maskNodeSettings = AddMaskNode(fov, channelIndex, maskIndex, tFrame, maskNode);
+                    ((MaskRenderingSettingsPanel)maskNodeSettings.Panel).RefreshVolumeDataGrid();
+                }
+                else
+                {
+                    foreach (SettingsNode child in maskNode.Nodes)
                     {
-                        SettingsNode maskNodeSettings = AddMaskNode(fov, channelIndex, maskIndex, tFrame, maskNode);
-                        ((MaskRenderingSettingsPanel)maskNodeSettings.Panel).RefreshVolumeDataGrid();
-                    }
-                    else
-                    {
-                        foreach (SettingsNode child in maskNode.Nodes)
+                        if (((NodeTag)child.Tag).Type == NodeTag.NodeTypes.Mask && ((NodeTag)child.Tag).Index == maskIndex)
                         {
-                            if (((NodeTag)child.Tag).Type == NodeTag.NodeTypes.Mask && ((NodeTag)child.Tag).Index == maskIndex)
-                            {
-                                ((MaskRenderingSettingsPanel)child.Panel).RepopulateGrid(channelObjects, tFrame);
-                                break;
-                            }
+                            ((MaskRenderingSettingsPanel)child.Panel).RepopulateGrid(channelObjects, tFrame);
+                            break;
                         }
                     }
                 }
