@@ -427,10 +427,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
             KeyValuePair<string, string> recipe;
 
             history = fov.ActionHistory;
-            // Last with a predicate throws when nothing matches rather than returning null. A
-            // field with no recipe-execution record therefore stops the whole export. The record
-            // picked is the last one in dictionary enumeration order.
-            rec = history.Values.Last(r => r.Source == HistorySource.RecipeExecution);
+            // A field with no recipe-execution record is skipped. The record picked is the last
+            // one in dictionary enumeration order.
+            rec = history.Values.LastOrDefault(r => r.Source == HistorySource.RecipeExecution);
 
             if (rec == null)
             {
