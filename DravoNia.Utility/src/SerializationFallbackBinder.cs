@@ -38,6 +38,48 @@ namespace DravoNia.Utility
     }
 
     /// <summary>
+    /// A fallback binder for the data the program stores inside its image files (annotations,
+    /// objects, measurements and subsets, with the tags they carry). It binds the program's own
+    /// types and the framework values and collections those hold, and refuses any other type.
+    /// </summary>
+    public class StoredTypesBinder : SerializationFallbackBinder
+    {
+        static readonly string[] ProgramNamespaces = { "DravoNia.", "ValbeVio.", "SVCell." };
+        static readonly Type[] FrameworkTypes = { typeof(string), typeof(decimal), typeof(DateTime), typeof(TimeSpan),
+            typeof(Guid), typeof(Version), typeof(System.Collections.Hashtable), typeof(System.Collections.ArrayList),
+            typeof(System.Collections.Generic.List<>), typeof(EventHandler), typeof(System.Drawing.Color),
+            typeof(System.Drawing.Point), typeof(System.Drawing.PointF), typeof(System.Drawing.Size),
+            typeof(System.Drawing.SizeF), typeof(System.Drawing.Rectangle), typeof(System.Drawing.RectangleF) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName, false) ?? base.BindToType(assemblyName, typeName);
+            if (type == null || !IsStoredType(type))
+                throw new SerializationException("Type not allowed in stored data: " + typeName);
+            return type;
+        }
+
+        /// <summary>
+        /// Whether the type is one of the program's own, by its namespace.
+        /// </summary>
+        public static bool IsProgramType(Type type)
+        {
+            string ns = type.Namespace + ".";
+            return Array.Exists(ProgramNamespaces, p => ns.StartsWith(p, StringComparison.Ordinal));
+        }
+
+        static bool IsStoredType(Type type)
+        {
+            if (type.IsArray)
+                return IsStoredType(type.GetElementType());
+            if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                return IsStoredType(type.GetGenericTypeDefinition()) && Array.TrueForAll(type.GetGenericArguments(), IsStoredType);
+            // Interfaces are bound only as declared member types; nothing is created from them.
+            return type.IsPrimitive || type.IsEnum || type.IsInterface || IsProgramType(type) || Array.IndexOf(FrameworkTypes, type) >= 0;
+        }
+    }
+
+    /// <summary>
     /// A surrogate that you can use to inspect object serialization contents.
     /// </summary>
     /// <example>

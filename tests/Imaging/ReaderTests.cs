@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.Serialization;
 using DravoNia.Imaging;
+using DravoNia.Imaging.Interfaces;
 using DravoNia.Imaging.Readers;
+using DravoNia.Utility;
 using Xunit;
 
 namespace ValbeVio.Tests.Imaging
@@ -172,6 +176,36 @@ namespace ValbeVio.Tests.Imaging
 			File.WriteAllBytes(path, b);
 			using (ImageReader reader = ImagingUtility.Load(path))
 				Assert.Throws<ApplicationException>(() => reader.GetFrame(0, 0, 0));
+		}
+
+		[Fact]
+		public void EmbeddedDataReadsTheProgramsOwnBlocksAndBindsNoOtherType()
+		{
+			int w = 8, h = 8;
+			var gate = new Subset { Name = "gate", Objects = new HashSet<Feature>(), GatingRegion = new[] { new PointF(1, 2) } };
+			var subsets = new MemoryStream();
+			TypeUtil.Serialize(new[] { gate }, subsets);
+			var line = new ValbeVio.SVMeasurement.Objects.GVLineAnnotation { MeasurementAnnotationName = "L1", FillColor = Color.Red };
+			var other = new MemoryStream();
+			TypeUtil.Serialize(new System.Text.StringBuilder("note"), other, SerializationMethod.Binary);
+			string path = Path.Combine(dir, "embedded.tif");
+			using (var writer = new TiffWriter(path))
+			{
+				writer.WriteFileHeader();
+				writer.WritePage(Noise(w * h * 2, 10), null, w, h, 1, 16, new[] {
+					new TagEntry(TiffTag.SUBSETS, subsets.ToArray()),
+					new TagEntry(TiffTag.MEASUREANNOTATIONS, DravoNia.Imaging.Codecs.Embedded.Annotations.Encode(new List<IMeasurementAnnotationRegion> { line })),
+					new TagEntry(TiffTag.ANNOTATIONS, other.ToArray()) });
+			}
+
+			using (var reader = (TiffReader)ImagingUtility.Load(path))
+			{
+				var back = Assert.Single((Subset[])reader.GetEmbeddedData(TiffTag.SUBSETS));
+				Assert.Equal(new object[] { "gate", new PointF(1, 2) }, new object[] { back.Name, back.GatingRegion[0] });
+				var annotation = Assert.Single((List<IMeasurementAnnotationRegion>)reader.GetEmbeddedData(TiffTag.MEASUREANNOTATIONS));
+				Assert.Equal(new object[] { "L1", Color.Red }, new object[] { annotation.MeasurementAnnotationName, annotation.FillColor });
+				Assert.Throws<SerializationException>(() => reader.GetEmbeddedData(TiffTag.ANNOTATIONS));
+			}
 		}
 	}
 

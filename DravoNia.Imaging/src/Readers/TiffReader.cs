@@ -2764,7 +2764,7 @@ public partial class TiffReader : ImageReader
 				if (addr[i] >= 0 && addr[i] < data.Length && addr[i + 1] > 0) {
 					data.Seek(addr[i], SeekOrigin.Begin);
 					using (Stream clear = StreamUtil.GetDecoder(data, CompressionType.Gzip, false)) {
-						obj = TypeUtil.Deserialize(clear, SerializationMethod.Binary);
+						obj = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new StoredTypesBinder() }.Deserialize(clear);
 					}
 
 					if (t == null) {
