@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Runtime.Serialization;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Codecs.Embedded;
+using DravoNia.Imaging.Interfaces;
+using ValbeVio.SVMeasurement.Objects;
 using FENDEVO;
 using Xunit;
 
@@ -31,6 +35,22 @@ namespace ValbeVio.Tests.Codecs
 			var data = new byte[15];
 			System.Runtime.InteropServices.Marshal.Copy(back.Stack.GetImage(0).GetDataPtr(), data, 0, 15);
 			Assert.Equal(new byte[] { 255, 0, 0, 0, 0, 0, 0, 255, 0, 0, 0, 0, 0, 0, 0 }, data);
+		}
+
+		[Fact]
+		public void AnnotationBlocksReadBackTheProgramsAnnotationsAndNoOtherType()
+		{
+			var line = new GVLineAnnotation { Start = new PointF(1, 2), End = new PointF(4, 6), MeasurementAnnotationName = "L1", FillColor = Color.Red, MeasurementType = DravoNia.Imaging.Enums.MeasurementType.Distance };
+			var back = Annotations.Decode(Annotations.Encode(new List<IAnnotationRegion> { line, new AngleAnnotation() }));
+			Assert.Equal(new[] { typeof(GVLineAnnotation), typeof(AngleAnnotation) }, back.ConvertAll(a => a.GetType()));
+			Assert.Equal(5.0, back[0].Measurement, 6);
+
+			var measured = Annotations.Decode(Annotations.Encode(new List<IMeasurementAnnotationRegion> { line }));
+			Assert.Equal("L1", ((GVLineAnnotation)Assert.Single(measured)).MeasurementAnnotationName);
+
+			var other = new MemoryStream();
+			new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(other, new System.Text.StringBuilder("note"));
+			Assert.Throws<SerializationException>(() => Annotations.Decode(other.ToArray()));
 		}
 	}
 }

@@ -50,25 +50,22 @@ namespace DravoNia.Imaging.Codecs.Embedded
                 BinaryFormatter deserializer = new BinaryFormatter();
                 deserializer.Binder = new AnnotationBinder();
 
-                annotations = deserializer.Deserialize( ms ) as List<IAnnotationRegion>;
+                // A measurement annotation block holds a List<IMeasurementAnnotationRegion>.
+                IEnumerable<IAnnotationRegion> stored = deserializer.Deserialize( ms ) as IEnumerable<IAnnotationRegion>;
+                if ( stored != null )
+                    annotations = new List<IAnnotationRegion>( stored );
             }
 
             return annotations ?? new List<IAnnotationRegion>();
         }
 
-        // Only lets framework and program assemblies take part in deserialization.
+        // Only lets the types the program stores in its files take part in deserialization, as
+        // the TIFF reader does for the same annotation blocks.
         sealed class AnnotationBinder : SerializationBinder
         {
             public override Type BindToType( string assemblyName, string typeName )
             {
-                string name = new AssemblyName( assemblyName ).Name ?? "";
-                if ( !( name == "mscorlib" || name == "WindowsBase" || name == "PresentationCore"
-                    || name.StartsWith( "System", StringComparison.Ordinal )
-                    || name.StartsWith( "DravoNia", StringComparison.Ordinal ) ) )
-                {
-                    throw new SerializationException( "Type not allowed in annotations: " + typeName );
-                }
-                return null;
+                return new StoredTypesBinder().BindToType( assemblyName, typeName );
             }
         }
     }
