@@ -545,7 +545,8 @@ namespace DravoNia.Utility
         }
         private static object Deserialize(Type t, IEnumerable propNodes)
         {
-            if (t == null)
+            // Only the program's own types, the kind its tag dictionaries hold, are created here.
+            if (t == null || !StoredTypesBinder.IsProgramType(t))
                 return null;
             object instance = null;
             try

@@ -82,5 +82,18 @@ namespace ValbeVio.Tests.Utility
 			for (int i = 0; i < 10; i++) rows[i, 0] = i;
 			Assert.Equal(new[] { 0, 3, 6, 9 }, ArrayUtil.CopyCol(rows, 0, 0, 3, -1));
 		}
+
+		[Fact]
+		public void TagSheetsCreateOnlyTheProgramsOwnTypes()
+		{
+			var tags = new System.Collections.Hashtable { { "light", new DravoNia.Imaging.Codecs.CtJson.LightSource { Name = "DAPI" } } };
+			var back = StringUtil.Parse(XmlUtil.SerializeDictionary(tags, "tags", "lookup", "entry", false));
+			Assert.Equal("DAPI", ((DravoNia.Imaging.Codecs.CtJson.LightSource)back["light"]).Name);
+
+			string sheet = "<?xml version=\"1.0\" encoding=\"utf-16\"?><tags xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" "
+				+ "xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><entry><key xsi:type=\"xsd:string\">note</key>"
+				+ "<value xsi:type=\"System.Text.StringBuilder\" /></entry></tags>";
+			Assert.False(StringUtil.Parse(sheet)["note"] is System.Text.StringBuilder);
+		}
 	}
 }
