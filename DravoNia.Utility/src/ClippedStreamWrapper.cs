@@ -75,12 +75,22 @@ namespace DravoNia.Utility
 		public override IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
 		{
 			CheckClosed();
+			// Clipped to the section the same way as Read.
+			if (stream.Position < shift || stream.Position >= End) count = 0;
+			else if (stream.Position + count > End) count = (int)(End - stream.Position);
 			return stream.BeginRead(buffer, offset, count, callback, state);
 		}
 
 		public override IAsyncResult BeginWrite(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
 		{
 			CheckClosed();
+			// Bounded to the section the same way as Write.
+			if (stream.Position < shift) throw new NotSupportedException(
+				"Writing before the start of an AliasedStreamWrapper is not supported"
+				);
+			if (end >= 0 && stream.Position + count > End) throw new NotSupportedException(
+				"Writing beyond the end of a fixed AliasedStreamWrapper is not supported"
+				);
 			return stream.BeginWrite(buffer, offset, count, callback, state);
 		}
 

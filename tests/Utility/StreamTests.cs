@@ -117,5 +117,22 @@ namespace ValbeVio.Tests.Utility
 			Assert.False(r.TryRead(out Sample s));
 			Assert.Equal(0, ms.Position);
 		}
+
+		[Fact]
+		public void AsyncReadAndWriteStayInsideAFixedSection()
+		{
+			var data = new byte[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
+			var section = new ClippedStreamWrapper(new MemoryStream(data), 2, 4);
+			section.Position = 2;
+			var buf = new byte[8];
+			Assert.Equal(2, section.EndRead(section.BeginRead(buf, 0, 8, null, null)));
+			Assert.Equal(new byte[] { 4, 5 }, new[] { buf[0], buf[1] });
+			Assert.Equal(0, section.ReadAsync(buf, 0, 8).Result);
+			section.Position = 1;
+			Assert.Equal(3, section.ReadAsync(buf, 0, 8).Result);
+			section.Position = 3;
+			Assert.Throws<NotSupportedException>(() => section.BeginWrite(buf, 0, 2, null, null));
+			Assert.Equal(6, data[6]);
+		}
 	}
 }
