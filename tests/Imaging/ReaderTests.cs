@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -205,6 +206,32 @@ namespace ValbeVio.Tests.Imaging
 				var annotation = Assert.Single((List<IMeasurementAnnotationRegion>)reader.GetEmbeddedData(TiffTag.MEASUREANNOTATIONS));
 				Assert.Equal(new object[] { "L1", Color.Red }, new object[] { annotation.MeasurementAnnotationName, annotation.FillColor });
 				Assert.Throws<SerializationException>(() => reader.GetEmbeddedData(TiffTag.ANNOTATIONS));
+			}
+		}
+
+		[Fact]
+		public void Nd2CustomDataReadsTheProgramsTagBlockAndBindsNoOtherType()
+		{
+			var tagBlock = new MemoryStream();
+			TypeUtil.Serialize(new[] { "sheet 1", ImagingUtility.EncodeTags(new Hashtable { { "Stain", "DAPI" } }) }, tagBlock);   // as DraremexNd2.WriteTags
+			var dataSets = new MemoryStream();
+			TypeUtil.Serialize(new[] { new Hashtable { { "note", new System.Text.StringBuilder("x") } } }, dataSets);
+			dataSets.Position = 0;
+			string path = Path.Combine(dir, "tags.nd2");
+			using (var w = new BinaryWriter(File.Create(path)))   // the LimNd2 stand-in's container: one 4x1 8-bit page, two custom data tags
+			{
+				w.Write("LIMND2-STANDIN-1");
+				foreach (int i in new[] { 4, 1, 1, 1, 8, 0, 0, 0, 0, 1, 1, 4, 0, -1, 2 }) w.Write(i);
+				w.Write("tag_block"); w.Write((int)tagBlock.Length); w.Write(tagBlock.ToArray());
+				byte[] cds = System.Text.Encoding.Unicode.GetBytes(Convert.ToBase64String(((MemoryStream)StreamUtil.EncodeLzma(dataSets)).ToArray()));
+				w.Write("DRAREMEX: Data Sets"); w.Write(cds.Length); w.Write(cds); w.Write(0);
+			}
+
+			using (var reader = new TalridorReader(path))
+			{
+				Assert.Equal(new[] { "sheet 1" }, reader.Info.FovTagSheets);
+				Assert.Equal("DAPI", reader.Info.LayerTags[0]["Stain"]);
+				Assert.False(reader.EmbeddedData.ContainsKey("Data"));
 			}
 		}
 	}

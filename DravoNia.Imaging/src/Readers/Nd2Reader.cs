@@ -264,7 +264,7 @@ namespace DravoNia.Imaging.Readers
                                         string text = GetStr(nav, "TextInfoItem_12");
                                         if (!string.IsNullOrEmpty(text))
                                         {
-                                            var extra = (Hashtable) TypeUtil.Deserialize(StreamUtil.DecodeLzma(new MemoryStream(Convert.FromBase64String(text))));
+                                            var extra = (Hashtable) new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new StoredTypesBinder() }.Deserialize(StreamUtil.DecodeLzma(new MemoryStream(Convert.FromBase64String(text))));
                                             if (extra.ContainsKey("FovTagSheet"))
                                             {
                                                 meta.FovTagSheet = (string) extra["FovTagSheet"];

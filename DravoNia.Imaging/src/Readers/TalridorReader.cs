@@ -341,7 +341,7 @@ namespace DravoNia.Imaging.Readers
                 {
                     using (MemoryStream ms = new MemoryStream(cdsbuf))
                     {
-                        tags = TypeUtil.Deserialize(ms, ErrorPolicy.Null) as string[];
+                        try { tags = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new StoredTypesBinder() }.Deserialize(ms) as string[]; } catch (Exception) { }
                         meta.FovTagSheets = ArrayUtil.Slice(tags, FileFovCount);
                         meta.LayerTags = new List<IDictionary>();
                         for (int i = FileFovCount; i < tags.Length; i++) meta.LayerTags.Add(StringUtil.Parse(tags[i]));
@@ -577,7 +577,7 @@ namespace DravoNia.Imaging.Readers
         private static object DecodeCds(string data)
         {
             using (var ms = new MemoryStream(Convert.FromBase64String(data)))
-                return TypeUtil.Deserialize(StreamUtil.DecodeLzma(ms));
+                return new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new StoredTypesBinder() }.Deserialize(StreamUtil.DecodeLzma(ms));
         }
 
         public override bool IsRowBundled(int layer)
