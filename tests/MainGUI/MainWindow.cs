@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using ValbeVio.MainGUI;
 
@@ -40,6 +41,27 @@ namespace ValbeVio.Tests.MainGUI
 				System.Threading.Thread.Sleep(10);
 			}
 			return done();
+		}
+
+		/// <summary>Runs the action while every dialog it shows is answered with Cancel, as a user
+		/// closing it; true when a dialog was seen.</summary>
+		public static bool CancelDialogsDuring(Action action)
+		{
+			MainForm main = Get();
+			bool seen = false;
+			var timer = new Timer { Interval = 200 };
+			timer.Tick += (s, e) =>
+			{
+				if (CommonFileDialog.VisibleDialog == null)
+					return;
+				seen = true;
+				foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != main).ToArray())
+					f.Close();
+			};
+			timer.Start();
+			action();
+			timer.Stop();
+			return seen;
 		}
 	}
 }

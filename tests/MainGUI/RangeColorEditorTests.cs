@@ -1,6 +1,3 @@
-using System.Linq;
-using System.Windows.Forms;
-using ValbeVio.MainGUI;
 using ValbeVio.MainGUI.Plots;
 using Xunit;
 
@@ -12,25 +9,11 @@ namespace ValbeVio.Tests.MainGUI
 		[Fact]
 		public void CancelledLoadKeepsTheSelectedTable()
 		{
-			MainForm main = MainWindow.Get();
+			MainWindow.Get();
 			var table = new RangeColorTable(true);
 			var editor = new RangeColorEditorViewModel(new RangeColorTableSettings { Table = table });
-			bool seen = false;
-			var timer = new Timer { Interval = 200 };
-			timer.Tick += (s, e) =>
-			{
-				// The open dialog on screen is answered with Cancel, as a user closing it.
-				if (CommonFileDialog.VisibleDialog == null)
-					return;
-				seen = true;
-				foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != main).ToArray())
-					f.Close();
-			};
-			timer.Start();
-			editor.LoadTableCommand.Execute(null);
-			timer.Stop();
 
-			Assert.True(seen);
+			Assert.True(MainWindow.CancelDialogsDuring(() => editor.LoadTableCommand.Execute(null)));
 			Assert.Same(table, editor.Selected.Table);
 			editor.AddColorCommand.Execute(null);
 			Assert.Single(table.Colors);

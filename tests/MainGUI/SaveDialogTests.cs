@@ -1,5 +1,3 @@
-using System.Linq;
-using System.Windows.Forms;
 using ValbeVio.MainGUI;
 using Xunit;
 
@@ -11,23 +9,8 @@ namespace ValbeVio.Tests.MainGUI
 		[Fact]
 		public void CancelledSaveGivesNoFile()
 		{
-			MainForm main = MainWindow.Get();
-			bool seen = false;
-			var timer = new Timer { Interval = 200 };
-			timer.Tick += (s, e) =>
-			{
-				// The dialog on screen is answered with Cancel, as a user closing it.
-				if (CommonFileDialog.VisibleDialog == null)
-					return;
-				seen = true;
-				foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != main).ToArray())
-					f.Close();
-			};
-			timer.Start();
-			bool saved = CommonFileDialog.SaveFile("Save", "TIFF", new[] { "tif" }, "fov");
-			timer.Stop();
-
-			Assert.True(seen);
+			bool saved = true;
+			Assert.True(MainWindow.CancelDialogsDuring(() => saved = CommonFileDialog.SaveFile("Save", "TIFF", new[] { "tif" }, "fov")));
 			Assert.False(saved);
 		}
 	}
