@@ -455,10 +455,8 @@ namespace FENDEVO
             // A null polygon makes the call a no-op and raises no error.
             if (polygon != null)
             {
-                // A new image is created only in the local variable, so the caller's reference
-                // stays null and never sees the drawn result.
-                if (output == null)
-                    output = new SVImage();
+                // A null output is refused: an image created here would never reach the caller.
+                CheckOutput(output);
                 if (!NativeMethods.NativeFENDEVO_max_drawPolygon(NativeProcessor, (IpPolygon*)polygon.Native.ToPointer(), (IpImage*)output.Native.ToPointer(), true, -1))
                     throw new FENDEVOException("DrawPolygon failed");
             }

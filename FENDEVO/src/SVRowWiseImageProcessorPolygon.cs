@@ -23,10 +23,8 @@ namespace FENDEVO
         {
             if (polygon != null)
             {
-                // A replacement image created here is local to this method, so the caller never
-                // sees what is drawn into it.
-                if (output == null)
-                    output = new SVRowWiseImage();
+                // A null output is refused: an image created here would never reach the caller.
+                CheckOutput(output);
 
                 if (!processorHandle->DrawPolygon((IpPolygon*)polygon.Native.ToPointer(),
                     (IpRowWiseImage*)output.Native.ToPointer(), fill, closed, pixelValue))
@@ -45,8 +43,7 @@ namespace FENDEVO
         {
             if (polygon != null)
             {
-                if (output == null)
-                    output = new SVRowWiseImage();
+                CheckOutput(output);
 
                 // The fixed arguments are fill = true, closed = true and pixel value -1.
                 if (!processorHandle->DrawPolygon((IpPolygon*)polygon.Native.ToPointer(),
@@ -73,10 +70,8 @@ namespace FENDEVO
         {
             if (polygonXY != null && polygonYZ != null && polygonXZ != null)
             {
-                // A replacement stack created here is local to this method and is not returned to
-                // the caller.
-                if (output == null)
-                    output = new SVRowWiseImageStack();
+                // A null output is refused: a stack created here would never reach the caller.
+                CheckOutput(output);
 
                 if (!processorHandle->DrawVolumePolygon((IpPolygon*)polygonXY.Native.ToPointer(),
                      (IpPolygon*)polygonYZ.Native.ToPointer(),

@@ -88,6 +88,15 @@ namespace ValbeVio.Tests.Fendevo
             Assert.Throws<ArgumentException>(() => SVImageProcessor.Default.Dilate(new SVImage(), 3, new SVImage()));
         }
 
+        // A polygon drawn into no image is refused, not drawn into an image the caller never gets.
+        [Fact]
+        public void DrawingAPolygonIntoNoImageIsRefused()
+        {
+            SVPolygon polygon = new SVPolygon(new[] { new PointF(1, 1), new PointF(4, 1), new PointF(4, 4) });
+            Assert.Throws<ArgumentNullException>(() => SVRowWiseImageProcessor.Default.DrawPolygon(polygon, null, true, true, 255));
+            Assert.Throws<ArgumentNullException>(() => SVImageProcessor.Default.DrawPolygon(polygon, null));
+        }
+
         [Fact]
         public void InputsOfDifferentSizesAreRejected()
         {
