@@ -156,6 +156,15 @@ namespace ValbeVio.Tests.SoftTracking
             Assert.Equal(0.0, empty.MeanSquareDisplacement(0));
         }
 
+        // Releasing a wrapper frees its native block, so its pointer reads zero afterwards.
+        [Fact]
+        public void ReleasingAWrapperFreesItsNativeBlock()
+        {
+            PolarFeaturesWrapper polar = new PolarFeaturesWrapper();
+            polar.ReleaseResources();
+            Assert.Equal((nint)0, polar.WrappedData);
+        }
+
         private static SVImageStack Stack(params byte[][] planes) => Stack(2, planes);
 
         private static SVImageStack Stack(int size, params byte[][] planes)

@@ -20,8 +20,7 @@ namespace MotilityTracking_m
 		protected unsafe PolarProcessFeature_s* polarFeatures;
 
 		/// <summary>
-		/// Allocates a fixed 248-byte native block for the polar features; nothing in this class
-		/// frees it.
+		/// Allocates a fixed 248-byte native block for the polar features; ReleaseResources frees it.
 		/// </summary>
 		public unsafe PolarFeaturesWrapper()
 		{
@@ -30,10 +29,12 @@ namespace MotilityTracking_m
 		}
 
 		/// <summary>
-		/// Only suppresses finalization; the native block stays allocated.
+		/// Frees the native block and clears the pointer, so WrappedData is zero afterwards.
 		/// </summary>
-		public void ReleaseResources()
+		public unsafe void ReleaseResources()
 		{
+			Module1.delete(polarFeatures);
+			polarFeatures = null;
 			GC.SuppressFinalize(this);
 		}
 	}
