@@ -163,6 +163,9 @@ namespace ValbeVio.Tests.SoftTracking
             PolarFeaturesWrapper polar = new PolarFeaturesWrapper();
             polar.ReleaseResources();
             Assert.Equal((nint)0, polar.WrappedData);
+            SpotSeg_m.SpotsLearnedDataWrapper spots = new SpotSeg_m.SpotsLearnedDataWrapper();
+            spots.Dispose();
+            Assert.Equal(IntPtr.Zero, spots.WrappedData);
         }
 
         private static SVImageStack Stack(params byte[][] planes) => Stack(2, planes);

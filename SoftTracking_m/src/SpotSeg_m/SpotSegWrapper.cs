@@ -61,8 +61,10 @@ namespace SpotSeg_m
             }
         }
 
-        public void Dispose()
+        public unsafe void Dispose()
         {
+            Module1.delete(learnedData);
+            learnedData = null;
             System.GC.SuppressFinalize(this);
         }
     }  // SpotsLearnedDataWrapper
