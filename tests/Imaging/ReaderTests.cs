@@ -234,6 +234,17 @@ namespace ValbeVio.Tests.Imaging
 				Assert.False(reader.EmbeddedData.ContainsKey("Data"));
 			}
 		}
+
+		[Fact]
+		public void PathsReorderFromARotatedOrderAndLeaveTheCallersOrder()
+		{
+			string[] old = new string[12], want = new string[12];
+			for (int z = 0; z < 2; z++) for (int t = 0; t < 3; t++) for (int c = 0; c < 2; c++)
+				old[t + 3 * (c + 2 * z)] = want[z + 2 * (t + 3 * c)] = "" + z + t + c;   // XYTCZ to XYZTC
+			int[] newOrder = { 0, 1, 2 };
+			Assert.Equal(want, FsImageReader.Reorder(old, FsImageReader.GetOrderMapping("XYTCZ"), newOrder, 2, 3, 2));
+			Assert.Equal(new[] { 0, 1, 2 }, newOrder);
+		}
 	}
 
 	static class ArrayExt

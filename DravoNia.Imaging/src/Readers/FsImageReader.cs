@@ -900,13 +900,14 @@ namespace DravoNia.Imaging.Readers
 				throw new ArgumentException("newOrder array must contain three dimension indexes.");
 			}
 
-			// This writes into newOrder, so the caller's array is changed.
+			// The map is built in a new array, so the caller's arrays are left as they are.
 			int[] lengths = ArrayUtil.Reorder<int>(new int[] { zLen, tLen, cLen }, oldOrder);
-			newOrder[oldOrder[0]] = newOrder[0];
-			newOrder[oldOrder[1]] = newOrder[1];
-			newOrder[oldOrder[2]] = newOrder[2];
+			int[] map = new int[3];
+			map[oldOrder[0]] = newOrder[0];
+			map[oldOrder[1]] = newOrder[1];
+			map[oldOrder[2]] = newOrder[2];
 
-			return ArrayUtil.Reorder<string>(xy, lengths, newOrder);
+			return ArrayUtil.Reorder<string>(xy, lengths, map);
 		}
 
 		/// <summary>
