@@ -763,12 +763,12 @@ namespace DravoNia.Imaging
             if (this.IsAlias)
             {
                 ZTRange sr = this.aliasRange;
-                // Converts the requested range into source coordinates. Minimums are offset by the
-                // alias start, and intervals multiply. Alias Z starting at 2 with interval 3 and
-                // request Z 1..2 step 1 gives source 5..8 step 3.
+                // Converts the requested range into source coordinates as Adjust does. Bounds are
+                // scaled by the alias interval and offset by the alias start, and intervals multiply.
+                // Alias Z starting at 2 with interval 3 and request Z 1..2 step 1 gives source 5..8 step 3.
                 return this.aliasSource.Clone(new ZTRange(
-                    new Utility.Range(range.Z.Min + sr.Z.Min, range.Z.Max + sr.Z.Min, range.Z.Interval * sr.Z.Interval, true),
-                    new Utility.Range(range.T.Min + sr.T.Min, range.T.Max + sr.T.Min, range.T.Interval * sr.T.Interval, true)),
+                    new Utility.Range(sr.Z.Min + range.Z.Min * sr.Z.Interval, sr.Z.Min + range.Z.Max * sr.Z.Interval, range.Z.Interval * sr.Z.Interval, true),
+                    new Utility.Range(sr.T.Min + range.T.Min * sr.T.Interval, sr.T.Min + range.T.Max * sr.T.Interval, range.T.Interval * sr.T.Interval, true)),
                     area, includeTags);
             }
 

@@ -123,5 +123,15 @@ namespace ValbeVio.Tests.Imaging
 				Assert.Equal(new byte[] { 1, 2, 3, 4 }, img.GetPixels(0, 0, false));
 			}
 		}
+
+		[Fact]
+		public void CloneOfAnAliasSubrangeCopiesTheAliasFrames()
+		{
+			var img = new Image(null, 2, 1, 1, 5, 8);
+			for (int t = 0; t < 5; t++) img.SetPixels(0, t, new byte[] { (byte)(t + 1), 0 });
+			Image alias = img.CreateAlias(new ZTRange(0, 4, 2));
+			Image clone = alias.Clone(new ZTRange(1, 2), false);
+			Assert.Equal(new[] { 3, 5 }, Enumerable.Range(0, 2).Select(t => (int)clone.GetPixels(0, t, true)[0]));
+		}
 	}
 }
