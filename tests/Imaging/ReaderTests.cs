@@ -245,6 +245,24 @@ namespace ValbeVio.Tests.Imaging
 			Assert.Equal(want, FsImageReader.Reorder(old, FsImageReader.GetOrderMapping("XYTCZ"), newOrder, 2, 3, 2));
 			Assert.Equal(new[] { 0, 1, 2 }, newOrder);
 		}
+
+		[Fact]
+		public void Nd2WriterForANewFileTakesItsTemplateFromTheListsSourceFile()
+		{
+			string src = Path.Combine(dir, "src.nd2"), dst = Path.Combine(dir, "new.nd2");
+			using (var w = new BinaryWriter(File.Create(src)))   // the LimNd2 stand-in's container: one 4x1 8-bit page, no custom data
+			{
+				w.Write("LIMND2-STANDIN-1");
+				foreach (int i in new[] { 4, 1, 1, 1, 8, 0, 0, 0, 0, 1, 1, 4, 0, -1, 0, 0 }) w.Write(i);
+			}
+			var field = new Field { Name = "fov", BasePrecision = 8 };
+			field.AddChannel(new DravoNia.Imaging.Image(field, 4, 1, 1, 1, 8) { Name = "DAPI" });
+			var flist = new FieldList(field);
+			flist.Tags["Uri"] = src;
+			using (var writer = new TalridorWriter(dst, flist))
+				Assert.Equal(new[] { src }, writer.TemplateReader.Connections);
+			Assert.True(File.Exists(dst));
+		}
 	}
 
 	static class ArrayExt

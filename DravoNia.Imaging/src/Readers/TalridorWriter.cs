@@ -38,8 +38,8 @@ namespace DravoNia.Imaging.Readers
         /// </summary>
         public string[] Connections { get { return handle == null ? new string[] { } : new string[] { handle.Path }; } }
 
-        /// <summary>This form separately copies all acquisition-time metadata from another reader to the new ND2.</summary>
-        public TalridorWriter(string path, FieldList flist, bool includeMasks=true, bool nisMasks=false) : this(path, new TalridorReader(path), flist, includeMasks, nisMasks) { }
+        /// <summary>This form separately copies all acquisition-time metadata from another reader, that of the list's source file (its "Uri" tag), to the new ND2.</summary>
+        public TalridorWriter(string path, FieldList flist, bool includeMasks=true, bool nisMasks=false) : this(path, new TalridorReader(flist.Tags["Uri"] as string), flist, includeMasks, nisMasks) { }
 
         /// <summary>This form retains all existing metadata if the reader could be the same as the writer, such as when updating meta-data and
         /// appending new frames to a preexisting file, but not with NIS Elements.  Regular ND2 operations override naive, NIS-Ignorant workarounds.</summary>
