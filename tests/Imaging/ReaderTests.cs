@@ -247,6 +247,15 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void OmeImageNamedWithTheMasksSuffixIsAMaskLayer()
+		{
+			var info = new ImageMetaData(2, 2, 1, 8);
+			OmeXmlReader.LoadTiffData("<OME><Image Name=\"a.nd2 - b (Masks)\"><Pixels SizeX=\"2\" SizeY=\"2\" SizeC=\"1\"><TiffData IFD=\"0\"/></Pixels></Image></OME>", info);
+			Assert.Equal(new[] { 1 }, info.LayerTypes);
+			Assert.Equal(0, info.Channels);
+		}
+
+		[Fact]
 		public void Nd2WriterForANewFileTakesItsTemplateFromTheListsSourceFile()
 		{
 			string src = Path.Combine(dir, "src.nd2"), dst = Path.Combine(dir, "new.nd2");

@@ -112,7 +112,7 @@ namespace DravoNia.Imaging.Readers
       double pt = double.NaN;
 
       string value = null;
-      if (XmlUtil.TryGet(image,"Name",ref value) && value.ToUpper().EndsWith("MASKS]"))
+      if (XmlUtil.TryGet(image,"Name",ref value) && value.ToUpper().EndsWith("(MASKS)"))
       {
         // Considering limit images from Nd2 files sharing the OmeXml with "Name" attribute in a format like "[Name of Nd2 File] - [Name of Image] (Masks)"
         // layer type of masks
