@@ -52,5 +52,16 @@ namespace ValbeVio.Tests.Codecs
 			new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(other, new System.Text.StringBuilder("note"));
 			Assert.Throws<SerializationException>(() => Annotations.Decode(other.ToArray()));
 		}
+
+		[Fact]
+		public void SubsetsOfALabelTemplateWithoutLabelsHoldEveryLabelledObject()
+		{
+			var obj = new Feature();
+			var lm = new ObjectLabelManager { LabelTmpl = new LabelTemplate() };
+			lm.LabelTable[obj] = new ObjectLabel("A", Color.Red);
+			var subset = Assert.Single(DravoNia.Imaging.Codecs.Embedded.Rois.BuildSubsets(lm, new[] { obj }, "Manual"));
+			Assert.Equal("A", subset.Name);
+			Assert.Same(obj, Assert.Single(subset.Objects));
+		}
 	}
 }

@@ -198,9 +198,9 @@ namespace DravoNia.Imaging.Codecs.Embedded
 			// Only build subsets that have matching templates in the label manager.
 			// The subset colors are taken from the template.
 			LabelTemplate template = lm?.LabelTmpl;
-			// With a label template, only its labels become subsets, even empty ones, and objects
-			// whose label is not in it are dropped.
-			if (template != null && template.Count >= 0)
+			// With a label template that has labels, only its labels become subsets, even empty ones,
+			// and objects whose label is not in it are dropped.
+			if (template != null && template.Count > 0)
 			{
 				for (int i = 0; i < template.Count; ++i)
 				{
@@ -219,7 +219,7 @@ namespace DravoNia.Imaging.Codecs.Embedded
 						subset.Objects.Add(obj);
 				}
 			}
-			// If no template, label all the objects present.
+			// If no template (or one without labels), label all the objects present.
 			// The subset colors are taken from the labels.
 			else if (lm != null)
 			{
