@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ValbeVio.Tests.MainGUI
 {
-	/// <summary>The range colour editor's commands after its load dialog is cancelled.</summary>
+	/// <summary>The range colour editor's commands after its load dialog is cancelled or with nothing to restore.</summary>
 	public class RangeColorEditorTests
 	{
 		[Fact]
@@ -17,6 +17,17 @@ namespace ValbeVio.Tests.MainGUI
 			Assert.Same(table, editor.Selected.Table);
 			editor.AddColorCommand.Execute(null);
 			Assert.Single(table.Colors);
+		}
+
+		[Fact]
+		public void RestoreWithNothingDeletedKeepsTheSelectedTable()
+		{
+			var table = new RangeColorTable(true);
+			var editor = new RangeColorEditorViewModel(new RangeColorTableSettings { Table = table });
+			RangeColorTable.Deleted.Clear();
+
+			editor.RestoreTableCommand.Execute(null);
+			Assert.Same(table, editor.Selected.Table);
 		}
 	}
 }

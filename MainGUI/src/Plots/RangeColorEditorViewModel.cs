@@ -102,7 +102,11 @@ namespace ValbeVio.MainGUI.Plots
 
         public void RestoreTable()
         {
-            // Last() throws when nothing has been deleted.
+            // Nothing to restore when nothing has been deleted.
+            if (this.Deleted.Count == 0)
+            {
+                return;
+            }
             RangeColorTable table = this.Deleted.Last();
             this.Deleted.RemoveAt(this.Deleted.Count - 1);
             RangeColorTable.Library.Add(table);
