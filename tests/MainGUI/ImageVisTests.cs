@@ -30,5 +30,18 @@ namespace ValbeVio.Tests.MainGUI
 				Assert.Equal(Color.FromArgb(255, 10, 10, 10), dst.GetPixel(0, 0));
 			}
 		}
+
+		/// <summary>A 4×2 plane shrunk into a 2×2 bitmap takes every other column.</summary>
+		[Fact]
+		public void WideFrameIntoSquareBitmapTakesItsOwnColumns()
+		{
+			byte[][][] pixels = { new[] { new byte[] { 10, 20, 30, 40, 50, 60, 70, 80 } } };
+			using (var dst = new Bitmap(2, 2, PixelFormat.Format32bppArgb))
+			{
+				Assert.True(ImageVis.RenderResampledFrameExtended(pixels, 4, 2, 0, 0, 0, 0, Axis.X, Axis.Y, new Rectangle(0, 0, 4, 2), null, dst));
+				Assert.Equal(Color.FromArgb(255, 30, 30, 30), dst.GetPixel(1, 0));
+				Assert.Equal(Color.FromArgb(255, 70, 70, 70), dst.GetPixel(1, 1));
+			}
+		}
 	}
 }

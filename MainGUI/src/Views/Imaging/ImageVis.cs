@@ -1136,9 +1136,9 @@ internal static void GetResampleTables(Rectangle src, Size dst,
                                        out int[] ytable, out int[] xtable)
 {
     ytable = GetResampleTable(src.Y, src.Height, dst.Height);
-    // When the axes start at the same offset and the destination is square, the row table is
-    // reused for columns.
-    if(dst.Width == dst.Height && src.X == src.Y){
+    // When the axes start at the same offset and both the source and the destination are square,
+    // the row table is reused for columns.
+    if(dst.Width == dst.Height && src.X == src.Y && src.Width == src.Height){
         xtable = ytable;
         return;
     }
