@@ -56,8 +56,8 @@ namespace ValbeVio.MainGUI.Utility
                                                      new Bitmap(Resources.ViewerBackgroundAlternate05)
                                                  };
 
-                // The timer is created once and then reused, so the handler keeps the frame array
-                // from the first switch-on rather than a later one.
+                // The timer is created on switch-on and released on switch-off, so its handler
+                // uses the frame array built by this switch-on.
                 if (theViewer.BackgroundRenderTimer == null)
                 {
                     theViewer.BackgroundRenderTimer = new System.Windows.Forms.Timer();
@@ -72,12 +72,12 @@ namespace ValbeVio.MainGUI.Utility
             }
             else
             {
-                // The timer is disposed here but the property still holds it, so the next
-                // switch-on finds it non-null and calls Start on the disposed timer.
+                // The timer is disposed and cleared here, so the next switch-on creates a new one.
                 if (theViewer.BackgroundRenderTimer != null)
                 {
                     theViewer.BackgroundRenderTimer.Stop();
                     theViewer.BackgroundRenderTimer.Dispose();
+                    theViewer.BackgroundRenderTimer = null;
                 }
                 theViewer.SetDefaultBackground();
             }
