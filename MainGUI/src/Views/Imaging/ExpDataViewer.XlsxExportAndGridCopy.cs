@@ -61,6 +61,10 @@ namespace ValbeVio.MainGUI.Views.Imaging
             int axisCount = (zt.Z.Count > 1 ? 1 : 0) + (zt.T.Count > 1 ? 1 : 0);
             Msg.Info("Exporting to Excel...");
 
+            bool origHide = hideEmptyXSets;
+            // The view's frame and empty-set setting are changed for the export and must be
+            // restored in the finally block, which refills the grids only when something changed.
+            int origT = t, origZ = z;
             using (IJob workJob = controller.StartNestedJob(3.0, "Exporting"))
             {
                 try
@@ -82,11 +86,6 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     // Sheets in the new package that hold nothing yet; AddExcelGrid reuses them
                     // before adding, and any still unused are deleted before saving.
                     int emptySheetCount = pkg.Workbook.Worksheets.Count;
-                    bool origHide = hideEmptyXSets;
-                    // The view's frame and empty-set setting are changed for the export and must
-                    // be restored in the wrap-up, which refills the grids only when something
-                    // changed.
-                    int origT = t, origZ = z;
                     hideEmptyXSets = !fovs.Any(field => field.Objects.Count > 0);
                     t = 0; z = 0;
 
@@ -312,15 +311,6 @@ namespace ValbeVio.MainGUI.Views.Imaging
                     if (includeRecipeParams)
                         exportRecipeParametersXlsx(new FieldList(fovs), pkg.Workbook, ref emptySheetCount);
 
-                    if (hideEmptyXSets != origHide || t != origT || z != origZ)
-                    {
-                        hideEmptyXSets = origHide;
-                        z = origZ; t = origT;
-                        Refill();
-                    }
-
-                    if (frame == null)
-                        FormsUtil.AllowPaint(this, true);
                     // Removes leftover empty sheets from the end; the reused ones were taken from
                     // the front of the empty range, so the unused ones are always the last.
                     for (int i = 0; i < emptySheetCount; i++)
@@ -331,8 +321,18 @@ namespace ValbeVio.MainGUI.Views.Imaging
                 }
                 finally
                 {
-                    // Runs even when the export is aborted or throws, so the frame leaves update
-                    // mode and track filtering is switched back on.
+                    // Runs even when the export is aborted or throws, so the view's frame and
+                    // empty-set setting are restored, painting resumes, the frame leaves update mode
+                    // and track filtering is switched back on.
+                    if (hideEmptyXSets != origHide || t != origT || z != origZ)
+                    {
+                        hideEmptyXSets = origHide;
+                        z = origZ; t = origT;
+                        Refill();
+                    }
+
+                    if (frame == null)
+                        FormsUtil.AllowPaint(this, true);
                     Msg.Info("Done.");
                     if (frame != null) { frame.EndUpdate(true); }
                     else Refresh();
