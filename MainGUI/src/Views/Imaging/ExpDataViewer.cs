@@ -196,6 +196,9 @@ namespace ValbeVio.MainGUI.Views.Imaging
 			int planes = (zt.Z.Count>1 ? 1 : 0) + (zt.T.Count>1 ? 1 : 0);
 
 			Msg.Info("Exporting to Excel...");
+			bool oldHideXSets = hideEmptyXSets;
+			int oldT = t;
+			int oldZ = z;
 			using (IJob operation = controller.StartNestedJob(3.0, "Exporting")) {
 				try {
 					Syncfusion.XlsIO.ExcelEngine excelEngine = new Syncfusion.XlsIO.ExcelEngine();
@@ -215,11 +218,8 @@ namespace ValbeVio.MainGUI.Views.Imaging
 					List<int> sheetGrids = new List<int>(); // indices of corresponding tabs in tabControl
 					List<int> srcColOffsets = new List<int>(); // horizontal index of each sheet in the sheetGrids grid
 					int reuse = wkbook.Worksheets.Count; // reuse initial sheets by appending content as needed
-					bool oldHideXSets = hideEmptyXSets;
-					int oldT = t;
-					int oldZ = z;
 					// Empty subsets are hidden only when no field has objects. The earlier hide
-					// setting, Z and T are saved above and put back before saving.
+					// setting, Z and T are saved above and put back in the finally block.
 					hideEmptyXSets = !fovs.Any(field => field.Objects.Count > 0);
 					z = 0;
 					t = 0;
@@ -437,18 +437,6 @@ namespace ValbeVio.MainGUI.Views.Imaging
 							}
 							#endregion
 
-							// Refills only when a view setting was changed for the export, so the
-							// display goes back to its earlier state.
-							if (hideEmptyXSets!=oldHideXSets || t!=oldT || z!=oldZ) {
-								hideEmptyXSets = oldHideXSets;
-								z = oldZ;
-								t = oldT;
-								Refill();
-							}
-
-							if (frame2 == null) {
-								FormsUtil.AllowPaint(this, true);
-							}
 							// Removes initial sheets that were never used, taken from the end of
 							// the workbook.
 							for (int i=0; i<reuse; ++i) {
@@ -466,6 +454,18 @@ namespace ValbeVio.MainGUI.Views.Imaging
 							}
 					}
 				} finally {
+					// Refills only when a view setting was changed for the export, so the
+					// display goes back to its earlier state, even on abort or error.
+					if (hideEmptyXSets!=oldHideXSets || t!=oldT || z!=oldZ) {
+						hideEmptyXSets = oldHideXSets;
+						z = oldZ;
+						t = oldT;
+						Refill();
+					}
+
+					if (frame2 == null) {
+						FormsUtil.AllowPaint(this, true);
+					}
 					Msg.Info("Done.");
 					if (frame2!=null) {
 						frame2.EndUpdate(true);
