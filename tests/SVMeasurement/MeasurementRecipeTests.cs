@@ -84,6 +84,17 @@ namespace ValbeVio.Tests.SVMeasurement
             Assert.Contains("X", template.GetSelectedFullNames("Track Point Measurements", "DEFAULT"));
         }
 
+        [Fact]
+        public void NormProcessMeanRadiusIsTheProcessRadiusOfThePoint()
+        {
+            var traj = new MotilityTracking_m.MotilityTrajectory(1) { FrameCount = 1 };
+            traj.PolarFeaturesList[0] = new MotilityTracking_m.PolarFeaturesWrapper { norMeanRadius = 1, norProcessMeanRadius = 2 };
+
+            double[] values = TrackingMeasurementCalculator.calcObjectFeatures(traj, 0, new[] { "Norm Mean Radius", "Norm Process Mean Radius" });
+
+            Assert.Equal(new[] { 1.0, 2.0 }, values);
+        }
+
         // A wizard soft tracking procedure has no object config; it exports its name without one.
         [Fact]
         public void SoftTrackingProcedureExportsWithoutObjectConfig()

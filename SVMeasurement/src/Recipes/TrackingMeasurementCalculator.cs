@@ -1055,7 +1055,7 @@ namespace ValbeVio.SVMeasurement.Recipes
                         break;
 
                     case "Norm Process Mean Radius":
-                        measurements[i] = polarFeatures[index].norMeanRadius;
+                        measurements[i] = polarFeatures[index].norProcessMeanRadius;
                         break;
 
                     case "Relative Process Angle Mean":
