@@ -1201,7 +1201,7 @@ namespace ValbeVio.SVMeasurement.Views
         {
             // Cleared first so an index with no mapping leaves nothing highlighted.
             selectedMask1 = selectedMask2 = 0;
-            int index = categoryTabStrip.Tabs.IndexOf(categoryTabStrip.SelectedTab);
+            int index = Array.IndexOf(ConfigList, categoryTabStrip.SelectedTab?.Text);
 
             switch (mode)
             {

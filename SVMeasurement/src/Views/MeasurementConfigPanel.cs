@@ -1037,14 +1037,15 @@ namespace ValbeVio.SVMeasurement.Views
 		}
 
 		/// <summary>
-		/// Maps the selected tab index back to the component flags it highlights. This is the
-		/// inverse of the ConfigTab calls in Config, and for non-cell templates both stay 0.
+		/// Maps the list position of the selected tab's category back to the component flags it
+		/// highlights. This is the inverse of the ConfigTab calls in Config, and for non-cell
+		/// templates both stay 0.
 		/// </summary>
 		private void SelectedTabChanged(object sender, TabStripTabChangedEventArgs e)
 		{
 			selectedMask1 = 0;
 			selectedMask2 = 0;
-			int selectedTabIndex = configTabStrip.Tabs.IndexOf(configTabStrip.SelectedTab);
+			int selectedTabIndex = Array.IndexOf(ConfigList, configTabStrip.SelectedTab?.Text);
 
 			if (template.ConfigType == MeasurementConfigType.Cell)
 			{
