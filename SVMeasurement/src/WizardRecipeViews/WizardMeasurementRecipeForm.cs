@@ -96,11 +96,11 @@ namespace ValbeVio.SVMeasurement.WizardRecipeViews
         }
 
         #region Ctor
-        public WizardMeasurementRecipeForm() : this(null, null as Field) { }
+        public WizardMeasurementRecipeForm() : this(new WizardMeasurementRecipe { Config = new WizardMeasurementConfig() }, null as Field) { }
 
         /// <summary>
         /// theRecipe must not be null: it is dereferenced right away, so the parameterless
-        /// constructor throws.
+        /// constructor passes a new recipe.
         /// </summary>
         public WizardMeasurementRecipeForm(WizardMeasurementRecipe theRecipe, Field example) : base()
         {
