@@ -465,6 +465,9 @@ namespace DravoNia.Measurement.FeatureCalculation
                 case OperationType_e.AVERAGE:
                     v = (tmpValue1 + tmpValue2) * 0.5;
                     break;
+                case OperationType_e.LOG:
+                    v = Math.Log(tmpValue1);
+                    break;
             }
 
             return (v);

@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using Xunit;
 using DravoNia.Measurement.FeatureCalculation;
 
@@ -36,6 +38,16 @@ namespace ValbeVio.Tests.FeatureCalculation
         {
             Assert.Null(SV1DImageProcessor.AverageFilter1D(new float[] { 1, 2 }, 3));
             Assert.Null(SV1DImageProcessor.Morph_Open1D(new float[] { 1, 2 }, 3));
+        }
+
+        [Fact]
+        public void LogColumnTakesTheNaturalLogarithmOfItsFirstMeasure()
+        {
+            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            var mgr = new SVCellFeatureMgr(1, 1, new[] { "Cell" });
+            ((double[,,])typeof(SVCellFeatureMgr).GetField("basicFeatures", Private).GetValue(mgr))[1, 0, 1] = Math.E * Math.E;
+            var setup = new SVCellFeatureMgr.SVCellFeatSetup { maskType1FeatIdx = 1, maskType2FeatIdx = 1, operationType = SVCellFeatureMgr.OperationType_e.LOG };
+            Assert.Equal(2.0, (double)typeof(SVCellFeatureMgr).GetMethod("GetCalculatedDerivedFeature", Private).Invoke(mgr, new object[] { 1, setup }), 12);
         }
 
         [Fact]
