@@ -1551,13 +1551,13 @@ namespace DravoNia.Utility {
 		/// <summary>
 		/// Returns a rectangle of specified width and height centered at x and y.
 		/// </summary>
-		/// <param name="topLeftPoint">X coordinate of the point that will be at the top left of the center rectangle.</param>
+		/// <param name="centerPoint">The point that will be at the center of the rectangle.</param>
 		/// <param name="width">Width of new rectangle.</param>
 		/// <param name="height">Height of new rectangle.</param>
 		/// <returns></returns>
-		public static RectangleF CreateRectAroundCenter(PointF topLeftPoint, float width, float height) {
-			// The rectangle's location is offset forward by half its size from topLeftPoint.
-			return new RectangleF(width / 2 + topLeftPoint.X, height / 2 + topLeftPoint.Y, width, height);
+		public static RectangleF CreateRectAroundCenter(PointF centerPoint, float width, float height) {
+			// The rectangle's location is offset back by half its size from centerPoint.
+			return new RectangleF(centerPoint.X - (width / 2), centerPoint.Y - (height / 2), width, height);
 		}
 		/// <summary>
 		/// Creates a 4 point path which represents a 2d rectangle with center as provided coordinates

@@ -76,6 +76,12 @@ namespace ValbeVio.Tests.Utility
 		}
 
 		[Fact]
+		public void RectangleAroundAPointFIsCentredOnIt()
+		{
+			Assert.Equal(new RectangleF(8, 7, 4, 6), DrawUtil.CreateRectAroundCenter(new PointF(10, 10), 4f, 6f));
+		}
+
+		[Fact]
 		public void UnknownColorFileGivesNoScale()
 		{
 			string path = Path.Combine(dir, "empty.lut");
