@@ -235,6 +235,7 @@ namespace DravoNia.Modeling {
     public static string FormatRMDump(IList<Tuple<string, int, int, long>> dump){
       StringBuilder builder=new StringBuilder();
       for(int i=0; i<dump.Count; i++){
+        if(i>0) builder.AppendLine();
         // Sample output:
         // 001. 102-98:      5 blocks     582,590 bytes
 
@@ -249,7 +250,7 @@ namespace DravoNia.Modeling {
           builder.AppendFormat("{0,3}. {1}: {2,3}/{3,3} blocks {4,11:N} bytes", i + 1, dump[i].Item1, dump[i].Item3, dump[i].Item2, dump[i].Item4);
         }
       }
-      // No line separator is appended, so several entries run together on one line.
+      // Each entry after the first starts a new line, so there is one entry per line.
       return builder.ToString();
     }
   }

@@ -87,5 +87,14 @@ namespace ValbeVio.Tests.Modeling
                 Assert.Null(rm.Read(r.ID, 0));
             }
         }
+
+        [Fact]
+        public void ResourceDumpHasOneEntryPerLine()
+        {
+            string[] lines = Resource.FormatRMDump(new[] { Tuple.Create("a", 5, 5, 10L), Tuple.Create("b", 8, 5, 20L) })
+                .Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            Assert.Equal(2, lines.Length);
+            Assert.StartsWith("  2. b:   5/  8 blocks", lines[1]);
+        }
     }
 }
