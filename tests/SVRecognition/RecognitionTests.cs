@@ -113,6 +113,23 @@ namespace ValbeVio.Tests.SVRecognition
         }
 
         [Fact]
+        public void TemplateMatchingSaveKeepsTheAlgorithmAndLoadsOlderFiles()
+        {
+            var recipe = new TemplateMatchingRecipe();
+            recipe.SetAlg(TemplateMatchingRecipe.algorithms.NoScale);
+            var info = new SerializationInfo(typeof(TemplateMatchingRecipe), new FormatterConverter());
+            recipe.GetObjectData(info, new StreamingContext());
+            Assert.Equal(TemplateMatchingRecipe.algorithms.NoScale, new TemplateMatchingRecipe(info, new StreamingContext()).GetAlg());
+
+            // a file saved before the algorithm was written loads with the default
+            var old = new SerializationInfo(typeof(TemplateMatchingRecipe), new FormatterConverter());
+            foreach (SerializationEntry entry in info)
+                if (entry.Name != "algorithm")
+                    old.AddValue(entry.Name, entry.Value, entry.ObjectType);
+            Assert.Equal(TemplateMatchingRecipe.algorithms.BestFit, new TemplateMatchingRecipe(old, new StreamingContext()).GetAlg());
+        }
+
+        [Fact]
         public void RecipeCopyKeepsClassifierModeAndDropsStaleTraining()
         {
             var grey = new PixelClassifierRecipe { IsColor = false, OutputProbabilityImages = true };

@@ -39,8 +39,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
         private bool floatsUpParams;
         private int topLeftX, topLeftY, height, width;
         /// <summary>
-        /// The algorithm is not written by GetObjectData either, so a loaded recipe returns to
-        /// BestFit.
+        /// A recipe saved without the algorithm loads as BestFit.
         /// </summary>
         private algorithms algorithm;
         // userDefined
@@ -426,6 +425,7 @@ namespace ValbeVio.SVRecognition.TemplateMatching
             info.AddValue("topLeftX", topLeftX);            
             info.AddValue("width", width);            
             info.AddValue("height", height);
+            info.AddValue("algorithm", (int)algorithm);
 
             // The wrapper writes its entries into the same SerializationInfo, so its key names
             // must not collide with the recipe's own keys listed above.
@@ -433,8 +433,8 @@ namespace ValbeVio.SVRecognition.TemplateMatching
         }
         public void SetObjectData(SerializationInfo info, StreamingContext context)
         {
-            // Every key is read unconditionally, so data saved without any one of these keys
-            // throws SerializationException instead of falling back to the field defaults.
+            // Every key but the algorithm is read unconditionally, so data saved without any one of
+            // these keys throws SerializationException instead of falling back to the field defaults.
             name = info.GetString("name"); 
             floatsUpParams=info.GetBoolean("floatsUpParams"); 
             annotation=info.GetString("annotation");
@@ -450,6 +450,9 @@ namespace ValbeVio.SVRecognition.TemplateMatching
             topLeftY=info.GetInt32("topLeftY");
             width =info.GetInt32("width"); 
             height=info.GetInt32("height");
+            foreach (SerializationEntry entry in info)
+                if (entry.Name == "algorithm")
+                    algorithm = (algorithms)(int)entry.Value;
 
             // A fresh wrapper is created before it reads its entries, because this runs from the
             // deserialization constructor, where the field would otherwise still be null.
