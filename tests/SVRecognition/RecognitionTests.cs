@@ -15,6 +15,8 @@ using ValbeVio.SVRecognition.PreProcessing;
 using ValbeVio.SVRecognition.Recipes;
 using ValbeVio.SVRecognition.SoftMatching;
 using ValbeVio.SVRecognition.Spots;
+using ValbeVio.SVRecognition.Wizards;
+using ValbeVio.SVRecognition.Wizards.SoftMatching;
 using ValbeVio.SVRecognition.TemplateMatching;
 using Xunit;
 using Image = DravoNia.Imaging.Image;
@@ -127,6 +129,33 @@ namespace ValbeVio.Tests.SVRecognition
                 if (entry.Name != "algorithm")
                     old.AddValue(entry.Name, entry.Value, entry.ObjectType);
             Assert.Equal(TemplateMatchingRecipe.algorithms.BestFit, new TemplateMatchingRecipe(old, new StreamingContext()).GetAlg());
+        }
+
+        /// <summary>A teaching panel as its constructor leaves it, without the viewer (a WPF host) it needs.</summary>
+        static T Panel<T, TSample>(object recipe) where T : IWizardActions
+        {
+            var panel = (T)FormatterServices.GetUninitializedObject(typeof(T));
+            const System.Reflection.BindingFlags own = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(T).GetField("recipe", own).SetValue(panel, recipe);
+            typeof(T).GetField("teachingSets", own).SetValue(panel, new System.Collections.ObjectModel.ObservableCollection<TSample>());
+            return panel;
+        }
+
+        [Fact]
+        public void TeachingPanelsRemoveARemovedSampleFromTheRecipe()
+        {
+            var segmentation = new SegmentationRecipe();
+            var soft = Panel<SoftMatchingPanelViewModel, SoftMatchingTeachingSampleViewModel>(segmentation);
+            soft.AddTeachingIndex(new Field());
+            soft.AddTeachingIndex(new Field());
+            soft.RemoveTeachingIndex(0);
+            Assert.Equal(soft.TeachingSets.Select(vm => vm.TeachingSample), segmentation.Samples);
+
+            var classifier = new PixelClassifierRecipe();
+            var pixel = Panel<PixelClassifierTeachingPanelViewModel, ValbeVio.SVRecognition.Wizards.PixelClassifier.PixelClassifierTeachingSampleViewModel>(classifier);
+            pixel.AddTeachingIndex(new Field());
+            pixel.RemoveTeachingIndex(0);
+            Assert.Empty(classifier.Samples);
         }
 
         [Fact]

@@ -548,8 +548,8 @@ namespace ValbeVio.SVRecognition.Wizards
 
         /// <summary>
         /// Keeps activeTeachingSample pointing at the same sample after a removal at or before it.
-        /// An active index of 0 is never lowered, so it cannot drop below zero. Only the view-model list is
-        /// changed here, not recipe.Samples.
+        /// An active index of 0 is never lowered, so it cannot drop below zero. The recipe sample is
+        /// removed with its view model, so recipe.Samples keeps the same indices.
         /// </summary>
         public void RemoveTeachingIndex(int index)
         {
@@ -560,6 +560,7 @@ namespace ValbeVio.SVRecognition.Wizards
 
             if (teachingSets.Count > 0)
             {
+                recipe.RemoveSample(teachingSets[index].TeachingSample);
                 teachingSets.RemoveAt(index);
             }
 

@@ -153,9 +153,12 @@ namespace ValbeVio.SVRecognition.Wizards
 			if (index <= activeTeachingSample && activeTeachingSample != 0)
 				activeTeachingSample--;
 
-			// Only the view model list is trimmed here. The recipe sample is left in place.
+			// The recipe sample goes with its view model, so both lists keep the same indices.
 			if (teachingSets.Count > 0)
+			{
+				recipe.RemoveSample(teachingSets[index].TeachingSample);
 				teachingSets.RemoveAt(index);
+			}
 
 			this.OnPropertyChanged("EnableControl");
 		}
