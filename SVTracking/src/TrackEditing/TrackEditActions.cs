@@ -134,15 +134,15 @@ namespace ValbeVio.SVTracking.TrackEditing
             if (canPaste)
             {
                 #region Remove Snap Point
-                // Snap points painted during the edit are cleared back to 0 in the mask. The
-                // colours saved in origSnapLocColor are not written back here.
+                // Snap points painted during the edit get back the mask colours saved in
+                // origSnapLocColor before they were painted.
                 if (redoCommand.snappedLocs.Count > 0)
                 {
                     FieldGallery activeGallery = MainForm.Instance.ActiveRecognitionFrame.Gallery;
                     for (int i = 0; i < redoCommand.snappedLocs.Count; i++)
                     {
                         MaskEditUtil.SetOnePixelMask(activeGallery, redoCommand.snappedLocs[i],
-                                                                            0, false);
+                                                                            redoCommand.origSnapLocColor[i], false);
                     }
                 }
                 #endregion
