@@ -234,6 +234,44 @@ namespace ValbeVio.Tests.Imaging
 				Assert.False(reader.EmbeddedData.ContainsKey("Data"));
 			}
 		}
+
+		[Fact]
+		public void PathsReorderFromARotatedOrderAndLeaveTheCallersOrder()
+		{
+			string[] old = new string[12], want = new string[12];
+			for (int z = 0; z < 2; z++) for (int t = 0; t < 3; t++) for (int c = 0; c < 2; c++)
+				old[t + 3 * (c + 2 * z)] = want[z + 2 * (t + 3 * c)] = "" + z + t + c;   // XYTCZ to XYZTC
+			int[] newOrder = { 0, 1, 2 };
+			Assert.Equal(want, FsImageReader.Reorder(old, FsImageReader.GetOrderMapping("XYTCZ"), newOrder, 2, 3, 2));
+			Assert.Equal(new[] { 0, 1, 2 }, newOrder);
+		}
+
+		[Fact]
+		public void OmeImageNamedWithTheMasksSuffixIsAMaskLayer()
+		{
+			var info = new ImageMetaData(2, 2, 1, 8);
+			OmeXmlReader.LoadTiffData("<OME><Image Name=\"a.nd2 - b (Masks)\"><Pixels SizeX=\"2\" SizeY=\"2\" SizeC=\"1\"><TiffData IFD=\"0\"/></Pixels></Image></OME>", info);
+			Assert.Equal(new[] { 1 }, info.LayerTypes);
+			Assert.Equal(0, info.Channels);
+		}
+
+		[Fact]
+		public void Nd2WriterForANewFileTakesItsTemplateFromTheListsSourceFile()
+		{
+			string src = Path.Combine(dir, "src.nd2"), dst = Path.Combine(dir, "new.nd2");
+			using (var w = new BinaryWriter(File.Create(src)))   // the LimNd2 stand-in's container: one 4x1 8-bit page, no custom data
+			{
+				w.Write("LIMND2-STANDIN-1");
+				foreach (int i in new[] { 4, 1, 1, 1, 8, 0, 0, 0, 0, 1, 1, 4, 0, -1, 0, 0 }) w.Write(i);
+			}
+			var field = new Field { Name = "fov", BasePrecision = 8 };
+			field.AddChannel(new DravoNia.Imaging.Image(field, 4, 1, 1, 1, 8) { Name = "DAPI" });
+			var flist = new FieldList(field);
+			flist.Tags["Uri"] = src;
+			using (var writer = new TalridorWriter(dst, flist))
+				Assert.Equal(new[] { src }, writer.TemplateReader.Connections);
+			Assert.True(File.Exists(dst));
+		}
 	}
 
 	static class ArrayExt
