@@ -247,6 +247,15 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void OmeDisplayOptionsLeaveOutAnOutputWithNoChannel()
+		{
+			var mix = new DisplayMix(new[] { new[] { 10, 0, 200, 255 }, new[] { 20, 0, 220, 255 } }, 0, 1, -1);
+			string xml = ((OmeXmlReader)Activator.CreateInstance(typeof(OmeXmlReader), true)).WriteDisplayOptions(mix, "");   // its constructor is private
+			Assert.Contains("<GreenChannel ChannelNumber=\"1\" BlackLevel=\"20\" WhiteLevel=\"220\" />", xml);
+			Assert.DoesNotContain("BlueChannel", xml);
+		}
+
+		[Fact]
 		public void OmeImageNamedWithTheMasksSuffixIsAMaskLayer()
 		{
 			var info = new ImageMetaData(2, 2, 1, 8);

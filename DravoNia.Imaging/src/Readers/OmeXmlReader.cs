@@ -457,7 +457,7 @@ namespace DravoNia.Imaging.Readers
     {
       int low = 0;
       int high = 255;
-      if (curves!=null && curves.Length>1)
+      if (i>-1 && curves!=null && curves.Length>1)
       {
         low = curves[i][0];
         high = curves[i][curves[i].Length-2];
