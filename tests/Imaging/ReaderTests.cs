@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Interfaces;
@@ -244,6 +245,18 @@ namespace ValbeVio.Tests.Imaging
 			int[] newOrder = { 0, 1, 2 };
 			Assert.Equal(want, FsImageReader.Reorder(old, FsImageReader.GetOrderMapping("XYTCZ"), newOrder, 2, 3, 2));
 			Assert.Equal(new[] { 0, 1, 2 }, newOrder);
+		}
+
+		[Fact]
+		public void OmeBinDataIsExtractedToTheFilesTheXmlNames()
+		{
+			string input = Path.Combine(dir, "in.ome"), output = Path.Combine(dir, "out.ome");
+			File.WriteAllText(input, "<OME><Image Name=\"cells\"><Pixels SizeX=\"2\" SizeY=\"2\" PixelType=\"uint8\" DimensionOrder=\"XYZTC\">"
+				+ "<BinData>" + Convert.ToBase64String(new byte[] { 1, 2, 3, 4 }) + "</BinData></Pixels></Image></OME>");
+			OmeXmlReader.ExtractBinData(input, output);
+
+			var file = System.Xml.Linq.XDocument.Load(output).Root.Descendants().First(e => e.Name.LocalName == "BinaryFile");
+			Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(Path.Combine(dir, (string)file.Attribute("FileName"))));
 		}
 
 		[Fact]

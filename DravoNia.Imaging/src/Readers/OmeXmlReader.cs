@@ -867,7 +867,7 @@ namespace DravoNia.Imaging.Readers
               {
                 throw new ApplicationException("Image data file is outside of the output folder: "+directory);
               }
-              FileUtil.Write(directory+".bz2",data,0,written);
+              FileUtil.Write(directory,data,0,written);
               writer.WriteStartElement("BinaryFile",bfxsd);
               writer.WriteAttributeString("FileName",directory.Substring(outputPath.Length));
               writer.WriteAttributeString("Size",len.ToString());
