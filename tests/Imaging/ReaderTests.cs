@@ -248,6 +248,20 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void TwoFilesOfFourZPlanesReadAsTwoTimePoints()
+		{
+			var meta = new ImageMetaData(2, 2, 4, 1, 1, 8);
+			var paths = new[] { Path.Combine(dir, "t0.ics"), Path.Combine(dir, "t1.ics") };
+			for (int f = 0; f < 2; f++)
+				using (var ics = File.Create(paths[f]))
+				using (var ids = File.Create(Path.ChangeExtension(paths[f], ".ids")))
+					IcsWriter.WriteIcsIds(ics, ids, paths[f], new RawImageReader(new[] { new[] { Noise(4, 10 * f), Noise(4, 10 * f + 1), Noise(4, 10 * f + 2), Noise(4, 10 * f + 3) } }, meta));
+
+			using (var reader = new FsImageReader(paths, "XYZTC", 4, 2, 1))
+				Assert.Equal(Noise(4, 12), reader.GetFrame(2, 1, 0));
+		}
+
+		[Fact]
 		public void OmeBinDataIsExtractedToTheFilesTheXmlNames()
 		{
 			string input = Path.Combine(dir, "in.ome"), output = Path.Combine(dir, "out.ome");

@@ -1066,8 +1066,8 @@ namespace DravoNia.Imaging.Readers
 			if ((matchDims & T) == T) tFolded = true;
 			if ((matchDims & C) == C) cFolded = true;
 
-			// Guards against folding leaving fewer paths than the folded extents require.
-			if ((zFolded ? zLen : 1) * (tFolded ? tLen : 1) * (cFolded ? cLen : 1) > total)
+			// Guards against the extents left unfolded needing more paths than the list holds.
+			if ((zFolded ? 1 : zLen) * (tFolded ? 1 : tLen) * (cFolded ? 1 : cLen) > total)
 			{
 				throw new DravoNiaException("The specified ZTC dimensions exceed the path list count.", false);
 			}
