@@ -87,7 +87,10 @@ namespace DravoNia.Imaging
             }
             set
             {
-                this.LoadTemplateFromXMLString(value);
+                if (this.LoadTemplateFromXMLString(value))
+                {
+                    this.restoreTransitionStates();
+                }
             }
         }
 

@@ -29,5 +29,21 @@ namespace ValbeVio.Tests.Imaging
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void StateTemplateSetFromItsXmlTextKeepsTheTransitionStates()
+        {
+            var template = new TrackingStateLabelTemplate("States");
+            var moving = new TrackingStateLabel("Moving", Color.Red, 1, "moves");
+            var resting = new TrackingStateLabel("Resting", Color.Blue, 2, "rests");
+            moving.PossibleTransitionStates.Add(resting);
+            template.AddLabel(moving);
+            template.AddLabel(resting);
+
+            var loaded = new TrackingStateLabelTemplate { SerializedLabelsString = template.SerializedLabelsString };
+
+            var back = Assert.Single(((TrackingStateLabel)loaded.GetLabelByName("Moving")).PossibleTransitionStates);
+            Assert.Same(loaded.GetLabelByName("Resting"), back);
+        }
     }
 }
