@@ -420,10 +420,6 @@ namespace DravoNia.Imaging
             // An enum value outside the table's range gives an index past the array and throws
             // IndexOutOfRangeException.
             var r = val* times[(int)src * 6 + (int)dst];
-            var accuracy = 5;
-            // The result is rounded to 5 decimal places. Converting 1 µs to hours therefore gives
-            // 0, and this overload is the only Convert that rounds.
-            r =Math.Round(r, accuracy);
             return r;
         }
 

@@ -110,6 +110,13 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void TimeConvertsBetweenTwoUnitsWithoutRounding()
+		{
+			Assert.Equal(1E-6, FourRes.Convert(1, TimeUnit.Microseconds, TimeUnit.Seconds), 12);
+			Assert.Equal(0.033333, FourRes.Convert(33.333, TimeUnit.Milliseconds, TimeUnit.Seconds), 12);
+		}
+
+		[Fact]
 		public void SavedFramesComeBackOnUndo()
 		{
 			using (var scope = new FrameManagerConfigScope())
