@@ -668,7 +668,8 @@ namespace DravoNia.Imaging.Processors
         }
 
         /// <summary>
-        /// Labels the 8-connected objects of the input image into a 16-bit output image.
+        /// Propagates the labels of the input image into their 8-connected zones of influence in
+        /// the output image.
         /// </summary>
         /// <param name="input"></param>
         /// <param name="output"></param>
@@ -685,16 +686,7 @@ namespace DravoNia.Imaging.Processors
         {
             SVRowWiseImage inputImg = FENDEVOManagedInterface.GetSVRowWiseImage(input, 0, 0);
             SVRowWiseImage outputImg = FENDEVOManagedInterface.GetSVRowWiseImage(output, 0, 0);
-
-            using (SVConnComponentsResult connComponentsResult = new SVConnComponentsResult())
-            {
-                // The output depth is fixed at 16, so the result is a 16-bit label image whatever
-                // depth the output had. All filters are -1 (no limit), and bounded is not passed
-                // on.
-                ip.CCLabel(8, inputImg, outputImg, connComponentsResult,
-                    16, false, false, -1, -1, -1,
-                    -1, -1, false, BoundaryObjectsTreatmentType.RETAIN);
-            }
+            ip.PropagateZoi8Labels(inputImg, outputImg, bounded);
         }
 
         /// <summary>

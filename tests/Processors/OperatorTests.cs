@@ -66,6 +66,13 @@ namespace ValbeVio.Tests.Processors
         }
 
         [Fact]
+        public void PropagateZoiLabelsFillsTheBackgroundWithTheNearestLabel()
+        {
+            Image output = Run(typeof(FendevoRowWiseProcessor), "474EDDA0-27E9-46cf-B230-D3B86D0D68DA", 1, Plane(4, 10, 0, 0, 200), Plane(4, new byte[4]), false);
+            Assert.Equal(new byte[] { 10, 10, 200, 200 }, Pixels(output));
+        }
+
+        [Fact]
         public void MeanFilterAveragesTheNeighbourhood()
         {
             Image input = Plane(3, 0, 0, 0, 0, 90, 0, 0, 0, 0);
