@@ -646,19 +646,19 @@ namespace DravoNia.Imaging.Processors
                     // Each case gives a factor that multiplies the resolution value. Undefined,
                     // Mil and any other unit keep the factor of 1, so those resolutions come back
                     // unchanged.
-                    resolutionConversion = 1 * Math.Pow(10, -6);
+                    resolutionConversion = 1;
                     break;
 
                 case DistanceUnit.NanoMeter:
-                    resolutionConversion = 3.97 * Math.Pow(10, -5);
-                    break;
-
-                case DistanceUnit.MilliMeter:
                     resolutionConversion = 1e-3;
                     break;
 
-                case DistanceUnit.Meter:
+                case DistanceUnit.MilliMeter:
                     resolutionConversion = 1e3;
+                    break;
+
+                case DistanceUnit.Meter:
+                    resolutionConversion = 1e6;
                     break;
 
                 case DistanceUnit.Undefined:

@@ -73,6 +73,21 @@ namespace ValbeVio.Tests.Processors
         }
 
         [Fact]
+        public void XYResolutionInMicronsConvertsFromTheFieldsUnit()
+        {
+            Func<DistanceUnit, float> microns = unit => {
+                var field = new Field();
+                field.SetBaseRes(unit, 0.5, 0.5);
+                var args = new object[] { new Image(field, 1, 1, 1, 1, 8), 0f };
+                using (var mm = new TransientModelManager(new TransientResourceManager()))
+                    mm.Invoke(RemotingProxyOperator.ExtractOp(new Guid("AE122062-9D07-4E79-8E12-81CA590ECF2D"), typeof(FendevoRowWiseProcessor)), args);
+                return (float)args[1];
+            };
+            Assert.Equal(0.5f, microns(DistanceUnit.Micron));
+            Assert.Equal(500f, microns(DistanceUnit.MilliMeter));
+        }
+
+        [Fact]
         public void MeanFilterAveragesTheNeighbourhood()
         {
             Image input = Plane(3, 0, 0, 0, 0, 90, 0, 0, 0, 0);
