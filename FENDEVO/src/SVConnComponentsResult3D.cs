@@ -35,9 +35,7 @@ namespace FENDEVO
 
 		unsafe public void display()
 		{
-			// This native call releases the component data, so any arrays previously read from
-			// this result must not be used after display returns.
-			Module1.ReleaseConnComponentsResult3DData(conn);
+			Module1.DisplayConnComponentsResult3D(conn);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

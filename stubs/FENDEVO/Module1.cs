@@ -344,7 +344,14 @@ internal static unsafe partial class Module1
         return true;
     }
 
-    internal static void ReleaseConnComponentsResult3DData(ConnComponentsResult3D* self) => DeallocateConnComponents3D(self);
+    /// <summary>Writes each component's bounding box and volume to the console; the result is left as it is.</summary>
+    internal static void DisplayConnComponentsResult3D(ConnComponentsResult3D* self)
+    {
+        for (int i = 0; i < self->numCC; i++) {
+            ConnComponent3D c = self->items[i];
+            Console.WriteLine("{0}: x {1}-{2} y {3}-{4} z {5}-{6} volume {7}", i + 1, c.xMin, c.xMax, c.yMin, c.yMax, c.zMin, c.zMax, c.volume);
+        }
+    }
 
     /// <summary>The bounding box of component label (1-based) as a 3-D ROI.</summary>
     internal static bool GetConnComponentObjectRoi3D(ConnComponentsResult3D* self, int label, Roi3D* roi)

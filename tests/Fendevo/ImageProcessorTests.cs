@@ -47,6 +47,18 @@ namespace ValbeVio.Tests.Fendevo
         }
 
         [Fact]
+        public void Displaying3DComponentsKeepsThem()
+        {
+            SVImageStack stack = new SVImageStack(2), labels = new SVImageStack(2);
+            stack.SetImage(Image(2, 255, 255), 0);
+            stack.SetImage(Image(2, 0, 255), 1);
+            SVConnComponentsResult3D result = new SVConnComponentsResult3D();
+            SVImageProcessor.Default.Labeling3D(stack, labels, 6, 0f, 0f, result, false, false, 999, 0, int.MaxValue, true);
+            result.display();
+            Assert.Equal(new[] { 0, 3 }, result.CCVolume);
+        }
+
+        [Fact]
         public void DilationGrowsAPixelAndErosionShrinksItBack()
         {
             SVRowWiseImage input = new SVRowWiseImage(5, 5, 8), grown = new SVRowWiseImage(), shrunk = new SVRowWiseImage();
