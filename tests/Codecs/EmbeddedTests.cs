@@ -38,6 +38,16 @@ namespace ValbeVio.Tests.Codecs
 		}
 
 		[Fact]
+		public void OneBitMaskChunkReadsTheAskedPlane()
+		{
+			var chunk = new MaskChunk { Bits = 1, Compression = MaskCompression.NoCompression, Size = 8, RawSize = 8 };
+			chunk.Set4D(0, 2, 0, 2, 0, 2, 0, 1);
+			var dst = new byte[4];
+			Assert.Equal(4, chunk.Read2D(new MemoryStream(new byte[] { 1, 0, 0, 1, 0, 1, 1, 0 }), chunk.Bounds, 1, 0, dst, chunk.Bounds));
+			Assert.Equal(new byte[] { 0, 1, 1, 0 }, dst);
+		}
+
+		[Fact]
 		public void AnnotationBlocksReadBackTheProgramsAnnotationsAndNoOtherType()
 		{
 			var line = new GVLineAnnotation { Start = new PointF(1, 2), End = new PointF(4, 6), MeasurementAnnotationName = "L1", FillColor = Color.Red, MeasurementType = DravoNia.Imaging.Enums.MeasurementType.Distance };

@@ -130,7 +130,7 @@ namespace DravoNia.Imaging.Codecs.Embedded
 
 			// Rectangles are widened to byte units so offsets and strides below count bytes, not
 			// pixels.
-			var bs = Bits / 8;
+			var bs = (Bits + 7) / 8;
 			roi = roi.ToBytes(bs);
 			bounds = bounds.ToBytes(bs);
 			dstBounds = dstBounds.ToBytes(bs);
@@ -233,7 +233,7 @@ namespace DravoNia.Imaging.Codecs.Embedded
 		{
 			// Byte offset of plane (z, t) inside the decoded block, planes ordered t-major; e.g.
 			// 10×4 at 16 bits, T0=Z0=0, Depth 3: (1*3+2)*4*10*2 = 400.
-			return ((t - T0) * Depth + (z - Z0)) * Height * Width * (Bits / 8);
+			return ((t - T0) * Depth + (z - Z0)) * Height * Width * ((Bits + 7) / 8);
 		}
 
 		private int AvailableBytes(Stream stream)
