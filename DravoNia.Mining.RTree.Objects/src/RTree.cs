@@ -3469,8 +3469,8 @@ namespace DravoNia.Mining.RTree.Objects
         }
 
         /// <summary>
-        /// Only the split statistics of the ancestors change with the weight difference. Node
-        /// weight totals and the sample's own weight are left as they are.
+        /// The sample keeps the new weight; the class weights, totals and majority labels from its
+        /// leaf up to the root and the split statistics of the ancestors change with the difference.
         /// </summary>
         public bool ChangeDataSampleWeight(int sampleID, double newWeight)
         {
@@ -3483,6 +3483,34 @@ namespace DravoNia.Mining.RTree.Objects
             if (newWeight == oldWeight)
             {
                 return true;
+            }
+            sample.Weight = newWeight;
+
+            RTreeNode node = rtreeNodes[sample.TerminalNode];
+            while (true)
+            {
+                node.WeightStats[sample.Label] = node.WeightStats[sample.Label] + (newWeight - oldWeight);
+                node.TotalWeight = node.TotalWeight + (newWeight - oldWeight);
+
+                int maxLabelIndex = 0;
+                double maxWeightStats = 0.0;
+                for (int l = 0; l < trainingDataSet.NumCategories; l++)
+                {
+                    if (node.WeightStats[l] > maxWeightStats)
+                    {
+                        maxLabelIndex = l;
+                        maxWeightStats = node.WeightStats[l];
+                    }
+                }
+
+                node.NodeLabel = maxLabelIndex;
+                node.NodeLabelName = labelNames[maxLabelIndex];
+
+                if (node.NodeIndex == 0 /* root node */ )
+                {
+                    break;
+                }
+                node = node.Parent;
             }
 
             // update the statistics of all the nonterminal nodes on the path

@@ -95,6 +95,17 @@ namespace ValbeVio.Tests.RTree
         }
 
         [Fact]
+        public void ChangingASampleWeightTwiceCountsOnlyTheNewWeight()
+        {
+            RTree tree = Build();
+            Assert.True(tree.ChangeDataSampleWeight(4, 3.0));
+            Assert.True(tree.ChangeDataSampleWeight(4, 3.0));
+            Assert.Equal(3.0, tree.TrainingDataSet[4].Weight);
+            Assert.Equal(11.0, tree[0].WeightSum);
+            Assert.Equal(11.0, tree[0].TotalWeight);
+        }
+
+        [Fact]
         public void DeserializeRejectsAStreamWithoutTheHeader()
         {
             var stream = new MemoryStream();
