@@ -1328,9 +1328,8 @@ namespace ValbeVio.SVAnalysis
                     checkObjLabel[pixV] = maxPv;
             }
 
-            // The output is built at the gate mask's size with Depth*8 bits per pixel, Depth being
-            // read as bytes per pixel.
-            SVRowWiseImage outLabelIMG = new SVRowWiseImage(gateByRuleMask.Width, gateByRuleMask.Height, gateByRuleMask.Depth*8);
+            // The output is built at the gate mask's size and precision.
+            SVRowWiseImage outLabelIMG = new SVRowWiseImage(gateByRuleMask.Width, gateByRuleMask.Height, gateByRuleMask.Precision);
             for (int yi = 0; yi < outLabelIMG.Height; yi++)
                 for (int xi = 0; xi < outLabelIMG.Width; xi++)
                 {
