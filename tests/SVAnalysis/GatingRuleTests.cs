@@ -1,3 +1,5 @@
+using System.Reflection;
+using ValbeVio.SVAnalysis.Controls;
 using ValbeVio.SVAnalysis.Recipes;
 using Xunit;
 
@@ -26,6 +28,17 @@ namespace ValbeVio.Tests.SVAnalysis
             var copy = (GatingRecipe)recipe.Clone();
             Assert.Equal(3, copy.GatingRules[0].timeFrame);
             Assert.True(copy.DeleteTrackOnRuleFail && copy.SaveCropTrackDuringApply && copy.DeleteAllObjects);
+        }
+
+        [Fact]
+        public void AReplacingRecipeKeepsItsOutputOptionsWhenThePanelReadsThemBack()
+        {
+            var panel = new GatingRecipeParamsPanel(new[] { "Area" }, GatingRecipe.GateRuleType.GateOnObjects);
+            var dropped = new GatingRecipe { Measurements = new[] { "Area" }, GenerateSubset = false, GenerateMask = true, GenerateCount = true };
+            dropped.GatingRules.Add(new GatingRule { MeasureName = "Area", Criteria = GatingFilterCriteria.IsGreaterThan, LowerValue = 2 });
+            panel.ReplaceGatingRecice(dropped);
+            typeof(GatingRecipeParamsPanel).GetMethod("UpdateRecipe", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { panel.Recipe });
+            Assert.True(panel.Recipe.GenerateMask && panel.Recipe.GenerateCount && !panel.Recipe.GenerateSubset);
         }
     }
 }

@@ -626,6 +626,21 @@ namespace ValbeVio.SVAnalysis.Controls
             // Set recipe to new one.
             recipe = newRecipe.Clone() as GatingRecipe;
 
+            // The option controls show the new recipe's outputs, because gating and saving copy
+            // them back into it; as in Initialize, a measurement not in a list leaves its selection.
+            createSubsetCheckbox.Checked = recipe.GenerateSubset;
+            createMaskCheckbox.Checked = recipe.GenerateMask;
+            deleteAllObjectsCheckBox.Checked = recipe.DeleteAllObjects;
+            createCountCheckBox.Checked = recipe.GenerateCount;
+            createClassificaitonCheckBox.Checked = recipe.GenerateClassificationMeas;
+            locMapCheckBox.Checked = recipe.GenerateLocationMap;
+            setGatedTimeCheckBox.Checked = recipe.SetTime;
+            xLocComboBox.SelectedItem = recipe.LocationMapXMeas;
+            yLocComboBox.SelectedItem = recipe.LocationMapYMeas;
+            timeComboBox.SelectedItem = recipe.TimeMeas;
+            SaveCropCheckBox.Checked = recipe.SaveCropTrackDuringApply;
+            CropSubsetCheckBox.Checked = recipe.CropTrackDuringApply;
+            removeTrackOnRuleFailCheckBox.Checked = recipe.DeleteTrackOnRuleFail;
 
 
             // add new rules.
