@@ -875,9 +875,9 @@ namespace DravoNia.Measurement.FeatureCalculation
 
             if (seriesValues.Length == 1 || startTime >= endTime)
             {
-                maximum = seriesValues[0];
-                minimum = seriesValues[0];
-                mean = seriesValues[0];
+                maximum = seriesValues[startTime];
+                minimum = seriesValues[startTime];
+                mean = seriesValues[startTime];
                 contrast = 0;
 
                 return;

@@ -60,5 +60,12 @@ namespace ValbeVio.Tests.FeatureCalculation
             Assert.Equal(5, mean);
             Assert.Equal(6, contrast);
         }
+
+        [Fact]
+        public void TimeSeriesBasicFeaturesOfASinglePointRangeAreThatPoint()
+        {
+            SVCellFeatureMgr.CalculateTimeSeriesBasicFeautures(new double[] { 100, 2, 4, 6 }, 2, 2, out double max, out double min, out double mean, out double contrast);
+            Assert.Equal(new[] { 4.0, 4.0, 4.0, 0.0 }, new[] { max, min, mean, contrast });
+        }
     }
 }
