@@ -860,8 +860,8 @@ namespace ValbeVio.SVEventDetection
             SVRowWiseImage subimageModifications = new SVRowWiseImage(procChannel.Width, procChannel.Height, 8);
 
             // Event raising and object registration are held back while many temporary fields are
-            // created and removed; both are restored after the loop. An early return from inside
-            // the loop leaves them in the held-back state.
+            // created and removed; both are restored after the loop, and before an early return
+            // from inside it.
             ObjectManager.Instance.SuppressEvents = true;
             ObjectManager.Instance.BeginObjectsRegistered();
 
@@ -940,6 +940,10 @@ namespace ValbeVio.SVEventDetection
                 if (actionRecipe == null)
                 {
                     Msg.Error("Failed to get specified action recipe: {0}", execRcp.RecipeName);
+                    ObjectManager.Instance.Remove(modifiedFov);
+                    MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.IgnoreObjectsRegistered = old;
+                    ObjectManager.Instance.EndObjectsRegistered();
+                    ObjectManager.Instance.SuppressEvents = false;
                     return false;
                 }
 
@@ -948,6 +952,10 @@ namespace ValbeVio.SVEventDetection
                 if (actionRecipe == recipe)
                 {
                     Msg.Error("An event-detection recipe cannot invoke itself.");
+                    ObjectManager.Instance.Remove(modifiedFov);
+                    MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.IgnoreObjectsRegistered = old;
+                    ObjectManager.Instance.EndObjectsRegistered();
+                    ObjectManager.Instance.SuppressEvents = false;
                     return false;
                 }
 
