@@ -1138,14 +1138,10 @@ namespace ValbeVio.SVEventDetection
                             // over whatever Z range this constructor gives rather than the field's
                             // own Z extent.
                             range = new ZTRange(range.T.Min, range.T.Max);
-                            // The field's range replaces the restriction here, so a later field is
-                            // intersected with this field's range and not with the tagged
-                            // restriction.
-                            restrictToZTRange = range;
 
-                            for (int z = restrictToZTRange.Z.Min; z <= restrictToZTRange.Z.Max; z += restrictToZTRange.Z.Interval)
+                            for (int z = range.Z.Min; z <= range.Z.Max; z += range.Z.Interval)
                             {
-                                for (int t = restrictToZTRange.T.Min; t <= restrictToZTRange.T.Max; t += restrictToZTRange.T.Interval)
+                                for (int t = range.T.Min; t <= range.T.Max; t += range.T.Interval)
                                 {
                                     DateTime now = DateTime.Now;
 
