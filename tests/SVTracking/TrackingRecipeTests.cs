@@ -97,6 +97,7 @@ namespace ValbeVio.Tests.SVTracking
 
             var recipe = new TrackingRecipe();
             recipe.ConfigureBasedOn(TwoChannels());
+            Assert.Contains("Procedure Type", recipe.ToExportString());
             recipe[0].AddSubRecipe(new TrackingChannelSubRecipe { TrackingRecipe = new MotilityTrackingSubRecipe() }, true);
             string text = recipe.ToExportString();
             Assert.Contains("Motility", text);

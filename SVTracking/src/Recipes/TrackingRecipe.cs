@@ -528,8 +528,9 @@ namespace ValbeVio.SVTracking.Recipes
             StringBuilder buf = new StringBuilder();
             buf.Append(base.ToExportString());
             // Only the active sub-recipe's type-specific text is appended. Other types add
-            // nothing. Nothing is appended when there is no active channel recipe.
-            if (this.ActiveChannelRecipe == null)
+            // nothing. Nothing is appended when there is no active channel recipe, or when it has
+            // no sub-recipe yet.
+            if (this.ActiveChannelRecipe == null || this.ActiveChannelRecipe.SubRecipes.Length == 0)
                 return buf.ToString();
             if (this.ActiveSubRecipe.TrackingRecipe is PluginTrackingSubRecipe)
             {
