@@ -195,6 +195,10 @@ namespace SVCell.TelmeRen.Models
             // true only in ApplicationWizardUpdate mode. Pages without a case are left unprepared.
             switch (currentPage)
             {
+                case TrackingPage.PluginOptions:
+                    pluginTrackingPanel = trackingPanel.PluginPanel;
+                    pluginTrackingPanel.PrepareOptionsPanel();
+                    break;
                 case TrackingPage.PluginSelections:
                     pluginTrackingPanel = trackingPanel.PluginPanel;
                     pluginTrackingPanel.PrepareSelectionsPanel(currentMode == WizardMode.ApplicationWizardUpdate);
