@@ -48,6 +48,16 @@ namespace ValbeVio.Tests.Presentation
         }
 
         [Fact]
+        public void RemovingATreeChildRemovesItsRecipeFromTheCollection()
+        {
+            var outer = new RecipeList("Outer");
+            outer.Add(new RecipeList("Inner"));
+            var node = new RecipeTreeItemViewModel(outer);
+            node.RemoveChild(node.Children[0]);
+            Assert.Empty(outer.SubRecipes);
+        }
+
+        [Fact]
         public void NoneEntryOfImageSetReadsAsNoSelection()
         {
             var vm = new SegmentationImageSetViewModel();

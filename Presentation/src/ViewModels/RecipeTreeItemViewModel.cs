@@ -107,6 +107,7 @@ namespace ValbeVio.Presentation.ViewModels
             {
                 children.Remove(remove);
                 remove.Parent = null;
+                collectionModel.Remove(remove.model);
             }
         }
         #endregion Methods
