@@ -818,14 +818,14 @@ namespace SVCell.TelmeRen
         {
             if (MessageBox.Show(RecognitionFrame.WizardClosingMsg, "Wizard", MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
-                // A new recipe is removed outright. In review-only mode the recipe is rebuilt from
-                // the backup, as in RevertTemporaryChanges.
+                // A new recipe is removed outright. In review-only and update mode the recipe is
+                // rebuilt from the backup, as in RevertTemporaryChanges.
                 if (State.IsNewRecipe)
                 {
                     // Removes the newly created recipe.
                     ObjectManager.Instance.Remove(Model.Recipe);
                 }
-                else if (State.ViewMode == WizardMode.ReviewOnlyMode)
+                else if (State.ViewMode == WizardMode.ReviewOnlyMode || State.ViewMode == WizardMode.UpdateMode)
                 {
                     // Restores the recipe.
                     Model.Recipe.Clear();
