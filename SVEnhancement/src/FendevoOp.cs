@@ -475,8 +475,8 @@ namespace ValbeVio.SVEnhancement
                 {
                     if (pin.Type != typeof(Field))
                     {
-                        // This "null" line is not counted in paramNum, so the count can be lower
-                        // than the number of parameter lines.
+                        // This "null" line is counted in paramNum like any other parameter line.
+                        paramNum++;
                         paraBuilder.AppendLine("null");
                     }
                     continue;

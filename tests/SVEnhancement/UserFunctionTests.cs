@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using DravoNia.Imaging;
+using DravoNia.Modeling;
 using DravoNia.Utility;
 using PluginInterface_m;
 using ValbeVio.MainGUI;
@@ -52,6 +54,24 @@ namespace ValbeVio.Tests.SVEnhancement
 
             recipe.CopyFrom(saved);
             Assert.Single(recipe.OpsSequence);
+        }
+
+        /// <summary>An operation's export lines after its name and count, with the count it writes.</summary>
+        static void AssertCountMatchesLines(FendevoOp op)
+        {
+            string[] lines = op.ToExportString(null).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal((lines.Length - 2).ToString(), lines[1].Split('\t')[0]);
+        }
+
+        /// <summary>A user function whose image input is not chosen exports an empty line for it, counted with the others.</summary>
+        [Fact]
+        public void ExportCountsTheLineOfAnEmptyInput()
+        {
+            var uf = new UserFunctionOperator(new ExternalUserFunction { Name = "UF Mix", Inputs = new Dictionary<string, List<object>> {
+                { "image", new List<object> { "in" } }, { "int", new List<object> { "k" } } } });
+            var op = new FendevoOp(uf);
+            op.SetParameter((OperatorPin)uf.Inputs[0], null);
+            AssertCountMatchesLines(op);
         }
     }
 }
