@@ -551,8 +551,7 @@ namespace ValbeVio.SVEnhancement
                     continue;
                 }
 
-                // Writes no line ending here, so the next parameter carries on the same line.
-                paraBuilder.Append(delim + "Unrecognized parameter type");
+                paraBuilder.AppendLine(delim + "Unrecognized parameter type");
             }
 
             builder.Append(paramNum.ToString());

@@ -73,5 +73,14 @@ namespace ValbeVio.Tests.SVEnhancement
             op.SetParameter((OperatorPin)uf.Inputs[0], null);
             AssertCountMatchesLines(op);
         }
+
+        /// <summary>A user function with a double input exports a line of its own for it, ahead of the next input's line.</summary>
+        [Fact]
+        public void ExportWritesAnUnrecognizedInputOnItsOwnLine()
+        {
+            var uf = new UserFunctionOperator(new ExternalUserFunction { Name = "UF Blur", Inputs = new Dictionary<string, List<object>> {
+                { "double", new List<object> { "sigma" } }, { "int", new List<object> { "k" } } } });
+            AssertCountMatchesLines(new FendevoOp(uf));
+        }
     }
 }
