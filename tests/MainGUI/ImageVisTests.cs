@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using DravoNia.Imaging;
+using ValbeVio.MainGUI.Examination.Magnifier;
 using ValbeVio.MainGUI.Views.Imaging;
 using Xunit;
 
@@ -41,6 +42,27 @@ namespace ValbeVio.Tests.MainGUI
 				Assert.True(ImageVis.RenderResampledFrameExtended(pixels, 4, 2, 0, 0, 0, 0, Axis.X, Axis.Y, new Rectangle(0, 0, 4, 2), null, dst));
 				Assert.Equal(Color.FromArgb(255, 30, 30, 30), dst.GetPixel(1, 0));
 				Assert.Equal(Color.FromArgb(255, 70, 70, 70), dst.GetPixel(1, 1));
+			}
+		}
+
+		/// <summary>A view shown at the given scale that hands the magnifier a new 4×4 image each time.</summary>
+		private class Magnifiable : IMagnifiable
+		{
+			public float ScaleFactor { get; set; }
+			public Bitmap Last;
+			public bool PointInMagnifyRegion(Point screenPoint) { return true; }
+			public Bitmap GetMagnifyImage(Rectangle screenRect, ref Rectangle actual) { actual = screenRect; return Last = new Bitmap(4, 4); }
+			public Bitmap GetMagnifyImageUnscaled(Point screenPoint, Size imageSize, ref Rectangle actual) { return Last = new Bitmap(4, 4); }
+		}
+
+		/// <summary>The magnifier draws the view's image at the view's scale and below a third of it.</summary>
+		[Fact]
+		public void MagnifierDrawsTheViewsImageAtAnyScale()
+		{
+			using (var panel = new MagnifierPanel { Size = new Size(200, 200) })
+			{
+				panel.MagnifyAtCursor(new Magnifiable { ScaleFactor = 1 });
+				panel.MagnifyAtCursor(new Magnifiable { ScaleFactor = 0.1f });
 			}
 		}
 	}

@@ -93,6 +93,7 @@ namespace ValbeVio.MainGUI.Examination.Magnifier {
 
 		public void MagnifyAtCursor(IMagnifiable control) {
 			if (control == null) return;
+			updateBufferImageSize();
 			this.Controls.Remove(pixelGrid);
 			pixelGrid.Visible = false;
 			// Source area in image pixels: 245 / 3 rounds to 82 pixels, centred on the cursor.
