@@ -65,5 +65,15 @@ namespace ValbeVio.Tests.MainGUI
 				panel.MagnifyAtCursor(new Magnifiable { ScaleFactor = 0.1f });
 			}
 		}
+
+		/// <summary>The image a view hands the magnifier below a third of its scale is released once drawn, as at any other scale.</summary>
+		[Fact]
+		public void MagnifierReleasesTheUnscaledImage()
+		{
+			var view = new Magnifiable { ScaleFactor = 0.1f };
+			using (var panel = new MagnifierPanel { Size = new Size(200, 200) })
+				panel.MagnifyAtCursor(view);
+			Assert.Throws<System.ArgumentException>(() => view.Last.Width);
+		}
 	}
 }

@@ -88,6 +88,7 @@ namespace ValbeVio.MainGUI.Examination.Magnifier {
 					GraphicsUnit.Pixel);
 			} finally {
 				bufferGraphics?.Dispose();
+				magnifyImage.Dispose();
 			}
 		}
 
