@@ -192,6 +192,16 @@ namespace ValbeVio.Tests.SVRecognition
         }
 
         [Fact]
+        public void PostProcessingPanelKeepsTheSizeWhenTheBoxIsCleared()
+        {
+            var recipe = new ValbeVio.SVRecognition.PostProcessing.PostProcessingRecipe { SoftRefinementSizeThreshold = 300 };
+            var panel = new ValbeVio.SVRecognition.Controls.PostProcessingParamsPanel { Recipe = recipe };
+            panel.Controls.Find("softRefineSizeTextBox", true)[0].Text = "";
+            panel.SaveParamsToRecipe();
+            Assert.Equal(300, recipe.SoftRefinementSizeThreshold);
+        }
+
+        [Fact]
         public void SubRecipeIsActiveWhenALaterPreProcessingStepIsActive()
         {
             var sub = new RecognitionChannelSubRecipe { ApplyThresholding = false };

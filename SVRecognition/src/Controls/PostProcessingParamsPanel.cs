@@ -350,9 +350,15 @@ namespace ValbeVio.SVRecognition.Controls
         /// </summary>
         public int SoftRefineSizeThreshold
         {
-            // decimal.Parse throws FormatException on empty or non-numeric text. The cast to int
-            // truncates, so "12.7" gives 12, and it throws OverflowException beyond the int range.
-            get { return (int)decimal.Parse(softRefineSizeTextBox.Text); }
+            // Empty, non-numeric or out-of-range text keeps the size stored in the recipe. The cast
+            // to int truncates, so "12.7" gives 12.
+            get
+            {
+                decimal size;
+                if (!decimal.TryParse(softRefineSizeTextBox.Text, out size) || size < int.MinValue || size > int.MaxValue)
+                    return recipe.SoftRefinementSizeThreshold;
+                return (int)size;
+            }
             set { softRefineSizeTextBox.Text = new decimal(value).ToString(); }
         }
 
