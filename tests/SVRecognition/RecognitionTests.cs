@@ -159,6 +159,21 @@ namespace ValbeVio.Tests.SVRecognition
         }
 
         [Fact]
+        public void SoftMatchingRegionOfAWantTypeTheSampleLacksGetsItsSet()
+        {
+            var segmentation = new SegmentationRecipe();
+            var soft = Panel<SoftMatchingPanelViewModel, SoftMatchingTeachingSampleViewModel>(segmentation);
+            soft.AddTeachingIndex(new Field());
+            // want type 1 was added while another sample was active, so this one has only the set of type 0
+            soft.SelectedWantType = 1;
+            var drawing = new ValbeVio.MainGUI.Utility.RegionDrawing(new[] { new PointF(0, 0), new PointF(4, 0), new PointF(4, 4) });
+            typeof(SoftMatchingPanelViewModel).GetMethod("lineRegionTool_RegionCreated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(soft, new object[] { null, new ValbeVio.MainGUI.Utility.DrawingEventArgs(drawing) });
+            Assert.Single(soft.TeachingSets[0].Sets[1].Regions);
+            Assert.Equal(soft.TeachingSets[0].Sets.Select(vm => vm.RegionSet), segmentation.Samples[0].Sets);
+        }
+
+        [Fact]
         public void RecipeCopyKeepsClassifierModeAndDropsStaleTraining()
         {
             var grey = new PixelClassifierRecipe { IsColor = false, OutputProbabilityImages = true };

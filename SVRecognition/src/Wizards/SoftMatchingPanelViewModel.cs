@@ -442,8 +442,15 @@ namespace ValbeVio.SVRecognition.Wizards
 				region.IsClosed = true;
 			}
 
-            // The region goes into the active sample's set for the selected want type. That sample
-            // must already have a set at this want index, or indexing throws.
+            // The region goes into the active sample's set for the selected want type. Want types
+            // are added to one sample only, so a sample that lacks sets up to this want index gets
+            // empty ones first, in both the view model and the recipe sample.
+            while (teachingSets[activeTeachingSample].Sets.Count <= selectedWantType)
+            {
+                var emptySet = new SoftMatchingRegionSetViewModel(new SoftMatchingRegionSet());
+                teachingSets[activeTeachingSample].AddRegionSet(emptySet);
+                teachingSets[activeTeachingSample].TeachingSample.AddSet(emptySet.RegionSet);
+            }
             teachingSets[activeTeachingSample].Sets[selectedWantType].AddRegion(new SoftMatchingTeachingRegionViewModel(region, drawing));
         }
 
