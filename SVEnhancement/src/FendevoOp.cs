@@ -475,8 +475,8 @@ namespace ValbeVio.SVEnhancement
                 {
                     if (pin.Type != typeof(Field))
                     {
-                        // This "null" line is not counted in paramNum, so the count can be lower
-                        // than the number of parameter lines.
+                        // This "null" line is counted in paramNum like any other parameter line.
+                        paramNum++;
                         paraBuilder.AppendLine("null");
                     }
                     continue;
@@ -551,8 +551,7 @@ namespace ValbeVio.SVEnhancement
                     continue;
                 }
 
-                // Writes no line ending here, so the next parameter carries on the same line.
-                paraBuilder.Append(delim + "Unrecognized parameter type");
+                paraBuilder.AppendLine(delim + "Unrecognized parameter type");
             }
 
             builder.Append(paramNum.ToString());

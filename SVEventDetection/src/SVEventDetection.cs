@@ -860,8 +860,8 @@ namespace ValbeVio.SVEventDetection
             SVRowWiseImage subimageModifications = new SVRowWiseImage(procChannel.Width, procChannel.Height, 8);
 
             // Event raising and object registration are held back while many temporary fields are
-            // created and removed; both are restored after the loop. An early return from inside
-            // the loop leaves them in the held-back state.
+            // created and removed; both are restored after the loop, and before an early return
+            // from inside it.
             ObjectManager.Instance.SuppressEvents = true;
             ObjectManager.Instance.BeginObjectsRegistered();
 
@@ -940,6 +940,10 @@ namespace ValbeVio.SVEventDetection
                 if (actionRecipe == null)
                 {
                     Msg.Error("Failed to get specified action recipe: {0}", execRcp.RecipeName);
+                    ObjectManager.Instance.Remove(modifiedFov);
+                    MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.IgnoreObjectsRegistered = old;
+                    ObjectManager.Instance.EndObjectsRegistered();
+                    ObjectManager.Instance.SuppressEvents = false;
                     return false;
                 }
 
@@ -948,6 +952,10 @@ namespace ValbeVio.SVEventDetection
                 if (actionRecipe == recipe)
                 {
                     Msg.Error("An event-detection recipe cannot invoke itself.");
+                    ObjectManager.Instance.Remove(modifiedFov);
+                    MainForm.Instance.SVCellObjectExplorer.FovsSubsetsTreeView.IgnoreObjectsRegistered = old;
+                    ObjectManager.Instance.EndObjectsRegistered();
+                    ObjectManager.Instance.SuppressEvents = false;
                     return false;
                 }
 
@@ -1130,14 +1138,10 @@ namespace ValbeVio.SVEventDetection
                             // over whatever Z range this constructor gives rather than the field's
                             // own Z extent.
                             range = new ZTRange(range.T.Min, range.T.Max);
-                            // The field's range replaces the restriction here, so a later field is
-                            // intersected with this field's range and not with the tagged
-                            // restriction.
-                            restrictToZTRange = range;
 
-                            for (int z = restrictToZTRange.Z.Min; z <= restrictToZTRange.Z.Max; z += restrictToZTRange.Z.Interval)
+                            for (int z = range.Z.Min; z <= range.Z.Max; z += range.Z.Interval)
                             {
-                                for (int t = restrictToZTRange.T.Min; t <= restrictToZTRange.T.Max; t += restrictToZTRange.T.Interval)
+                                for (int t = range.T.Min; t <= range.T.Max; t += range.T.Interval)
                                 {
                                     DateTime now = DateTime.Now;
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using DravoNia.Imaging;
 using DravoNia.Imaging.Interfaces;
@@ -244,6 +245,41 @@ namespace ValbeVio.Tests.Imaging
 			int[] newOrder = { 0, 1, 2 };
 			Assert.Equal(want, FsImageReader.Reorder(old, FsImageReader.GetOrderMapping("XYTCZ"), newOrder, 2, 3, 2));
 			Assert.Equal(new[] { 0, 1, 2 }, newOrder);
+		}
+
+		[Fact]
+		public void TwoFilesOfFourZPlanesReadAsTwoTimePoints()
+		{
+			var meta = new ImageMetaData(2, 2, 4, 1, 1, 8);
+			var paths = new[] { Path.Combine(dir, "t0.ics"), Path.Combine(dir, "t1.ics") };
+			for (int f = 0; f < 2; f++)
+				using (var ics = File.Create(paths[f]))
+				using (var ids = File.Create(Path.ChangeExtension(paths[f], ".ids")))
+					IcsWriter.WriteIcsIds(ics, ids, paths[f], new RawImageReader(new[] { new[] { Noise(4, 10 * f), Noise(4, 10 * f + 1), Noise(4, 10 * f + 2), Noise(4, 10 * f + 3) } }, meta));
+
+			using (var reader = new FsImageReader(paths, "XYZTC", 4, 2, 1))
+				Assert.Equal(Noise(4, 12), reader.GetFrame(2, 1, 0));
+		}
+
+		[Fact]
+		public void OmeBinDataIsExtractedToTheFilesTheXmlNames()
+		{
+			string input = Path.Combine(dir, "in.ome"), output = Path.Combine(dir, "out.ome");
+			File.WriteAllText(input, "<OME><Image Name=\"cells\"><Pixels SizeX=\"2\" SizeY=\"2\" PixelType=\"uint8\" DimensionOrder=\"XYZTC\">"
+				+ "<BinData>" + Convert.ToBase64String(new byte[] { 1, 2, 3, 4 }) + "</BinData></Pixels></Image></OME>");
+			OmeXmlReader.ExtractBinData(input, output);
+
+			var file = System.Xml.Linq.XDocument.Load(output).Root.Descendants().First(e => e.Name.LocalName == "BinaryFile");
+			Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(Path.Combine(dir, (string)file.Attribute("FileName"))));
+		}
+
+		[Fact]
+		public void OmeDisplayOptionsLeaveOutAnOutputWithNoChannel()
+		{
+			var mix = new DisplayMix(new[] { new[] { 10, 0, 200, 255 }, new[] { 20, 0, 220, 255 } }, 0, 1, -1);
+			string xml = ((OmeXmlReader)Activator.CreateInstance(typeof(OmeXmlReader), true)).WriteDisplayOptions(mix, "");   // its constructor is private
+			Assert.Contains("<GreenChannel ChannelNumber=\"1\" BlackLevel=\"20\" WhiteLevel=\"220\" />", xml);
+			Assert.DoesNotContain("BlueChannel", xml);
 		}
 
 		[Fact]

@@ -66,6 +66,28 @@ namespace ValbeVio.Tests.Processors
         }
 
         [Fact]
+        public void PropagateZoiLabelsFillsTheBackgroundWithTheNearestLabel()
+        {
+            Image output = Run(typeof(FendevoRowWiseProcessor), "474EDDA0-27E9-46cf-B230-D3B86D0D68DA", 1, Plane(4, 10, 0, 0, 200), Plane(4, new byte[4]), false);
+            Assert.Equal(new byte[] { 10, 10, 200, 200 }, Pixels(output));
+        }
+
+        [Fact]
+        public void XYResolutionInMicronsConvertsFromTheFieldsUnit()
+        {
+            Func<DistanceUnit, float> microns = unit => {
+                var field = new Field();
+                field.SetBaseRes(unit, 0.5, 0.5);
+                var args = new object[] { new Image(field, 1, 1, 1, 1, 8), 0f };
+                using (var mm = new TransientModelManager(new TransientResourceManager()))
+                    mm.Invoke(RemotingProxyOperator.ExtractOp(new Guid("AE122062-9D07-4E79-8E12-81CA590ECF2D"), typeof(FendevoRowWiseProcessor)), args);
+                return (float)args[1];
+            };
+            Assert.Equal(0.5f, microns(DistanceUnit.Micron));
+            Assert.Equal(500f, microns(DistanceUnit.MilliMeter));
+        }
+
+        [Fact]
         public void MeanFilterAveragesTheNeighbourhood()
         {
             Image input = Plane(3, 0, 0, 0, 0, 90, 0, 0, 0, 0);

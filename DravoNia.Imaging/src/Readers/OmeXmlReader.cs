@@ -457,7 +457,7 @@ namespace DravoNia.Imaging.Readers
     {
       int low = 0;
       int high = 255;
-      if (curves!=null && curves.Length>1)
+      if (i>-1 && curves!=null && curves.Length>1)
       {
         low = curves[i][0];
         high = curves[i][curves[i].Length-2];
@@ -867,7 +867,7 @@ namespace DravoNia.Imaging.Readers
               {
                 throw new ApplicationException("Image data file is outside of the output folder: "+directory);
               }
-              FileUtil.Write(directory+".bz2",data,0,written);
+              FileUtil.Write(directory,data,0,written);
               writer.WriteStartElement("BinaryFile",bfxsd);
               writer.WriteAttributeString("FileName",directory.Substring(outputPath.Length));
               writer.WriteAttributeString("Size",len.ToString());
