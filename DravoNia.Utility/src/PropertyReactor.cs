@@ -48,7 +48,7 @@ namespace DravoNia.Utility
             base.OnPropertyChanged(propertyNames);
             if (PropertyChangedEnabled)
             {
-                // Raising inMethod: false while triggers run. A trigger that sets a target
+                // Scoped with notifyAlwaysReset: false while triggers run. A trigger that sets a target
                 // property re-enters this method, so cascades follow one change to the next.
                 using (PropertyChangedScope(notifyAlwaysReset: false))
                 {
