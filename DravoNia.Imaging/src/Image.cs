@@ -1307,7 +1307,7 @@ namespace DravoNia.Imaging
                 if (blankIfNull && (pixels == null || pixels.Length == 0))
                     return new byte[this.ByteDims.Area];
                 else
-                    return Protected ? (byte[])pixels.Clone() : pixels;
+                    return Protected && pixels != null ? (byte[])pixels.Clone() : pixels;
             }
         }
 
@@ -1318,7 +1318,7 @@ namespace DravoNia.Imaging
                 byte[] rowPixels = this.fs.Read(z, t, row);
                 if (blankIfNull && (rowPixels == null || rowPixels.Length == 0))
                     rowPixels = new byte[this.ByteDims.Width];
-                return Protected ? (byte[])rowPixels.Clone() : rowPixels;
+                return Protected && rowPixels != null ? (byte[])rowPixels.Clone() : rowPixels;
             }
         }
 

@@ -140,5 +140,14 @@ namespace ValbeVio.Tests.Imaging
 			Image clone = alias.Clone(new ZTRange(1, 2), false);
 			Assert.Equal(new[] { 3, 5 }, Enumerable.Range(0, 2).Select(t => (int)clone.GetPixels(0, t, true)[0]));
 		}
+
+		[Fact]
+		public void MissingFrameOfAProtectedImageReadsAsNullAndItsPixelAsZero()
+		{
+			var img = new Image(null, 2, 1, 2, 1, 8) { Protected = true };
+			img.SetPixels(0, 0, new byte[] { 1, 2 });
+			Assert.Null(img.GetPixels(1, 0, false));
+			Assert.Equal(0, img.GetPixel(0, 0, 1, 0));
+		}
 	}
 }
