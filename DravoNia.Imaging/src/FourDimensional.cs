@@ -460,10 +460,10 @@ namespace DravoNia.Imaging
       /// </remarks>
       public ZTRange GetIntersection( ZTRange range )
       {
-         // The own range starts at 0, not at Location, so this intersects with sample indices
-         // relative to this object. A fixed axis passes the other range through unchanged.
-         Range z = IsFixedZ ? range.Z : new Range( 0, Depth - 1 ).GetIntersection( range.Z );
-         Range t = IsFixedT ? range.T : new Range( 0, Span - 1 ).GetIntersection( range.T );
+         // The own range starts at Location, as in CoversZ and CoversT. A fixed axis passes the
+         // other range through unchanged.
+         Range z = IsFixedZ ? range.Z : new Range( Z, Z + Depth - 1 ).GetIntersection( range.Z );
+         Range t = IsFixedT ? range.T : new Range( T, T + Span - 1 ).GetIntersection( range.T );
          return new ZTRange( z, t );
       }
 

@@ -149,5 +149,13 @@ namespace ValbeVio.Tests.Imaging
 			Assert.Null(img.GetPixels(1, 0, false));
 			Assert.Equal(0, img.GetPixel(0, 0, 1, 0));
 		}
+
+		[Fact]
+		public void IntersectionWithAnObjectTakesTheObjectsZAndT()
+		{
+			var obj = new Feature(null, null, new System.Drawing.RectangleF(0, 0, 1, 1)) { Z = 2, Depth = 3, T = 1 };
+			ZTRange r = obj.GetIntersection(new ZTRange(0, 0, 10, 10));
+			Assert.Equal(new[] { 2, 4, 1, 1 }, new[] { r.Z.Min, r.Z.Max, r.T.Min, r.T.Max });
+		}
 	}
 }
