@@ -274,6 +274,19 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void OmeDoublePlaneIsExtractedWhole()
+		{
+			string input = Path.Combine(dir, "in.ome"), output = Path.Combine(dir, "out.ome");
+			byte[] plane = BitConverter.GetBytes(1.5).Concat(BitConverter.GetBytes(-2.25)).ToArray();
+			File.WriteAllText(input, "<OME><Image Name=\"cells\"><Pixels SizeX=\"2\" SizeY=\"1\" PixelType=\"double\" DimensionOrder=\"XYZTC\">"
+				+ "<BinData>" + Convert.ToBase64String(plane) + "</BinData></Pixels></Image></OME>");
+			OmeXmlReader.ExtractBinData(input, output);
+
+			var file = System.Xml.Linq.XDocument.Load(output).Root.Descendants().First(e => e.Name.LocalName == "BinaryFile");
+			Assert.Equal(plane, File.ReadAllBytes(Path.Combine(dir, (string)file.Attribute("FileName"))));
+		}
+
+		[Fact]
 		public void OmeDisplayOptionsLeaveOutAnOutputWithNoChannel()
 		{
 			var mix = new DisplayMix(new[] { new[] { 10, 0, 200, 255 }, new[] { 20, 0, 220, 255 } }, 0, 1, -1);

@@ -979,6 +979,10 @@ namespace DravoNia.Imaging.Readers
           case "FLOAT":
             bpp = 4;
             break;
+
+          case "DOUBLE":
+            bpp = 8;
+            break;
       }
 
       return bpp;
