@@ -287,6 +287,18 @@ namespace ValbeVio.Tests.Imaging
 		}
 
 		[Fact]
+		public void OnePlaneIsNotSavedOverAFileOfSeveralZPlanes()
+		{
+			var pages = new[] { Noise(8, 1), Noise(8, 2) };
+			var paths = new[] { WriteTiff("t0.tif", pages, 2, 2, TiffCompression.None), WriteTiff("t1.tif", pages, 2, 2, TiffCompression.None) };
+			using (var reader = new FsImageReader(paths, "XYZTC", 2, 2, 1))
+			{
+				Assert.Throws<InvalidOperationException>(() => reader.SetFrame(0, 1, 0, new byte[8]));
+				Assert.Equal(pages[1], reader.GetFrame(1, 1, 0));
+			}
+		}
+
+		[Fact]
 		public void OmeDisplayOptionsLeaveOutAnOutputWithNoChannel()
 		{
 			var mix = new DisplayMix(new[] { new[] { 10, 0, 200, 255 }, new[] { 20, 0, 220, 255 } }, 0, 1, -1);

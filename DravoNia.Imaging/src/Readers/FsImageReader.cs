@@ -709,6 +709,12 @@ namespace DravoNia.Imaging.Readers
 				throw new InvalidOperationException("Cannot overwrite archived image data.");
 			}
 
+			// A file folded in Z or T holds several planes, and only one plane can be saved to it.
+			if (zFolded || tFolded)
+			{
+				throw new InvalidOperationException("Cannot overwrite one plane of a multi-plane image file.");
+			}
+
 			if (buffer == null)
 			{
 				throw new ArgumentNullException("buffer");
@@ -737,6 +743,12 @@ namespace DravoNia.Imaging.Readers
 			if (zips != null)
 			{
 				throw new InvalidOperationException("Cannot overwrite archived image data.");
+			}
+
+			// A file folded in Z or T holds several planes, and only one plane can be saved to it.
+			if (zFolded || tFolded)
+			{
+				throw new InvalidOperationException("Cannot overwrite one plane of a multi-plane image file.");
 			}
 
 			if (buffers == null || buffers.Length != info.Channels)
