@@ -174,6 +174,14 @@ namespace ValbeVio.Tests.SVRecognition
         }
 
         [Fact]
+        public void SoftMatchingDeletingADrawingNoRegionWrapsRemovesNothing()
+        {
+            var soft = Panel<SoftMatchingPanelViewModel, SoftMatchingTeachingSampleViewModel>(new SegmentationRecipe());
+            soft.AddTeachingIndex(new Field());
+            Assert.False(soft.RemoveDrawingFromViewModel(new ValbeVio.MainGUI.Utility.RegionDrawing(new[] { new PointF(0, 0), new PointF(4, 0), new PointF(4, 4) })));
+        }
+
+        [Fact]
         public void RecipeCopyKeepsClassifierModeAndDropsStaleTraining()
         {
             var grey = new PixelClassifierRecipe { IsColor = false, OutputProbabilityImages = true };

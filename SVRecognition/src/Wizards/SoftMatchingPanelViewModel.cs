@@ -106,9 +106,11 @@ namespace ValbeVio.SVRecognition.Wizards
 
 		public bool RemoveDrawingFromViewModel(IDrawing drawing)
 		{
-			// FindDrawing returns null for a drawing this panel never registered, and
-			// dereferencing that result throws a NullReferenceException.
+			// FindDrawing returns null for a drawing this panel never registered, and there is
+			// nothing to remove.
 			SoftMatchingTeachingRegionViewModel viewModelToRemove = this.FindDrawing(drawing);
+			if (viewModelToRemove == null)
+				return false;
 
 			return this.RemoveSelectedRegion(viewModelToRemove.Region);
 		}
