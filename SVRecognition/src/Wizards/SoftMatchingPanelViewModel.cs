@@ -281,8 +281,8 @@ namespace ValbeVio.SVRecognition.Wizards
 		
 		private void lineRegionTool_DrawingClick(object sender, PointerEventArgs e)
         {
-            // Only right clicks on a region drawing in a field group open the menu. Other clicks
-            // are ignored.
+            // Only right clicks on a region drawing in a field group, wrapped by a region view
+            // model, open the menu. Other clicks are ignored.
             if (e.Button == MouseButtons.Right)
             {
                 var fieldGroup = sender as RegionTool.FieldGroup;
@@ -298,6 +298,10 @@ namespace ValbeVio.SVRecognition.Wizards
                 }
 
                 SoftMatchingTeachingRegionViewModel selectedModel = this.FindDrawing(drawing);
+                if (selectedModel == null)
+                {
+                    return;
+                }
 
                 var menu = new SoftMatchingRegionContextMenu(selectedModel, this);
                 menu.Placement = PlacementMode.MousePoint;
