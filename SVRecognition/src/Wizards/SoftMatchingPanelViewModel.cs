@@ -194,8 +194,7 @@ namespace ValbeVio.SVRecognition.Wizards
 
         /// <summary>
         /// Existing recipe samples are wrapped first. A new sample for the viewer's active image is
-        /// then always appended, so the active index, which starts at 0, points at the first sample
-        /// rather than the new one.
+        /// then always appended and becomes the active one, so drawings on that image go to it.
         /// </summary>
         public SoftMatchingPanelViewModel(FieldViewer fieldViewer, SegmentationRecipe segRecipe, bool firstTime = false)
         {
@@ -265,6 +264,7 @@ namespace ValbeVio.SVRecognition.Wizards
 
                 teachingSets.Add(viewModel);
                 recipe.AddSample(training);
+                activeTeachingSample = teachingSets.Count() - 1;
 
                 this.OnPropertyChanged("EnableControl");
             }
