@@ -587,6 +587,10 @@ namespace ValbeVio.SVRecognition.Wizards
 				if (recipe.IsSoftMatchingTrained == false&&recipe.DoSoftMatching == true)
 				{
 					TeachSoftMatching(controller);
+					// Teaching stopped (and said why) when a sample lacked a want or don't want
+					// region, so nothing is applied.
+					if (recipe.IsSoftMatchingTrained == false)
+						return true;
 				}
 
 				//Create a new Learned Data set, which might be null is the user toggles the values of DoSoftMatching
