@@ -2268,9 +2268,22 @@ namespace ValbeVio.SVRecognition.SoftMatching {
                 }
             }
 
-            // The stack is built from channel 0 of the input. For a negative channel index,
-            // inputImage is null here.
-            wrapperImages = new FENDEVO.SVRowWiseImageStack[1] { FENDEVOManagedInterface.ConvertToSVRowWiseImageStack( inputImage, 0 ) };
+            // The stack is built from T 0 of the input channel. For a negative channel index
+            // (the combined view) it is built from the combined image's Y grayscale planes, as
+            // enhanceImage does plane by plane.
+            if( inputImage != null ) {
+                wrapperImages = new FENDEVO.SVRowWiseImageStack[1] { FENDEVOManagedInterface.ConvertToSVRowWiseImageStack( inputImage, 0 ) };
+            }
+            else {
+                List<FENDEVO.SVRowWiseImage> combinedPlanes = new List<FENDEVO.SVRowWiseImage>();
+                for( int zIndex = 0; zIndex < (int)field.Extent.Depth; zIndex++ ) {
+                    using( Bitmap combinedBitmap = ImageVis.ToBitmap( field, zIndex, 0, OnMissing.ReturnBlank ) ) {
+                        byte[] grayscale = DravoNia.Utility.ImageUtil.GetGrayscale( combinedBitmap, DravoNia.Utility.GrayscaleMethod.Y );
+                        combinedPlanes.Add( new FENDEVO.SVRowWiseImage( grayscale, combinedBitmap.Width, combinedBitmap.Height ) );
+                    }
+                }
+                wrapperImages = new FENDEVO.SVRowWiseImageStack[1] { FENDEVOManagedInterface.ConvertToSVRowWiseImageStack( combinedPlanes ) };
+            }
 
             try {
                 InteractiveSegWrapper.MultiChannelSMEnhance25D( wrapperImages, recipe, enhancedStack );
