@@ -171,9 +171,10 @@ namespace ValbeVio.MainGUI.Views.Imaging
                                     ExcelWorksheet actual;
 
                                     // Only when source rows remain past srcRowEnd is a
-                                    // continuation sheet needed; the -2 matches the two header
-                                    // rows that GetVisRows offsets by.
-                                    if (srcRowEnd >= info.Grid.RowCount - 2)
+                                    // continuation sheet needed; srcRowEnd, zero-based like the
+                                    // rows GetVisRows offsets by 2, is RowCount - 1 once the last
+                                    // grid row (RowCount) is taken.
+                                    if (srcRowEnd >= info.Grid.RowCount - 1)
                                         continue;
 
                                     // The suffix names the frame where the overflow began: both
