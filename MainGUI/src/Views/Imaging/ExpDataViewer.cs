@@ -284,7 +284,7 @@ namespace ValbeVio.MainGUI.Views.Imaging
 											offsets[j] += numVisRows;
 
 											// need additional sheet? (if clipped above and we started in the middle)
-											if ( visRowOffset < grid.Grid.RowCount-2) {
+											if ( visRowOffset < grid.Grid.RowCount-1) {
 												string format = zt.T.Count > 1 && zt.Z.Count > 1 ? " TZ={0},{1}..." :
 													zt.T.Count > 1 ? " T={0}..." :
 													zt.Z.Count > 1 ? " Z={1}..." :
