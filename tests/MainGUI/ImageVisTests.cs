@@ -45,6 +45,20 @@ namespace ValbeVio.Tests.MainGUI
 			}
 		}
 
+		/// <summary>A 16-bit plane (little-endian, as stored) through a LUT: 0x0102 looks up entry 0x0102.</summary>
+		[Fact]
+		public void SixteenBitFrameThroughLutTakesTheStoredValue()
+		{
+			byte[][][] pixels = { new[] { new byte[] { 0x02, 0x01 } } };
+			var lut = new byte[65536];
+			lut[0x0102] = 200;
+			using (var dst = new Bitmap(1, 1, PixelFormat.Format32bppArgb))
+			{
+				Assert.True(ImageVis.RenderResampledFrameExtended(pixels, 1, 1, 0, 0, 0, 0, Axis.X, Axis.Y, new Rectangle(0, 0, 1, 1), lut, dst));
+				Assert.Equal(Color.FromArgb(255, 200, 200, 200), dst.GetPixel(0, 0));
+			}
+		}
+
 		/// <summary>A view shown at the given scale that hands the magnifier a new 4×4 image each time.</summary>
 		private class Magnifiable : IMagnifiable
 		{

@@ -1260,11 +1260,11 @@ public unsafe static bool RenderResampledFrameExtended(byte[][][] pixels,
                     byte* rp = p;
                     for(x = 0; x < width; x++){
                         *xe = xp[x];
-                        // With a LUT, the first stored byte is the high byte of the index. For
-                        // example, bytes 0x12 0x34 look up entry 0x1234, so the LUT needs 65536
+                        // With a LUT, the second stored byte is the high byte of the index. For
+                        // example, bytes 0x34 0x12 look up entry 0x1234, so the LUT needs 65536
                         // entries.
-                        byte i = lut[(pixels[tPlane][zPlane][yPlane * srcStride + xPlane * 2] << 8) |
-                                      pixels[tPlane][zPlane][yPlane * srcStride + xPlane * 2 + 1]];
+                        byte i = lut[(pixels[tPlane][zPlane][yPlane * srcStride + xPlane * 2 + 1] << 8) |
+                                      pixels[tPlane][zPlane][yPlane * srcStride + xPlane * 2]];
                         *rp++ = i;
                         *rp++ = i;
                         *rp++ = i;
