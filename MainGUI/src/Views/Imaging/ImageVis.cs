@@ -2001,8 +2001,8 @@ public unsafe static bool RenderUnscaledFrameExtended(byte[][][] pixels,
                 while(*ye < roi.Bottom){
                     byte* rp = p;
                     for(*xe = roi.Left; *xe < roi.Right; (*xe)++){
-                        byte i = lut[(pixels[tPlane][zPlane][yPlane * srcStride + xPlane * 2] << 8) |
-                                      pixels[tPlane][zPlane][yPlane * srcStride + xPlane * 2 + 1]];
+                        byte i = lut[(pixels[tPlane][zPlane][yPlane * srcStride + xPlane * 2 + 1] << 8) |
+                                      pixels[tPlane][zPlane][yPlane * srcStride + xPlane * 2]];
                         *rp++ = i;
                         *rp++ = i;
                         *rp++ = i;
