@@ -59,6 +59,21 @@ namespace ValbeVio.Tests.MainGUI
 			}
 		}
 
+		/// <summary>A field shown red, turned to grey by intensity (the mean of R, G and B) for tracking.</summary>
+		[Fact]
+		public void CombinedGrayscaleTakesTheAskedMethod()
+		{
+			var field = new Field { Name = "fov", BasePrecision = 8, ID = System.Guid.NewGuid() };
+			for (int c = 0; c < 3; c++)
+			{
+				var chan = new DravoNia.Imaging.Image(field, 1, 1, 1, 1, 8) { ID = System.Guid.NewGuid() };
+				chan.SetPixels(0, 0, new byte[] { (byte)(c == 0 ? 90 : 0) });
+				field.AddChannel(chan);
+			}
+			DravoNia.Imaging.Image gray = ImageVis.GetCombinedGrayscaleImage(field, DravoNia.Utility.GrayscaleMethod.Intensity);
+			Assert.Equal(30, gray.GetPixels(0, 0, true)[0]);
+		}
+
 		/// <summary>A view shown at the given scale that hands the magnifier a new 4×4 image each time.</summary>
 		private class Magnifiable : IMagnifiable
 		{

@@ -988,7 +988,7 @@ public static Image GetCombinedGrayscaleImage(Field fov, GrayscaleMethod method)
              // In scripses, this can happen legitimately; ignore such cases.
             if(bmp == null)
                 continue;
-            byte[] pixels = ImageUtil.GetGrayscale(bmp, GrayscaleMethod.Default);
+            byte[] pixels = ImageUtil.GetGrayscale(bmp, method);
             output.SetPixels(z, t, pixels);
         }
     }
