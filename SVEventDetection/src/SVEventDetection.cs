@@ -1039,10 +1039,9 @@ namespace ValbeVio.SVEventDetection
             DravoNia.Imaging.ObjectLabelManager srcMgr = DataManager.Instance.GetDecisionLabelManager(srcFeature.Field);
             DravoNia.Imaging.ObjectLabelManager destMgr = DataManager.Instance.GetDecisionLabelManager(destFOV);
 
-            // The source label template replaces the destination's only when the destination
-            // already has a template; a destination with no template keeps none, and
-            // destMgr.Assign below then works with the template it has.
-            if (destMgr != null && destMgr.LabelTmpl != null)
+            // A destination with no template gets a copy of the source's, so the label copied
+            // below can be found in it; a destination that has one keeps its own.
+            if (destMgr != null && destMgr.LabelTmpl == null && srcMgr != null && srcMgr.LabelTmpl != null)
             {
                 destMgr.LabelTmpl = srcMgr.LabelTmpl.Clone() as DravoNia.Imaging.LabelTemplate;
             }
