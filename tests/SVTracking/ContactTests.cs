@@ -49,5 +49,26 @@ namespace ValbeVio.Tests.SVTracking
 
             Assert.Single(contacts);
         }
+
+        [Fact]
+        public void CellsThatFirstTouchInTheLastFrameAreAContact()
+        {
+            var field = new Field { ID = Guid.NewGuid() };
+            for (int c = 0; c < 3; c++) field.AddChannel(new Image(field, 8, 2, 1, 2, 8) { ID = Guid.NewGuid() });
+            // Frame 0: the first channel's cell at x 0-1, the second's at x 5-6; frame 1: x 0-3 and x 3-6.
+            foreach (int c in new[] { 0, 1, 2 })
+            {
+                var mask = new Image(field, 8, 2, 1, 2, 8) { ID = Guid.NewGuid() };
+                for (int t = 0; t < 2; t++)
+                    mask.SetPixels(0, t, Enumerable.Range(0, 16).Select(i => (byte)(c == 0 ? (i % 8 <= 1 + 2 * t ? 1 : 0) : c == 1 ? (i % 8 >= 5 - 2 * t && i % 8 <= 6 ? 1 : 0) : 0)).ToArray());
+                field.AddMask(mask, c);
+                mask.Tags["Trajectories"] = new List<Feature> { new Feature(field, null) { XY = new System.Drawing.Point(c == 0 ? 0 : 6, 0), Label = 1 } };
+            }
+
+            // As MotilityTracking's cross-channel detection passes the field's last frame, BaseSpan - 1.
+            List<ContactFeature> contacts = ContactUtil.createContactChannelFeatures(field, 0, 1, 0, 0, 0, 1, 0, 0);
+
+            Assert.Equal(1, contacts.Single().T);
+        }
     }
 }

@@ -49,7 +49,7 @@ namespace ValbeVio.SVTracking.MotilityTracking
             if (FirstTrackFeatDictionary.Count == 0 || SecondTrackFeatDictionary.Count == 0)
                 return feats;
 
-            for (int t = tStart; t < tStop; t++)
+            for (int t = tStart; t <= tStop; t++)
             {
                 SVImageStack firstStack = FENDEVOManagedInterface.ConvertToSVImageStack(cellBodyMask1, t);
                 if (!firstStack.IsAllocated)
