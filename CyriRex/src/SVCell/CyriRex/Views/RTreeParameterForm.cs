@@ -158,7 +158,7 @@ namespace SVCell.CyriRex.Views
         /// <summary>
         /// Used when the data file is already known: the path is shown read-only, the browse button
         /// is hidden and the path is not checked on OK. The event-frame and field-of-view setup
-        /// done by the other constructor is not done here.
+        /// is done as in the other constructor.
         /// </summary>
         public RTreeParameterForm(string rtdPath)
         {
@@ -170,6 +170,9 @@ namespace SVCell.CyriRex.Views
             browseButton.Visible = false;
 
             needToCheckRTDPath = false;
+
+            setupEventFrame();
+            this.AddFovsForSelection();
         }
 
         private bool AddFovsForSelection()
