@@ -1376,7 +1376,8 @@ namespace SVCell.CyriRex
 					Feature dataSample = dataSamples[i] as Feature;
 					// The event index is the last frame in the series whose value equals the
 					// recipe's event value; measurements are read at that offset from the
-					// trajectory's first frame.
+					// trajectory's first frame. A track that never reaches the event value has
+					// no event frame, so its measurements are missing (-1).
 					double[] eventSeries = DataManager.Instance.GetSeries(
 						recipe.EventFrameMeasurementName, dataSample );
 					int eventIndex = -1;
@@ -1391,7 +1392,7 @@ namespace SVCell.CyriRex
 					int firsFrame = dataSample.TrajectoryHead.T;
 					for( int j = 0; j < usedFeats.Length; j++ )
 					{
-						sampleValues[j] = DataManager.Instance.GetValueAt(
+						sampleValues[j] = ( eventIndex < 0 ) ? -1 : DataManager.Instance.GetValueAt(
 							usedFeats[j], sampleID, 0, eventIndex + firsFrame );
 					}
 					bool hasMeasVal = false;
