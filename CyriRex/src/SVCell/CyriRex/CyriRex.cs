@@ -1413,7 +1413,7 @@ namespace SVCell.CyriRex
 					}
 					// The first-frame measurement is filled with the track head's T rather than
 					// read from a series.
-					if( iFrameIndex > 0 )
+					if( iFrameIndex >= 0 )
 					{
 						fullLevelValues[iFrameIndex] = dataSample.TrajectoryHead.T;
 					}
