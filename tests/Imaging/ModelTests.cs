@@ -140,5 +140,22 @@ namespace ValbeVio.Tests.Imaging
 			Image clone = alias.Clone(new ZTRange(1, 2), false);
 			Assert.Equal(new[] { 3, 5 }, Enumerable.Range(0, 2).Select(t => (int)clone.GetPixels(0, t, true)[0]));
 		}
+
+		[Fact]
+		public void MissingFrameOfAProtectedImageReadsAsNullAndItsPixelAsZero()
+		{
+			var img = new Image(null, 2, 1, 2, 1, 8) { Protected = true };
+			img.SetPixels(0, 0, new byte[] { 1, 2 });
+			Assert.Null(img.GetPixels(1, 0, false));
+			Assert.Equal(0, img.GetPixel(0, 0, 1, 0));
+		}
+
+		[Fact]
+		public void IntersectionWithAnObjectTakesTheObjectsZAndT()
+		{
+			var obj = new Feature(null, null, new System.Drawing.RectangleF(0, 0, 1, 1)) { Z = 2, Depth = 3, T = 1 };
+			ZTRange r = obj.GetIntersection(new ZTRange(0, 0, 10, 10));
+			Assert.Equal(new[] { 2, 4, 1, 1 }, new[] { r.Z.Min, r.Z.Max, r.T.Min, r.T.Max });
+		}
 	}
 }

@@ -106,9 +106,11 @@ namespace ValbeVio.SVRecognition.Wizards
 
 		public bool RemoveDrawingFromViewModel(IDrawing drawing)
 		{
-			// FindDrawing returns null for a drawing this panel never registered, and
-			// dereferencing that result throws a NullReferenceException.
+			// FindDrawing returns null for a drawing this panel never registered, and there is
+			// nothing to remove.
 			SoftMatchingTeachingRegionViewModel viewModelToRemove = this.FindDrawing(drawing);
+			if (viewModelToRemove == null)
+				return false;
 
 			return this.RemoveSelectedRegion(viewModelToRemove.Region);
 		}
@@ -192,8 +194,7 @@ namespace ValbeVio.SVRecognition.Wizards
 
         /// <summary>
         /// Existing recipe samples are wrapped first. A new sample for the viewer's active image is
-        /// then always appended, so the active index, which starts at 0, points at the first sample
-        /// rather than the new one.
+        /// then always appended and becomes the active one, so drawings on that image go to it.
         /// </summary>
         public SoftMatchingPanelViewModel(FieldViewer fieldViewer, SegmentationRecipe segRecipe, bool firstTime = false)
         {
@@ -263,6 +264,7 @@ namespace ValbeVio.SVRecognition.Wizards
 
                 teachingSets.Add(viewModel);
                 recipe.AddSample(training);
+                activeTeachingSample = teachingSets.Count() - 1;
 
                 this.OnPropertyChanged("EnableControl");
             }
@@ -279,8 +281,8 @@ namespace ValbeVio.SVRecognition.Wizards
 		
 		private void lineRegionTool_DrawingClick(object sender, PointerEventArgs e)
         {
-            // Only right clicks on a region drawing in a field group open the menu. Other clicks
-            // are ignored.
+            // Only right clicks on a region drawing in a field group, wrapped by a region view
+            // model, open the menu. Other clicks are ignored.
             if (e.Button == MouseButtons.Right)
             {
                 var fieldGroup = sender as RegionTool.FieldGroup;
@@ -296,6 +298,10 @@ namespace ValbeVio.SVRecognition.Wizards
                 }
 
                 SoftMatchingTeachingRegionViewModel selectedModel = this.FindDrawing(drawing);
+                if (selectedModel == null)
+                {
+                    return;
+                }
 
                 var menu = new SoftMatchingRegionContextMenu(selectedModel, this);
                 menu.Placement = PlacementMode.MousePoint;
@@ -581,6 +587,10 @@ namespace ValbeVio.SVRecognition.Wizards
 				if (recipe.IsSoftMatchingTrained == false&&recipe.DoSoftMatching == true)
 				{
 					TeachSoftMatching(controller);
+					// Teaching stopped (and said why) when a sample lacked a want or don't want
+					// region, so nothing is applied.
+					if (recipe.IsSoftMatchingTrained == false)
+						return true;
 				}
 
 				//Create a new Learned Data set, which might be null is the user toggles the values of DoSoftMatching
